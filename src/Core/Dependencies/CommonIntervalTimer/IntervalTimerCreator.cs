@@ -1,0 +1,23 @@
+using System;
+using UnityEngine;
+
+namespace Assets.Core.Dependencies.CommonIntervalTimer
+{
+    public static class IntervalTimerCreator
+    {
+        /// <summary>
+        /// The timer is returned configured but not started, so the caller must call StartTimer.
+        /// DontDestroyOnLoad keeps its object alive through scene loads.
+        /// </summary>
+        public static IIntervalTimer Create(Action callback, int intervalInMs)
+        {
+            var go = new GameObject("CorutineIntervalTimer");
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            var component = go.AddComponent<CorutineIntervalTimer>();
+            component.Callback = callback;
+            component.Interval = intervalInMs;
+
+            return component;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Assets.Core.Model.Gameplay.Misc
+{
+    public interface IMapObject
+    {
+        MapId GetMapId();
+    }
+}

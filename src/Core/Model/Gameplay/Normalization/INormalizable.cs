@@ -1,0 +1,16 @@
+using System;
+
+using Assets.Core.Model.Gameplay.Normalization.Events;
+using Assets.Core.Model.Gameplay.Normalization.Events.Constructions;
+using Assets.Core.Utils.Manager.Time;
+
+namespace Assets.Core.Model.Gameplay.Normalization
+{
+	/// <summary>
+	/// Returns one event per call, for the given user guard and time.
+	/// </summary>
+	public interface INormalizable
+	{
+		INEvent GetNextEvent(UserEditGuard user, DateTime time);
+	}
+}

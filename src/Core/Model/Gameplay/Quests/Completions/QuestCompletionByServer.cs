@@ -1,0 +1,10 @@
+using Json;
+
+namespace Assets.Core.Model.Gameplay.Quests.Completions {
+  /// <summary>
+  /// Condition identified only by its Code.
+  /// </summary>
+  public class QuestCompletionByServer {
+    [JsonAttribute("c")] public QuestCompletionByServerCode Code;
+  }
+}

@@ -1,0 +1,14 @@
+using Json;
+using Assets.Core.Model.Common.Localization;
+using Assets.Core.Views.Base.Common.Localization;
+using Assets.Core.Views.Base.Common.Misc;
+using Assets.Core.Views.Infrastructure.Common;
+
+namespace Assets.Core.Model.Gameplay.Quests.Completions {
+  /// <summary>
+  /// Daily condition holding only its duration in minutes.
+  /// </summary>
+  public class QuestCompletionDaily {
+    [JsonAttribute("d")] public double DurationMinutes;
+  }
+}

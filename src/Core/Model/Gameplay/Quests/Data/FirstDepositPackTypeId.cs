@@ -1,0 +1,19 @@
+namespace Assets.Core.Model.Gameplay.Quests.Data
+{ 
+    /// <summary>
+    /// Values follow declaration order, UnitsAttack 0 to ExtraGoldMixedUnitsAndItems 9.
+    /// </summary>
+    public enum FirstDepositPackTypeId
+    {
+        UnitsAttack,
+        UnitsDefense,
+        UnitsMixed,
+        Research,
+        Construction,
+        SpecialTroopsBoosters,
+        SpecialMixedItems,
+        ExtraGoldMixedItems,
+        SpecialHero,
+        ExtraGoldMixedUnitsAndItems
+    }
+}

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Core.Model.Common.Errors;
+using Assets.Core.Model.Common.Localization;
+
+namespace Assets.Core.ViewModel.Common.Misc
+{
+	/// <summary>
+	/// Maps flag-based dialog results to localized button captions and back again.
+	/// </summary>
+	public static class DialogHelper
+	{
+		public static readonly ErrorDialogResult[] ButtonsWithTimer = new[] { ErrorDialogResult.Retry, ErrorDialogResult.Relogin };
+
+		private static readonly Dictionary<int, string> DialogButtonsText = new Dictionary<int, string>();
+		private static readonly Dictionary<int, string> ErrorDialogButtonsText = new Dictionary<int, string>();
+
+		/// <summary>
+		/// Called before every fetch so captions follow the current language. Entries are
+		/// overwritten by key, so refilling never adds duplicates.
+		/// </summary>
+		private static void FillButtonsTextDictionary()
+		{
+			AddButtonText(DialogResult.Ok, "global-app_ok");
+			AddButtonText(DialogResult.Cancel, "global-app_cancel");
+			AddButtonText(DialogResult.Yes, "global-app_yes");
+			AddButtonText(DialogResult.No, "global-app_no");
+		}
+
+		private static void FillErrorButtonsTextDictionary()
+		{
+			AddButtonText(ErrorDialogResult.Yes, "global-app_yes");
+			AddButtonText(ErrorDialogResult.No, "global-app_no");
+			AddButtonText(ErrorDialogResult.Continue, "global-app_continue");
+			AddButtonText(ErrorDialogResult.Retry, "global-app_retry");
+			AddButtonText(ErrorDialogResult.Abort, "global-app_abort");
+			AddButtonText(ErrorDialogResult.Relogin, "global-app_relogin");
+			AddButtonText(ErrorDialogResult.Support, "forms-login-support");
+			AddButtonText(ErrorDialogResult.LogOut, "global-app_logoff");
+			AddButtonText(ErrorDialogResult.Download, "global-app_download");
+			AddButtonText(ErrorDialogResult.Ok, "global-app_ok");
+		}
+
+		private static void AddButtonText(DialogResult target, string key)
+		{
+			var str = Localizer.SafeLocalize(key);
+			// A missing or empty localization falls back to the enum name.
+			if (string.IsNullOrEmpty(str))
+			{
+				str = target.ToString();
+			}
+
+			DialogHelper.DialogButtonsText[(int)target] = str;
+		}
+
+		private static void AddButtonText(ErrorDialogResult target, string key)
+		{
+			var str = Localizer.SafeLocalize(key);
+			if (string.IsNullOrEmpty(str))
+			{
+				str = target.ToString();
+			}
+			DialogHelper.ErrorDialogButtonsText[(int)target] = str;
+		}
+
+		public static string FetchButtonTextByResult(DialogResult result)
+		{
+			// Before any FetchButtons call the dictionaries are empty, so the enum name is
+			// returned.
+			return !DialogHelper.DialogButtonsText.TryGetValue((int)result, out string str) ? result.ToString() : str;
+		}
+
+		public static string FetchButtonTextByResult(ErrorDialogResult result)
+		{
+			return !DialogHelper.ErrorDialogButtonsText.TryGetValue((int)result, out string str) ? result.ToString() : str;
+		}
+
+		public static DialogResult[] FetchButtons(DialogResult filter)
+		{
+			DialogHelper.FillButtonsTextDictionary();
+			List<int> filter1 = DialogHelper.Filter(Enum.GetValues(typeof(DialogResult)), (int)filter);
+			var dialogResultArray = new DialogResult[filter1.Count];
+			for (int index = 0; index < dialogResultArray.Length; ++index)
+				dialogResultArray[index] = (DialogResult)filter1[index];
+			return dialogResultArray;
+		}
+
+		public static ErrorDialogResult[] FetchButtons(ErrorDialogResult filter)
+		{
+			DialogHelper.FillErrorButtonsTextDictionary();
+			List<int> filter1 = DialogHelper.Filter(Enum.GetValues(typeof(ErrorDialogResult)), (int)filter);
+			var dialogResultArray = new ErrorDialogResult[filter1.Count];
+			for (int index = 0; index < dialogResultArray.Length; ++index)
+				dialogResultArray[index] = (ErrorDialogResult)filter1[index];
+			return dialogResultArray;
+		}
+
+		/// <summary>
+		/// Treats filter as a bit mask. Every enum value sharing a bit with it is kept, in
+		/// Enum.GetValues order; a zero-valued member is never included.
+		/// </summary>
+		private static List<int> Filter(Array arr, int filter)
+		{
+			var intList = new List<int>(arr.Length);
+			foreach (var item in arr)
+			{
+				if ((filter & (int)item) > 0)
+				{
+					intList.Add((int)item);
+				}
+			}
+			return intList;
+		}
+
+		public static DialogResult FetchDialogResultByButtonText(string buttonText)
+		{
+			DialogHelper.FillButtonsTextDictionary();
+			// Text not found among the captions maps to the value 1.
+			return (DialogResult)(!DialogHelper.DialogButtonsText.ContainsValue(buttonText) ? 1 : DialogHelper.DialogButtonsText.First<KeyValuePair<int, string>>(x => string.Compare(x.Value, buttonText, StringComparison.OrdinalIgnoreCase) == 0).Key);
+		}
+
+		public static ErrorDialogResult FetchErrorDialogResultByButtonText(string buttonText)
+		{
+			DialogHelper.FillErrorButtonsTextDictionary();
+			return (ErrorDialogResult)(!DialogHelper.ErrorDialogButtonsText.ContainsValue(buttonText) ? 1 : DialogHelper.ErrorDialogButtonsText.First<KeyValuePair<int, string>>(x => string.Compare(x.Value, buttonText, StringComparison.OrdinalIgnoreCase) == 0).Key);
+		}
+
+		public static string[] FetchButtonsName(DialogResult buttons)
+		{
+			DialogResult[] dialogResultArray = DialogHelper.FetchButtons(buttons);
+			var strArray = new string[dialogResultArray.Length];
+			for (int index = 0; index < strArray.Length; ++index)
+				strArray[index] = DialogHelper.FetchButtonTextByResult(dialogResultArray[index]);
+			return strArray;
+		}
+
+		public static string[] FetchButtonsName(ErrorDialogResult buttons)
+		{
+			ErrorDialogResult[] errorDialogResultArray = DialogHelper.FetchButtons(buttons);
+			var strArray = new string[errorDialogResultArray.Length];
+			for (int index = 0; index < strArray.Length; ++index)
+				strArray[index] = DialogHelper.FetchButtonTextByResult(errorDialogResultArray[index]);
+			return strArray;
+		}
+	}
+}

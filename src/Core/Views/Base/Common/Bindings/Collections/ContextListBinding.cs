@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Assets.Core.Views.Base.Common.Bindings.Core;
+using Assets.Core.Dependencies.Utility;
+using Assets.Core.Views.Base.Common.Managing;
+using Assets.Core.ViewModel.Common.Contextes.Core;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.Core.Views.Base.Common.Bindings.Collections
+{
+    /// <summary>
+    /// Shows one view per context of a ContextList, keeping _views in list order. Hidden views wait
+    /// in _cache and are reused before any new instance is made from Template.
+    /// </summary>
+    public class ContextListBinding : Binding, IItemPostInitProvider
+    {
+        public GameObject Template;
+        public bool SetItemsNames = true;
+        public bool SetOrderByNames = true;
+        public bool InvertOrderByNames;
+
+        private readonly List<VariableDataContext> _views = new List<VariableDataContext>();
+        private readonly List<VariableDataContext> _cache = new List<VariableDataContext>();
+        private ContextList _list;
+
+        public int Count
+        {
+            get { return _views.Count; }
+        }
+
+        public event OnInitGameObjectDelegate ItemPostInit;
+        public event Action Updated; // ui fixing
+
+        /// <summary>
+        /// Handlers added while no list is bound are dropped.
+        /// </summary>
+        public event ContextList.ChangedDelegate ListUpdated
+        {
+            add
+            {
+                if (null != _list) _list.Updated += value;
+            }
+
+            remove
+            {
+                if (null != _list) _list.Updated -= value;
+            }
+        }
+
+        public IEnumerable<GameObject> GetExistingObjects()
+        {
+            foreach (var desc in _views)
+            {
+                if (desc == null) continue;
+                yield return desc.gameObject;
+            }
+        }
+
+        protected override void Bind()
+        {
+            var collection = FindCollection(Path);
+            if (collection == null) return;
+
+            // A missing collection leaves the binding idle, but a collection of another type
+            // throws.
+            if (!(collection is ContextList))
+                throw new InvalidOperationException(string.Format("Wrong collection type = {0}, expected = {1}",
+                    collection.GetType(), typeof(ContextList)));
+
+            _list = collection as ContextList;
+            _list.Added += ListOnAdded;
+            _list.Removed += ListOnRemoved;
+            _list.Updated += ListOnUpdated;
+        }
+
+        protected override void Unbind()
+        {
+            if (_list == null) return;
+
+            _list.Added -= ListOnAdded;
+            _list.Removed -= ListOnRemoved;
+            _list.Updated -= ListOnUpdated;
+
+            // Destroyed views are skipped. The others are detached, hidden and cached for reuse.
+            foreach (var view in _views.Where(view => view))
+            {
+                view.SetContext(null);
+
+                if (!view.gameObject) continue;
+
+                view.gameObject.SetActive(false);
+                _cache.Add(view);
+            }
+
+            _views.Clear();
+        }
+
+        protected override void OnChange()
+        {
+            // Adds a view for every context currently in the list.
+            if (_list != null)
+                ListOnAdded(new SmartIEnumerable<IContext>(_list));
+        }
+
+        private void ListOnAdded(SmartIEnumerable<IContext> added)
+        {
+            foreach (var cx in added)
+            {
+                FectchEnabledView(cx);
+            }
+            RaiseUpdated();
+        }
+
+        private void ListOnRemoved(SmartIEnumerable<IContext> removed)
+        {
+            // The removed contexts are not consulted; views are dropped from the end until the
+            // view count equals the list count.
+            while (_views.Count != _list.Count)
+            {
+                RemoveLastView();
+            }
+            RaiseUpdated();
+        }
+
+        private void ListOnUpdated(SmartIEnumerable<IContext> updated)
+        {
+            UpdateItems(updated);
+            RaiseUpdated();
+        }
+
+        private void FectchEnabledView(IContext cx)
+        {
+            // Reuses the most recently cached view first.
+            if (_cache.Count > 0)
+            {
+                int index = _cache.Count - 1;
+                var item = _cache[index];
+                _cache.RemoveAt(index);
+                InitInstance(item, cx);
+                item.gameObject.SetActive(true);
+
+            }
+            else
+            {
+                if (!Template)
+                    throw new InvalidOperationException("Cannot instantiate instance of prefab. Template is null");
+                // New instances get an ItemDataContext if the template lacks one. ItemPostInit
+                // fires only for new instances, never for reused ones.
+                gameObject.AddChildWithInit(Template, go =>
+                {
+                    var item = go.GetOrAddComponent<ItemDataContext>();
+                    InitInstance(item, cx);
+                    ProcessCreatedItem(go);
+                });
+            }
+        }
+
+        private void RemoveLastView()
+        {
+            int index = _views.Count - 1;
+            if (index < 0) return;
+
+            var view = _views[index];
+            _views.RemoveAt(_views.Count - 1);
+
+            view.gameObject.SetActive(false);
+            _cache.Add(view);
+        }
+
+        private void UpdateItems(SmartIEnumerable<IContext> updated)
+        {
+            var outdated = new List<VariableDataContext>();
+            var newUpdated = updated.ToList();
+            // Collects views whose context no longer matches the list at the same index. They are
+            // reassigned in order only if their number equals the updated count; otherwise nothing
+            // changes.
+            for (int i = 0; i < _list.Count; i++)
+            {
+                if (_views[i].Context != _list[i])
+                {
+                    outdated.Add(_views[i]);
+                }
+            }
+
+            if (outdated.Count != newUpdated.Count) return;
+
+            for (int i = 0; i < outdated.Count; i++)
+            {
+                outdated[i].SetContext(newUpdated[i]);
+            }
+        }
+
+        private void InitInstance(VariableDataContext item, IContext cx)
+        {
+            if (!item) return;
+
+            item.SetContext(cx);
+            _views.Add(item);
+
+            if (SetItemsNames)
+            {
+                // The name is the view's index. SetOrderByNames keeps sibling order equal to list
+                // order, and InvertOrderByNames, used only without it, puts each new view first.
+                int k = _views.Count - 1;
+                item.gameObject.name = k.ToString(CultureInfo.InvariantCulture);
+
+                if (SetOrderByNames)
+                {
+                    item.transform.SetSiblingIndex(k);
+                }
+                else if (InvertOrderByNames)
+                {
+                    item.transform.SetAsFirstSibling();
+                }
+            }
+        }
+
+        protected void ProcessCreatedItem(GameObject obj)
+        {
+            if (null != ItemPostInit) ItemPostInit(obj);
+        }
+
+        protected void RaiseUpdated()
+        {
+            if (null != Updated) Updated();
+        }
+
+        public GameObject GetItemByIndex(int index)
+        {
+            // Out of range returns null.
+            var item = _views.ElementAtOrDefault(index);
+            return item != null ? item.gameObject : null;
+        }
+    }
+}

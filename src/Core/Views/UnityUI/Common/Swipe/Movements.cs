@@ -1,0 +1,9 @@
+namespace Assets.Core.Views.UnityUI.Common.Swipe
+{
+    public enum Movements
+    {
+        Horizontal,
+        Vertical,
+        Any
+    }
+}

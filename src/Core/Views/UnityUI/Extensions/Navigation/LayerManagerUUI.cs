@@ -1,0 +1,15 @@
+using Assets.Core.Views.Base.Common.Navigation;
+
+namespace Assets.Core.Views.UnityUI.Extensions.Navigation
+{
+    /// <summary>
+    /// A LayerManager that uses the Unity UI view.
+    /// </summary>
+    public class LayerManagerUUI : LayerManager
+    {
+        public LayerManagerUUI()
+        {
+            View = new LayerManagerViewUUI();
+        }
+    }
+}

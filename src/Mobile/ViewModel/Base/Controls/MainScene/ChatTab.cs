@@ -1,0 +1,14 @@
+namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
+{
+    /// <summary>
+    /// Global is 0; values follow declaration order from 0 to 4.
+    /// </summary>
+    public enum ChatTab
+    {
+        Global,
+        Regional,
+        Alliance,
+        AllianceMain,
+        AllianceTrusted
+    }
+}

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay;
+using Assets.Core.ViewModel.Common.Contextes;
+using Assets.Core.ViewModel.Common.Contextes.Core;
+using Assets.Core.ViewModel.Common.Contextes.HotKeys;
+using Assets.Core.ViewModel.Common.Input;
+using Assets.Core.Views.Base.Common.Bindings.Commands;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Navigation;
+using Assets.Core.Model.Gameplay.Users;
+using Assets.Core.Model.Monitoring.Performance;
+using Assets.Core.Views.Base.Common.Bindings;
+using Assets.Core.Views.Base.Common.Sound;
+using Assets.Mobile.Views.Base.CommonResources.ComplexBindableObjects;
+using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Core.Views.Base.Common.Rendering;
+using UnityEngine;
+using Assets.Mobile.Views.Base.CommonResources.UIInput;
+
+namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector
+{
+    /// <summary>
+    /// Base for the sector view. It owns the sound and shortcut sub-contexts and the animation
+    /// flag, and subclasses supply building lookup, camera moves and selectors.
+    /// </summary>
+    public abstract class SectorContext : RefreshableContext
+    {
+        public readonly SectorSoundContext SectorSound = new SectorSoundContext();
+        public readonly SectorClickersContext Clickers = new SectorClickersContext();
+
+        public readonly BoolProperty AnimationEnabled = new BoolProperty();
+        protected abstract SectorBuildingContext GetTargetBuildingBySceneObject(long soId);
+        protected abstract SectorBuildingContext GetTargetBuildingBySlot(int slotId);
+        protected abstract IEnumerable<SectorBuildingContext> GetBuildings();
+
+		public abstract void MoveToBuilding( long soId );
+        public abstract void MoveToSlot( int slotId );
+        public abstract void OnSectorMoveFinished();
+        public abstract void OnSectorMoveStarted();
+        public abstract void HideAllSelectors();
+        
+        protected override void Initialize( UserReadGuard user )
+        {            
+            // The animation flag is read from settings when the context initializes.
+            AnimationEnabled.Set( GetAnimationState() );
+        }
+
+       /// <summary>
+       /// Any state other than Disabled counts as enabled.
+       /// </summary>
+       protected bool GetAnimationState()
+       {
+            return AppModel.Settings.AnimationEnabled != SettingState.Disabled;
+       }
+     
+    }
+}

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model;
+using Assets.Core.Model.Common.Collections;
+using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Features;
+using Assets.Core.Model.Gameplay.Shop.Bank;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.Model.Gameplay.Users;
+using Assets.Core.Model.Gameplay.Users.Commands;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Misc;
+using Assets.Core.ViewModel.Controls;
+using Assets.Core.ViewModel.Controls.Container;
+using Assets.Mobile.ViewModel.Base.Controls.Common.CommonPurchaseConfirmation;
+using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
+using Assets.Mobile.ViewModel.Base.Popups;
+using Core.Model.Gameplay.Users.Commands;
+
+namespace Assets.Mobile.ViewModel.Base.Helpers
+{
+    public class ConstructionWorkerHelper
+    {
+        public enum WorkerTypes
+        {
+            BuildWorker,
+            ResearchWorker = 1,
+            DestroyWorker = 2,
+        }
+
+        public class State
+        {
+            public bool IsAdditionalWorker;
+            public WorkerTypes WorkerTypeId;
+            public Action OnError;
+
+            public State(WorkerTypes typeId, bool isAdditionalWorker)
+                : this(typeId, isAdditionalWorker, null)
+            {
+            }
+
+            public State(WorkerTypes typeId, bool isAdditionalWorker, Action onError)
+            {
+                WorkerTypeId = typeId;
+                IsAdditionalWorker = isAdditionalWorker;
+                OnError = onError;
+            }
+        }
+
+        public static BlackMarketItem GetAdditionalWorker(UserReadGuard user, List<int> additionalWorkersIds)
+        {
+            if (additionalWorkersIds.IsNullOrEmpty())
+                return null;
+
+            foreach (int id in additionalWorkersIds)
+            {
+                BlackMarketItem type = StaticData.Current.BlackMarketData.GetType(id);
+                if (type != null)
+                {
+                    return type;
+                }
+            }
+
+            return null;
+        }
+
+        private static void OnOkAction(MiniBankPurchaseConfirmationContext.State confirmState)
+        {
+            AppViewModel.Popups.Close(PopupType.ConstructionAvailabilityPopup);
+            AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, confirmState);
+        }
+
+        private static int? GetAdditionalWorkerId(UserReadGuard user, List<int> additionalWorkersIds, out bool hasItems)
+        {
+            hasItems = false;
+
+            if (additionalWorkersIds.IsNullOrEmpty())
+                return null;
+
+            foreach (int id in additionalWorkersIds)
+            {
+                int blackMarketItemsCount = user.BlackMarket.GetItemsCount(id);
+
+                if (blackMarketItemsCount <= 0)
+                    continue;
+
+                hasItems = true;
+                return id;
+            }
+
+            return additionalWorkersIds.First();
+        }
+
+        public static IEnumerable<BuildingShopWorkerItemContext.Params> GetWorkers(UserReadGuard user)
+        {
+            var result = new List<BuildingShopWorkerItemContext.Params>();
+            for (int i = 0; i < user.Workers.AvailableWorkersCount; i++)
+            {
+                result.Add(new BuildingShopWorkerItemContext.Params() { Index = i });
+            }
+
+            if (user.Workers.AvailableWorkersCount < user.Workers.MaxCount)
+            {
+                foreach (var addWorkerId in StaticData.Current.BlackMarketData.AdditionalBuildWorkersIds)
+                {
+                    result.Add(new BuildingShopWorkerItemContext.Params()
+                        {
+                            Item = StaticData.Current.BlackMarketData.GetType(addWorkerId)
+                        });
+                }
+            }
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace Assets.Mobile.ViewModel.Base.Popups
+{
+}

@@ -1,0 +1,11 @@
+namespace Assets.Mobile.ViewModel.Base.Popups
+{
+    public enum MissingResourcesMode
+    {
+        /// <summary>
+        /// VariaResourcesInfo is 0 and therefore the default mode of this type.
+        /// </summary>
+        VariaResourcesInfo,
+        ResourcesPacksOffers
+    }
+}

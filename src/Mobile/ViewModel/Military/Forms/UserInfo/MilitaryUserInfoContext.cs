@@ -1,0 +1,27 @@
+using Assets.Core.ViewModel.Common.Contextes.Core;
+using Assets.Core.ViewModel.Common.Parents;
+using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
+
+namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
+{
+    public class MilitaryUserInfoContext : UserInfoBaseContext
+    {
+        protected override IContext CreateProfileContext()
+        {
+            return new MilitaryUserProfileContext();
+        }
+
+        protected override IContext CreateSkillsContext()
+        {
+            // The military profile has no skills tab.
+            return null;
+        }
+
+        protected override void OnTabIndexChange()
+        {
+            base.OnTabIndexChange();
+            // Runs after the base tab switch, so the camera reset applies to the newly shown tab.
+            CharacterInventory.Character.ResetCameraTrigger.Set();
+        }
+    }
+}

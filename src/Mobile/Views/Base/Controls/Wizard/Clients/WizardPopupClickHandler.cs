@@ -1,0 +1,68 @@
+using System;
+using Assets.Core.Dependencies.Logging;
+using Assets.Core.Views.Base.Common.Misc;
+using Assets.Core.Views.Base.Common.Misc.PropertyAttributes;
+using Assets.Core.Views.Base.Popup;
+using UnityEngine;
+
+namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients
+{
+    public class WizardPopupClickHandler : MonoBehaviour
+    {
+        /// <summary>
+        /// Holds a WizardPopupActionTypes value as an int; other values do nothing.
+        /// </summary>
+        [EnumForInteger("WizardPopupActionTypes")]
+        public int Action;
+
+        protected void OnClick()
+        {
+            // Clicks can arrive while the component is disabled; they are ignored.
+            if (!enabled)
+            {
+                return;
+            }
+
+            if (WizardManager.Instance == null)
+            {
+                return;
+            }
+
+            switch (Action)
+            {
+                case (int) Ui.WizardSystem.WizardPopupActionTypes.Next:
+                    // The voice is stopped before the popup closes so it does not outlive it.
+                    StopPlaySound();
+                    WizardManager.Instance.Popup.CloseSync();
+                    WizardManager.Instance.MakeExplicitCall(WizardManager.Instance.ActiveWizardStepId);
+                    break;
+                case (int) Ui.WizardSystem.WizardPopupActionTypes.Skip:
+                    // Skip advances without stopping the voice or closing the popup.
+                    WizardManager.Instance.MakeExplicitCall(WizardManager.Instance.ActiveWizardStepId);
+                    break;
+                case (int) Ui.WizardSystem.WizardPopupActionTypes.SkipImmediately:
+                    StopPlaySound();
+                    // Ends the whole wizard, not just the step.
+                    WizardManager.Instance.SkipWizard();
+                    break;
+                case (int) Ui.WizardSystem.WizardPopupActionTypes.Close:
+                    StopPlaySound();
+                    // Close only hides the popup; the step is not advanced.
+                    WizardManager.Instance.Popup.Close();
+                    break;
+                default:
+                    break;
+            }
+        }
+
+        private void StopPlaySound()
+        {
+            if (WizardSoundClient.Instance != null)
+            {
+                WizardSoundClient.Instance.Stop();
+            }
+        }
+
+        
+    }
+}

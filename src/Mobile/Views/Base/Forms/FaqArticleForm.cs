@@ -1,0 +1,24 @@
+using Assets.Core.ViewModel;
+using Assets.Core.Views.Base.Common;
+using Assets.Mobile.ViewModel.Base.Forms.Faq;
+
+namespace Assets.Mobile.Views.Base.Forms
+{
+    /// <summary>
+    /// Single article view; reports FormType.FaqForm and takes a FaqArticleFormContext.
+    /// </summary>
+    public class FaqArticleForm : Form<FaqArticleFormContext>
+    {
+        #region Form implementation
+
+        public override FormType Type
+        {
+            get
+            {
+                return FormType.FaqForm;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using Assets.Core.ViewModel;
+using Assets.Core.Views.Base.Common;
+using Assets.Mobile.ViewModel.Base.Popups;
+
+namespace Assets.Mobile.Views.Base.Popups
+{
+    /// <summary>
+    /// Gem extraction view. It overrides IsModal to true, unlike most popups in this folder.
+    /// </summary>
+    public class ExtractGemPopup : Popup<ExtractGemPopupContext>
+    {
+        public override PopupType Type
+        {
+            get { return PopupType.ExtractGemPopup; }
+        }
+        public override bool IsModal
+        {
+            get { return true; }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using Assets.Core.ViewModel;
+using Assets.Core.Views.Base.Common;
+using Assets.Mobile.ViewModel.Base.Popups;
+
+namespace Assets.Mobile.Views.Base.Popups
+{
+    /// <summary>
+    /// Google Play view. It overrides IsModal to true, unlike most popups in this folder.
+    /// </summary>
+    public class GooglePlayPopup : Popup<GooglePlayContext>
+    {
+        public override PopupType Type
+        {
+            get { return PopupType.GooglePlayPopup; }
+        }
+
+        public override bool IsModal
+        {
+            get { return true; }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Assets.Core.Views.Base.Common;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Contextes;
+using Assets.Mobile.ViewModel.Military.Popups;
+
+namespace Assets.Mobile.Views.Military.Popups {
+    public class MilitaryLevelUpPopup : Popup<MilitaryLevelUpContext> {
+        public override PopupType Type { get { return PopupType.LevelUpPopup; } }
+
+        /// <summary>
+        /// Modal, so it is shown as a blocking popup.
+        /// </summary>
+        public override bool IsModal { get { return true; } }
+
+		/// <summary>
+		/// Sets the context's AllowClose flag to true; this view never sets it back to false.
+		/// </summary>
+		public void AllowClose() {
+			Context.AllowClose.Set(true);
+		}
+
+        /// <summary>
+        /// Base close handling runs first, then the context is told the popup has closed.
+        /// </summary>
+        protected override void OnClosed() {
+            base.OnClosed();
+            Context.ClosePopup();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Assets.Core.Views.Base.Common;
+using Assets.Mobile.ViewModel.Base.Controls.BattleContext;
+
+namespace Assets.Mobile.Views.Nords.Controls.Battleground
+{
+	/// <summary>
+	/// The battle screen view bound to a BattleContext.
+	/// </summary>
+	public class BattleView : BaseView<BattleContext>
+	{
+	}
+}

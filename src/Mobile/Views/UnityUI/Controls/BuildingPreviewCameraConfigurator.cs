@@ -1,0 +1,38 @@
+using UnityEngine;
+
+namespace Assets.Mobile.Views.UnityUI.Controls
+{
+  /// <summary>
+  /// Centres CameraHolder on the bounds of the first active child that contains a BoxCollider.
+  /// </summary>
+  public class BuildingPreviewCameraConfigurator : MonoBehaviour
+  {
+    public GameObject CameraHolder;
+
+    protected void OnEnable()
+    {
+      this.ProcessLoadedBuilding(this.gameObject);
+    }
+
+    public void ProcessLoadedBuilding(GameObject go)
+    {
+      // Nothing happens while this object is inactive in the hierarchy. OnEnable repeats the pass
+      // over this object's own children.
+      if (go == (UnityEngine.Object) null || !this.gameObject.activeInHierarchy)
+        return;
+      foreach (Transform transform in go.transform)
+      {
+        if (transform.gameObject.activeSelf)
+        {
+          BoxCollider componentInChildren = transform.GetComponentInChildren<BoxCollider>();
+          if (componentInChildren != (UnityEngine.Object) null && this.CameraHolder != (UnityEngine.Object) null)
+          {
+            this.CameraHolder.transform.position = componentInChildren.bounds.center;
+            // Only the first matching child is used.
+            break;
+          }
+        }
+      }
+    }
+  }
+}

@@ -1,0 +1,11 @@
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
+
+namespace Assets.Mobile.Views.UnityUI.Controls.Map
+{
+    /// <summary>
+    /// Fixes the view and context types for locations and adds no behaviour.
+    /// </summary>
+    public class UUIGlobalMapLocationsController : UUIGlobalMapItemsController<UUIGlobalMapLocationView, GlobalMapLocationContext>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
+
+namespace Assets.Mobile.Views.UnityUI.Controls.Map
+{
+    /// <summary>
+    /// Fixes the context type for tower locations and adds no behaviour.
+    /// </summary>
+    public class UUIGlobalMapTowerLocationView : UUIGlobalMapItemView<GlobalMapTowerLocationContext>
+    {
+    }
+}
