@@ -7,7 +7,7 @@ namespace Assets.Core.Model.Common.Analytics {
         /// Commands with category None are never reported.
         /// </summary>
         public static void LogEvent(this AnalyticsManager manager, IGameCmd cmd) {
-            if (cmd.Category == CmdCategory.None)
+            if (cmd.Category == EventCategory.None)
                 return;
             var category = cmd.Category.ToString();
             // The command's class name becomes the action, so renaming a command class changes its

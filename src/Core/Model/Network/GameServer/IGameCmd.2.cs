@@ -13,6 +13,10 @@ namespace Assets.Core.Model.Network.GameServer
 
         GameResponse Response { get; }
 
+        /// <summary>
+        /// Set by GameCmdCoordinator when the command is added; replies are handled only while it
+        /// matches the current session.
+        /// </summary>
         int Session { get; set; }
 
         bool IgnoreSession { get; }

@@ -60,7 +60,7 @@ namespace Assets.Core.Model.Network.HttpServer.HttpCmdStrategy.Strategy
 
         private void SendRequest()
         {
-            WebHelper.SendRequest(Request.Url, Request.HttpBody, Request.Headers, EndGetRequest, OnHttpError_noExeption);
+            WebHelper.SendRequest(Request.Url, Request.HttpBody, Request.HttpHeaders, EndGetRequest, OnHttpError_noExeption);
         }
 
         private void EndGetRequest(byte[] response)
