@@ -35,7 +35,7 @@ namespace Assets.Core.Model.Gameplay.Login.Commands
 					var radarLevel = user.Sector.GetRadarLevel();
 					// Passes clear: false, so the new radar data is added to the known locations
 					// instead of replacing them.
-					user.Locations.UpdateRadarLocations(radarLevel, result.RadarResult, clear: false);
+					user.Locations.UpdateRadarLocations(radarLevel, result.RadarResult, fromCache: false);
 				}
 				if (result.RatingResult != null)
 				{

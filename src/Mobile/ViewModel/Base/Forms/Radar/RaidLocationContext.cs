@@ -100,7 +100,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 
 			SetTypeInfo(raidLocation.Type);
 
-			Coords.Set(raidLocation.MapPos.GetMapPosString());
+			Coords.Set(LocationsHelper.GetMapPosString(raidLocation.MapPos));
 			// The distance is rounded to two decimals before formatting, so 12.3456 is shown as
 			// 12.35.
 			Range.SetLocalizedValue("forms-radar-rangeValue", Math.Round(user.MapPos.GetDistance(raidLocation.MapPos), 2));

@@ -53,7 +53,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
         {
             Position.Set(user.MapPos);
 
-            MapPosStruct minSectorPos = user.MapPos.GetMinSectorPos();
+            MapPosStruct minSectorPos = new MapPosStruct(user.MapPos).GetMinSectorPos();
             List<ExternalSlot> slots = user.ExternalBuildings.GetAllSlots();
 
             // Slots are filled column by column: slot i gets col = i / 3 and row = i % 3. For

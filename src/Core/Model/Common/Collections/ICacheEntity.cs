@@ -1,0 +1,10 @@
+namespace Assets.Core.Model.Common.Collections
+{
+    /// <summary>
+    /// An item that CachedList finds by its key.
+    /// </summary>
+    public interface ICacheEntity<TKey>
+    {
+        TKey Key { get; }
+    }
+}
