@@ -85,10 +85,10 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
                 return null;
 
             // This relies on the enum order. With returnCompleted the filter includes states up to
-            // Complete; without it, only up to Responded.
+            // Completed; without it, only up to Approved.
             var maxState = returnCompleted
-                ? AllianceHelpRequestState.Complete
-                : AllianceHelpRequestState.Responded;
+                ? AllianceHelpRequestState.Completed
+                : AllianceHelpRequestState.Approved;
 
             return helpRequests.FindAll(r => r.State <= maxState && r.TypeId == typeId);
         }
@@ -107,8 +107,8 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
             if (UserHelpData == null) return null;
 
             var maxState = returnCompleted
-                ? AllianceHelpRequestState.Complete
-                : AllianceHelpRequestState.Responded;
+                ? AllianceHelpRequestState.Completed
+                : AllianceHelpRequestState.Approved;
 
             // When help data exists, its Requests list must not be null, because this line reads
             // it without a check.
@@ -120,8 +120,8 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
             if (UserHelpData == null) return null;
             
             var maxState = returnCompleted
-                ? AllianceHelpRequestState.Complete
-                : AllianceHelpRequestState.Responded;
+                ? AllianceHelpRequestState.Completed
+                : AllianceHelpRequestState.Approved;
 
             return UserHelpData.Requests.Find(r => r.PersonalRequestId == personalRequestId && r.State <= maxState);
         }
@@ -240,10 +240,10 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
 
         public int GetUserRequestsCount(AllianceHelpRequestTypeId typeId)
         {
-            // Only open requests count, meaning those in a state below Complete.
+            // Only open requests count, meaning those in a state below Completed.
             return UserHelpData == null || UserHelpData.Requests.IsNullOrEmpty()
                 ? 0
-                : UserHelpData.Requests.Count(r => r.TypeId == typeId && r.State < AllianceHelpRequestState.Complete);
+                : UserHelpData.Requests.Count(r => r.TypeId == typeId && r.State < AllianceHelpRequestState.Completed);
         }
 
         public int GetRequestsCount(AllianceHelpRequestTypeId typeId)

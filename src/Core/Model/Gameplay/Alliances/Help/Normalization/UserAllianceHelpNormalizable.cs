@@ -27,9 +27,9 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help.Normalization
       if (EnumerableUtility.IsNullOrEmpty(requests))
         return null;
       var result = new HashSet<long>();
-      // This relies on enum order. States at or after FailedCanAttackAllianceCity are never
+      // This relies on enum order. States at or after Completed are never
       // collected.
-      foreach (var request in requests.Where(r => r.State < AllianceHelpRequestState.FailedCanAttackAllianceCity))
+      foreach (var request in requests.Where(r => r.State < AllianceHelpRequestState.Completed))
       {
         // A ValidTill equal to the time counts as expired. A null ValidTill never expires by time.
         if (request.ValidTill != null && request.ValidTill.Value <= time)
