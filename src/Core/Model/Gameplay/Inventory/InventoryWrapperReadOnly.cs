@@ -328,7 +328,7 @@ namespace Assets.Core.Model.Gameplay.Inventory
 				.ToList();
 			foreach (var inventorySlot in StaticData.Current.InventoryData.InventorySlots) {
 				if (inventorySlot.InventoryItemGroups != null 
-					&& inventorySlot.InventoryItemGroups.Contains(group)) {
+					&& inventorySlot.InventoryItemGroups.Contains((int)group)) {
 					slotList.Add(inventorySlot.Id);
 				}
 			}
