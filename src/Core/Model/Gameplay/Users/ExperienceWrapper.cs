@@ -5,6 +5,7 @@ using System.Reflection;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
+using AllianceEffectsStaticData = Assets.Core.Model.Gameplay.Alliances.Tactics.AllianceEffectsStaticData;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;

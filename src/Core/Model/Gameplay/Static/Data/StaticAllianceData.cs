@@ -6,6 +6,7 @@ namespace Assets.Core.Model.Gameplay.Static.Data
 	using Assets.Core.Model.Gameplay.Alliances.Data;
 	using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 	using Assets.Core.Model.Gameplay.Alliances.Tactics;
+	using AllianceEffectsStaticData = Assets.Core.Model.Gameplay.Alliances.Tactics.AllianceEffectsStaticData;
 	using Assets.Core.Model.Gameplay.Common;
 	using Json;
 	

@@ -63,7 +63,8 @@ namespace Assets.Core.Model.Network.GameServer.Managers
         /// <summary>
         /// Returns true when the response carried the whole user ("g"), which then replaces the
         /// local user; the changes not yet sent are applied again on top of it. Otherwise only the
-        /// revision and the normalization time are taken, with the new quests and messages.
+        /// revision and the normalization time are taken, with the new quests, messages and alliance
+    /// bonus history.
         /// </summary>
         public static bool ProcessResponseDto(UserEditGuard user, ResponseDto dto)
         {
@@ -74,6 +75,9 @@ namespace Assets.Core.Model.Network.GameServer.Managers
 
             if (dto.RefreshResults != null && dto.RefreshResults.UserNotes != null)
                 AppModel.UserNotes.Update(dto.RefreshResults.UserNotes);
+
+            if (dto.AllianceTacticsNormalizableData != null)
+                user.Alliance.Tactics.Update(dto.AllianceTacticsNormalizableData);
 
             var fullRefresh = dto.UserGameData != null;
             if (fullRefresh)
