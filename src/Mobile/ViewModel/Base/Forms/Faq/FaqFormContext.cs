@@ -32,12 +32,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
 
     private IEnumerable<FaqCategoryListItem.State> GetItems()
     {
-      foreach (var category in CurrentState.SubCategories)
+      foreach (var category in CurrentState.Subcategories)
       {
         yield return new FaqCategoryListItem.State() { CategoryInfo = category };
       }
       // Articles are listed only when the category has no subcategories, so the two never mix.
-      if (CurrentState.SubCategories.Count == 0)
+      if (CurrentState.Subcategories.Count == 0)
       {
         foreach (var article in CurrentState.Articles)
         {
