@@ -8,7 +8,6 @@ using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.DataWrappers;
 using Json;
-using Zlib;
 
 namespace Assets.Core.Model.Gameplay.Technologies
 {

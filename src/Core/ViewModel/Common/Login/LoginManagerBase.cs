@@ -4,7 +4,6 @@ using Assets.Core.Model.Common.GlobalEvents;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Login.Cache;
 using Assets.Core.Model.Gameplay.Login.Commands;
-using Facebook.Unity;
 using JetBrains.Annotations;
 
 namespace Assets.Core.ViewModel.Common.Login

@@ -6,8 +6,6 @@ using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.Views.NGUI.Extensions.Misc;
 using Assets.Mobile.Views.NGUI.Localization.Misc;
 using UnityEngine;
-using VendorAssets.NGUI.Widgets.TextUtils;
-using Localize = VendorAssets.NGUI.Widgets.TextUtils.Localize;
 
 namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls
 {

@@ -1,0 +1,8 @@
+// Stand-in for the Zlib library's stream direction (Zlib.CompressionMode); the game only reads.
+namespace Zlib
+{
+    public enum CompressionMode
+    {
+        Decompress
+    }
+}
