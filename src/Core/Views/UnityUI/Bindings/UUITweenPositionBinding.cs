@@ -23,7 +23,7 @@ namespace Assets.Core.Views.UnityUI.Bindings
         public GameObject TweenObject;
         public GameObject LookAtObject;
 
-        private TweenPosition _tweenPosition;
+        private UUITweenPosition _tweenPosition;
         private UUITweenAlfa _tweenAlpha;
 
         //target
@@ -42,7 +42,7 @@ namespace Assets.Core.Views.UnityUI.Bindings
             }
             // Both tweeners are read from this GameObject. A UUITweenAlfa must be present when
             // playing.
-            _tweenPosition = gameObject.GetComponent<TweenPosition>();
+            _tweenPosition = gameObject.GetComponent<UUITweenPosition>();
             _tweenAlpha = gameObject.GetComponent<UUITweenAlfa>();
             if (!TweenObject)
             {
