@@ -15,7 +15,6 @@ using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Data;
-using KayakoRestApi.Library.Dependencies.Code;
 
 namespace Assets.Core.Model.Gameplay.SectorScene {
 	public abstract class SectorWrapperReadOnly {

@@ -7,7 +7,6 @@ using Assets.Core.ViewModel.Common.Contextes.Ui;
 using Assets.Mobile.View.Forms.Common;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Forms.Faq;
-using KayakoRestApi.Core.Attachments;
 using KayakoRestApi.Core.Tickets;
 using System.Collections.Generic;
 

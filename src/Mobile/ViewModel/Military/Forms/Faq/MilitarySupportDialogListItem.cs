@@ -6,7 +6,6 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.Ui;
 using Assets.Mobile.View.Forms.Common;
 using Assets.Mobile.ViewModel.Base.Forms.Faq;
-using KayakoRestApi.Core.Attachments;
 using KayakoRestApi.Core.Tickets;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.Faq
