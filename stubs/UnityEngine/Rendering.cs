@@ -165,9 +165,18 @@ public class TextMesh : Component
     public string text { get; set; }
 }
 
+/// <summary>A font. No glyph is rasterised here: it has no character info.</summary>
 public class Font : Object
 {
     public Material material { get; set; }
+
+    public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
+    {
+        info = default;
+        return false;
+    }
+
+    public void RequestCharactersInTexture(string characters, int size) { }
     /// <summary>Fonts are never rebuilt here.</summary>
     public static event Action<Font> textureRebuilt { add { } remove { } }
 }

@@ -81,6 +81,7 @@ public static class Resources
                     if (!f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField)))
                             && data.ValueKind == JsonValueKind.Object && data.TryGetProperty(f.Name, out var value))
                         f.SetValue(target, Read(value, f.FieldType));
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
         private static object Read(JsonElement e, Type type)

@@ -17,6 +17,12 @@ public struct Vector2 : IEquatable<Vector2>
     public static Vector2 left => new Vector2(-1, 0);
     public static Vector2 right => new Vector2(1, 0);
 
+    public float this[int i]
+    {
+        get => i == 0 ? x : i == 1 ? y : throw new IndexOutOfRangeException();
+        set { if (i == 0) x = value; else if (i == 1) y = value; else throw new IndexOutOfRangeException(); }
+    }
+
     public float sqrMagnitude => x * x + y * y;
     public float magnitude => (float)Math.Sqrt(sqrMagnitude);
     public Vector2 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
