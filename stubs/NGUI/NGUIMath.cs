@@ -11,7 +11,7 @@ public static class NGUIMath
         {
             v.x = 0.5f;
         }
-        else if (pv == UIWidget.Pivot.TopRight || pv == UIWidget.Pivot.Right || pv == UIWidget.Pivot.BottomRight)
+        else if (pv == UIWidget.Pivot.Right || pv == UIWidget.Pivot.BottomRight)
         {
             v.x = 1f;
         }
@@ -19,7 +19,7 @@ public static class NGUIMath
         {
             v.y = 0.5f;
         }
-        else if (pv == UIWidget.Pivot.TopLeft || pv == UIWidget.Pivot.Top || pv == UIWidget.Pivot.TopRight)
+        else if (pv == UIWidget.Pivot.TopLeft || pv == UIWidget.Pivot.Top)
         {
             v.y = 1f;
         }

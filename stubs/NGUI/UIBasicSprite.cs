@@ -8,8 +8,6 @@ public abstract class UIBasicSprite : UIWidget
     {
         Simple,
         Sliced,
-        Tiled,
-        Filled,
         Advanced
     }
 

@@ -8,7 +8,6 @@ public class UIWidget : UIRect
     {
         TopLeft,
         Top,
-        TopRight,
         Left,
         Center,
         Right,
