@@ -1,5 +1,5 @@
 // Stand-in for NGUI's UIRect: the base of widgets and panels. It keeps its anchors as set and lays
-// nothing out; Start and Update hand on to OnStart and OnUpdate.
+// nothing out; Start and Update hand on to OnStart and OnUpdate, and Update tells when it has moved.
 using System;
 using UnityEngine;
 
@@ -41,8 +41,10 @@ public abstract class UIRect : MonoBehaviour
     /// <summary>Raised when the rectangle's width or height changes.</summary>
     public event Action OnSizeChanged;
 
-    /// <summary>Raised when the rectangle is moved by its anchors; as nothing is laid out, never.</summary>
+    /// <summary>Raised by Update when the rectangle has moved since the last frame.</summary>
     public event Action OnPositionChanged;
+
+    private Vector3? _lastPosition;
 
     public abstract float alpha { get; set; }
 
@@ -97,6 +99,13 @@ public abstract class UIRect : MonoBehaviour
 
     public void Update()
     {
+        var position = transform.position;
+        bool moved = _lastPosition.HasValue && _lastPosition.Value != position;
+        _lastPosition = position;
+        if (moved)
+        {
+            OnPositionChanged?.Invoke();
+        }
         OnUpdate();
     }
 
