@@ -1,5 +1,4 @@
 using System;
-using Assets.Core.Menu.Content.ScriptableObjects;
 using UnityEngine;
 
 namespace Assets.Core.Dependencies.Build

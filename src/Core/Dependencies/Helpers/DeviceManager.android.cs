@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using Assets.Core.Dependencies.Build;
-using Assets.Core.Dependencies.Extensions;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Dependencies.Utility;
 using Assets.Core.Model;

@@ -1,9 +1,7 @@
 using System;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Settings;
 using UnityEngine;
-using Assets.Core.Dependencies.Localization;
 using Assets.Core.Dependencies.Logging;
 using Json;
 using System.Reflection;

@@ -4,7 +4,6 @@ using Json;
 
 namespace Assets.Core.Model.Gameplay
 {
-    using Assets.Core.Model.Common.Http;
 
     public class TrackUserSignInCmd : GameCmd<TrackUserSignInCmd.Input, Void>
 	{

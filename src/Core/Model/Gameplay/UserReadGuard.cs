@@ -8,7 +8,6 @@ using Assets.Core.Model.Gameplay.AutoRefresh;
 using Assets.Core.Model.Gameplay.Bluelight;
 using Assets.Core.Model.Gameplay.Character;
 using Assets.Core.Model.Gameplay.Chat;
-using Assets.Core.Model.Gameplay.Common.IrcCredentials;
 using Assets.Core.Model.Gameplay.Dragon;
 using Assets.Core.Model.Gameplay.Effects;
 using Assets.Core.Model.Gameplay.Gems;
@@ -38,7 +37,6 @@ using Assets.Core.Model.Gameplay.Vip;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Network.HttpServer;
-using Assets.Core.Utils;
 using UnityEngine;
 
 namespace Assets.Core.Model.Gameplay

@@ -1,7 +1,6 @@
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Common.Threads;
-using Assets.Core.Model.Gameplay.Artifacts.Types;
 using Assets.Core.Model.Gameplay.Troops;
 
 namespace Assets.Core.Model.Gameplay.Achievements

@@ -10,7 +10,6 @@ using Assets.Core.Model.Gameplay.Alliances.Notes;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Network;
-using Assets.Core.Model.Network.GameClient;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Network.GameServer.Dto;
 

@@ -10,7 +10,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
-using Assets.Core.Model.Logic;
 
 namespace Assets.Core.Model.Gameplay.BuildingBonuses
 {

@@ -1,4 +1,3 @@
-using GeneratedCode.Manager;
 
 namespace Assets.Core.Model.Gameplay.BuildingBonuses
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.GemCrafting;
 
 namespace Assets.Core.Model.Gameplay.BuildingBonuses
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Assets.Core.Model.Common.Collections;
-using Assets.Core.Model.Common.Extensions;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.ViewModel.Common.Misc;

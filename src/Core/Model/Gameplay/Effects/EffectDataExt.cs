@@ -1,8 +1,6 @@
 using System;
 using Assets.Core.Model.Common;
-using Assets.Core.Model.Common.Audio;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Events;
 using Assets.Core.Model.Gameplay.Normalization;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;
@@ -12,8 +10,6 @@ using Assets.Core.Model.Gameplay.Users.Data;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Common.Events;
-using Assets.Core.Model.Gameplay.Construction;
-using Assets.Core.Model.Gameplay.Resources;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 
 namespace Assets.Core.Model.Gameplay.Effects

@@ -1,13 +1,7 @@
 namespace Assets.Core.Model.Gameplay.ExternalSlots
 {
 	using Assets.Core.Model.Common.Collections;
-	using Assets.Core.Model.Common.Economy;
-	using Assets.Core.Model.Common.Economy.Prices;
 	using Assets.Core.Model.Common.Settings;
-	using Assets.Core.Model.Common.StaticData;
-	using Assets.Core.Model.Common.StaticData.Control;
-	using Assets.Core.Model.Common.Util;
-	using Assets.Core.Model.Gameplay.Buildings;
 	using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
 	using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 	using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings.BonusFactories;
@@ -15,7 +9,6 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots
 	using Assets.Core.Model.Gameplay.Map;
 	using Assets.Core.Model.Gameplay.Normalization;
 	using Assets.Core.Model.Gameplay.Quests.Completions;
-	using Assets.Core.Model.Gameplay.Service;
 	using Assets.Core.Model.Gameplay.Users;
 	using System;
 	using System.Collections.Generic;

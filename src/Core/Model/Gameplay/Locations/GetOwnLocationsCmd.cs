@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Assets.Core.Model.Exceptions;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Network.HttpServer;

@@ -1,4 +1,3 @@
-using Assets.Code.Libs.Model;
 using Assets.Core.Model.Gameplay.Effects;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Users;

@@ -5,25 +5,18 @@ using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Common.Events;
-using Assets.Core.Model.Common.SceneObjectTypes;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Locations.Meetings;
 using Assets.Core.Model.Gameplay.Locations.Mines;
 using Assets.Core.Model.Gameplay.Locations.Notes;
-using Assets.Core.Model.Gameplay.Locations.Temporary;
 using Assets.Core.Model.Gameplay.Locations.Towers;
 using Assets.Core.Model.Gameplay.SectorScene;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Units;
-using Assets.Core.Model.Gameplay.Units.Payload;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.Gameplay.Users.Actions;
-using Assets.Core.Model.Gameplay.Users.Biographies;
-using Assets.Core.Model.Gameplay.Users.Borders;
 using Assets.Core.Model.Gameplay.Users.Data;
-using Assets.Core.Model.Gameplay.Users.Settings;
 
 namespace Assets.Core.Model.Gameplay.Locations
 {

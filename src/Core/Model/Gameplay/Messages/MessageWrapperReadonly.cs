@@ -3,9 +3,9 @@ namespace Assets.Core.Model.Gameplay.Messages
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Common.Collections;
-    using Common.Events;
-    using Common.Settings;
+    using Assets.Core.Model.Common.Collections;
+    using Assets.Core.Model.Common.Events;
+    using Assets.Core.Model.Common.Settings;
     using Data;
     using Effects;
     using Gameplay.Users;

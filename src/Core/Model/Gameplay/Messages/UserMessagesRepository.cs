@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Core.Model.Common.ProfanityFilter;
 using Assets.Core.Model.Gameplay.Messages.Data;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.Gameplay.Village.Advisers;
 using JetBrains.Annotations;
 
 namespace Assets.Core.Model.Gameplay.Messages

@@ -1,7 +1,6 @@
 #region
 
 using System;
-using Assets.Core.Infrastructure.Serialization.Attributes;
 using UnityEngine;
 
 #endregion

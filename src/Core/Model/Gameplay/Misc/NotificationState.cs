@@ -1,11 +1,6 @@
 #region
 
 using System;
-using Assets.Core.Infrastructure.Attributes;
-using Assets.Core.Infrastructure.Serialization.Attributes;
-using Assets.Core.Model.Localization;
-using Assets.Core.Model.Localization.Attributes;
-using Assets.Core.Model.Proto;
 using Assets.Core.Model.Utils.Attributes;
 using JetBrains.Annotations;
 using UnityEngine;

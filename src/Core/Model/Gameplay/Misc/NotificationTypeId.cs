@@ -1,10 +1,7 @@
 #region
 
 using System;
-using Assets.Core.Infrastructure.Attributes;
-using Assets.Core.Infrastructure.Serialization.Attributes;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Localization.Attributes;
 using Assets.Core.Model.Utils.Attributes;
 using JetBrains.Annotations;
 

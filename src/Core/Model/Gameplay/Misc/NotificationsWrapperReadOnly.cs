@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Assets.Core.Model.Gameplay.Mails;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;

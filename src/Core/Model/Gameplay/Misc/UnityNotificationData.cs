@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Model.Common.Primitives;
 using Json;
 using UnityEngine;
 

@@ -1,8 +1,5 @@
 using System;
 
-using Assets.Core.Model.Gameplay.Normalization.Events;
-using Assets.Core.Model.Gameplay.Normalization.Events.Constructions;
-using Assets.Core.Utils.Manager.Time;
 
 namespace Assets.Core.Model.Gameplay.Normalization
 {

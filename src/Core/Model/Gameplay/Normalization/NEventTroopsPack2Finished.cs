@@ -1,12 +1,8 @@
 using System;
 using Assets.Core.Model.Common;
-using Assets.Core.Model.Gameplay.Actions;
-using Assets.Core.Model.Gameplay.Common.CarrierData;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
-using Assets.Core.Model.Gameplay.Construction;
-using Assets.Core.Model.Gameplay.Notifications;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;
 

@@ -1,5 +1,4 @@
 using System;
-using Assets.Core.Model.Common.Primitives;
 using Assets.Core.Model.Gameplay.Common;
 
 namespace Assets.Core.Model.Gameplay.Normalization

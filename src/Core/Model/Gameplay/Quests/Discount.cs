@@ -1,5 +1,4 @@
 using System;
-using Assets.Core.Model.Gameplay.Events;
 
 namespace Assets.Core.Model.Gameplay.Quests
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Helpers;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Dragon.Data;

@@ -5,7 +5,6 @@ using Assets.Core.Dependencies.Utility;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Events;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;

@@ -7,17 +7,12 @@ using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Grounds;
-using Assets.Core.Model.Gameplay.InnerStates;
-using Assets.Core.Model.Gameplay.Meta.Stashes;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
-using Assets.Core.Model.Gameplay.Static.Data.GrountDatas;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.Gameplay.Users.Notification;
 
 namespace Assets.Core.Model.Gameplay.Quests
 {

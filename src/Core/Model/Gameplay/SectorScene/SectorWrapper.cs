@@ -1,17 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Model.Events;
-using Assets.Core.Model.Gameplay.Cameo;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.SceneGeneration.KingMetamorphose.Data;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Core.Model.Gameplay.Shop.KingMetamorphoses;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Gameplay.StatisticsGathering.Amplitude.Data;
-using Assets.Core.Model.Gameplay.Tutorial.Data;
 using Assets.Core.Model.Gameplay.Users;
 
 namespace Assets.Core.Model.Gameplay.SectorScene

@@ -8,7 +8,6 @@ using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Conditions;
 using Assets.Core.Model.Gameplay.Effects;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Static;

@@ -1,5 +1,4 @@
 using Assets.Core.Model.Network.GameServer;
-using Assets.Core.Model.Network.ServerResponse.SectorApi;
 
 
 

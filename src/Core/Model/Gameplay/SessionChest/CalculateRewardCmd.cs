@@ -1,5 +1,4 @@
 using Assets.Core.Model.Common.Errors;
-using Assets.Core.Model.Common.Errors.ExceptionHandling;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Network.GameServer;
 using Json;

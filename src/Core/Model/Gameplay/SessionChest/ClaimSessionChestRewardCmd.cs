@@ -1,7 +1,6 @@
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Analytics;
 using Assets.Core.Model.Common.Errors;
-using Assets.Core.Model.Common.Errors.ExceptionHandling;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Network.GameServer;

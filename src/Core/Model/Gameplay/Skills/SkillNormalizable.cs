@@ -1,4 +1,3 @@
-using Assets.Core.Model.Gameplay.Common.Exceptions;
 using Assets.Core.Model.Gameplay.Normalization;
 
 namespace Assets.Core.Model.Gameplay.Skills

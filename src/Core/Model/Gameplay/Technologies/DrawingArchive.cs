@@ -6,7 +6,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.Gameplay.Users.DataWrappers;
 using Json;
 using Zlib;
 

@@ -4,7 +4,6 @@ using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.Gameplay.Users.DataWrappers;
 
 namespace Assets.Core.Model.Gameplay.Technologies
 {

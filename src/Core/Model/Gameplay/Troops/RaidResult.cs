@@ -1,8 +1,5 @@
-using Assets.Core.Model.Gameplay.Kingdoms;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.ServiceData.Http;
 using Json;
-using Assets.Core.Model.Gameplay.Kingdoms.Data;
 using Assets.Core.Model.Gameplay.Raids.Data;
 
 namespace Assets.Core.Model.Gameplay.Troops

@@ -6,7 +6,6 @@ using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Kingdoms.Data;
 using Assets.Core.Model.Gameplay.Static;
 
 namespace Assets.Core.Model.Gameplay.Troops

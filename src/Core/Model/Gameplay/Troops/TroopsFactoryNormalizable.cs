@@ -1,19 +1,10 @@
-using Assets.Core.Model.AsyncOperations;
 using Assets.Core.Model.Common;
-using Assets.Core.Model.Common.Db;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Disasters;
 using Assets.Core.Model.Gameplay.Normalization;
-using Assets.Core.Model.Gameplay.Normalization.History;
-using Assets.Core.Model.Gameplay.Permissions;
-using Assets.Core.Model.Gameplay.Properties;
 using Assets.Core.Model.Common.Errors;
-using Assets.Core.Model.Gameplay.Learning;
-using Assets.Core.Model.Gameplay.Learning.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
-using Assets.Core.Model.Http.Answers;
 using Assets.Core.Model.Gameplay.Users;
 
 namespace Assets.Core.Model.Gameplay.Troops

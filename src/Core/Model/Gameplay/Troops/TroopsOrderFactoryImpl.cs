@@ -9,7 +9,6 @@ using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Data;
-using Assets.Core.Model.Common.SceneObjects;
 using Assets.Core.Dependencies.Logging;
 
 namespace Assets.Core.Model.Gameplay.Troops

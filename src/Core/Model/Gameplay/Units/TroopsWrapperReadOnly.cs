@@ -7,13 +7,11 @@ namespace Assets.Core.Model.Gameplay.Units
     using Assets.Core.Model.Common;
     using Assets.Core.Model.Common.Collections;
     using Assets.Core.Model.Common.Events;
-    using Assets.Core.Model.Common.Updatable;
     using Assets.Core.Model.Gameplay.Achievements;
     using Assets.Core.Model.Gameplay.Common;
     using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
     using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Core.Model.Gameplay.Common.SceneObjects;
-    using Assets.Core.Model.Gameplay.Constructions;
     using Assets.Core.Model.Gameplay.Locations;
     using Assets.Core.Model.Gameplay.Static;
     using Assets.Core.Model.Gameplay.Technologies;

@@ -12,7 +12,6 @@ namespace Assets.Core.Model.Gameplay.Units {
     using Assets.Core.Model.Gameplay.Users;
     using Assets.Core.Model.Gameplay.Users.Data;
     using Assets.Core.Model.Gameplay.Vip;
-    using Selravex.Cityzombie.Common.Extensions;
 
     /// <summary>
     /// Write side of the unit model. It creates, loads, unloads and routes units on arrival. It

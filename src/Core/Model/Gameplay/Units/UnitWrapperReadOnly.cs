@@ -16,13 +16,11 @@ using Assets.Core.Model.Gameplay.Users.Data;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Assets.Core.Model.Gameplay.Users.Statistic;
 using Debug = System.Diagnostics.Debug;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Alliances;
-using Assets.Core.Model.Appearance;
 
 namespace Assets.Core.Model.Gameplay.Units
 {

@@ -1,5 +1,4 @@
 using System;
-using Ace.Utils.Extensions;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Common.Events;

@@ -5,7 +5,6 @@ namespace Assets.Core.ViewModel.Common.Navigation
 
     using Assets.Core.Dependencies.Build;
     using Assets.Core.Dependencies.Logging;
-    using Assets.Core.Dependencies.Logging.Enum;
     using Assets.Core.Model.Common.Errors;
     using Assets.Core.Model.Common.Events;
     using Assets.Core.Model.Common.Localization;

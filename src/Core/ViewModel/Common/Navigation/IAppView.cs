@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using Assets.Core.Model.Common;
-using Assets.Core.Model.Common.Configs;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Common.GlobalEvents;
 using Assets.Core.Model.Gameplay;

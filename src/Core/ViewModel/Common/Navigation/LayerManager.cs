@@ -6,7 +6,6 @@ namespace Assets.Core.ViewModel.Common.Navigation
     using System.Threading;
     using Core.Dependencies.Logging;
     using Core.Model;
-    using Core.ViewModel.Common.Utils;
     using UnityEngine;
     using Views.Base.Common.Navigation;
     using Views.UnityUI.Extensions.Navigation;

@@ -4,9 +4,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
     using Core.Model;
     using Core.Model.Network.GameServer;
     using Core.ViewModel.Common.Contextes;
-    using Core.ViewModel.Common.Contextes.Collections;
     using Core.ViewModel.Common.Contextes.Core;
-    using Core.ViewModel.Common.Contextes.Model;
 
     /* 3 states of blocking game
      * 1.waiting for server command: 'UserEditCmdQueue' status 'Blocked'

@@ -11,7 +11,7 @@ using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.GlobalEvents;
 using Assets.Core.Model.Common.Kayako;
-using Assets.Core.Model.Common.Kayako.Articles;
+using Assets.Core.Dependencies.Kayako.Articles;
 using Assets.Core.Model.Common.Kayako.Commands;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Network.GameServer;

@@ -1,16 +1,11 @@
 using System;
 using Assets.Core.Dependencies.Build;
-using Assets.Core.Dependencies.Cached;
 using Assets.Core.Dependencies.CommonTimer;
-using Assets.Core.Dependencies.Extensions;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Dependencies.Network.Chat;
-using Assets.Core.Dependencies.Platform.Popups;
 using Assets.Core.Dependencies.Settings;
 using Assets.Core.Dependencies.Threads;
 using Assets.Core.Dependencies.Web;
 using Assets.Core.Model;
-using Assets.Core.Model.Common.Advertising.Entity.Features.Kayako.Data;
 using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;

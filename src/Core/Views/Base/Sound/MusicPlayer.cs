@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Views.Base.Common.Misc.Attributes;
-using Assets.Core.Views.Base.Common.Misc.Helpers;
 using Assets.Core.Views.Base.Common.Misc.PropertyAttributes;
 using UnityEngine;
 

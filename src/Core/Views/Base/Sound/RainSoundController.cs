@@ -1,7 +1,6 @@
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Core.ViewModel;
-using Assets.NGUI.Scripts;
 
 namespace Assets.Core.Views.Base.Sound
 {

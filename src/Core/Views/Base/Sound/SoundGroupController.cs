@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Utility.ETC;
 using Assets.Core.Views.Base.Common.Misc.PropertyAttributes;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Reflection;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Views.Base;
 using Assets.Core.Views.Base.Common.Bindings;
-using Assets.Core.Views.Base.Common.Loaders.Core;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,4 @@
-using Assets.Core.Views.Base.Common.ScreenManager;
 using System;
-using Assets.Core.Views.Base.Common.Extensions;
-using Assets.Core.Views.UnityUI.Common.Extensions;
 using UnityEngine;
 
 namespace Assets.Core.Views.UnityUI.Common

@@ -1,5 +1,4 @@
 using Assets.Core.Views.Base.Common;
-using Assets.Core.Views.Base.Common.ViewManaging;
 
 namespace Assets.Core.Views.UnityUI.Common
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Views.Base.AppFlow;
 using Assets.Core.Views.Base.Common.Misc.PropertyAttributes;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,13 +1,8 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Healing;
-using Assets.Core.Model.Gameplay.Server.RequestTypes.Gameplay.Battles.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Resources;
-using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.Base;
-using Assets.Mobile.ViewModel.Base.Helpers.MainResources;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 using Assets.Core.Model.Common.Localization;
 

@@ -3,8 +3,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Core.Model.Server.Misc;
-using Assets.Core.ViewModel.Common.Resources;
 using Assets.Core.Model.Common.Localization;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
 

@@ -1,7 +1,6 @@
 using System;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Utility.Misc;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
 using Assets.Core.ViewModel;

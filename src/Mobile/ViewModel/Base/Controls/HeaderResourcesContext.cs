@@ -1,10 +1,7 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Core.Utility.Logger;
-using Assets.Core.ViewModel.Bank;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Construction;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using ButtonColor = Assets.Core.ViewModel.Common.Navigation.ButtonColor;

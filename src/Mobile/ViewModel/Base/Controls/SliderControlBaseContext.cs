@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Blueprints;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Locations.Notes;
-using Assets.Core.Model.Gameplay.Locations.Notes.ExtendedData;
-using Assets.Core.Remote;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;

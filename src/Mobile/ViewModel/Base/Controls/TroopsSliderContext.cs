@@ -2,7 +2,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
-using Assets.UI.Assets.Types;
 
 namespace Assets.Mobile.ViewModel.Base.Controls
 {

@@ -28,25 +28,6 @@ using Assets.Mobile.ViewModel.Base.Forms.Boost;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Assets.Core.ViewModel.Common.Contextes.Helpers;
-using Assets.Core.ViewModel.Common.Contextes.Interfaces;
-using Assets.Core.ViewModel.Common.Misc.Notification;
-using Assets.Core.ViewModel.Common.Navigation.Controls;
-using Assets.Core.ViewModel.Common.RemoteData;
-using Assets.Core.ViewModel.Common.Statistics;
-using Assets.Core.ViewModel.Communication;
-using Assets.Core.ViewModel.Communication.Commands.Navigation;
-using Assets.Core.ViewModel.Communication.Events;
-using Assets.Core.ViewModel.Communication.Push;
-using Assets.Core.ViewModel.Controls.Bar;
-using Assets.Core.ViewModel.Controls.Buttons;
-using Assets.Core.ViewModel.Controls.TabControl.InfoTabControl;
-using Assets.Core.ViewModel.Controls.UpgradeInfo;
-using Assets.Core.ViewModel.Equipment.Data;
-using Assets.Core.ViewModel.Equipment.Helpers;
-using Assets.Core.ViewModel.Info;
-using Assets.Core.ViewModel.Info.Building;
-using Assets.Core.ViewModel.Info.Technology;
 
 namespace Assets.Mobile.ViewModel.Base.Controls
 {

@@ -5,20 +5,14 @@ using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Features;
-using Assets.Core.Model.Gameplay.Shop.Bank;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Commands;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Misc;
-using Assets.Core.ViewModel.Controls;
-using Assets.Core.ViewModel.Controls.Container;
-using Assets.Mobile.ViewModel.Base.Controls.Common.CommonPurchaseConfirmation;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Core.Model.Gameplay.Users.Commands;
 
 namespace Assets.Mobile.ViewModel.Base.Helpers
 {

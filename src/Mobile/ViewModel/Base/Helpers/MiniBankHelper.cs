@@ -3,8 +3,6 @@ using System.Linq;
 using System.Reflection;
 
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Exceptions;
-using Assets.Core.Exceptions.Unity;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
@@ -13,8 +11,6 @@ using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views.Base.Common.Misc;
-using Assets.Mobile.Views.Base.Popups.MiniBank.ResourceConstructionPointView;
-using Assets.Mobile.Views.Base.Popups.MiniBank.ResourcePackCountView;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Popups;
 

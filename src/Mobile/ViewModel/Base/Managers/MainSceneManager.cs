@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Assets.Core.Dependencies.Locator;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Map;
-using Assets.Core.Model.Gameplay.Users.Units;
-using Assets.Core.Model.Gameplay.Users.Units.Search;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;

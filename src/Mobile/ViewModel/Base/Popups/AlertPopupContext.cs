@@ -1,4 +1,3 @@
-using Assets.Core.ViewModel.Common.Content.Gameplay;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.States;

@@ -1,7 +1,6 @@
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Mobile.ViewModel.Base.Controls.Popups;
 using Assets.Core.Model.Gameplay.Alliances.Cities.Commands;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Helpers;

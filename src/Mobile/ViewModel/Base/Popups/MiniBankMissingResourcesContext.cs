@@ -8,7 +8,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Dragon;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Logic.Common.Loggers;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Views.Base.Common.Misc;

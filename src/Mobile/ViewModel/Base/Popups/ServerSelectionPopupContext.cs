@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Model;
-using Assets.Core.Model.Common.Commands;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.Localization;
@@ -9,12 +8,10 @@ using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Login.Commands;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Network.GameServer.Utils;
-using Assets.Core.State;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
-using Assets.Mobile.ViewModel.ControlStates;
 
 namespace Assets.Mobile.ViewModel.Base.Popups
 {

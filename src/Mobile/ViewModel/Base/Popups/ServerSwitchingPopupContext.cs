@@ -1,10 +1,8 @@
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Users.Notes;
-using Assets.Core.State;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Navigation.A2Uri;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Core.Model.Common.Settings;
 

@@ -3,7 +3,6 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Core.ViewModel;
-using Assets.Core.Model.Gameplay.Purchasing.Commands;
 using Assets.Core.Model.Gameplay.Inventory.Commands;
 
 

@@ -1,6 +1,5 @@
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
-using Assets.Mobile.ViewModel.Base.Forms.Map;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Managers;

@@ -5,7 +5,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Wisdom.Commands;
 using Assets.Core.Model.Gameplay.Wisdom.Data;

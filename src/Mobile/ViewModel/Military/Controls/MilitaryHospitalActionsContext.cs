@@ -6,7 +6,6 @@ namespace Assets.Mobile.ViewModel.Military.Controls
     using Assets.Core.Model.Gameplay.Shop;
     using Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands;
     using Assets.Core.Model.Gameplay.Shop.Commands;
-    using Assets.Core.Model.Gameplay.Technology;
     using Assets.Core.Model.Gameplay.Troops;
     using Assets.Core.Model.Network;
     using Assets.Core.Model.Network.GameServer;

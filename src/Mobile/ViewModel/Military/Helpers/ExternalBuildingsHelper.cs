@@ -3,11 +3,9 @@ using Assets.Core.Model.Common;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings.BonusFactories;
-using Assets.Core.Model.Gameplay.Guild.Services;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
-using Assets.Mobile.ViewModel.Base.Forms.Di;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using System;
@@ -20,13 +18,8 @@ using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms;
-using Assets.Mobile.ViewModel.Military.Forms.Protect;
-using Assets.Mobile.ViewModel.Military.Forms.Questinfo;
-using Assets.Mobile.ViewModel.Military.ORCServices;
 using Assets.Core.Model.AppModel.Settings.Config;
 using Assets.Core.Model.AppModel.Settings.Features;
-using Assets.Mobile.ViewModel.Base.Helpers.Viewers;
-using Assets.Mobile.ViewModel.Military.Helpers.Viewers;
 
 namespace Assets.Mobile.ViewModel.Military.Helpers
 {

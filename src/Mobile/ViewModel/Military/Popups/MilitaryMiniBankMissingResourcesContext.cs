@@ -2,8 +2,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.ViewModel.Base.Controls.ResourcesPackItems;
-using Assets.Mobile.ViewModel.Base.Forms.PlayerInfoForm;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
 

@@ -16,7 +16,6 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Controls;
 
 namespace Assets.Mobile.ViewModel.Nords.Popups
 {

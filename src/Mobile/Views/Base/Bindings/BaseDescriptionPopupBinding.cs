@@ -11,28 +11,13 @@ using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Core.Model.Common.UserSettings;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model;
 using Assets.Mobile.ViewModel.Base.Controls;
-using Assets.Core.Views.Common.Bindings;
-using Assets.Mobile.ViewModel.Base.Navigation;
 using Assets.Mobile.ViewModel.Base.Managers;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Quests;
-using Assets.Core.Views.Common.Controls;
 using Assets.Core.Model.Common;
-using Assets.Core.Model.Gameplay.Constructions;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Lootinfo;
-using Assets.Core.Model.Common.Timers;
-using Assets.Mobile.ViewModel.Base.Localization;
-using Assets.Core.Model.Common.MiscData;
-using Assets.Core.Model.Communication.Responces;
-using Assets.Mobile.ViewModel.Base.SocietyChart;
-using Assets.Core.ViewModel.Development;
-using Assets.Mobile.ViewModel.Base.Tutorial;
 using Assets.Core.Views.Base.Common.Animations;
-using Assets.Core.Model.Gameplay.Quests.Events.Alliance;
 
 namespace Assets.Mobile.Views.Base.Bindings
 {

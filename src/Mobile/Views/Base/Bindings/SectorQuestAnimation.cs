@@ -1,11 +1,9 @@
-using Assets.Core.Model.Common.Timers;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Views.Base.Common.Animations;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Mobile.ViewModel.Base.Managers;
 using UnityEngine;
-using Assets.Core.Views.Common.Bindings;
 
 namespace Assets.Mobile.Views.Base.Bindings
 {

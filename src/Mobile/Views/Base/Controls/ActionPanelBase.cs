@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Model.Gameplay.Location.Common;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Debug;
-using Assets.Core.ViewModel.CompositeViews.BackgroundView;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Buttons;
-using Assets.Mobile.ViewModel.Base.Common.Controls;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.Views.Base.Controls.MainScene;

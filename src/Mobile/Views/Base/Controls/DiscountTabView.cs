@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Views.Base.Common;
-using Assets.Core.Views.Base.Common.Helpers;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Core.Views.Base.Common.Misc.PropertyAttributes;
 using Assets.Mobile.ViewModel.Base.Controls.Discounts;

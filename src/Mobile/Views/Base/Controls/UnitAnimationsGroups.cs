@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Sector.Arena.BattleTest;
 using Assets.Core.Views.Base.Common;
 using UnityEngine;
 

@@ -1,6 +1,3 @@
-using Assets.Core.Model.Gameplay.Economics;
-using Assets.Core.Model.Gameplay.VirtualWorld;
-using Assets.Core.Model.Gameplay.VirtualWorld.Impl;
 using Assets.Core.ViewModel;
 using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Popups;

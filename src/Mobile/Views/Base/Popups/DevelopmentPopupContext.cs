@@ -12,21 +12,15 @@ using Assets.Core.Model.Common.Advertising;
 using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Achievements;
-using Assets.Core.Model.Gameplay.User.Multiaccounting;
-using Assets.Core.Lorsaza.City;
-using Assets.Core.Lorsaza.Core.LorsazaClientLogic;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Base.Common.Contendes.Core;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.FormWizard;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Managers;
-using Assets.Mobile.ViewModel.Vip;
 using UnityEngine;
 
 namespace Assets.Mobile.Views.Base.Popups

@@ -1,5 +1,4 @@
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Base.Common.Contendes.Core;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;

@@ -1,7 +1,5 @@
 using Assets.Mobile.ViewModel.Military.Forms.Emitters;
-using Assets.Core.Model.Party;
 using Assets.Mobile.ViewModel.Base.Forms;
-using Assets.Mobile.Views.Base.Forms.Emitters;
 using Assets.Core.ViewModel;
 using Assets.Core.Views.Base.Common;
 

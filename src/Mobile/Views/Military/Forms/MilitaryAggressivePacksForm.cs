@@ -1,6 +1,5 @@
 using Assets.Core.ViewModel;
 using Assets.Core.Views.Base.Common;
-using Assets.Core.Views.Base.Forms;
 using Assets.Mobile.ViewModel.Military.Forms.AgressivePacks;
 
 namespace Assets.Mobile.Views.Military.Forms

@@ -1,6 +1,5 @@
 using Assets.Mobile.ViewModel.Military.Forms.AllianceDescription;
 using Assets.Mobile.ViewModel.Base.Forms;
-using Assets.Mobile.Views.Base.Forms.AllianceDescription;
 using Assets.Core.ViewModel;
 using Assets.Core.Views.Base.Common;
 

@@ -1,6 +1,5 @@
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Military.Forms.AllianceMembers;
-using Assets.Mobile.Views.Base.Forms.AllianceMembers;
 using Assets.Core.ViewModel;
 using Assets.Core.Views.Base.Common;
 

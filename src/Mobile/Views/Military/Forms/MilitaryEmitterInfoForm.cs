@@ -1,7 +1,5 @@
 using Assets.Core.Views.Base.Common;
-using Assets.Core.Views.Base.Controls.ResourcePackView;
 using Assets.Core.ViewModel;
-using Assets.Mobile.ViewModel.Base.Controls.ResourcePack;
 using Assets.Mobile.ViewModel.Military.Forms.Emitters;
 
 namespace Assets.Mobile.Views.Military.Forms {

@@ -1,4 +1,3 @@
-using Assets.Core.Views.Base.AppViews;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Military.Popups;

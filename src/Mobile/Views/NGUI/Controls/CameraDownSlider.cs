@@ -7,7 +7,6 @@ namespace Assets.Mobile.Views.NGUI.Controls
     using Assets.Core.Views.Base.Common.Animations;
     using Assets.Core.Views.Base.Common.Bindings.Collections;
     using Assets.Core.Views.Base.Common.Misc;
-    using Assets.Core.Views.Base.Common.UpdateOptimization;
     using Assets.Mobile.Views.NGUI.Extensions.Modifiers;
     using UnityEngine;
     using System.Collections;

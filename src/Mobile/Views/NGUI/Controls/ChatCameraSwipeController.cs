@@ -7,7 +7,6 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Views.Base.Common.Bindings.Collections;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Core.Views.Base.Common.Swipe;
-using Assets.Core.Views.Base.Common.Tweener;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.Views.NGUI.Extensions.Cameras;

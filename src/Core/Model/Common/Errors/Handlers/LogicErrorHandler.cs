@@ -5,7 +5,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Network.GameServer.Dto;
-using Assets.Core.Model.Network.GameServer.Exceptions;
 using Assets.Core.Model.Network.GameServer.Utils;
 
 namespace Assets.Core.Model.Common.Errors.Handlers

@@ -1,7 +1,6 @@
 using System;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Network.GameServer.Dto;
-using Assets.Core.Model.Network.GameServer.Exceptions;
 using Assets.Core.Model.Network.GameServer.Utils;
 
 namespace Assets.Core.Model.Common.Errors.Handlers

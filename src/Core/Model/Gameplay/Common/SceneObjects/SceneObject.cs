@@ -1,7 +1,5 @@
 using System;
-using Assets.Core.Libs.Web.Gameplay.Common;
 using Assets.Core.Model.Common.Collections;
-using Assets.Core.Model.Gameplay.Common.DeepCitadel;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;

@@ -1,7 +1,5 @@
 using System;
-using Assets.Core.Libs.Web.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Alliances.Cities.Data;
-using Assets.Core.Model.Gameplay.Common.CityObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;

@@ -1,5 +1,4 @@
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Model.Common.Math;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Troops;
 using Json;

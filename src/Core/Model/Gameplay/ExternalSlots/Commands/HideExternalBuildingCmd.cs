@@ -3,8 +3,6 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.Commands {
 
 	using Assets.Core.Model.Common.Errors;
 	using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
-	using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings.Controllers;
-	using Assets.Core.Model.Gameplay.Quests.Structs.QuestRels;
 	using Assets.Core.Model.Gameplay.Static;
 	using Assets.Core.Model.Gameplay.Units;
 	using Assets.Core.Model.Network.GameServer;

@@ -1,12 +1,8 @@
 namespace Assets.Core.Model.Gameplay.ExternalSlots.Normalization
 {
-	using Assets.Core.Model.Common.SmartKeyValues.KeyValues;
-	using Assets.Core.Model.Common.StaticData.Control;
-	using Assets.Core.Model.Gameplay.Buildings;
 	using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
 	using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 	using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings.BonusFactories;
-	using Assets.Core.Model.Gameplay.Notification;
 	using Assets.Core.Model.Gameplay.Normalization;
 	using Assets.Core.Model.Gameplay.Quests;
 	using Assets.Core.Model.Gameplay.Quests.Completions;

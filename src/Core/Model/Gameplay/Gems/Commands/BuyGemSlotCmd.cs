@@ -1,6 +1,5 @@
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Core.Model.Gameplay.Static.Shop;
 using Assets.Core.Model.Network.GameServer;
 using Json;
 

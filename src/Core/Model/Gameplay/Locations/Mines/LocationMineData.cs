@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Profiles.Achievements;
 using Json;
 
 namespace Assets.Core.Model.Gameplay.Locations.Mines {

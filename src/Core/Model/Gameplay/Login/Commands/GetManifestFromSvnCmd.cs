@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Dependencies.Database;
 using Assets.Core.Dependencies.Web;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Login.Bundles;
-using Assets.Core.Model.Gameplay.Login.Dto;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Network.GameServer.Dto;
 using Json;

@@ -3,7 +3,6 @@ using Assets.Core.Dependencies.Build;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Login.Bundles;
-using Assets.Core.Model.Gameplay.Login.Dto;
 using Assets.Core.Model.Network.GameServer;
 using Json;
 

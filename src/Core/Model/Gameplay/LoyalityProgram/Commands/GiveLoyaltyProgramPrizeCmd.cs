@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Common.Sources.Main.Core.Model.Gameplay.LoyalityProgram.Commands;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.LoyalityProgram.Data;

@@ -1,4 +1,3 @@
-using Assets.Core.Common.Sources.Main.Core.Model.Gameplay.LoyalityProgram.Commands;
 using Assets.Core.Model.Gameplay.Quests;
 using Json;
 

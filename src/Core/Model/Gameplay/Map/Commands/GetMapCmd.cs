@@ -4,7 +4,6 @@ using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model.Gameplay.Alliances.Notes;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Users.Notes;
-using Assets.Core.Model.Network.Common;
 using Assets.Core.Model.Network.GameServer;
 using Json;
 using System.Threading;

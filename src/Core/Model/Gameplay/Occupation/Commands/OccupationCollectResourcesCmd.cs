@@ -3,7 +3,6 @@ using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Network.GameServer;
-using Assets.Core.Model.Network.GameServer.Validation;
 using Json;
 
 namespace Assets.Core.Model.Gameplay.Occupation.Commands

@@ -1,6 +1,4 @@
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.Quests.Tracking;
-using Assets.Core.Utils.Attributes;
 using JetBrains.Annotations;
 
 namespace Assets.Core.Model.Gameplay.Quests.Completions

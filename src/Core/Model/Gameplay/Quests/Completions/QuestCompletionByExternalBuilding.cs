@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
-using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings.Configs;
 using Assets.Core.Model.Common.Collections;
 using System.Linq;
 using Json;

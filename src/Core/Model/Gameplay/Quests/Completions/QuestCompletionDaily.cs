@@ -1,8 +1,6 @@
 using Json;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Views.Base.Common.Localization;
 using Assets.Core.Views.Base.Common.Misc;
-using Assets.Core.Views.Infrastructure.Common;
 
 namespace Assets.Core.Model.Gameplay.Quests.Completions {
   /// <summary>

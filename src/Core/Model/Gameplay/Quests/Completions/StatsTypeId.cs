@@ -1,7 +1,5 @@
 #region
 
-using Assets.Core.Infrastructure.Serialization.Attributes;
-using Assets.Core.Model.Localization;
 
 #endregion
 

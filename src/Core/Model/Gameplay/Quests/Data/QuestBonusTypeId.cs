@@ -1,13 +1,7 @@
 #region
 
 using System;
-using Assets.Core.Infrastructure.Attributes;
-using Assets.Core.Infrastructure.Serialization.Attributes;
-using Assets.Core.Model.Gameplay.Common.SectorScene.ProtoTypes;
-using Assets.Core.Model.Gameplay.Common.SectorScene.Skins;
 using Assets.Core.Model.Gameplay.Misc;
-using Assets.Core.Model.Gameplay.Normalization.Events.Battles;
-using Assets.Core.Model.Localization.Attributes;
 using Assets.Core.Model.Utils.Attributes;
 using JetBrains.Annotations;
 

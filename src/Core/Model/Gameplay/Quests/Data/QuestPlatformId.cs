@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Model.Gameplay.Quests.Completions;
-using Assets.Core.Model.Gameplay.Quests.Progresses;
 
 namespace Assets.Core.Model.Gameplay.Quests.Data
 {

@@ -1,6 +1,5 @@
 #region
 
-using Assets.Core.Model.Gameplay.Common.SectorScene.ProtoTypes;
 using Assets.Core.Model.Utils.Attributes;
 
 #endregion

@@ -1,6 +1,5 @@
 #region
 
-using Assets.Core.Model.Gameplay.Normalization.Events.Battles;
 
 #endregion
 

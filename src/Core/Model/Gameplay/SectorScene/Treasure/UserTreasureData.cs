@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Common;
-using Assets.Core.Model.Common.Enums;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Common.Logging;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Model.Gameplay.BuildIndicator.Data;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Appliers;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Common.Events;
-using Assets.Core.Model.Gameplay.BuildIndicator.Data;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Appliers;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;

@@ -6,7 +6,6 @@ using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Network.GameServer;
-using Common.Utils;
 using Json;
 
 namespace Assets.Core.Model.Gameplay.Shop.Commands

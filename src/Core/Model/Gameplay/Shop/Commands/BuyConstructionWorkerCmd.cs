@@ -4,7 +4,6 @@ using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Network.GameServer;
-using Common.Utils;
 
 namespace Assets.Core.Model.Gameplay.Shop.Commands
 {

@@ -1,7 +1,5 @@
 using System;
-using Assets.Core.Common.Model;
 using Assets.Core.Model.Common.Errors;
-using Assets.Core.Model.Game;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 

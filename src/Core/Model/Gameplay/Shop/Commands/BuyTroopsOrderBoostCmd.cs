@@ -1,11 +1,9 @@
 using System;
-using Assets.Core.DesignDocuments.Model.GameServer.Resources;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Normalization;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Core.Workaround.Extensions;
 
 namespace Assets.Core.Model.Gameplay.Shop.Commands
 {

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 
 using Assets.Core.Model.Common.Analytics;
 using Assets.Core.Model.Common.Errors;
-using Assets.Core.Model.Gameplay.Buildings;
-using Assets.Core.Model.Gameplay.Construction;
-using Assets.Core.Model.Gameplay.Slots;
 using Assets.Core.Model.Network.GameServer;
 
 using Json;

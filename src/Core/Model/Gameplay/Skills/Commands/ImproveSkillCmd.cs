@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Assets.Core.Model.Common.Errors;
-using Assets.Core.Model.Gameplay.Common.Exceptions;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Normalization;

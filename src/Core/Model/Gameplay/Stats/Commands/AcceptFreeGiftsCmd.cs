@@ -4,7 +4,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Misc.FreeGifts;
 using Assets.Core.Model.Gameplay.Users.Data;
-using Assets.Core.Model.Network.Events;
 using Assets.Core.Model.Network.GameServer;
 using Json;
 using System;

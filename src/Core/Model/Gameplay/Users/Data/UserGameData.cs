@@ -39,8 +39,6 @@ using Assets.Core.Model.Gameplay.Stats;
 using Assets.Core.Model.Gameplay.Technologies;
 using Assets.Core.Model.Gameplay.Triggers.Data;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Core.Model.Gameplay.Users.Data.Asserts;
-using Assets.Core.Model.Gameplay.Users.Data.Extensions;
 using Assets.Core.Model.Gameplay.Vip;
 using Assets.Core.Model.Gameplay.Vip.Data;
 

@@ -7,7 +7,6 @@ using System.Threading;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Common.Logging.Records;
-using Assets.Core.Model.Gameplay.Common.Cache;
 using Assets.Core.Model.Network.HttpServer.Failover;
 
 using Json.Core;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Espionage.Data;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.Base.Common.Bindings.Core.Helpers;

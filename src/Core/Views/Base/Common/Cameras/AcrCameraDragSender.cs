@@ -1,4 +1,3 @@
-using Assets.Core.Views.ThreeD.Common.Cameras;
 
 using UnityEngine;
 namespace Assets.Core.Views.Base.Common.Cameras

@@ -1,4 +1,3 @@
-using Assets.Core.Dependencies.Extensions;
 
 using UnityEngine;
 namespace Assets.Core.Views.Base.Common.Cameras

@@ -1,4 +1,3 @@
-using Assets.Core.Dependencies.Extensions;
 using Assets.Core.ViewModel.Common.Navigation;
 using UnityEngine;
 

@@ -1,10 +1,7 @@
 using UnityEngine;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.Views.Base.Common.Animations.Management;
 using Assets.Core.Views.Base.Common.Bindings.Commands;
-using Assets.Core.Views.Base.Common.Helpers;
-using Assets.Core.Views.Base.Common.Sounds;
 
 
 namespace Assets.Core.Views.UnityUI.Common.Camera

@@ -1,7 +1,5 @@
 using System;
-using Assets.Core.Extensions.Unity;
 using Assets.Core.ViewModel;
-using Assets.Core.Views.Context;
 using Assets.Core.Views.UnityUI.Common.Swipe;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using Assets.Core.Extensions.Unity;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.UnityUI.Common.Layouts;

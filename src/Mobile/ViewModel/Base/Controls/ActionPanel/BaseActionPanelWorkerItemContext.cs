@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Mobile.ViewModel.Base.Forms.BlackMarketPackInfo;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
-using Assets.Core.Model.Gameplay.Researches;
 using Assets.Core.Model.Gameplay.Users;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel

@@ -3,7 +3,6 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using System.Linq;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Contexts.ViewModel.Common.Misc;
 using Assets.Core.Dependencies.Utility;
 using System.Collections.Generic;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Contexts.ViewModel.Common.Misc;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Login;
-using Assets.Core.Utility.Logger;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;

@@ -4,7 +4,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Messages.Data;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
-using Assets.Core.ViewModel.Common.Views;
 using Assets.Mobile.ViewModel.Base.Forms.News;
 
 

@@ -7,7 +7,6 @@ using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Common.Trinkets;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.ViewModel.Common.Contextes.Core;

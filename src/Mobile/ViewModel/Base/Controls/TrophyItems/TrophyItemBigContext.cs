@@ -1,11 +1,9 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Gameplay.Static.ResearchingLevels;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
-using Assets.Utils.Mobile.Localization;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems
 {

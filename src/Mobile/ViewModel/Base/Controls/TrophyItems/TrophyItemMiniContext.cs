@@ -1,13 +1,10 @@
 using System.Linq;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.ViewModel.Common.Constants;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
-using Assets.Core.ViewModel.Common.Sprites;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
-using Assets.UI.Assets.Types;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems
 {

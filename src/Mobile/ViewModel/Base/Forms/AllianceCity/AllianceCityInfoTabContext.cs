@@ -15,7 +15,6 @@ using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
-using Assets.Core.Model.Gameplay.Towers;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.ViewModel;

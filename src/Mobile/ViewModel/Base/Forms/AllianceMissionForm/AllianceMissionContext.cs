@@ -1,4 +1,3 @@
-using Assets.Core.Model.Common.Monitoring;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.ViewModel.Common.Contextes;

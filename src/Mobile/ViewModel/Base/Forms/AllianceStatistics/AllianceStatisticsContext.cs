@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Common._System;
 using Assets.Core.Dependencies.Utility;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;

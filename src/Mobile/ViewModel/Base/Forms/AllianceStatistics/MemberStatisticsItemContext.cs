@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Common._System;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;

@@ -1,26 +1,14 @@
-using Assets.Core.Common._System;
-using Assets.Core.Dependencies.Data;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Model.Common.Parsers;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Commands;
 using Assets.Core.Model.Gameplay.Alliances.Data;
-using Assets.Core.Model.Gameplay.Common.Colors;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Missions.Commands;
-using Assets.Core.Model.Gameplay.Reports.Commands;
 using Assets.Core.Model.Network.GameServer;
-using Assets.Core.Model.Regional;
-using Assets.Core.Model.Regional.Core.Splines;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Custom;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.ViewModel.Base.Forms.AllianceList;
-using Assets.Mobile.ViewModel.Base.GameScene.TroopsDistribution;
-using Assets.Mobile.ViewModel.Base.Resources;
 using UnityEngine;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Alliances

@@ -6,7 +6,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.BlackMarkets.Commands;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.PromotionOffers.Commands;
 using Assets.Core.Model.Gameplay.PromotionOffers.Data;

@@ -4,9 +4,7 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Social;
 using Assets.Core.ViewModel.Common.Contextes;
-using Assets.Core.ViewModel.Common.Contextes.Base;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.Tabs;
 

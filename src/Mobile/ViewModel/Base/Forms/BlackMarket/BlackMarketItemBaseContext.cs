@@ -9,7 +9,6 @@ using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Forms;
 using Assets.Mobile.ViewModel.Base.Helpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket

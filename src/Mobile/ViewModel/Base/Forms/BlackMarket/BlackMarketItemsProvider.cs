@@ -3,19 +3,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Controller.Gameplay;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Effects;
-using Assets.Core.Model.Gameplay.Effects.Data;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Shop;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Settings;
 using Assets.Mobile.ViewModel.Base.Helpers;
-using Assets.Mobile.ViewModel.Base.Utilities;
 
 #endregion
 

@@ -16,11 +16,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 	using Core.Model.Gameplay.Shop;
 	using Core.Model.Gameplay.Shop.BlackMarket.Data;
 	using Core.Model.Gameplay.Shop.Commands;
-	using Core.Model.Gameplay.Shop.Data;
 	using Core.Model.Gameplay.Skills;
 	using Core.Model.Gameplay.Static;
 	using Core.Model.Gameplay.Troops;
-	using Core.Model.Gameplay.Troops.Groups;
 	using Core.Model.Gameplay.Units;
 	using Core.ViewModel;
 	using Core.ViewModel.Common.Contextes;

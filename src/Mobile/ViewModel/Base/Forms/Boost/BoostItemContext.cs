@@ -3,7 +3,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Commands;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;

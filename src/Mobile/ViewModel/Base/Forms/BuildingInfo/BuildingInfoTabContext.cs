@@ -12,27 +12,21 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.Sector.Buildings;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.Gameplay.Users.Billing.Wares.Groups;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Form;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.Mobile.ViewModel.Base.Controls.Packs;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingLevelsInfo;
-using Assets.Mobile.ViewModel.Base.Forms.MainMenu.Shop;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
 using Assets.Mobile.ViewModel.Base.Helpers;
-using Assets.Mobile.ViewModel.Base.Models;
 
 
 namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo

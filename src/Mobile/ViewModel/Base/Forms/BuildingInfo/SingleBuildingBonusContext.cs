@@ -7,7 +7,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
     using Core.Model.Gameplay.BuildingBonuses;
     using Core.ViewModel.Common.Contextes.Core;
     using Core.ViewModel.Common.Contextes;
-    using Core.ViewModel.Gameplay.BasicResources;
     using Mobile.ViewModel.Base.Controls;
     using Helpers;
 

@@ -8,10 +8,8 @@ using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Model;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls;
-using Assets.Mobile.ViewModel.Base.Forms.Shop;
 
 using Assets.Mobile.ViewModel.Base.Helpers;
 

@@ -17,7 +17,6 @@ using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
 using Assets.Mobile.ViewModel.Base.Forms.ShieldEffect;
-using Assets.Core.ViewModel.Common.Model;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;

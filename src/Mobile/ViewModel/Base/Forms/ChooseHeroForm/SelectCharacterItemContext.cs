@@ -3,7 +3,6 @@ using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.ViewModel.Common.Contextes;
 using  Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Signals;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.ChooseHeroForm
 {

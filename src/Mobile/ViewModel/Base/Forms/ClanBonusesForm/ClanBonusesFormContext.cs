@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Model;
-using Assets.Core.Model.Common.Utils;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
 using Assets.Core.ViewModel.Common.Contextes;

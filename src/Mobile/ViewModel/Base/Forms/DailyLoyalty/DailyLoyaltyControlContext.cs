@@ -1,6 +1,5 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.LoyalityProgram.Data;
-using Assets.Core.Model.Gameplay.LoyalityProgram.Queries;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;

@@ -5,8 +5,6 @@ using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.LoyalityProgram.Commands;
 using Assets.Core.Model.Gameplay.LoyalityProgram.Data;
-using Assets.Core.Model.Gameplay.LoyalityProgram.Queries;
-using Assets.Core.Model.QuestPrices;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;

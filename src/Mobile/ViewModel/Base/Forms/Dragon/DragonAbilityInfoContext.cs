@@ -17,7 +17,6 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Parameters;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
 using Assets.Mobile.ViewModel.Base.Helpers;

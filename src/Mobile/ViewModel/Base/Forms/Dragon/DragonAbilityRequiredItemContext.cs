@@ -5,7 +5,6 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Parameters;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
 {

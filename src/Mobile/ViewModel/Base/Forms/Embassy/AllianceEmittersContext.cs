@@ -4,10 +4,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 	using Assets.Core.Model.Gameplay;
 	using Assets.Core.Model.Gameplay.Alliances;
 	using Assets.Core.Model.Gameplay.Alliances.Help.Data;
-	using Assets.Core.Model.Gameplay.Events.Data.Alliance;
 	using Assets.Core.Model.Gameplay.Locations;
 	using Assets.Core.Model.Gameplay.Locations.Notes;
-	using Assets.Core.Model.Gameplay.Map.Grid;
 	using Assets.Core.Model.Gameplay.Units;
 	using Assets.Core.Model.Network.GameServer;
 	using Assets.Core.ViewModel.Common.Contextes;

@@ -7,7 +7,6 @@ using Assets.Core.Model.Common.ProfanityFilter;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Commands;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Common.Events;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;

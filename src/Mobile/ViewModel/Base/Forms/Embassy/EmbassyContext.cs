@@ -1,24 +1,18 @@
 using System;
-using Assets.Core.AssetsTypes;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
-using Assets.Core.Model.Gameplay.ServerActions;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.Tabs;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.ModelView;
-using Assets.Mobile.ViewModel.Base.AllianceAchievements;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
-using Assets.Mobile.ViewModel.Base.Forms.DailyPrize;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
-using Assets.Core.Model.AllianceCommands;
 using UnityEngine;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Embassy

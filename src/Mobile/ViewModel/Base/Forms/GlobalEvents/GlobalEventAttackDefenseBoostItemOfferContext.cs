@@ -1,6 +1,5 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.ViewModel.Base.Forms.Shop;
 using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using System;

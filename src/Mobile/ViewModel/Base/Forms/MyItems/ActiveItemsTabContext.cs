@@ -7,7 +7,6 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.Tabs;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.ResourceItems;
-using Assets.Mobile.ViewModel.Window.Main.Common;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
 {

@@ -11,7 +11,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
     using Core.ViewModel.Common.Contextes.Core;
     using System.Collections.Generic;
     using System.Linq;
-    using Mobile.Data;
 
     /// <summary>
     /// Base for tabs that list only items the player owns. Each list is rebuilt in full on every

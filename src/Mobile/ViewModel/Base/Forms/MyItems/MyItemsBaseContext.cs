@@ -5,7 +5,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
     using Core.ViewModel.Common.Contextes;
     using Core.ViewModel.Common.Contextes.Core;
     using Core.ViewModel.Common.Contextes.Tabs;
-    using Mobile.Data;
     using System;
 
     /// <summary>

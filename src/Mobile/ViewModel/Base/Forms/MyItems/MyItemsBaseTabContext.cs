@@ -4,7 +4,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
     using Core.Model.Gameplay;
     using Core.ViewModel.Common.Contextes.Core;
     using Core.ViewModel.Common.Contextes.Tabs;
-    using Core.ViewModel.Common.DataSource;
 
     /// <summary>
     /// A tab that spans several category groups. It keeps a total owned-item count across all of

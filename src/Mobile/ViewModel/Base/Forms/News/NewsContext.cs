@@ -7,7 +7,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Messages.Data;
-using Assets.Core.Model.Gameplay.Messages.Interfaces;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Ratings;
 using Assets.Core.Model.Gameplay.Static;

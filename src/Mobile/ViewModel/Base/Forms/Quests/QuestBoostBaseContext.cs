@@ -1,12 +1,10 @@
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Dependencies.Types;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.Quests.Observers;
 using Assets.Core.Model.Gameplay.Shop.Commands;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;

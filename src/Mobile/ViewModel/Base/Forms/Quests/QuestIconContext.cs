@@ -1,12 +1,10 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
-using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.BattleMap;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.Model.Gameplay.Complex;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 using System;
 

@@ -10,7 +10,6 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
-using Assets.Core.ViewModel.Common.Navigation.Form;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;

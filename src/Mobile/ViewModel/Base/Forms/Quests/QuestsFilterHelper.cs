@@ -6,9 +6,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.Quests.Indicator;
-using Assets.Core.Model.Gameplay.Raids.Data.Prototypes;
-using Assets.Core.Model.Gameplay.StartupSales;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 

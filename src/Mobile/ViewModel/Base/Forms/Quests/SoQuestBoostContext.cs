@@ -5,7 +5,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Shop.Commands;
-using Assets.Core.Model.Gameplay.Static.Types;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
 

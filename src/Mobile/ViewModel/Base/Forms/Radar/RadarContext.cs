@@ -4,8 +4,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Map.Commands;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Gameplay.Static.Types;
-using Assets.Core.Model.Gameplay.Static.Types.Skill;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;

@@ -1,5 +1,4 @@
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Core.Collections;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations;

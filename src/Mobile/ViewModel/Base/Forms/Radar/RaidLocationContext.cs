@@ -5,7 +5,6 @@ using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Quests.Completions;
-using Assets.Core.Model.Gameplay.Raids.Contexts;
 using Assets.Core.Model.Gameplay.Raids.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;

@@ -2,7 +2,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Helpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.RanksPermissions
 {

@@ -1,23 +1,15 @@
 using System;
 using Assets.Core.Dependencies.Utility;
-using Assets.Core.Dependencies.Utility.Extnsions;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Alliances.Reinforcements;
-using Assets.Core.Model.Gameplay.Alliances.Reinforcements.Defenses;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
-using Assets.Core.Model.Gameplay.Battles;
-using Assets.Core.Model.Gameplay.Battles.Wave;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Ratings;
-using Assets.Core.Model.Gameplay.ServerProcedures;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.URL;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Factories;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
 {

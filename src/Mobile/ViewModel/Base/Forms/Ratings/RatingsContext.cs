@@ -1,16 +1,11 @@
 using Assets.Core.Dependencies.Utility;
-using Assets.Core.Dependencies.Utility.Extnsions;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
-using Assets.Core.Model.Gameplay.Alliances.Tactics.Types;
-using Assets.Core.Model.Gameplay.Common.Vectors;
 using Assets.Core.Model.Gameplay.Ratings;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Helpers;
-using Assets.Core.Model.Localization;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Ratings

@@ -1,19 +1,11 @@
-using Assets.Core.Dependencies.Utility.Extnsions;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
-using Assets.Core.Model.Gameplay.Common.SceneObjects.Buildings;
 using Assets.Core.Model.Gameplay.Ratings;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Factories;
-using Assets.Mobile.ViewModel.Base.Forms.Alliance;
-using Assets.Mobile.ViewModel.Base.Forms.AllianceInvite;
-using Assets.Core.Model.Gameplay.Alliances.Tactics.Types;
-using Assets.Core.Model.URL;
-using Assets.Core.Model.Gameplay.Scores;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.ViewModel.Common.Contextes;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Assets.Core.Dependencies.Utility;
-using Assets.Core.Dependencies.Utility.Extnsions;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
@@ -10,7 +9,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
-using Assets.Core.Model.Localization;
 using Assets.Core.ViewModel.Common;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;

@@ -15,7 +15,6 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views;
 using Assets.Core.Views.Base;
-using Assets.Core.Views.View.Common;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Settings
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.Core.Components;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.Settings;

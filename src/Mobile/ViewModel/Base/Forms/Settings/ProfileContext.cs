@@ -1,7 +1,6 @@
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
-using Assets.Core.Model.Common.Series;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Login;
@@ -14,7 +13,6 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Navigation.FormParams;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.Authorization;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;

@@ -4,14 +4,11 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common.SocialInteraction;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.Settings;
-using Assets.Core.Model.Gameplay.Security;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
-using Assets.Core.ViewModel.Common.Navigation.FormParams;
-using Assets.Core.ViewModel.Common.Visual.ListBehaviours;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Core.ViewModel.Common.Navigation;
 

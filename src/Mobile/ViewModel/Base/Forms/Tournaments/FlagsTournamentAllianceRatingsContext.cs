@@ -1,36 +1,27 @@
 using System.Collections.Generic;
-using Assets.Core.Dependencies.Network.RestApiClient;
-using Assets.Core.Dependencies.Network.Serialization;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Ratings;
 using Assets.Core.Model.Gameplay.Ratings.Tournaments.Alliance;
-using Assets.Core.Model.Gameplay.Ratings.Tournaments.Overall;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Pushes;
-using Assets.Core.ViewModel.Common.Pushes.DataFeeds;
 using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
 using JetBrains.Annotations;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Core.Model.Common.Localization;
-using Assets.Mobile.ViewModel.Base.Forms.Tournaments.DataUploadTournament;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests;
-using Assets.Mobile.ViewModel.Base.Forms.DataUploadTournament;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using System.Linq;
 using Assets.Core.Dependencies.Utility;
 using System;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Collections;
-using Assets.Core.Model.Configurations;
-using Assets.Core.Model.MetaData;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 {

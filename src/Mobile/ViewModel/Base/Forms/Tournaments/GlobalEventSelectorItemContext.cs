@@ -10,11 +10,9 @@ using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Core.Model.Common;
 using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
-using Assets.Mobile.ViewModel.Base.Forms.DataUploadTournament;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Quests.Completions;
-using Assets.Mobile.ViewModel.Base.Forms.GlobalMissionForms.SubContexts;
 using Assets.Core.Model;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments

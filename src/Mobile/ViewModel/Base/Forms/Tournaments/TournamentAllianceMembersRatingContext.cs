@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Dependencies.Network.RestApiClient;
-using Assets.Core.Dependencies.Network.Serialization;
 using Assets.Core.Dependencies.Utility;
 using Assets.Core.Model;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Model.Configurations;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Quests.Completions;
@@ -18,13 +15,10 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Pushes;
-using Assets.Core.ViewModel.Common.Pushes.DataFeeds;
 using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
 using JetBrains.Annotations;
 using Assets.Mobile.ViewModel.Base.Helpers;
-using Assets.Core.Model.MetaData;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 {

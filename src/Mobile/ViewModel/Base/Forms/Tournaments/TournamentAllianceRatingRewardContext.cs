@@ -7,7 +7,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Resources;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.Quests.Requirements;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;

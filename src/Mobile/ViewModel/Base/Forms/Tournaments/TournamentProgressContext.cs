@@ -12,7 +12,6 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.Model.Gameplay.Features.Avatars;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy.Emblem;
 using Assets.Mobile.ViewModel.Base.Helpers;

@@ -1,24 +1,17 @@
 using Assets.Core.Model;
-using Assets.Core.Model.Common.Expressions;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Effects;
-using Assets.Core.Model.Gameplay.Mining;
-using Assets.Core.Model.Gameplay.Mining.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Units;
-using Assets.Core.Model.Gameplay.Units.Objects.Sectors;
 using Assets.Core.Model.Gameplay.Units.Payloads;
-using Assets.Core.Model.SceneObjects;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
-using Assets.Core.ViewModel.Common.SceneObjects.Common;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
-using Assets.Mobile.ViewModel.Base.Scene.PlayerObjects.SectorObjects.Troopers;
 using System;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending

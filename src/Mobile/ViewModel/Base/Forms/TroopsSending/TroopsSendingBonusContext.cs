@@ -1,15 +1,12 @@
 using Assets.Core.Model;
-using Assets.Core.Model.Common.Expressions;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Effects;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Core.Model.SceneObjects;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
-using Assets.Core.ViewModel.Common.SceneObjects.Common;
 using Assets.Mobile.ViewModel.Base.Popups;
 using System;
 

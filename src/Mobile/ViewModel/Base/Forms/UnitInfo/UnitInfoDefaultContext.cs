@@ -11,7 +11,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
     using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
     using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Assets.Core.Model.Gameplay.Troops;
-    using Assets.Core.Model.Gameplay.Troops.Commands;
     using Assets.Core.Model.Network.GameServer;
     using Assets.Core.ViewModel;
     using Assets.Core.ViewModel.Common.Contextes.Core;

@@ -1,7 +1,6 @@
 using System;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Characters;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes;

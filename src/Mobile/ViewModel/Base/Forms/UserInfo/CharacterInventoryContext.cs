@@ -6,7 +6,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Notes;
 using Assets.Core.Model.Gameplay.Inventory.Commands;
 using Assets.Core.Model.Gameplay.Inventory.Data;
-using Assets.Core.Model.Gameplay.Object.Props;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users.Data;

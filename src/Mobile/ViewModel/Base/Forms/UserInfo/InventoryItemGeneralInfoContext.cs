@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using Assets.Core.Common.Extensions;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;

@@ -12,7 +12,6 @@ using Assets.Core.Model.Gameplay.Shop.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Bindings.Core;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
@@ -20,10 +19,6 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Core.Assets.Core.Model.AppModel.Settings.Features;
-using Core.Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
-using Core.Assets.Core.ViewModel.Common.Misc;
-using Core.Assets.Core.ViewModel.Common.Navigation;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 {

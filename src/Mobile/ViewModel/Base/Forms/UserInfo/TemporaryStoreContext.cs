@@ -10,13 +10,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 	using Assets.Core.Model.Gameplay.Common.SceneObjects;
 	using Assets.Core.Model.Gameplay.Inventory;
 	using Assets.Core.Model.Gameplay.Inventory.Data;
-	using Assets.Core.Model.Gameplay.Operations.Data;
-	using Assets.Core.Model.Gameplay.Operations.Results;
-	using Assets.Core.Model.Gameplay.Repair;
-	using Assets.Core.Model.Gameplay.Repair.Data;
 	using Assets.Core.Model.Gameplay.Shop;
 	using Assets.Core.Model.Gameplay.Static;
-	using Assets.Core.Model.Gameplay.Troop.Data;
 	using Assets.Core.Model.Gameplay.Users.Data;
 	using Assets.Core.ViewModel;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Model.Gameplay.Actions.User.AllianceActions.Common;
 using Assets.Core.Model.Gameplay.Static.Data;
-using Assets.Core.Model.Gameplay.Static.Helpers;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;

@@ -10,8 +10,6 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.Tabs;
 using Assets.Core.ViewModel.Common.Navigation;
 using System.Linq;
-using Assets.Core.Model.Gameplay.PromoContents;
-using Assets.Core.Model.Gameplay.PromoContents.Virality;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 using JetBrains.Annotations;
 

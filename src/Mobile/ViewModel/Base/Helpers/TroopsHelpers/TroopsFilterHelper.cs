@@ -6,23 +6,11 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.Resources;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info.LeveledInfos;
 using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Map;
-using Assets.Core.Model.Gameplay.Monsters;
-using Assets.Core.Model.Gameplay.Monsters.NativeMonsters;
-using Assets.Core.Model.Gameplay.Monsters.ZoneMonsters;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Mobile.Support.Analytics;
-using Assets.Mobile.UI.Misc.Tooltips;
-using Assets.Mobile.UI.Screens.MapScreen.Selection.Babies.Helpers;
 using Assets.Mobile.ViewModel.Base.Controls;
-using Assets.Mobile.ViewModel.Base.Controls.Tooltips;
-using Assets.Mobile.ViewModel.Base.Helpers.Player.Resources;
-using Assets.Core.Model.Gameplay.Emblems;
-using Assets.Core.Model.Configs;
-using Assets.Core.Model.Gameplay.Tower;
 using Assets.Core.Model.Gameplay.Units;
 
 namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Assets.Core.ContentProviders.Common;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.ResourceOwners;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Units.Payloads;

@@ -2,12 +2,10 @@ using System;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay.Map;
-using Assets.Core.Model.Gameplay.Premium.Data;
 using Assets.Core.Model.Gameplay.Raids.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.Model.Gameplay.Units.Payloads;
-using Assets.Mobile.ViewModel.Base.Sound;
 
 namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Collections;
-using Assets.Core.Model.Common.Collections.Observable;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
@@ -13,17 +12,13 @@ using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Core.Model.Gameplay.Troops.Info;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.Model.Gameplay.Units.Payloads;
-using Assets.Core.Model.Gameplay.Units.Sources;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopItem;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
-using Assets.Mobile.ViewModel.Base.Forms.TroopsSending.TroopsSendingSelectionPopup;
-using Assets.Mobile.ViewModel.Base.Forms.UnitsInfo;
 
 namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 {

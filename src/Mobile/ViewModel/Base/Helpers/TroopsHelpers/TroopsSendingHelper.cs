@@ -23,7 +23,6 @@ using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopItem;
-using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopHooks;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Forms.Bunker;

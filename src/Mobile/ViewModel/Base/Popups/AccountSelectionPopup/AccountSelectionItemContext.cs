@@ -1,7 +1,5 @@
 using System;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Model.Common.Social;
-using Assets.Core.Model.Gameplay.Alliance;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.ViewModel;

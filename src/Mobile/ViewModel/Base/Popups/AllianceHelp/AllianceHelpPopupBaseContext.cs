@@ -9,7 +9,6 @@ using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Dialogs;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.ViewModel.Common.Misc;

@@ -2,7 +2,6 @@ namespace Assets.Mobile.ViewModel.Base.Popups.AllianceHelp
 {
 	using System.Collections.Generic;
 	using System.Linq;
-	using Assets.Core.Model.Common.Config;
 	using Assets.Core.Model.Common.Localization;
 	using Assets.Core.Model.Gameplay;
 	using Assets.Core.Model.Gameplay.Alliances.Help.Commands;

@@ -9,14 +9,11 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
     using Core.Model.Gameplay;
     using Core.Model.Gameplay.Alliances;
     using Core.Model.Gameplay.Locations;
-    using Core.Model.Gameplay.Locations.Resources.BaseResource;
     using Core.Model.Gameplay.Locations.Towers;
     using Core.Model.Gameplay.Map;
-    using Core.Model.Gameplay.Map.Notes;
     using Core.Model.Gameplay.Static;
     using Core.ViewModel;
     using Core.ViewModel.Common.Contextes.Core;
-    using Core.ViewModel.Common.FieldElements;
     using Core.ViewModel.Common.Misc;
     using Core.ViewModel.Common.Navigation;
     using Forms.Embassy;

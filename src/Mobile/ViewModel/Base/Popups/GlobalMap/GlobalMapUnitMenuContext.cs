@@ -1,45 +1,28 @@
 namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
 {
     using Core;
-    using Core.Common.ProtoShare;
     using Core.Model.Gameplay.Common.SceneObjectTypes.Info;
     using Core.Model.Gameplay.Locations.Towers;
     using Core.Model.Gameplay.Quests.Data;
-    using Core.Model.Gameplay.Quests.Prototypes.Actions.World;
     using Core.ViewModel;
     using Core.ViewModel.Common.Contextes;
     using Core.ViewModel.Common.Contextes.Core;
-    using Core.ViewModel.Common.FieldElements;
     using Core.ViewModel.Common.Misc;
     using Core.ViewModel.Common.Navigation;
     using Helpers;
     using Helpers.TroopsHelpers;
     using Controls.MainScene.Map;
     using Core.Model.Gameplay;
-    using Core.Model.Gameplay.AI;
-    using Core.Model.Gameplay.AI.Units;
     using Core.Model.Gameplay.Alliances;
-    using Core.Model.Gameplay.Common.Enumerations;
     using Core.Model.Gameplay.Common.SceneObjects;
     using Core.Model.Gameplay.Locations;
-    using Core.Model.Gameplay.Locations.Resources.BaseResource;
-    using Core.Model.Gameplay.Locations.Resources.OreMines;
     using Core.Model.Gameplay.Map;
-    using Core.Model.Gameplay.Map.Notes;
     using Core.Model.Gameplay.Static;
-    using Core.Model.Gameplay.Time;
     using Core.Model.Gameplay.Users;
     using Core.Model.Gameplay.Users.Notes;
     using Core.Model.Network.GameServer;
-    using Core.Model.Static;
-    using Core.Model.Static.Common;
-    using Core.ViewModel.Common.Misc.ResourceValues;
-    using Core.ViewModel.Common.Navigation.WaitingIndicator;
     using Forms;
-    using Forms.Troops;
-    using Forms.Troops.SelectHeroes;
     using Forms.TroopsInfo;
-    using FormsElements;
     using Popups;
     using UnityEngine;
 

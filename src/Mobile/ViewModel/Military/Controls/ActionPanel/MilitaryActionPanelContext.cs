@@ -1,12 +1,8 @@
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Sector;
-using Assets.Core.ViewModel.Common.Binding;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls.ActionPanel;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector;
-using Assets.Mobile.ViewModel.Military.Forms.MainScene.Actions;
-using Assets.Mobile.ViewModel.Military.Forms.MainScene.Sector.Buildings;
 using JetBrains.Annotations;
 
 namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel

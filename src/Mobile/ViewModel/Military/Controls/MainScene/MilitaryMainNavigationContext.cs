@@ -3,9 +3,6 @@ using Assets.Core.Dependencies.Logging;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
-using Assets.Mobile.ViewModel.Base.Forms.City;
-using Assets.Mobile.ViewModel.Base.Forms.SceneObjectStorage;
-using Assets.Mobile.ViewModel.Base.Forms.Users;
 
 namespace Assets.Mobile.ViewModel.Military.Controls.MainScene
 {

@@ -4,7 +4,6 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks
     using Assets.Core.Model;
     using Assets.Core.Model.Common.AbTests;
     using Assets.Core.Model.Common.Settings;
-    using Assets.Core.Model.DTO.Server;
     using Assets.Core.Model.Gameplay;
     using Assets.Core.Model.Gameplay.Quests.Data;
     using Assets.Core.ViewModel;

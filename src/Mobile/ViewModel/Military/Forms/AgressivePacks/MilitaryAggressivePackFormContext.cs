@@ -1,13 +1,9 @@
 using System.Linq;
-using Assets.Core.Model.Dynamic;
-using Assets.Core.Model.Dynamic.Managing;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.PromotionOffers.Data;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Purchasing.Data;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Contextes.Core.Attribute;
 using Assets.Mobile.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.Mobile.ViewModel.Base.Forms.Bank;
 using Assets.Mobile.ViewModel.Base.Helpers;

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.VIP.Data;
-using Assets.Core.Model.Purchasing.Data;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.Mobile.ViewModel.Base.Forms.Bank;

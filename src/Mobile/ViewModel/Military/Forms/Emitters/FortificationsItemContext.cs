@@ -6,7 +6,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Locations.Towers;
-using Assets.Core.Model.Gameplay.Network;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.ViewModel;

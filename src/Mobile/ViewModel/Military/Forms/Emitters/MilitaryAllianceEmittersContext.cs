@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Common.BattleLogs;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes.Core;
@@ -9,11 +8,9 @@ using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 using Assets.Mobile.ViewModel.Base.Forms.Emitters;
 using Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterUnits;
-using Assets.Mobile.ViewModel.Base.Forms.MyMates;
 using Assets.Core.ViewModel.Common;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Message;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
 {

@@ -8,9 +8,7 @@ using Assets.Core.ViewModel.Common.Contextes.Tabs;
 using Assets.Mobile.ViewModel.Base.Forms.Emitters;
 using Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterConversion;
 using Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterUnits;
-using Assets.Mobile.ViewModel.Base.Forms.MyMates;
 using Assets.Core.Model.Common.Localization;
-using Assets.Mobile.ViewModel.Base.Forms.Mercenaries;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
 {

@@ -10,7 +10,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.ExternalSlots.Commands;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings.BonusFactories;
-using Assets.Core.Model.Gameplay.Sector;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.ViewModel;

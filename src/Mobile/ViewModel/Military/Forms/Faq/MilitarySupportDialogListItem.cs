@@ -3,8 +3,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Ui;
-using Assets.Mobile.View.Forms.Common;
 using Assets.Mobile.ViewModel.Base.Forms.Faq;
 using KayakoRestApi.Core.Attachments;
 using KayakoRestApi.Core.Tickets;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Model;
-using Assets.Core.Model.Extensions;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.ViewModel.Common.Contextes.Core;

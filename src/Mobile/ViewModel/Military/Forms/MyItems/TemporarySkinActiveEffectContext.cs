@@ -1,21 +1,14 @@
-using Assets.Core.Model.AuxiliaryClasses;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.View.Requests;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms;
-using Assets.Mobile.ViewModel.Base.Requests;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Mobile.ViewModel.Military.Requests.TabProgress;
 using Assets.Core.Model.Gameplay.Effects;
-using Assets.Core.Model.Gameplay.UnitsBoost;
 using Assets.Core.ViewModel.Common.Contextes;
-using Assets.Core.ViewModel.Common.Properties;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.ViewModel.AssetsLoader;
 using Assets.Mobile.ViewModel.Base.Helpers;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.MyItems

@@ -4,7 +4,6 @@ using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Localization;
-using Bradavan.Core.AppModel.Extensions;
 using UnityEngine;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.TechInfo

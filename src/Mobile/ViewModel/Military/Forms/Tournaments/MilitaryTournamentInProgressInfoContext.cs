@@ -1,5 +1,4 @@
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Quests.Aspects;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
 

@@ -4,7 +4,6 @@ using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.PromotionOffers.Data;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.ViewModel.Common.Contextes.Core.Attribute;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Forms.Bank;
 using Assets.Mobile.ViewModel.Base.Forms.TreasureBox;

@@ -1,10 +1,7 @@
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Localizable;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Common;
-using Assets.Mobile.ViewModel.Common.CommonData.StringHelper;
-using Assets.Mobile.ViewModel.Common.Localizable;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
 {

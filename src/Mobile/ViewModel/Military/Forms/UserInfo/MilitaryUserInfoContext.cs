@@ -1,5 +1,4 @@
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Parents;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo

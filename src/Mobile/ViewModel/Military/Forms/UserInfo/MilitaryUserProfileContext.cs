@@ -5,7 +5,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Ratings;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Parents;
 using Assets.Mobile.ViewModel.Base.Forms.Ratings;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
 

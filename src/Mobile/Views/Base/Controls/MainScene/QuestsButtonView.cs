@@ -1,13 +1,8 @@
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons;
-using Assets.Core.Dependencies.Api.Proxy;
-using Assets.Core.Dependencies.Resources;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Providers;
-using Assets.Core.ViewModel.Templates.Buttons;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Animations;
 using Assets.Core.Views.Base.Common.Buttons;
-using Assets.Core.Views.Base.Common.Buttons.Core;
 using UnityEngine;
 
 namespace Assets.Mobile.Views.Base.Controls.MainScene

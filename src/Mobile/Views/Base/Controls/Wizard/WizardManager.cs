@@ -25,7 +25,6 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views;
 using Assets.Core.Views.Base;
-using Assets.Core.Views.Base.Common.Application;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;

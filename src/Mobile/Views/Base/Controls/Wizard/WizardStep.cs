@@ -4,7 +4,6 @@ using Assets.Core.Model.Common.Localization;
 using Assets.Core.ViewModel;
 using Assets.Core.Views.Base;
 using Assets.Core.Views.Base.Common.Misc;
-using Assets.Core.Views.Generic;
 using Assets.Mobile.Views.Base;
 using Assets.Mobile.Views.Base.Popups;
 using UnityEngine;

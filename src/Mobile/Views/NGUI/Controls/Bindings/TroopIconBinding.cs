@@ -5,7 +5,6 @@ namespace Assets.Mobile.Views.NGUI.Controls.Bindings
     using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
     using Assets.Core.Model.Gameplay.Static;
     using Assets.Core.Model.Gameplay.Troops;
-    using Assets.Core.ViewModel.BuildPanel;
     using UnityEngine;
 
     /// <summary>

@@ -5,7 +5,6 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views;
 using Assets.Core.Views.Base.Common.Animations;
-using Assets.Core.Views.Base.Common.Misc.ResizeSystem;
 using UnityEngine;
 
 namespace Assets.Mobile.Views.NGUI.Extensions.Animations

@@ -1,4 +1,3 @@
-using Assets.Core.Configs;
 using Assets.Core.Views.Base.Common.Buttons;
 using Assets.Core.Views.Base.Common.Rendering;
 using Assets.Mobile.Views.NGUI.Extensions.Animations.Tweeners;

@@ -1,4 +1,3 @@
-using Assets.Core.Configs;
 using Assets.Core.Views.Base.Common.Bindings;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using Assets.Mobile.Views.Base.Popups;
 using UnityEngine;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.Views.NGUI.Extensions.UI.Text;
-using Assets.Mobile.Views.NGUI.Extensions.UI.Texture;
 
 namespace Assets.Mobile.Views.NGUI.Extensions.Popups
 {

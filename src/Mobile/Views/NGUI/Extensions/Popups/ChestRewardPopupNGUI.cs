@@ -3,7 +3,6 @@ using Assets.Core.Views.Base.Common;
 using Assets.Mobile.Views.Base.Popups;
 using UnityEngine;
 using System;
-using Assets.Mobile.Views.NGUI.Extensions.UI.Texture;
 
 namespace Assets.Mobile.Views.NGUI.Extensions.Popups
 {

@@ -1,11 +1,9 @@
 using System;
-using Assets.Core.Model.Common.Time;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Localization;
 using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.Views.NGUI.Extensions.UI.Text;
-using Assets.Mobile.Views.NGUI.Localization;
 using UnityEngine;
 
 namespace Assets.Mobile.Views.NGUI.Extensions.Popups

@@ -1,10 +1,8 @@
 using System;
-using Assets.Mobile.ViewModel.Base.Controls.Wizard.Steps;
 using Assets.Mobile.Views.Base.Controls.Wizard;
 using Assets.Mobile.Views.Nords.Controls.MainScene.Sector;
 using UnityEngine;
 using Assets.Core.Views.Base.Common.Misc;
-using Assets.Core.ViewModel.Base.Controls.Wizard;
 using JetBrains.Annotations;
 
 

@@ -1,7 +1,6 @@
 using System;
 using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector;
-using Assets.Mobile.ViewModel.Base.Controls.Wizard.Steps;
 using Assets.Mobile.Views.Base.Controls.Wizard;
 using Assets.Mobile.Views.Base.Controls.Wizard.Clients;
 using Assets.Mobile.Views.Nords.Controls.MainScene.Sector;

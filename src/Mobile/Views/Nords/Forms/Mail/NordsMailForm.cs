@@ -1,6 +1,5 @@
 using Assets.Core.ViewModel;
 using Assets.Core.Views.Base.Common;
-using Assets.Mobile.ViewModel.Base.Forms.Mail;
 using Assets.Mobile.ViewModel.Nords.Forms.Mail;
 using JetBrains.Annotations;
 

@@ -1,11 +1,6 @@
-using Assets.Core.Bindings;
-using Assets.Core.ViewModelBinding.Helpers;
 using Assets.Core.Views.UnityUI.Common;
-using Assets.Core.Views.UnityUI.Controls.Bindings;
-using Assets.Mobile.Helpers.Binding;
 using Assets.Mobile.Views.Base.Controls.Wizard;
 using Assets.Mobile.Views.Base.Controls.Wizard.Helpers;
-using Assets.Mobile.Views.Base.Controls.Wizard.Props;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -1,7 +1,3 @@
-using Assets.Core.Bindings;
-using Assets.Core.ViewModelBinding.Helpers;
-using Assets.Core.Views.UnityUI.Controls.SelectionControl;
-using Assets.Core.Views.UnityUI.Radical.Common;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Assets.Core.Views.Base.Common.Cameras;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.Base.Controls.MainScene.Map;
-using Assets.Mobile.Views.Base.Controls.MainScene.MainView;
 
 using UnityEngine;
 

@@ -11,7 +11,6 @@ using Assets.Core.Views.UnityUI.Common.Cameras;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.Base.Controls.MainScene;
 using Assets.Mobile.Views.Base.Controls.MainScene.Map;
-using Assets.Mobile.Views.Base.Controls.MainScene.MainView;
 using Assets.Mobile.Views.UnityUI.Controls.Map.Units;
 
 using UnityEngine;

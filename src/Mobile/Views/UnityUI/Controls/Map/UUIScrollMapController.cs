@@ -9,7 +9,6 @@ using Assets.Core.Views.UnityUI.Common.Camera;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.Views.Base.Controls.MainScene.Map;
-using Assets.Mobile.Views.Base.Controls.MainScene.MainView;
 
 using UnityEngine;
 

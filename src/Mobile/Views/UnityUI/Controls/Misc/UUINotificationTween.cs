@@ -1,4 +1,3 @@
-using Assets.Core.Views.UnityUI.Animations.Group;
 using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 using Assets.Core.Views.UnityUI.Common.Swipe;
 using Assets.Core.Views.UnityUI.Sound;

@@ -5,7 +5,6 @@ using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.UnityUI.Bindings;
 using Assets.Core.Views.UnityUI.Common.Swipe;
 using Assets.Core.ViewModel.Common.Contextes;
-using Assets.Core.ViewModel.Core.Commands;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.UnityUI.Common.Cameras;
 using Assets.Core.Views.UnityUI.Common.Swipe;
 using Assets.Core.ViewModel.Common.Contextes;
-using Assets.Core.ViewModel.Core.Commands;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Managers;
 using UnityEngine;

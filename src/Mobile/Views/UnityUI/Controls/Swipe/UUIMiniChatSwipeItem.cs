@@ -1,7 +1,6 @@
 using System;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
-using Assets.Core.ViewModel.Core.Commands;
 using Assets.Core.Views.Base.Common.Bindings.Commands;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.UnityUI.Common.Swipe;

@@ -3,7 +3,6 @@ using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Gameplay.BakeHelpers.Guards;
 
 namespace Assets.Core.Model.Gameplay.Alliances.Help.Commands
 {

@@ -2,7 +2,6 @@ using System;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
-using Assets.Core.Model.Gameplay.BakeHelpers.Guards;
 
 namespace Assets.Core.Model.Gameplay.Alliances.Help.Commands
 {

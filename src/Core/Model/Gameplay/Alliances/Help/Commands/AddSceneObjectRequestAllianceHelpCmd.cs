@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Model.Common.Errors;
-using Assets.Core.Model.Common.SceneObjects.PositionAndArea;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Normalization;

@@ -1,5 +1,3 @@
-using Assets.Core.Code.Disk;
-using Assets.Core.Data.Common;
 using Assets.Core.Model.Gameplay.Journal;
 using Json;
 

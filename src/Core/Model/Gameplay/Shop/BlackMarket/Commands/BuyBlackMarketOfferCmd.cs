@@ -6,7 +6,6 @@ using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Economics;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Quests.Completions;

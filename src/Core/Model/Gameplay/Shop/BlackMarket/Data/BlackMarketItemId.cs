@@ -1,6 +1,5 @@
 #region
 
-using Assets.Core.Model.Gameplay.Common.SectorScene.Skins;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Utils.Attributes;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Core.Model.Common.Constants.Bindings;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.Base.Common.Bindings.Core.Helpers;

@@ -1,4 +1,3 @@
-using Assets.Core.Model.Common.Managing;
 using Assets.Core.Views.Base.Common.Managing;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Core.Views.Base.Common.Animations.Easings;
 using Assets.Core.Views.Base.Common.Animations.Tweeners;
 
 namespace Assets.Core.Views.UnityUI.Common.Animations.Tweeners

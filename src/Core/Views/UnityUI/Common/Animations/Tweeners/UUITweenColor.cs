@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Core.Views.Base.Common.Animations.Easings;
 using Assets.Core.Views.Base.Common.Animations.Tweeners;
 
 namespace Assets.Core.Views.UnityUI.Common.Animations.Tweeners

@@ -3,7 +3,6 @@ using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Core.Attribute;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons

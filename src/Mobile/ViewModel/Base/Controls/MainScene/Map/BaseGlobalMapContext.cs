@@ -21,11 +21,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 	using Core.ViewModel;
 	using Core.ViewModel.Common.Misc;
 	using Core.ViewModel.Common.Navigation;
-	using FormAlliance.Main.HeaderPartial;
 	using Forms.MailFriends;
 	using Helpers;
 	using Managers;
-	using Radar;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;

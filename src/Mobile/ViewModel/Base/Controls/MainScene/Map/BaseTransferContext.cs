@@ -18,7 +18,6 @@ using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Assets.Mobile.Views.Base.Misc;
-using Assets.Core.Controllers.Commands;
 using Assets.Core.Model.Gameplay.Alliances.Cities.Commands;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map

@@ -2,12 +2,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.Model.Base.Forms.Map;
-using Assets.Mobile.View.Base.Controls.MainScene.Map;
-using Assets.Mobile.View.Base.Controls.MainScene.Map.Items.Animation;
-using Assets.Mobile.View.Base.Controls.MainScene.Map.Items.AvatarName;
-using Assets.Mobile.View.Base.Controls.MainScene.Map.Items.Highlight;
-using Assets.Mobile.View.Base.Controls.MainScene.Map.Items.Translation;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy.Emblem;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Managers;
@@ -15,7 +9,6 @@ using UnityEngine;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Gameplay.Static.Abilities;
 using Assets.Core.ViewModel;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map

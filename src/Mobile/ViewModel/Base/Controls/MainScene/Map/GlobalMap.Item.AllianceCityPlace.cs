@@ -3,7 +3,6 @@ using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.View.Base.Controls.MainScene.Objects.AllianceCityPlace;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 

@@ -8,8 +8,6 @@ using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Data;
-using Assets.Core.ViewModel.Data.Context;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Popups;
 

@@ -6,17 +6,11 @@ using Assets.Core.Model.Gameplay.Alliances.Cities;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Observables;
-using Assets.Core.ViewModel.Common.Texts;
-using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map.Base;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Assets.Mobile.ViewModel.Military.Controls.Armies;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
-using Assets.Mobile.ViewModel.Military.Guards.Armies;
-using Assets.Core.ViewModel.Tutorial;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
 {

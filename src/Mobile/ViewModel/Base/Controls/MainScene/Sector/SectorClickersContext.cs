@@ -2,7 +2,6 @@ using System;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
-using Assets.Core.Model.Gameplay.Helpers.Algorithms;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Units;
@@ -10,7 +9,6 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Forms.ScientificCenter;
-using Assets.Mobile.ViewModel.Base.ScientificCenters;
 using System.Linq;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 

@@ -3,20 +3,13 @@ using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.HotKeys;
-using Assets.Core.ViewModel.Common.Input;
 using Assets.Core.Views.Base.Common.Bindings.Commands;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Navigation;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.Monitoring.Performance;
 using Assets.Core.Views.Base.Common.Bindings;
-using Assets.Core.Views.Base.Common.Sound;
-using Assets.Mobile.Views.Base.CommonResources.ComplexBindableObjects;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Core.Views.Base.Common.Rendering;
 using UnityEngine;
-using Assets.Mobile.Views.Base.CommonResources.UIInput;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector
 {

@@ -8,7 +8,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket;
-using Assets.Core.Model.Gameplay.Shop.Bundles.Purchase;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
@@ -16,10 +15,7 @@ using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
-using Assets.Mobile.ViewModel.Base.Helpers.Material;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
-using Assets.Mobile.ViewModel.Base.Warnings;
-using Purchase;
 
 
 namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.TroopItems

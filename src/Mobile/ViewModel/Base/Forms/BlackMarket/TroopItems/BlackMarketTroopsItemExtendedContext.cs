@@ -1,10 +1,8 @@
 using System;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Common.GuardsForCmds;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket;
-using Assets.Core.ViewModel.Common.Conditions;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;

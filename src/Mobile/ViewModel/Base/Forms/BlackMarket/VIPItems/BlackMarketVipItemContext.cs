@@ -1,25 +1,17 @@
 using System;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Model.Common.Static.Types;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Common.GuardsForCmds;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Core.Model.Gameplay.Skills.Commands;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Gameplay.Tasks.Child;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Commands;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Conditions;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Helpers;
-using Assets.Mobile.ViewModel.Base.Warnings;
-using Purchase;
-using Utils;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.VIPItems
 {

@@ -2,9 +2,7 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Misc;
-using Assets.Mobile.ViewModel.Base.Forms.InventoryForm;
 using Assets.Mobile.ViewModel.Base.Forms.MyItems;
-using Assets.Mobile.ViewModel.Base.Warnings;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.VIPItems
 {

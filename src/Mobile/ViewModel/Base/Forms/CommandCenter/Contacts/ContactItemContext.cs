@@ -8,22 +8,18 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts
     using Core.Model.Gameplay.Misc;
     using Core.Model.Gameplay.Troops;
     using Core.Model.Gameplay.Users.Notes;
-    using Core.Model.Gameplay.WorldData.Info;
     using Core.ViewModel;
     using Core.ViewModel.Common.Contextes;
     using Core.ViewModel.Common.Contextes.Core;
     using Core.ViewModel.Common.Misc;
     using Mobile.ViewModel.Base.Controls;
     using Mobile.ViewModel.Base.Controls.DropDown;
-    using Mobile.ViewModel.Base.Forms.CommandCenter.IntelLogs;
     using Mobile.ViewModel.Base.Forms.MailDialog;
     using Mobile.ViewModel.Base.Forms.TroopsSending;
     using Mobile.ViewModel.Base.Helpers;
     using Mobile.ViewModel.Base.Helpers.TroopsHelpers;
     using Mobile.ViewModel.Base.Popups;
     using Mobile.ViewModel.Base.Popups.AllianceHelp;
-    using Mobile.ViewModel.Base.Popups.Users;
-    using Mobile.ViewModel.Helpers;
 
     /// <summary>
     /// One row in the contacts list. Both Set overloads end in BaseSet; they differ in the icon

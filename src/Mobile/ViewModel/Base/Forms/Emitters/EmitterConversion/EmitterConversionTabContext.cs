@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Assets.Core.IDGenerator;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;

@@ -14,7 +14,6 @@ using Assets.Core.Model.Gameplay.Raids.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Core.Model.Gameplay.Troops.Data;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.ViewModel.Common.Misc;

@@ -11,7 +11,6 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.Model.Extensions;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.AutoOpenQueries;

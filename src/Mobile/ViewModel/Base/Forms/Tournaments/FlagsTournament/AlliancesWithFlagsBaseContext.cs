@@ -13,7 +13,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 	using Assets.Core.ViewModel.Common.Contextes;
 	using Assets.Core.ViewModel.Common.Contextes.Core;
 	using Assets.Core.ViewModel.Common.Navigation;
-	using Assets.Core.ViewModel.Common.Ratings;
 	using Assets.Mobile.ViewModel.Base.Controls;
 	using Assets.Core.ViewModel.Common.Misc;
 	using Assets.Core.ViewModel;

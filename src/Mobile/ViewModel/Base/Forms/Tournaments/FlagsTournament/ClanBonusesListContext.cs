@@ -7,7 +7,6 @@ using Assets.Core.Model.Gameplay.Alliances.Tactics;
 using Assets.Core.Model.Gameplay.Alliances.Tactics.AllianceEffectsStaticData;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Gameplay.Static.ComplexTypes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.ViewModel.Base.Forms.ClanBonusesForm;

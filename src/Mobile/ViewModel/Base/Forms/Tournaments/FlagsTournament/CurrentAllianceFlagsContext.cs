@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.Quests.Data.Repositories;
 using Assets.Mobile.ViewModel.Base.Helpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament

@@ -1,7 +1,6 @@
 using System;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.Quests.Data.Generated;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 

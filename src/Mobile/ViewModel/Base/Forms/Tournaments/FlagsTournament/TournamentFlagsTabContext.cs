@@ -5,7 +5,6 @@ using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.Tabs;
-using Assets.Mobile.ViewModel.Base.Forms.Maps.MiscContexts;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Core.Model.Common.Exceptions;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;

@@ -1,4 +1,3 @@
-using Assets.Core.Model.Data.Reader;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Cities;
 using Assets.Core.Model.Gameplay.Alliances.Cities.Commands;

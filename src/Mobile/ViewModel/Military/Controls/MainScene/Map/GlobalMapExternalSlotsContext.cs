@@ -2,8 +2,6 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
 {
     using System.Collections.Generic;
     using Assets.Core.Model;
-    using Assets.Core.Model.Common.Variables;
-    using Assets.Core.Model.DTO.Client;
     using Assets.Core.Model.Gameplay;
     using Assets.Core.Model.Gameplay.Alliances.Cities;
     using Assets.Core.Model.Gameplay.ExternalSlots;

@@ -8,7 +8,6 @@ using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Extensions;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings;

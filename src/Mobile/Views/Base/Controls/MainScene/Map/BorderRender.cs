@@ -1,7 +1,5 @@
 namespace Assets.Mobile.Views.Base.Controls.MainScene.Map
 {
-    using Assets.Core.Models.Base.UnityDataTypes;
-    using Assets.Core.Views.Base.Common.Extensions.UnityDataTypes;
     using Assets.Core.Views.Base.Common.Misc;
     using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Reactive.Property;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Core.Dependencies.Utility;

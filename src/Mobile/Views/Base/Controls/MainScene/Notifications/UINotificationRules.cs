@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Templates;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Misc;
 

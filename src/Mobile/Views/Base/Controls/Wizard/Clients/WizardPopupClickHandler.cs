@@ -2,7 +2,6 @@ using System;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Core.Views.Base.Common.Misc.PropertyAttributes;
-using Assets.Core.Views.Base.Popup;
 using UnityEngine;
 
 namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients

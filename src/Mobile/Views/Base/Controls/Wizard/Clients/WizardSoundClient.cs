@@ -10,7 +10,6 @@ using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Managers;
 using UnityEngine;
 using Assets.Core.Views.Base.Sound;
-using Assets.Mobile.Ui.WizardSystem;
 
 namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients
 {

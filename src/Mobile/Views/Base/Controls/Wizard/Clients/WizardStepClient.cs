@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Model.Gameplay.Wizard;
 using Assets.Core.Views.Base.Common.Misc;
 
 namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients

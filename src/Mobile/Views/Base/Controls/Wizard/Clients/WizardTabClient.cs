@@ -1,4 +1,3 @@
-using Assets.Core.ViewModel.Base.Controls.Wizard;
 using Assets.Core.Views.Base.Common.Buttons;
 using Assets.Core.Views.Base.Common.Misc;
 using UnityEngine;

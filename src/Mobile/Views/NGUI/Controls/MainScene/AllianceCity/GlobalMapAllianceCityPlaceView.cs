@@ -3,7 +3,6 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.NGUI.Controls.MainScene.Map;
 using Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls;
-using Assets.Mobile.Views.NGUI.Controls.World.Map;
 using UnityEngine;
 
 namespace Assets.Mobile.Views.NGUI.Controls.MainScene.AllianceCity

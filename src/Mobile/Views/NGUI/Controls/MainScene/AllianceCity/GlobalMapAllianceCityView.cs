@@ -2,9 +2,7 @@ using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.NGUI.Controls.Bindings;
 using Assets.Mobile.Views.NGUI.Controls.MainScene.Map;
-using Assets.Mobile.Views.NGUI.Controls.World.Map;
 using UnityEngine;
-using ViewModel.Gameplay.Map;
 
 namespace Assets.Mobile.Views.NGUI.Controls.MainScene.AllianceCity
 {

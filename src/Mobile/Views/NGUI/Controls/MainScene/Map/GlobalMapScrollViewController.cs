@@ -5,7 +5,6 @@ using System.Linq;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Cameras;
-using Assets.Core.Views.Base.Common.DataStructs;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.Views.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls;

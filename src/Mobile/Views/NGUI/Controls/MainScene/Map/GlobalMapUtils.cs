@@ -1,10 +1,6 @@
-using Assets.Core.Model.Core.Contextes;
 using Assets.Core.Model.Gameplay.Locations.Mines;
 using Assets.Core.Model.Gameplay.Map;
-using Assets.Core.Views.Base.Common.Configuration.Common;
-using Assets.Core.Views.Base.Common.Configuration.Common.Data.MainScene.Map;
 using Assets.Core.Views.Base.Common.Misc;
-using Assets.Core.Views.Base.Common.Misc.SerializationUtils;
 using Assets.Mobile.Views.NGUI.Extensions.Misc;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls;
 using Assets.Mobile.Views.NGUI.Extensions.Buttons;
 using Assets.Core.Views.Base.Common.Misc;
-using Assets.Core.ViewModel.Common.Contextes.Core.Extras;
 
 namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
 {

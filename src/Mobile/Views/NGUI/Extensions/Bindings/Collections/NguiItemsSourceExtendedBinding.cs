@@ -1,4 +1,3 @@
-using Assets.Core.Dependencies.Xml;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using UnityEngine;
 

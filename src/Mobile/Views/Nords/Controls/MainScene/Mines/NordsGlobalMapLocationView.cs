@@ -1,9 +1,6 @@
 using Assets.Core.Model.Gameplay.Map;
-using Assets.Core.Model.Gameplay.Skins.Everness;
-using Assets.Core.Model.Localization.Tokens;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
-using Assets.Mobile.Views.Base.Common.Enums;
 using Assets.Mobile.Views.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.NGUI.Controls.Bindings;
 using Assets.Mobile.Views.NGUI.Controls.MainScene.Map;

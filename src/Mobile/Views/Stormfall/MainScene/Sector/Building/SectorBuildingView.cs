@@ -3,13 +3,11 @@ using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Buttons;
 using Assets.Core.Views.Base.Common.Misc;
-using Assets.Core.Views.Base.Common.UiStateMachine.Simple;
 using Assets.Core.Views.Base.Sound;
 using Assets.Mobile.Views.Base.Controls.MainScene.Sector.Building;
 using UnityEngine;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings;
-using Assets.Mobile.Views.Base.Controls.MainScene.Sector.Details;
 
 namespace Assets.Mobile.Views.Stormfall.MainScene.Sector.Building
 {

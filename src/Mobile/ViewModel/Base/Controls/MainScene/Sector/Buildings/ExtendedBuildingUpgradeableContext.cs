@@ -1,6 +1,5 @@
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Views;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 
 

@@ -4,7 +4,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Views;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 
 

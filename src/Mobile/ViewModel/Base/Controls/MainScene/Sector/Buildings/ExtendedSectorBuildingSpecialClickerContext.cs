@@ -4,22 +4,15 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 	using Core.Model;
 	using Core.Model.Common.Collections;
 	using Core.Model.Gameplay;
-	using Core.Model.Gameplay.Battle.Troops;
-	using Core.Model.Gameplay.Battle.Troops.BattleSets;
 	using Core.Model.Gameplay.Common.SceneObjects;
-	using Core.Model.Gameplay.IAPShop;
 	using Core.Model.Gameplay.Raids;
 	using Core.Model.Gameplay.Shop.BlackMarket.Commands;
 	using Core.Model.Gameplay.Troops;
 	using Core.Model.Gameplay.Units;
 	using Core.ViewModel;
 	using Core.ViewModel.Common.Contextes.Core;
-	using Core.ViewModel.Controls.MainScene.Sector.Buildings;
-	using Core.ViewModel.Forms;
-	using Core.ViewModel.Tutorial;
 	using Forms.ScientificCenter;
 	using Helpers.TroopsHelpers;
-	using Logs;
 
 	/// <summary>
 	/// Special-clicker view for one building. Each branch below sets the prompt visibility and the

@@ -9,7 +9,6 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 	using Core.Model.Gameplay.Shop.Commands;
 	using Core.ViewModel;
 	using Core.ViewModel.Common.Contextes.Core;
-	using Core.ViewModel.Controls.MainScene.Sector.Buildings;
 
 	/// <summary>
 	/// Clicker for collecting resources and repairing buildings. Its kind is worked out from the

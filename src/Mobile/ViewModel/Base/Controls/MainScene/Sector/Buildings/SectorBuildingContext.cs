@@ -2,14 +2,10 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 {
 	using Core.Model.Gameplay;
 	using Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-	using Core.Model.Gameplay.Common.SceneObjectTypes.Info.Internal;
-	using Core.Model.Gameplay.Common.SceneObjects.Construct;
 	using Core.Model.Gameplay.Common.SceneObjects.Info;
-	using Core.Model.Gameplay.Diplomacy.Consulate;
 	using Core.Model.Gameplay.Static.Data;
 	using Core.ViewModel.Common.Contextes;
 	using Core.ViewModel.Common.Contextes.Core;
-	using Core.ViewModel.Controls.MainScene.Sector.Buildings;
 
 	/// <summary>
 	/// Holds one slot and swaps the inner info context when the building on that slot needs a

@@ -5,14 +5,10 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 	using Core.Model;
 	using Core.Model.Gameplay;
 	using Core.Model.Gameplay.Common.SceneObjects;
-	using Core.Model.Gameplay.Common.SceneObjects.Construct;
-	using Core.Model.Gameplay.Common.SceneObjects.Grafic;
 	using Core.Model.Gameplay.Dragon.Commands;
 	using Core.ViewModel;
 	using Core.ViewModel.Common.Contextes;
 	using Core.ViewModel.Common.Contextes.Core;
-	using Core.ViewModel.Controls.MainScene.Sector.Buildings;
-	using Core.ViewModel.Forms;
 	using Forms.Dragon;
 	using Helpers;
 	using UnityEngine;

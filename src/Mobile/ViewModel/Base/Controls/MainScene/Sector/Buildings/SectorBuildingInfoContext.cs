@@ -6,17 +6,13 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Users;
-using Assets.Core.Model.GDN.StaticDataManagement.Base;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Slots;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Helpers;
-using Assets.Mobile.ViewModel.Base.Mediators.MainScene;
-using Assets.Mobile.ViewModel.Base.Mediators.MainScene.Sector.Buildings;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 {

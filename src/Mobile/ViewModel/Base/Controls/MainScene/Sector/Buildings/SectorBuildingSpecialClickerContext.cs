@@ -9,7 +9,6 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Helpers;
-using Assets.Mobile.ViewModel.Base.Mediators.MainScene.Sector.Buildings;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 {

@@ -1,11 +1,8 @@
-using Assets.Core.Model.Gameplay.UnitsPrototypes;
-using Assets.Core.Model.Gameplay.UnitsPrototypes.Battle;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Common.EventsArgs;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Units;

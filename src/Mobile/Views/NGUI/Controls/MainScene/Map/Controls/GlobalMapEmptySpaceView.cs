@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.Map;
-using Assets.Core.Views.Base.Common.Localization;
 using Assets.Core.Views.Base.Common.Managing;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.Views.NGUI.Extensions.Misc;
-using Assets.Mobile.Views.NGUI.Localization.Misc;
 using UnityEngine;
 using VendorAssets.NGUI.Widgets.TextUtils;
 using Localize = VendorAssets.NGUI.Widgets.TextUtils.Localize;

@@ -1,7 +1,5 @@
-using Assets.Core.Model.Core.Contextes;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.Views.Base.Common.Configuration.Common;
 using Assets.Core.Views.Base.Common.Managing;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls;

@@ -1,9 +1,6 @@
 using Assets.Core.Model.Gameplay.Map;
-using Assets.Core.Views.Base.Common.Managers.Audio;
-using Assets.Mobile.Utils;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.NGUI.Extensions.Buttons;
-using Assets.Mobile.Views.NGUI.Extensions.SpriteRenderers;
 using UnityEngine;
 
 namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Towers

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Core.Model.Common;
-using Assets.Core.Model.Data.ClassesInfo.Units;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Views.Base;
 using Assets.Core.Views.Base.Common;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.Static.Data;
 using UnityEngine;
-using Assets.Core.ViewModel.Base.Common.Buttons;
 using Assets.Core.Views.Base.Common.Buttons;
 using Assets.Core.Views.Base.Common.Managing;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings;
