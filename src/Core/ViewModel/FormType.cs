@@ -95,6 +95,10 @@ namespace Assets.Core.ViewModel
         AnotherClanFlagsForm = 85,
         TournamentTeaserForm = 86,
         FortificationInfoForm = 87,
+        ExternalBuildingForm = 88,
+        ExternalBuildingLevelsInfoForm = 89,
+        PromotionPackForm = 90,
+        TemporarySkinInfoForm = 91,
         /// <summary>
         /// Declared last but valued 0, so default(FormType) is None whatever the order.
         /// </summary>

@@ -1,8 +1,8 @@
 namespace Assets.Core.ViewModel
 {
     /// <summary>
-    /// Values run 0 to 96 without gaps, with None as 0 and the default. Values are explicit, so a
-    /// new popup takes 97; reusing a middle number would collide.
+    /// Values run 0 to 100 without gaps, with None as 0 and the default. Values are explicit, so a
+    /// new popup takes 101; reusing a middle number would collide.
     /// </summary>
     public enum PopupType
     {
@@ -110,5 +110,9 @@ namespace Assets.Core.ViewModel
         AttackAllianceHelpPopup = 94,
         ResourcesAllianceHelpPopup = 95,
         JoinAcademyPopup = 96,
+        CrossPromoPopup = 97,
+        GlobalMapExternalBuildingMenuPopup = 98,
+        MissingScrewsPopup = 99,
+        WisdomPopup = 100,
     }
 }

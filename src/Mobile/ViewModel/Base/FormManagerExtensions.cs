@@ -118,7 +118,7 @@ namespace Assets.Mobile.ViewModel.Base
 					});
 					break;
 				case SceneObjectTypeId.ResearchCenter:
-					forms.OpenSync(FormType.TechTreeForm, new ScientificCenterContext.State
+					forms.OpenSync(FormType.ScientificCenterForm, new ScientificCenterContext.State
 					{
 						ScrollTop = true,
 						TabToOpen = ScientificCenterContext.Tab.TechTree1
@@ -136,7 +136,7 @@ namespace Assets.Mobile.ViewModel.Base
 					break;
 				case SceneObjectTypeId.Embassy:
 					// With an alliance the Goals tab opens first, otherwise About.
-					AppViewModel.Forms.Open(FormType.PlayerInfoForm, new EmbassyContext.State
+					AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
 					{
 						TabToOpen = hasAlliance ? EmbassyContext.Tab.Goals : EmbassyContext.Tab.About
 					});

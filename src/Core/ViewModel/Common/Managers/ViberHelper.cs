@@ -323,7 +323,7 @@ namespace Assets.Core.ViewModel.Common.Managers
 			long userId = option.SelectAccountData.UserId;
 			// KnownSocialId carries the other account's id only when the player keeps the current
 			// account; choosing the other account leaves it null.
-			AppViewModel.Popups.Open(PopupType.ConfirmAccount_Popup, new ConfirmAccountPopupContextState
+			AppViewModel.Popups.Open(PopupType.ConfirmFacebookAccountPopup, new ConfirmAccountPopupContextState
 			{
 				Type = AccountType.Viber,
 				SocialUserId = AuthManager.CreateSocialId(option.SelectAccountData.UserId),

@@ -89,7 +89,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
             if (null != fa && fa.Code == 99)
             {
                 AppViewModel.ErrorAlerts.OpenSync(
-                    PopupType.ErrorPopup32,
+                    PopupType.ErrorPopup,
                     new ErrorPopupContextState
                     {
                         Message = e.Message.MainMessage,
@@ -195,7 +195,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
             }
 
             AppViewModel.ErrorAlerts.OpenSync(
-                PopupType.ErrorPopup32,
+                PopupType.ErrorPopup,
                 new ErrorPopupContextState
                 {
                     Message = messages.MainMessage, 

@@ -156,7 +156,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 			// opens the Kayako form.
 			if (!AppModel.Payments.CanMakePurchases())
 			{
-				AppViewModel.ErrorAlerts.OpenSync(PopupType.GeneralErrorPopup, new ErrorPopupContextState
+				AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContextState
 				{
 					Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
 					Caption = null,

@@ -83,7 +83,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             {
                 state = _stateRef.Get(user);
             }
-            AppViewModel.Popups.Open(PopupType.UIPopup, new GiftRewardPopupContext.State
+            AppViewModel.Popups.Open(PopupType.GiftRewardPopup, new GiftRewardPopupContext.State
             {
                 QuestState = state
             });

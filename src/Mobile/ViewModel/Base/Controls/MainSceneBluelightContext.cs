@@ -63,7 +63,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             // second one.
             _readyToShowNext = false;
 
-            AppViewModel.Popups.Open(PopupType.BluelightPopup, new BlueLightPopupContext.State
+            AppViewModel.Popups.Open(PopupType.BlueLightPopup, new BlueLightPopupContext.State
             {
                 CloseCallback = result =>
                 {

@@ -438,7 +438,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                     AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State(RadarContext.Tab.BuildingInfo));
                     break;
                 case 101:
-                    AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State
+                    AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
                         {TabToOpen = EmbassyContext.Tab.BuildingInfo});
                     break;
                 case 127:

@@ -463,7 +463,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                 // checked against resources by CheckConstructionAvailability.
                 if (!robotId.HasValue && !CanUpgradeBuilding(_sceneObjectRef, false))
                 {
-                    AppViewModel.Popups.Open(PopupType.ConstructionAvailabilityWithPopup, new ConstructionAvailabilityContext.State
+                    AppViewModel.Popups.Open(PopupType.ConstructionAvailabilityPopup, new ConstructionAvailabilityContext.State
                     {
                         CurrentSceneObjectRef = _sceneObjectRef,
                         ConstructionCallback = ExecuteUpgradeCmd,
@@ -604,7 +604,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             }
             else
             {
-                AppViewModel.Popups.Open(PopupType.ConstructionAvailabilityWithPopup, new ConstructionAvailabilityContext.State
+                AppViewModel.Popups.Open(PopupType.ConstructionAvailabilityPopup, new ConstructionAvailabilityContext.State
                 {
                     CurrentSceneObjectRef = _sceneObjectRef,
                 });
@@ -925,7 +925,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                     {
                         return false;
                     }
-                    AppViewModel.Popups.Open(PopupType.ConstructionAvailabilityWithPopup, new ConstructionAvailabilityContext.State
+                    AppViewModel.Popups.Open(PopupType.ConstructionAvailabilityPopup, new ConstructionAvailabilityContext.State
                         {
                             ConstructionCallback = onOkCallback,
                             CurrentSceneObjectRef = soRef

@@ -361,7 +361,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 				if (user.Id == _userId)
 					AppViewModel.Forms.Open(FormType.CurrentUserInfoForm, null);
 				else
-					AppViewModel.Forms.Open(FormType.UserInfoForm, new AnotherUserInfoContext.State { UserId = _userId });
+					AppViewModel.Forms.Open(FormType.AnotherUserInfoForm, new AnotherUserInfoContext.State { UserId = _userId });
 			}
 		}
 	}

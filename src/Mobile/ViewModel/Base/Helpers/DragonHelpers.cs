@@ -182,7 +182,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             }
             if (hasActivableAbilites)
             {
-                AppViewModel.Forms.Open(global::Assets.Core.ViewModel.FormType.DragonAbilitesSelect, new DragonAbilitiesSelectContext.State
+                AppViewModel.Forms.Open(global::Assets.Core.ViewModel.FormType.DragonAbilitiesSelectForm, new DragonAbilitiesSelectContext.State
                 {
                     ResetSelection = true
                 });

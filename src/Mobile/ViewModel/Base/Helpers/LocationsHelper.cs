@@ -444,7 +444,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 		            return;
 			}
 
-		    AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+		    AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsHelpers.TroopsFilterHelper.FilterSettings
 				{

@@ -579,7 +579,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                 if (!SideMissionContext.GetCurrentStory(user, out storyId, out stepId)) return;
             }
 
-            AppViewModel.Forms.Open(FormType.SideMissionsForm,
+            AppViewModel.Forms.Open(FormType.SideMissionForm,
                                 new SideMissionContext.State
                                 {
                                     StoryId = storyId,
@@ -602,7 +602,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                 case UiNotificationTypeId.ReinforcementWasSentToMe:
                 case UiNotificationTypeId.AttackWasSentToMe:
                     {
-                        AppViewModel.Forms.Open(FormType.CommandCenterForm,
+                        AppViewModel.Forms.Open(FormType.CommandCenter,
                             new CommandCenterContext.State
                                 {
                                     TabToOpen = CommandCenterContext.Tab.MovingUnits,

@@ -71,7 +71,7 @@ namespace Assets.Mobile.ViewModel.Base.Misc
 
 		protected void ShowAlertPopup(string message, Action callback)
 		{
-			AppViewModel.Alerts.OpenSync(PopupType.MessageBox, new AlertPopupContextState
+			AppViewModel.Alerts.OpenSync(PopupType.AlertPopup, new AlertPopupContextState
 				{
 					Buttons = _buttons,
 					IsCancellable = true,

@@ -45,7 +45,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups{
 			{
 				// When activation is not allowed, the gem screen opens on its Info tab instead of
 				// running a command.
-				AppViewModel.Forms.Open(FormType.Gems, new GemsFormContext.State { TabToOpen = GemsFormContext.Tab.Info });
+				AppViewModel.Forms.Open(FormType.GemsForm, new GemsFormContext.State { TabToOpen = GemsFormContext.Tab.Info });
 			}
 			ClosePopup();
 		}

@@ -236,7 +236,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 			if (_tournamentPrototypeId == null)
 				return;
 
-			AppViewModel.Forms.Open(FormType.AllianceEffects, new AllianceEffectsFormContext.State{ AllianceId = CurrentState.AllianceId});
+			AppViewModel.Forms.Open(FormType.AllianceEffectsForm, new AllianceEffectsFormContext.State{ AllianceId = CurrentState.AllianceId});
 			ClosePopup();
 		}
 		#endregion

@@ -35,7 +35,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 			// int ids, and the list is empty when none are ticked.
 			OnClose();
 			AppViewModel.Forms.Open(
-				FormType.AllianceBroadcastMessage, 
+				FormType.AllianceBroadcastMessageForm, 
 				new AllianceBroadcastMessageContext.State
 				{
 					RankIds = Ranks.List.Where(r => r.IsSelected).Select(r => (int) r.RankId).ToList(),

@@ -173,7 +173,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
             else
             {
                 AppViewModel.Popups.CloseAllPopups();
-                AppViewModel.Popups.Open(PopupType.ServerSelection, new ServerSelectionPopupContext.State
+                AppViewModel.Popups.Open(PopupType.ServerSelectionPopup, new ServerSelectionPopupContext.State
                 {
                     OnClusterSelect = OnNewGameClusterSelected
                 });
@@ -196,7 +196,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
             else
             {
                 AppViewModel.Popups.CloseAllPopups();
-                AppViewModel.Popups.Open(PopupType.ServerSelection, new ServerSelectionPopupContext.State
+                AppViewModel.Popups.Open(PopupType.ServerSelectionPopup, new ServerSelectionPopupContext.State
                 {
                     ViewState = ServerSelectionPopupContext.ViewState.Countinue,
                     OnClusterSelect = OnContinueClusterSelected

@@ -133,7 +133,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
             if (CurrentState != null && CurrentState.CloseCallback != null)
                 CurrentState.CloseCallback(true);
 
-            AppViewModel.Forms.Open(FormType.MyItems2, new MyItemsBaseContext.State
+            AppViewModel.Forms.Open(FormType.MyItemsForm, new MyItemsBaseContext.State
             {
                 Category = Categories.MiscItems
             });

@@ -39,7 +39,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
         public void OpenAggressivePack()
         {
             Close(false);
-            AppViewModel.Forms.Open(FormType.AggressivePackFancyForm, new AggressivePackFormContext.State { ShowBackButton = true });
+            AppViewModel.Forms.Open(FormType.AggressivePackItemsForm, new AggressivePackFormContext.State { ShowBackButton = true });
         }
 
         public class State

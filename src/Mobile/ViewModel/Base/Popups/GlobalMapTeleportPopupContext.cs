@@ -90,7 +90,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
                     }
                 }
 
-                AppViewModel.Popups.Open(PopupType.GlobalMapTeleportActionPopup, new BaseTeleportActionPopupContext.State
+                AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
                 {
                     Note = CurrentState.Note,
                     IsDirectTeleport = true

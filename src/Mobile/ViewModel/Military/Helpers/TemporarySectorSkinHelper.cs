@@ -119,7 +119,7 @@ namespace Assets.Mobile.ViewModel.Military.Helpers
             // A null skin opens nothing.
             if (sectorSkinType == null)
                 return;
-            AppViewModel.Forms.Open(FormType.MilitaryTemporarySkinInfoForm,
+            AppViewModel.Forms.Open(FormType.TemporarySkinInfoForm,
                 new TemporarySkinInfoFormContext.State { Skin = sectorSkinType });
         }
 

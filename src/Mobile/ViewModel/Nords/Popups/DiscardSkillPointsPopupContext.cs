@@ -100,7 +100,7 @@ namespace Assets.Mobile.ViewModel.Nords.Popups
 			// The buy command only runs if the confirmation invokes the action, and discarding
 			// follows only after the purchase succeeds, so points are never discarded for an
 			// unbought item.
-			AppViewModel.Alerts.Open(PopupType.MiniBankPurchaseConfirmation, new MiniBankPurchaseConfirmationContext.State(_price, new Action(new BuyBlackMarketItemCmd(ItemId, false, 1).IfOk(cmd =>
+			AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, new MiniBankPurchaseConfirmationContext.State(_price, new Action(new BuyBlackMarketItemCmd(ItemId, false, 1).IfOk(cmd =>
 			{
 				ExecuteDiscarding();
 			}).Execute), null, null, null, null));

@@ -175,7 +175,7 @@ namespace Assets.Mobile.ViewModel.Nords.Popups
 					if (slot != null)
 					{
 						ClosePopup();
-						AppViewModel.Forms.Open(Assets.Core.ViewModel.FormType.BuildingShop, new BuildingShopContext.State
+						AppViewModel.Forms.Open(Assets.Core.ViewModel.FormType.BuildingShopForm, new BuildingShopContext.State
 						{
 							SlotId = new int?(slot.Id),
 							TabToOpen = BuildingShopContext.Tabs.Workers

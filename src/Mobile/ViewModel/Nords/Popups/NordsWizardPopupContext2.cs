@@ -116,7 +116,7 @@ namespace Assets.Mobile.ViewModel.Nords.Popups
 			{
 				// Queues the battle result form to open after the animation closes rather than
 				// opening it at once.
-				AutoFirstOpenContext.QueryQueue.Enqueue(new AutoOpenFormQuery(FormType.BattleResult, 0, new BattleResultContext.State()
+				AutoFirstOpenContext.QueryQueue.Enqueue(new AutoOpenFormQuery(FormType.BattleResultForm, 0, new BattleResultContext.State()
 				{
 					MessageId = _messageId.Value
 				}));

@@ -5,7 +5,7 @@ using Assets.Mobile.ViewModel.Base.Forms.Faq;
 namespace Assets.Mobile.Views.Base.Forms
 {
     /// <summary>
-    /// Single article view; reports FormType.FaqForm and takes a FaqArticleFormContext.
+    /// Single article view; reports FormType.FaqArticleForm and takes a FaqArticleFormContext.
     /// </summary>
     public class FaqArticleForm : Form<FaqArticleFormContext>
     {
@@ -15,7 +15,7 @@ namespace Assets.Mobile.Views.Base.Forms
         {
             get
             {
-                return FormType.FaqForm;
+                return FormType.FaqArticleForm;
             }
         }
 

@@ -22,7 +22,7 @@ namespace Assets.Core.Views.Base.Common.Navigation
         {
             // Every option is copied into the popup state; a null title or button text is passed
             // on as null.
-            AppViewModel.Alerts.Open(PopupType.Alert,
+            AppViewModel.Alerts.Open(PopupType.AlertPopup,
                                      new AlertPopupContextState
                                      {
                                          Title = title,

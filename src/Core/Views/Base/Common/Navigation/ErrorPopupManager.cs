@@ -42,7 +42,7 @@ namespace Assets.Core.Views.Base.Common.Navigation
 			// Download button that opens the update URL instead of the usual buttons.
 			if (faultDto != null && faultDto.Code == 99)
 			{
-				AppViewModel.ErrorAlerts.OpenSync(PopupType.Error, new ErrorPopupContextState
+				AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContextState
 				{
 					Message = e.Message.MainMessage,
 					Caption = e.Message.Caption,
@@ -113,7 +113,7 @@ namespace Assets.Core.Views.Base.Common.Navigation
 			}
 			else
 			{
-				AppViewModel.ErrorAlerts.OpenSync(PopupType.Error, new ErrorPopupContextState
+				AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContextState
 				{
 					Message = messages.MainMessage,
 					Caption = messages.Caption,

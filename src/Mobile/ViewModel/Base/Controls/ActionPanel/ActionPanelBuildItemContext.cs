@@ -78,7 +78,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 				.FirstOrDefault(s => s.KindId == SlotKindId.Standard && user.Sector.GetBuildingOnSlot(s.Id) == null);
 			if (freeSlot == null)
 				return;
-			AppViewModel.Forms.Open(FormType.BuildingShop, new BuildingShopContext.State
+			AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State
 			{
 				SlotId = freeSlot.Id,
 				TabToOpen = BuildingShopContext.Tabs.RegularBuildings

@@ -440,7 +440,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 			{
 				return;
 			}
-			AppViewModel.Forms.Open(FormType.CommandCenterForm, new CommandCenterContext.State
+			AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State
 			{
 				TabToOpen = CommandCenterContext.Tab.MovingUnits
 			});

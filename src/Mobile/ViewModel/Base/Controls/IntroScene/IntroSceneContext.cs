@@ -103,7 +103,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.IntroScene
             // Loading.
             AppViewModel.SwitchToScene(SceneId.Loading, () =>
             {
-                AppViewModel.Popups.Open(PopupType.Authorization, new AuthorizationContext.State
+                AppViewModel.Popups.Open(PopupType.AuthorizationPopup, new AuthorizationContext.State
                 {
                     BraredexIdMode = true
                 });
@@ -126,7 +126,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.IntroScene
 
         public void OnLanguagePopup()
         {
-            AppViewModel.Popups.Open(PopupType.ChooseLanguage, new ChooseLanguageContext.State
+            AppViewModel.Popups.Open(PopupType.ChooseLanguagePopup, new ChooseLanguageContext.State
             {
                 AllianceLanguage = _currentLanguage,
                 OnLanguageChoosen = LanguageChanged

@@ -1131,7 +1131,7 @@ namespace  Assets.Mobile.ViewModel.Base.Controls.TrophyItems
                                 var requiredLevel = observatory.Type.SaleableInfo
                                     .GetLevelInfo<SaleableLevelInfo>(observatory.Level + 1).RequiredUserLevel;
 
-                                AppViewModel.Alerts.Open(PopupType.AlertsAndDialogs, new AlertPopupContextState
+                                AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContextState
                                 {
                                     Message = Localizer.Instance.Localize("popup-openGemChest-gemLabLocked", requiredLevel),
                                     Buttons = DialogResult.Ok

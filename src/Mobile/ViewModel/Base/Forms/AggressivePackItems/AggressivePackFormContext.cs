@@ -16,7 +16,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AggressivePackItems
 	/// Shows a single pack offer. It closes itself when the quest state is missing, completed or no
 	/// longer among the opened states.
 	/// </summary>
-	[ViewModelInject(FormType.AggressivePackForm)]
+	[ViewModelInject(FormType.AggressivePackItemsForm)]
 	public class AggressivePackFormContext : FormContext<AggressivePackFormContext.State>
 	{
 		public readonly AggressivePackContext AggressivePack = new AggressivePackContext();

@@ -22,7 +22,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage
 	/// Lets an alliance leader or deputy send alliance-wide messages. It lists their own sent
 	/// messages and the remaining daily quota.
 	/// </summary>
-	[ViewModelInject(FormType.AllianceBroadcastMessage)]
+	[ViewModelInject(FormType.AllianceBroadcastMessageForm)]
 	public class AllianceBroadcastMessageContext : FormContext<AllianceBroadcastMessageContext.State>
 	{
 		public readonly ContextList<MessageListItem> Messages = new ContextList<MessageListItem>();

@@ -449,7 +449,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
             if (!AppModel.Payments.CanMakePurchases())
             {
                 AppViewModel.ErrorAlerts.OpenSync(
-                    PopupType.UniversalErrorPopup,
+                    PopupType.ErrorPopup,
                     new ErrorPopupContextState
                         {
                             Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
@@ -474,7 +474,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 	    {
 	        // Opens the detailed form with the same quest state, the explicit discount and the
 	        // chest flag.
-	        AppViewModel.Forms.Open(FormType.AggressivePackForm,
+	        AppViewModel.Forms.Open(FormType.AggressivePackItemsForm,
                 new AggressivePackFormContext.State 
                 {
                     ShowBackButton = true,

@@ -147,7 +147,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
             else
             {
                 // Only the Support button opens the support form. Continue just closes the popup.
-                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorMessageWithSupport, new ErrorPopupContextState
+                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContextState
                 {
                     Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
                     ErrorData = null,

@@ -187,7 +187,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
             }
             else
             {
-                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorMessageWithSupport, new ErrorPopupContextState
+                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContextState
                 {
                     Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
                     Caption = null,

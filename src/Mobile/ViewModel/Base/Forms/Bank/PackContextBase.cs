@@ -354,7 +354,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
             // button opens the Kayako support form.
             if (!AppModel.Payments.CanMakePurchases())
             {
-                AppViewModel.ErrorAlerts.OpenSync(PopupType.Error, new ErrorPopupContextState
+                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContextState
                 {
                     Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
                     Caption = null,

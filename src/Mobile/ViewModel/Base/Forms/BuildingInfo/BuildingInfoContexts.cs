@@ -163,7 +163,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
             {
                 SceneObject sceneObject = _soRef.Get(user);
                 int slotId = sceneObject.GraphicsInfo.SlotId;
-                AppViewModel.Forms.Open(FormType.BuildingShop, new BuildingShopContext.State() { SlotId = slotId, CurrentRobotRef = _soRef });
+                AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State() { SlotId = slotId, CurrentRobotRef = _soRef });
             }
         }
 

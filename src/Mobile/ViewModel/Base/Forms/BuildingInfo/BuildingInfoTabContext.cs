@@ -390,7 +390,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
 
 		public void OnMoreInformationClick()
 		{
-			AppViewModel.Forms.Open(FormType.BuildingLevelsInfo,
+			AppViewModel.Forms.Open(FormType.BuildingLevelsInfoForm,
 								 new BuildingLevelsInfoContext.State(){SceneObjectRef = _sceneObjectRef, TitleText = _formTitle});
 		}
 		

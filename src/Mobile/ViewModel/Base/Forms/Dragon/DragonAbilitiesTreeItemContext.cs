@@ -136,7 +136,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
 
         public void OnOpenCallback()
         {
-            AppViewModel.Forms.Open(FormType.DragonAbilityInfo, new DragonAbilityInfoContext.State
+            AppViewModel.Forms.Open(FormType.DragonAbilityInfoForm, new DragonAbilityInfoContext.State
             {
                 TypeId = _type.Id, OpenPreviousAfterResearch = true
             });

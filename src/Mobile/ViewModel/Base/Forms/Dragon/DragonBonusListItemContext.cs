@@ -164,7 +164,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
         public void OnOpenAbility()
         {
             // For locked and empty slots AbilityId is 0.
-            AppViewModel.Forms.Open(FormType.DragonAbilityInfo,
+            AppViewModel.Forms.Open(FormType.DragonAbilityInfoForm,
                                     new DragonAbilityInfoContext.State
                                       {
                                           TypeId = AbilityId.Value

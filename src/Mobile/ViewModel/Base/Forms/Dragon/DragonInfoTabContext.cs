@@ -139,7 +139,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
             }
 
             // Ok is accepted alongside Yes, so either button opens the selection form.
-            AppViewModel.Popups.Open(PopupType.Alert, new AlertPopupContextState
+            AppViewModel.Popups.Open(PopupType.AlertPopup, new AlertPopupContextState
             {
                 Buttons = DialogResult.Yes | DialogResult.No,
                 Message = Localizer.Instance.Localize("popup-dragonInfo-noSelectedAbilities"),
@@ -163,7 +163,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
                 return true;
             }
 
-            AppViewModel.Popups.Open(PopupType.Alert, new AlertPopupContextState
+            AppViewModel.Popups.Open(PopupType.AlertPopup, new AlertPopupContextState
             {
                 Buttons = DialogResult.Yes | DialogResult.No,
                 Message = Localizer.Instance.Localize("popup-dragonInfo-notEnoughDragonResources"),

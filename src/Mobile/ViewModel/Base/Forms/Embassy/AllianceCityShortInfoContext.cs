@@ -163,7 +163,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 
 			// The user guard is disposed before the form opens. The target is passed as the
 			// negated city id.
-			AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 				{
 					FilterSettings = new TroopsFilterHelper.FilterSettings
 						{
@@ -257,7 +257,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 
 		public void OnFlagClick()
 		{
-			AppViewModel.Forms.Open(FormType.AnotherClanFlags, new AnotherClanFlagsContext.State() { AllianceId = this._allianceId });
+			AppViewModel.Forms.Open(FormType.AnotherClanFlagsForm, new AnotherClanFlagsContext.State() { AllianceId = this._allianceId });
 		}
 
 		public void OnAllianceHelp()

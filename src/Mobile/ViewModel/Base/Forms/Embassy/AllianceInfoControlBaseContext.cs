@@ -189,7 +189,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
         public void OnInfoOpen()
         {
             AppViewModel.Forms.Open(
-                FormType.AllianceSiteForm,
+                FormType.AllianceInfoForm,
                 new AllianceInfoContext.State()
                 {
                     AllianceId = _currentAllainceId
@@ -209,7 +209,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 
         public void OnEmittersOpen()
         {
-            AppViewModel.Forms.Open(FormType.AllianceEmitters, new AllianceEmittersContext.State { AllianceId = _currentAllainceId });
+            AppViewModel.Forms.Open(FormType.AllianceEmittersForm, new AllianceEmittersContext.State { AllianceId = _currentAllainceId });
         }
 
         public void OnBuildAllianceCityClick()

@@ -14,7 +14,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 
         protected override void OpenAllianceMembersForm()
         {
-            AppViewModel.Forms.Open(FormType.AllianceMembersDesktop, new AllianceMembersContext.State { AllianceId = _currentAllainceId});
+            AppViewModel.Forms.Open(FormType.AllianceMembersForm, new AllianceMembersContext.State { AllianceId = _currentAllainceId});
         }
     }
 }

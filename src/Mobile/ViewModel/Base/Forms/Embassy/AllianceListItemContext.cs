@@ -107,7 +107,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
             {
                 // Shown when the row was built with accepting disallowed, or after an accept has
                 // already gone through.
-                AppViewModel.Popups.Open(PopupType.Alert, new AlertPopupContextState
+                AppViewModel.Popups.Open(PopupType.AlertPopup, new AlertPopupContextState
                 {
                     Buttons = DialogResult.Ok,
                     IsCancellable = true,
@@ -143,11 +143,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
             // alliance opens its description page.
             if (isAllianceMember)
             {
-                AppViewModel.Forms.Open(FormType.EmbassyDesktop, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.AllianceInfo});
+                AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.AllianceInfo});
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.AllianceArticleForm, new AllianceDescriptionContex.State { AllianceId = AllianceId });
+                AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State { AllianceId = AllianceId });
             }
             
         }        

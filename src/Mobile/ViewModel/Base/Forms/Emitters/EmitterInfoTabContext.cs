@@ -282,7 +282,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
                 }
             }
 
-            AppViewModel.Forms.Open(FormType.SendAntigen, new SendAntigenContext.State {LocationRef = LocationRef});
+            AppViewModel.Forms.Open(FormType.SendAntigenForm, new SendAntigenContext.State {LocationRef = LocationRef});
         }
     }
 }

@@ -210,7 +210,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters {
          // The target id is negated, following the same convention the tab context uses for tower
          // ids.
          AppViewModel.Forms.Open(
-            FormType.TroopsSending,
+            FormType.TroopsSendingForm,
             new TroopsSendingContext.State {
                FilterSettings = new TroopsFilterHelper.FilterSettings
                {

@@ -345,7 +345,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms
                         {
                             targetId = user1.Sector.GetTargetSlot((int)ObjectTypeId.Radar);
                         }
-                        AppViewModel.Forms.Open(FormType.BuildingShop, new BuildingShop.BuildingShopContext.State()
+                        AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShop.BuildingShopContext.State()
                         {
                             SlotId = targetId,
                         });

@@ -65,7 +65,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
                     {
                         var gemType = StaticData.GetObjectType(gemTypeId);
 
-                        AppViewModel.Alerts.Open(PopupType.GemBonuses, new GemBonusesPopupContext.State
+                        AppViewModel.Alerts.Open(PopupType.GemBonusesPopup, new GemBonusesPopupContext.State
                         {
                             GemType = gemType,
                             GemLevel = gemLevel,

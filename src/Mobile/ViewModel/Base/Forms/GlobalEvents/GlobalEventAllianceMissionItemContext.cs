@@ -92,7 +92,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.GlobalEvents
 				this.OnExitMission();
 				return;
 			}
-			AppViewModel.Forms.Open(FormType.AllianceMission, new AllianceMissionContext.State
+			AppViewModel.Forms.Open(FormType.AllianceMissionForm, new AllianceMissionContext.State
 			{
 				MissionId = base.EventId
 			});

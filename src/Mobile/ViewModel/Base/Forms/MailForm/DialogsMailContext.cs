@@ -43,7 +43,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
 
 		public void ShowFriends()
 		{
-			AppViewModel.Forms.Open(FormType.MailFriendForm, new MailFriendsContext.State { FilterType = MailFriendsContext.FriendsFilterType.All });
+			AppViewModel.Forms.Open(FormType.MailFriendsForm, new MailFriendsContext.State { FilterType = MailFriendsContext.FriendsFilterType.All });
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailFriends
 
         public void OpenDialogWithIndex()
         {
-            Core.ViewModel.AppViewModel.Forms.Open(FormType.MailDialog, new MailDialogContext.State {UserId = _userId});
+            Core.ViewModel.AppViewModel.Forms.Open(FormType.MailDialogForm, new MailDialogContext.State {UserId = _userId});
         }
     }
 }

@@ -540,7 +540,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
             {
                 if (argInt2 == null)
                     return;
-                AppViewModel.Forms.Open(FormType.ownRatingForm,
+                AppViewModel.Forms.Open(FormType.OwnRatingForm,
                     new OwnRatingContext.State
                     {
                         UserId = AppModel.UserId,
@@ -549,7 +549,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.RatingForm,
+                AppViewModel.Forms.Open(FormType.RatingsForm,
                     new RatingsContext.State
                     {
                         ViewMode = RatingsContext.ViewMode.AllincesRatings

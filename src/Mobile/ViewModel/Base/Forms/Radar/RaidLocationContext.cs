@@ -241,7 +241,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 
 			// Attacking locations sort troops with the distance-limited order, and other locations
 			// with the unlimited one.
-			AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State()
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State()
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
 				{
@@ -275,7 +275,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 					return;
 			}
 
-			AppViewModel.Forms.Open(FormType.SideMission, new SideMissionContext.State() {StoryId = _storyStep.StoryId, StepId = _storyStep.StepId});
+			AppViewModel.Forms.Open(FormType.SideMissionForm, new SideMissionContext.State() {StoryId = _storyStep.StoryId, StepId = _storyStep.StepId});
 		}
 
 		#endregion Methods

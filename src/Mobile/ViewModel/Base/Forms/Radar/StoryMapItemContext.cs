@@ -119,7 +119,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
             var mapState = (MapItemState)State.Value;
             if (IsStory)
             {
-                AppViewModel.Forms.Open(FormType.SideMissions, new SideMissionContext.State
+                AppViewModel.Forms.Open(FormType.SideMissionForm, new SideMissionContext.State
                     {
                         StoryId = StoryId,
                         StepId = StepId,
@@ -128,7 +128,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
             }
             else
             {
-                AppViewModel.Popups.Open(PopupType.LevelUpMission, new LevelUpMissionContext.State
+                AppViewModel.Popups.Open(PopupType.LevelUpMissionPopup, new LevelUpMissionContext.State
                     {
                         Level = Level,
                         ItemState = mapState

@@ -221,7 +221,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
                     true, null, null, null, false, ButtonColor.Red);
                 return;
             }
-            AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
                                                                 {
                                                                     FilterSettings = 
                                                                         new TroopsFilterHelper.FilterSettings
@@ -287,11 +287,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
         {
             if ((bool) IsAllianceMember)
             {
-                AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.AllianceInfo});
+                AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.AllianceInfo});
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.AllianceDescription, new AllianceDescriptionContex.State {AllianceId = _allianceId});
+                AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State {AllianceId = _allianceId});
             }
         }
 

@@ -123,11 +123,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
             }
             if (isYourAlliance)
             {
-                AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.AllianceInfo});
+                AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.AllianceInfo});
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.AllianceDescription, new AllianceDescriptionContex.State {AllianceId = AllianceId});
+                AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State {AllianceId = AllianceId});
             }
         }
     }

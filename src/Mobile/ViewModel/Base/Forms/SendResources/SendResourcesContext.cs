@@ -175,7 +175,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
 
             if (InputSelectorValue.Value <= 0)
             {
-                AppViewModel.Alerts.Open(PopupType.Alert, new AlertPopupContextState
+                AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContextState
                     {
                         Buttons = DialogResult.Ok,
                         IsCancellable = true,
@@ -209,7 +209,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
                     }
                     else
                     {
-                        AppViewModel.Alerts.Open(PopupType.Alert, new AlertPopupContextState
+                        AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContextState
                         {
                             Buttons = DialogResult.Yes | DialogResult.No,
                             IsCancellable = true,
@@ -363,7 +363,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
             {
                 if (user.Technologies.HasActiveTechnology(Technology.TechId.Porters_0))
                 {
-                    AppViewModel.Forms.Open(FormType.SendResourcesFrom, new SendResourcesContext.State
+                    AppViewModel.Forms.Open(FormType.SendResourcesForm, new SendResourcesContext.State
                         {
                             TargetUserId = id,
                         });

@@ -405,7 +405,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
         {
             // The popup uses the same LanguageChanged callback, so a choice made there goes
             // through the same confirm-and-restart path.
-            AppViewModel.Popups.Open(PopupType.ChooseLanguage, new ChooseLanguageContext.State
+            AppViewModel.Popups.Open(PopupType.ChooseLanguagePopup, new ChooseLanguageContext.State
             {
                 AllianceLanguage = _currentLanguage,
                 OnLanguageChoosen = LanguageChanged

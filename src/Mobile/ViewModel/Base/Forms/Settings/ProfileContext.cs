@@ -143,7 +143,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
             }
             else 
             {
-                AppViewModel.Forms.Open(FormType.BuildingInfo, new BuildingInfoContext.State(building) { SlotId = id });
+                AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(building) { SlotId = id });
             }
         }
 

@@ -95,7 +95,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
         public void OpenSettings()
         {
             // Opens settings directly on the server settings sub-tab of VariaSettings.
-            AppViewModel.Forms.Open(FormType.SettingsTabsForm,
+            AppViewModel.Forms.Open(FormType.SettingsForm,
                 new SettingsContext.State
                 {
                     TabToOpen = SettingsContext.Tab.VariaSettings,

@@ -927,7 +927,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
 
             if(status == BuyableStatus.ObjectsOfSameGroupInProgress)
             {
-                AppViewModel.Popups.Open(PopupType.ConstructionAvailability, new ConstructionAvailabilityContext.State {CurrentSceneObjectRef = CurrentState.SceneObjectRef});
+                AppViewModel.Popups.Open(PopupType.ConstructionAvailabilityPopup, new ConstructionAvailabilityContext.State {CurrentSceneObjectRef = CurrentState.SceneObjectRef});
                 return false;
             }
 

@@ -132,7 +132,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 
         public void OnOpenEmbassyForm()
         {
-            AppViewModel.Forms.Open(FormType.AllianceEmbassyForm, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.Alliances });
+            AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State { TabToOpen = EmbassyContext.Tab.Alliances });
         }
     }
 

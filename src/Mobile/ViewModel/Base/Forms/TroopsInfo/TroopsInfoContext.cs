@@ -285,7 +285,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsInfo
 
             var forms = AppViewModel.Forms;
 
-            forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+            forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
             {
                 FilterSettings = new TroopsFilterHelper.FilterSettings
                 {

@@ -129,7 +129,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo {
 					}
 					else {
 						AppViewModel.Alerts
-							.OpenSync(PopupType.MessageBox, new AlertPopupContextState {
+							.OpenSync(PopupType.AlertPopup, new AlertPopupContextState {
 								Buttons = DialogResult.Ok,
 								Message = Localizer.Instance.Localize("popup-changeName-ok")
 							});

@@ -316,7 +316,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 
         public void OnBuyKey()
         {
-            AppViewModel.Popups.Open(PopupType.TwoButtonsPopup, new InventoryKeyBuyingPopupContext.State
+            AppViewModel.Popups.Open(PopupType.InventoryKeyBuyingPopup, new InventoryKeyBuyingPopupContext.State
             {
                 TypeId = _keyId
             });

@@ -165,7 +165,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.VipStatus
 
         public void ExplanationVipStatusCurrentLevelClickHandler()
         {
-            AppViewModel.Forms.Open(FormType.VipStatusExplanation, new VipStatusExplanationContext.State
+            AppViewModel.Forms.Open(FormType.VipStatusExplanationForm, new VipStatusExplanationContext.State
                 {
                     BonusesOpen = true
                 });
@@ -173,7 +173,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.VipStatus
 
         public void ExplanationVipStatusClickHandler()
         {
-            AppViewModel.Forms.Open(FormType.VipStatusExplanation, new VipStatusExplanationContext.State
+            AppViewModel.Forms.Open(FormType.VipStatusExplanationForm, new VipStatusExplanationContext.State
             {
                 BonusesOpen = false
             });

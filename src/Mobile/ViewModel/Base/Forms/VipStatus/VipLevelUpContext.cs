@@ -218,7 +218,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.VipStatus
             // together.
             ClosePopup();
 
-            AppViewModel.Forms.Open(FormType.VipStatusExplanation, new VipStatusExplanationContext.State
+            AppViewModel.Forms.Open(FormType.VipStatusExplanationForm, new VipStatusExplanationContext.State
             {
                 BonusesOpen = true
             });

@@ -119,7 +119,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Virality
 
 		public void OnSendMessage()
 		{
-			AppViewModel.Forms.Open(FormType.MailDialog, new MailDialogContext.State { UserId = UserNote.UserId });
+			AppViewModel.Forms.Open(FormType.MailDialogForm, new MailDialogContext.State { UserId = UserNote.UserId });
 		}
 
 		public void OnToggleMenu()
@@ -157,7 +157,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Virality
 		            return;
 		    }
 
-			AppViewModel.Forms.Open(FormType.TroopsSendingMenu, new TroopsSendingContext.State
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings {TargetId = UserNote.UserId, MapObjTypeId = MapObjectTypeId.UserOrLocation, OwnerId = Model.AppModel.UserId},
 				Filter = new TroopsFilterHelper.Filter {CategoryFilter = TroopsFilterCategories.ThisUserAll, KindIdfilter = Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All},

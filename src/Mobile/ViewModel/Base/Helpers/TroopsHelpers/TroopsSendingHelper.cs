@@ -134,7 +134,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 				// The elder-protection popup blocks the action only when both newbie flags are set
 				// and the target is neither an incoming enemy nor under an aggression order.
 				if (isOurUserNewbie && isHisUserNoobie && !isIncomingEnemy && !isAggressionOrderStarted)
-					AppViewModel.ErrorAlerts.OpenSync(PopupType.Generic,
+					AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup,
 							new ErrorPopupContextState
 								{
 									Message = Localizer.Instance.Localize("Generic_UserIsUnderElderProtection"),
@@ -209,7 +209,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 				{
 					// The bunker form opens only on Cancel; Yes just closes the box.
 					if(res == DialogResult.Cancel)
-						AppViewModel.Forms.Open(FormType.Bunker, new BunkerContext.State
+						AppViewModel.Forms.Open(FormType.BunkerForm, new BunkerContext.State
 						{
 							TabToOpen = BunkerContext.Tab.BuildingInfo
 						});

@@ -61,7 +61,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.ActivategemPopup{
 		/// Opens the detailed bonus popup for the type and level stored by the last Set.
 		/// </summary>
 		protected void OnClick() {
-			AppViewModel.Alerts.Open(PopupType.GemBonuses,
+			AppViewModel.Alerts.Open(PopupType.GemBonusesPopup,
 				new GemBonusesPopupContext.State {
 					GemType = _gemType,
 					GemLevel = _gemLevel

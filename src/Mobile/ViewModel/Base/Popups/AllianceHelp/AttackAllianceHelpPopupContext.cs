@@ -130,7 +130,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.AllianceHelp
 		{
 			// The friends form, in alliance help mode, is used to pick the target. This popup
 			// closes.
-			AppViewModel.Forms.Open(FormType.MailFriends, new MailFriendsContext.State { AllianceHelpModeEnabled = true });
+			AppViewModel.Forms.Open(FormType.MailFriendsForm, new MailFriendsContext.State { AllianceHelpModeEnabled = true });
 			ClosePopup();
 		}
 

@@ -150,7 +150,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
         /// </summary>
         protected virtual void OpenEmitterInfoForm(UserRef<Location> locationRef)
         {
-            AppViewModel.Forms.Open(FormType.EmitterInfo, new EmitterInfoContext.State
+            AppViewModel.Forms.Open(FormType.EmitterInfoForm, new EmitterInfoContext.State
             {
                 LocationRef = locationRef
             });

@@ -144,7 +144,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 
 		protected void			OnWorkerClick()
 		{
-			AppViewModel.Forms.Open(FormType.BuildingShop, new BuildingShopContext.State 
+			AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShopContext.State 
 			{
 				TabToOpen = BuildingShopContext.Tabs.OutsideBuildings
 			});
@@ -152,7 +152,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 
 		protected void			OnBuildingClick()
 		{
-			AppViewModel.Forms.Open(FormType.MilitaryExternalBuildingForm, new MilitaryExternalBuildingFormContext.State
+			AppViewModel.Forms.Open(FormType.ExternalBuildingForm, new MilitaryExternalBuildingFormContext.State
 			{
 				TabToOpen		= MilitaryExternalBuildingFormContext.Tab.Info,
 				Building		= _building

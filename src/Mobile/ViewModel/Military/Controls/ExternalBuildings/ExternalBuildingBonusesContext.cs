@@ -64,7 +64,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings
 
 		protected void	OnMoreInformationClick()
 		{
-			AppViewModel.Forms.Open(FormType.MilitaryExternalBuildingLevelsInfo, new MilitaryExternalBuildingLevelsInfoContext.State
+			AppViewModel.Forms.Open(FormType.ExternalBuildingLevelsInfoForm, new MilitaryExternalBuildingLevelsInfoContext.State
 			{
 				Type	= _buildingType,
 				Level	= _level

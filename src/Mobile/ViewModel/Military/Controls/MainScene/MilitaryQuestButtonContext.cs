@@ -113,7 +113,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene
 			// of the transfer.
 			if (Amount > 0)
 			{
-				AppViewModel.Popups.Open(PopupType.RewardQuestPopup,
+				AppViewModel.Popups.Open(PopupType.QuestRewardPopup,
 					new MilitaryQuestRewardPopupContext.State { QuestState = _state });
 				return;
 			}

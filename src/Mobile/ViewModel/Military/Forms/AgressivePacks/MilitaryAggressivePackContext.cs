@@ -104,7 +104,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks
                 ShowBackButton = true
             };
 
-            forms.Open(FormType.PromotionPack, state);
+            forms.Open(FormType.PromotionPackForm, state);
         }
 
         protected override void SetPurchaseValidatedCallback()

@@ -27,7 +27,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks {
             state.PromotionOffer = base.PromotionOfferRef;
             state.ColorIndex = base.ColorIndex;
             state.ShowBackButton = true;
-            forms.Open(Assets.Core.ViewModel.FormType.PromotionPack, state);
+            forms.Open(Assets.Core.ViewModel.FormType.PromotionPackForm, state);
         }
     }
 }

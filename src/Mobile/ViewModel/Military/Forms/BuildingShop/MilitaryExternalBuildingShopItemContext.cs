@@ -164,7 +164,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 		//------------------------------------------------------------------------------
 		protected void OnOpenCallback()
 		{
-			AppViewModel.Forms.Open(FormType.MilitaryExternalBuilding,
+			AppViewModel.Forms.Open(FormType.ExternalBuildingForm,
 				new MilitaryExternalBuildingFormContext.State
 				{
 					Building = _building,

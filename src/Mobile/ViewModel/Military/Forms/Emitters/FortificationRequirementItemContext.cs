@@ -86,14 +86,14 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             switch ((RequirementTypeId)RequirementType.Value)
             {
                 case RequirementTypeId.EmitterLevel:
-                    AppViewModel.Forms.Open(FormType.MilitaryEmitterInfo, new MilitaryEmitterInfoContext.State
+                    AppViewModel.Forms.Open(FormType.EmitterInfoForm, new MilitaryEmitterInfoContext.State
                         {
                             LocationRef = _locationRef,
                             TabToOpen = MilitaryEmitterInfoContext.Tab.Info,
                         });
                     break;
                 case RequirementTypeId.FortificationLevel:
-                    AppViewModel.Forms.Open(FormType.FortificationInfo, new FortificationInfoContext.State
+                    AppViewModel.Forms.Open(FormType.FortificationInfoForm, new FortificationInfoContext.State
                         {
                             LocationRef = _locationRef,
                             FortificationTypeId = (TowerFortificationTypeId)FortificationTypeId.Value

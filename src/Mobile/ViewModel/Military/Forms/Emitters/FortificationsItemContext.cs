@@ -224,7 +224,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
 
         public void OnClick()
         {
-            AppViewModel.Forms.Open(FormType.FortificationInfo, new FortificationInfoContext.State
+            AppViewModel.Forms.Open(FormType.FortificationInfoForm, new FortificationInfoContext.State
             {
                 FortificationTypeId = _fortificationTypeId,
                 LocationRef = _locRef

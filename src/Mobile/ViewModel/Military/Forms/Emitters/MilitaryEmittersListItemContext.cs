@@ -15,7 +15,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
 		{
 			if (ShowHiddenInfo)
 			{
-				AppViewModel.Forms.Open(FormType.MilitaryEmitterInfoForm, new MilitaryEmitterInfoContext.State { LocationRef = LocationRef });
+				AppViewModel.Forms.Open(FormType.EmitterInfoForm, new MilitaryEmitterInfoContext.State { LocationRef = LocationRef });
 			}
 		}
 	}

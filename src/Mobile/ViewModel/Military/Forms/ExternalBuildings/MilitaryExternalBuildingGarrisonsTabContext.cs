@@ -81,7 +81,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 				externalSlotId = _buildingSlotRef.Get(user);
 			}
 
-			AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsHelpers.TroopsFilterHelper.FilterSettings
 				{

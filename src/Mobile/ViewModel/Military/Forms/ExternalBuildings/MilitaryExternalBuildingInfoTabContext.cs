@@ -373,7 +373,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 							// under construction, on its Info tab.
 							if ((result & DialogResult.Ok) != 0)
 							{
-								AppViewModel.Forms.Open(FormType.MilitaryExternalBuildingForm, new MilitaryExternalBuildingFormContext.State
+								AppViewModel.Forms.Open(FormType.ExternalBuildingForm, new MilitaryExternalBuildingFormContext.State
 								{
 									Building = buildingInProgress,
 									BuildingType = buildingInProgress.Type,
@@ -400,7 +400,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 			{
 				using (var user = AppModel.ReadUser())
 				{
-					AppViewModel.Popups.Open(PopupType.MilitaryMissingScrewsPopup, new MilitaryMissingScrewsPopupContext.State
+					AppViewModel.Popups.Open(PopupType.MissingScrewsPopup, new MilitaryMissingScrewsPopupContext.State
 					{
 						MissingScrews = (int)(PriceScrews.Value - user.ExternalBuildings.GetScrews()),
 					});

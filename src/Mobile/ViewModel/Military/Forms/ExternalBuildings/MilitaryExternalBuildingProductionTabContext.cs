@@ -258,7 +258,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 					// opens. An empty factory is refused without an alert.
 					if (_screwsFactory.ProducedScrews > maxScrews - user.ExternalBuildings.GetScrews())
 					{
-						AppViewModel.Alerts.Open(PopupType.AlertMini,
+						AppViewModel.Alerts.Open(PopupType.AlertPopup,
 						                         new AlertPopupContextState
 						                         {
 						                         	Buttons = DialogResult.Ok,

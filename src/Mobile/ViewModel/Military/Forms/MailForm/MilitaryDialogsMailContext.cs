@@ -123,7 +123,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.MailForm
         {
             var filter = new MailFriendsContext.State();
             filter.FilterType = MailFriendsContext.FriendsFilterType.All;
-            AppViewModel.Forms.Open(FormType.MailUsersFriends, filter);
+            AppViewModel.Forms.Open(FormType.MailFriendsForm, filter);
         }
 
         #region Refresh: Dialogs

@@ -246,7 +246,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Quests
             // With an alliance id, that alliance's member list opens. Without one, the embassy
             // opens with no state.
             if (allianceId != null)
-                AppViewModel.Forms.Open(FormType.MilitaryClanMembersForm, new MilitaryClanMembersFormContext.State
+                AppViewModel.Forms.Open(FormType.AllianceMembersForm, new MilitaryClanMembersFormContext.State
                 {
                     AllianceId = allianceId
                 });

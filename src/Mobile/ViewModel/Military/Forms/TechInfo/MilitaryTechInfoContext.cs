@@ -179,7 +179,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TechInfo
         public void OnOpenLevelsInfo()
         {
             // Opens the per-level table for the same scene object this form shows.
-            AppViewModel.Forms.Open(FormType.MilitaryTechInfoLevels, new TechLevelsInfoContext.State
+            AppViewModel.Forms.Open(FormType.TechLevelsInfoForm, new TechLevelsInfoContext.State
                 { 
                     SceneObjectRef = CurrentState.SceneObjectRef,
             });

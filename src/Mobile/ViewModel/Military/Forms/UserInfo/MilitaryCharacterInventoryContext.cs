@@ -98,7 +98,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
 
     public void OnRadarClick()
     {
-      AppViewModel.Forms.Open(FormType.Radar, new RadarContext.State { TabToOpen = RadarContext.Tab.RaidLocations });
+      AppViewModel.Forms.Open(FormType.RadarForm, new RadarContext.State { TabToOpen = RadarContext.Tab.RaidLocations });
     }
 
     public void OnHideEmptySlotInfo()

@@ -19,7 +19,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
         {
             if (_powderingDenied)
             {
-                AppViewModel.Popups.Open(Core.ViewModel.PopupType.BuildingUpgradeNotAvailable, new ConstructionAvailabilityContext.State
+                AppViewModel.Popups.Open(Core.ViewModel.PopupType.ConstructionAvailabilityPopup, new ConstructionAvailabilityContext.State
                 {
                     CurrentSceneObjectRef = _item
                 });

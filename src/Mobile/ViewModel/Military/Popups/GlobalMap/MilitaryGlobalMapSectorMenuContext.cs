@@ -38,7 +38,7 @@ namespace Assets.Mobile.ViewModel.Military.Popups.GlobalMap
 
         public void OpenSkinInfo()
         {
-            AppViewModel.Forms.Open(FormType.MilitaryTemporarySkinInfoForm,
+            AppViewModel.Forms.Open(FormType.TemporarySkinInfoForm,
                 new TemporarySkinInfoFormContext.State { Note = Note, IsBuyable = true });
         }
     }

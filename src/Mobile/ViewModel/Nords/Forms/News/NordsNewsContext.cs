@@ -17,12 +17,12 @@ namespace Assets.Mobile.ViewModel.Nords.Forms.News
             // opens the inventory tab.
             if (argInt == 0 && argInt != null)
             {
-                AppViewModel.Forms.Open(FormType.UserInfo,
+                AppViewModel.Forms.Open(FormType.CurrentUserInfoForm,
                     new UserInfoBaseContext.State {TabToOpen = UserInfoBaseContext.Tab.Profile});
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.UserInfo,
+                AppViewModel.Forms.Open(FormType.CurrentUserInfoForm,
                     new UserInfoBaseContext.State {TabToOpen = UserInfoBaseContext.Tab.Inventory});
             }
         }

@@ -66,7 +66,7 @@ namespace Assets.Mobile.Views.Military.Controls.Wizard
         /// </summary>
         public void OnPointerClick()
         {
-            if (FormView == null || Type == Core.ViewModel.FormType.kNone)
+            if (FormView == null || Type == Core.ViewModel.FormType.None)
             {
                 return;
             }

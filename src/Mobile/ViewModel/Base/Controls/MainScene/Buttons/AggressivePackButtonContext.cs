@@ -179,7 +179,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 			if(isSeveralItems)
 				AppViewModel.Forms.Open(Core.ViewModel.FormType.AggressivePacksForm);
 			else
-				AppViewModel.Forms.Open(Core.ViewModel.FormType.AggressivePackForm, new AggressivePackFormContext.State
+				AppViewModel.Forms.Open(Core.ViewModel.FormType.AggressivePackItemsForm, new AggressivePackFormContext.State
 				{
 					ShowBackButton = true,
 				});

@@ -123,7 +123,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 
 		public override void OnClick()
 		{
-			AppViewModel.Forms.Open(Core.ViewModel.FormType.DailyTalksForm, new DailyQuestsContext.State
+			AppViewModel.Forms.Open(Core.ViewModel.FormType.DailyQuestsForm, new DailyQuestsContext.State
 			{
 				Type = DailyQuestKind.Daily
 			});

@@ -63,7 +63,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 
     public override void OnClick()
     {
-      AppViewModel.Forms.Open(FormType.QuestListForm, new QuestsContext.State() { RememberScrollPosition = false });
+      AppViewModel.Forms.Open(FormType.QuestsForm, new QuestsContext.State() { RememberScrollPosition = false });
     }
 
     /// <summary>

@@ -273,7 +273,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
         {
             if (IsMe)
             {
-                AppViewModel.Forms.Open(FormType.MilitaryExternalBuildingForm, new MilitaryExternalBuildingFormContext.State()
+                AppViewModel.Forms.Open(FormType.ExternalBuildingForm, new MilitaryExternalBuildingFormContext.State()
                 {
                     SlotId = _slot.Id
                 });

@@ -118,7 +118,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
                 if (!TeleportHelper.CheckTeleportTimeLimitAvailability(user, isDirectTeleport:true)) return;
                 
                 var gm = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap as MilitaryGlobalMapContext;
-                AppViewModel.Popups.Open(PopupType.TELEPORT_ACTION_POPUP, new BaseTeleportActionPopupContext.State
+                AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
                 {
                     Position = CurrentPosition.GetPos(),
                     OnUseTeleport = gm.OnSectorTeleportClick,

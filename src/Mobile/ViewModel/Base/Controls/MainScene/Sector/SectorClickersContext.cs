@@ -85,7 +85,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector
 
         public void OnCommandCenterClick()
         {
-            AppViewModel.Forms.Open(FormType.CommandCenterForm, new CommandCenterContext.State { TabToOpen = CommandCenterContext.Tab.TroopsInSector });
+            AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State { TabToOpen = CommandCenterContext.Tab.TroopsInSector });
         }
 
         public void OnHospitalClick()

@@ -75,7 +75,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts
         public void CreateAttackRequest()
         {
             AppViewModel.Popups.Open(
-                PopupType.AllianceAttackOrDefenseHelpBasePopup,
+                PopupType.AttackAllianceHelpPopup,
                 new AllianceHelpPopupBaseContext.State(AllianceHelpRequestTypeId.AttackSector, _userId) { OnOk = AppViewModel.Forms.OpenPrevious});
         }
 
@@ -94,7 +94,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts
                 }
             }
             AppViewModel.Popups.Open(
-                PopupType.NoteOnContactBasePopup,
+                PopupType.ContactsNotePopup,
                 new ContactsNoteContext.State{UserNote = User});
         } 
 
@@ -163,7 +163,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts
                 return;
 
             AppViewModel.Forms.Open(
-                FormType.MailDialog,
+                FormType.MailDialogForm,
                 new MailDialogContext.State { UserId = _userId });
         }
     }

@@ -73,7 +73,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
             }
 
             AppViewModel.Forms.Open (
-                FormType.TroopsSending,
+                FormType.TroopsSendingForm,
                 new TroopsSendingContext.State {
                     FilterSettings = new TroopsFilterHelper.FilterSettings {
                         TargetId = AppModel.UserId,
@@ -105,7 +105,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
         
         public void OpenBunker ()
         {
-            AppViewModel.Forms.Open(FormType.Bunker, new BunkerContext.State() {TabToOpen = BunkerContext.Tab.TroopsInfo});
+            AppViewModel.Forms.Open(FormType.BunkerForm, new BunkerContext.State() {TabToOpen = BunkerContext.Tab.TroopsInfo});
         }
     }
 }

@@ -322,7 +322,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 				}
 			}
 
-			AppViewModel.Forms.Open(FormType.TroopsSending, new Assets.Mobile.ViewModel.Base.Forms.TroopsSending.TroopsSendingContext.State
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new Assets.Mobile.ViewModel.Base.Forms.TroopsSending.TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
 				{

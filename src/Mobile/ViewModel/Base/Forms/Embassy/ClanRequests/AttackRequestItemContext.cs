@@ -86,7 +86,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 				SelectedBunkerTroops = null,
 			};
 
-			AppViewModel.Forms.Open(FormType.TroopSending, context);
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, context);
 		}
 	}
 }

@@ -70,9 +70,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Emblem
                 AllianceInfoOpening();
 
             if (inMyAlliance)
-                AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State{TabToOpen = EmbassyContext.Tab.AllianceInfo});
+                AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State{TabToOpen = EmbassyContext.Tab.AllianceInfo});
             else
-                AppViewModel.Forms.Open(FormType.AllianceDescription, new AllianceDescriptionContex.State{AllianceId = _emblemData.AllianceId});
+                AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State{AllianceId = _emblemData.AllianceId});
 
             AppViewModel.CloseAllPopups();
         }

@@ -205,7 +205,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
         public void OnSendMessage()
         {
             IsMenuOpened.Set(false);
-            AppViewModel.Forms.Open(FormType.MailDialog, new MailDialogContext.State {UserId = _userNote.Id});
+            AppViewModel.Forms.Open(FormType.MailDialogForm, new MailDialogContext.State {UserId = _userNote.Id});
         }
 
         public void OnRemoveMember()
@@ -274,7 +274,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
             }
 
             // OnClose queues OnChange so the list rebuilds with the new rank.
-            AppViewModel.Popups.Open(PopupType.ChangeRank, new ChangeRankContext.State {OnClose = () => OnChange.Enqueue(), Rank = Member.RankId, UserId = _userNote.Id});
+            AppViewModel.Popups.Open(PopupType.ChangeRankPopup, new ChangeRankContext.State {OnClose = () => OnChange.Enqueue(), Rank = Member.RankId, UserId = _userNote.Id});
         }
 
         public void OnToggleMenu()

@@ -124,7 +124,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits
                 if (!TroopsHelpers.TroopsSendingHelper.IfUserOnMap(user)) return;
             }
 
-            AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
             {
                 FilterSettings = new TroopsHelpers.TroopsFilterHelper.FilterSettings
                 {

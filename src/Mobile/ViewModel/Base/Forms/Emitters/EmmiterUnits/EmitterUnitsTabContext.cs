@@ -85,7 +85,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits {
 
       public void OpenCommandCenter() {
          AppViewModel.Forms.Open(
-            FormType.CommandCenterForm,
+            FormType.CommandCenter,
             new CommandCenterContext.State {
                TabToOpen = CommandCenterContext.Tab.MovingUnits,
             }
@@ -166,7 +166,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits {
 
       public void OnOpenReturnBackRights() {
          AppViewModel.Forms.Open(
-            FormType.TowerTroopsPermissions,
+            FormType.TowerTroopsPermissionsForm,
             new TowerTroopsPermissionsContext.State {
                AllianceId = AllianceId,
                IsReturnAttackPermissions = true,

@@ -189,7 +189,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 			// TryOpenBattle only accepts unread messages, so base.ShowDetails, which marks the row
 			// read, must run after it.
 			if (!TryOpenBattle(MessageId, false))
-				AppViewModel.Forms.Open(FormType.BattleResult, new BattleResultContext.State { MessageId = this.MessageId });
+				AppViewModel.Forms.Open(FormType.BattleResultForm, new BattleResultContext.State { MessageId = this.MessageId });
 
 			base.ShowDetails();
 		}
@@ -262,7 +262,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 		/// </summary>
 		private void OnCloseAnimation()
 		{
-			AutoFirstOpenContext.QueryQueue.Enqueue(new AutoOpenFormQuery(FormType.BattleResult,
+			AutoFirstOpenContext.QueryQueue.Enqueue(new AutoOpenFormQuery(FormType.BattleResultForm,
 																		  0,
 																		  new BattleResultContext.State { MessageId = MessageId }));
 		}

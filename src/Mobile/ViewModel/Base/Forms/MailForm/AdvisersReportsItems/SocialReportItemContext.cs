@@ -183,19 +183,19 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
          // hasAlliance can only become true when _allianceId is non-null, so the _allianceId.Value
          // read in the else branch always has a value.
          if (!hasAlliance)
-            AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State
+            AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
                {
                   TabToOpen = EmbassyContext.Tab.Alliances
                });
          else
          {
             if (myAlliance)
-               AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State
+               AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
                   {
                      TabToOpen = EmbassyContext.Tab.AllianceInfo
                   });
             else
-               AppViewModel.Forms.Open(FormType.AllianceDescription, new AllianceDescriptionContex.State
+               AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State
                   {
                      AllianceId = _allianceId.Value
                   });

@@ -63,7 +63,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
       // CanBuild holds.
       if (HasBuilding.Value)
       {
-        AppViewModel.Alerts.Open(PopupType.Alert, new AlertPopupContextState
+        AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContextState
         {
           Message = Localizer.Instance.Localize("popups-globalMapAlert-externalSlotHasBuilding"),
           Buttons = DialogResult.Ok,
@@ -71,7 +71,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
         });
       } else if (CanBuild.Value)
       {
-        AppViewModel.Alerts.Open(PopupType.Alert, new AlertPopupContextState
+        AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContextState
         {
           Message = Localizer.Instance.Localize("popups-globalMapAlert-confirmUseExternalSlot"),
           Buttons = DialogResult.Yes | DialogResult.No,
@@ -81,7 +81,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
       }
       else
       {
-        AppViewModel.Alerts.Open(PopupType.Alert, new AlertPopupContextState
+        AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContextState
         {
           Message = Localizer.Instance.Localize("popups-globalMapAlert-badExternalSlot"),
           Buttons = DialogResult.Ok,

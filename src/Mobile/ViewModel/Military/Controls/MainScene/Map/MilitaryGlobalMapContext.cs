@@ -62,7 +62,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
 			// Coordinates outside the known map size open an alert and never move the view.
 			if (!MapSizeProperty.GetRect().IsInside(x, y))
 			{
-				AppViewModel.Alerts.Open(PopupType.OkPopup,
+				AppViewModel.Alerts.Open(PopupType.AlertPopup,
 					new AlertPopupContextState()
 					{
 						Message = Core.Model.Common.Localization.Localizer.Instance.Localize("popups-globalMapAlert-wrongCoordinates"),

@@ -132,7 +132,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
                     OnUseTeleport = globalMap.OnSectorTeleportClick
                 };
 
-                popups.Open(PopupType.SimpleTeleportPopup, popupState);
+                popups.Open(PopupType.TeleportActionPopup, popupState);
             }
         }
     }
