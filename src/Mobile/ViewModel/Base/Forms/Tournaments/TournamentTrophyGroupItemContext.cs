@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
@@ -12,6 +13,27 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 		public int? BonusId { get; private set; }
 
 		public readonly ContextList<T> SelectableTrophyGroups = new ContextList<T>();
+
+		public void Set(UserReadGuard user, TournamentTrophyGroupItemParams data)
+		{
+			// Any missing piece returns early, leaving the previous list and BonusId unchanged.
+			if (data == null || !IsQuestAwailable(data.TournamentState) || user.Quests[data.TournamentState.QuestId] == null)
+			{
+				return;
+			}
+
+			SetTrophyGroups(user, GetTrophiesGroupsList(data));
+
+			foreach (var trophyGroupItem in SelectableTrophyGroups)
+			{
+				trophyGroupItem.AddOnSelectBonusHandler(OnSelectBonusGroup);
+				trophyGroupItem.AddOnHighlightHandler(OnHighlightBonusGroup);
+			}
+
+			// A single trophy preselects its bonus; otherwise BonusId stays null until the player
+			// picks one.
+			BonusId = SelectableTrophyGroups.Count == 1 ? (int?)SelectableTrophyGroups.List[0].BonusId : null;
+		}
 
 		private static bool IsQuestAwailable(QuestState state)
 		{
@@ -53,6 +75,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 				trophyGroupList.Add(trophyParam);
 			}
 			return trophyGroupList;
+		}
+
+		/// <summary>
+		/// Overridable so subclasses can fill the list differently.
+		/// </summary>
+		protected virtual void SetTrophyGroups(UserReadGuard user, IEnumerable<TournamentTrophyItemContextBase.Params> throphyGoupParams)
+		{
+			SelectableTrophyGroups.Set(user, throphyGoupParams);
 		}
 
 		void OnSelectBonusGroup(int id)

@@ -5,7 +5,7 @@ using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.Tournaments
 {
-	public class MilitaryTournamentTrophyGroupItemContext : TournamentTrophyGroupItemContext
+	public class MilitaryTournamentTrophyGroupItemContext : TournamentTrophyGroupItemContext<TournamentTrophyItemContext>
 	{
 		protected override void SetTrophyGroups(UserReadGuard user, IEnumerable<TournamentTrophyItemContext.Params> throphyGoupParams)
 		{
