@@ -4,7 +4,7 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Achievements;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.Mobile.ViewModel.Base.Helpers
 {

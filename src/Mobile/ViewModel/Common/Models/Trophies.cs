@@ -10,7 +10,7 @@ using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Mobile.ViewModel.Base.Helpers;
 
-namespace Assets.Mobile.ViewModel.Common.Models
+namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
 {
 	/// <summary>
 	/// Reward kinds, their parameter bag and the lists that group kinds for display.

@@ -6,7 +6,7 @@ using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using UnityEngine;

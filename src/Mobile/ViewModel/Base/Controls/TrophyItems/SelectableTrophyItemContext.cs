@@ -1,7 +1,7 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems
 {

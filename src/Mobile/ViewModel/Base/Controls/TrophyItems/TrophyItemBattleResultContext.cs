@@ -3,7 +3,7 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems

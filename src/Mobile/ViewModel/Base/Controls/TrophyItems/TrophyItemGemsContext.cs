@@ -1,4 +1,4 @@
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems
 {

@@ -23,7 +23,7 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Gems;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Helpers.Gems;
@@ -594,7 +594,7 @@ namespace  Assets.Mobile.ViewModel.Base.Controls.TrophyItems
             // Resources count here only when Count is at most 1. Combined with the Count > 0 test
             // in Set, a Resources item not in ItemsWithTopIndex shows its quantity only at Count
             // 1. Count 0 and Count 5 both hide it.
-            if (TrophyItemsHelpers.ItemsWithTopIndex.Contains(trophyType) || (trophyType == Types.Resources && Params.Count <= 1))
+            if (ItemsWithTopIndex.Contains(trophyType) || (trophyType == Types.Resources && Params.Count <= 1))
                 return true;
             return false;
         }
@@ -914,8 +914,8 @@ namespace  Assets.Mobile.ViewModel.Base.Controls.TrophyItems
             Index.Set(value.Index);
             Count.Set((int) Params.Count);
             TrophyType.Set((int) value.Trophy);
-            ShowValue.Set(!TrophyItemsHelpers.DoNotShowValueInTournamentItems.Contains(value.Trophy));
-            ShowDuration.Set(TrophyItemsHelpers.ItemsWithValueAndDuration.Contains(value.Trophy));
+            ShowValue.Set(!DoNotShowValueInTournamentItems.Contains(value.Trophy));
+            ShowDuration.Set(ItemsWithValueAndDuration.Contains(value.Trophy));
 
             var showQuantity = Params.Count > 0;
 

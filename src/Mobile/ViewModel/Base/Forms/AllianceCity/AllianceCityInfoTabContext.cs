@@ -29,6 +29,7 @@ using Assets.Mobile.ViewModel.Base.Forms.Embassy.Emblem;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.AllianceCity
 {

@@ -13,7 +13,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.States;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Bank

@@ -16,7 +16,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.States;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 
 using System.Linq;

@@ -9,7 +9,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.DailyLoyalty

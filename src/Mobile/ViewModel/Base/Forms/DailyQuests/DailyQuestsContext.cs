@@ -19,7 +19,7 @@ using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.MiscItems;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.VIPItems;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Popups;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.DailyQuests

@@ -29,11 +29,12 @@ using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.AutoOpenQueries;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Forms.ShieldEffect;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Managers;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
 {

@@ -18,7 +18,7 @@ using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using UnityEngine;
 

@@ -11,7 +11,7 @@ using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 using Assets.Mobile.ViewModel.Base.Popups.ActivategemPopup;
 

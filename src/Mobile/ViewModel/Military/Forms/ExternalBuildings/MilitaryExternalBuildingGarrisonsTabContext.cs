@@ -14,6 +14,7 @@ using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 using Assets.Mobile.ViewModel.Military.Forms.CommandCenter.TroopsInSector;
 using Assets.Mobile.ViewModel.Military.Helpers;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 {

@@ -1,7 +1,6 @@
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Assets.Mobile.ViewModel.Common;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
 {

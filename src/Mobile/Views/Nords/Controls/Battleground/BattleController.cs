@@ -14,7 +14,7 @@ using Assets.Core.Views.Base.Common.Bundles;
 using Assets.Core.Views.Base.Common.Managing;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
 using Assets.Core.Model.Gameplay.Messages.Data;
 using Assets.Mobile.ViewModel.Base.Popups;

@@ -10,6 +10,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
 using Assets.Mobile.ViewModel.Base.Helpers;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.UnitsAtFront
 {

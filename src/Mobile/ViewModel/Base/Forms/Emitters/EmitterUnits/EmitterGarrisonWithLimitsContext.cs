@@ -26,6 +26,7 @@ using Assets.Core.Model.Gameplay.Troops;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Core.Model.Common;
 using Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterUnits
 {

@@ -24,6 +24,7 @@ using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Core.Model.Common;
 using Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm;
 using Assets.Core.Model.Gameplay;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits
 {
