@@ -5,7 +5,6 @@ namespace Assets.Core.ViewModel.Common.Navigation
 
     using Assets.Core.Dependencies.Build;
     using Assets.Core.Dependencies.Logging;
-    using Assets.Core.Dependencies.Logging.Enum;
     using Assets.Core.Model.Common.Errors;
     using Assets.Core.Model.Common.Events;
     using Assets.Core.Model.Common.Localization;
@@ -90,7 +89,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
             if (null != fa && fa.Code == 99)
             {
                 AppViewModel.ErrorAlerts.OpenSync(
-                    PopupType.ErrorPopup32,
+                    PopupType.ErrorPopup,
                     new ErrorPopupContextState
                     {
                         Message = e.Message.MainMessage,
@@ -196,7 +195,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
             }
 
             AppViewModel.ErrorAlerts.OpenSync(
-                PopupType.ErrorPopup32,
+                PopupType.ErrorPopup,
                 new ErrorPopupContextState
                 {
                     Message = messages.MainMessage, 

@@ -7,7 +7,6 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Messages.Data;
-using Assets.Core.Model.Gameplay.Messages.Interfaces;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Ratings;
 using Assets.Core.Model.Gameplay.Static;
@@ -541,7 +540,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
             {
                 if (argInt2 == null)
                     return;
-                AppViewModel.Forms.Open(FormType.ownRatingForm,
+                AppViewModel.Forms.Open(FormType.OwnRatingForm,
                     new OwnRatingContext.State
                     {
                         UserId = AppModel.UserId,
@@ -550,7 +549,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
             }
             else
             {
-                AppViewModel.Forms.Open(FormType.RatingForm,
+                AppViewModel.Forms.Open(FormType.RatingsForm,
                     new RatingsContext.State
                     {
                         ViewMode = RatingsContext.ViewMode.AllincesRatings

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Model.Gameplay.Actions.User.AllianceActions.Common;
 using Assets.Core.Model.Gameplay.Static.Data;
-using Assets.Core.Model.Gameplay.Static.Helpers;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
@@ -220,7 +218,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.VipStatus
             // together.
             ClosePopup();
 
-            AppViewModel.Forms.Open(FormType.VipStatusExplanation, new VipStatusExplanationContext.State
+            AppViewModel.Forms.Open(FormType.VipStatusExplanationForm, new VipStatusExplanationContext.State
             {
                 BonusesOpen = true
             });

@@ -3,14 +3,12 @@ using System.ComponentModel;
 using System.Reflection;
 using Assets.Core.Dependencies;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Dependencies.Normalization;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Contextes.Datas.Values;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings;
 using Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings;
@@ -166,7 +164,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 		//------------------------------------------------------------------------------
 		protected void OnOpenCallback()
 		{
-			AppViewModel.Forms.Open(FormType.MilitaryExternalBuilding,
+			AppViewModel.Forms.Open(FormType.ExternalBuildingForm,
 				new MilitaryExternalBuildingFormContext.State
 				{
 					Building = _building,

@@ -1,44 +1,32 @@
 using Assets.Core.Model;
-using Assets.Core.Model.AppSettings;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Common.Effects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Locations;
-using Assets.Core.Model.Gameplay.Locations.Buildings.Data;
 using Assets.Core.Model.Gameplay.Locations.Towers;
 using Assets.Core.Model.Gameplay.Locations.Towers.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Units;
-using Assets.Core.Model.Interfaces.UI.Effects;
-using Assets.Core.Presenter.Popups;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls;
-using Assets.Mobile.ViewModel.Base.Controls.Buildings;
-using Assets.Mobile.ViewModel.Base.Controls.Common;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
-using Assets.Mobile.ViewModel.Base.Forms.Common.Main;
-using Assets.Mobile.ViewModel.Base.Forms.EmmiterUnitsPopup;
 using Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits;
 using Assets.Mobile.ViewModel.Base.Helpers;
-using Assets.Mobile.ViewModel.Base.Helpers.Common.TextProvider;
 using Assets.Mobile.ViewModel.Base.Popups;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
-using Assets.Core.Model.Gameplay.World.Users.Public;
 using Assets.Core.Model.Common;
-using Assets.Mobile.ViewModel.Base.Messages;
-using Assets.Mobile.ViewModel.Base.Messages.LocationChat;
 using Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterUnits
 {
