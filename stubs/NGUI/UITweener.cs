@@ -15,7 +15,7 @@ public abstract class UITweener : MonoBehaviour
     /// <summary>Rewinds the tween each time it is enabled.</summary>
     public bool ResetOnEnable;
 
-    public List<EventDelegate> onFinished = new List<EventDelegate>();
+    private readonly List<EventDelegate> _onFinished = new List<EventDelegate>();
 
     private float _factor;
     private bool _forward = true;
@@ -60,13 +60,13 @@ public abstract class UITweener : MonoBehaviour
 
     public void SetOnFinished(EventDelegate.Callback del)
     {
-        onFinished.Clear();
+        _onFinished.Clear();
         AddOnFinished(del);
     }
 
     public void AddOnFinished(EventDelegate.Callback del)
     {
-        onFinished.Add(new EventDelegate(del));
+        _onFinished.Add(new EventDelegate(del));
     }
 
     /// <summary>Makes the tween start from / end at the target's current value.</summary>
@@ -116,7 +116,7 @@ public abstract class UITweener : MonoBehaviour
         if (finished)
         {
             enabled = false;
-            EventDelegate.Execute(onFinished);
+            EventDelegate.Execute(_onFinished);
         }
     }
 }
