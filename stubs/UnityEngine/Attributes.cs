@@ -6,10 +6,8 @@ using System;
 
 namespace UnityEngine;
 
-[AttributeUsage(AttributeTargets.Field)]
 public sealed class SerializeField : Attribute { }
 
-[AttributeUsage(AttributeTargets.Field)]
 public sealed class HideInInspector : Attribute { }
 
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -19,17 +17,14 @@ public sealed class RequireComponent : Attribute
     internal Type[] Types { get; }
 }
 
-[AttributeUsage(AttributeTargets.Class)]
 public sealed class AddComponentMenu : Attribute
 {
     public AddComponentMenu(string menuName) { }
     public AddComponentMenu(string menuName, int order) { }
 }
 
-[AttributeUsage(AttributeTargets.Class)]
 public sealed class ExecuteInEditMode : Attribute { }
 
-[AttributeUsage(AttributeTargets.Class)]
 public sealed class DisallowMultipleComponent : Attribute { }
 
 [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
@@ -39,7 +34,6 @@ public sealed class ContextMenu : Attribute
 }
 
 /// <summary>Base of the attributes that change how the editor draws a field.</summary>
-[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 public abstract class PropertyAttribute : Attribute { }
 
 public sealed class HeaderAttribute : PropertyAttribute

@@ -23,7 +23,7 @@ public class Texture2D : Texture
     public Texture2D(int width, int height) { this.width = width; this.height = height; }
     public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 
-    public void ReadPixels(Rect source, int destX, int destY) { }
+    public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
     public void Apply() { }
 }
 
@@ -82,6 +82,7 @@ public class Material : Object
     public Material(Material source) { shader = source.shader; CopyPropertiesFromMaterial(source); }
 
     public Shader shader { get; set; }
+    public int renderQueue { get; set; } = -1;
     public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     public Texture mainTexture { get => _properties.TryGetValue("_MainTex", out var t) ? (Texture)t : null; set => _properties["_MainTex"] = value; }
 
@@ -100,6 +101,7 @@ public class Material : Object
     public void SetVector(string name, Vector4 value) => _properties[name] = value;
     public void SetVector(int nameID, Vector4 value) => _properties["#" + nameID] = value;
     public void SetMatrix(string name, Matrix4x4 value) => _properties[name] = value;
+    public void SetTexture(string name, Texture value) => _properties[name] = value;
     public void EnableKeyword(string keyword) => _properties[keyword] = true;
     public void DisableKeyword(string keyword) => _properties.Remove(keyword);
 }
