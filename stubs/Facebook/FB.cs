@@ -3,6 +3,7 @@
 // cancelled, with no access token.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Facebook.Unity
 {
@@ -48,6 +49,11 @@ namespace Facebook.Unity
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
+        {
+            Cancel(callback);
+        }
+
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, WWWForm formData)
         {
             Cancel(callback);
         }
