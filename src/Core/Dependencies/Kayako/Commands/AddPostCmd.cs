@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model.Common.Kayako;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Network.GameServer.Dto;
 using KayakoRestApi.Core.Tickets;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
+using Assets.Core.Model.Common.Kayako;
 using Assets.Core.ViewModel;
 using KayakoRestApi.Core.Tickets;
 

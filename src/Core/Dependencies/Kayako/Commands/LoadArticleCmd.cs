@@ -1,6 +1,7 @@
 using System.Reflection;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Dependencies.Kayako.Articles;
+using Assets.Core.Model.Common.Kayako;
 using Assets.Core.ViewModel;
 using KayakoRestApi.Core.Knowledgebase;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Core.Model.Common.Kayako;
 using KayakoRestApi.Core.Knowledgebase;
 
 namespace Assets.Core.Dependencies.Kayako.Commands

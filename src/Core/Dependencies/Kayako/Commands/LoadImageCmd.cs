@@ -1,3 +1,4 @@
+using Assets.Core.Model.Common.Kayako;
 using KayakoRestApi.Core.Tickets;
 
 namespace Assets.Core.Dependencies.Kayako.Commands

@@ -1,4 +1,5 @@
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model.Common.Kayako;
 using KayakoRestApi.Core.Tickets;
 
 namespace Assets.Core.Dependencies.Kayako.Commands

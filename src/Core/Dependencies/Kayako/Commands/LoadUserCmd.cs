@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
+using Assets.Core.Model.Common.Kayako;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel;

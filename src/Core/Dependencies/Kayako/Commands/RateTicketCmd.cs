@@ -1,5 +1,6 @@
 using System.Reflection;
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model.Common.Kayako;
 using Assets.Core.Model.Network.GameServer.Dto;
 using KayakoRestApi.Core.Tickets;
 

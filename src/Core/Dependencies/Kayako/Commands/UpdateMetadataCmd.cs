@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Network.GameServer;
+using Assets.Core.Model.Common.Kayako;
 
 namespace Assets.Core.Dependencies.Kayako.Commands
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Core.Model.Common.Kayako.Articles;
+using Assets.Core.Dependencies.Kayako.Articles;
 using KayakoRestApi;
 using KayakoRestApi.Core.Knowledgebase;
 using KayakoRestApi.Core.Tickets;

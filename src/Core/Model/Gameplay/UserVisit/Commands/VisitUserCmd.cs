@@ -2,6 +2,7 @@ using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Data;
 using Assets.Core.Model.Network.GameServer;
 using Json;
+using JsonProperty = Json.JsonAttribute;
 
 namespace Assets.Core.Model.Gameplay.UserVisit.Commands
 {

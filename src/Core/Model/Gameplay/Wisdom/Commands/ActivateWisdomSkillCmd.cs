@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Wisdom.Data;
 using Assets.Core.Model.Network.GameServer;
 using Json;
+using JsonProperty = Json.JsonAttribute;
 using System.Collections.Generic;
 
 namespace Assets.Core.Model.Gameplay.Wisdom.Commands

@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Json;
+using JsonProperty = Json.JsonAttribute;
 
 namespace Assets.Core.Model.Gameplay.Wisdom.Data
 {
