@@ -1,17 +1,37 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Serialization;
 
 namespace Json
 {
 	/// <summary>
 	/// Maps a type to the members marked [Json], public or not and of the type or its bases, each
-	/// under its [Json] name; [JsonSkip] and unmarked members are left out.
+	/// under its [Json] name; [JsonSkip] and unmarked members are left out. A JSON key that no
+	/// member takes goes to the unknownKey callback when there is one, and is dropped otherwise.
 	/// </summary>
 	internal class JsonContractResolver : DefaultContractResolver
 	{
 		private const BindingFlags MemberFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		private readonly Action<object, string> _unknownKey;
+
+		public JsonContractResolver(Action<object, string> unknownKey)
+		{
+			_unknownKey = unknownKey;
+		}
+
+		protected override JsonObjectContract CreateObjectContract(Type objectType)
+		{
+			var contract = base.CreateObjectContract(objectType);
+			// A type whose constructors all take arguments is made blank and filled from the JSON.
+			if (contract.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
+				contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(objectType);
+			if (_unknownKey != null)
+				contract.ExtensionDataSetter = (o, key, value) => _unknownKey(o, key);
+			return contract;
+		}
 
 		protected override List<MemberInfo> GetSerializableMembers(Type objectType)
 		{
@@ -34,6 +54,8 @@ namespace Json
 			var property = base.CreateProperty(member, memberSerialization);
 			var attribute = member.GetCustomAttribute<JsonAttribute>(true);
 			property.PropertyName = attribute.Name ?? member.Name;
+			// [NonSerialized] is for the engine's serializer; [Json] alone decides here.
+			property.Ignored = false;
 
 			var field = member as FieldInfo;
 			if (field != null)

@@ -8,13 +8,14 @@ namespace Json
 	/// Reads and writes JSON through the [Json] names of the members (see JsonContractResolver);
 	/// the parsing and writing are Newtonsoft.Json's. A text or value that can't be handled throws
 	/// Json.Core.JsonException.
-	/// With warnings on, a JSON key that no member takes, and a member that can't be read or
-	/// written, are told to WarningOccured and stepped over; with warnings off, such keys are
-	/// ignored and such members throw.
+	/// With warnings on, reading tells WarningOccured of each JSON key that no member takes, and
+	/// writing tells it of each member that fails to be written and leaves that member out; with
+	/// warnings off, such keys are dropped silently and such members throw.
 	/// </summary>
 	public static class JsonMain
 	{
-		private static readonly JsonContractResolver Resolver = new JsonContractResolver();
+		private static readonly JsonContractResolver Resolver = new JsonContractResolver(null);
+		private static readonly JsonContractResolver WarningResolver = new JsonContractResolver(OnUnknownKey);
 
 		/// <summary>
 		/// Receives the warnings; LogManager points it at the JsonMain logger.
@@ -31,10 +32,7 @@ namespace Json
 			try
 			{
 				using (var reader = new JsonTextReader(new StringReader(json)))
-				{
-					var value = CreateSerializer(warnings).Deserialize(reader, typeof(T));
-					return value == null ? default(T) : (T) value;
-				}
+					return (T) CreateSerializer(warnings ? WarningResolver : Resolver).Deserialize(reader, typeof(T));
 			}
 			catch (Newtonsoft.Json.JsonException e)
 			{
@@ -51,9 +49,12 @@ namespace Json
 		{
 			try
 			{
+				var serializer = CreateSerializer(Resolver);
+				if (warnings)
+					serializer.Error += OnWriteError;
 				using (var writer = new StringWriter())
 				{
-					CreateSerializer(warnings).Serialize(writer, value);
+					serializer.Serialize(writer, value);
 					return writer.ToString();
 				}
 			}
@@ -63,33 +64,38 @@ namespace Json
 			}
 		}
 
-		private static JsonSerializer CreateSerializer(bool warnings)
+		private static JsonSerializer CreateSerializer(JsonContractResolver resolver)
 		{
-			var serializer = JsonSerializer.Create(new JsonSerializerSettings
+			return JsonSerializer.Create(new JsonSerializerSettings
 			{
-				ContractResolver = Resolver,
+				ContractResolver = resolver,
 				ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor,
 				ObjectCreationHandling = ObjectCreationHandling.Replace,
-				MissingMemberHandling = warnings ? MissingMemberHandling.Error : MissingMemberHandling.Ignore,
 			});
-			if (warnings)
-				serializer.Error += OnError;
-			return serializer;
+		}
+
+		private static void OnUnknownKey(object target, string key)
+		{
+			Warn(string.Format("JSON key '{0}' is not a member of {1}", key, target.GetType().FullName));
 		}
 
 		/// <summary>
-		/// Steps over the member that failed, leaving errors of the text itself (syntax, a value of
-		/// the wrong kind) and of the whole value to throw.
+		/// Leaves out the member that failed; a failure of the whole value still throws.
 		/// </summary>
-		private static void OnError(object sender, Newtonsoft.Json.Serialization.ErrorEventArgs e)
+		private static void OnWriteError(object sender, Newtonsoft.Json.Serialization.ErrorEventArgs e)
 		{
-			if (e.CurrentObject == null || !(e.ErrorContext.Error is JsonSerializationException))
+			if (e.CurrentObject == null)
 				return;
 
 			e.ErrorContext.Handled = true;
+			Warn(e.ErrorContext.Error.Message);
+		}
+
+		private static void Warn(string message)
+		{
 			var warningOccured = WarningOccured;
 			if (warningOccured != null)
-				warningOccured(e.ErrorContext.Error.Message);
+				warningOccured(message);
 		}
 	}
 }
