@@ -31,6 +31,7 @@ namespace Assets.Core.Dependencies.Build
 		public string AppleItunesId;
 		public string CrittercismAppClientIdIos;
 		public string CrittercismAppClientIdAndroid;
+		public string CrittercismApiKeyAndroid;
 		public string KayakoApiKey;
 		public string KayakoSecretKey;
 		public string KayakoUrl;
@@ -76,12 +77,15 @@ namespace Assets.Core.Dependencies.Build
 		public string AdjustAndroidFiveMinutsInGame;
 		public string AdjustAndroidRegistration;
 		public string AdjustAndroidDeposit;
+		public string AdjustAndroidTwoSessionInDay;
 
 		public string WeiboAppKey;
 		public string WeiboAppSecretKey;
 
 		public string ViberApiUrl;
 		public string ViberAppId;
+
+		public string TrackerUrl;
 
 		public string AndroidFirebaseAppId;
 		public string AndroidFirebaseApiKey;

@@ -29,6 +29,11 @@ namespace Assets.Core.Dependencies.Build
             get { return GetCurrentConfig(Instance); }
         }
 
+        internal static BuildConfig GetCurrentConfig(BuildSettings settings)
+        {
+            return settings._configs[settings._currentConfigIndex];
+        }
+
         public static int CurrentConfigIndex
         {
             get { return Instance._currentConfigIndex; }

@@ -32,7 +32,7 @@ namespace Assets.Core.Dependencies.Build
         /// </summary>
         internal static BuildConfig CurrentConfig
         {
-            get { return GetCurrentConfig(ProjectConfigurationObject<BuildSettings>.Instance); }
+            get { return BuildSettings.GetCurrentConfig(ProjectConfigurationObject<BuildSettings>.Instance); }
         }
 
         public static int ApplicationId

@@ -1,6 +1,6 @@
 using System;
 
-namespace Assets.Core.Infrastructure.Serialization.Attributes
+namespace Assets.Core.Model.Utils.Attributes
 {
     /// <summary>
     /// Marks an enum each of whose values carries a [LocKey].

@@ -1,14 +1,14 @@
 using System;
 
-namespace Assets.Core.Infrastructure.Serialization.Attributes
+namespace Assets.Core.Model.Utils.Attributes
 {
     /// <summary>
-    /// The localization key of an enum value. The flag is kept as given with the key.
+    /// The localization key of an enum value's plural form; the flag is as on [LocKey].
     /// </summary>
     [AttributeUsage(AttributeTargets.Field)]
-    public class LocKeyAttribute : Attribute
+    public class UsesPluralAttribute : Attribute
     {
-        public LocKeyAttribute(string key, bool flag = false)
+        public UsesPluralAttribute(string key, bool flag)
         {
             Key = key;
             Flag = flag;
