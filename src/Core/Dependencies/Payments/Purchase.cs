@@ -1,3 +1,5 @@
+using Json;
+
 namespace Assets.Core.Dependencies.Payments
 {
     /// <summary>
@@ -6,14 +8,14 @@ namespace Assets.Core.Dependencies.Payments
     /// </summary>
     public class Purchase
     {
-        public string ProductId;
-        public string OrderId;
-        public string DeveloperPayload;
-        public long PurchaseTime;
-        public string PriceAmount;
-        public string PriceCurrencyCode;
-        public string OriginalJson;
-        public string Signature;
+        [Json("productId")] public string ProductId;
+        [Json("orderId")] public string OrderId;
+        [Json("developerPayload")] public string DeveloperPayload;
+        [Json("purchaseTime")] public long PurchaseTime;
+        [Json("priceAmount")] public string PriceAmount;
+        [Json("priceCurrencyCode")] public string PriceCurrencyCode;
+        [Json("originalJson")] public string OriginalJson;
+        [Json("signature")] public string Signature;
 
         public override string ToString()
         {
