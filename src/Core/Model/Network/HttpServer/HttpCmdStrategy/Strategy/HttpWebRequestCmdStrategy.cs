@@ -12,6 +12,7 @@ using Assets.Core.Model.Common.Logging.Records;
 using Assets.Core.Model.Network.HttpServer.Caching;
 using Assets.Core.Model.Network.HttpServer.Utils;
 using Zlib;
+using ITimer = Assets.Core.Dependencies.CommonTimer.ITimer;
 
 namespace Assets.Core.Model.Network.HttpServer.HttpCmdStrategy.Strategy
 {
