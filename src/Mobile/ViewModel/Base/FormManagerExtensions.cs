@@ -3,50 +3,31 @@ using System.Linq;
 
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Attack;
-using Assets.Core.Model.Gameplay.Battles;
-using Assets.Core.Model.Gameplay.Battles.Data.Local;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.SpeedupUtilities;
-using Assets.Core.Model.Network.GameServer.Commands.Auth.Login;
-using Assets.Core.Model.Network.GameServer.Commands.Battles.Client;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.Presentation.DataSources;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms;
-using Assets.Mobile.ViewModel.Base.Forms.Attackers;
 using Assets.Mobile.ViewModel.Base.Forms.Bank;
 using Assets.Mobile.ViewModel.Base.Forms.Bunker;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
-using Assets.Mobile.ViewModel.Base.Forms.Dialogs;
-using Assets.Mobile.ViewModel.Base.Forms.Dialogs.NotificationDlg;
-using Assets.Mobile.ViewModel.Base.Forms.Dialogs.NotificationDlg.BoosterTypes;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 using Assets.Mobile.ViewModel.Base.Forms.Gems;
 using Assets.Mobile.ViewModel.Base.Forms.HospitalForm;
-using Assets.Mobile.ViewModel.Base.Forms.KOTHBattleInfo;
-using Assets.Mobile.ViewModel.Base.Forms.KOTHBattleInfo.Data;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
-using Assets.Mobile.ViewModel.Base.Forms.PlayerInfo;
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
-using Assets.Mobile.ViewModel.Base.Forms.ResultDialog;
 using Assets.Mobile.ViewModel.Base.Forms.ScientificCenter;
-using Assets.Mobile.ViewModel.Base.Forms.SecondaryResources;
 using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Forms.TreasureBox;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
 using Assets.Mobile.ViewModel.Base.Forms.Virality;
-using Assets.Mobile.ViewModel.Base.Forms.Wallet;
-using Assets.Mobile.ViewModel.Base.Forms.Wallet.Data;
-using Assets.Mobile.ViewModel.Base.Presentation;
 
 namespace Assets.Mobile.ViewModel.Base
 {
@@ -137,7 +118,7 @@ namespace Assets.Mobile.ViewModel.Base
 					});
 					break;
 				case SceneObjectTypeId.ResearchCenter:
-					forms.OpenSync(FormType.TechTreeForm, new ScientificCenterContext.State
+					forms.OpenSync(FormType.ScientificCenterForm, new ScientificCenterContext.State
 					{
 						ScrollTop = true,
 						TabToOpen = ScientificCenterContext.Tab.TechTree1
@@ -155,7 +136,7 @@ namespace Assets.Mobile.ViewModel.Base
 					break;
 				case SceneObjectTypeId.Embassy:
 					// With an alliance the Goals tab opens first, otherwise About.
-					AppViewModel.Forms.Open(FormType.PlayerInfoForm, new EmbassyContext.State
+					AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
 					{
 						TabToOpen = hasAlliance ? EmbassyContext.Tab.Goals : EmbassyContext.Tab.About
 					});

@@ -1,7 +1,6 @@
 using System;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Utility.Misc;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
 using Assets.Core.ViewModel;
@@ -84,7 +83,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             {
                 state = _stateRef.Get(user);
             }
-            AppViewModel.Popups.Open(PopupType.UIPopup, new GiftRewardPopupContext.State
+            AppViewModel.Popups.Open(PopupType.GiftRewardPopup, new GiftRewardPopupContext.State
             {
                 QuestState = state
             });

@@ -7,7 +7,6 @@ using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.Resources;
-using Assets.Core.Model.Gameplay.Common.Resources.Data;
 using Assets.Core.Model.Gameplay.Dragon.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
@@ -183,7 +182,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             }
             if (hasActivableAbilites)
             {
-                AppViewModel.Forms.Open(global::Assets.Core.ViewModel.FormType.DragonAbilitesSelect, new DragonAbilitiesSelectContext.State
+                AppViewModel.Forms.Open(global::Assets.Core.ViewModel.FormType.DragonAbilitiesSelectForm, new DragonAbilitiesSelectContext.State
                 {
                     ResetSelection = true
                 });

@@ -15,7 +15,6 @@ using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
-using Assets.Core.Model.Gameplay.Towers;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.ViewModel;
@@ -30,6 +29,7 @@ using Assets.Mobile.ViewModel.Base.Forms.Embassy.Emblem;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.AllianceCity
 {

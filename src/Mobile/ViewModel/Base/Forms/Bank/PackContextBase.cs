@@ -16,7 +16,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.States;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 
 using System.Linq;
@@ -354,7 +354,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
             // button opens the Kayako support form.
             if (!AppModel.Payments.CanMakePurchases())
             {
-                AppViewModel.ErrorAlerts.OpenSync(PopupType.Error, new ErrorPopupContextState
+                AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup, new ErrorPopupContextState
                 {
                     Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
                     Caption = null,

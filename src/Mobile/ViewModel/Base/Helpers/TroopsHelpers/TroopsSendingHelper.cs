@@ -23,7 +23,6 @@ using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopItem;
-using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopHooks;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopsClassification;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Forms.Bunker;
@@ -135,7 +134,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 				// The elder-protection popup blocks the action only when both newbie flags are set
 				// and the target is neither an incoming enemy nor under an aggression order.
 				if (isOurUserNewbie && isHisUserNoobie && !isIncomingEnemy && !isAggressionOrderStarted)
-					AppViewModel.ErrorAlerts.OpenSync(PopupType.Generic,
+					AppViewModel.ErrorAlerts.OpenSync(PopupType.ErrorPopup,
 							new ErrorPopupContextState
 								{
 									Message = Localizer.Instance.Localize("Generic_UserIsUnderElderProtection"),
@@ -210,7 +209,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 				{
 					// The bunker form opens only on Cancel; Yes just closes the box.
 					if(res == DialogResult.Cancel)
-						AppViewModel.Forms.Open(FormType.Bunker, new BunkerContext.State
+						AppViewModel.Forms.Open(FormType.BunkerForm, new BunkerContext.State
 						{
 							TabToOpen = BunkerContext.Tab.BuildingInfo
 						});

@@ -6,7 +6,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Locations.Towers;
-using Assets.Core.Model.Gameplay.Network;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.ViewModel;
@@ -225,7 +224,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
 
         public void OnClick()
         {
-            AppViewModel.Forms.Open(FormType.FortificationInfo, new FortificationInfoContext.State
+            AppViewModel.Forms.Open(FormType.FortificationInfoForm, new FortificationInfoContext.State
             {
                 FortificationTypeId = _fortificationTypeId,
                 LocationRef = _locRef

@@ -10,7 +10,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.ExternalSlots.Commands;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings.BonusFactories;
-using Assets.Core.Model.Gameplay.Sector;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.ViewModel;
@@ -259,7 +258,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 					// opens. An empty factory is refused without an alert.
 					if (_screwsFactory.ProducedScrews > maxScrews - user.ExternalBuildings.GetScrews())
 					{
-						AppViewModel.Alerts.Open(PopupType.AlertMini,
+						AppViewModel.Alerts.Open(PopupType.AlertPopup,
 						                         new AlertPopupContextState
 						                         {
 						                         	Buttons = DialogResult.Ok,

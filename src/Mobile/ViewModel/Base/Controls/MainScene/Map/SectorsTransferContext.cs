@@ -6,17 +6,11 @@ using Assets.Core.Model.Gameplay.Alliances.Cities;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Observables;
-using Assets.Core.ViewModel.Common.Texts;
-using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map.Base;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Assets.Mobile.ViewModel.Military.Controls.Armies;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
-using Assets.Mobile.ViewModel.Military.Guards.Armies;
-using Assets.Core.ViewModel.Tutorial;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
 {
@@ -124,7 +118,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
                 if (!TeleportHelper.CheckTeleportTimeLimitAvailability(user, isDirectTeleport:true)) return;
                 
                 var gm = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap as MilitaryGlobalMapContext;
-                AppViewModel.Popups.Open(PopupType.TELEPORT_ACTION_POPUP, new BaseTeleportActionPopupContext.State
+                AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
                 {
                     Position = CurrentPosition.GetPos(),
                     OnUseTeleport = gm.OnSectorTeleportClick,

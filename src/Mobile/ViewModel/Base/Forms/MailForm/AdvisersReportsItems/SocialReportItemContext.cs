@@ -3,14 +3,11 @@ using Assets.Core.Model.Gameplay.Alliances;
 using Assets.Core.Model.Gameplay.Alliances.Notes;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Map;
-using Assets.Core.Model.Gameplay.Map.Data;
 using Assets.Core.Model.Gameplay.Messages.Data;
-using Assets.Core.Model.Gameplay.Player;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceDescription;
-using Assets.Mobile.ViewModel.Base.Forms.Common;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Assets.Mobile.ViewModel.Base.Managers;
@@ -186,19 +183,19 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
          // hasAlliance can only become true when _allianceId is non-null, so the _allianceId.Value
          // read in the else branch always has a value.
          if (!hasAlliance)
-            AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State
+            AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
                {
                   TabToOpen = EmbassyContext.Tab.Alliances
                });
          else
          {
             if (myAlliance)
-               AppViewModel.Forms.Open(FormType.Embassy, new EmbassyContext.State
+               AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
                   {
                      TabToOpen = EmbassyContext.Tab.AllianceInfo
                   });
             else
-               AppViewModel.Forms.Open(FormType.AllianceDescription, new AllianceDescriptionContex.State
+               AppViewModel.Forms.Open(FormType.AllianceDescriptionForm, new AllianceDescriptionContex.State
                   {
                      AllianceId = _allianceId.Value
                   });
