@@ -12,7 +12,7 @@ using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.GlobalEvents;
 using Assets.Core.Model.Common.Kayako;
 using Assets.Core.Dependencies.Kayako.Articles;
-using Assets.Core.Model.Common.Kayako.Commands;
+using Assets.Core.Dependencies.Kayako.Commands;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Network.GameServer;
 using KayakoRestApi;

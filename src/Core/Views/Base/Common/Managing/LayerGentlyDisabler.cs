@@ -1,3 +1,4 @@
+using Assets.Core.Dependencies.Extensions;
 using Assets.Core.ViewModel.Common.Navigation;
 using UnityEngine;
 
