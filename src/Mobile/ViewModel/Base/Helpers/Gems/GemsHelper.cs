@@ -8,13 +8,10 @@ using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
-using Assets.Core.Model.Gameplay.Workqueues.Projects;
-using Assets.Core.Model.Gameplay.WorkQueues;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
-using Assets.Mobile.ViewModel.Base.Forms.Controls.TrophyItem;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 using Assets.Mobile.ViewModel.Base.Popups.ActivategemPopup;
 

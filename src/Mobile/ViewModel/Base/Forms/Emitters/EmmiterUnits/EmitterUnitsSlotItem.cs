@@ -1,42 +1,30 @@
 using Assets.Core.Model;
-using Assets.Core.Model.AppSettings;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.Model.Gameplay.Common.Effects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Locations;
-using Assets.Core.Model.Gameplay.Locations.Buildings.Data;
 using Assets.Core.Model.Gameplay.Locations.Towers;
 using Assets.Core.Model.Gameplay.Locations.Towers.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Units;
-using Assets.Core.Model.Interfaces.UI.Effects;
-using Assets.Core.Presenter.Popups;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.ViewModel.Base.Controls.Buildings;
-using Assets.Mobile.ViewModel.Base.Controls.Common;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
-using Assets.Mobile.ViewModel.Base.Forms.Common.Main;
-using Assets.Mobile.ViewModel.Base.Forms.EmmiterUnitsPopup;
 using Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits;
 using Assets.Mobile.ViewModel.Base.Helpers;
-using Assets.Mobile.ViewModel.Base.Helpers.Common.TextProvider;
 using Assets.Mobile.ViewModel.Base.Popups;
 using System.Linq;
 using UnityEngine;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
-using Assets.Core.Model.Gameplay.World.Users.Public;
 using Assets.Core.Model.Common;
-using Assets.Mobile.ViewModel.Base.Messages;
-using Assets.Mobile.ViewModel.Base.Messages.LocationChat;
 using Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm;
 using Assets.Core.Model.Gameplay;
+using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits
 {
@@ -137,7 +125,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits
                 if (!TroopsHelpers.TroopsSendingHelper.IfUserOnMap(user)) return;
             }
 
-            AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+            AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
             {
                 FilterSettings = new TroopsHelpers.TroopsFilterHelper.FilterSettings
                 {
