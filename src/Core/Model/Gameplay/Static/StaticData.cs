@@ -53,7 +53,7 @@ namespace Assets.Core.Model.Gameplay.Static
         [Json("sk")] public StaticSkillData SkillData;
         [Json("st")] public List<TreeElement> SkillTreeData;
         [Json("sl")] public StaticSlotData SlotData;
-        [Json("sx")] public List<Resources> SlotExtensionPrices;
+        [Json("sx")] public List<SlotExtensionPrice> SlotExtensionPrices;
         [Json("tt")] public List<TreeElement> TechnologyTreeData;
         [Json("tg")] public Dictionary<int, List<TreeElement>> TechnologiesByTree;
         [Json("tw")] public StaticTowerData TowerData;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 
 namespace Assets.Core.Model.Gameplay.Static.Data

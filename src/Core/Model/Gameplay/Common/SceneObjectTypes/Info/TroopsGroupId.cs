@@ -1,23 +1,24 @@
 namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 {
     /// <summary>
-    /// The group a troop type belongs to. The four main groups take the even values 0 to 6, each
-    /// followed by its second line; the special groups come after them.
+    /// Each second variant is one above its base, e.g. Armoured 4 and Armoured2 5; the view's
+    /// TroopsGroupTypes repeats the base values. Recon and AdditionalInfantry follow Bugs; Missile
+    /// 20 stands apart.
     /// </summary>
     public enum TroopsGroupId
-    {
-        Infantry = 0,
-        Infantry2 = 1,
-        Armoured = 2,
-        Armoured2 = 3,
-        Artillery = 4,
-        Artillery2 = 5,
-        Aerospace = 6,
-        Aerospace2 = 7,
-        Missile = 8,
-        Robots = 9,
-        Recon = 10,
-        Bugs = 11,
-        AdditionalInfantry = 12,
-    }
+	{
+		Infantry = 0,
+		Infantry2 = 1,
+		Artillery = 2,
+		Artillery2 = 3,
+		Armoured = 4,
+		Armoured2 = 5,
+		Aerospace = 6,
+		Aerospace2 = 7,
+		Robots = 8,
+		Bugs = 9,
+		Recon = 10,
+		AdditionalInfantry = 11,
+        Missile = 20
+	}
 }
