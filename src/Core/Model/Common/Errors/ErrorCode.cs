@@ -47,6 +47,16 @@ namespace Assets.Core.Model.Common.Errors
         Sector_NoItemToRenameSector = 103,
         Sector_NoItemToSelectCharacter = 104,
 
+        /// <summary>
+        /// Raised by the client only: the sector is already moving or is not active.
+        /// </summary>
+        Sector_TeleportationIsNotAvailable = 105,
+
+        /// <summary>
+        /// Raised by the client only: the delay after the last teleportation has not passed.
+        /// </summary>
+        Sector_TeleportationTooOften = 106,
+
         #endregion
 
         #region Shop

@@ -128,5 +128,35 @@ namespace Assets.Core.Model.Gameplay.Map
                 GameData.MapData.V2State = value;
             }
         }
+
+        /// <summary>
+        /// Last directed teleportation time; setting it creates the map data when the user has
+        /// none yet.
+        /// </summary>
+        public new DateTime? LastTeleportationTime
+        {
+            get { return base.LastTeleportationTime; }
+            set
+            {
+                if (GameData.MapData == null)
+                    GameData.MapData = new UserMapData();
+                GameData.MapData.LastTeleportationTime = value;
+            }
+        }
+
+        /// <summary>
+        /// Last random teleportation time; setting it creates the map data when the user has none
+        /// yet.
+        /// </summary>
+        public new DateTime? LastRandomTeleportationTime
+        {
+            get { return base.LastRandomTeleportationTime; }
+            set
+            {
+                if (GameData.MapData == null)
+                    GameData.MapData = new UserMapData();
+                GameData.MapData.LastRandomTeleportationTime = value;
+            }
+        }
     }
 }

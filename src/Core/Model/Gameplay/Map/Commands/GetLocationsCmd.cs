@@ -42,7 +42,7 @@ namespace Assets.Core.Model.Gameplay.Map.Commands
             cmd.SwitchNotifierToSyncMode().IfOk(gameCmd =>
             {
                 var radarCmd = (GetRadarLocationsCmd)gameCmd;
-                MapOutput output = radarCmd.Response.Value;
+                MapOutput output = radarCmd.Response.Dto;
                 // OwnLocations stays null unless own locations are fetched below.
                 ResultDto = new Output {Locations = output.LocationNotes};
 
