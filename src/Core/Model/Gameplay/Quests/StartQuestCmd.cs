@@ -3,6 +3,7 @@ using Assets.Core.Model.Common.Analytics;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Network.GameServer;
 using Json;
+using Void = Assets.Core.Model.Network.GameServer.Void;
 
 namespace Assets.Core.Model.Gameplay.Quests
 {

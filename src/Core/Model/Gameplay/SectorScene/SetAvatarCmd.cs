@@ -10,6 +10,7 @@ using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Utils;
 
 using Json;
+using Void = Assets.Core.Model.Network.GameServer.Void;
 
 
 

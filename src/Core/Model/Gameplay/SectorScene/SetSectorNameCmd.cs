@@ -7,6 +7,7 @@ using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Network.GameServer;
 using Json;
 using Assets.Core.Model.Common.Localization;
+using Void = Assets.Core.Model.Network.GameServer.Void;
 
 
 

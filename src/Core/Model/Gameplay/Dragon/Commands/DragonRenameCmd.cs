@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay.Normalization;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Network.GameServer;
 using Json;
+using Void = Assets.Core.Model.Network.GameServer.Void;
 
 namespace Assets.Core.Model.Gameplay.Dragon.Commands
 {

@@ -6,6 +6,7 @@ using Assets.Core.Model.Gameplay.Dragon.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Network.GameServer;
 using Json;
+using Void = Assets.Core.Model.Network.GameServer.Void;
 
 namespace Assets.Core.Model.Gameplay.Dragon.Commands
 {
