@@ -14,7 +14,7 @@ namespace Assets.Core.Model.Common.Errors {
             : base(message, inner) {}
 
         public ClientLogicException(string message)
-            : this(message, null) {}
+            : this(message, (Exception)null) {}
 
         /// <summary>
         /// The format overloads throw FormatException if the format does not match the arguments.
@@ -33,7 +33,7 @@ namespace Assets.Core.Model.Common.Errors {
             Code = code;
         }
         public ClientLogicException(ErrorCode code, string message)
-            : this(code, message, null) { }
+            : this(code, message, (Exception)null) { }
 
         public ClientLogicException(ErrorCode code, string format, object arg0)
             : this(code, string.Format(format, arg0)) { }

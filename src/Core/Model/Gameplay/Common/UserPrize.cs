@@ -70,6 +70,11 @@ namespace Assets.Core.Model.Gameplay.Common
 		public int BonusValueStep;
 		[JsonAttribute("g")]
 		public QuestBonusesWeights Weights;
+		/// <summary>
+		/// Screws an external building's factory produces; null for any other prize.
+		/// </summary>
+		[JsonAttribute("es")]
+		public int? ExternalBuildingScrews;
 
 		public UserPrize()
 		{
@@ -383,7 +388,8 @@ namespace Assets.Core.Model.Gameplay.Common
                 BonusValueStep = this.BonusValueStep,
                 Weights = this.Weights,
                 DragonResources = ((this.DragonResources != null) ? this.DragonResources.Clone() : null),
-                DragonPoints = this.DragonPoints
+                DragonPoints = this.DragonPoints,
+                ExternalBuildingScrews = this.ExternalBuildingScrews
             };
 		}
 

@@ -11,6 +11,11 @@ namespace Assets.Core.Model.Gameplay.Map.Tracked
     /// </summary>
     public class TrackedMapManager
     {
+        /// <summary>
+        /// Side of a tracked block in map cells.
+        /// </summary>
+        private const int TrackedBlockSize = 20;
+
         private readonly object _syncObject = new object();
 
         private readonly System.Collections.Generic.Dictionary<System.Int32, MapTrackingBlock>  _blocks        = new System.Collections.Generic.Dictionary<System.Int32, MapTrackingBlock>();
@@ -162,7 +167,7 @@ namespace Assets.Core.Model.Gameplay.Map.Tracked
         /// </summary>
         private void UpdateUnits(System.Collections.Generic.List<Units.Notes.UnitNote> unitNotes)
         {
-            var currentNotes = AppModel.UnitNotes.GetByBlockIds(_trackedBlocks);
+            var currentNotes = AppModel.UnitNotes.GetByBlockIds(_trackedBlocks, TrackedBlockSize);
 
             if (!unitNotes.IsNullOrEmpty())
             {
@@ -202,7 +207,7 @@ namespace Assets.Core.Model.Gameplay.Map.Tracked
 
         private System.Collections.Generic.List<MapTrackingBlock> GetBlocks(MapRect rect)
         {
-            var poses = AppModel.Map.GetBlocks(rect, 20);
+            var poses = AppModel.Map.GetBlocks(rect, TrackedBlockSize);
             return GetBlocks(poses.Select(p => p.GetBlockId()));
         }
 

@@ -38,15 +38,15 @@ namespace Assets.Core.Model.Gameplay.Quests.Completions {
       [JsonAttribute("at")] public AllianceTacticsBonuses AllianceTacticsBonuses;
 
     /// <summary>
-    /// Derived from AllianceOverallTag: null gives None, zero or below gives Male, and above zero
-    /// gives Female; e.g. -3 is Male and 7 is Female.
+    /// Derived from AllianceOverallTag: null and zero or below give None, and above zero gives
+    /// KeptOwnFlag; e.g. -3 is None and 7 is KeptOwnFlag.
     /// </summary>
     public AllianceOverallTagType AllianceOverallTagType {
       get {
         if(!AllianceOverallTag.HasValue) {
           return AllianceOverallTagType.None;
         }
-        return AllianceOverallTag.Value <= 0 ? AllianceOverallTagType.Male : AllianceOverallTagType.Female;
+        return AllianceOverallTag.Value <= 0 ? AllianceOverallTagType.None : AllianceOverallTagType.KeptOwnFlag;
       }
     }
   }

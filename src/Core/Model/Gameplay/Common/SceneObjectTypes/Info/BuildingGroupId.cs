@@ -1,7 +1,8 @@
 namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 {
     /// <summary>
-    /// Administrative = 0 is the default; Hidden = 100 stands apart from 0 to 8.
+    /// Administrative = 0 is the default; Hidden = 100 stands apart from 0 to 9. General, the
+    /// functional buildings that belong to no other group, follows BlackMarket.
     /// </summary>
     public enum BuildingGroupId : int
     {
@@ -14,6 +15,7 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
         DecorForSectorAndWalls = 6,
         DecorForLand = 7,
         BlackMarket = 8,
+        General = 9,
 
         Hidden = 100
     }
