@@ -263,7 +263,7 @@ namespace Assets.Core.Model.Gameplay.Misc
 				
 				// The target is a user only for sector targets. Other targets are left to
 				// GetKnownLocationIds, which takes every target and keeps only the negative ones.
-				if (unit.TargetTypeId == UnitTargetTypeId.Sector)
+				if (unit.TargetTypeId == MapObjectTypeId.UserOrLocation)
 				{
 					AddUserId(result, unit.TargetUserId);
 				}

@@ -66,7 +66,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene
             if (!input.BuyBlackMarketItem)
             {
 
-                var blackMarketItemsCount = user.BlackMarket.GetItemsCount((int)BlackMarketItemType.Avatar);
+                var blackMarketItemsCount = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.ItemSetAvatar);
                 if (blackMarketItemsCount == 0)
                     throw new ClientLogicException(ErrorCode.Sector_NoItemToRenameSector, "User dont have item to rename sector");
             }
@@ -75,7 +75,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene
 
                 // The price is kept so that PreEdit charges, and Undo refunds, the same amount
                 // that was checked here.
-                _price = user.Shop.GetBlackMarketItemPrice((int)BlackMarketItemType.Avatar);
+                _price = user.Shop.GetBlackMarketItemPrice((int)BlackMarketItemId.ItemSetAvatar);
                 if (!user.Resources.IsEnough(_price))
                     throw new ClientLogicException(ErrorCode.Generic_NotEnoughResources, "Not enought resources");
             }
@@ -87,7 +87,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene
             _prevAvatar = user.Sector.Avatar;
             if (!input.BuyBlackMarketItem)
             {
-                _removedItem = user.BlackMarket.RemoveActiveItem((int)BlackMarketItemType.Avatar);
+                _removedItem = user.BlackMarket.RemoveActiveItem((int)BlackMarketItemId.ItemSetAvatar);
             }
             else
             {

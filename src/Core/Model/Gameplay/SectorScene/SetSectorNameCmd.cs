@@ -47,13 +47,13 @@ namespace Assets.Core.Model.Gameplay.SectorScene
             // that error even for a bad name.
             if (!buyItem)
             {
-                var activeItemsCount = user.BlackMarket.GetItemsCount((int)BlackMarketItemType.Sector);
+                var activeItemsCount = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.ItemRenameSector);
                 if (activeItemsCount <= 0)
                     throw new ClientLogicException(ErrorCode.Sector_NoItemToRenameSector, "User dont have item to rename sector");
             }
             else
             {
-                _price = user.Shop.GetBlackMarketItemPrice((int)BlackMarketItemType.Sector);
+                _price = user.Shop.GetBlackMarketItemPrice((int)BlackMarketItemId.ItemRenameSector);
                 if (!user.Resources.IsEnough(_price))
                     throw new ClientLogicException(ErrorCode.Generic_NotEnoughResources, "Not enought resources");
             }
@@ -74,7 +74,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene
         {
             if (!input.BuyBlackMarketItem)
             {
-                _removedItem = user.BlackMarket.RemoveActiveItem((int)BlackMarketItemType.Sector);
+                _removedItem = user.BlackMarket.RemoveActiveItem((int)BlackMarketItemId.ItemRenameSector);
             }
             else
             {

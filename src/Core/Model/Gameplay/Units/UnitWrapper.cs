@@ -486,7 +486,7 @@ namespace Assets.Core.Model.Gameplay.Units {
             // The troops go to the bunker when hiding was asked for, when the user is off the
             // world map, or when auto-move is active for troops without a Bunker order. Otherwise
             // they go to the sector.
-            if (unit.StateMovingBack.HideInBunker || this.User.Map.StateId != UserMapStateId.WorldMap ||
+            if (unit.StateMovingBack.HideInBunker || this.User.Map.StateId != MapStateId.Active ||
                 autoMoveTroopBunkerEffect && !isBunkerTroops) {
                 this.UnloadToBunker(unit);
             }

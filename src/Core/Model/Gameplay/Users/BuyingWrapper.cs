@@ -829,13 +829,13 @@ namespace Assets.Core.Model.Gameplay.Users
                                 new ShopTabData
                                 {
                                         Tab = ShopTab.RegularBuildings,
-                                        Groups = new List<int>{(int)BuildingGroupType.Citadel, (int)BuildingGroupType.Resource, (int)BuildingGroupType.Ordinary},
+                                        Groups = new List<int>{(int)BuildingGroupId.Administrative, (int)BuildingGroupId.Resource, (int)BuildingGroupId.Military},
                                         ExcludeIds = new []{199, 198, 197}
                                 },
                                 new ShopTabData
                                 {
                                         Tab = ShopTab.DefensiveBuildings,
-                                        Groups = new List<int>{(int)BuildingGroupType.Defense, (int)BuildingGroupType.Armament, (int)BuildingGroupType.Hero}
+                                        Groups = new List<int>{(int)BuildingGroupId.Defensive}
                                 }
                         };
 

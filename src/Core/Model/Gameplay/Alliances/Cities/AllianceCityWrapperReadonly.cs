@@ -202,8 +202,8 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities {
       // A rank absent from the table grants nothing.
       if (!cityRanksPermissions.TryGetValue((int)rankId, out rank)) return false;
 
-      // Only the CanChangeAllianceCity bit of the rank's mask is checked.
-      return (rank & ((int)AlliancePermission.CanChangeAllianceCity)) > 0;
+      // Only the AllianceCity bit of the rank's mask is checked.
+      return (rank & ((int)AlliancePermissionType.AllianceCity)) > 0;
     }
 
     /// <summary>

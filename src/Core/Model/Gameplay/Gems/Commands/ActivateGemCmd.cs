@@ -58,7 +58,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 					throw new ClientLogicException(ErrorCode.Gem_CannotSetGemIntoSlot, "Can not set gem to given slot");
 			}
 
-			SceneObject gemLab = user.Sector.GetBuildingByType(BuildingType.GemLab);
+			SceneObject gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
 			if (gemLab == null)
 				throw new ClientLogicException(ErrorCode.Gem_GemLabIsNotAppropriateLevel, "Gem lab not found. Built it.");
 

@@ -40,7 +40,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 		    // Snapshot the inventory before any merge so Undo can restore it in one step.
 		    _oldGems.AddRange(user.Gem.Gems);
 
-	        SceneObject gemLab = user.Sector.GetBuildingByType(BuildingType.GemLab);
+	        SceneObject gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
             int? levelLimit = gemLab.Type.BuildingInfo.GetLevelInfo(gemLab.Level).GemCraftLevelLimit;
             
 	        // A null limit runs no merges. The last merge produces gems of the limit's level.

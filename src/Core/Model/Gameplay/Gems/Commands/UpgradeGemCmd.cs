@@ -77,7 +77,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
                 _oldGems[i] = gem2;
 			}
 
-		    SceneObject gemLab = user.Sector.GetBuildingByType(BuildingType.GemLab);
+		    SceneObject gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
 
             if (gemLab == null)
                 throw new ClientLogicException(ErrorCode.Gem_GemLabIsNotAppropriateLevel,

@@ -88,9 +88,9 @@ namespace Assets.Core.Model.Gameplay.Shop.Commands
                  throw new Errors.ClientLogicException(Errors.ErrorCode.Generic_ObjectsDataMismatch, "Invalid object data");
 
             // Normal and instant buying each check their own status, and either one must be
-            // ReadyToConstruction.
-            if ((!input.BuyInstantly && so.Buyable.Status != BoostableObjectStatus.ReadyToConstruction)
-                || (input.BuyInstantly && so.Buyable.StatusForInstantBuying != BoostableObjectStatus.ReadyToConstruction))
+            // CanBeBought.
+            if ((!input.BuyInstantly && so.Buyable.Status != Users.BuyableStatus.CanBeBought)
+                || (input.BuyInstantly && so.Buyable.StatusForInstantBuying != Users.BuyableStatus.CanBeBought))
             {
                 throw new Errors.ClientLogicException(
                     Errors.ErrorCode.Shop_ObjectCannotBeBought,

@@ -9,26 +9,11 @@ using Json;
 
 namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 {
-    public enum TroopsGroupId
-    {
-        Undefined,
-        Infantry = 1,
-        Artillery = 2,
-        Armoured = 3,
-        Aerospace = 4,
-        Infantry2 = 5,
-        Artillery2 = 6,
-        Armoured2 = 7,
-        Aerospace2 = 8,
-        Bugs = 100,
-        Robots = 101,
-    }
-
     public static class TroopsGroupIdExtensions
     {
         /// <summary>
         /// Maps each second-tier group to its base group, e.g. Artillery2 to Artillery. Every other
-        /// value, including Bugs, Robots and Undefined, comes back unchanged.
+        /// value, including Bugs, Robots and Missile, comes back unchanged.
         /// </summary>
         public static TroopsGroupId ToRegular(this TroopsGroupId groupId)
         {

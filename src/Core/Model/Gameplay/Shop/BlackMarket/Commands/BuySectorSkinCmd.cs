@@ -40,8 +40,8 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands
 
             // Disabled, hidden, or past DateExpires by server time all reject the purchase with
             // the same error.
-            if (skin.Status == SectorScene.SectorSkinAvailabilityStatus.Disabled
-                || skin.Status == SectorScene.SectorSkinAvailabilityStatus.Hidden
+            if (skin.Status == (int)SectorScene.SectorSkinTypeStatuses.ForceDisabled
+                || skin.Status == (int)SectorScene.SectorSkinTypeStatuses.Invisible
                 || skin.DateExpires < AppModel.ServerTime.UtcNow)
                 throw new ClientLogicException(ErrorCode.CitySkin_Expired, "Акция закончилась и этот скин больше не продается.");
 
