@@ -120,10 +120,10 @@ namespace Assets.Core.Model.Gameplay
         }
 
         /// <summary>
-        /// Folds the items' hashes as hash * 397 ^ item, in order; without a selector an item
-        /// gives its GetHashCode. No items give 0.
+        /// Folds the items' hashes as hash * 397 ^ item, in order; without a selector an updatable
+        /// item gives its CalcHash and any other its GetHashCode. No items give 0.
         /// </summary>
-        public static int CalcHash<T>(IEnumerable<T> items, Func<T, int> hash = null)
+        public static int CalcHash<T>(this IEnumerable<T> items, Func<T, int> hash = null)
         {
             var result = 0;
             if (items == null)
@@ -132,7 +132,10 @@ namespace Assets.Core.Model.Gameplay
             {
                 foreach (var item in items)
                 {
-                    var itemHash = hash != null ? hash(item) : (item == null ? 0 : item.GetHashCode());
+                    var updatable = item as IUpdatable<T>;
+                    var itemHash = hash != null ? hash(item)
+                        : updatable != null ? updatable.CalcHash()
+                        : (item == null ? 0 : item.GetHashCode());
                     result = result * 397 ^ itemHash;
                 }
             }

@@ -8,8 +8,8 @@ using Json;
 namespace Assets.Core.Model.Gameplay.Map
 {
     /// <summary>
-    /// The notes of one map area, with the map's bounds; a kind of note the answer does not
-    /// carry is null. Keys follow MapRefreshOutput.
+    /// The notes of one map area, with the map's bounds and its missing part; a kind of note the
+    /// answer does not carry is null. Keys follow MapRefreshOutput and MapSizeOutput.
     /// </summary>
     public class MapOutput
     {
@@ -27,5 +27,11 @@ namespace Assets.Core.Model.Gameplay.Map
 
         [Json("m")]
         public MapRect MapSize;
+
+        /// <summary>
+        /// The part of the map not open yet; null when nothing is missing.
+        /// </summary>
+        [Json("s")]
+        public MapRect MissingRect;
     }
 }

@@ -184,7 +184,7 @@ namespace Assets.Core.Model.Gameplay.ResourcesConversion
 				// A finish time already before the given time stays before it, because negative
 				// remaining time is only scaled.
 				DateTime tempTargetTime = time.AddTicks( (long)(( tempSourceTime.Ticks - time.Ticks ) * ( 1 / koef )) );
-				currentJob.ConversionFinishTime = tempTargetTime.NormalizeTime();
+				currentJob.ConversionFinishTime = Normalizer.NormalizeTime(tempTargetTime);
 			}
 			
 			// Stored only after the rescale, so the next change is measured from this bonus.
