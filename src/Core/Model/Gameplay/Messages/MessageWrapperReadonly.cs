@@ -179,7 +179,7 @@ namespace Assets.Core.Model.Gameplay.Messages
             // else. Any other mode shows nothing.
             if (modeId == GlobalMessageShowModeId.AbTest)
             {
-                modeId = AppModel.AbTest.IsUserInGroup(Common.AbTests.AbTestGroupId.News)
+                modeId = AppModel.AbTest.IsUserInGroup(Assets.Core.Model.Common.AbTests.AbTestGroupId.News)
                              ? GlobalMessageShowModeId.OnceADay
                              : GlobalMessageShowModeId.ByMessage;
             }

@@ -1,5 +1,6 @@
 using System;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 

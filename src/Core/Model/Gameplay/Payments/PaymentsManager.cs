@@ -113,7 +113,7 @@ namespace Assets.Core.Model.Gameplay.Payments
                 {
                     var iap = Products[i];
 
-                    var details = products.Find(details => details.Sku == iap.ProductId);
+                    var details = products.Find(p => p.Sku == iap.ProductId);
                     if (details != null)
                     {
                         iap.ReferenceName = details.Title;

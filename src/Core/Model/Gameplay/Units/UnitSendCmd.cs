@@ -350,7 +350,7 @@ namespace Assets.Core.Model.Gameplay.Units
 
         public bool IsDrawingsPayloadValid(TradingPayload payload)
         {
-            SceneObjectTypes.SceneObjectType drawingInfo = StaticData.GetObjectType(payload.DrawingPart.TypeId);
+            Common.SceneObjectTypes.SceneObjectType drawingInfo = StaticData.GetObjectType(payload.DrawingPart.TypeId);
             // A drawing unknown to static data, or one without drawing info, is refused. A null
             // block flag counts as tradable.
             return drawingInfo != null && drawingInfo.DrawingInfo != null && (!drawingInfo.DrawingInfo.IsBlockedForTrade.HasValue || !drawingInfo.DrawingInfo.IsBlockedForTrade.Value);

@@ -203,11 +203,11 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber
 
                         var c = new GetViberUsersCmd();
                         c
-                            .IfOk(delegate
+                            .IfOk(() =>
                             {
                                 LoginCallback(true);
                             })
-                            .IfError(delegate
+                            .IfError(() =>
                             {
                                 // A failed friends fetch still reports failure with no error text,
                                 // even though the profile part succeeded.

@@ -26,7 +26,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 
 		public ActivateGemCmd(long gemId, int slotId)
 		{
-			EventCategory = Common.Analytics.EventCategory.Gems;
+			EventCategory = Assets.Core.Model.Common.Analytics.EventCategory.Gems;
 
 			const string name = "ActivateGem";
 			Init(name, new Input { GemId = gemId, SlotId = slotId});

@@ -20,7 +20,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 
 		public BreakGemCmd(long gemId)
 		{
-			EventCategory = Common.Analytics.EventCategory.Gems;
+			EventCategory = Assets.Core.Model.Common.Analytics.EventCategory.Gems;
 
 			const string name = "BreakGem";
 			Init(name, new Input { GemId = gemId });

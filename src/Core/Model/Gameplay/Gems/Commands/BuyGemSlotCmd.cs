@@ -19,7 +19,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 
         public BuyGemSlotCmd(int slotId)
         {
-			EventCategory = Common.Analytics.EventCategory.Gems;
+			EventCategory = Assets.Core.Model.Common.Analytics.EventCategory.Gems;
 
 			const string name = "BuyGemSlot";
             Init(name, new Input { SlotId = slotId });
@@ -36,14 +36,14 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
                 throw new ClientLogicException("This slot already activated");
 
             if (!user.BlackMarket.HasItems(
-                    (int)Static.BlackMarketItem.BlackMarketItemId.GemSlotActivation))
+                    (int)BlackMarketItemId.SlotActivator))
                 throw new ClientLogicException(ErrorCode.Gem_UserDoesNotHaveItemForGemSlotActivation, "User has no item for gem slot activation");
         }
 
         protected override void PreEdit(UserEditGuard user, Input input)
         {
             	// Keep the removed item so Undo can return that same entry to the shop inventory.
-            	_removedItem = user.BlackMarket.RemoveActiveItem((int)Static.BlackMarketItem.BlackMarketItemId.GemSlotActivation);
+            	_removedItem = user.BlackMarket.RemoveActiveItem((int)BlackMarketItemId.SlotActivator);
 
 				user.Gem.AddSlot(input.SlotId);
 				user.Gem.OnChanged.Enqueue();

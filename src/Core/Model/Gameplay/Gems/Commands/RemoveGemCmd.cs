@@ -25,7 +25,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 
 		public RemoveGemCmd(long gemId, int itemId)
 		{
-			EventCategory = Common.Analytics.EventCategory.Gems;
+			EventCategory = Assets.Core.Model.Common.Analytics.EventCategory.Gems;
 
 			const string name = "RemoveGem";
 			Init(name, new Input { GemId = gemId, ItemId = itemId });

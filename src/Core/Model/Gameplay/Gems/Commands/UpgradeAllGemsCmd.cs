@@ -23,7 +23,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 
 		public UpgradeAllGemsCmd() 
 		{
-			EventCategory = Common.Analytics.EventCategory.Gems;
+			EventCategory = Assets.Core.Model.Common.Analytics.EventCategory.Gems;
 
 			Init("UpgradeAllGems");
 		    _oldGems = new CachedList<SceneObject, long>();

@@ -33,7 +33,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 
 		public UpgradeGemCmd(params long[] gemIds)
 		{
-			EventCategory = Common.Analytics.EventCategory.Gems;
+			EventCategory = Assets.Core.Model.Common.Analytics.EventCategory.Gems;
 
 			const string name = "UpgradeGem";
 			Init(name, new Input { GemIds = gemIds });

@@ -135,7 +135,7 @@ namespace Assets.Core.Model.Gameplay.Shop.Commands
 
         public static void ValidateType(SceneObject so)
         {
-            SceneObjectType type = so.Type;
+            Common.SceneObjectTypes.SceneObjectType type = so.Type;
             if (type == null)
                 throw new Errors.ClientLogicException(Errors.ErrorCode.Generic_ObjectTypeMismatch, "Type not founde");
 
