@@ -15,8 +15,8 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
 		}
 
 
-		public BoolProperty(Context parent)
-		: base(parent)
+		public BoolProperty(bool value)
+		: base(value)
 		{
 		}
 
@@ -25,23 +25,28 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
 
 		#region Override
 
-		public override bool IsDefaultValue()
+		public bool IsDefaultValue()
 		{
-			return __value == false;
+			return Value == false;
 		}
 
-		public override void MakeDefaultValue()
+		public void MakeDefaultValue()
 		{
-			__value = false;
+			Set(false);
 		}
 
+
+        public bool Read()
+        {
+            return Value;
+        }
 
         /// <summary>
         /// bool.ToString gives "True" or "False"; lowering yields "true" or "false".
         /// </summary>
         public string GetCanonicalValue()
         {
-            return __value.ToString().ToLower();
+            return Value.ToString().ToLower();
         }
 
 		#endregion

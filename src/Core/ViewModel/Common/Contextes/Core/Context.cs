@@ -21,12 +21,12 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
 
 		#region IContext
 
-		void IContext.Enable()
+		public void Enable()
 		{
 			EnableImpl();
 		}
 
-		void IContext.Disable()
+		public void Disable()
 		{
 			DisableImpl();
 		}
@@ -326,7 +326,7 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
 
 				if(next == null)
 				{
-					var index = path.CurrentAsIndex;
+					int? index = path.CurrentAsIndex;
 					var collection = node as IContextCollection;
 					if(index >= 0 && collection != null)
 					{

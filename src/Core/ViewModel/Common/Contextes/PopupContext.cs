@@ -1,0 +1,40 @@
+using System;
+using Assets.Core.ViewModel.Common.Contextes.Core;
+
+namespace Assets.Core.ViewModel.Common.Contextes
+{
+	/// <summary>
+	/// Context of a popup. The popup view hands in the action that closes it.
+	/// </summary>
+	public class PopupContext : SimpleContext, IPopupContext
+	{
+		private Action<bool> _closeAction;
+
+		public void SetCloseAction(Action<bool> action)
+		{
+			_closeAction = action;
+		}
+
+		/// <summary>
+		/// Runs when the popup view has closed.
+		/// </summary>
+		public virtual void OnClosed()
+		{
+		}
+
+		public virtual void ClosePopup()
+		{
+			Close(false);
+		}
+
+		/// <summary>
+		/// The flag goes to the popup's close action as is. Before the view has set the action
+		/// nothing happens.
+		/// </summary>
+		protected void Close(bool value)
+		{
+			if (_closeAction != null)
+				_closeAction(value);
+		}
+	}
+}
