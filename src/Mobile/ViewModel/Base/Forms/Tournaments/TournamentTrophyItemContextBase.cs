@@ -2,7 +2,7 @@ using System;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
-using Assets.Mobile.ViewModel.Base.Helpers.TournamentReward;
+using static Assets.Mobile.ViewModel.Base.Helpers.TournamentReward;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 {
