@@ -5,10 +5,10 @@ using Assets.Core.Model.Common.ProfanityFilter;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Cities.Commands;
 using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Helpers;
 

@@ -2,10 +2,11 @@ using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Chat;
+using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
-using Assets.Mobile.ViewModel.Base.Forms.Chat;
+using Assets.Mobile.ViewModel.Base.Managers;
 
 namespace Assets.Mobile.ViewModel.Base.Popups
 {
@@ -19,9 +20,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
         protected override void OnEnabled()
         {
-            Language current;
-            using (var user = AppModel.ReadUserOrUseCurrent())
-                current = ChatContext.GetRegionalChatLanguage(user);
+            var current = AppViewModel<MainSceneManager>.Impl.Context.Chat.RegionalChatLanaguage.Value;
 
             Languages.Set(AppModel.Settings.GetEnabledLanguages().Select(l => new LanguageListItemContext.State
             {

@@ -20,14 +20,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceSettings
         public readonly StringProperty LanguageName = new StringProperty();
         public readonly BoolProperty ItemSelected = new BoolProperty();
 
-        private Action<Language> _onItemClick;
+        /// <summary>
+        /// The list's owner clears it when it stops listening.
+        /// </summary>
+        public Action<Language> OnItemClick;
 
         public Language LanguageValue { get; private set; }
 
         public void Set(State state)
         {
             LanguageValue = state.Language;
-            _onItemClick = state.OnItemClick;
+            OnItemClick = state.OnItemClick;
             ItemSelected.Set(state.Selected);
 
             // A language without a localized name shows an empty label.
@@ -37,8 +40,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceSettings
 
         public void OnClick()
         {
-            if (_onItemClick != null)
-                _onItemClick(LanguageValue);
+            if (OnItemClick != null)
+                OnItemClick(LanguageValue);
         }
     }
 }

@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using Assets.Core.Model;
-using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay;
@@ -18,10 +15,9 @@ using Assets.Mobile.ViewModel.Base.Popups;
 namespace Assets.Mobile.ViewModel.Base.Forms.Chat
 {
     /// <summary>
-    /// The chat: which tabs the user has (global, regional, and the alliance rooms they may enter),
-    /// the current tab, the language of the regional room, and the chat form's input, bans and
-    /// room settings. The main scene keeps one as its chat; the form's actions work on that one's
-    /// current tab, which the swipe views set.
+    /// The chat form: the messages of each tab, the input and sending, the user's ban in the room
+    /// shown, and the alliance rooms' settings. Which tab is shown and which tabs there are is the
+    /// main scene's chat state, which the swipe views set.
     /// </summary>
     public class ChatContext : FormContext
     {
@@ -38,13 +34,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
             (int) AllianceChatRoomId.Trusted
         };
 
-        private static readonly ChatTab[] Tabs = (ChatTab[]) Enum.GetValues(typeof(ChatTab));
-
-        public readonly Property<ChatTab> CurrentTab = new Property<ChatTab>(ChatTab.Global);
-        public readonly Property<Language> RegionalChatLanaguage = new Property<Language>();
-        public readonly EventNoExcept TabsChanged = new EventNoExcept("ChatContext.TabsChanged");
-        public readonly EventNoExcept RegionChanged = new EventNoExcept("ChatContext.RegionChanged");
-
         public readonly ChatMessagesContext Messages = new ChatMessagesContext();
         public readonly StringProperty MessageText = new StringProperty();
         public readonly StringProperty AllianceMainTabName = new StringProperty();
@@ -54,111 +43,26 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
         public readonly StringProperty BanText = new StringProperty();
         public readonly BoolProperty CanEditRooms = new BoolProperty();
 
-        /// <summary>
-        /// Global and regional rooms are always there.
-        /// </summary>
-        private readonly BoolProperty[] _activeTabs = Tabs.Select(t => new BoolProperty(t == ChatTab.Global || t == ChatTab.Regional)).ToArray();
-
-        private long? _allianceId;
-
-        /// <summary>
-        /// The main scene's chat, whose current tab the form's actions use; this one itself while
-        /// the main scene has none.
-        /// </summary>
-        private ChatContext _shared;
-
         public ChatContext()
         {
             Messages.ClickCallback = OnUserClick;
         }
 
-        #region Tabs and rooms
-
-        public IEnumerable<ChatTab> ActiveTabs
+        private static MainSceneChatContext Chat
         {
-            get { return Tabs.Where(t => _activeTabs[(int) t].Value).ToList(); }
+            get { return AppViewModel<MainSceneManager>.Impl.Context.Chat; }
         }
-
-        public ReadProperty<bool> IsChatTabActive(ChatTab tab)
-        {
-            return _activeTabs[(int) tab];
-        }
-
-        public bool IsAllianceChatTab(ChatTab tab)
-        {
-            return tab == ChatTab.Alliance || tab == ChatTab.AllianceMain || tab == ChatTab.AllianceTrusted;
-        }
-
-        /// <summary>
-        /// Null while the chat holds no room for the tab.
-        /// </summary>
-        public ChatRoom GetRoom(ChatTab tab)
-        {
-            return AppModel.Chat.GetRoom(GetRoomId(tab));
-        }
-
-        private string GetRoomId(ChatTab tab)
-        {
-            switch (tab)
-            {
-                case ChatTab.Global:
-                    return AppModel.Chat.RadioRoomId;
-                case ChatTab.Regional:
-                    return AppModel.Chat.GetRegionalRoomId(RegionalChatLanaguage.Value);
-                case ChatTab.Alliance:
-                    return AppModel.Chat.AllianceRoomId;
-                default:
-                    return _allianceId.HasValue
-                        ? AppModel.Chat.GetCustomAllianceRoomId(_allianceId.Value, (AllianceChatRoomId) AllianceChatTabRoomsIds[(int) tab])
-                        : null;
-            }
-        }
-
-        /// <summary>
-        /// The regional room's language: the one picked in the chat settings, else the game's.
-        /// </summary>
-        public static Language GetRegionalChatLanguage(UserReadGuard user)
-        {
-            var settings = user.ChatSettings.Get();
-            return LanguageHelper.GetLanguage(settings != null && !string.IsNullOrEmpty(settings.SelectedRegionalChat)
-                ? settings.SelectedRegionalChat
-                : user.GameSettings.LocaleName);
-        }
-
-        private static bool IsTabAvailable(UserReadGuard user, ChatTab tab)
-        {
-            switch (tab)
-            {
-                case ChatTab.Global:
-                case ChatTab.Regional:
-                    return true;
-                case ChatTab.Alliance:
-                    // Invited members get no alliance room.
-                    return AppModel.Chat.AllianceRoomId != null;
-                default:
-                    // An alliance's own room is open to the ranks it allows.
-                    AllianceChatRoomData room;
-                    var rooms = user.Alliance.Chat.RoomsFromUser;
-                    return AppModel.Settings.Features.ChatRoomsEnabled && user.Alliance.UserRankId != null && rooms != null
-                           && rooms.TryGetValue(AllianceChatTabRoomsIds[(int) tab], out room)
-                           && room.AllowedRanks.Contains((int) user.Alliance.UserRankId.Value);
-            }
-        }
-
-        #endregion
 
         #region Refresh
 
         protected override void OnEnabled()
         {
-            var mainScene = AppViewModel<MainSceneManager>.Impl.Context;
-            _shared = mainScene != null ? mainScene.Chat : this;
-            _shared.CurrentTab.OnChange += MarkAsDirty;
+            Chat.CurrentTab.OnChange += MarkAsDirty;
         }
 
         protected override void OnDisabled()
         {
-            _shared.CurrentTab.OnChange -= MarkAsDirty;
+            Chat.CurrentTab.OnChange -= MarkAsDirty;
         }
 
         protected override void Initialize(UserReadGuard user)
@@ -167,7 +71,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
 
             // Bans in the global and regional rooms are kept by the chat server; the command asks
             // only when the known ones are older than a minute.
-            new ChatGetBanInfoCmd(new[] { AppModel.Chat.RadioRoomId, AppModel.Chat.GetRegionalRoomId(GetRegionalChatLanguage(user)) })
+            new ChatGetBanInfoCmd(new[] { AppModel.Chat.RadioRoomId, AppModel.Chat.GetRegionalRoomId(Chat.RegionalChatLanaguage.Value) })
                 .IfOk(MarkAsDirty)
                 .Execute();
         }
@@ -175,34 +79,19 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
         protected override void Subscribe(UserReadGuard user)
         {
             Subscriber.Enable(AppModel.Chat.OnChatUpdated);
-            Subscriber.Enable(user.ChatSettings.ChatChanged);
+            Subscriber.Enable(Chat.RegionChanged);
             Subscriber.Enable(user.Alliance.OnChanged);
             Subscriber.Enable(user.Alliance.Chat.OnRoomsChanged);
         }
 
         protected override void Refresh(UserReadGuard user)
         {
-            _allianceId = user.Alliance.HasAlliance ? user.Alliance.UserAllianceId : null;
-
-            if (RegionalChatLanaguage.Set(GetRegionalChatLanguage(user)))
-                RegionChanged.Enqueue();
             string languageName;
-            RegionalLanguageName.Set(LanguageHelper.LanguagesLocalizedNames.TryGetValue((int) RegionalChatLanaguage.Value, out languageName) ? languageName : string.Empty);
-
-            var tabsChanged = false;
-            foreach (var tab in Tabs)
-                tabsChanged |= _activeTabs[(int) tab].Set(IsTabAvailable(user, tab));
-            if (tabsChanged)
-                TabsChanged.Enqueue();
-            // A tab that is gone leaves the user in the global room.
-            if (!_activeTabs[(int) CurrentTab.Value].Value)
-                CurrentTab.Set(ChatTab.Global);
-
+            RegionalLanguageName.Set(LanguageHelper.LanguagesLocalizedNames.TryGetValue((int) Chat.RegionalChatLanaguage.Value, out languageName) ? languageName : string.Empty);
             AllianceMainTabName.Set(GetAllianceRoomName(user, AllianceChatRoomId.Main));
             AllianceTrustedTabName.Set(GetAllianceRoomName(user, AllianceChatRoomId.Trusted));
             CanEditRooms.Set(AppModel.Settings.Features.ChatRoomsEnabled && user.Alliance.HasAlliance && user.Alliance.UserRankId == AllianceMemberRankId.Leader);
-
-            RefreshBan(user, _shared.CurrentTab.Value);
+            RefreshBan(user, Chat.CurrentTab.Value);
         }
 
         private static string GetAllianceRoomName(UserReadGuard user, AllianceChatRoomId roomId)
@@ -217,11 +106,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
         /// </summary>
         private void RefreshBan(UserReadGuard user, ChatTab tab)
         {
-            var now = AppModel.ServerTime.UtcNow;
             DateTime? bannedUntil = null;
             string reason = null;
 
-            if (IsAllianceChatTab(tab))
+            if (Chat.IsAllianceChatTab(tab))
             {
                 AllianceChatRoomData room;
                 AllianceChatBannedMember member;
@@ -231,7 +119,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
             }
             else
             {
-                var ban = AppModel.Chat.GetBanInfo(GetRoomId(tab));
+                var chatRoom = Chat.GetRoom(tab);
+                var ban = chatRoom != null ? AppModel.Chat.GetBanInfo(chatRoom.RoomId) : null;
                 if (ban != null)
                 {
                     bannedUntil = ban.BannedUnil;
@@ -239,7 +128,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
                 }
             }
 
-            IsBanned.Set(bannedUntil.HasValue && bannedUntil.Value > now);
+            IsBanned.Set(bannedUntil.HasValue && bannedUntil.Value > AppModel.ServerTime.UtcNow);
             BanText.Set(IsBanned
                 ? Localizer.Instance.Localize("forms-chatForm-bannedUntil", Localizer.GetLocalDateTimeString(bannedUntil.Value), reason ?? string.Empty)
                 : string.Empty);
@@ -257,7 +146,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
             if (text.Length > ChatSendMessageCmd.MaxMessageLength)
                 text = text.Substring(0, ChatSendMessageCmd.MaxMessageLength);
 
-            var room = _shared.GetRoom(_shared.CurrentTab.Value);
+            var room = Chat.GetRoom(Chat.CurrentTab.Value);
             if (room == null)
                 return;
 
@@ -272,7 +161,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
             {
                 UserId = userId,
                 UserName = userName,
-                Tab = _shared.CurrentTab.Value
+                Tab = Chat.CurrentTab.Value
             });
         }
 
@@ -290,7 +179,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Chat
             if (!CanEditRooms)
                 return;
 
-            var tab = _shared.CurrentTab.Value;
+            var tab = Chat.CurrentTab.Value;
             var room = AllianceChatRoomId.Main;
             if (tab == ChatTab.AllianceMain || tab == ChatTab.AllianceTrusted)
                 room = (AllianceChatRoomId) AllianceChatTabRoomsIds[(int) tab];

@@ -238,8 +238,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
             {
                 bool existPersonalRewards = PersonalRewards.Count > 0;
                 bool existAllianceRewards = AllianceRewards.Count > 0;
-                List<int> selectedPersonalReward = TournamentRewardHelper.GetSelectedReward(PersonalRewards);
-                List<int> selectedAllianceReward = TournamentRewardHelper.GetSelectedReward(AllianceRewards);
+                List<int> selectedPersonalReward = TournamentRewardHelper.GetSelectedReward(PersonalRewards.List);
+                List<int> selectedAllianceReward = TournamentRewardHelper.GetSelectedReward(AllianceRewards.List);
 
                 // Only the personal and alliance lists are checked here. A non-empty list without
                 // a selection blocks closing.

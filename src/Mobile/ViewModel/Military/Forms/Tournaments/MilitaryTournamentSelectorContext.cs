@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
 using Assets.Mobile.ViewModel.Military.Forms.GlobalEvents;
 

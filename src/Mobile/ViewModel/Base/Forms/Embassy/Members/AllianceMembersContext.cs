@@ -108,7 +108,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
                 return;
             }
 
-            IEnumerable<AllianceMember> members = IsYourAlliance ? user.Alliance.Membership.Members : _foreignMembers;
+            IEnumerable<AllianceMember> members = IsYourAlliance ? (IEnumerable<AllianceMember>) user.Alliance.Membership.Members : _foreignMembers;
             Members.Set(user, GetMembers(user, members ?? Enumerable.Empty<AllianceMember>()));
             NoMembers.Set(Members.Count == 0);
 
