@@ -15,6 +15,7 @@ public class AudioSource : Behaviour
     public float volume { get; set; } = 1;
     public float pitch { get; set; } = 1;
     public bool loop { get; set; }
+    public float time { get; set; }
     public bool isPlaying { get; private set; }
     public AudioMixerGroup outputAudioMixerGroup { get; set; }
 

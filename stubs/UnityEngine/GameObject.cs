@@ -13,8 +13,13 @@ public sealed class GameObject : Object
     internal readonly List<Component> Components = new List<Component>();
     private bool _activeSelf = true;
 
-    /// <summary>Set on a root by DontDestroyOnLoad: it survives scene switches.</summary>
-    internal bool KeepOnLoad;
+    /// <summary>Set by DontDestroyOnLoad on a root and what hangs under it: it survives scene switches.</summary>
+    internal bool KeptOnLoad { get; private set; }
+
+    internal void KeepOnLoad(bool keep)
+    {
+        foreach (var g in SelfAndDescendants(includeInactive: true)) g.KeptOnLoad = keep;
+    }
 
     public GameObject() : this("New Game Object") { }
 
@@ -28,6 +33,7 @@ public sealed class GameObject : Object
     }
 
     public Transform transform { get; private set; }
+    public GameObject gameObject => this;
     public int layer { get; set; }
     public string tag { get; set; } = "Untagged";
 

@@ -50,11 +50,11 @@ public class Object
 
     public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => EngineLoop.DestroyNow(obj);
 
-    /// <summary>Keeps the object's root through scene switches.</summary>
+    /// <summary>Keeps the object's root, and all under it, through scene switches.</summary>
     public static void DontDestroyOnLoad(Object target)
     {
         var go = target as GameObject ?? (target as Component)?.gameObject;
-        if (go != null) go.transform.root.gameObject.KeepOnLoad = true;
+        if (go != null) go.transform.root.gameObject.KeepOnLoad(true);
     }
 
     public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));

@@ -83,6 +83,8 @@ public class Material : Object
 
     public Shader shader { get; set; }
     public int renderQueue { get; set; } = -1;
+
+    public bool HasProperty(string name) => _properties.ContainsKey(name);
     public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     public Texture mainTexture { get => _properties.TryGetValue("_MainTex", out var t) ? (Texture)t : null; set => _properties["_MainTex"] = value; }
 
@@ -190,12 +192,26 @@ public class Light : Behaviour
 
 public class ParticleSystem : Component
 {
-    public struct EmissionModule
+    public struct MinMaxCurve
     {
-        public bool enabled { get; set; }
+        public MinMaxCurve(float constant) { this.constant = constant; }
+
+        public float constant { get; set; }
     }
 
-    public EmissionModule emission { get; } = new EmissionModule();
+    /// <summary>The emission settings; like the engine's, a copy writes through to its particle system.</summary>
+    public struct EmissionModule
+    {
+        private readonly ParticleSystem _system;
+
+        internal EmissionModule(ParticleSystem system) { _system = system; }
+
+        public MinMaxCurve rate { get => _system._rate; set => _system._rate = value; }
+    }
+
+    private MinMaxCurve _rate;
+
+    public EmissionModule emission => new EmissionModule(this);
 }
 
 public static class Graphics

@@ -115,7 +115,8 @@ public class Transform : Component, IEnumerable
             var ps = p == null ? Vector3.one : p.lossyScale;
             localScale = new Vector3(Div(worldScale.x, ps.x), Div(worldScale.y, ps.y), Div(worldScale.z, ps.z));
         }
-        if (p != null) gameObject.KeepOnLoad = false;
+        // A child lives in its parent's scene.
+        if (p != null) gameObject.KeepOnLoad(p.gameObject.KeptOnLoad);
         if (wasActive != gameObject.activeInHierarchy) EngineLoop.Refresh(gameObject);
     }
 

@@ -66,7 +66,7 @@ public static class SceneManager
         if (_pending == null) return;
         var scene = _pending.Value;
         _pending = null;
-        foreach (var root in GameObject.All.Where(g => g.transform.parent == null && !g.KeepOnLoad).ToList())
+        foreach (var root in GameObject.All.Where(g => g.transform.parent == null && !g.KeptOnLoad).ToList())
             EngineLoop.DestroyNow(root);
         _active = scene;
         sceneLoaded?.Invoke(scene, LoadSceneMode.Single);

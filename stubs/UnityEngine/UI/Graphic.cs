@@ -121,6 +121,7 @@ public class Image : MaskableGraphic
     public Sprite sprite { get => m_Sprite; set { m_Sprite = value; SetAllDirty(); } }
     public Sprite overrideSprite { get; set; }
     public Type type { get; set; }
+    public bool preserveAspect { get; set; }
     public FillMethod fillMethod { get; set; }
     public float fillAmount { get; set; } = 1;
     public bool fillClockwise { get; set; } = true;
@@ -139,7 +140,7 @@ public class RawImage : MaskableGraphic
     public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
 }
 
-public class Text : MaskableGraphic
+public class Text : MaskableGraphic, ILayoutElement
 {
     [SerializeField] protected string m_Text = "";
     protected bool m_DisableFontTextureRebuiltCallback;
@@ -155,9 +156,16 @@ public class Text : MaskableGraphic
     public VerticalWrapMode verticalOverflow { get; set; }
     public TextGenerator cachedTextGenerator { get; } = new TextGenerator();
 
-    /// <summary>No glyphs are measured here: the preferred size is that of an empty text.</summary>
+    // No glyphs are measured here: the preferred size is that of an empty text.
+    public virtual float minWidth => 0;
     public virtual float preferredWidth => 0;
+    public virtual float flexibleWidth => -1;
+    public virtual float minHeight => 0;
     public virtual float preferredHeight => 0;
+    public virtual float flexibleHeight => -1;
+
+    public virtual void CalculateLayoutInputHorizontal() { }
+    public virtual void CalculateLayoutInputVertical() { }
 
     public TextGenerationSettings GetGenerationSettings(Vector2 extents) =>
         new TextGenerationSettings { font = font, fontSize = fontSize, generationExtents = extents };

@@ -108,7 +108,7 @@ public class InputField : Selectable
     }
 }
 
-public class ScrollRect : UIBehaviour
+public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     [Serializable]
     public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -144,4 +144,16 @@ public class ScrollRect : UIBehaviour
     private float HiddenHeight => content == null ? 0 : content.rect.height - (viewport ?? (RectTransform)transform).rect.height;
 
     public void StopMovement() => velocity = Vector2.zero;
+
+    public virtual void OnBeginDrag(PointerEventData eventData) { }
+
+    /// <summary>Moves the content with the pointer along the directions that scroll.</summary>
+    public virtual void OnDrag(PointerEventData eventData)
+    {
+        if (content == null) return;
+        content.anchoredPosition += new Vector2(horizontal ? eventData.delta.x : 0, vertical ? eventData.delta.y : 0);
+        onValueChanged.Invoke(new Vector2(0, verticalNormalizedPosition));
+    }
+
+    public virtual void OnEndDrag(PointerEventData eventData) { }
 }
