@@ -6,9 +6,37 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI;
 
+public struct SpriteState
+{
+    public Sprite highlightedSprite { get; set; }
+    public Sprite pressedSprite { get; set; }
+    public Sprite disabledSprite { get; set; }
+}
+
 public class Selectable : UIBehaviour
 {
-    public bool interactable { get; set; } = true;
+    public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+
+    protected enum SelectionState { Normal = 0, Highlighted = 1, Pressed = 2, Disabled = 3 }
+
+    private bool _interactable = true;
+
+    public Transition transition { get; set; } = Transition.ColorTint;
+    public SpriteState spriteState { get; set; }
+
+    /// <summary>Switching it shows the control as normal or disabled.</summary>
+    public bool interactable
+    {
+        get => _interactable;
+        set
+        {
+            if (_interactable == value) return;
+            _interactable = value;
+            DoStateTransition(value ? SelectionState.Normal : SelectionState.Disabled, true);
+        }
+    }
+
+    protected virtual void DoStateTransition(SelectionState state, bool instant) { }
 
     public virtual void OnSelect(BaseEventData eventData) { }
 }
