@@ -1,13 +1,9 @@
 using System.Collections.Generic;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.BuildingSpecificBonuses.BambooForest;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Common.Requirment;
-using Assets.Core.Model.Gameplay.Common.Result;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.HarborActionBonuses;
 using Assets.Core.Model.Gameplay.Messages;
 using Assets.Core.Model.Gameplay.Messages.Data;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands;
@@ -15,7 +11,6 @@ using Assets.Core.Model.Gameplay.Skills;
 using Assets.Core.Model.Gameplay.Skills.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
-using Assets.Core.Model.Gameplay.Sync;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Commands;
 using Assets.Core.Model.Network.GameServer;
@@ -23,12 +18,10 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Controls;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Assets.Mobile.ViewModel.Nords.Controls.MainScene.Sector.Buildings;
 using System;
 using System.Collections.Generic;
 
@@ -107,7 +100,7 @@ namespace Assets.Mobile.ViewModel.Nords.Popups
 			// The buy command only runs if the confirmation invokes the action, and discarding
 			// follows only after the purchase succeeds, so points are never discarded for an
 			// unbought item.
-			AppViewModel.Alerts.Open(PopupType.MiniBankPurchaseConfirmation, new MiniBankPurchaseConfirmationContext.State(_price, new Action(new BuyBlackMarketItemCmd(ItemId, false, 1).IfOk(cmd =>
+			AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, new MiniBankPurchaseConfirmationContext.State(_price, new Action(new BuyBlackMarketItemCmd(ItemId, false, 1).IfOk(cmd =>
 			{
 				ExecuteDiscarding();
 			}).Execute), null, null, null, null));

@@ -5,7 +5,6 @@ using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Quests.Completions;
-using Assets.Core.Model.Gameplay.Raids.Contexts;
 using Assets.Core.Model.Gameplay.Raids.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;
@@ -17,7 +16,7 @@ using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Forms.SideMissions;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Helpers;
@@ -242,7 +241,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 
 			// Attacking locations sort troops with the distance-limited order, and other locations
 			// with the unlimited one.
-			AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State()
+			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State()
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
 				{
@@ -276,7 +275,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 					return;
 			}
 
-			AppViewModel.Forms.Open(FormType.SideMission, new SideMissionContext.State() {StoryId = _storyStep.StoryId, StepId = _storyStep.StepId});
+			AppViewModel.Forms.Open(FormType.SideMissionForm, new SideMissionContext.State() {StoryId = _storyStep.StoryId, StepId = _storyStep.StepId});
 		}
 
 		#endregion Methods

@@ -1,10 +1,6 @@
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Localizable;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Assets.Mobile.ViewModel.Common;
-using Assets.Mobile.ViewModel.Common.CommonData.StringHelper;
-using Assets.Mobile.ViewModel.Common.Localizable;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
 {
@@ -22,7 +18,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
         {
             if (_powderingDenied)
             {
-                AppViewModel.Popups.Open(Core.ViewModel.PopupType.BuildingUpgradeNotAvailable, new ConstructionAvailabilityContext.State
+                AppViewModel.Popups.Open(Core.ViewModel.PopupType.ConstructionAvailabilityPopup, new ConstructionAvailabilityContext.State
                 {
                     CurrentSceneObjectRef = _item
                 });
