@@ -53,14 +53,16 @@ public static class EngineLoop
 
     public static void Pause(bool paused)
     {
-        foreach (var s in Scripts()) Callbacks.Call(s, "OnApplicationPause", paused);
+        foreach (var s in Scripts())
+            if (s.Live) Callbacks.Call(s, "OnApplicationPause", paused);
     }
 
     public static void Quit()
     {
         if (QuitRequested) return;
         QuitRequested = true;
-        foreach (var s in Scripts()) Callbacks.Call(s, "OnApplicationQuit");
+        foreach (var s in Scripts())
+            if (s.Live) Callbacks.Call(s, "OnApplicationQuit");
     }
 
     private static List<MonoBehaviour> Scripts() =>

@@ -84,7 +84,7 @@ public class Object
         var go = original as GameObject ?? (original as Component)?.gameObject;
         if (go == null)
         {
-            var copy = (Object)original.MemberwiseClone();
+            var copy = original.Copy();
             copy.name = original.name + "(Clone)";
             return copy;
         }
@@ -97,6 +97,9 @@ public class Object
         clone.SetActive(go.activeSelf);
         return map[original];
     }
+
+    /// <summary>A copy of an asset (not a scene object).</summary>
+    private protected virtual Object Copy() => (Object)MemberwiseClone();
 
     private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map, Transform parent = null)
     {

@@ -88,6 +88,8 @@ public class Material : Object
     public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     public Texture mainTexture { get => _properties.TryGetValue("_MainTex", out var t) ? (Texture)t : null; set => _properties["_MainTex"] = value; }
 
+    private protected override Object Copy() => new Material(this);
+
     public void CopyPropertiesFromMaterial(Material source)
     {
         foreach (var p in source._properties) _properties[p.Key] = p.Value;
