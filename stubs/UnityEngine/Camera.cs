@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine: cameras and rays. Nothing is rendered; a camera holds its values
+// Stand-in of the Unity engine: cameras, rays and planes. Nothing is rendered; a camera holds its values
 // and converts between screen, viewport and world space for an orthographic or perspective view.
 using System;
 using System.Linq;
@@ -11,6 +11,35 @@ public struct Ray
 
     public Vector3 origin { get; set; }
     public Vector3 direction { get; set; }
+
+    public Vector3 GetPoint(float distance) => origin + direction * distance;
+}
+
+/// <summary>An infinite plane: its normal and its distance from the origin along it.</summary>
+public struct Plane
+{
+    public Plane(Vector3 inNormal, Vector3 inPoint)
+    {
+        normal = inNormal.normalized;
+        distance = -Vector3.Dot(normal, inPoint);
+    }
+
+    public Vector3 normal { get; set; }
+    public float distance { get; set; }
+
+    /// <summary>Where the ray meets the plane; false (and 0) when it runs parallel to it or points away.</summary>
+    public bool Raycast(Ray ray, out float enter)
+    {
+        var along = Vector3.Dot(ray.direction, normal);
+        var toPlane = -Vector3.Dot(ray.origin, normal) - distance;
+        if (Mathf.Abs(along) < 1e-6f)
+        {
+            enter = 0;
+            return false;
+        }
+        enter = toPlane / along;
+        return enter > 0;
+    }
 }
 
 public struct RaycastHit

@@ -260,6 +260,13 @@ public class Collider : Component
     public bool enabled { get; set; } = true;
 }
 
+public class Collider2D : Behaviour { }
+
+public class BoxCollider2D : Collider2D
+{
+    public Vector2 size { get; set; } = Vector2.one;
+}
+
 public class BoxCollider : Collider
 {
     public Vector3 center { get; set; }
