@@ -100,6 +100,10 @@ namespace GameServer
                 ["gi"] = 1,
                 ["gc"] = "local"
             };
+            // The lists the client reads without a null check (SignInParameters...) come empty.
+            foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
+                result[list] = new JsonArray();
+            result["rp"] = new JsonObject();
             return new JsonObject { ["l"] = result, ["s"] = JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
         }
 
