@@ -5,7 +5,6 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Forms.Faq;
-using KayakoRestApi.Core.Attachments;
 using KayakoRestApi.Core.Tickets;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.Faq;
-using KayakoRestApi.Core.Attachments;
 using KayakoRestApi.Core.Tickets;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.Faq
