@@ -325,7 +325,7 @@ namespace Assets.Core.ViewModel.Common.Managers
 			// account; choosing the other account leaves it null.
 			AppViewModel.Popups.Open(PopupType.ConfirmAccount_Popup, new ConfirmAccountPopupContextState
 			{
-				Type = AccountType.Viber,
+				Type = Contextes.States.AccountType.Viber,
 				SocialUserId = AuthManager.CreateSocialId(option.SelectAccountData.UserId),
 				KnownSocialId = ((userId != thisUserId) ? null : AuthManager.CreateSocialId(otherUserId))
 			});
