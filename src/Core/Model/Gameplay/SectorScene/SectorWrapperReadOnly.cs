@@ -8,14 +8,12 @@ using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Conditions;
 using Assets.Core.Model.Gameplay.Effects;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Data;
-using KayakoRestApi.Library.Dependencies.Code;
 
 namespace Assets.Core.Model.Gameplay.SectorScene {
 	public abstract class SectorWrapperReadOnly {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Model;
-using Assets.Core.Model.AppHub;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Help.Commands;
@@ -131,7 +130,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.AllianceHelp
 		{
 			// The friends form, in alliance help mode, is used to pick the target. This popup
 			// closes.
-			AppViewModel.Forms.Open(FormType.MailFriends, new MailFriendsContext.State { AllianceHelpModeEnabled = true });
+			AppViewModel.Forms.Open(FormType.MailFriendsForm, new MailFriendsContext.State { AllianceHelpModeEnabled = true });
 			ClosePopup();
 		}
 

@@ -9,14 +9,11 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
     using Core.Model.Gameplay;
     using Core.Model.Gameplay.Alliances;
     using Core.Model.Gameplay.Locations;
-    using Core.Model.Gameplay.Locations.Resources.BaseResource;
     using Core.Model.Gameplay.Locations.Towers;
     using Core.Model.Gameplay.Map;
-    using Core.Model.Gameplay.Map.Notes;
     using Core.Model.Gameplay.Static;
     using Core.ViewModel;
     using Core.ViewModel.Common.Contextes.Core;
-    using Core.ViewModel.Common.FieldElements;
     using Core.ViewModel.Common.Misc;
     using Core.ViewModel.Common.Navigation;
     using Forms.Embassy;
@@ -153,7 +150,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
         /// </summary>
         protected virtual void OpenEmitterInfoForm(UserRef<Location> locationRef)
         {
-            AppViewModel.Forms.Open(FormType.EmitterInfo, new EmitterInfoContext.State
+            AppViewModel.Forms.Open(FormType.EmitterInfoForm, new EmitterInfoContext.State
             {
                 LocationRef = locationRef
             });

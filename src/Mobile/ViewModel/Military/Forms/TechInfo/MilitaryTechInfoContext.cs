@@ -7,7 +7,6 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Conditions;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Shop.Commands;
 using Assets.Core.Model.Gameplay.Static;
@@ -180,7 +179,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TechInfo
         public void OnOpenLevelsInfo()
         {
             // Opens the per-level table for the same scene object this form shows.
-            AppViewModel.Forms.Open(FormType.MilitaryTechInfoLevels, new TechLevelsInfoContext.State
+            AppViewModel.Forms.Open(FormType.TechLevelsInfoForm, new TechLevelsInfoContext.State
                 { 
                     SceneObjectRef = CurrentState.SceneObjectRef,
             });

@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Core.Model;
-using Assets.Core.Model.AppSystems;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
@@ -8,17 +7,14 @@ using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.ExternalSlots.Commands;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
-using Assets.Core.Model.Gameplay.ListManager;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.Model.Gameplay.Shop;
-using Assets.Core.Model.Gameplay.SystemEvents;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.States;
-using Assets.Core.ViewModel.Common.Lists;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings;
@@ -277,7 +273,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
         {
             if (IsMe)
             {
-                AppViewModel.Forms.Open(FormType.MilitaryExternalBuildingForm, new MilitaryExternalBuildingFormContext.State()
+                AppViewModel.Forms.Open(FormType.ExternalBuildingForm, new MilitaryExternalBuildingFormContext.State()
                 {
                     SlotId = _slot.Id
                 });
