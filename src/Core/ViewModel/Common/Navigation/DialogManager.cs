@@ -16,10 +16,11 @@ namespace Assets.Core.ViewModel.Common.Navigation
 		/// <summary>
 		/// Opens the in-game alert popup, not the platform dialog.
 		/// </summary>
-		public void OpenMessageBox(string message, DialogResult buttons = DialogResult.Ok, bool isCancelable = true, Action<DialogResult> callback = null, string secondButtonText = null, string firstButtonText = null, bool isTextDirty = false, ButtonColor firstButtonColor = ButtonColor.Red)
+		public void OpenMessageBox(string message, DialogResult buttons = DialogResult.Ok, bool isCancelable = true, Action<DialogResult> callback = null, string secondButtonText = null, string firstButtonText = null, bool isTextDirty = false, ButtonColor buttonColor = ButtonColor.Red, string title = null)
 		{
 			AppViewModel.Alerts.Open(PopupType.AlertPopup, new AlertPopupContextState
 			{
+				Title = title,
 				Message = message,
 				Buttons = buttons,
 				IsCancellable = isCancelable,
@@ -27,7 +28,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
 				SecondButtonText = secondButtonText,
 				FirstButtonText = firstButtonText,
 				IsTextDirty = isTextDirty,
-				FirstButtonColor = firstButtonColor
+				FirstButtonColor = buttonColor
 			});
 		}
 

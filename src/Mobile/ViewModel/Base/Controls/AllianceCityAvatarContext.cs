@@ -44,7 +44,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             // A finalized note only shows a warning and never opens the map.
             if (_locationNote.Finalized)
             {
-                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("controls-allianceCityAvatarPrefab-goToMap-warning-allianceDeleted"), DialogResult.Ok, true, color: ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("controls-allianceCityAvatarPrefab-goToMap-warning-allianceDeleted"), DialogResult.Ok, true, buttonColor: ButtonColor.Red);
                 return;
             }
 
@@ -56,7 +56,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
                 AppViewModel<MainSceneManager>.Impl.OpenMap(_locationNote.MapPos);
                 AppViewModel.Forms.Close();
-            }, color: ButtonColor.Red);
+            }, buttonColor: ButtonColor.Red);
         }
     }
 }

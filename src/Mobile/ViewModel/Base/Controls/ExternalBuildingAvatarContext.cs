@@ -55,7 +55,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                     null,
                     null,
                     false,
-                    EButtonColor.Red,
+                    Assets.Core.ViewModel.Common.Navigation.ButtonColor.Red,
                     null);
                 return;
             }
@@ -77,7 +77,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                 null,
                 null,
                 false,
-                EButtonColor.Red,
+                Assets.Core.ViewModel.Common.Navigation.ButtonColor.Red,
                 null);
         }
     }

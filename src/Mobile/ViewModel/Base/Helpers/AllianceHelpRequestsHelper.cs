@@ -109,7 +109,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				buttonText,
 				null,
 				false,
-				EButtonColor.Red);
+				ButtonColor.Red);
 
 			return true;
 		}

@@ -132,10 +132,10 @@ namespace Assets.Core.ViewModel.Common.Misc.Sharing
 		{
 			// A cancelled result without an error shows no message at all.
 			if (!result.Cancelled && string.IsNullOrEmpty(result.Error))
-				AppViewModel.Dialogs.OpenMessageBox(Model.Common.Localization.Localizer.Instance.Localize("fbShare-successShare-text"), DialogResult.Ok, false, null, null, null, false, Contextes.States.EButtonColor.Red, null);
+				AppViewModel.Dialogs.OpenMessageBox(Model.Common.Localization.Localizer.Instance.Localize("fbShare-successShare-text"), DialogResult.Ok, false, null, null, null, false, Navigation.ButtonColor.Red, null);
 			if (!string.IsNullOrEmpty(result.Error))
 			{
-				AppViewModel.Dialogs.OpenMessageBox(Model.Common.Localization.Localizer.Instance.Localize("fbShare-unSuccessShare-text"), DialogResult.Ok, false, null, null, null, false, Contextes.States.EButtonColor.Red, null);
+				AppViewModel.Dialogs.OpenMessageBox(Model.Common.Localization.Localizer.Instance.Localize("fbShare-unSuccessShare-text"), DialogResult.Ok, false, null, null, null, false, Navigation.ButtonColor.Red, null);
 				Log.ErrorFormat("Sharing error: {0}", result.Error);
 			}
 		}

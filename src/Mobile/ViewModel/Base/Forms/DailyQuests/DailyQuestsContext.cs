@@ -555,7 +555,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.DailyQuests
                                                         Localizer.Instance.Localize("forms-dailyQuestsForm-fullDailyQuestAlert"),
                                                         DialogResult.Ok,
                                                         true,
-                                                        color: ButtonColor.Red);
+                                                        buttonColor: ButtonColor.Red);
                 }
             }
             else
@@ -564,7 +564,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.DailyQuests
                                                     Localizer.Instance.Localize("forms-dailyQuestsForm-limitExceededDailyQuestAlert"),
                                                     DialogResult.Ok,
                                                     true,
-                                                    color: ButtonColor.Red);
+                                                    buttonColor: ButtonColor.Red);
             }
         }
 

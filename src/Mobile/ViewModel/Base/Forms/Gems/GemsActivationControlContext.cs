@@ -90,7 +90,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
                     AppViewModel.Dialogs.OpenMessageBox(
                         string.Format(Localizer.Instance.Localize("popups-gems-activationGemPopup-attentionArticle-similarGemAlreadyActivated")),
                         DialogResult.Ok, true,
-                        color: ButtonColor.Red);
+                        buttonColor: ButtonColor.Red);
                     return;
                 }
             }

@@ -97,7 +97,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
                     AppViewModel.Dialogs.OpenMessageBox(
                         Localizer.Instance.Localize("forms-gems-craftingGemsControl-conformationMessage-notEnoughGems1"),
                         DialogResult.Ok, true,
-                        color: ButtonColor.Red);
+                        buttonColor: ButtonColor.Red);
                     return;
                 }
 

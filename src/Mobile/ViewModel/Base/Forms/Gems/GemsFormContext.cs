@@ -119,7 +119,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
                 },
                 null,
                 Localizer.Instance.Localize("popups-gems-activationGemPopup-buttonUpdateBuildingLabel"),
-                color: ButtonColor.Red);
+                buttonColor: ButtonColor.Red);
         }
 
         protected virtual void SetBuildingInfo(UserRef<SceneObject> userRef, string title, int slotId)
@@ -157,7 +157,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
                             Localizer.Instance.Localize("forms-gems-craftingGemsControl-conformationMessage-gemHasHighestLevel"),
                             DialogResult.Ok,
                             true,
-                            color: ButtonColor.Red);
+                            buttonColor: ButtonColor.Red);
                         return;
                     }
 

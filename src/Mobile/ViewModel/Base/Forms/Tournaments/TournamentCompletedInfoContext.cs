@@ -246,7 +246,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
                 if (existPersonalRewards && selectedPersonalReward == null ||
                     existAllianceRewards && selectedAllianceReward == null)
                 {
-                    AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-GlobalMission-bonusWasNotSelected"), DialogResult.Ok, true, color: ButtonColor.Red);
+                    AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-GlobalMission-bonusWasNotSelected"), DialogResult.Ok, true, buttonColor: ButtonColor.Red);
                     return;
                 }
                 if (existPersonalRewards && existAllianceRewards)

@@ -154,7 +154,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Virality
             if (_availableGifts <= 0)
             {
                 AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-viralityForm-dailyGiftsLimitReached"), DialogResult.Ok,
-                    true, color: ButtonColor.Red);
+                    true, buttonColor: ButtonColor.Red);
             }
             else
             {

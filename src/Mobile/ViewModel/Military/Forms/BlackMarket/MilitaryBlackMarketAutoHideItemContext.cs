@@ -30,7 +30,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
                 if (!hasBuilding) 
                 {
                     var lowLvlMessage = Localizer.Instance.Localize("items-blackMarketItem-autoHide-lowLevel");
-                    Dialogs.OpenMessageBox(lowLvlMessage, DialogResult.Ok, true, color: ButtonColor.Red);
+                    Dialogs.OpenMessageBox(lowLvlMessage, DialogResult.Ok, true, buttonColor: ButtonColor.Red);
                 }
                 return hasBuilding;
             }

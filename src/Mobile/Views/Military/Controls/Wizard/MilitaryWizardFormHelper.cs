@@ -161,7 +161,7 @@ namespace Assets.Mobile.Views.Military.Controls.Wizard
                 // shown instead of any help.
                 if (buildingForestation.Buyable.Status == BuyableStatus.LowUserLevel || user.Sector.GetBuildingByType(152) == null)
                 {
-                    Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("wizard-QuestionMarks-LockedBuilding"), DialogResult.Ok, true, null, null, null, false, Core.ViewModel.Common.Contextes.States.EButtonColor.Red, null);
+                    Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("wizard-QuestionMarks-LockedBuilding"), DialogResult.Ok, true, null, null, null, false, Core.ViewModel.Common.Navigation.ButtonColor.Red, null);
                     return;
                 }
             }
@@ -193,7 +193,7 @@ namespace Assets.Mobile.Views.Military.Controls.Wizard
                 // Locked if the user level is too low or the building is below level 2.
                 if (buildingForestation.Buyable.Status == BuyableStatus.LowUserLevel || buildingForestation.Level < 2)
                 {
-                    Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("wizard-QuestionMarks-LockedBuilding"), DialogResult.Ok, true, null, null, null, false, Core.ViewModel.Common.Contextes.States.EButtonColor.Red, null);
+                    Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("wizard-QuestionMarks-LockedBuilding"), DialogResult.Ok, true, null, null, null, false, Core.ViewModel.Common.Navigation.ButtonColor.Red, null);
                     return;
                 }
             }
@@ -213,7 +213,7 @@ namespace Assets.Mobile.Views.Military.Controls.Wizard
                 // Same lock rule as the bunker: user level too low or building level below 2.
                 if (buildingForestation.Buyable.Status == BuyableStatus.LowUserLevel || buildingForestation.Level < 2)
                 {
-                    Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("wizard-QuestionMarks-LockedBuilding"), DialogResult.Ok, true, null, null, null, false, Core.ViewModel.Common.Contextes.States.EButtonColor.Red, null);
+                    Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("wizard-QuestionMarks-LockedBuilding"), DialogResult.Ok, true, null, null, null, false, Core.ViewModel.Common.Navigation.ButtonColor.Red, null);
                     return;
                 }
             }
@@ -393,7 +393,7 @@ namespace Assets.Mobile.Views.Military.Controls.Wizard
                 var embassyBuilding = user.Sector.GetBuildingByType(101);
                 if (embassyBuilding.Buyable.Status == BuyableStatus.LowUserLevel)
                 {
-                    Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("wizard-QuestionMarks-LockedBuilding"), DialogResult.Ok, true, null, null, null, false, Core.ViewModel.Common.Contextes.States.EButtonColor.Red, null);
+                    Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("wizard-QuestionMarks-LockedBuilding"), DialogResult.Ok, true, null, null, null, false, Core.ViewModel.Common.Navigation.ButtonColor.Red, null);
                     return;
                 }
             }

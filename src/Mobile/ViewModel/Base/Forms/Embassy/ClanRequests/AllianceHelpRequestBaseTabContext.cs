@@ -328,8 +328,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 			AppViewModel.Dialogs.OpenMessageBox(
 			Localizer.Instance.Localize("clanHelp-requestItem-cancelAlert"),
 			DialogResult.Yes | DialogResult.No,
-			showImmediately: true,
-			onClose: result =>
+			callback: result =>
 			{
 				// Only Yes cancels. Any other result closes the dialog with no effect.
 				if (result == DialogResult.Yes)
@@ -337,7 +336,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 					CancelRequest();
 				}
 			},
-			yesButtonColor: ButtonColor.Red);
+			buttonColor: ButtonColor.Red);
 		}
 
 		private void CancelRequest()

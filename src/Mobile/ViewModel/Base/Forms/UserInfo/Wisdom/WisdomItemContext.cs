@@ -73,7 +73,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo.Wisdom
                 return true;
 
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-masteries-activatePreviousMasteries"), DialogResult.Ok
-                , buttonColor:EButtonColor.Red);
+                , buttonColor:Assets.Core.ViewModel.Common.Navigation.ButtonColor.Red);
             return false;
         }
 
