@@ -284,7 +284,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
                 GameObject go = GameObject.Find(name);
                 if (go == null)
                 {
-                    go = View.Add(View.MainRoot, new GameObject(), setParent: false, depth: -1);
+                    go = View.Add(View.MainRoot, new GameObject(), isPrefab: false, depth: -1);
                     go.name = name;
                     // go converts to bool through Unity's implicit operator, so this reports the
                     // new layer as enabled before its LayerState exists.
