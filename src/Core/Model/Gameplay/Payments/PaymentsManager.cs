@@ -18,6 +18,7 @@ using Assets.Core.Model.Network.GameServer.Dto;
 using Assets.Core.Model.Network.GameServer.Utils;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
+using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 using UnityEngine;
 
 namespace Assets.Core.Model.Gameplay.Payments

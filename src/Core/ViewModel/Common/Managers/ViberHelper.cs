@@ -11,6 +11,7 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.States;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
+using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 using Assets.Core.Model.Common.Events;
 
 namespace Assets.Core.ViewModel.Common.Managers
@@ -231,7 +232,7 @@ namespace Assets.Core.ViewModel.Common.Managers
 					return;
 				}
 				this.LoginCallback(true, Localizer.Instance.Localize("forms-settings-profile-viberConnected"));
-			}).IfError(delegate
+			}).IfError(delegate()
 			{
 				this.LoginCallback(false, null);
 			}).Execute();

@@ -5,6 +5,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
+using IDeadlineState = Assets.Core.ViewModel.Common.Navigation.IDeadlineState;
 
 namespace Assets.Mobile.ViewModel.Base.Popups
 {

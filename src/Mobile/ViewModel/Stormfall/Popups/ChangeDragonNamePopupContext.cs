@@ -47,8 +47,8 @@ namespace Assets.Mobile.ViewModel.Stormfall.Popups
             var renameCmd = new DragonRenameCmd(NewName);
             // Input is blocked while the command runs and unblocked when it finishes; the popup
             // closes only on success.
-            Action renameAction = renameCmd.IfStarting(() => AppViewModel.WaitingView.SetWaitingView(Core.ViewModel.Common.Navigation.UserEditState.Blocked))
-                                     .IfFinished(() => AppViewModel.WaitingView.SetWaitingView(Core.ViewModel.Common.Navigation.UserEditState.Unblocked))
+            Action renameAction = renameCmd.IfStarting(() => AppViewModel.WaitingView.SetWaitingView(Core.Model.Network.GameServer.UserEditState.Blocked))
+                                     .IfFinished(() => AppViewModel.WaitingView.SetWaitingView(Core.Model.Network.GameServer.UserEditState.Unblocked))
                                      .IfOk(ClosePopup).Execute;
 
             // The read guard is released before the rename runs.

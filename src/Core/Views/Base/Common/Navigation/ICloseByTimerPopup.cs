@@ -2,6 +2,7 @@ using System;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Navigation;
+using IDeadlineState = Assets.Core.ViewModel.Common.Navigation.IDeadlineState;
 
 namespace Assets.Core.Views.Base.Common.Navigation
 {

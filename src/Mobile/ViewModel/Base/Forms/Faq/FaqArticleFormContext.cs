@@ -8,6 +8,7 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
+using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Faq
 {

@@ -6,6 +6,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
+using IDeadlineState = Assets.Core.ViewModel.Common.Navigation.IDeadlineState;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
 
 namespace Assets.Mobile.ViewModel.Base.Popups.BuyAndUseItemPopup

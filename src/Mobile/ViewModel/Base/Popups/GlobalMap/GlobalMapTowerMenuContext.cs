@@ -16,6 +16,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
     using Core.ViewModel.Common.Contextes.Core;
     using Core.ViewModel.Common.Misc;
     using Core.ViewModel.Common.Navigation;
+    using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
     using Forms.Embassy;
     using Forms.Embassy.Emblem;
     using Forms.Emitters;

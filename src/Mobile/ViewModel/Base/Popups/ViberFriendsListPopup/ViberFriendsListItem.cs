@@ -9,6 +9,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
+using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 using System;
 
 namespace Assets.Mobile.ViewModel.Base.Popups.ViberFriendsListPopup

@@ -13,6 +13,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 	using Assets.Core.ViewModel.Common.Contextes;
 	using Assets.Core.ViewModel.Common.Contextes.Core;
 	using Assets.Core.ViewModel.Common.Navigation;
+	using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 	using Assets.Mobile.ViewModel.Base.Controls;
 	using Assets.Core.ViewModel.Common.Misc;
 	using Assets.Core.ViewModel;
