@@ -147,7 +147,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 				ShowSendRequestButton.Set(false);
 			}).IfOk(cmd2 =>
 			{
-				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-embassyAlliances-allianceRequestSent"), DialogResult.Ok, true, colorButton: ButtonColor.Red);
+				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-embassyAlliances-allianceRequestSent"), DialogResult.Ok, true, buttonColor: ButtonColor.Red);
 				ShowSuccessfulRequest.Set(true);
 				
 			}).IfError(cmd3 =>
@@ -163,7 +163,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 			
 			if (_userLevelIsEnough == false)
 			{
-				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("Alliance_IncorrectLevelToJoinAcademy"), DialogResult.Ok, true, colorButton: ButtonColor.Red);
+				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("Alliance_IncorrectLevelToJoinAcademy"), DialogResult.Ok, true, buttonColor: ButtonColor.Red);
 				return;
 			}
 			

@@ -112,7 +112,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 					AppViewModel<MainSceneManager>.Impl.OpenMap(_userNote);
 					AppViewModel.Forms.Close();
 				},
-				colorButton: ButtonColor.Red);
+				buttonColor: ButtonColor.Red);
 		}
 	}
 }

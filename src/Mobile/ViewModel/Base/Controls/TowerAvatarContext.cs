@@ -69,7 +69,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                                                         AppViewModel<MainSceneManager>.Impl.OpenMap(_locationNote == null || _locationNote.MapPos == null ? _location.GameData.MapPos : _locationNote.MapPos, 0);
                                                         AppViewModel.Forms.Close();
                                                     },
-                                                    customColor: ButtonColor.Red);
+                                                    buttonColor: ButtonColor.Red);
             }
         }
     }

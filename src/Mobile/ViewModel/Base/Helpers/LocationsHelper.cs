@@ -135,7 +135,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 							onOkAction();
 					});
 				gameCmd.Execute();
-			}, okButtonColor: ButtonColor.Red);
+			}, buttonColor: ButtonColor.Red);
 		}
 
 		public static TimeSpan GetTimeLeftToNextday(UserReadGuard user)
@@ -370,7 +370,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				if (maxLevel.HasValue && userLevel > maxLevel.Value)
 				{
 					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("common-dynamicMine-userlevelValidation-tooHeightLevel", maxLevel), DialogResult.Ok, true,
-						okButtonColor: ButtonColor.Red);
+						buttonColor: ButtonColor.Red);
 					return false;
 
 				}
@@ -381,7 +381,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				if (minLevel.HasValue && userLevel < minLevel.Value)
 				{
 					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("common-dynamicMine-userlevelValidation-tooLowLevel", minLevel), DialogResult.Ok, true,
-						okButtonColor: ButtonColor.Red);
+						buttonColor: ButtonColor.Red);
 					return false;
 				}
 			}

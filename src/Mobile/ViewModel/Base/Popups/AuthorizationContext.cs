@@ -141,7 +141,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
             if (!string.IsNullOrEmpty(note))
             {
-                AppViewModel.Dialogs.OpenMessageBox(note, DialogResult.Ok, isError: true);
+                AppViewModel.Dialogs.OpenMessageBox(note, DialogResult.Ok);
                 return;
             }
 

@@ -186,8 +186,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
                     {
                         AppViewModel.Dialogs.OpenMessageBox(
                             Localizer.Instance.Localize("popups-allianceCityTeleportPopupContext-permissionsAlert"), 
-                            DialogResult.Ok, 
-                            isError: true);
+                            DialogResult.Ok);
 
                         ClosePopup();
                         return;

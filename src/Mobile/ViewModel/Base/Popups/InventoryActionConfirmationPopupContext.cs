@@ -170,7 +170,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
                 if (!CheckIfDustEnough())
                 {
                     AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-formHero_inventoryControlDescription_canNotUpgrade"),
-                        DialogResult.Ok, dialogButtonColor: ButtonColor.Red);
+                        DialogResult.Ok, buttonColor: ButtonColor.Red);
                     Close(false);
                     return;
                     

@@ -35,8 +35,7 @@ namespace Assets.Core.Views.Base.Common.Buttons
             // Each key press opens a new message box, and the answer goes to OnQuitAnswerDialog.
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-exitGameConfirmation"),
                                                 DialogResult.Yes | DialogResult.No,
-                                                dontCollapseOnBlur: true,
-                                                onClose: OnQuitAnswerDialog,
+                                                callback: OnQuitAnswerDialog,
                                                 buttonColor: ButtonColor.Red);
         }
 

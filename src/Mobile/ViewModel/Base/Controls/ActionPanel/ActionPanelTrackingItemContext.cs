@@ -397,8 +397,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 							AppViewModel.Forms.Open(FormType.BlackMarketForm,
 								new BlackMarketBaseContext.State(Categories.Boosts));
 						},
-						buttonAcceptLabel: Localizer.Instance.Localize("forms-boost-buyBoosts"),
-						buttonAcceptColor: ButtonColor.Red);
+						firstButtonText: Localizer.Instance.Localize("forms-boost-buyBoosts"),
+						buttonColor: ButtonColor.Red);
 					return;
 				}
 			}
@@ -426,7 +426,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 							return;
 						}
 						new UnitReturnInstantlyCmd(_currentUnit).Execute();
-					}, buttonAcceptColor: ButtonColor.Red);
+					}, buttonColor: ButtonColor.Red);
 			}
 		}
 
@@ -482,7 +482,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 					// Hides the buttons at once, before the server responds.
 					Action = ActionTypes.None;
 					CancelUnit();
-				}, buttonAcceptColor: ButtonColor.Red);
+				}, buttonColor: ButtonColor.Red);
 		}
 
 		public void OnBackButtonClick()

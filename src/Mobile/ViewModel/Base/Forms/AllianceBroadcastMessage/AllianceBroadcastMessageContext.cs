@@ -105,7 +105,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage
 			// This check uses the count from the opening state, not AvailableMessageCount.
 			if (_messagesAmount == 0)
 			{
-				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-allianceMembersForm-globalMessagesAmountInsufficient"), DialogResult.Ok, buttonColors: ButtonColor.Red);
+				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-allianceMembersForm-globalMessagesAmountInsufficient"), DialogResult.Ok, buttonColor: ButtonColor.Red);
 				TextMessageToSend.Set(string.Empty);
 				return;
 			}

@@ -177,7 +177,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.ChooseHeroForm
                 AppViewModel.Dialogs.OpenMessageBox(
                     Localizer.Instance.Localize("forms-chooseHero-sameCharacterSelectedAlert"),
                     DialogResult.Ok,
-                    isAnimated: true,
                     buttonColor: ButtonColor.Red);
                 MarkAsDirty();
                 return;

@@ -275,7 +275,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 				if (user.Alliance.UserIsTrial)
 				{
 					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-embassy-goToAllianceCity-userIsTrial"),
-						DialogResult.Ok, true, btnOkColor: ButtonColor.Red);
+						DialogResult.Ok, true, buttonColor: ButtonColor.Red);
 
 					return;
 				}

@@ -64,7 +64,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
 			// Only the first attachment is loaded. The callback shows a message when permissions
 			// are not granted.
 			var attachment = Post.Attachments[0];
-			AppViewModel.KayakoSupport.LoadAttachment(attachment.Id, attachment.TicketPostId, attachment.TicketId, () => AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-supportDialogForm-permissionsNotGranted"), DialogResult.Ok, buttonsColor: ButtonColor.Red));
+			AppViewModel.KayakoSupport.LoadAttachment(attachment.Id, attachment.TicketPostId, attachment.TicketId, () => AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-supportDialogForm-permissionsNotGranted"), DialogResult.Ok, buttonColor: ButtonColor.Red));
 		}
 
 		public void OnRateSend()
@@ -73,7 +73,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
 			this.Comment.Set(this.Comment.Value != null ? this.Comment.Value.Trim() : string.Empty);
 			if (!this.RateContext.IsCorrectRating)
 			{
-				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-supportDialogForm-invalidRating"), DialogResult.Ok, buttonsColor: ButtonColor.Red);
+				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-supportDialogForm-invalidRating"), DialogResult.Ok, buttonColor: ButtonColor.Red);
 				return;
 			}
 

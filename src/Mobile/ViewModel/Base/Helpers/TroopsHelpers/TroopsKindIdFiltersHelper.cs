@@ -161,7 +161,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
                                                     if (res == DialogResult.Ok)
                                                         onOkAction();
                                                 },
-                                                buttonsColor: ButtonColor.Red);
+                                                buttonColor: ButtonColor.Red);
             return false;
         }
 
@@ -182,7 +182,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
                 return true;
 
             Assets.Core.ViewModel.AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-troopsSending-warningMessage-reconTroopsToAttack"),
-                                                DialogResult.Ok, true, buttonsColor: ButtonColor.Red);
+                                                DialogResult.Ok, true, buttonColor: ButtonColor.Red);
             // false with an Ok-only message. There is no callback, so the caller has to stop the
             // send.
             return false;

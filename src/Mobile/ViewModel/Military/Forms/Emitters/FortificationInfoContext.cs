@@ -434,9 +434,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             }
 
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-emitterFortification-emitterIsUpgrading"),
-                dialogResult: DialogResult.Ok,
-                centerTitle: true,
-                pressColor: ButtonColor.Red);
+                buttons: DialogResult.Ok,
+                buttonColor: ButtonColor.Red);
 
             return false;
         }
@@ -452,9 +451,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             }
 
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-emitterFortification-anotherFortificationIsUpgrading"),
-                dialogResult: DialogResult.Ok,
-                centerTitle: true,
-                pressColor: ButtonColor.Red);
+                buttons: DialogResult.Ok,
+                buttonColor: ButtonColor.Red);
 
             return false;
         }
@@ -468,9 +466,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             {
                 bool isLowLevel = user.Experience.Level < 50;
                 AppViewModel.Dialogs.OpenMessageBox(isLowLevel ? Localizer.Instance.Localize("popups-emitter-lowLevelDayLimit", currentLimit, 50) : Localizer.Instance.Localize("popups-emitter-highLevelDayLimit", currentLimit),
-                    dialogResult: DialogResult.Ok,
-                    centerTitle: true,
-                    pressColor: ButtonColor.Red);
+                    buttons: DialogResult.Ok,
+                    buttonColor: ButtonColor.Red);
                 return false;
             }
             return true;

@@ -94,7 +94,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.MailForm
         {
             AppViewModel.Dialogs.OpenMessageBox(
                    Localizer.Instance.Localize("forms-MailClient-AreYouSureAboutRemoveAll"),
-                   DialogResult.Yes | DialogResult.No, isClientDialog: true,
+                   DialogResult.Yes | DialogResult.No,
                    callback:
                        result =>
                        {
@@ -110,7 +110,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.MailForm
                                dialog.RemoveDialog();
                            }
                        },
-                   continueColor: ButtonColor.Red);
+                   buttonColor: ButtonColor.Red);
         }
 
         public void UpdateEditMode()

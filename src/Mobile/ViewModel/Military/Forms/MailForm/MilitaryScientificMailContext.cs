@@ -43,7 +43,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.MailForm
         {
             AppViewModel.Dialogs.OpenMessageBox(
                 Localizer.Instance.Localize("forms-MailClient-AreYouSureAboutRemoveAll"),
-                DialogResult.Yes | DialogResult.No, isClientDialog: true,
+                DialogResult.Yes | DialogResult.No,
                 callback:
                     result =>
                     {
@@ -55,7 +55,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.MailForm
                         MessagesEditMode.Set(false);
                         base.RemoveAllReports();
                     },
-                continueColor: ButtonColor.Red);
+                buttonColor: ButtonColor.Red);
         }
 
         private void UpdateDialogsItemList()

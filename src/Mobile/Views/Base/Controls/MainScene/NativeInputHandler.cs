@@ -54,13 +54,11 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene
 
 		    if ((bool)(Assets.Core.ViewModel.Common.Contextes.Core.ReadProperty<bool>)AppViewModel<MainSceneManager>.Impl.Context.SectorActive)
 			{
-				// In a sector, back asks before quitting. The dialog re-checks that the sector is
-				// still active.
+				// In a sector, back asks before quitting.
 				AppViewModel.Dialogs.OpenMessageBox(
 					Localizer.Instance.Localize("popup-exitGameConfirmation"),
 						DialogResult.Yes | DialogResult.No,
-						recheckSectorActivity: true,
-						onClose: result =>
+						callback: result =>
 						{
 							if (result == DialogResult.Yes)
 							{

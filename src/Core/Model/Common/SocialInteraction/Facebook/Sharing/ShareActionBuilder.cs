@@ -162,12 +162,12 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Sharing
             if (!result.Cancelled &&
                 string.IsNullOrEmpty(result.Error))
             {
-                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("fbShare-successShare-text"), DialogResult.Ok, buttonsColor: ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("fbShare-successShare-text"), DialogResult.Ok, buttonColor: ButtonColor.Red);
             }
 
             if (!string.IsNullOrEmpty(result.Error))
             {
-                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("fbShare-unSuccessShare-text"), DialogResult.Ok, buttonsColor: ButtonColor.Red);
+                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("fbShare-unSuccessShare-text"), DialogResult.Ok, buttonColor: ButtonColor.Red);
                 Log.ErrorFormat("Sharing error: {0}", result.Error);
             }
         }

@@ -38,14 +38,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.VIPItems
 			{
 				// With no activator held, the optional button gets an empty label.
 				var btnText = !vipActivatorBonusExist ? string.Empty : Localizer.Instance.Localize("forms-vipStatus-statusActiveExplanationAlertText-MyItemsButtonLabel");
-				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-vipStatus-statusActiveExplanationAlertText"), DialogResult.Ok, closeCallback: delegate (DialogResult result)
+				AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-vipStatus-statusActiveExplanationAlertText"), DialogResult.Ok, callback: delegate (DialogResult result)
 				{
 					if (result == DialogResult.Ok)
 					{
 						if (vipActivatorBonusExist)
 							AppViewModel.Forms.Open(FormType.MyItemsForm, new MyItemsBaseContext.State(Categories.VipActivators));
 					}
-				}, optionalBtnLabel: btnText);
+				}, firstButtonText: btnText);
 			}
 			else
 			{

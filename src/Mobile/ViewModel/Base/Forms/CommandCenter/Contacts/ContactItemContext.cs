@@ -88,8 +88,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts
                 {
                     AppViewModel.Dialogs.OpenMessageBox(
                         Localizer.Instance.Localize("popup-knownUsers-limitExceeded"),
-                        DialogResult.Ok,
-                        isImportant: true);
+                        DialogResult.Ok);
                     return;
                 }
             }

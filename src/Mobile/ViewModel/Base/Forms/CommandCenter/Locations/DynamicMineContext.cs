@@ -116,7 +116,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations
             AppViewModel.Dialogs.OpenMessageBox(
                 Localizer.Instance.Localize("items-dynamicMine-onSend"),
                 DialogResult.Yes | DialogResult.No,
-                isImportant: true,
                 callback: delegate(DialogResult result)
                 {
                     // Only Yes proceeds, and a recall needs the live location.

@@ -212,7 +212,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
         {
             IsMenuOpened.Set(false);
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-allianceMembers-removeMemberConfirm"),
-                DialogResult.Yes | DialogResult.No, logDisable: true, onResult: result =>
+                DialogResult.Yes | DialogResult.No, callback: result =>
                 {
                     if (result != DialogResult.Yes)
                         return;
@@ -223,7 +223,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
                         if (OnChange != null)
                             OnChange.Enqueue();
                     }).Execute();
-                }, buttonStyleResult: ButtonColor.Red);
+                }, buttonColor: ButtonColor.Red);
         }
 
         public void OnRemoveYourself()
@@ -234,14 +234,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
                 Localizer.Instance.Localize(Rank != AllianceMemberRankId.Leader
                     ? "popups-allianceMembers-removeYourselfConfirm"
                     : "popups-allianceMembers-removeAllianceConfirm"),
-                DialogResult.Yes | DialogResult.No, logDisable: true, onResult: result =>
+                DialogResult.Yes | DialogResult.No, callback: result =>
                 {
                     if (result != DialogResult.Yes)
                         return;
 
                     using (var user = AppModel.ReadUserOrUseCurrent())
                         new LeaveAllianceCmd(user.Alliance.Id).Execute();
-                }, buttonStyleResult: ButtonColor.Red);
+                }, buttonColor: ButtonColor.Red);
         }
 
         public void OnRemove()
