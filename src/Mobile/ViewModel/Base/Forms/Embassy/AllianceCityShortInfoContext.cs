@@ -293,7 +293,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 					AppViewModel<MainSceneManager>.Impl.OpenMap(this.MapPos.GetPos(), 0);
 					AppViewModel.Forms.Close();
 				}
-			}, null, btnOkColor: ButtonColor.Red);
+			}, null, buttonColor: ButtonColor.Red);
 		}
 		#endregion
 

@@ -218,7 +218,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
                             {
                                 if (res == DialogResult.Yes)
                                 {
-                                    AppViewModel.Forms.Open<TechInfoContext.State>(FormType.TechInfoForm,
+                                    AppViewModel.Forms.Open(FormType.TechInfoForm,
                                                                 new TechInfoContext.State((int)TechnologyId.Trade_0));
                                 }
                             }
@@ -377,7 +377,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
                        {
                            if (result == DialogResult.Yes)
                            {
-                               AppViewModel.Forms.Open<TechInfoContext.State>(FormType.TechInfoForm,
+                               AppViewModel.Forms.Open(FormType.TechInfoForm,
                                                            new TechInfoContext.State((int)TechnologyId.Porters_0));
                            }
                        }, null, null, false, ButtonColor.Red);

@@ -70,7 +70,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
 			// technology gets the message.
 			if (CheckProtoCrystals() || CheckPreviousTechnologies())
 			{
-				AppViewModel.Popups.Open<ResourceSpecifiedPurchaseConfirmationContext.State>(PopupType.ResourceSpecifiedPurchaseConfirmationPopup, new ResourceSpecifiedPurchaseConfirmationContext.State
+				AppViewModel.Popups.Open(PopupType.ResourceSpecifiedPurchaseConfirmationPopup, new ResourceSpecifiedPurchaseConfirmationContext.State
 				{
 					Text = Localizer.Instance.Localize((_price.GoldMoney > 0.0) ? "popup-techInfo-buyDrawingDescription" : "popup-techInfo-buyDrawingForProtoCrystalsDescription"),
 					Resources = _price,

@@ -549,7 +549,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings
 				_isAttackRequestClickerUser = true;
 			}
 
-			AppViewModel.Forms.Open<EmbassyContext.State>(FormType.EmbassyForm, new EmbassyContext.State(type));
+			AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State(type));
 		}
 
 		private bool ValidateAttackHelpRequestVisibility(UserReadGuard user)
