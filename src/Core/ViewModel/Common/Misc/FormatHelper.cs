@@ -9,7 +9,12 @@ namespace Assets.Core.ViewModel.Common.Misc
 	{
 		public const string UsdFormat = "{0} USD";
 
-		public static string GetDateTimeString(TimeSpan time, DateFormatModes mode, bool colonFormat = false, bool isLongLocalizationStr = false, bool ignoreWeeks = false, bool showEmptyValues = false)
+		/// <summary>
+		/// Stands for a bonus that is not known, such as another player's.
+		/// </summary>
+		public const string DefaultTextBonus = "?";
+
+		public static string GetDateTimeString(this TimeSpan time, DateFormatModes mode = DateFormatModes.Full, bool colonFormat = false, bool isLongLocalizationStr = false, bool ignoreWeeks = false, bool showEmptyValues = false)
 		{
 			return FormatHelper.GetTime((int)mode, time, colonFormat, isLongLocalizationStr, ignoreWeeks, showEmptyValues);
 		}

@@ -194,7 +194,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             // An empty or missing localized format yields an empty string instead of calling
             // string.Format on it.
             return !string.IsNullOrEmpty(descriptionFormat)
-                ? string.Format(descriptionFormat, FormatHelper.GetDateTimeString(daysToRevert, DateFormatModes.Full, shortenCyrillicUnits : false, isTwoGroupsMaximum : false, includeSeconds : true, checkZeroValue : false))
+                ? string.Format(descriptionFormat, FormatHelper.GetDateTimeString(daysToRevert, DateFormatModes.Full, false, false, true))
                 : string.Empty;
         }
     }

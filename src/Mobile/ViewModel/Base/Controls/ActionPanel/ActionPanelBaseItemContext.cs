@@ -97,7 +97,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 				var leftTime = info.LeftTime;
 				// One second or less left leaves the label empty.
 				if (leftTime != null && leftTime.Value.TotalSeconds > 1)
-					timeLeft = leftTime.Value.GetDateTimeString(DateFormatModes.Short, showHours: false, showMinutes: false, showSeconds: false);
+					timeLeft = leftTime.Value.GetDateTimeString(DateFormatModes.Short);
 			}
 			TimeLeft.Set(timeLeft);
 			Progress.Set(progress);

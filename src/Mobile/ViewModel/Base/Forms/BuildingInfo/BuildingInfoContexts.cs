@@ -84,7 +84,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
 
             // A zero construction time is shown as the localized "immediately" text instead of a
             // duration.
-            return constructionTime != TimeSpan.Zero ? constructionTime.GetDateTimeString(DateFormatModes.ThreeValues, showDays: false) : Localizer.Instance.Localize("forms-buildingInfo-immediatelyUpgrade");
+            return constructionTime != TimeSpan.Zero ? constructionTime.GetDateTimeString(DateFormatModes.ThreeValues) : Localizer.Instance.Localize("forms-buildingInfo-immediatelyUpgrade");
         }
 
 

@@ -202,7 +202,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 			if(left.TotalSeconds < 0)
 				return string.Empty;
 
-			return FormatHelper.GetDateTimeString(left, DateFormatModes.ThreeValues, false, false, false, coloredZero: false);
+			return FormatHelper.GetDateTimeString(left, DateFormatModes.ThreeValues, false, false, false);
 		}
 		
 		public void OnBuyClick()

@@ -312,7 +312,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
             // the text is empty.
             if(ability != null && ability.ConstructionInfo.ConstructionStartTime.HasValue && ability.ConstructionInfo.LeftTime != null && ability.ConstructionInfo.LeftTime.Value.TotalSeconds >= 1)
             {
-                DevelopTime.Set(ability.ConstructionInfo.LeftTime.Value.GetDateTimeString(DateFormatModes.Short, hideSeconds: true));
+                DevelopTime.Set(ability.ConstructionInfo.LeftTime.Value.GetDateTimeString(DateFormatModes.Short));
             }
             else
             {

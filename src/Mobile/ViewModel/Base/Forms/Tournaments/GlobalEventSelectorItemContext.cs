@@ -174,7 +174,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
             var additionalMode = TypeOfUsage == UsageType.SectorButton || _generalEventsAmount == 1
                     ? DateFormatModes.PointedShortDate
                     : DateFormatModes.Numbers;
-            return FormatHelper.GetDateTimeString(durationTime, additionalMode, cropTrailingZeroes: false, showDaysAsHours: false, isComplexDateFormat: false, addSpaceAfterDays: false);
+            return FormatHelper.GetDateTimeString(durationTime, additionalMode);
         }
 
         protected virtual string GetDurationTitle(UserReadGuard user)

@@ -132,7 +132,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
 
 				// new DateTime() has zero ticks, so the TimeSpan equals the computed hours.
 				FillingTime.Set(FormatHelper.GetDateTimeString(new TimeSpan(new DateTime().AddHours(hours).Ticks),
-					DateFormatModes.Short, useLongerDatePattern: false, showTimeWithMilliseconds: true, showSeconds: false, showMilliseconds: false));
+					DateFormatModes.Short, false, true));
 			}
 		}
 

@@ -62,8 +62,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
 				return;
 			}
 
-			BonusTime.Set(FormatHelper.GetDateTimeString(_effectItem.ActiveState.Until - AppModel.ServerTime.UtcNow, DateFormatModes.ThreeValues,
-				useLongerDatePattern: false, showTimeWithMilliseconds: false, showSeconds: false, showMilliseconds: false));
+			BonusTime.Set(FormatHelper.GetDateTimeString(_effectItem.ActiveState.Until - AppModel.ServerTime.UtcNow, DateFormatModes.ThreeValues));
 		}
 
         private void SetBonusInfo(UserReadGuard user)

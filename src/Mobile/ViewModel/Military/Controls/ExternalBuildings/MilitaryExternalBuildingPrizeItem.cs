@@ -19,7 +19,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings
       BlackMarketItem prize = StaticData.Current.BlackMarketData.GetType(value);
 
       PrizeValue.Set(FormatHelper.GetDateTimeString(TimeSpan.FromSeconds(prize.BoostData.TimeSeconds), 
-                                                        DateFormatModes.Full, isUTC: false, withoutSeconds: false, t:true));
+                                                        DateFormatModes.Full, false, false, true));
 
       TypeId.Set(value);
     }

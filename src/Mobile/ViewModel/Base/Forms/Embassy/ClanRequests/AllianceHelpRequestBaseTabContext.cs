@@ -299,10 +299,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 			return value.TotalSeconds <= 0 ? string.Empty :
 				FormatHelper.GetDateTimeString(
 					value,
-					DateFormatModes.ThreeValues,
-					isLocalTime: false,
-					addCommaBeforeSeconds: false,
-					ignoreZeroTimePartWithLowerPriority: true);
+					DateFormatModes.ThreeValues, false, false, true);
 
 		}
 
