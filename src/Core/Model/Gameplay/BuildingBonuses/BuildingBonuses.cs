@@ -10,6 +10,7 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.ViewModel.Common.Misc;
 
 namespace Assets.Core.Model.Gameplay.BuildingBonuses
 {

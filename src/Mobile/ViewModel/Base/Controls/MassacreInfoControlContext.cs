@@ -11,6 +11,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Core.ViewModel.Common.Misc;
 
 namespace Assets.Mobile.ViewModel.Base.Controls
 {

@@ -20,6 +20,7 @@ using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Core.Model.AppModel.Settings.Config;
 using Assets.Core.Model.AppModel.Settings.Features;
+using Assets.Core.ViewModel.Common.Misc;
 using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Military.Helpers

@@ -21,6 +21,7 @@ using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 
 using System.Linq;
 using Assets.Core.Model.Gameplay.Bluelight.Data;
+using Assets.Core.ViewModel.Common.Misc;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 {

@@ -10,6 +10,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
     using Core.ViewModel.Common.Contextes;
     using Mobile.ViewModel.Base.Controls;
     using Helpers;
+    using Assets.Core.ViewModel.Common.Misc;
 
     /// <summary>
     /// One builder or researcher slot in the shop. Subclasses supply the worker list through

@@ -15,6 +15,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 	using Helpers;
 	using Forms.ExternalBuildings;
 	using System.Linq;
+	using Assets.Core.ViewModel.Common.Misc;
 
 	/// <summary>
 	/// Action-panel item for the outer building whose construction ends soonest. It shows that

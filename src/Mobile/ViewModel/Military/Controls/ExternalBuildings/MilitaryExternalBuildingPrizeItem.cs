@@ -4,6 +4,7 @@ using Assets.Core.Model.Gameplay.Static;
 using System;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes;
+using Assets.Core.ViewModel.Common.Misc;
 
 namespace Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings
 {

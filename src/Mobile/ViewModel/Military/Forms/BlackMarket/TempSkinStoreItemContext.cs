@@ -10,6 +10,7 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo;
+using Assets.Core.ViewModel.Common.Misc;
     
 namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
 {

@@ -12,6 +12,7 @@ using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.Model.Gameplay.SectorScene;
+using Assets.Core.ViewModel.Common.Misc;
     
 namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
 {

@@ -13,6 +13,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings;
 using Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings;
 using Assets.Mobile.ViewModel.Military.Helpers;
+using Assets.Core.ViewModel.Common.Misc;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 {

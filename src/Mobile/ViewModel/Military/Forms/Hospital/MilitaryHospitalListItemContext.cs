@@ -12,6 +12,7 @@ using Assets.Core.Model.Gameplay.Units;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Helpers;
+using Assets.Core.ViewModel.Common.Misc;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.Hospital
 {

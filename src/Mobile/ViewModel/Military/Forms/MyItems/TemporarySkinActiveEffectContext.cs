@@ -10,6 +10,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
 using Assets.Core.Model.Common.Localization;
 using Assets.Mobile.ViewModel.Base.Helpers;
+using Assets.Core.ViewModel.Common.Misc;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.MyItems
 {

@@ -20,6 +20,7 @@ using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
+using Assets.Core.ViewModel.Common.Misc;
 
 
 namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
