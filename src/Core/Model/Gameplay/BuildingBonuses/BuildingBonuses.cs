@@ -11,6 +11,7 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
 namespace Assets.Core.Model.Gameplay.BuildingBonuses
 {

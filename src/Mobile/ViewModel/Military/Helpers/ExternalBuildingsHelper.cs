@@ -21,6 +21,7 @@ using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Core.Model.AppModel.Settings.Config;
 using Assets.Core.Model.AppModel.Settings.Features;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Military.Helpers

@@ -21,6 +21,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Forms.AllianceCity;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;

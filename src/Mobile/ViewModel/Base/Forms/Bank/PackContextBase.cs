@@ -22,6 +22,7 @@ using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using System.Linq;
 using Assets.Core.Model.Gameplay.Bluelight.Data;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 {

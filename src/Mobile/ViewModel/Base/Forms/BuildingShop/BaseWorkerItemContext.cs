@@ -11,6 +11,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
     using Mobile.ViewModel.Base.Controls;
     using Helpers;
     using Assets.Core.ViewModel.Common.Misc;
+    using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
     /// <summary>
     /// One builder or researcher slot in the shop. Subclasses supply the worker list through

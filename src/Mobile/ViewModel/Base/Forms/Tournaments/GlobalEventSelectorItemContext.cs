@@ -8,6 +8,7 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Core.Model.Common;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
 using Assets.Core.Model.Common.Localization;

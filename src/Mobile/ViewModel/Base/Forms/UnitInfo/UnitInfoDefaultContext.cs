@@ -15,6 +15,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
     using Assets.Core.ViewModel;
     using Assets.Core.ViewModel.Common.Contextes.Core;
     using Assets.Core.ViewModel.Common.Misc;
+    using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
     using Assets.Core.ViewModel.Common.Navigation;
     using Assets.Mobile.ViewModel.Base.Controls;
     using Assets.Mobile.ViewModel.Base.Forms.UnitShop;

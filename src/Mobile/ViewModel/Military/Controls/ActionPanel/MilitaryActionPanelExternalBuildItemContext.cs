@@ -16,6 +16,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 	using Forms.ExternalBuildings;
 	using System.Linq;
 	using Assets.Core.ViewModel.Common.Misc;
+	using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
 	/// <summary>
 	/// Action-panel item for the outer building whose construction ends soonest. It shows that

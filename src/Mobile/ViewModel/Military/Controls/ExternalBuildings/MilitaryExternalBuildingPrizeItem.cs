@@ -5,6 +5,7 @@ using System;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
 namespace Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings
 {

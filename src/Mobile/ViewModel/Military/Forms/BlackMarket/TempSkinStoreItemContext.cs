@@ -11,6 +11,7 @@ using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
     
 namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
 {

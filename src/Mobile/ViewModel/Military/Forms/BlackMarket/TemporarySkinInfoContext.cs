@@ -13,6 +13,7 @@ using Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.Model.Gameplay.SectorScene;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
     
 namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
 {

@@ -14,6 +14,7 @@ using Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings;
 using Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings;
 using Assets.Mobile.ViewModel.Military.Helpers;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 {

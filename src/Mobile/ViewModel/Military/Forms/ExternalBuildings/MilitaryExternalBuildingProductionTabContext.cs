@@ -17,6 +17,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.States;
 using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings;
 using Assets.Mobile.ViewModel.Military.Helpers;
