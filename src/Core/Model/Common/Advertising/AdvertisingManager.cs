@@ -14,6 +14,7 @@ namespace Assets.Core.Model.Common.Advertising {
 	using Assets.Core.Dependencies.Advertising.Adjust;
 	using Assets.Core.Dependencies.Advertising.GoogleAnalytics;
 	using Assets.Core.Dependencies.Advertising.Firebase;
+	using Assets.Core.ViewModel.Common.Support;
 
 	/// <summary>
 	/// Sends game milestones to Google Analytics, Adjust and Firebase as the event table directs.

@@ -65,7 +65,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
         public void OnClose()
         {
-            Close();
+            Close(false);
         }
         #endregion
     }

@@ -52,7 +52,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
         #region UI Event handlers
         public void OnClose()
         {
-            Close();
+            Close(false);
         }
 
         public void OnSearch()

@@ -305,7 +305,7 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
 			return field.GetValue( node );
 		}
 
-		public static IContext FindInnerContext( this IContext node, IBindingPath path, IBinding binding )
+		public static IContext FindInnerContext( this IContext node, IBindingPath path, IBinding binding = null )
 		{
 			return FindInnerContext( node, path.GetEnumerator(), binding );
 		}

@@ -66,6 +66,14 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
         }
 
         /// <summary>
+        /// Forgets the bindings, so the next value change updates none of them.
+        /// </summary>
+        public void ClearBindingDependencies()
+        {
+            _dependencies.Clear();
+        }
+
+        /// <summary>
         /// Moves the enabled state from the old value to the new one, then notifies as
         /// Property does.
         /// </summary>

@@ -16,6 +16,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 using Assets.Core.Views;
 using Assets.Core.Views.Base;
+using Assets.Core.ViewModel.Common.Support;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Settings
 {

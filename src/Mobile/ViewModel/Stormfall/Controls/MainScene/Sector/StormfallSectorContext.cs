@@ -188,7 +188,7 @@ namespace Assets.Mobile.ViewModel.Stormfall.Controls.MainScene.Sector
 
         private void HideAllPointers(LayerId layerId, bool isActive)
         {
-            if (layerId == LayerId.CommonGui && !isActive)
+            if (layerId == LayerId.Navigation && !isActive)
             {
                 _moveToSlotId = -1;
                 HideAllSelectors();
