@@ -170,11 +170,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
             if (durationTime.TotalSeconds <= 0)
             { return string.Empty; }
 
-            // Sector buttons, or a list that holds exactly one general event, use the pointed
-            // short-date format. Every other case uses the numeric format.
+            // Sector buttons, or a list that holds exactly one general event, use the short
+            // format. Every other case shows three values.
             var additionalMode = TypeOfUsage == UsageType.SectorButton || _generalEventsAmount == 1
-                    ? DateFormatModes.PointedShortDate
-                    : DateFormatModes.Numbers;
+                    ? DateFormatModes.Short
+                    : DateFormatModes.ThreeValues;
             return FormatHelper.GetDateTimeString(durationTime, additionalMode);
         }
 
