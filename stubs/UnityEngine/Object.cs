@@ -50,11 +50,11 @@ public class Object
 
     public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => EngineLoop.DestroyNow(obj);
 
-    /// <summary>Keeps the object's root through scene switches.</summary>
+    /// <summary>Keeps the object's root, and all under it, through scene switches.</summary>
     public static void DontDestroyOnLoad(Object target)
     {
         var go = target as GameObject ?? (target as Component)?.gameObject;
-        if (go != null) go.transform.root.gameObject.KeepOnLoad = true;
+        if (go != null) go.transform.root.gameObject.KeepOnLoad(true);
     }
 
     public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
@@ -84,7 +84,7 @@ public class Object
         var go = original as GameObject ?? (original as Component)?.gameObject;
         if (go == null)
         {
-            var copy = (Object)original.MemberwiseClone();
+            var copy = original.Copy();
             copy.name = original.name + "(Clone)";
             return copy;
         }
@@ -97,6 +97,9 @@ public class Object
         clone.SetActive(go.activeSelf);
         return map[original];
     }
+
+    /// <summary>A copy of an asset (not a scene object).</summary>
+    private protected virtual Object Copy() => (Object)MemberwiseClone();
 
     private static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map, Transform parent = null)
     {
