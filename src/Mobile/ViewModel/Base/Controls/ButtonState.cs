@@ -7,6 +7,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
     {
         Regular,
         Recommended,
-        Disabled
+        Disabled,
+        Warning
     }
 }
