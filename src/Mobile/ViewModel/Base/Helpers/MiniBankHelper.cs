@@ -75,7 +75,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             }
             if (data.Price != null && data.Price.GoldMoney.IsGreaterThanZero())
             {
-                AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, new MiniBankPurchaseConfirmationContext.State(data.Price, data.OnOkCallback, data.DescriptionText, data.ButtonText, callbackWithBool: data.OnCallbackWithBool));
+                AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, new MiniBankPurchaseConfirmationContext.State(data.Price, data.OnOkCallback, data.DescriptionText, data.ButtonText, onOkCallbackWithBool: data.OnCallbackWithBool));
             }
             else
             {

@@ -102,7 +102,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
             // player gains resources it shrinks.
             var price = GetPrice(user, CurrentState.Price);
 
-            Resources.Set(user, price, res: CurrentState.AdditionalRes);
+            Resources.Set(user, price, additionalResources: CurrentState.AdditionalRes);
             SetResourcePacks(user, price);
 
             // Must run after the lists are updated. If nothing is missing any more, the popup
