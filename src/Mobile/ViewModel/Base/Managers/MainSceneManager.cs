@@ -46,7 +46,7 @@ namespace Assets.Mobile.ViewModel.Base.Managers
 		/// null. Each call adds another handler, so passing the same callback twice makes it run
 		/// twice.
 		/// </summary>
-		public MainSceneContext TryGetContext(Action onLoaded)
+		public MainSceneContext TryGetContext(Action onLoaded = null)
 		{
 			if (_context != null)
 				return _context;
