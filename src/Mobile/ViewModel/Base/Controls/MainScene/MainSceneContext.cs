@@ -12,8 +12,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
     /// Context of the main scene, handed to MainSceneManager by the scene's view. It shows either
     /// the sector or the global map (SectorActive), keeps the sound settings and the managers that
     /// live as long as the scene: chat state, auto-opening and level-ups.
-    /// The sector and the notifications are enabled by their own views; the map, which several
-    /// views share without holding it, is enabled here while it is shown.
+    /// The sector and the map are enabled here while they are shown, since views share them
+    /// without always holding them.
     /// </summary>
     public class MainSceneContext : RefreshableContext
     {
@@ -26,6 +26,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
         public readonly MainSceneChatContext Chat = new MainSceneChatContext();
         public readonly AutoFirstOpenContext AutoFirstOpening = new AutoFirstOpenContext();
         public readonly LevelUpManagerContext LevelUpManager = new LevelUpManagerContext();
+        public readonly NotificationsContext Notifications = new NotificationsContext();
         public readonly MainSceneVipContext Vip;
         public readonly AutoReportOpeningContext AutoReportOpening;
 
@@ -35,14 +36,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
             Vip = vip;
             AutoReportOpening = autoReportOpeningContext;
             GlobalMap = GetGlobalMapContext();
-            Notifications = new NotificationsContext();
         }
 
         public SectorContext Sector { get; private set; }
 
         public BaseGlobalMapContext GlobalMap { get; private set; }
-
-        public NotificationsContext Notifications { get; private set; }
 
         protected virtual BaseGlobalMapContext GetGlobalMapContext()
         {
@@ -53,23 +51,29 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
         {
             SectorActive.Set(true);
             GlobalMap.Disable();
+            if (Enabled)
+                Sector.Enable();
         }
 
         public void OpenMap()
         {
             SectorActive.Set(false);
+            Sector.Disable();
             if (Enabled)
                 GlobalMap.Enable();
         }
 
         protected override void OnEnabled()
         {
-            if (!SectorActive)
+            if (SectorActive)
+                Sector.Enable();
+            else
                 GlobalMap.Enable();
         }
 
         protected override void OnDisabled()
         {
+            Sector.Disable();
             GlobalMap.Disable();
         }
 
