@@ -6,9 +6,37 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI;
 
+public struct SpriteState
+{
+    public Sprite highlightedSprite { get; set; }
+    public Sprite pressedSprite { get; set; }
+    public Sprite disabledSprite { get; set; }
+}
+
 public class Selectable : UIBehaviour
 {
-    public bool interactable { get; set; } = true;
+    public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+
+    protected enum SelectionState { Normal = 0, Highlighted = 1, Pressed = 2, Disabled = 3 }
+
+    private bool _interactable = true;
+
+    public Transition transition { get; set; } = Transition.ColorTint;
+    public SpriteState spriteState { get; set; }
+
+    /// <summary>Switching it shows the control as normal or disabled.</summary>
+    public bool interactable
+    {
+        get => _interactable;
+        set
+        {
+            if (_interactable == value) return;
+            _interactable = value;
+            DoStateTransition(value ? SelectionState.Normal : SelectionState.Disabled, true);
+        }
+    }
+
+    protected virtual void DoStateTransition(SelectionState state, bool instant) { }
 
     public virtual void OnSelect(BaseEventData eventData) { }
 }
@@ -108,7 +136,7 @@ public class InputField : Selectable
     }
 }
 
-public class ScrollRect : UIBehaviour
+public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     [Serializable]
     public class ScrollRectEvent : UnityEvent<Vector2> { }
@@ -144,4 +172,16 @@ public class ScrollRect : UIBehaviour
     private float HiddenHeight => content == null ? 0 : content.rect.height - (viewport ?? (RectTransform)transform).rect.height;
 
     public void StopMovement() => velocity = Vector2.zero;
+
+    public virtual void OnBeginDrag(PointerEventData eventData) { }
+
+    /// <summary>Moves the content with the pointer along the directions that scroll.</summary>
+    public virtual void OnDrag(PointerEventData eventData)
+    {
+        if (content == null) return;
+        content.anchoredPosition += new Vector2(horizontal ? eventData.delta.x : 0, vertical ? eventData.delta.y : 0);
+        onValueChanged.Invoke(new Vector2(0, verticalNormalizedPosition));
+    }
+
+    public virtual void OnEndDrag(PointerEventData eventData) { }
 }

@@ -275,7 +275,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 				if (user.Alliance.UserIsTrial)
 				{
 					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-embassy-goToAllianceCity-userIsTrial"),
-						DialogResult.Ok, true, btnOkColor: ButtonColor.Red);
+						DialogResult.Ok, true, buttonColor: ButtonColor.Red);
 
 					return;
 				}
@@ -293,7 +293,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 					AppViewModel<MainSceneManager>.Impl.OpenMap(this.MapPos.GetPos(), 0);
 					AppViewModel.Forms.Close();
 				}
-			}, null, btnOkColor: ButtonColor.Red);
+			}, null, buttonColor: ButtonColor.Red);
 		}
 		#endregion
 

@@ -15,6 +15,8 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 	using Helpers;
 	using Forms.ExternalBuildings;
 	using System.Linq;
+	using Assets.Core.ViewModel.Common.Misc;
+	using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
 	/// <summary>
 	/// Action-panel item for the outer building whose construction ends soonest. It shows that
