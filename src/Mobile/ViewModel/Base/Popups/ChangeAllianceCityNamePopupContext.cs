@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.Model;
-using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.ProfanityFilter;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Cities.Commands;

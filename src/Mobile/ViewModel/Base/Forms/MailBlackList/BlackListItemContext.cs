@@ -1,7 +1,6 @@
 using System;
 using Assets.Core.Model;
 using Assets.Core.ViewModel.Common.Contextes;
-using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.MailBlackList
