@@ -1,18 +1,18 @@
 namespace Assets.Core.Views.Base.Common.Bindings.Core
 {
 	/// <summary>
-	/// Both counts for either direction.
+	/// TwoWay counts for either direction.
 	/// </summary>
 	public static class BindingDirectionExtensions
 	{
 		public static bool NeedsViewTracking(this BindingDirection val)
 		{
-			return val == BindingDirection.Both || val == BindingDirection.ViewToModelOnly;
+			return val == BindingDirection.TwoWay || val == BindingDirection.ViewToModelOnly;
 		}
 
 		public static bool NeedsViewUpdate(this BindingDirection val)
 		{
-			return val == BindingDirection.Both || val == BindingDirection.ModelToViewOnly;
+			return val == BindingDirection.TwoWay || val == BindingDirection.ModelToViewOnly;
 		}
 	}
 }

@@ -17,14 +17,14 @@ namespace Assets.Core.Views.Base.Common.Bindings.UI
         /// </summary>
         protected override void OnChange()
         {
-            if (Values.Count == 0 || string.IsNullOrEmpty(Path))
+            if (Values.Count == 0 || Path == null || Path.Empty)
                 return;
 
             var value = FindValueAt(Path);
             if (value == null)
             {
                 // Paths that start with the ignore character fail without an error log.
-                if (Path[0] != Localizer.IgnoreCharacter)
+                if (Path.ToString()[0] != Localizer.IgnoreCharacter)
                 {
                     Debug.LogError("Can't find any value for " + Path + " in " + this);
                 }
