@@ -5,6 +5,7 @@ using System.Reflection;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Views.Base.Common.Animations.Tweeners;
 using Assets.Core.Views.Base.Common.Misc;
+using Assets.Mobile.Views.NGUI.Extensions.Animations.Tweeners;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -79,6 +80,14 @@ namespace Assets.Core.Views.Base.Sound
             }
         }
 
+        /// <summary>
+        /// Registers a preset tweener for a parameter; a later TweenParam of that name uses it.
+        /// </summary>
+        public void AddTweener(string paramName, ITweenMixer tween)
+        {
+            Tweeners[paramName] = tween;
+        }
+
         public void TweenParam(string paramName, float value, float transitionTime)
         {
             ITweenMixer tween;
@@ -87,7 +96,7 @@ namespace Assets.Core.Views.Base.Sound
             if (!Tweeners.TryGetValue(paramName, out tween))
             {
                 tween =
-                    Instance.gameObject.AddComponent<TweenMixer>();
+                    Instance.gameObject.AddComponent<TweenMixerNGUI>();
 
                 if (tween == null)
                 {

@@ -1,11 +1,11 @@
-using Assets.Core.Views.Base.Common.Animations.Tweeners;
+using Assets.Mobile.Views.NGUI.Extensions.Animations.Tweeners;
 using UnityEngine;
 
 namespace Assets.Core.Views.Base.Sound
 {
     public class TweenMixerPreset : MonoBehaviour
     {
-        public TweenMixer TweenMixer;
+        public TweenMixerNGUI TweenMixer;
 
         protected void Awake()
         {

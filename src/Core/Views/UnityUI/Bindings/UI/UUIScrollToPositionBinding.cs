@@ -1,4 +1,5 @@
 using Assets.Core.Views.Base.Common.Animations.Tweeners;
+using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 using Assets.Core.Views.Base.Common.Bindings.Geometry;
 using Assets.Core.Views.UnityUI.Common.Cameras;
 using UnityEngine;
@@ -12,7 +13,7 @@ namespace Assets.Core.Views.UnityUI.Bindings.UI
     public class UUIScrollToPositionBinding : NumericBinding, UnityEngine.UI.ILayoutController
     {
         public UUIDragCamera DragCamera;
-        public TweenPosition Tween;
+        public UUITweenPosition Tween;
 
         private int _index;
         private bool _isDirty;

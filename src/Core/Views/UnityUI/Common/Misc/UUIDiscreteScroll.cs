@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Assets.Core.Views.Base.Common.Animations.Tweeners;
+using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 using Assets.Core.Views.UnityUI.Common.Swipe;
 
 namespace Assets.Core.Views.UnityUI.Common.Misc
@@ -16,7 +17,7 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
     {
         public event Action<int> OnDragFinished;
         public RectTransform Container;
-        public TweenPosition Tween;
+        public UUITweenPosition Tween;
 
         /// <summary>
         /// childCount / 2, the middle slot. Zero means not yet initialised, so with one child
