@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model;
-using Assets.Core.Model.AppHub;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Notes;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
@@ -10,8 +9,6 @@ using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Dialogs;
-using Assets.Core.ViewModel.Common.Forms;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms;
@@ -239,7 +236,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 			if (_tournamentPrototypeId == null)
 				return;
 
-			AppViewModel.Forms.Open(FormType.AllianceEffects, new AllianceEffectsFormContext.State{ AllianceId = CurrentState.AllianceId});
+			AppViewModel.Forms.Open(FormType.AllianceEffectsForm, new AllianceEffectsFormContext.State{ AllianceId = CurrentState.AllianceId});
 			ClosePopup();
 		}
 		#endregion

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Contexts.ViewModel.Common.Misc;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Login;
-using Assets.Core.Utility.Logger;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
@@ -105,7 +103,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.IntroScene
             // Loading.
             AppViewModel.SwitchToScene(SceneId.Loading, () =>
             {
-                AppViewModel.Popups.Open(PopupType.Authorization, new AuthorizationContext.State
+                AppViewModel.Popups.Open(PopupType.AuthorizationPopup, new AuthorizationContext.State
                 {
                     BraredexIdMode = true
                 });
@@ -128,7 +126,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.IntroScene
 
         public void OnLanguagePopup()
         {
-            AppViewModel.Popups.Open(PopupType.ChooseLanguage, new ChooseLanguageContext.State
+            AppViewModel.Popups.Open(PopupType.ChooseLanguagePopup, new ChooseLanguageContext.State
             {
                 AllianceLanguage = _currentLanguage,
                 OnLanguageChoosen = LanguageChanged

@@ -6,7 +6,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.BlackMarkets.Commands;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.PromotionOffers.Commands;
 using Assets.Core.Model.Gameplay.PromotionOffers.Data;
@@ -16,7 +15,7 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using Assets.Mobile.ViewModel.Base.Forms.PromotionPacks;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 {

@@ -7,19 +7,11 @@ using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Quests.Data;
-using Assets.Core.Model.Gameplay.Server.Mappers;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.AppContexts;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Controls.Images;
-using Assets.Core.ViewModel.Common.Controls.Images.Commands;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Utilities;
-using Assets.Mobile.ViewModel.Base.Controls.Quests;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
-using Assets.Mobile.ViewModel.Base.Forms.AttackDefenseBoostItem;
-using Assets.Mobile.ViewModel.Base.Forms.Questinfo.Quests;
 using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using System;
@@ -100,7 +92,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.GlobalEvents
 				this.OnExitMission();
 				return;
 			}
-			AppViewModel.Forms.Open(FormType.AllianceMission, new AllianceMissionContext.State
+			AppViewModel.Forms.Open(FormType.AllianceMissionForm, new AllianceMissionContext.State
 			{
 				MissionId = base.EventId
 			});

@@ -4,7 +4,6 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks
     using Assets.Core.Model;
     using Assets.Core.Model.Common.AbTests;
     using Assets.Core.Model.Common.Settings;
-    using Assets.Core.Model.DTO.Server;
     using Assets.Core.Model.Gameplay;
     using Assets.Core.Model.Gameplay.Quests.Data;
     using Assets.Core.ViewModel;
@@ -105,7 +104,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks
                 ShowBackButton = true
             };
 
-            forms.Open(FormType.PromotionPack, state);
+            forms.Open(FormType.PromotionPackForm, state);
         }
 
         protected override void SetPurchaseValidatedCallback()
