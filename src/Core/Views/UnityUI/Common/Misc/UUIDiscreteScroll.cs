@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 using Assets.Core.Views.Base.Common.Animations.Tweeners;
 using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 using Assets.Core.Views.UnityUI.Common.Swipe;
+using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 
 namespace Assets.Core.Views.UnityUI.Common.Misc
 {
