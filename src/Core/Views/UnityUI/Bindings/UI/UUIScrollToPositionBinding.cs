@@ -1,5 +1,4 @@
 using Assets.Core.Views.Base.Common.Animations.Tweeners;
-using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 using Assets.Core.Views.Base.Common.Bindings.Geometry;
 using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 using Assets.Core.Views.UnityUI.Common.Cameras;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Assets.Core.Views.Base.Common.Animations.Tweeners;
-using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 using Assets.Core.Views.UnityUI.Common.Swipe;
 using Assets.Core.Views.UnityUI.Common.Animations.Tweeners;
 
