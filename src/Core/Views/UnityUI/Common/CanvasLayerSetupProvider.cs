@@ -47,7 +47,7 @@ namespace Assets.Core.Views.UnityUI.Common
 		/// The handler runs first, so a render mode switch happens before the camera is assigned.
 		/// Reference resolution comes from the main root size only when UseRootResolution is set.
 		/// </summary>
-		public void SetupCanvas(Camera canvasCamera)
+		public void SetupCanvas(UnityEngine.Camera canvasCamera)
 		{
 			var handler = GetComponent<ICanvasLayerSetupProviderHandler>();
 			if (handler != null)

@@ -10,7 +10,7 @@ namespace Assets.Mobile.Views.NGUI.Controls
     /// and calls camera top rect resize and camera constrain to bounds. 
     /// </summary>
     [RequireComponent(typeof(UIWidget))]
-    public class CameraScrollController : NGUICameraDepthSetter
+    public class CameraScrollController : Assets.Core.Views.Base.Common.Cameras.CameraDepthSetter
     {
         /// <summary>
         /// The draggable camera [Assuming it exists].

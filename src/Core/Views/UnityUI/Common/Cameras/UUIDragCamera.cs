@@ -28,7 +28,7 @@ namespace Assets.Core.Views.UnityUI.Common.Cameras
 		[Range(1, 100)]
 		public float DampenCoefficient = 12f;
 
-		public Camera Camera;
+		public UnityEngine.Camera Camera;
 		public PivotType ContentPivot;
 		public Transform ScaleProvider;
 		public bool SetCameraDepthByLayer;

@@ -9,10 +9,10 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
     /// Sits on a camera and passes UI pointer events on to the 3D colliders that a physics ray from
     /// this camera hits.
     /// </summary>
-    [RequireComponent(typeof(Camera))]
+    [RequireComponent(typeof(UnityEngine.Camera))]
     public class EventCameraRayTracer : MonoBehaviour, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler
     {
-        private Camera _currentCamera;
+        private UnityEngine.Camera _currentCamera;
         /// <summary>
         /// -1 sets every bit, so by default every layer can receive events.
         /// </summary>

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Mobile.Views.Base.Controls.Wizard;
-using Assets.Mobile.Views.Base.Controls.Wizard.WizardEnumsHelpers;
+using static Assets.Mobile.Views.Base.Controls.Wizard.WizardEnumsHelpers;
 using Assets.Core.Views.Base.Common.Bindings.Commands;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.Base.Common.Misc;
@@ -15,7 +15,7 @@ namespace Assets.Mobile.Views.Military.Controls.Wizard
   /// On a tap for a recommended quest, starts the tutorial mapped to the bound quest prototype.
   /// </summary>
   [RequireComponent(typeof(UUICustomEventTrigger))]
-  public class MilitaryRecommendedQuestsHelper : Binding
+  public class MilitaryRecommendedQuestsHelper : Assets.Core.Views.Base.Common.Bindings.Core.Binding
   {
     [System.Serializable]
     public class WizardQuestPair

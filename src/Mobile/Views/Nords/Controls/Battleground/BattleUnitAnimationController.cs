@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Mobile.ViewModel.Base.Controls.BattleContext;
+using static Assets.Mobile.ViewModel.Base.Controls.BattleContext;
 using Assets.Mobile.Views.NGUI.Extensions.Animations.Tweeners;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using Assets.Core.Views.Base.Common;
-using Assets.Mobile.ViewModel.Base.Controls.BattleContext;
+using Assets.Mobile.ViewModel.Base.Controls;
 
 namespace Assets.Mobile.Views.Nords.Controls.Battleground
 {

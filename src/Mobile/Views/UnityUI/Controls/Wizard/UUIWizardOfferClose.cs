@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Core.ViewModel;
 using Assets.Mobile.Views.Base.Controls.Wizard;
-using Assets.Mobile.Views.Base.Controls.Wizard.WizardEnumsHelpers;
+using static Assets.Mobile.Views.Base.Controls.Wizard.WizardEnumsHelpers;
 using UnityEngine;
 
 namespace Assets.Mobile.Views.UnityUI.Controls.Wizard

@@ -223,7 +223,7 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
             if (null != ItemPostInit) ItemPostInit(obj);
         }
 
-        protected void RaiseUpdated()
+        protected virtual void RaiseUpdated()
         {
             if (null != Updated) Updated();
         }

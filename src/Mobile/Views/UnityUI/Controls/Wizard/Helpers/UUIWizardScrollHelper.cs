@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.Views.Base.Controls.Wizard;
-using Assets.Mobile.Views.Base.Controls.Wizard.WizardEnumsHelpers;
+using static Assets.Mobile.Views.Base.Controls.Wizard.WizardEnumsHelpers;
 using Assets.Core.Views.UnityUI.Common.Cameras;
 using UnityEngine;
 using UnityEngine.UI;

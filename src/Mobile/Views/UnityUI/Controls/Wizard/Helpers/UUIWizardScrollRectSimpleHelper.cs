@@ -2,7 +2,7 @@ using System;
 using Assets.Core.Model;
 using Assets.Mobile.Views.Base.Controls.Wizard;
 using Assets.Mobile.Views.Base.Controls.Wizard.Clients;
-using Assets.Mobile.Views.Base.Controls.Wizard.WizardEnumsHelpers;
+using static Assets.Mobile.Views.Base.Controls.Wizard.WizardEnumsHelpers;
 using UnityEngine;
 using UnityEngine.UI;
 
