@@ -380,6 +380,10 @@ namespace Assets.Core.Views.Base
 
         IResourceManager IAppView.ResourceManager { get { return _resourceManager; } }
 
+        private readonly ViewModel.Common.Map.IMapHelper _mapHelper = new Common.Map.MapHelper();
+
+        ViewModel.Common.Map.IMapHelper IAppView.MapHelper { get { return _mapHelper; } }
+
         public bool IsHdModeSupported
         {
             get { return Settings.Screen.IsHdModeSupported; }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Map;
 using Assets.Core.Views.Base.Common.Bundles;
 using Assets.Core.Views.Base.Common.Managing.ResourceManaging;
 using JetBrains.Annotations;
@@ -25,6 +26,8 @@ namespace Assets.Core.Views.Base
         IBundleManager Bundles { get;}
 
         IResourceManager ResourceManager { get; }
+
+        IMapHelper MapHelper { get; }
 
         /// <summary>
         /// NotNull is a JetBrains annotation only; nothing enforces it at runtime, so pass an empty
