@@ -1,7 +1,6 @@
 namespace Assets.Mobile.ViewModel.Base.Popups
 {
 	using Assets.Core.Dependencies.Helpers;
-	using Assets.Core.Model.AppModel;
 	using Assets.Core.Model.Common.Analytics;
 	using Assets.Core.Model.Common.Analytics.Data;
 	using Assets.Core.Model.Common.Localization;

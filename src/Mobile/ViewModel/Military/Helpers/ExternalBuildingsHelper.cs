@@ -15,7 +15,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using Assets.Core.Model.AppModel;
+using static Assets.Core.Model.AppModel;
 using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Mobile.ViewModel.Base.Controls;
@@ -23,8 +23,6 @@ using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Military.Forms.Protect;
 using Assets.Mobile.ViewModel.Military.Forms.Questinfo;
 using Assets.Mobile.ViewModel.Military.ORCServices;
-using Assets.Core.Model.AppModel.Settings.Config;
-using Assets.Core.Model.AppModel.Settings.Features;
 using Assets.Mobile.ViewModel.Base.Helpers.Viewers;
 using Assets.Mobile.ViewModel.Military.Helpers.Viewers;
 
@@ -65,7 +63,7 @@ namespace Assets.Mobile.ViewModel.Military.Helpers
 		public static int GetAvailableSlotsCount(UserReadGuard user)
 		{
 			var result = 0;
-			var UnlockLevels = Features.ExternalSlots.SlotUnlockLevels;
+			var UnlockLevels = Settings.Features.ExternalSlots.SlotUnlockLevels;
 			if (UnlockLevels == null) return result;
 			for (int curSlot = 0; curSlot < UnlockLevels.Length; curSlot++)
 			{

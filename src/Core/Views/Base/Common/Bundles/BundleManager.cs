@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Login.Bundles;

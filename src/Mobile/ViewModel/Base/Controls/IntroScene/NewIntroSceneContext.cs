@@ -1,4 +1,4 @@
-using Assets.Core.Model.AppModel;
+using static Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.ViewModel;

@@ -1,4 +1,4 @@
-using Assets.Core.Model.AppModel;
+using static Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.ViewModel;

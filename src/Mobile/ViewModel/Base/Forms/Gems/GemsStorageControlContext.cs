@@ -1,7 +1,6 @@
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Dependencies.Utility;
 using Assets.Core.Model;
-using Assets.Core.Model.AppModel.Settings;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
@@ -129,7 +128,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 			if (this.StorageSate.Value == 2 && gems != null)
 			{
 				int gemsCraftPairCount = GemsHelper.GetGemsCraftPairCount(user, gems.ToList<SceneObject>());
-				this.CraftAllGemsEnabled.Set(gemsCraftPairCount >= Features.AllGemsCraftPairCount);
+				this.CraftAllGemsEnabled.Set(gemsCraftPairCount >= AppModel.Settings.Features.AllGemsCraftPairCount);
 				return;
 			}
 			this.CraftAllGemsEnabled.Set(false);

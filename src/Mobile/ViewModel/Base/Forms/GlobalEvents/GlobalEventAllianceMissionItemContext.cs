@@ -1,5 +1,4 @@
 using Assets.Core.Model;
-using Assets.Core.Model.AppModel.Settings;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Commands;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Notes;

@@ -1,4 +1,4 @@
-using Assets.Core.Model.AppModel;
+using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.Tabs;
@@ -25,7 +25,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
             base.FillData(user);
 
             // When movement boosts are disabled, this fill does not touch the send-troops list.
-            if (Settings.Features.MovementBoostsEnabled)
+            if (AppModel.Settings.Features.MovementBoostsEnabled)
             {
                 SendingTroopsBoostItemsCollection
                     .GetSetter(GetBoostsSendingTroopsList(user))

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Model.AppModel.Settings;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
@@ -322,7 +321,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo {
             if (questState.PrototypeId == 80394) {
                 // Prototype 80394 opens the profile only while the user has no Facebook id (null
                 // or empty). Once one is set, the quest has no target.
-                return string.IsNullOrEmpty(SocialUser.Data.FacebookId) ? QuestTargetType.Profile : QuestTargetType.None;
+                return string.IsNullOrEmpty(Assets.Core.Model.AppModel.Settings.SocialUser.Data.FacebookId) ? QuestTargetType.Profile : QuestTargetType.None;
             }
             if (questState.PrototypeId == 70713 || questState.PrototypeId == 70715) {
                 return QuestTargetType.OpenAllianceCity;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Model.AppModel;
+using static Assets.Core.Model.AppModel;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Dungeon.Data.Consts;
 using Assets.Core.Model.Gameplay.Quests;

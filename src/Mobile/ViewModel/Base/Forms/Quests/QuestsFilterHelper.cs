@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Dependencies.Utility;
-using Assets.Core.Model.AppModel;
+using static Assets.Core.Model.AppModel;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Quests.Completions;
@@ -94,7 +94,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Quests
         {
             // Union drops repeats by default equality, so a quest found in both sources appears
             // once, in its story position.
-            var quests = Settings.Features.StoryRaidsEnabled ? user.Quests.GetOpenedStoryQuests().Union(user.Quests.GetSortedMilitaryQuests()) : 
+            var quests = Assets.Core.Model.AppModel.Settings.Features.StoryRaidsEnabled ? user.Quests.GetOpenedStoryQuests().Union(user.Quests.GetSortedMilitaryQuests()) : 
                                                                         user.Quests.GetSortedMilitaryQuests();
 
             var itemParam = GetQuestFilterParams(quests, closeQuestContext, recommendedQuestId);

@@ -2,7 +2,6 @@ using Assets.Core.Dependencies;
 using Assets.Core.Dependencies.Kayako;
 using Assets.Core.Dependencies.Utility;
 using Assets.Core.Model;
-using Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Common.Analytics.Data;
 using Assets.Core.Model.Common.Localization;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Core.Model;
-using Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Common.SocialInteraction;

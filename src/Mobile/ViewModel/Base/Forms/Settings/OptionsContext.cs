@@ -166,7 +166,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
                         // The new setting is stored before the restart is requested. Cancel puts
                         // the switch back instead.
                         AppModel.Settings.HdModeEnabled = !HdMode.IsOn ? SettingState.Disabled : SettingState.Enabled;
-                        AppViewModel.Impl.RequestRestart(LoginParams.Default());
+                        AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.Default());
 
                     }
                     else
@@ -220,7 +220,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
 								// The restart is requested only after the server accepted the
 								// locale.
 								AppModel.Settings.SaveDeviceLocale(AppModel.Settings.GameServer.Credentials.Locale);
-                                AppViewModel.Impl.RequestRestart(LoginParams.Default());
+                                AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.Default());
 							}).IfError(cmd =>
 							{
                                 RefreshLanguageState(_currentLanguage);
@@ -245,7 +245,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
 					if (result == DialogResult.Ok)
 					{
 						AppModel.Settings.AnimationEnabled = !AnimationOn.IsOn ? SettingState.Disabled : SettingState.Enabled;
-                        AppViewModel.Impl.RequestRestart(LoginParams.Default());
+                        AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.Default());
 
 					}
 					else
@@ -314,7 +314,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
                         {
                             AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
 
-                            AppViewModel.Impl.RequestRestart(LoginParams.Default());
+                            AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.Default());
                         }).IfError(cmd =>
                         {
                             AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);

@@ -96,7 +96,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks
 
         public override void OnShowMore()
         {
-            IFormManager forms = AppViewModel.Forms;
+            FormManager forms = AppViewModel.Forms;
             var state = new PromotionPackFormContext.State
             {
                 QuestStateRef = State,

@@ -22,7 +22,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks {
         /// button is shown because this form is reached from another screen.
         /// </summary>
         public override void OnShowMore() {
-            IFormManager forms = Assets.Core.ViewModel.AppViewModel.Forms;
+            FormManager forms = Assets.Core.ViewModel.AppViewModel.Forms;
             PromotionPackFormContext.State state = new PromotionPackFormContext.State();
             state.PromotionOffer = base.PromotionOfferRef;
             state.ColorIndex = base.ColorIndex;

@@ -1,6 +1,6 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.ViewModel.AppViewModel;
+using static Assets.Core.ViewModel.AppViewModel;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.ForArmy;

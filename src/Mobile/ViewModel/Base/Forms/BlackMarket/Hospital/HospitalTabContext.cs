@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Model.AppModel;
+using static Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
@@ -10,7 +10,6 @@ using Assets.Core.Model.Gameplay.Shop;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Troops;
-using Assets.Core.ViewModel.AppViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes.Tabs;
 using Assets.Core.ViewModel.Common.Misc;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Model.AppModel;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Notes;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;

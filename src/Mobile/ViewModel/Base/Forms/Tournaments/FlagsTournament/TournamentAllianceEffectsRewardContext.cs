@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Model.AppModel;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests.Data;

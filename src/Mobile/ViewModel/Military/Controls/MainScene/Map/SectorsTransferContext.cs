@@ -125,7 +125,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
                 // The popup's teleport action calls this map context's OnSectorTeleportClick.
                 var globalMap = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap as MilitaryGlobalMapContext;
 
-                IPopupManager popups = AppViewModel.Popups;
+                PopupManager popups = AppViewModel.Popups;
                 var popupState = new BaseTeleportActionPopupContext.State
                 {
                     Position = CurrentPosition.GetPos(),
