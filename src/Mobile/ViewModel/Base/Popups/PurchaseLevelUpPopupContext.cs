@@ -1,5 +1,6 @@
 namespace Assets.Mobile.ViewModel.Base.Popups
 {
+  using Assets.Core.Model;
   using Assets.Core.Model.Gameplay;
   using Assets.Core.Model.Gameplay.Common;
   using Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands;
@@ -10,7 +11,6 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
   using UnityEngine;
 
-  using Features = Assets.Core.Model.AppModel.Settings.Features;
   using Resources = Assets.Core.Model.Gameplay.Common.Resources;
 
   /// <summary>
@@ -96,7 +96,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
       long expForNewLevel = userExp - expMinCurLvl;
       long expForMaxCurLvl = expMaxCurLvl - expMinCurLvl;
       long requiredExp = expForMaxCurLvl - expForNewLevel; 
-      var limit = Features.BlackMarket.SaleableExperienceMaxCount;
+      var limit = AppModel.Settings.Features.BlackMarket.SaleableExperienceMaxCount;
       var pruchased = Mathf.Min(limit, requiredExp);
       
 
@@ -137,8 +137,8 @@ namespace Assets.Mobile.ViewModel.Base.Popups
     /// </summary>
     public static bool IsExperiencePurchasingAvailable(UserReadGuard user)
     {
-      var maxLevel = Features.BlackMarket.SaleableExperienceMaxLevel;
-      return Features.BlackMarket.SaleableExperienceEnabled &&
+      var maxLevel = AppModel.Settings.Features.BlackMarket.SaleableExperienceMaxLevel;
+      return AppModel.Settings.Features.BlackMarket.SaleableExperienceEnabled &&
              (maxLevel == 0 || user.Experience.Level < maxLevel) &&
              user.Experience.Level < StaticData.Current.UserLevelData.PointsForLevel.Length;
     }
