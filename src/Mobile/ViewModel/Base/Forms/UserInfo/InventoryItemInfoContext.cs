@@ -20,6 +20,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Popups;
+using Core.Assets.Core.Model.AppModel.Settings.Features;
 using Core.Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Core.Assets.Core.ViewModel.Common.Misc;
 using Core.Assets.Core.ViewModel.Common.Navigation;
