@@ -1,7 +1,7 @@
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.States;
-using Assets.Core.Views.Base.Common.Navigation;
+using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Popups;
 
 namespace Assets.Mobile.Views.Base

@@ -1,6 +1,6 @@
 using Assets.Core.Dependencies.Locator;
 using Assets.Core.Model;
-using Assets.Core.Views.Base.Common.Navigation;
+using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
 

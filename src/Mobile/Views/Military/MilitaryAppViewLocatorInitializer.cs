@@ -1,7 +1,7 @@
 using Assets.Core.Dependencies.Locator;
 using Assets.Core.Views.Base;
 using Assets.Core.Views.Base.Common;
-using Assets.Core.Views.Base.Common.Navigation;
+using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views.UnityUI.Common;
 using Assets.Core.Views.UnityUI.Extensions.Navigation;
 using Assets.Mobile.Views.Base;

@@ -8,7 +8,6 @@ namespace Assets.Core.ViewModel.Common.Navigation
     using Core.Model;
     using Core.ViewModel.Common.Utils;
     using UnityEngine;
-    using Views.Base.Common.Navigation;
     using Views.UnityUI.Extensions.Navigation;
     using Component = UnityEngine.Component;
     using Object = UnityEngine.Object;
@@ -34,7 +33,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
         /// <summary>
         ///     Объект, ответственный за управление слоями (дефолтная реализация)
         /// </summary>
-        public static ILayerManagerView View { get; private set; }
+        public static ILayerManagerView View { get; protected set; }
 
         /// <summary>
         /// Indexed by (int)LayerId. It is null until InitIfNeeded succeeds, and null again after a

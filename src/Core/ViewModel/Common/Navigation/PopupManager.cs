@@ -7,7 +7,6 @@ namespace Assets.Core.ViewModel.Common.Navigation
     using Core.Dependencies.Logging;
     using Core.Views.Base;
     using Core.Views.Base.Common.Managing.ResourceManaging;
-    using Core.Views.Base.Common.Navigation;
     using Core.ViewModel.Common.Utils;
     using UnityEngine;
     using Object = UnityEngine.Object;

@@ -2,7 +2,6 @@ namespace Assets.Core.ViewModel.Common.Navigation
 {
     using System;
     using System.Collections.Generic;
-    using Core.Views.Base.Common.Navigation;
 
     public class TransitionModifiersManager
     {

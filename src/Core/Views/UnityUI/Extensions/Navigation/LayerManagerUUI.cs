@@ -1,4 +1,4 @@
-using Assets.Core.Views.Base.Common.Navigation;
+using Assets.Core.ViewModel.Common.Navigation;
 
 namespace Assets.Core.Views.UnityUI.Extensions.Navigation
 {
