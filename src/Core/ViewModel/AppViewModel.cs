@@ -109,16 +109,23 @@ namespace Assets.Core.ViewModel
             Restart(() => AppViewModel<ILoginManager>.Impl.ContinueLogin(loginParams));
         }
 
+        /// <summary>
+        /// A restart asked for from a command's thread waits for the main thread, which stops the
+        /// user thread and switches the scene.
+        /// </summary>
         private static void Restart(Action login)
         {
-            Log.Info("Restart");
-            var handler = OnRestarting;
-            if (handler != null)
-                handler();
+            AppModel.MainThread.DispatchOrEnqueue("AppViewModel.Restart", () =>
+            {
+                Log.Info("Restart");
+                var handler = OnRestarting;
+                if (handler != null)
+                    handler();
 
-            AppModel.Stop();
-            WaitingView.Reset();
-            SwitchToScene(SceneId.Loading, login);
+                AppModel.Stop();
+                WaitingView.Reset();
+                SwitchToScene(SceneId.Loading, login);
+            });
         }
 
         public static void Stop()
