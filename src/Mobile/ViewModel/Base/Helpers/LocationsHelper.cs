@@ -5,7 +5,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Content.Common;
 using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Map;
@@ -19,8 +18,6 @@ using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Location;
-using Assets.Core.ViewModel.Unit;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
@@ -447,7 +444,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 		            return;
 			}
 
-		    AppViewModel.Forms.Open(FormType.TroopsSending, new TroopsSendingContext.State
+		    AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State
 			{
 				FilterSettings = new TroopsHelpers.TroopsFilterHelper.FilterSettings
 				{

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Common.Requirment;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
@@ -11,13 +10,10 @@ using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Controls;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
 using Assets.Mobile.ViewModel.Base.Popups;
-using Assets.Mobile.ViewModel.Nords.Controls.MainScene.Map;
-using Assets.Mobile.ViewModel.Nords.Controls.MainScene.Sector.Buildings;
 using Assets.Core.ViewModel;
 using System;
 using System.Collections.Generic;
@@ -179,7 +175,7 @@ namespace Assets.Mobile.ViewModel.Nords.Popups
 					if (slot != null)
 					{
 						ClosePopup();
-						AppViewModel.Forms.Open(Assets.Core.ViewModel.FormType.BuildingShop, new BuildingShopContext.State
+						AppViewModel.Forms.Open(Assets.Core.ViewModel.FormType.BuildingShopForm, new BuildingShopContext.State
 						{
 							SlotId = new int?(slot.Id),
 							TabToOpen = BuildingShopContext.Tabs.Workers

@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.Core.Components;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.Settings;
@@ -406,7 +405,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
         {
             // The popup uses the same LanguageChanged callback, so a choice made there goes
             // through the same confirm-and-restart path.
-            AppViewModel.Popups.Open(PopupType.ChooseLanguage, new ChooseLanguageContext.State
+            AppViewModel.Popups.Open(PopupType.ChooseLanguagePopup, new ChooseLanguageContext.State
             {
                 AllianceLanguage = _currentLanguage,
                 OnLanguageChoosen = LanguageChanged

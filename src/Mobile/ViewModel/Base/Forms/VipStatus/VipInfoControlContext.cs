@@ -3,10 +3,8 @@ using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Actions.User.BlackMarketActions;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
-using Assets.Core.Model.Gameplay.Static.Helpers;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
@@ -167,7 +165,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.VipStatus
 
         public void ExplanationVipStatusCurrentLevelClickHandler()
         {
-            AppViewModel.Forms.Open(FormType.VipStatusExplanation, new VipStatusExplanationContext.State
+            AppViewModel.Forms.Open(FormType.VipStatusExplanationForm, new VipStatusExplanationContext.State
                 {
                     BonusesOpen = true
                 });
@@ -175,7 +173,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.VipStatus
 
         public void ExplanationVipStatusClickHandler()
         {
-            AppViewModel.Forms.Open(FormType.VipStatusExplanation, new VipStatusExplanationContext.State
+            AppViewModel.Forms.Open(FormType.VipStatusExplanationForm, new VipStatusExplanationContext.State
             {
                 BonusesOpen = false
             });

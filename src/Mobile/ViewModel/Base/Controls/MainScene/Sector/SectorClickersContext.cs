@@ -2,7 +2,6 @@ using System;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
-using Assets.Core.Model.Gameplay.Helpers.Algorithms;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Units;
@@ -10,7 +9,6 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Forms.ScientificCenter;
-using Assets.Mobile.ViewModel.Base.ScientificCenters;
 using System.Linq;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 
@@ -87,7 +85,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector
 
         public void OnCommandCenterClick()
         {
-            AppViewModel.Forms.Open(FormType.CommandCenterForm, new CommandCenterContext.State { TabToOpen = CommandCenterContext.Tab.TroopsInSector });
+            AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State { TabToOpen = CommandCenterContext.Tab.TroopsInSector });
         }
 
         public void OnHospitalClick()
