@@ -7,7 +7,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users;
 using Json;
-using Zlib;
 
 namespace Assets.Core.Model.Gameplay.Technologies
 {
