@@ -13,13 +13,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using Assets.Core.Model.AppModel;
+using static Assets.Core.Model.AppModel;
 using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms;
-using Assets.Core.Model.AppModel.Settings.Config;
-using Assets.Core.Model.AppModel.Settings.Features;
 using TroopsHelpers = Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Military.Helpers
@@ -59,7 +57,7 @@ namespace Assets.Mobile.ViewModel.Military.Helpers
 		public static int GetAvailableSlotsCount(UserReadGuard user)
 		{
 			var result = 0;
-			var UnlockLevels = Features.ExternalSlots.SlotUnlockLevels;
+			var UnlockLevels = Settings.Features.ExternalSlots.SlotUnlockLevels;
 			if (UnlockLevels == null) return result;
 			for (int curSlot = 0; curSlot < UnlockLevels.Length; curSlot++)
 			{
