@@ -222,7 +222,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.Gems
                 case ExtractorActionType.FreeExtract:
                     return Localizer.Instance.Localize("forms-gems-extractingItem-buttonExtractLabel");
             }
-            // Fallback label, used for ExtractWithoutItems among others.
+            // Fallback label, used for GoToMarket among others.
             return Localizer.Instance.Localize("forms-blackMarket-items-hireAndUse");
         }
 
@@ -237,8 +237,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.Gems
                     return ExtractorActionType.Destroy;
 
                 default:
-                    // An extractor the user holds none of gives ExtractWithoutItems.
-                    return count > 0 ? ExtractorActionType.Extract : ExtractorActionType.ExtractWithoutItems;
+                    // An extractor the user holds none of gives GoToMarket.
+                    return count > 0 ? ExtractorActionType.Extract : ExtractorActionType.GoToMarket;
             }
         }
     }
