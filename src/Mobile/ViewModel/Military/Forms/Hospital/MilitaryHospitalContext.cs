@@ -47,7 +47,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Hospital
 		{
 			base.Refresh(user);
 			// The alert belongs to the healing tab only and is cleared on any other tab.
-			if (TabIndex.Value != (int)Tab.Healing)
+			if (TabIndex.Value != (int)Tab.Heailing)
 			{
 				HealingImmpossibleAlert.Set(string.Empty);
 				return;
@@ -56,24 +56,24 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Hospital
 		}
 
 		/// <summary>
-		/// Every tab except Treatment maps to Healing.
+		/// Every tab except Hospital maps to Heailing.
 		/// </summary>
 		protected override Tab GetTabIndex()
 		{
 			Tab baseTabIndex = base.GetTabIndex();
 			switch (baseTabIndex)
 			{
-				case Tab.Treatment: return Tab.Treatment;
-				default: return Tab.Healing;
+				case Tab.Hospital: return Tab.Hospital;
+				default: return Tab.Heailing;
 			}
 		}
 
 		protected override void TabSwitch()
 		{
 			base.TabSwitch();
-			// On Treatment the method returns early, so MilitaryHospital.SetTab is not called for
+			// On Hospital the method returns early, so MilitaryHospital.SetTab is not called for
 			// it.
-			if (TabIndex.Value == (int)Tab.Treatment)
+			if (TabIndex.Value == (int)Tab.Hospital)
 			{
 				return;
 			}
