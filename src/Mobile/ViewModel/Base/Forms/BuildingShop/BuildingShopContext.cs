@@ -20,13 +20,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 	{
 		/// <summary>
 		/// The order must match TabIndex values and the indices of user.Buying.ShopTabs, since both
-		/// are cast to and from this enum.
+		/// are cast to and from this enum. OutsideBuildings has no shop list; a flavour that shows
+		/// buildings outside the sector fills it itself.
 		/// </summary>
 		public enum Tabs
 		{
 			RegularBuildings,
 			Workers,
-			DefensiveBuildings
+			DefensiveBuildings,
+			OutsideBuildings
 		}
 
 		private Tabs _openedTab;
@@ -113,7 +115,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 			}
 		}
 
-		private void ChangeTab(UserReadGuard user)
+		protected virtual void ChangeTab(UserReadGuard user)
 		{
 			var previosTab = _openedTab;
 			_openedTab = (Tabs) TabIndex.Value;
