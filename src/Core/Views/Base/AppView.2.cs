@@ -251,6 +251,17 @@ namespace Assets.Core.Views.Base
                 StartCoroutine(SwitchToSceneWithDelayImpl(delaySeconds, sceneId, onLoaded));
         }
 
+        /// <summary>
+        /// Hands the pending switch callback on to the next frame, once the new scene is loaded.
+        /// </summary>
+        private void LevelLoaded(Scene scene, LoadSceneMode mode)
+        {
+            Log.Info("Scene loaded: " + scene.name);
+            var onLoaded = _onSceneLoaded;
+            _onSceneLoaded = null;
+            StartCoroutine(ExecuteWithDelay(onLoaded));
+        }
+
         private IEnumerator SwitchToSceneWithDelayImpl(int delaySeconds, SceneId sceneId, Action onLoaded)
         {
             yield return new WaitForSeconds(delaySeconds);
@@ -436,7 +447,7 @@ namespace Assets.Core.Views.Base
         private static readonly BoolProperty IsViewInited = new BoolProperty();
         public static ReadProperty<bool> IsInited { get { return IsViewInited; } }
 
-        public static readonly IPathBuilderFactory PathBuilderFactory = new BaseFactory();
+        public static readonly IPathBuilderFactory PathBuilderFactory = new SocialFactory();
         public static readonly IActivator Activator = new Common.Managing.Activator();
     }
 

@@ -1,4 +1,5 @@
 using System;
+using Assets.Core.Views.Base.Common;
 using UnityEngine;
 
 namespace Assets.Core.Views.UnityUI.Common

@@ -1,3 +1,4 @@
+using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.Base.Common.Bindings.Core.Helpers;
 using UnityEngine;

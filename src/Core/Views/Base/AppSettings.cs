@@ -1,0 +1,40 @@
+using System;
+using Assets.Core.Views.Base.Common;
+using UnityEngine;
+
+namespace Assets.Core.Views.Base
+{
+    /// <summary>
+    /// The application settings set on the AppView object; Apply hands them to the engine.
+    /// </summary>
+    [Serializable]
+    public class AppSettings
+    {
+        [Serializable]
+        public class ScreenSettings
+        {
+            public bool IsHdModeSupported;
+            public bool IsHdModeSwitchable;
+            public bool IsHdModeEnabled;
+        }
+
+        /// <summary>
+        /// 0 means unlimited.
+        /// </summary>
+        public int TargetFrameRate = 30;
+
+        /// <summary>
+        /// A pause longer than this restarts the session on resume.
+        /// </summary>
+        public int MaxNoRestartPauseSecs = 300;
+
+        public LocalizationSettings Localization = new LocalizationSettings();
+
+        public ScreenSettings Screen = new ScreenSettings();
+
+        public void Apply()
+        {
+            Application.targetFrameRate = TargetFrameRate;
+        }
+    }
+}
