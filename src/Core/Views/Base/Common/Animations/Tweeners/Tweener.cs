@@ -122,6 +122,18 @@ namespace Assets.Core.Views.Base.Common.Animations.Tweeners
         }
 
         /// <summary>
+        /// Stops the tween and shows the value at floatPercentage at once.
+        /// </summary>
+        public void TweenImmediately(float floatPercentage)
+        {
+            Running = false;
+            if (ValidTarget())
+            {
+                TweenValue(floatPercentage);
+            }
+        }
+
+        /// <summary>
         /// Rewinds to the start of the current direction and shows that value.
         /// </summary>
         public void Reset()
