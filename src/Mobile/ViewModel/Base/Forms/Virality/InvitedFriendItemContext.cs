@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Assets.Core.Model;
+using Model = Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Alliances.Commands;
 using Assets.Core.Model.Gameplay.Invitation;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model;
+using Model = Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Common.SocialInteraction.Facebook;

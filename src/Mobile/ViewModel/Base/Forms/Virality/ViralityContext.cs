@@ -1,5 +1,6 @@
 using System;
 using Assets.Core.Model;
+using Model = Assets.Core.Model;
 using Assets.Core.Model.Common.SocialInteraction.Facebook;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Achievements;
