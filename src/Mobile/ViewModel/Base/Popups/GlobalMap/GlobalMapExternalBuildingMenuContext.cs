@@ -1,5 +1,6 @@
 namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
 {
+	using System.Linq;
 	using Core.Model;
 	using Core.Model.Gameplay;
 	using Core.Model.Gameplay.ExternalSlots;
@@ -35,7 +36,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
 			var info = Note.BuildingInfo;
 			if (info != null)
 			{
-				var type = StaticData.Current.ExternalSlotsData.GetExternalBuildingType(info.BuildingTypeId);
+				var type = StaticData.Current.ExternalSlotsData.BuildingTypes.FirstOrDefault(t => t.TypeId == info.BuildingTypeId);
 				Name.Set(type == null ? string.Empty : (string) type.Name);
 				TypeId.Set((int) info.BuildingTypeId);
 				Level.Set(info.Level);
