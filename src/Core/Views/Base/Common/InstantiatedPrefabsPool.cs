@@ -59,7 +59,7 @@ namespace Assets.Core.Views.Base.Common
 				for (int i = 0; i < Bindings.Length; i++)
 				{
 					Bindings[i].enabled = false;
-					Bindings[i].ClearBinding();
+					Bindings[i].ResetContext();
 				}
 			}
 		}

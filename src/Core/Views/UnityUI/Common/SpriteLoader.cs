@@ -22,11 +22,11 @@ namespace Assets.Core.Views.UnityUI.Common
         public Image Image;
 
         /// <summary>
-        /// Holds a LifecycleSteps value as an int. Enable loads in OnEnable; StartLate and Awake
+        /// Holds a LifecycleSteps value as an int. Enabled loads in OnEnable; StartLate and Awake
         /// both load in Start.
         /// </summary>
         [EnumForInteger("LifecycleSteps")]
-        public int LoadOn = (int) LifecycleSteps.Enable;
+        public int LoadOn = (int) LifecycleSteps.Enabled;
 
         public bool RiseLoadPriority;
         public bool DestroyStubAfterLoad;
@@ -50,13 +50,13 @@ namespace Assets.Core.Views.UnityUI.Common
 
         protected void OnEnable()
         {
-            // Re-requests a load left pending by OnDisable. If LoadOn is Enable, Load then
+            // Re-requests a load left pending by OnDisable. If LoadOn is Enabled, Load then
             // replaces it, because TryLoadBundle drops the previous subscription.
             if (!string.IsNullOrEmpty(_waitingBundleObject))
             {
                 TryLoadBundle(_waitingBundleObject);
             }
-            if (LoadOn == (int) LifecycleSteps.Enable)
+            if (LoadOn == (int) LifecycleSteps.Enabled)
             {
                 Load();
             }

@@ -22,6 +22,23 @@ namespace Assets.Core.Views.Base.Common.Animations
         }
 
         /// <summary>
+        /// Whether the animator's controller has a clip of that name.
+        /// </summary>
+        public static bool HasClip(this Animator animator, string clipName)
+        {
+            var controller = animator.runtimeAnimatorController;
+            if (controller == null)
+                return false;
+
+            foreach (var clip in controller.animationClips)
+            {
+                if (clip.name == clipName)
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Получает Animator Alllength.
         /// </summary>
         /// <returns>возвращает длину анимации клипов</returns>

@@ -975,7 +975,7 @@ namespace Assets.Core.Views.Base.Common.Bundles
                 }
 
                 //now raise their onError-methods
-                foreach (var item in _bundleObjectItems.Values.Where(i => i.Bundle == loading.Bundle))
+                foreach (var item in _bundleObjectItems.Values.Where(o => o.Bundle == loading.Bundle))
                 {
                     item.IsError = true;
                 }

@@ -25,6 +25,6 @@ namespace Assets.Core.Views.Base.Common.Buttons
         /// </summary>
         public abstract void SetPresetAndForceTweenState(int index, bool tween);
 
-        public abstract void SetStateAndForceTweenState(ChangableState state, bool tweenHsv);
+        public abstract void SetStateAndForceTweenState(ChangableState state, bool tweenHsv = true);
     }
 }

@@ -59,17 +59,17 @@ namespace Assets.Core.Views.Base.Common.UI
                 case AndroidInputButton.Ok:
                     Text = str;
                     // IsShow is cleared first, so the call below keeps OffsetY and only reports
-                    // the last offset to listeners. Close leaves the text unchanged, and an
+                    // the last offset to listeners. Cancel leaves the text unchanged, and an
                     // unknown button throws.
                     IsShow = false;
                     OnKeyboardSizeChange(OffsetY);
                     break;
-                case AndroidInputButton.Change:
+                case AndroidInputButton.Copy:
                     Text = str;
                     IsShow = false;
                     OnKeyboardSizeChange(OffsetY);
                     break;
-                case AndroidInputButton.Close:
+                case AndroidInputButton.Cancel:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException("button");

@@ -23,7 +23,7 @@ namespace Assets.Core.Views.UnityUI.Bindings.UI
             StateController stateController = target.GetComponent<StateController>();
             if (stateController)
             {
-                stateController.SetState(newValue ? ChangableState.Normal : ChangableState.Disable);
+                stateController.SetState(newValue ? ChangableState.Normal : ChangableState.Disabled);
             }
             // TargetForDisable is set again for every visited child, always to the same value.
             if (TargetForDisable)

@@ -51,7 +51,7 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
         {
             if (Target != null)
             {
-                SetPressingState(newValue ? ChangableState.On : ChangableState.Off);
+                SetPressingState(newValue ? ChangableState.Active : ChangableState.Normal);
             }
             else
             {

@@ -2,6 +2,7 @@ using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Managing;
 using Assets.Core.ViewModel.Common.Navigation;
 using UnityEngine;
+using GetGameObjectChildComponenents = Assets.Core.Views.Base.Common.Navigation.GetGameObjectChildComponenents;
 
 namespace Assets.Core.Views.UnityUI.Extensions.Navigation
 {

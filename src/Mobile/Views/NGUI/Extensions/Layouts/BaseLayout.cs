@@ -18,6 +18,12 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
 
         public Vector2 Gap;
 
+        /// <summary>
+        /// When set, a child whose widget is fully transparent counts as hidden, like an inactive
+        /// one.
+        /// </summary>
+        public bool ConsiderWidgetsAlpha;
+
         public event Action OnRepostion;
 
         private bool _validated;
@@ -100,7 +106,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
         }
 
         /// <summary>
-        /// The active direct children that have a widget, in SortWidgets order.
+        /// The shown direct children that have a widget, in SortWidgets order.
         /// </summary>
         protected IEnumerable<UIWidget> GetChildren()
         {
@@ -113,7 +119,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
                 }
 
                 var widget = child.GetComponent<UIWidget>();
-                if (widget != null)
+                if (widget != null && !(ConsiderWidgetsAlpha && widget.alpha <= 0f))
                 {
                     children.Add(widget);
                 }

@@ -3,6 +3,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Managing;
 using UnityEngine;
+using GetGameObjectChildComponenents = Assets.Core.Views.Base.Common.Navigation.GetGameObjectChildComponenents;
 
 namespace Assets.Mobile.Views.NGUI.Extensions.Navigation
 {
@@ -105,7 +106,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Navigation
             panel.GlobalDepth = depth;
 
             // Creating UICamera component
-            var cam = root.GetChildComponent<UICamera>();
+            var cam = GetGameObjectChildComponenents.GetChildComponent<UICamera>(root);
             // An existing UICamera under the root is reused, so calling this again does not add a
             // second camera.
             if (!cam)
@@ -116,7 +117,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Navigation
                 cam.cachedCamera.depth = depth;
 
             // Disable camera for special layers with 3D geometry
-            var renderCamera = root.GetChildComponent<Camera>();
+            var renderCamera = GetGameObjectChildComponenents.GetChildComponent<Camera>(root);
             // Any child camera without a CameraActivityController is left disabled; one with a
             // controller keeps its enabled state.
             if (renderCamera && renderCamera.gameObject.GetComponent<CameraActivityController>() == null)

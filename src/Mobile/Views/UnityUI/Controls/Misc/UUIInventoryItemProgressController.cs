@@ -70,7 +70,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Misc
 
 		private void SetFlip(UUIImage image, bool flag)
 		{
-			image.SetFlip(flag ? FliType.Without : FliType.Horizontal);
+			image.SetFlip(flag ? FliType.None : FliType.Horizontal);
 		}
 
 		private IEnumerator SwitchSprite()

@@ -8,7 +8,7 @@ namespace Assets.Core.Views.Base.Common.Managing.ResourceManaging
     /// <summary>
     /// Builds resource paths for tooltips, sector popups, buildings and chests.
     /// </summary>
-    public interface ISocialPathBuilder {
+    public interface ISocialPathBuilder : IPathBuilder {
         /// <summary>
         /// Takes any Enum, so callers can pass different tooltip enums.
         /// </summary>

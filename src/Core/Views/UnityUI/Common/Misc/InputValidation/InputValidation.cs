@@ -27,14 +27,14 @@ namespace Assets.Core.Views.UnityUI.Common.Misc.InputValidation
         }
 
         /// <summary>
-        /// Returning '\0' rejects the typed character. Only None mode drops lone surrogate halves;
-        /// every other type passes each character unchanged.
+        /// Returning '\0' rejects the typed character. Only WithoutEmoji mode drops lone surrogate
+        /// halves; every other type passes each character unchanged.
         /// </summary>
         private char OnValidateInput(string text, int charIndex, char addedChar)
         {
             switch (ValidationType)
             {
-                case EInputValidationType.None:
+                case EInputValidationType.WithoutEmoji:
                     if (char.IsHighSurrogate(addedChar) || char.IsLowSurrogate(addedChar))
                     {
                         return '\0';

@@ -29,22 +29,22 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients
 
             switch (Action)
             {
-                case (int) Ui.WizardSystem.WizardPopupActionTypes.Next:
+                case (int) WizardPopupActionTypes.Next:
                     // The voice is stopped before the popup closes so it does not outlive it.
                     StopPlaySound();
                     WizardManager.Instance.Popup.CloseSync();
                     WizardManager.Instance.MakeExplicitCall(WizardManager.Instance.ActiveWizardStepId);
                     break;
-                case (int) Ui.WizardSystem.WizardPopupActionTypes.Skip:
+                case (int) WizardPopupActionTypes.Skip:
                     // Skip advances without stopping the voice or closing the popup.
                     WizardManager.Instance.MakeExplicitCall(WizardManager.Instance.ActiveWizardStepId);
                     break;
-                case (int) Ui.WizardSystem.WizardPopupActionTypes.SkipImmediately:
+                case (int) WizardPopupActionTypes.SkipImmediately:
                     StopPlaySound();
                     // Ends the whole wizard, not just the step.
                     WizardManager.Instance.SkipWizard();
                     break;
-                case (int) Ui.WizardSystem.WizardPopupActionTypes.Close:
+                case (int) WizardPopupActionTypes.Close:
                     StopPlaySound();
                     // Close only hides the popup; the step is not advanced.
                     WizardManager.Instance.Popup.Close();
