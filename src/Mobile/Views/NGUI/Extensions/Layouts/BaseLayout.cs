@@ -28,7 +28,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
 
         private bool _validated;
 
-        protected int ChildrenCount { get; private set; }
+        protected int ChildrenCount { get; set; }
 
         /// <summary>
         /// When true, layouts nested under this one are laid out before it.
@@ -92,7 +92,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
             _validated = validated;
         }
 
-        protected void RepositionChildren()
+        protected virtual void RepositionChildren()
         {
             var y = 0f;
             var count = 0;
