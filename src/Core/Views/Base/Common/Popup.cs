@@ -39,6 +39,8 @@ namespace Assets.Core.Views.Base.Common
             {
                 gameObject.SetActive(true);
             }
+
+            OnOpened();
         }
 
         public void Close()
@@ -89,6 +91,10 @@ namespace Assets.Core.Views.Base.Common
             {
                 stateContext.SetState(state);
             }
+        }
+
+        protected virtual void OnOpened()
+        {
         }
 
         protected virtual void OnClosed()

@@ -289,11 +289,11 @@ namespace Assets.Core.Views.UnityUI.Common.Cameras
 			}
 
 			// The screen delta is converted using scale and canvas scale factor, then damped past
-			// the bounds. Only y moves the camera.
+			// the bounds. GetAvailableOffset picks the axes that move the camera.
 			var deltaPosition = ToCameraLocalVector2(eventData.delta, 1, true);
 			deltaPosition *= _springCoefficient;
 
-			Camera.transform.position -= new Vector3(0f, deltaPosition.y);
+			Camera.transform.position -= GetAvailableOffset(deltaPosition);
 
 			RaiseOnMove();
 
@@ -346,7 +346,15 @@ namespace Assets.Core.Views.UnityUI.Common.Cameras
 		/// is taller than the rect, a Bottom pivot aligns bottoms and a Top pivot aligns tops. The
 		/// lower check runs second and wins when both edges stick out.
 		/// </summary>
-		private Vector3 CalculateConstrainOffset()
+		/// <summary>
+		/// The part of a drag offset the camera follows: only y.
+		/// </summary>
+		protected virtual Vector3 GetAvailableOffset(Vector3 offset)
+		{
+			return new Vector3(0f, offset.y);
+		}
+
+		protected virtual Vector3 CalculateConstrainOffset()
 		{
 			if (_rectForBounds == null)
 			{
@@ -420,7 +428,7 @@ namespace Assets.Core.Views.UnityUI.Common.Cameras
 						Vector2.zero,
 						Time.deltaTime * Mathf.Log(DampenCoefficient));
 
-					Camera.transform.position -= new Vector3(0f, _momentum.y);
+					Camera.transform.position -= GetAvailableOffset(_momentum);
 
 					RaiseOnMove();
 

@@ -1,5 +1,6 @@
 #region usings
 
+using System.Collections;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -9,11 +10,12 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
 {
     public class UUIChatVirtualLayoutController : UUIVirtualLayoutController
     {
-        protected override void ResetCameraPosition()
+        protected override IEnumerator ResetCameraPosition()
         {
             // Only clears the started flag; the base reset is never called, so the camera stays
             // put.
             _resetCameraStarted = false;
+            yield break;
         }
     }
 }

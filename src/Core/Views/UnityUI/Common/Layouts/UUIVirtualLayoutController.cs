@@ -57,7 +57,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
         private bool _addOneItemAbove;
 
         private Transform _dragCameraRectTransform;
-        private bool _resetCameraStarted;
+        protected bool _resetCameraStarted;
         private bool _isNeedToReset;
         private bool _useAlpha = true;
         
@@ -1129,7 +1129,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
             return new Vector3(_cameraTransform.localPosition.x, calculatedY, _cameraTransform.localPosition.z);
         }
 
-        private IEnumerator ResetCameraPosition()
+        protected virtual IEnumerator ResetCameraPosition()
         {
             // Runs a frame later, so CameraRoot is read after that frame's layout.
             yield return null;

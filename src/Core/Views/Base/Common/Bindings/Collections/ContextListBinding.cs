@@ -31,6 +31,16 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
             get { return _views.Count; }
         }
 
+        protected List<VariableDataContext> Views
+        {
+            get { return _views; }
+        }
+
+        protected ContextList List
+        {
+            get { return _list; }
+        }
+
         public event OnInitGameObjectDelegate ItemPostInit;
         public event Action Updated; // ui fixing
 
@@ -105,7 +115,7 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
                 ListOnAdded(new SmartIEnumerable<IContext>(_list));
         }
 
-        private void ListOnAdded(SmartIEnumerable<IContext> added)
+        protected virtual void ListOnAdded(SmartIEnumerable<IContext> added)
         {
             foreach (var cx in added)
             {
@@ -114,7 +124,7 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
             RaiseUpdated();
         }
 
-        private void ListOnRemoved(SmartIEnumerable<IContext> removed)
+        protected virtual void ListOnRemoved(SmartIEnumerable<IContext> removed)
         {
             // The removed contexts are not consulted; views are dropped from the end until the
             // view count equals the list count.
@@ -172,24 +182,35 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
 
         private void UpdateItems(SmartIEnumerable<IContext> updated)
         {
-            var outdated = new List<VariableDataContext>();
+            // Views whose context no longer matches the list are reassigned in order only if their
+            // number equals the updated count; otherwise nothing changes.
+            var outdated = GetChangedViews().ToList();
             var newUpdated = updated.ToList();
-            // Collects views whose context no longer matches the list at the same index. They are
-            // reassigned in order only if their number equals the updated count; otherwise nothing
-            // changes.
+
+            if (outdated.Count != newUpdated.Count) return;
+
+            SetChangedViews(outdated, newUpdated);
+        }
+
+        /// <summary>
+        /// The views whose context no longer matches the list at the same index.
+        /// </summary>
+        protected virtual IEnumerable<VariableDataContext> GetChangedViews()
+        {
             for (int i = 0; i < _list.Count; i++)
             {
                 if (_views[i].Context != _list[i])
                 {
-                    outdated.Add(_views[i]);
+                    yield return _views[i];
                 }
             }
+        }
 
-            if (outdated.Count != newUpdated.Count) return;
-
-            for (int i = 0; i < outdated.Count; i++)
+        protected virtual void SetChangedViews(List<VariableDataContext> changedViews, List<IContext> updatedContexts)
+        {
+            for (int i = 0; i < changedViews.Count; i++)
             {
-                outdated[i].SetContext(newUpdated[i]);
+                changedViews[i].SetContext(updatedContexts[i]);
             }
         }
 

@@ -87,7 +87,8 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core
         }
 
         /// <summary>
-        /// Unbinds, resolves the paths again, binds and pushes the current values to the view.
+        /// Unbinds, resolves the paths again, binds and, unless CallOnChangeOnUpdateContext says
+        /// otherwise, pushes the current values to the view.
         /// </summary>
         public void UpdateContext()
         {
@@ -104,7 +105,10 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core
             {
                 _bound = true;
                 Bind();
-                OnChange();
+                if (CallOnChangeOnUpdateContext)
+                {
+                    OnChange();
+                }
             }
             finally
             {
@@ -115,6 +119,14 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core
         #endregion
 
         #region Overridables
+
+        /// <summary>
+        /// Whether binding pushes the current values to the view at once.
+        /// </summary>
+        protected virtual bool CallOnChangeOnUpdateContext
+        {
+            get { return true; }
+        }
 
         protected virtual void RegisterPaths()
         {
