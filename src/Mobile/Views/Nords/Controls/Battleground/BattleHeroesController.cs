@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay.Raids.Data;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Views.Base;
 using UnityEngine;
+using CharacterInfo = Assets.Core.Model.Gameplay.Static.Data.CharacterInfo;
 
 namespace Assets.Mobile.Views.Nords.Controls.Battleground
 {
