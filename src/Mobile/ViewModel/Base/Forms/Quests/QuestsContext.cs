@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Core.Model.AppModel;
+using static Assets.Core.Model.AppModel;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Quests.Data;
