@@ -138,7 +138,7 @@ namespace Assets.Core.ViewModel.Common.Managers
 					break;
 				case LoginAndConnectFacebookCmd.ResultType.NeedsToRebound:
 					// The Facebook account belongs to another user: offer to play that one.
-					AppViewModel.Popups.Open(PopupType.ConfirmAccount_Popup, new ConfirmAccountPopupContextState
+					AppViewModel.Popups.Open(PopupType.ConfirmFacebookAccountPopup, new ConfirmAccountPopupContextState
 					{
 						Type = AccountType.Facebook,
 						SocialUserId = AuthManager.CreateSocialId(cmd.ConnectionError.UserId)

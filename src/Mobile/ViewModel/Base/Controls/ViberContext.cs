@@ -1,5 +1,6 @@
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
+using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;

@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Core.Model;
+using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;

@@ -85,7 +85,7 @@ namespace Assets.Mobile.Views.Stormfall.Sound
                 MainSceneContext context;
 
                 // Stays None when the main scene context does not exist yet.
-                if ((context = MainSceneManager.Impl.TryGetContext(null)) != null)
+                if ((context = AppViewModel<MainSceneManager>.Impl.TryGetContext(null)) != null)
                 {
                     currentPlace = context.SectorActive ? Place.Sector : Place.Map;
                 }

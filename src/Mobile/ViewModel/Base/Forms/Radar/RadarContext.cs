@@ -1,4 +1,5 @@
 using Assets.Core.Model;
+using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Locations.Notes;

@@ -13,7 +13,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.Embassy
 		protected override void OpenAllianceMembersForm()
 		{
 			Assets.Core.ViewModel.AppViewModel.Forms.@Open(
-				Assets.Core.ViewModel.FormType.@Clan_Members,
+				Assets.Core.ViewModel.FormType.@AllianceMembersForm,
 				new Assets.Mobile.ViewModel.Military.Forms.AllianceMembers.MilitaryClanMembersFormContext.@State { AllianceId = _currentAllainceId });
 		}
 	}

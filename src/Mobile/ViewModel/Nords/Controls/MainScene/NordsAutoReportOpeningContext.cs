@@ -3,6 +3,7 @@ using Assets.Core.Model.Common.AbTests;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Messages.Data;
 using Assets.Core.Model.Gameplay.Troops;
+using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Base.Managers;
@@ -38,7 +39,7 @@ namespace Assets.Mobile.ViewModel.Nords.Controls.MainScene
                 && BattleResultHelper.BattleCanBeShown(br))
             {
                 // The report is marked as read only in the callback passed to OpenBattle.
-                MainSceneManager.Impl.OpenBattle(report.Header.Id, () => { using (var u = AppModel.EditUser()) { u.Messages.MarkMessageAsRead(report.Header.Id); } });
+                AppViewModel<MainSceneManager>.Impl.OpenBattle(report.Header.Id, () => { using (var u = AppModel.EditUser()) { u.Messages.MarkMessageAsRead(report.Header.Id); } });
                 return true;
             }
             return false;

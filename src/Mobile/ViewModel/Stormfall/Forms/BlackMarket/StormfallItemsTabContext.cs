@@ -1,4 +1,5 @@
 using System;
+using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.VIPItems;

@@ -1,6 +1,7 @@
 #region Using
 
 using System;
+using Assets.Core.ViewModel;
 using Assets.Core.Views.Base.Common;
 using Assets.Mobile.Views.Base.Controls.MainScene;
 using Assets.Mobile.Views.Base.Controls.MainScene.Sector;
@@ -69,7 +70,7 @@ namespace Assets.Mobile.Views.Stormfall.MainScene.Sector
 		protected override void Awake()
 		{
 			MainSceneView.Modules.Sector = Sector;
-			Context = MainSceneManager.Impl.Context.Sector as StormfallSectorContext;
+			Context = AppViewModel<MainSceneManager>.Impl.Context.Sector as StormfallSectorContext;
 			base.Context = Context;
 			base.Awake();
 		}

@@ -1,6 +1,7 @@
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Collections;
+using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.PromotionOffers.Data;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Forms.Bank;

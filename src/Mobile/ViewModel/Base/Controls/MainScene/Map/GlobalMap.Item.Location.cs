@@ -1,4 +1,5 @@
 using Assets.Core.Model;
+using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Locations.Mines;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Static;

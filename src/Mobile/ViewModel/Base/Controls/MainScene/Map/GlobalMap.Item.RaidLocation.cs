@@ -1,4 +1,5 @@
 using Assets.Core.Model;
+using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.Model.Gameplay.Raids.Data;
