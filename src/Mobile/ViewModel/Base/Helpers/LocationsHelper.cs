@@ -311,8 +311,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 			if (units == null || units.Count == 0)
 				return null;
 
-			TroopsHelpers.TroopsFilterCategories userCategory = (TroopsHelpers.TroopsFilterCategories)(isEmitter ? TroopsHelpers.TroopsFilterCategories.AllianceEmitterUser : TroopsHelpers.TroopsFilterCategories.AllianceCityUser);
-			TroopsHelpers.TroopsFilterCategories generalCategory = (TroopsHelpers.TroopsFilterCategories)(isEmitter ? TroopsHelpers.TroopsFilterCategories.AllianceEmitterGeneral : TroopsHelpers.TroopsFilterCategories.AllianceCityGeneral);
+			TroopsHelpers.TroopsFilterCategories userCategory = (TroopsHelpers.TroopsFilterCategories)(isEmitter ? TroopsHelpers.TroopsFilterCategories.AllyUnitInEmitter : TroopsHelpers.TroopsFilterCategories.AllyUnitInAllianceCity);
+			TroopsHelpers.TroopsFilterCategories generalCategory = (TroopsHelpers.TroopsFilterCategories)(isEmitter ? TroopsHelpers.TroopsFilterCategories.AllUnitsInEmitter : TroopsHelpers.TroopsFilterCategories.AllUnitsInAllianceCity);
 			bool hasLowRank = user.Alliance.HasOneOfThreeLowRangs;
 
 			IEnumerable<TroopInSectorItemContext.Params> unitsListContexts = CreateAllyUnitsContexts(user, units, hasLowRank, userCategory, loadLocation);

@@ -96,8 +96,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
 		};
 
 		/// <summary>
-		/// Values up to 45 are explicit. The last three take 46, 47 and 48 implicitly, so inserting
-		/// a member before them shifts their numbers.
+		/// Values up to 45 are explicit. The members after them take 46 onward implicitly, so
+		/// inserting a member before them shifts their numbers. The kinds from UnitsUranium on are
+		/// only weighed by TrophiesHelper; no reward entry here is built with them.
 		/// </summary>
 		public enum Types
 		{
@@ -163,7 +164,23 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
 
 			TemporalResearcher,
 			TemporalBreaker,
-			TowerBoostItem
+			TowerBoostItem,
+			SectorSkin,
+
+			UnitsUranium,
+			UnitsTitanium,
+			UnitsFuel,
+			Uranium,
+			UnitsMoney,
+			UnitsGoldMoney,
+			Trophy,
+			Titanium,
+			Fuel,
+			Chest,
+			SilverChest,
+			GoldChest,
+			Gold,
+			Money
 		}
 
 		/// <summary>

@@ -323,7 +323,7 @@ namespace Assets.Mobile.Views.Base.Bindings
 
 					// Alliance flag rewards open the flags popup instead of a text description.
 					// They are clickable only when at least one category is present.
-					IsFlagsItemReward = trophyItemContext.TrophyType == (int)Types.AllianceFlag;
+					IsFlagsItemReward = trophyItemContext.TrophyType == (int)Types.AllianceFlagItem;
 					if (IsFlagsItemReward)
 					{
 						_canClick = trophyItemContext.FlagsByCategory.Count != 0;

@@ -281,14 +281,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
         }
 
         /// <summary>
-        /// Sort weight for an entry; lower values come first. Entries with Trophy Unknown are plain
+        /// Sort weight for an entry; lower values come first. Entries with Trophy Resources are plain
         /// resources weighed by Resource. Count &gt; 0 marks resources from a shop item, and those
         /// use the pack table. For example, Gold weighs 1804 as a direct amount and 1904 as a pack,
         /// while Uranium weighs 10 either way.
         /// </summary>
         public static int GetTrophyWeight(Trophies.Parameters data)
         {
-            if (data.Trophy == Trophies.Types.Unknown)
+            if (data.Trophy == Trophies.Types.Resources)
             {
                 return data.Count > 0
                     ? GetResourceWeight(ResourcePacksWeight, data.Resource)

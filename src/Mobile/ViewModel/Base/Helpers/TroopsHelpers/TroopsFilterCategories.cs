@@ -3,7 +3,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
     public enum TroopsFilterCategories
     {
         /// <summary>
-        /// AllFriendly is pinned to 0; the rest count up to 11.
+        /// AllFriendly is pinned to 0; the rest count up to 13.
         /// </summary>
         AllFriendly = 0,
         ThisUserAll,
@@ -17,5 +17,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
         AlienTroops,
         AllUnitsInAllianceCity,
         AllyUnitInAllianceCity,
+        AllyUnitInExternalBuilding,
+        None,
     }
 }

@@ -34,6 +34,10 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 			public int? TowerUnitSlotId;
 
 			public MapObjectTypeId MapObjTypeId;
+
+			public int? ExternalSlotId;
+
+			public MapPos TargetPosition;
 		}
 
 		//Структура фильтра возвращает троопы по запросу.

@@ -84,9 +84,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
                     Text.Set(UnitHelper.GetUnitEmptyText(data.Filter, data.IsFirstInList));
                     break;
                 case UsageType.GeneralInfo:
-                    // For AllyInGarrison, OwnerId is not assigned here and keeps whatever value it
+                    // For AllyUnitInEmitter, OwnerId is not assigned here and keeps whatever value it
                     // held before.
-                    if (data.Filter != Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers.TroopsFilterCategories.AllyInGarrison)
+                    if (data.Filter != Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers.TroopsFilterCategories.AllyUnitInEmitter)
                     {
                         OwnerId = AppModel.UserId;
                     }

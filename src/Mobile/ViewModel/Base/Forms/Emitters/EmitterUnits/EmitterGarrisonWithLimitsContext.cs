@@ -155,7 +155,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterUnits
                 {
                     Location = location,
                     UnitsSlot = slot,
-                    Filter = TroopsHelpers.TroopsFilterCategories.AllyAll,
+                    Filter = TroopsHelpers.TroopsFilterCategories.AllyUnitsAll,
                     ItemUsageType = isPayFree ? TroopInSectorItemContext.UsageType.UnitSlots : TroopInSectorItemContext.UsageType.PaidSlots,
                 });
             }
