@@ -33,7 +33,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 		protected BlackMarketItem BaseItem;
 		protected Resources BaseItemPrice;
 		protected int Count;
-		protected BlackMarketItemHelper.ItemType? ItemKindId;
+		protected BlackMarketItemTypeId? ItemKindId;
 		protected bool HasInStock;
 		protected DateTime? ExpireTime;
 		protected int? ExpiredQuantity;

@@ -246,7 +246,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 
 			if (AppModel.Settings.Features.BlackMarket.EffectAttackAndDefensePowerBonusEnabled)
 			{
-				res.Add((int)EffectTypeId.UserAttackDefensePowerBonus);
+				res.Add((int)EffectTypeId.UserAttackAndDefensePowerBonus);
 			}
 
 			return res.Select(i => (EffectTypeId)i).ToArray();
@@ -320,7 +320,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 		public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetResourceKitCollection(UserReadGuard user, params ResourceTypeId[] resTypes)
 		{
 			var res = GetMergedItems(user, State.OwnItemsOnly,
-			    i => resTypes.Contains(BlackMarketItemHelper.GetResourceTypeId(i.ResourcesData.Resources)),
+			    i => resTypes.Contains(i.ResourcesData.Resources.ToResourcesType()),
 			    i => true,
 			    i => i.Id,
 			    BlackMarketItemTypeId.ResourceItems).ToList();
@@ -504,7 +504,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 		public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetBlueLightItems(UserReadGuard user)
 		{
 			foreach (var blackMarketItem in StaticData.Current
-				.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.BlueLightItems])
+				.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.BluelightBonusItems])
 			{
 				var count = user.BlackMarket.GetItemsCount(blackMarketItem);
 
@@ -626,7 +626,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 
 		/// <summary>
 		/// Hidden when the user lacks the skill cleaner building, unless ignoreObeliskExistence is
-		/// set. Only the SkillDiscard1d item is listed.
+		/// set. Only the SkillPointsDiscard item is listed.
 		/// </summary>
 		public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetSkillDiscardItems(UserReadGuard user, State state, bool ignoreObeliskExistence = false)
 		{
@@ -635,7 +635,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 				yield break;
 			}
 
-			var type = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.SkillDiscard1d);
+			var type = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.SkillPointsDiscard);
 
 			if (type == null)
 			{
@@ -880,7 +880,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 			var res = StaticData.Current.BlackMarketData
 				.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.ResourceItems].Where(item =>
 				item.HasPrice && !item.OriginalPrice.IsEmpty() && 
-				BlackMarketItemHelper.GetResourceTypeId(item.ResourcesData.Resources) == resTypeId).ToList(); 
+				item.ResourcesData.Resources.ToResourcesType() == resTypeId).ToList(); 
 			
 			res.Sort((left, right) =>
 			{
@@ -987,7 +987,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 					.OrderByDescending(item => item.ResourcesData.Resources.GetAny())
 					.Where(item => (ownItems 
 						|| user.Shop.GetBlackMarketItemPrice(item) != null) &&
-						BlackMarketItemHelper.GetResourceTypeId(item.ResourcesData.Resources) == typeId && (!ownItems || user.BlackMarket.GetItemsCount(item) > 0));
+						item.ResourcesData.Resources.ToResourcesType() == typeId && (!ownItems || user.BlackMarket.GetItemsCount(item) > 0));
 		}
 
 		/// <summary>

@@ -925,7 +925,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                             Trophy = Trophies.Types.TimeBoost,
                             StringValue = FormatHelper.GetDateTimeString(TimeSpan.FromSeconds(bItem.BoostData.TimeSeconds), DateFormatModes.Full),
                             Count = quantity,
-                            TimeBoostIndex = BlackMarketItemHelper.GetAccelerationBoostIconId((int)bItem.BoostData.TimeSeconds),
+                            TimeBoostIndex = BoostsHelper.GetAccelerationBoostIconId(TimeSpan.FromSeconds(bItem.BoostData.TimeSeconds)),
                             BoostId = bItem.Id,
                             Weight = weights != null ? SafeGetWeight(weights.BlackMarketItems, bItem.Id) : 0,
                             NumberFormatRequired = parameters.ValueFormatRequired

@@ -10,6 +10,7 @@ using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Model.Common;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 {
@@ -39,7 +40,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 			// Kept as a reference so later reads resolve the item against the current user state.
 			_effectItemRef = new UserRef<EffectItem>(
 				user, 
-				BlackMarketHelper.GetActiveEffectItem(user, _effectType));
+				BlackMarketItemHelper.GetActiveEffectItem(user, _effectType));
 
 			IsActivated.Set(!_effectItemRef.IsNull);
 		}
@@ -59,7 +60,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 
 		protected override string GetTimerText (UserReadGuard user)
 		{			
-			var text = BlackMarketHelper.GetActiveEffectDurationString(
+			var text = BlackMarketItemHelper.GetActiveEffectDurationString(
 				user
 				,BlackMarketItemTypeId.EffectItems
 				,effectTypes:_effectType
