@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Cities.Data;

@@ -1,6 +1,7 @@
 namespace Assets.Mobile.ViewModel.Base.Popups
 {
 	using Assets.Core.Dependencies.Helpers;
+	using Assets.Core.Model;
 	using Assets.Core.Model.Common.Analytics;
 	using Assets.Core.Model.Common.Analytics.Data;
 	using Assets.Core.Model.Common.Localization;

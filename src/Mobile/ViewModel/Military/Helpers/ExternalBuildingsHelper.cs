@@ -1,4 +1,5 @@
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;

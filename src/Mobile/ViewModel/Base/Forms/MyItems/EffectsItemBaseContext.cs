@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Assets.Core.Model;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Notes;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.SocialInteraction.Facebook.Sharing;
 using Assets.Core.Model.Gameplay;

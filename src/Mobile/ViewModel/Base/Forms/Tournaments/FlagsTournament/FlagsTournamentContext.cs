@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel;
