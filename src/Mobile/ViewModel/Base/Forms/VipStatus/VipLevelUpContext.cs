@@ -36,9 +36,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.VipStatus
             }
 
             Level.Set(CurrentState.Level);
-            LevelText.Set("forms-common-level".Localize(CurrentState.Level));
+            LevelText.Set(Localizer.Instance.Localize("forms-common-level", CurrentState.Level));
             // The format arguments are the level's point threshold first, then the level number.
-            Text.Set("popup-vipLevelUp-text".Localize(CurrentState.PointsToGet, CurrentState.Level));
+            Text.Set(Localizer.Instance.Localize("popup-vipLevelUp-text", CurrentState.PointsToGet, CurrentState.Level));
 
             InitLevelBonuses(CurrentState);
 
