@@ -11,7 +11,7 @@ using Assets.Core.Model.Gameplay.Skills;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.ViewModel.Base.Controls.NotificationPopup.NotificationInfoContext;
+using static Assets.Mobile.ViewModel.Base.Controls.NotificationPopup.NotificationInfoContext;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Forms.DailyQuests;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
