@@ -19,6 +19,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.ViewModel.Common.Contextes.States;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Managers;
@@ -454,7 +455,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 			else if (AppModel.Settings.Features.SendTroopsAndGoTomapLevelLimit != null && level < AppModel.Settings.Features.SendTroopsAndGoTomapLevelLimit.Value && 
 				orderId != TroopsOrderId.Return)
 			{
-				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(GlobalMapMode.Map);
+				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(GlobalMapStates.Normal);
 				AppViewModel<MainSceneManager>.Impl.OpenMap();
 
 				AppViewModel.Forms.Close();
@@ -466,10 +467,10 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 			}
 			// This runs after whichever branch above was taken, so leaving the bunker map always
 			// switches back to the regular map.
-			if (AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.ReadProperty() == GlobalMapMode.BunkerMap)
+			if (AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.ReadProperty() == GlobalMapStates.BunkerMap)
 			{
 				// Return to previous map mode and open map
-				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(GlobalMapMode.Map);
+				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(GlobalMapStates.Normal);
 				AppViewModel<MainSceneManager>.Impl.OpenMap();
 			}
 		}

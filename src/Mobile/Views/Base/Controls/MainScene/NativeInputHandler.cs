@@ -6,6 +6,7 @@ using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Dependencies.Utility;
 using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Managers;
 using UnityEngine;
 
@@ -74,12 +75,12 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene
 
 			var globalMap = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap;
 			// Other map modes ignore the back key.
-			switch ((GlobalMapModes) globalMap.GlobalMapMode.Value)
+			switch (globalMap.GlobalMapMode.Value)
 			{
-				case GlobalMapModes.Opened:
+				case GlobalMapStates.Towers:
 					globalMap.InvertMapMode();
 					break;
-				case GlobalMapModes.Closed:
+				case GlobalMapStates.Normal:
 					AppViewModel<MainSceneManager>.Impl.OpenSector();
 					break;
 			}

@@ -26,6 +26,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views;
 using Assets.Core.Views.Base;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
@@ -951,7 +952,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
 
             // The first flag is true when the sector view is not active. The second is true only
             // in Towers global map mode.
-            _currentEvent.Make(!mainSceneContext.SectorActive.Value, mainSceneContext.GlobalMap.GlobalMapMode.Value == GlobalMapMode.Towers);
+            _currentEvent.Make(!mainSceneContext.SectorActive.Value, mainSceneContext.GlobalMap.GlobalMapMode.Value == GlobalMapStates.Towers);
 
             using (_currentEvent)
             {

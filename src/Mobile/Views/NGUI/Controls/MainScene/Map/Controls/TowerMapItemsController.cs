@@ -12,9 +12,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls
     {
         protected static bool IsTowersMode
         {
-            // Casts through int so a mode value of another enum type can be compared with
-            // GlobalMapModes.
-            get { return (GlobalMapModes)(int)AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode == GlobalMapModes.Towers; }
+            get { return AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Value == GlobalMapStates.Towers; }
         }
     }
 }
