@@ -9,7 +9,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems
         protected override void SetBackgroundTypeId()
         {
             // Always gold, because this override does not call the base version.
-            BackgroundTypeId.Set((int) TrophyType.Gold);
+            BackgroundTypeId.Set((int) UserItemsBackgroundType.Gold);
         }
 
     }

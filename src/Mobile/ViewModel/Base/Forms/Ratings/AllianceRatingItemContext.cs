@@ -73,7 +73,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
                 Bonus.Set(FormatHelper.FormatNumber((long) value.Item.Points, 1000));
             }
             // Leaderboard rows always show the reward as available.
-            AwardState.Set((int) RewardStateId.Available);
+            AwardState.Set((int) ShowFlags.Bonus);
             SetPlaceMode(value.Place);
             SetQuestBonuses(value.QuestBonuses);
         }

@@ -16,7 +16,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
 		/// </summary>
 		public override void Set(RatingItemParameters value)
 		{
-			AwardState.Set((int)AwardStates.SilverState);
+			AwardState.Set((int)ShowFlags.None);
 			
 			SetCorrectPointsValue(value.Points);
 			SetPlaceMode(value.Place);

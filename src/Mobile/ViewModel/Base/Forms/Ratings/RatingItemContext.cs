@@ -22,7 +22,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
 			UserNote.Set(value.Item.EntityId);
 			// Bonus shows the points rounded to a whole number.
 			Bonus.Set(Math.Round((double)value.Item.Points));
-			AwardState.Set((int)AwardStates.SilverState);
+			AwardState.Set((int)ShowFlags.None);
 			SetCorrectPointsValue(value.Item.Points);
 			SetPlaceMode(value.Place);
 			
