@@ -455,7 +455,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 			else if (AppModel.Settings.Features.SendTroopsAndGoTomapLevelLimit != null && level < AppModel.Settings.Features.SendTroopsAndGoTomapLevelLimit.Value && 
 				orderId != TroopsOrderId.Return)
 			{
-				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(GlobalMapStates.Normal);
+				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(BaseGlobalMapContext.GlobalMapStates.Normal);
 				AppViewModel<MainSceneManager>.Impl.OpenMap();
 
 				AppViewModel.Forms.Close();
@@ -467,10 +467,10 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 			}
 			// This runs after whichever branch above was taken, so leaving the bunker map always
 			// switches back to the regular map.
-			if (AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.ReadProperty() == GlobalMapStates.BunkerMap)
+			if (AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.ReadProperty() == BaseGlobalMapContext.GlobalMapStates.BunkerMap)
 			{
 				// Return to previous map mode and open map
-				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(GlobalMapStates.Normal);
+				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(BaseGlobalMapContext.GlobalMapStates.Normal);
 				AppViewModel<MainSceneManager>.Impl.OpenMap();
 			}
 		}

@@ -31,7 +31,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene
                 {
                     return false;
                 }
-                return Context.GlobalMapMode.Value == GlobalMapStates.Towers;
+                return Context.GlobalMapMode.Value == BaseGlobalMapContext.GlobalMapStates.Towers;
             }
         }
 

@@ -77,10 +77,10 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene
 			// Other map modes ignore the back key.
 			switch (globalMap.GlobalMapMode.Value)
 			{
-				case GlobalMapStates.Towers:
+				case BaseGlobalMapContext.GlobalMapStates.Towers:
 					globalMap.InvertMapMode();
 					break;
-				case GlobalMapStates.Normal:
+				case BaseGlobalMapContext.GlobalMapStates.Normal:
 					AppViewModel<MainSceneManager>.Impl.OpenSector();
 					break;
 			}

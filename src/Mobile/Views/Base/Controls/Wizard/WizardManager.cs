@@ -952,7 +952,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
 
             // The first flag is true when the sector view is not active. The second is true only
             // in Towers global map mode.
-            _currentEvent.Make(!mainSceneContext.SectorActive.Value, mainSceneContext.GlobalMap.GlobalMapMode.Value == GlobalMapStates.Towers);
+            _currentEvent.Make(!mainSceneContext.SectorActive.Value, mainSceneContext.GlobalMap.GlobalMapMode.Value == BaseGlobalMapContext.GlobalMapStates.Towers);
 
             using (_currentEvent)
             {

@@ -41,6 +41,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 
 			public const int Towers = 1;
 
+			/// <summary>
+			/// The map opened from the bunker; TroopsSendingHelper leaves it for the normal map.
+			/// </summary>
+			public const int BunkerMap = 2;
+
 		}
 
 		/// <summary>

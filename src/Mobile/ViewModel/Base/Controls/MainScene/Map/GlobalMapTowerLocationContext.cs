@@ -71,7 +71,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
             // Only in towers mode: unowned towers show the tower icon, and owned towers show the
             // alliance logo.
             IsTowersMode.Set(AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Value ==
-                             GlobalMapStates.Towers);
+                             BaseGlobalMapContext.GlobalMapStates.Towers);
             ShowTowerIcon.Set(IsTowersMode.Value && !HasPlayerOwner.Value);
             ShowAllianceLogo.Set(IsTowersMode.Value && HasPlayerOwner.Value);
         }

@@ -33,7 +33,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
         /// </summary>
         private static bool IsTowersMode
         {
-            get { return AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Value == GlobalMapStates.Towers; }
+            get { return AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Value == BaseGlobalMapContext.GlobalMapStates.Towers; }
         }
 
         protected override void Start()

@@ -12,7 +12,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls
     {
         protected static bool IsTowersMode
         {
-            get { return AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Value == GlobalMapStates.Towers; }
+            get { return AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Value == BaseGlobalMapContext.GlobalMapStates.Towers; }
         }
     }
 }
