@@ -6,6 +6,10 @@ namespace Assets.Mobile.ViewModel.Base.Popups
         /// VariaResourcesInfo is 0 and therefore the default mode of this type.
         /// </summary>
         VariaResourcesInfo,
-        ResourcesPacksOffers
+        ResourcesPacksOffers,
+        /// <summary>
+        /// The missing resources popup with the short variant of its text.
+        /// </summary>
+        ShortenedInfo
     }
 }

@@ -1,0 +1,10 @@
+namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.ResourceItems
+{
+	/// <summary>
+	/// Shop row for an army consumption boost; using it starts the boost. It is bought and used
+	/// like the resource packs of the same tab.
+	/// </summary>
+	public class BlackMarketConsumptionBoostItemContext : BlackMarketResourcesItemsContext
+	{
+	}
+}
