@@ -109,7 +109,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
 		public void OnAutoHide()
 		{
-			AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(EffectTypeId.UserAutoMoveTroopsBunker));
+			AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, Popups.BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(EffectTypeId.UserAutoMoveTroopsBunker));
 		}
 	}
 }

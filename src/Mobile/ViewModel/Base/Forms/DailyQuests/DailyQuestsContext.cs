@@ -547,7 +547,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.DailyQuests
                 if (maxQuestsCount > Items.Count)
                 {
                     AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup,
-                                             BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(_blackMarketItem.ResetDaily.DailyQuestKind));
+                                             Popups.BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(_blackMarketItem.ResetDaily.DailyQuestKind));
                 }
                 else
                 {

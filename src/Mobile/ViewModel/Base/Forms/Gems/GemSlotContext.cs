@@ -135,7 +135,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
             {
                 using (var userReadGuard = AppModel.ReadUser())
                 {
-                    AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, new BuyAndUseItemPopup.BuyAndUseItemContext.CastomState
+                    AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, new Popups.BuyAndUseItemPopup.BuyAndUseItemContext.CastomState
                     {
                         Items = BlackMarketItemsProvider.GetGemRemovalItems(userReadGuard, BlackMarketItemsProvider.State.AllItems)
                             .Where(p => p.Item.ItemTypeId == BlackMarketItemTypeId.SlotActivatorItems)

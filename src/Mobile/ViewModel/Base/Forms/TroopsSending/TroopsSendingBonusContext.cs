@@ -125,10 +125,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
 		{
 		    // Anything but the attack state, None included, offers the defence bonus.
 		    var effectType = EffectState != (int)EffectItemStates.AttackEffect
-                ? EffectTypeId.UserDefencePowerBonus
+                ? EffectTypeId.UserDefensePowerBonus
                 : EffectTypeId.UserAttackPowerBonus;
 
-            AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(effectType));
+            AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, Popups.BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(effectType));
         }
     }
 }
