@@ -652,7 +652,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.DailyQuests
             base.SetParameters(user);
 
             // Only the first trophy context built for the item and its Count is shown.
-            Parameters context = TrophiesHelper.GetTrophiesContexts(BaseItem, user, Count).FirstOrDefault();
+            var context = TrophiesHelper.GetTrophiesContexts(BaseItem, user, Count).FirstOrDefault();
 
             ItemContext.Set(user, context);
         }

@@ -675,7 +675,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.Experience,
                     DoubleValue = bonuses.Experience,
                     Count = bonuses.Experience,
-                    Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)(QuestBonusTypeId.UserExperiencePoints)) : 0,
+                    Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)(QuestBonusTypeId.Experience)) : 0,
                     NumberFormatRequired = parameters.ValueFormatRequired,
                 };
            
@@ -690,7 +690,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.SkillPoints,
                     DoubleValue = bonuses.SkillPoints,
                     Count = bonuses.SkillPoints,
-                    Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)(QuestBonusTypeId.UserSkillPoints)) : 0,
+                    Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)(QuestBonusTypeId.SkillPoints)) : 0,
                     NumberFormatRequired = parameters.ValueFormatRequired,
 
                 };
@@ -700,7 +700,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                     Trophy = Trophies.Types.VipPoints,
                     DoubleValue = bonuses.VipPoints,
                     Count = bonuses.VipPoints,
-                    Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)(QuestBonusTypeId.UserVipPoints)) : 0,
+                    Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)(QuestBonusTypeId.VipPoints)) : 0,
                     NumberFormatRequired = parameters.ValueFormatRequired,
 
                 };
@@ -772,7 +772,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                 {
                     Trophy = Trophies.Types.Worker,
                     Count = bonuses.ConstructionWorkers,
-                    Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)(QuestBonusTypeId.UserConstructionWorkers)) : 0,
+                    Weight = bonuses.Weights != null ? SafeGetWeight(bonuses.Weights.Other, (int)(QuestBonusTypeId.Worker)) : 0,
                     NumberFormatRequired = parameters.ValueFormatRequired,
 
                 };                    
@@ -836,6 +836,30 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
         }
 
         /// <summary>
+        /// One entry per troop type with a positive count, weighed by the type's troop weight.
+        /// </summary>
+        public static IEnumerable<Trophies.Parameters> GetTrophiesContexts(this Troops troops, QuestBonusesWeights weights = null, MakerParams parameters = new MakerParams())
+        {
+            if (troops == null)
+            {
+                yield break;
+            }
+
+            foreach (var kv in troops.CountByType.Where(kv => kv.Value > 0))
+            {
+                yield return new Trophies.Parameters
+                {
+                    Trophy = Trophies.Types.Troops,
+                    Troop = (TroopsTypeId)kv.Key,
+                    DoubleValue = kv.Value,
+                    Count = kv.Value,
+                    Weight = weights != null ? SafeGetWeight(weights.Troops, kv.Key) : 0,
+                    NumberFormatRequired = parameters.ValueFormatRequired
+                };
+            }
+        }
+
+        /// <summary>
         /// One entry per item with Count 1, however the item is configured.
         /// </summary>
         private static IEnumerable<Trophies.Parameters> GetTrophiesContexts(IEnumerable<InventoryItemQuestBonus> inventoryItems)
@@ -856,8 +880,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
         /// yield nothing.
         /// </summary>
         public static IEnumerable<Trophies.Parameters> GetTrophiesContexts(this BlackMarketItem bItem, UserReadGuard user,
-            int quantity, QuestBonusesWeights weights, 
-            MakerParams parameters)
+            int quantity, QuestBonusesWeights weights = null, 
+            MakerParams parameters = new MakerParams())
         {
             switch (bItem.ItemTypeId)
             {
@@ -1121,7 +1145,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                             Trophy = Trophies.Types.TemporalWorker,
                             TypeId = bItem.Id,
                             Count = quantity,
-                            Weight = weights != null ? SafeGetWeight(weights.Other, (int)(QuestBonusTypeId.UserConstructionWorkers)) : 0,
+                            Weight = weights != null ? SafeGetWeight(weights.Other, (int)(QuestBonusTypeId.Worker)) : 0,
                             NumberFormatRequired = parameters.ValueFormatRequired
                         };
                     }
@@ -1243,7 +1267,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                         {
                             Trophy = Trophies.Types.TemporalResearcher,
                             Count = quantity,
-                            Weight = weights != null ? SafeGetWeight(weights.Other, (int)(QuestBonusTypeId.UserConstructionWorkers)) : 0,
+                            Weight = weights != null ? SafeGetWeight(weights.Other, (int)(QuestBonusTypeId.Worker)) : 0,
                             TypeId = bItem.Id,
                             Duration = bItem.ResearcherData.Duration.TotalSeconds,
                             NumberFormatRequired = parameters.ValueFormatRequired
@@ -1260,7 +1284,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                         {
                             Trophy = Trophies.Types.TemporalBreaker,
                             Count = quantity,
-                            Weight = weights != null ? SafeGetWeight(weights.Other, (int)(QuestBonusTypeId.UserConstructionWorkers)) : 0,
+                            Weight = weights != null ? SafeGetWeight(weights.Other, (int)(QuestBonusTypeId.Worker)) : 0,
                             TypeId = bItem.Id,
                             Duration = bItem.InventoryItemDestroyerData.Duration.TotalSeconds,
                             NumberFormatRequired = parameters.ValueFormatRequired
@@ -1302,7 +1326,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
         private static bool UserHasAllKeys(UserReadGuard user)
         {
             var keysCount = 3 - user.Gem.ActiveGemsCount;
-            var storageKeys = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.InventorySlotKey);
+            var storageKeys = user.BlackMarket.GetItemsCount((int)BlackMarketItemId.SlotActivator);
             var keyCountAvailable = keysCount - storageKeys;
             return keyCountAvailable == 0 && keyCountAvailable != null;
         }

@@ -76,7 +76,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
             var itemState = GetItemEffect(_formState, _orderId);
             EffectState.Set((int)itemState);
             // Any state other than AttackEffect, None included, looks up the defence bonus.
-            var effectType = itemState == EffectItemStates.AttackEffect ? EffectTypeId.UserAttackPowerBonus : EffectTypeId.UserDefencePowerBonus;
+            var effectType = itemState == EffectItemStates.AttackEffect ? EffectTypeId.UserAttackPowerBonus : EffectTypeId.UserDefensePowerBonus;
 
             // The single bonus wins. The combined attack-and-defence bonus is used only when the
             // single one is absent.

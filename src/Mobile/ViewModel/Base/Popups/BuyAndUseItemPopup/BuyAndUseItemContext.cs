@@ -191,7 +191,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.BuyAndUseItemPopup
         private void BuyAndUse(Resources resources, Action callback)
         {
             // The confirmation shares this popup's deadline.
-            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, new MiniBankPurchaseConfirmationContext.State(resources: resources, callback:callback, deadline:CurrentState.Deadline));
+            AppViewModel.Alerts.Open(PopupType.PurchaseConfirmationPopup, new MiniBankPurchaseConfirmationContext.State(price: resources, onOkcallback: callback, deadLine: CurrentState.Deadline));
         }
 
         private void Execute(Action action)
