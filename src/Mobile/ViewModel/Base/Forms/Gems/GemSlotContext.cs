@@ -29,7 +29,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
         public readonly BoolProperty Light = new BoolProperty();
         public readonly BoolProperty SlotLocked = new BoolProperty();
         public readonly BoolProperty GemInserted = new BoolProperty();
-        public readonly ActivategemPopup.GemInfoContext GemInfo = new ActivategemPopup.GemInfoContext();
+        public readonly Popups.ActivategemPopup.GemInfoContext GemInfo = new Popups.ActivategemPopup.GemInfoContext();
 
         #region GemSlot 
 

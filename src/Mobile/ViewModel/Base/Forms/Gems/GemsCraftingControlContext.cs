@@ -34,8 +34,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
         public readonly BoolProperty GemsTypeAttack = new BoolProperty();
         public readonly StringProperty GemsTypeName = new StringProperty();
         public readonly StringProperty GemsTypeNamуResult = new StringProperty();
-        public readonly ActivategemPopup.GemInfoContext GemToCraftInfo = new ActivategemPopup.GemInfoContext();
-        public readonly ActivategemPopup.GemInfoContext ResultGemInfo = new ActivategemPopup.GemInfoContext();
+        public readonly Popups.ActivategemPopup.GemInfoContext GemToCraftInfo = new Popups.ActivategemPopup.GemInfoContext();
+        public readonly Popups.ActivategemPopup.GemInfoContext ResultGemInfo = new Popups.ActivategemPopup.GemInfoContext();
 
         /// <summary>
         /// The in-progress flag is always reset. The panels are only cleared when crafting was

@@ -11,7 +11,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
     public class RatingsDropDownContext : DropDownContext
     {
 
-        public RatingsPeriod SelectedPeriod
+        public RatingPeriod SelectedPeriod
         {
             get { return RatingsPeriodExtension.OrderedPeriods[Index]; }
             set { Index = value.ToDropDownIndex(); }
