@@ -547,7 +547,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.DailyQuests
                 if (maxQuestsCount > Items.Count)
                 {
                     AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup,
-                                             BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(_blackMarketItem.ResetDaily.DailyQuestKind));
+                                             Popups.BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(_blackMarketItem.ResetDaily.DailyQuestKind));
                 }
                 else
                 {
@@ -652,7 +652,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.DailyQuests
             base.SetParameters(user);
 
             // Only the first trophy context built for the item and its Count is shown.
-            Parameters context = TrophiesHelper.GetTrophiesContexts(BaseItem, user, Count).FirstOrDefault();
+            var context = TrophiesHelper.GetTrophiesContexts(BaseItem, user, Count).FirstOrDefault();
 
             ItemContext.Set(user, context);
         }

@@ -1,3 +1,4 @@
+using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Locations.Notes;
@@ -70,7 +71,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
             // Only in towers mode: unowned towers show the tower icon, and owned towers show the
             // alliance logo.
             IsTowersMode.Set(AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Value ==
-                             (int) GlobalMapViewTypeId.Towers);
+                             BaseGlobalMapContext.GlobalMapStates.Towers);
             ShowTowerIcon.Set(IsTowersMode.Value && !HasPlayerOwner.Value);
             ShowAllianceLogo.Set(IsTowersMode.Value && HasPlayerOwner.Value);
         }
