@@ -10,6 +10,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
     using Core.ViewModel.Common.Contextes;
     using Mobile.ViewModel.Base.Controls;
     using Helpers;
+    using Assets.Core.ViewModel.Common.Misc;
+    using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
     /// <summary>
     /// One builder or researcher slot in the shop. Subclasses supply the worker list through

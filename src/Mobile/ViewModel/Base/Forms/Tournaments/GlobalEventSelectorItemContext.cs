@@ -8,6 +8,7 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Core.Model.Common;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
 using Assets.Core.Model.Common.Localization;
@@ -169,12 +170,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
             if (durationTime.TotalSeconds <= 0)
             { return string.Empty; }
 
-            // Sector buttons, or a list that holds exactly one general event, use the pointed
-            // short-date format. Every other case uses the numeric format.
+            // Sector buttons, or a list that holds exactly one general event, use the short
+            // format. Every other case shows three values.
             var additionalMode = TypeOfUsage == UsageType.SectorButton || _generalEventsAmount == 1
-                    ? DateFormatModes.PointedShortDate
-                    : DateFormatModes.Numbers;
-            return FormatHelper.GetDateTimeString(durationTime, additionalMode, cropTrailingZeroes: false, showDaysAsHours: false, isComplexDateFormat: false, addSpaceAfterDays: false);
+                    ? DateFormatModes.Short
+                    : DateFormatModes.ThreeValues;
+            return FormatHelper.GetDateTimeString(durationTime, additionalMode);
         }
 
         protected virtual string GetDurationTitle(UserReadGuard user)

@@ -4,6 +4,8 @@ using Assets.Core.Model.Gameplay.Static;
 using System;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Contextes;
+using Assets.Core.ViewModel.Common.Misc;
+using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 
 namespace Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings
 {
@@ -19,7 +21,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ExternalBuildings
       BlackMarketItem prize = StaticData.Current.BlackMarketData.GetType(value);
 
       PrizeValue.Set(FormatHelper.GetDateTimeString(TimeSpan.FromSeconds(prize.BoostData.TimeSeconds), 
-                                                        DateFormatModes.Full, isUTC: false, withoutSeconds: false, t:true));
+                                                        DateFormatModes.Full, false, false, true));
 
       TypeId.Set(value);
     }

@@ -299,10 +299,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 			return value.TotalSeconds <= 0 ? string.Empty :
 				FormatHelper.GetDateTimeString(
 					value,
-					DateFormatModes.ThreeValues,
-					isLocalTime: false,
-					addCommaBeforeSeconds: false,
-					ignoreZeroTimePartWithLowerPriority: true);
+					DateFormatModes.ThreeValues, false, false, true);
 
 		}
 
@@ -328,8 +325,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 			AppViewModel.Dialogs.OpenMessageBox(
 			Localizer.Instance.Localize("clanHelp-requestItem-cancelAlert"),
 			DialogResult.Yes | DialogResult.No,
-			showImmediately: true,
-			onClose: result =>
+			callback: result =>
 			{
 				// Only Yes cancels. Any other result closes the dialog with no effect.
 				if (result == DialogResult.Yes)
@@ -337,7 +333,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 					CancelRequest();
 				}
 			},
-			yesButtonColor: ButtonColor.Red);
+			buttonColor: ButtonColor.Red);
 		}
 
 		private void CancelRequest()
