@@ -251,17 +251,6 @@ namespace Assets.Core.Views.Base
                 StartCoroutine(SwitchToSceneWithDelayImpl(delaySeconds, sceneId, onLoaded));
         }
 
-        /// <summary>
-        /// Hands the pending switch callback on to the next frame, once the new scene is loaded.
-        /// </summary>
-        private void LevelLoaded(Scene scene, LoadSceneMode mode)
-        {
-            Log.Info("Scene loaded: " + scene.name);
-            var onLoaded = _onSceneLoaded;
-            _onSceneLoaded = null;
-            StartCoroutine(ExecuteWithDelay(onLoaded));
-        }
-
         private IEnumerator SwitchToSceneWithDelayImpl(int delaySeconds, SceneId sceneId, Action onLoaded)
         {
             yield return new WaitForSeconds(delaySeconds);

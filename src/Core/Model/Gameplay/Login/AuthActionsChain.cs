@@ -110,6 +110,14 @@ namespace Assets.Core.Model.Gameplay.Login
             }
         }
 
+        /// <summary>
+        /// Moves on with no result to record.
+        /// </summary>
+        public void Next()
+        {
+            Next(null);
+        }
+
         public void Extend(List<Login.DeviceAuthAction> actions)
         {
             if (_done)

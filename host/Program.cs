@@ -1,0 +1,188 @@
+// The start: plays the engine's part for the game client, and no more. It builds the startup scene
+// (the `_AppView` object with AppView and the managers its serialized fields name), sets the scene
+// list, runs the engine stand-in's frame loop and prints what happens: the engine's log, the loading
+// stages the program raises and the scenes it switches to. It runs until the program quits, or for
+// the frames or seconds given.
+//
+// Usage: Host [--port N] [--frames N] [--seconds S] [--fps N]
+//   --port N     the auth server's port on 127.0.0.1 (also GAME_AUTH_PORT); by default the address
+//                of the shipped build settings (src/Resources/Config/BuildSettings.json)
+//   --frames N   stop after N frames;  --seconds S  stop after S seconds;  --fps N  frames a second (30)
+//
+// The game's types are reached by name, so that the host builds whatever part of the game is in
+// the build and says what of the start is missing.
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class Program
+{
+    /// <summary>The scenes of the build, by build index (SceneId: Loading, IntroLoading, Main, BattleGround).</summary>
+    private static readonly string[] Scenes = { "Loading", "IntroLoading", "Main", "BattleGround" };
+
+    private const string Flavour = "Military";
+
+    private static readonly Stopwatch Clock = Stopwatch.StartNew();
+    private static Assembly _game;
+
+    public static int Main(string[] args)
+    {
+        int? port = null, frames = null;
+        double? seconds = null;
+        int fps = 30;
+        var env = Environment.GetEnvironmentVariable("GAME_AUTH_PORT");
+        if (!string.IsNullOrEmpty(env)) port = int.Parse(env, CultureInfo.InvariantCulture);
+        for (var i = 0; i < args.Length; i++)
+        {
+            var value = i + 1 < args.Length ? args[i + 1] : null;
+            switch (args[i])
+            {
+                case "--port": port = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
+                case "--frames": frames = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
+                case "--seconds": seconds = double.Parse(value, CultureInfo.InvariantCulture); i++; break;
+                case "--fps": fps = int.Parse(value, CultureInfo.InvariantCulture); i++; break;
+                default:
+                    Console.Error.WriteLine("Usage: Host [--port N] [--frames N] [--seconds S] [--fps N]");
+                    return 2;
+            }
+        }
+
+        _game = Assembly.Load("Game");
+        AppDomain.CurrentDomain.UnhandledException += (s, e) => Print("unhandled", e.ExceptionObject.ToString());
+
+        var authUrl = SetAuthServer(port);
+        Print("host", "auth server " + authUrl);
+
+        SceneManager.ScenesInBuild = Scenes;
+        SceneManager.sceneLoaded += (scene, mode) => Print("scene", "loaded " + scene.name + " (" + scene.buildIndex + ")");
+
+        var appView = BuildAppView();
+        if (appView == null)
+            return 1;
+        WatchLoadingStages();
+
+        var frameTime = 1.0 / fps;
+        var frame = 0;
+        while (!EngineLoop.QuitRequested)
+        {
+            if (frames != null && frame >= frames) break;
+            if (seconds != null && Clock.Elapsed.TotalSeconds >= seconds) break;
+
+            EngineLoop.Tick((float)frameTime);
+            frame++;
+
+            var wait = frame * frameTime - Clock.Elapsed.TotalSeconds;
+            if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
+        }
+
+        Print("host", "stopping after " + frame + " frames in scene " + SceneManager.GetActiveScene().name);
+        EngineLoop.Quit();
+        return 0;
+    }
+
+    private static void Print(string kind, string text)
+    {
+        Console.WriteLine("{0,8:0.000} {1,-9} {2}", Clock.Elapsed.TotalSeconds, kind, text);
+    }
+
+    private static Type GameType(string fullName)
+    {
+        var type = _game.GetType(fullName);
+        if (type == null)
+            Print("host", fullName + " is not in the build (see src/not-built.txt)");
+        return type;
+    }
+
+    /// <summary>
+    /// The build settings are the shipped data file; a port given to the host points their auth
+    /// server at it on this machine.
+    /// </summary>
+    private static string SetAuthServer(int? port)
+    {
+        var buildSettings = GameType("Assets.Core.Dependencies.Build.BuildSettings");
+        var authServers = buildSettings?.GetProperty("AuthSettings")?.GetValue(null);
+        var url = authServers?.GetType().GetProperty("Url");
+        if (url == null)
+            return "(no build settings)";
+        if (port != null)
+            url.SetValue(authServers, "http://127.0.0.1:" + port + "/auth.ashx");
+        return (string)url.GetValue(authServers);
+    }
+
+    /// <summary>
+    /// The startup scene: `_AppView` holds AppView; each manager its serialized fields name sits on
+    /// a child object, and the fields are filled, as the scene file would, before the objects wake.
+    /// </summary>
+    private static Component BuildAppView()
+    {
+        var appViewType = GameType("Assets.Core.Views.Base.AppView");
+        if (appViewType == null)
+            return null;
+
+        var root = new GameObject("_AppView");
+        root.SetActive(false);
+        var appView = root.AddComponent(appViewType);
+
+        for (var t = appViewType; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (!typeof(Component).IsAssignableFrom(field.FieldType) || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                    continue;
+                var type = Concrete(field.FieldType);
+                if (type == null)
+                {
+                    Print("host", "no component for " + appViewType.Name + "." + field.Name + " (" + field.FieldType.Name + ")");
+                    continue;
+                }
+                var child = new GameObject(type.Name);
+                child.transform.SetParent(root.transform);
+                field.SetValue(appView, child.AddComponent(type));
+                Print("host", appViewType.Name + "." + field.Name + " = " + type.FullName);
+            }
+        }
+
+        root.SetActive(true);
+        return appView;
+    }
+
+    /// <summary>
+    /// The type itself, or for an abstract one its one concrete kind in the game (the flavour's
+    /// when there are several).
+    /// </summary>
+    private static Type Concrete(Type type)
+    {
+        if (!type.IsAbstract)
+            return type;
+        var kinds = _game.GetTypes().Where(t => !t.IsAbstract && type.IsAssignableFrom(t)).ToList();
+        return kinds.Count == 1 ? kinds[0] : kinds.FirstOrDefault(t => t.Namespace != null && t.Namespace.Contains("." + Flavour));
+    }
+
+    /// <summary>
+    /// The loading stages (GlobalEventGameLoadingProgress), printed by name as the program raises
+    /// them; they are what its loading screen shows.
+    /// </summary>
+    private static void WatchLoadingStages()
+    {
+        var stage = GameType("Assets.Core.Model.Common.GlobalEventGameLoadingProgress");
+        var events = GameType("Assets.Core.Model.Common.Events.StaticEvent");
+        var subscribe = events?.GetMethod("SubscribeSync");
+        if (stage == null || subscribe == null)
+            return;
+        typeof(Program).GetMethod(nameof(Watch), BindingFlags.NonPublic | BindingFlags.Static)
+            .MakeGenericMethod(stage).Invoke(null, new object[] { subscribe.MakeGenericMethod(stage) });
+    }
+
+    private static void Watch<TStage>(MethodInfo subscribe)
+    {
+        var names = typeof(TStage).GetFields(BindingFlags.Public | BindingFlags.Static)
+            .ToDictionary(f => f.GetValue(null), f => f.Name);
+        Action<TStage> print = s => Print("loading", names.TryGetValue(s, out var name) ? name : "?");
+        subscribe.Invoke(null, new object[] { "Host", print });
+    }
+}
