@@ -14,8 +14,8 @@ using Assets.Core.Model.Gameplay.Login.Cache;
 using Assets.Core.Model.Gameplay.Login.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Login;
 using Json;
+using LoginManagerBase = Assets.Core.ViewModel.Common.Login.LoginManagerBase;
 
 namespace Assets.Mobile.ViewModel.Base.Login
 {
