@@ -188,7 +188,7 @@ namespace Assets.Mobile.ViewModel.Military.Helpers
 				IsNeedTitle = !ownTroops,
 				TroopsParameters = new TroopInSectorItemContext.GeneralTroopsParameters()
 				{
-					Owner = ownTroops ? TroopsOwnerType.Own : TroopsOwnerType.Others,
+					Owner = ownTroops ? TroopsOwnerType.Own : TroopsOwnerType.Foreign,
 					Troops = unit.TroopsPayload.Troops.CountByType
 				}
 			});

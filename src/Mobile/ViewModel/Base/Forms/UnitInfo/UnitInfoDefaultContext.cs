@@ -58,7 +58,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
         /// Changing the unit only marks the model dirty, so costs, limits and the slider are
         /// recomputed on the next refresh, not here.
         /// </summary>
-        public void Set(SceneObjectType type, TroopsOwnerType troopsOwnerType, bool byQuest, bool nonBuyingSource)
+        public void Set(SceneObjectType type, TroopsOwnerType troopsOwnerType, bool byQuest = false, bool nonBuyingSource = false)
         {
             CurrentUnitType = type;
             _troopsOwnerType = troopsOwnerType;
@@ -126,7 +126,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
             // The cost, the full time and the target building are only filled for player-owned,
             // non-robot units. Otherwise _targetBuildingType stays unset and BuyUnits buys
             // nothing.
-            if (_troopsOwnerType == TroopsOwnerType.Player && CurrentUnitType.TroopsInfo.GroupId != TroopsGroupId.Robots)
+            if (_troopsOwnerType == TroopsOwnerType.Own && CurrentUnitType.TroopsInfo.GroupId != TroopsGroupId.Robots)
             {
                 var so = user.Buying.GetBuyingObject(CurrentUnitType);
                 if (so != null && so.SaleableInfo != null)

@@ -193,7 +193,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
 
         // Training time shows only for your own active army's regular troops, judged by _type, so
         // a mutant is checked through its regular troop.
-        ShowTrainingTime.Set(_source == UnitInfoContext.UnitSource.Army && _troopsOwnerType == TroopsOwnerType.Active &&
+        ShowTrainingTime.Set(_source == UnitInfoContext.UnitSource.Army && _troopsOwnerType == TroopsOwnerType.Own &&
           TroopsItemHelper.GetTroopType(_type.Id) == TroopCategory.Regular);
         SetUnitNonBattleParameters(user, troopsType);
       }
@@ -356,7 +356,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
       var basePower = Math.Round(user.Troops.GetPureResourcesCapacity(troopType), 2);
       var fullPower = Math.Round(_capacity, 2);
       // For active troops the bonus is shown only when positive; otherwise just the base capacity.
-      if (_troopsOwnerType == TroopsOwnerType.Active)
+      if (_troopsOwnerType == TroopsOwnerType.Own)
       {
         var bonus = Math.Round(fullPower - basePower, 2);
         return bonus > 0 ? String.Format("{0} ({1} + {2})", fullPower, basePower, bonus) : basePower.ToString(CultureInfo.InvariantCulture);
@@ -370,7 +370,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
     {
       var basePower = Math.Round(user.Troops.GetPureSpeed(troopType), 2);
       // Non-active owners see base speed only, so no bonus appears.
-      var fullPower = _troopsOwnerType != TroopsOwnerType.Active ? basePower : Math.Round(_speed, 2);
+      var fullPower = _troopsOwnerType != TroopsOwnerType.Own ? basePower : Math.Round(_speed, 2);
       return String.Format("{0} {1}", GetParamterString(fullPower, basePower, false, true), Localizer.Instance.Localize("forms-unitInfo-speedKmHour"));
     }
 
@@ -382,7 +382,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
       var fullPower = Math.Round(Math.Abs(_consumption.Money), 2);
       // Passing reverse gives "full (base - saving)" when upkeep bonuses lower the cost, e.g. full
       // 4, base 5 gives "4 (5 - 1)".
-      return String.Format("{0} {1}", _troopsOwnerType != TroopsOwnerType.Active ? basePower.ToString(CultureInfo.InvariantCulture) : GetParamterString(fullPower, basePower, true), Localizer.Instance.Localize("forms-unitInfo-meatPerHour"));
+      return String.Format("{0} {1}", _troopsOwnerType != TroopsOwnerType.Own ? basePower.ToString(CultureInfo.InvariantCulture) : GetParamterString(fullPower, basePower, true), Localizer.Instance.Localize("forms-unitInfo-meatPerHour"));
     }
 
     /// <summary>

@@ -556,7 +556,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 		public static TroopsOwnerType GetOwnerTypeId(long? ownerId)
 		{
 			// A missing owner id counts as the current user.
-			return !ownerId.HasValue || (ownerId == AppModel.UserId && ownerId.HasValue) ? TroopsOwnerType.CurrentUser : TroopsOwnerType.AnotherUser;
+			return !ownerId.HasValue || (ownerId == AppModel.UserId && ownerId.HasValue) ? TroopsOwnerType.Own : TroopsOwnerType.Foreign;
 		}
 
 		public static TroopsKindId[] GetTroopsKindIds(TroopsSendingContext.FormStates formState, TroopsOrderId orderId, bool IsDynamicMine,

@@ -170,8 +170,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
                 troopOrderId = currentUnit.TroopsPayload.Order;
 
                 var ownerType = currentUnit.OwnerUserId == AppModel.UserId
-                    ? TroopsOwnerType.Me
-                    : TroopsOwnerType.FriendlyForMe;
+                    ? TroopsOwnerType.Own
+                    : TroopsOwnerType.Foreign;
 
                 if (currentUnit.TroopsPayload.Troops != null)
                 {
