@@ -1,5 +1,6 @@
-namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
+namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 {
+	using System;
 	using Assets.Core.Model.Gameplay.Quests.Data;
 	using Assets.Core.ViewModel;
 	using Assets.Core.ViewModel.Common.Contextes;
@@ -15,20 +16,23 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 	/// One tournament requirement row; clicking it opens the screen where that requirement's points
 	/// are earned.
 	/// </summary>
-	public class CapturedFlagItemContext : SimpleContext, ISettableContext<CapturedFlagItemContext.Params>
+	public class TournamentRequirmentItemContext : SimpleContext, ISettableContext<TournamentRequirmentItemContext.Params>
 	{
 		public class Params
 		{
 			public TournamentStatsType StatisticsType;
 			public int? CollectedPoints;
 			public bool PointsVisibility;
+			public Action Callback;
 		}
 
 		private const int DragonCenterBuildingId = 1000;
 
 		private TournamentStatsType _requirmentType;
 
-		public CapturedFlagItemContext()
+		private Action _callback;
+
+		public TournamentRequirmentItemContext()
 		{
 		}
 		
@@ -41,6 +45,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 		public void Set(Params data)
 		{
 			this._requirmentType = data.StatisticsType;
+			this._callback = data.Callback;
 			this.Name.Set(TournamentHelper.GetRequirmentName(data.StatisticsType));
 			// Shifts the enum value to a zero-based index, for example enum value 1 becomes 0.
 			this.RequirmentTypeId.Set((int)data.StatisticsType - 1);
@@ -101,8 +106,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 						AppViewModel.Forms.Open(FormType.DragonInfoForm, new DragonInfoContext.State(DragonInfoContext.Tab.AbilitiesTree));
 					}
 					break;
-				// This requirement has no target screen, so the click does nothing.
+				// Flags are collected on the tournament's own flags tab, which the caller opens.
 				case TournamentStatsType.AllianceCityFlags:
+					if (this._callback != null)
+					{
+						this._callback();
+					}
 					break;
 			}
 		}
