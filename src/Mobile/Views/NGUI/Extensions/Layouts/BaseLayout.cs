@@ -18,11 +18,17 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
 
         public Vector2 Gap;
 
+        /// <summary>
+        /// When set, a child whose widget is fully transparent counts as hidden, like an inactive
+        /// one.
+        /// </summary>
+        public bool ConsiderWidgetsAlpha;
+
         public event Action OnRepostion;
 
         private bool _validated;
 
-        protected int ChildrenCount { get; private set; }
+        protected int ChildrenCount { get; set; }
 
         /// <summary>
         /// When true, layouts nested under this one are laid out before it.
@@ -86,7 +92,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
             _validated = validated;
         }
 
-        protected void RepositionChildren()
+        protected virtual void RepositionChildren()
         {
             var y = 0f;
             var count = 0;
@@ -100,7 +106,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
         }
 
         /// <summary>
-        /// The active direct children that have a widget, in SortWidgets order.
+        /// The shown direct children that have a widget, in SortWidgets order.
         /// </summary>
         protected IEnumerable<UIWidget> GetChildren()
         {
@@ -113,7 +119,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts
                 }
 
                 var widget = child.GetComponent<UIWidget>();
-                if (widget != null)
+                if (widget != null && !(ConsiderWidgetsAlpha && widget.alpha <= 0f))
                 {
                     children.Add(widget);
                 }
