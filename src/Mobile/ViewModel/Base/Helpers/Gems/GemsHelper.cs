@@ -12,6 +12,7 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
 using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
+using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 using Assets.Mobile.ViewModel.Base.Popups.ActivategemPopup;
 

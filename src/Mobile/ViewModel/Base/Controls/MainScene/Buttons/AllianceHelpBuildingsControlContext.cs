@@ -4,6 +4,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using JetBrains.Annotations;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 {

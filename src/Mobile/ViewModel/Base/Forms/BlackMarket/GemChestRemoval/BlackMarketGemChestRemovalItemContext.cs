@@ -19,6 +19,7 @@ using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.GemChestRemoval;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
 using Assets.Mobile.ViewModel.Base.Helpers.Gems;
 using Assets.Mobile.ViewModel.Base.Popups;
+using JetBrains.Annotations;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.GemChestRemoval
 {

@@ -19,6 +19,7 @@ using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
+using JetBrains.Annotations;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
 {
