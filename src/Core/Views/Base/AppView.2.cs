@@ -378,6 +378,10 @@ namespace Assets.Core.Views.Base
 
         IResourceManager IAppView.ResourceManager { get { return _resourceManager; } }
 
+        private readonly ViewModel.Common.Map.IMapHelper _mapHelper = new Common.Map.MapHelper();
+
+        ViewModel.Common.Map.IMapHelper IAppView.MapHelper { get { return _mapHelper; } }
+
         public bool IsHdModeSupported
         {
             get { return Settings.Screen.IsHdModeSupported; }
@@ -436,7 +440,7 @@ namespace Assets.Core.Views.Base
         private static readonly BoolProperty IsViewInited = new BoolProperty();
         public static ReadProperty<bool> IsInited { get { return IsViewInited; } }
 
-        public static readonly IPathBuilderFactory PathBuilderFactory = new BaseFactory();
+        public static readonly IPathBuilderFactory PathBuilderFactory = new SocialFactory();
         public static readonly IActivator Activator = new Common.Managing.Activator();
     }
 

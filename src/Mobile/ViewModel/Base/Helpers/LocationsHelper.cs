@@ -135,7 +135,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 							onOkAction();
 					});
 				gameCmd.Execute();
-			}, okButtonColor: ButtonColor.Red);
+			}, buttonColor: ButtonColor.Red);
 		}
 
 		public static TimeSpan GetTimeLeftToNextday(UserReadGuard user)
@@ -311,8 +311,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 			if (units == null || units.Count == 0)
 				return null;
 
-			TroopsHelpers.TroopsFilterCategories userCategory = (TroopsHelpers.TroopsFilterCategories)(isEmitter ? TroopsHelpers.TroopsFilterCategories.AllianceEmitterUser : TroopsHelpers.TroopsFilterCategories.AllianceCityUser);
-			TroopsHelpers.TroopsFilterCategories generalCategory = (TroopsHelpers.TroopsFilterCategories)(isEmitter ? TroopsHelpers.TroopsFilterCategories.AllianceEmitterGeneral : TroopsHelpers.TroopsFilterCategories.AllianceCityGeneral);
+			TroopsHelpers.TroopsFilterCategories userCategory = (TroopsHelpers.TroopsFilterCategories)(isEmitter ? TroopsHelpers.TroopsFilterCategories.AllyUnitInEmitter : TroopsHelpers.TroopsFilterCategories.AllyUnitInAllianceCity);
+			TroopsHelpers.TroopsFilterCategories generalCategory = (TroopsHelpers.TroopsFilterCategories)(isEmitter ? TroopsHelpers.TroopsFilterCategories.AllUnitsInEmitter : TroopsHelpers.TroopsFilterCategories.AllUnitsInAllianceCity);
 			bool hasLowRank = user.Alliance.HasOneOfThreeLowRangs;
 
 			IEnumerable<TroopInSectorItemContext.Params> unitsListContexts = CreateAllyUnitsContexts(user, units, hasLowRank, userCategory, loadLocation);
@@ -370,7 +370,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				if (maxLevel.HasValue && userLevel > maxLevel.Value)
 				{
 					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("common-dynamicMine-userlevelValidation-tooHeightLevel", maxLevel), DialogResult.Ok, true,
-						okButtonColor: ButtonColor.Red);
+						buttonColor: ButtonColor.Red);
 					return false;
 
 				}
@@ -381,7 +381,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				if (minLevel.HasValue && userLevel < minLevel.Value)
 				{
 					AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("common-dynamicMine-userlevelValidation-tooLowLevel", minLevel), DialogResult.Ok, true,
-						okButtonColor: ButtonColor.Red);
+						buttonColor: ButtonColor.Red);
 					return false;
 				}
 			}

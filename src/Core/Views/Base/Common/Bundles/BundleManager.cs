@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using Assets.Core.Dependencies.Logging;
-using Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Login.Bundles;
@@ -975,7 +974,7 @@ namespace Assets.Core.Views.Base.Common.Bundles
                 }
 
                 //now raise their onError-methods
-                foreach (var item in _bundleObjectItems.Values.Where(i => i.Bundle == loading.Bundle))
+                foreach (var item in _bundleObjectItems.Values.Where(o => o.Bundle == loading.Bundle))
                 {
                     item.IsError = true;
                 }

@@ -29,7 +29,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
         public readonly BoolProperty Light = new BoolProperty();
         public readonly BoolProperty SlotLocked = new BoolProperty();
         public readonly BoolProperty GemInserted = new BoolProperty();
-        public readonly ActivategemPopup.GemInfoContext GemInfo = new ActivategemPopup.GemInfoContext();
+        public readonly Popups.ActivategemPopup.GemInfoContext GemInfo = new Popups.ActivategemPopup.GemInfoContext();
 
         #region GemSlot 
 
@@ -135,7 +135,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
             {
                 using (var userReadGuard = AppModel.ReadUser())
                 {
-                    AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, new BuyAndUseItemPopup.BuyAndUseItemContext.CastomState
+                    AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, new Popups.BuyAndUseItemPopup.BuyAndUseItemContext.CastomState
                     {
                         Items = BlackMarketItemsProvider.GetGemRemovalItems(userReadGuard, BlackMarketItemsProvider.State.AllItems)
                             .Where(p => p.Item.ItemTypeId == BlackMarketItemTypeId.SlotActivatorItems)

@@ -2,7 +2,6 @@ using Assets.Core.Dependencies;
 using Assets.Core.Dependencies.Kayako;
 using Assets.Core.Dependencies.Utility;
 using Assets.Core.Model;
-using Assets.Core.Model.AppModel;
 using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Common.Analytics.Data;
 using Assets.Core.Model.Common.Localization;
@@ -13,8 +12,10 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
+using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 using Assets.Core.Views;
 using Assets.Core.Views.Base;
+using Assets.Core.ViewModel.Common.Support;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Settings
 {

@@ -15,6 +15,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
+using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
 using Assets.Mobile.ViewModel.Base.Popups;
@@ -165,7 +166,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
                         // The new setting is stored before the restart is requested. Cancel puts
                         // the switch back instead.
                         AppModel.Settings.HdModeEnabled = !HdMode.IsOn ? SettingState.Disabled : SettingState.Enabled;
-                        AppViewModel.Impl.RequestRestart(LoginParams.Default());
+                        AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.Default());
 
                     }
                     else
@@ -219,7 +220,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
 								// The restart is requested only after the server accepted the
 								// locale.
 								AppModel.Settings.SaveDeviceLocale(AppModel.Settings.GameServer.Credentials.Locale);
-                                AppViewModel.Impl.RequestRestart(LoginParams.Default());
+                                AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.Default());
 							}).IfError(cmd =>
 							{
                                 RefreshLanguageState(_currentLanguage);
@@ -244,7 +245,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
 					if (result == DialogResult.Ok)
 					{
 						AppModel.Settings.AnimationEnabled = !AnimationOn.IsOn ? SettingState.Disabled : SettingState.Enabled;
-                        AppViewModel.Impl.RequestRestart(LoginParams.Default());
+                        AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.Default());
 
 					}
 					else
@@ -313,7 +314,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
                         {
                             AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
 
-                            AppViewModel.Impl.RequestRestart(LoginParams.Default());
+                            AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.Default());
                         }).IfError(cmd =>
                         {
                             AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);

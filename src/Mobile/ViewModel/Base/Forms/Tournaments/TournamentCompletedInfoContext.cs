@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.SocialInteraction.Facebook.Sharing;
 using Assets.Core.Model.Gameplay;
@@ -238,15 +239,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
             {
                 bool existPersonalRewards = PersonalRewards.Count > 0;
                 bool existAllianceRewards = AllianceRewards.Count > 0;
-                List<int> selectedPersonalReward = TournamentRewardHelper.GetSelectedReward(PersonalRewards);
-                List<int> selectedAllianceReward = TournamentRewardHelper.GetSelectedReward(AllianceRewards);
+                List<int> selectedPersonalReward = TournamentRewardHelper.GetSelectedReward(PersonalRewards.List);
+                List<int> selectedAllianceReward = TournamentRewardHelper.GetSelectedReward(AllianceRewards.List);
 
                 // Only the personal and alliance lists are checked here. A non-empty list without
                 // a selection blocks closing.
                 if (existPersonalRewards && selectedPersonalReward == null ||
                     existAllianceRewards && selectedAllianceReward == null)
                 {
-                    AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-GlobalMission-bonusWasNotSelected"), DialogResult.Ok, true, color: ButtonColor.Red);
+                    AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-GlobalMission-bonusWasNotSelected"), DialogResult.Ok, true, buttonColor: ButtonColor.Red);
                     return;
                 }
                 if (existPersonalRewards && existAllianceRewards)

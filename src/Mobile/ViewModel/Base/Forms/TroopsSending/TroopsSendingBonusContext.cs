@@ -62,8 +62,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
 				return;
 			}
 
-			BonusTime.Set(FormatHelper.GetDateTimeString(_effectItem.ActiveState.Until - AppModel.ServerTime.UtcNow, DateFormatModes.ThreeValues,
-				useLongerDatePattern: false, showTimeWithMilliseconds: false, showSeconds: false, showMilliseconds: false));
+			BonusTime.Set(FormatHelper.GetDateTimeString(_effectItem.ActiveState.Until - AppModel.ServerTime.UtcNow, DateFormatModes.ThreeValues));
 		}
 
         private void SetBonusInfo(UserReadGuard user)
@@ -77,7 +76,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
             var itemState = GetItemEffect(_formState, _orderId);
             EffectState.Set((int)itemState);
             // Any state other than AttackEffect, None included, looks up the defence bonus.
-            var effectType = itemState == EffectItemStates.AttackEffect ? EffectTypeId.UserAttackPowerBonus : EffectTypeId.UserDefencePowerBonus;
+            var effectType = itemState == EffectItemStates.AttackEffect ? EffectTypeId.UserAttackPowerBonus : EffectTypeId.UserDefensePowerBonus;
 
             // The single bonus wins. The combined attack-and-defence bonus is used only when the
             // single one is absent.
@@ -126,10 +125,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
 		{
 		    // Anything but the attack state, None included, offers the defence bonus.
 		    var effectType = EffectState != (int)EffectItemStates.AttackEffect
-                ? EffectTypeId.UserDefencePowerBonus
+                ? EffectTypeId.UserDefensePowerBonus
                 : EffectTypeId.UserAttackPowerBonus;
 
-            AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(effectType));
+            AppViewModel.Popups.Open(PopupType.BuyAndUseItemPopup, Popups.BuyAndUseItemPopup.BuyAndUseItemParamsBuilder.Build(effectType));
         }
     }
 }

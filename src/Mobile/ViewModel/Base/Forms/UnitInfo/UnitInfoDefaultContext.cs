@@ -15,6 +15,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
     using Assets.Core.ViewModel;
     using Assets.Core.ViewModel.Common.Contextes.Core;
     using Assets.Core.ViewModel.Common.Misc;
+    using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
     using Assets.Core.ViewModel.Common.Navigation;
     using Assets.Mobile.ViewModel.Base.Controls;
     using Assets.Mobile.ViewModel.Base.Forms.UnitShop;
@@ -57,7 +58,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
         /// Changing the unit only marks the model dirty, so costs, limits and the slider are
         /// recomputed on the next refresh, not here.
         /// </summary>
-        public void Set(SceneObjectType type, TroopsOwnerType troopsOwnerType, bool byQuest, bool nonBuyingSource)
+        public void Set(SceneObjectType type, TroopsOwnerType troopsOwnerType, bool byQuest = false, bool nonBuyingSource = false)
         {
             CurrentUnitType = type;
             _troopsOwnerType = troopsOwnerType;
@@ -125,7 +126,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
             // The cost, the full time and the target building are only filled for player-owned,
             // non-robot units. Otherwise _targetBuildingType stays unset and BuyUnits buys
             // nothing.
-            if (_troopsOwnerType == TroopsOwnerType.Player && CurrentUnitType.TroopsInfo.GroupId != TroopsGroupId.Robots)
+            if (_troopsOwnerType == TroopsOwnerType.Own && CurrentUnitType.TroopsInfo.GroupId != TroopsGroupId.Robots)
             {
                 var so = user.Buying.GetBuyingObject(CurrentUnitType);
                 if (so != null && so.SaleableInfo != null)

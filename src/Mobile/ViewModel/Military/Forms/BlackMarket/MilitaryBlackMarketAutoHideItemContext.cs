@@ -1,6 +1,6 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Common.Localization;
-using Assets.Core.ViewModel.AppViewModel;
+using static Assets.Core.ViewModel.AppViewModel;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.ForArmy;
@@ -30,7 +30,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
                 if (!hasBuilding) 
                 {
                     var lowLvlMessage = Localizer.Instance.Localize("items-blackMarketItem-autoHide-lowLevel");
-                    Dialogs.OpenMessageBox(lowLvlMessage, DialogResult.Ok, true, color: ButtonColor.Red);
+                    Dialogs.OpenMessageBox(lowLvlMessage, DialogResult.Ok, true, buttonColor: ButtonColor.Red);
                 }
                 return hasBuilding;
             }

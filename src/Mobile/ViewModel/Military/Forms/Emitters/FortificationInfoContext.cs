@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
-using Assets.Core.Model.AppModel.Settings.Features;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Data;
@@ -16,7 +15,6 @@ using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.AppViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
@@ -434,9 +432,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             }
 
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-emitterFortification-emitterIsUpgrading"),
-                dialogResult: DialogResult.Ok,
-                centerTitle: true,
-                pressColor: ButtonColor.Red);
+                buttons: DialogResult.Ok,
+                buttonColor: ButtonColor.Red);
 
             return false;
         }
@@ -452,9 +449,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             }
 
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-emitterFortification-anotherFortificationIsUpgrading"),
-                dialogResult: DialogResult.Ok,
-                centerTitle: true,
-                pressColor: ButtonColor.Red);
+                buttons: DialogResult.Ok,
+                buttonColor: ButtonColor.Red);
 
             return false;
         }
@@ -468,9 +464,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             {
                 bool isLowLevel = user.Experience.Level < 50;
                 AppViewModel.Dialogs.OpenMessageBox(isLowLevel ? Localizer.Instance.Localize("popups-emitter-lowLevelDayLimit", currentLimit, 50) : Localizer.Instance.Localize("popups-emitter-highLevelDayLimit", currentLimit),
-                    dialogResult: DialogResult.Ok,
-                    centerTitle: true,
-                    pressColor: ButtonColor.Red);
+                    buttons: DialogResult.Ok,
+                    buttonColor: ButtonColor.Red);
                 return false;
             }
             return true;

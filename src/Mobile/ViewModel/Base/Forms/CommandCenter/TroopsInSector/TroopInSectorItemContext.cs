@@ -84,9 +84,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
                     Text.Set(UnitHelper.GetUnitEmptyText(data.Filter, data.IsFirstInList));
                     break;
                 case UsageType.GeneralInfo:
-                    // For AllyInGarrison, OwnerId is not assigned here and keeps whatever value it
+                    // For AllyUnitInEmitter, OwnerId is not assigned here and keeps whatever value it
                     // held before.
-                    if (data.Filter != Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers.TroopsFilterCategories.AllyInGarrison)
+                    if (data.Filter != Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers.TroopsFilterCategories.AllyUnitInEmitter)
                     {
                         OwnerId = AppModel.UserId;
                     }
@@ -170,8 +170,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
                 troopOrderId = currentUnit.TroopsPayload.Order;
 
                 var ownerType = currentUnit.OwnerUserId == AppModel.UserId
-                    ? TroopsOwnerType.Me
-                    : TroopsOwnerType.FriendlyForMe;
+                    ? TroopsOwnerType.Own
+                    : TroopsOwnerType.Foreign;
 
                 if (currentUnit.TroopsPayload.Troops != null)
                 {
