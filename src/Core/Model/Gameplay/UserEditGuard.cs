@@ -3,8 +3,10 @@ namespace Assets.Core.Model.Gameplay {
     using Assets.Core.Model.Gameplay.Alliances;
     using Assets.Core.Model.Gameplay.Bluelight;
     using Assets.Core.Model.Gameplay.Chat;
+    using Assets.Core.Model.Gameplay.Clan;
     using Assets.Core.Model.Gameplay.Dragon;
     using Assets.Core.Model.Gameplay.Effects;
+    using Assets.Core.Model.Gameplay.ExternalSlots;
     using Assets.Core.Model.Gameplay.Gems;
     using Assets.Core.Model.Gameplay.Gifts;
     using Assets.Core.Model.Gameplay.Inventory;
@@ -13,10 +15,13 @@ namespace Assets.Core.Model.Gameplay {
     using Assets.Core.Model.Gameplay.Map;
     using Assets.Core.Model.Gameplay.Messages;
     using Assets.Core.Model.Gameplay.Misc;
+    using Assets.Core.Model.Gameplay.Occupation;
+    using Assets.Core.Model.Gameplay.PromotionOffers;
     using Assets.Core.Model.Gameplay.Quests;
     using Assets.Core.Model.Gameplay.Raids;
     using Assets.Core.Model.Gameplay.ResourcesConversion;
     using Assets.Core.Model.Gameplay.SectorScene;
+    using Assets.Core.Model.Gameplay.SectorScene.Treasure;
     using Assets.Core.Model.Gameplay.SessionChest;
     using Assets.Core.Model.Gameplay.Shop;
     using Assets.Core.Model.Gameplay.Shop.BlackMarket;
@@ -28,6 +33,7 @@ namespace Assets.Core.Model.Gameplay {
     using Assets.Core.Model.Gameplay.Users;
     using Assets.Core.Model.Gameplay.Users.Data;
     using Assets.Core.Model.Gameplay.Vip;
+    using Assets.Core.Model.Gameplay.Wisdom;
     using Assets.Core.Model.Network.GameServer.Dto;
     using Character;
     using Locations;
@@ -210,6 +216,30 @@ namespace Assets.Core.Model.Gameplay {
 
         public NormalizationWrapper Normalization {
             get { return this.Wrapper.Normalization; }
+        }
+
+        public ExternalBuildingsWrapper ExternalBuildings {
+            get { return this.Wrapper.ExternalBuildings; }
+        }
+
+        public OccupationWrapper Occupation {
+            get { return this.Wrapper.Occupation; }
+        }
+
+        public WisdomWrapper Wisdom {
+            get { return this.Wrapper.Wisdom; }
+        }
+
+        public UserPromotionWrapper Promotions {
+            get { return this.Wrapper.Promotions; }
+        }
+
+        public TreasureWrapper Treasure {
+            get { return this.Wrapper.Treasure; }
+        }
+
+        public ClanWrapper Clan {
+            get { return this.Wrapper.Clan; }
         }
 
         /// <summary>

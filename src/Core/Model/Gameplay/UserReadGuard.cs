@@ -10,6 +10,7 @@ using Assets.Core.Model.Gameplay.Character;
 using Assets.Core.Model.Gameplay.Chat;
 using Assets.Core.Model.Gameplay.Dragon;
 using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.Gems;
 using Assets.Core.Model.Gameplay.Gifts;
 using Assets.Core.Model.Gameplay.Invitation;
@@ -20,10 +21,13 @@ using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Messages;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.Model.Gameplay.Normalization;
+using Assets.Core.Model.Gameplay.Occupation;
+using Assets.Core.Model.Gameplay.PromotionOffers;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Raids;
 using Assets.Core.Model.Gameplay.ResourcesConversion;
 using Assets.Core.Model.Gameplay.SectorScene;
+using Assets.Core.Model.Gameplay.SectorScene.Treasure;
 using Assets.Core.Model.Gameplay.SessionChest;
 using Assets.Core.Model.Gameplay.Shop;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket;
@@ -34,6 +38,7 @@ using Assets.Core.Model.Gameplay.Triggers;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.Model.Gameplay.Users.Data;
 using Assets.Core.Model.Gameplay.Vip;
+using Assets.Core.Model.Gameplay.Wisdom;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Network.HttpServer;
@@ -160,6 +165,16 @@ namespace Assets.Core.Model.Gameplay
         public GiftsWrapperReadOnly Gifts { get { return Wrapper.Gifts; } }
 
         public TriggerWrapperReadOnly Triggers { get { return Wrapper.Triggers; } }
+
+        public ExternalBuildingsWrapperReadOnly ExternalBuildings { get { return Wrapper.ExternalBuildings; } }
+
+        public OccupationWrapperReadOnly Occupation { get { return Wrapper.Occupation; } }
+
+        public WisdomWrapperReadOnly Wisdom { get { return Wrapper.Wisdom; } }
+
+        public UserPromotionWrapperReadOnly Promotions { get { return Wrapper.Promotions; } }
+
+        public TreasureWrapperReadOnly Treasure { get { return Wrapper.Treasure; } }
 
         #endregion
 

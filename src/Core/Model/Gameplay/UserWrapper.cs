@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.Alliances;
 using Assets.Core.Model.Gameplay.Bluelight;
 using Assets.Core.Model.Gameplay.Character;
+using Assets.Core.Model.Gameplay.Clan;
 using Assets.Core.Model.Gameplay.Chat;
 using Assets.Core.Model.Gameplay.Dragon;
 using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.Gems;
 using Assets.Core.Model.Gameplay.Gifts;
 using Assets.Core.Model.Gameplay.Invitation;
@@ -15,10 +17,13 @@ using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Messages;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.Model.Gameplay.Normalization;
+using Assets.Core.Model.Gameplay.Occupation;
+using Assets.Core.Model.Gameplay.PromotionOffers;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Raids;
 using Assets.Core.Model.Gameplay.ResourcesConversion;
 using Assets.Core.Model.Gameplay.SectorScene;
+using Assets.Core.Model.Gameplay.SectorScene.Treasure;
 using Assets.Core.Model.Gameplay.SessionChest;
 using Assets.Core.Model.Gameplay.Shop;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket;
@@ -30,6 +35,7 @@ using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Data;
 using Assets.Core.Model.Gameplay.Vip;
+using Assets.Core.Model.Gameplay.Wisdom;
 
 namespace Assets.Core.Model.Gameplay
 {
@@ -90,13 +96,20 @@ namespace Assets.Core.Model.Gameplay
         public readonly DragonWrapper Dragon;
         public readonly GiftsWrapper Gifts;
         public readonly TriggerWrapper Triggers;
+        public readonly ExternalBuildingsWrapper ExternalBuildings;
+        public readonly OccupationWrapper Occupation;
+        public readonly WisdomWrapper Wisdom;
+        public readonly UserPromotionWrapper Promotions;
+        public readonly TreasureWrapper Treasure;
+        public readonly ClanWrapper Clan;
 
         /// <summary>
         /// Construction order matters. Wrappers given another wrapper directly need it built first:
         /// Locations needs Sector, SessionChest needs Notifications, Inventory needs Technologies,
-        /// ResourcesConversion needs Resources, Notifications and Effect, and Dragon needs Effect,
-        /// Resources and GlobalEvents. Wrappers given this receive it while later fields are still
-        /// null, so their constructors must not read those fields.
+        /// ResourcesConversion needs Resources, Notifications and Effect, Dragon needs Effect,
+        /// Resources and GlobalEvents, and ExternalBuildings reads Effect, Sector, Resources and
+        /// Units from this. Wrappers given this receive it while later fields are still null, so
+        /// their constructors must not read those fields.
         /// </summary>
         public UserWrapper(User user, List<long> friendIds)
         {
@@ -145,6 +158,12 @@ namespace Assets.Core.Model.Gameplay
             Dragon = new DragonWrapper(user, Effect, Resources, GlobalEvents);
             Gifts = new GiftsWrapper(user);
             Triggers = new TriggerWrapper(user);
+            ExternalBuildings = new ExternalBuildingsWrapper(user, this);
+            Occupation = new OccupationWrapper(user);
+            Wisdom = new WisdomWrapper(user);
+            Promotions = new UserPromotionWrapper(user, this);
+            Treasure = new TreasureWrapper(user);
+            Clan = new ClanWrapper(user);
         }
     }
 }

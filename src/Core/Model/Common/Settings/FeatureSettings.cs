@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Assets.Core.Model.Gameplay.Login;
+using Assets.Core.Model.Gameplay.PromotionOffers;
 using Assets.Core.Model.Network.HttpServer.Failover;
 using Json;
 using JetBrains.Annotations;
@@ -112,6 +113,11 @@ namespace Assets.Core.Model.Common.Settings
         public readonly bool MapV2Enabled;
         public readonly int MapFireTimeMinutes;
         public readonly int MapFireAllianceTimeHours;
+        public readonly ExternalSlotsSettings ExternalSlots;
+        public readonly OccupationSettings Occupation;
+        public readonly WisdomSkillsSettings WisdomSkills;
+        public readonly PromotionOfferSettings PromotionOffers;
+        public readonly string CrossPromoUrl;
 
         /// <summary>
         /// Fields are readonly, so a new server value needs a new FeatureSettings built from a
@@ -138,6 +144,7 @@ namespace Assets.Core.Model.Common.Settings
             Towers = new TowersSettings(dto);
             TrackedMap = new TrackedMapSettings(dto);
             AllianceHelp = new AllianceHelpSettings(dto);
+            WisdomSkills = new WisdomSkillsSettings(dto);
 
             Unit = UnitSettings.Create(dto);
             Share = ShareSettings.Create(dto);
@@ -147,6 +154,9 @@ namespace Assets.Core.Model.Common.Settings
             Dragon = DragonSettings.Create(dto);
             SectorTeleportationV2 = SectorTeleportationV2Settings.Create(dto);
             AllianceCityFlag = AllianceCityFlagSettings.Create(dto);
+            ExternalSlots = ExternalSlotsSettings.Create(dto);
+            Occupation = OccupationSettings.Create(dto);
+            PromotionOffers = PromotionOfferSettings.Create(dto);
 
             DisabledLanguages = GetDisabledLanguages(dto);
             // The last argument is the fallback. It is used when the key is absent or the text
@@ -220,6 +230,7 @@ namespace Assets.Core.Model.Common.Settings
             MapV2Enabled = dto.SignInParameters.Contains("map_v2_enabled");
             MapFireTimeMinutes = GetValue(dto, "map_fire_time_min", (string input, out int output) => Int32.TryParse(input, out output), 10);
             MapFireAllianceTimeHours = GetValue(dto, "map_fire_alliance_time_hours", (string input, out int output) => Int32.TryParse(input, out output), 24);
+            CrossPromoUrl = GetValue(dto, "cross_promo_url:");
         }
 
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
@@ -312,7 +323,7 @@ namespace Assets.Core.Model.Common.Settings
         /// Matching is by prefix, and the first hit in list order is taken. Returns null for a null
         /// or empty list, no match, or a matching entry without a colon.
         /// </summary>
-        private static string GetValue(SignInResultDto dto, string keyStart)
+        public static string GetValue(SignInResultDto dto, string keyStart)
         {
             List<string> parameters = dto.SignInParameters;
             if (parameters.IsNullOrEmpty())

@@ -15,9 +15,9 @@ namespace Assets.Core.Model.Gameplay.PromotionOffers
             var result = new PromotionOfferSettings();
             // Enabled by the flag's presence in the sign-in parameters, not by its value.
             result.Enabled = dto.SignInParameters.Contains("promotion_offers_enabled");
-            result.ContentUrl = dto.GetValue("promotion_content_url");
+            result.ContentUrl = FeatureSettings.GetValue(dto, "promotion_content_url");
             // The key passed here ends in a colon, unlike the other keys.
-            result.TriggerSignInDelayMinutes = dto.GetValue("trigger_signin_delay_minutes:", double.TryParse);
+            result.TriggerSignInDelayMinutes = FeatureSettings.GetValue<double>(dto, "trigger_signin_delay_minutes:", double.TryParse);
             return result;
         }
     }

@@ -11,12 +11,14 @@ using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Alliances.Help.Normalization;
 using Assets.Core.Model.Gameplay.Alliances.Tactics.Normalization;
 using Assets.Core.Model.Gameplay.Bluelight.Data;
+using Assets.Core.Model.Gameplay.Clan;
 using Assets.Core.Model.Gameplay.Character.Data;
 using Assets.Core.Model.Gameplay.Chat;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Dragon;
 using Assets.Core.Model.Gameplay.Dragon.Data;
 using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.Gems.Data;
 using Assets.Core.Model.Gameplay.Gifts;
 using Assets.Core.Model.Gameplay.Invitation;
@@ -27,11 +29,14 @@ using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Messages.Data;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.Model.Gameplay.Normalization;
+using Assets.Core.Model.Gameplay.Occupation;
+using Assets.Core.Model.Gameplay.PromotionOffers.Data;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Raids.Data;
 using Assets.Core.Model.Gameplay.ResourcesConversion;
 using Assets.Core.Model.Gameplay.ResourcesConversion.Data;
 using Assets.Core.Model.Gameplay.SectorScene;
+using Assets.Core.Model.Gameplay.SectorScene.Treasure;
 using Assets.Core.Model.Gameplay.SessionChest;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket;
 using Assets.Core.Model.Gameplay.Skills;
@@ -41,6 +46,7 @@ using Assets.Core.Model.Gameplay.Triggers.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Vip;
 using Assets.Core.Model.Gameplay.Vip.Data;
+using Assets.Core.Model.Gameplay.Wisdom.Data;
 
 namespace Assets.Core.Model.Gameplay.Users.Data
 {
@@ -481,6 +487,24 @@ namespace Assets.Core.Model.Gameplay.Users.Data
         [JsonAttribute("tr")]
         public UserTriggerData TriggerData;
 
+        [JsonAttribute("es")]
+        public ExternalSlotsData ExternalSlotsData;
+
+        [JsonAttribute("oc")]
+        public UserOccupationData OccupationData;
+
+        [JsonAttribute("ws")]
+        public UserWisdomSkillsData WisdomSkillsData;
+
+        [JsonAttribute("po")]
+        public UserPromotionOfferData PromotionOfferData;
+
+        [JsonAttribute("ts")]
+        public UserTreasureData TreasureData;
+
+        [JsonAttribute("cl")]
+        public UserClanData ClanData;
+
         private List<INormalizable> _normalizableList;
 
         /// <summary>
@@ -506,7 +530,9 @@ namespace Assets.Core.Model.Gameplay.Users.Data
                 TroopsData,
                 AllianceCityNormalizable.Instance,
                 UserAllianceBonusesNormalizable.Instance,
-                UserAllianceHelpNormalizable.Instance
+                UserAllianceHelpNormalizable.Instance,
+                ExternalSlotsNormalizable.Instance,
+                OccupationNormalizable.Instance
             });
         }
 
@@ -583,6 +609,12 @@ namespace Assets.Core.Model.Gameplay.Users.Data
             user.Update(ref EffectData, other.EffectData);
             user.Update(ref DragonData, other.DragonData);
             user.Update(ref TriggerData, other.TriggerData, u => { u.Triggers.RefreshTriggerPacks(); });
+            user.Update(ref ExternalSlotsData, other.ExternalSlotsData, u => { u.ExternalBuildings.OnChanged.Enqueue(); });
+            user.Update(ref OccupationData, other.OccupationData);
+            user.Update(ref WisdomSkillsData, other.WisdomSkillsData, u => { u.Wisdom.OnChanged.Enqueue(); });
+            user.Update(ref PromotionOfferData, other.PromotionOfferData);
+            user.Update(ref TreasureData, other.TreasureData);
+            user.Update(ref ClanData, other.ClanData);
 
             // These members are assigned directly rather than through user.Update, so no
             // per-member update logic runs for them.
@@ -651,6 +683,12 @@ namespace Assets.Core.Model.Gameplay.Users.Data
             hash = hash * 397 ^ (EffectData != null ? EffectData.GetHashCode() : 0);
             hash = hash * 397 ^ (DragonData != null ? DragonData.CalcHash() : 0);
             hash = hash * 397 ^ (TriggerData != null ? TriggerData.CalcHash() : 0);
+            hash = hash * 397 ^ (ExternalSlotsData != null ? ExternalSlotsData.CalcHash() : 0);
+            hash = hash * 397 ^ (OccupationData != null ? OccupationData.CalcHash() : 0);
+            hash = hash * 397 ^ (WisdomSkillsData != null ? WisdomSkillsData.CalcHash() : 0);
+            hash = hash * 397 ^ (PromotionOfferData != null ? PromotionOfferData.CalcHash() : 0);
+            hash = hash * 397 ^ (TreasureData != null ? TreasureData.CalcHash() : 0);
+            hash = hash * 397 ^ (ClanData != null ? ClanData.CalcHash() : 0);
             return hash;
         }
     }
