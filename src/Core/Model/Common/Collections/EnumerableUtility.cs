@@ -122,6 +122,21 @@ namespace Assets.Core.Model.Common.Collections {
             return result;
         }
 
+        /// <summary>
+        /// A missing key reads as default(TValue), 0 for numbers.
+        /// </summary>
+        public static TValue SafeGet<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key) {
+            TValue value;
+            return dictionary.TryGetValue(key, out value) ? value : default(TValue);
+        }
+
+        /// <summary>
+        /// Adds value to the one held under key; a missing key starts from 0.
+        /// </summary>
+        public static void AddValueByKey<TKey>(this IDictionary<TKey, double> dictionary, TKey key, double value) {
+            dictionary[key] = dictionary.SafeGet(key) + value;
+        }
+
         
     }
 }

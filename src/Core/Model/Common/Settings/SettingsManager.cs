@@ -359,17 +359,17 @@ namespace Assets.Core.Model.Common.Settings
 
     /// <summary>
     /// Undefined means the user never chose, so report Enabled or Disabled from HdModeAllowed.
-    /// After a choice, report Active or Inactive.
+    /// After a choice, report TurnOn or TurnOff.
     /// </summary>
     public LocalSettingState GetHdModeLocalState()
     {
       return HdModeEnabled == SettingState.Undefined
         ? (HdModeAllowed == SettingState.Enabled) ? LocalSettingState.Enabled : LocalSettingState.Disabled
-        : (HdModeEnabled == SettingState.Enabled) ? LocalSettingState.Active : LocalSettingState.Inactive;
+        : (HdModeEnabled == SettingState.Enabled) ? LocalSettingState.TurnOn : LocalSettingState.TurnOff;
     }
 
     /// <summary>
-    /// Stays Enabled until the user changes animation once, then Active or Inactive.
+    /// Stays Enabled until the user changes animation once, then TurnOn or TurnOff.
     /// </summary>
     public LocalSettingState GetAnimationLocalState()
     {
@@ -380,7 +380,7 @@ namespace Assets.Core.Model.Common.Settings
 
       return AnimationStateWasChanged == 0
         ? LocalSettingState.Enabled
-        : AnimationEnabled == SettingState.Enabled ? LocalSettingState.Active : LocalSettingState.Inactive;
+        : AnimationEnabled == SettingState.Enabled ? LocalSettingState.TurnOn : LocalSettingState.TurnOff;
     }
 
     /// <summary>

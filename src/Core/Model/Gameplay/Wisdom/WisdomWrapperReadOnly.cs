@@ -124,36 +124,36 @@ namespace Assets.Core.Model.Gameplay.Wisdom
 
             // Starts from the generic attack bonuses, then adds the group-specific one; a group
             // outside the four cases gets only the generic part.
-            double result = wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllTroopsAttack);
-            result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllTroopsAttackAndDefence);
+            double result = wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllTroopsAttackBonus);
+            result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllTroopsAttackAndDefenceBonus);
 
             switch (type.TroopsInfo.GroupId.ToRegular())
             {
                 case TroopsGroupId.Infantry:
-                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.InfantryAttack);
+                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.InfantryAttackBonus);
                     break;
 
                 case TroopsGroupId.Armoured:
-                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.ArmouredAttack);
+                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.ArmoredAttackBonus);
                     break;
 
                 case TroopsGroupId.Artillery:
-                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.ArtilleryAttack);
+                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.ArtileryAttackBonus);
                     break;
 
                 case TroopsGroupId.Aerospace:
-                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AerospaceAttack);
+                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AirAttackBonus);
                     break;
             }
 
             if (tower)
             {
-                result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.TowerProductionAttack);
+                result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.TowerAttackBonus);
             }
 
             if (alliaceCity)
             {
-                result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AlliaceCityProductionAttack);
+                result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllianceCityAttackBonus);
             }
             return result;
         }
@@ -167,36 +167,36 @@ namespace Assets.Core.Model.Gameplay.Wisdom
 
             // Mirrors the attack total: the combined attack-and-defence bonus counts here too, so
             // it applies on both sides.
-            var result = wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllTroopsAttackAndDefence);
-            result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllTroopsDefence);
+            var result = wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllTroopsAttackAndDefenceBonus);
+            result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllTroopsDefenceBonus);
 
             switch (type.TroopsInfo.GroupId.ToRegular())
             {
                 case TroopsGroupId.Infantry:
-                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.InfantryDefence);
+                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.InfantryDefenceBonus);
                     break;
 
                 case TroopsGroupId.Armoured:
-                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.ArmouredDefence);
+                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.ArmoredDefenceBonus);
                     break;
 
                 case TroopsGroupId.Artillery:
-                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.ArtilleryDefence);
+                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.ArtileryDefenceBonus);
                     break;
 
                 case TroopsGroupId.Aerospace:
-                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AerospaceDefence);
+                    result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AirDefenceBonus);
                     break;
             }
 
             if (isTower)
             {
-                result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.TowerProductionDefence);
+                result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.TowerDefenceBonus);
             }
 
             if (isAlliaceCity)
             {
-                result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AlliaceCityProductionDefence);
+                result += wisdomBonuses.SafeGet((int) WisdomSkillBonusType.AllianceCityDefenceBonus);
             }
             return result;
         }

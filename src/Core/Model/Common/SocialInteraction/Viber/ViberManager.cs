@@ -33,7 +33,7 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber
     public class ViberManager
     {
         [Log]
-        static readonly ILog Log = null;
+        static readonly ILog Log = LogManager.GetLogger(typeof(ViberManager));
 
         const ViberPermissions Permissions = ViberPermissions.All;
 
