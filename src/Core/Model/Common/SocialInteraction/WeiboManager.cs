@@ -9,8 +9,7 @@ namespace Assets.Core.Model.Common.SocialInteraction
 
     public class WeiboManager
     {
-        [Log]
-        static readonly ILog Log = null;
+        static readonly ILog Log = LogManager.GetLogger(typeof (WeiboManager));
 
         public bool Inited { get { return WeiboPlugin.Inited; } }
         public bool IsLoggedIn { get { return WeiboPlugin.LoggedIn; } }

@@ -10,8 +10,7 @@ namespace Assets.Core.Model.Common.Threads
 
     public class MainThreadManager
     {
-        [Log]
-        static readonly ILog Log = null;
+        static readonly ILog Log = LogManager.GetLogger(typeof (MainThreadManager));
 
         Thread _mainThread;
 

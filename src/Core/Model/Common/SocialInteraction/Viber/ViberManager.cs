@@ -32,8 +32,7 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber
     /// </summary>
     public class ViberManager
     {
-        [Log]
-        static readonly ILog Log = null;
+        static readonly ILog Log = LogManager.GetLogger(typeof (ViberManager));
 
         const ViberPermissions Permissions = ViberPermissions.All;
 
