@@ -10,6 +10,7 @@ using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.ViewModel.Common.Contextes.States;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
+using AccountType = Assets.Core.ViewModel.Common.Contextes.States.AccountType;
 using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 
 namespace Assets.Core.ViewModel.Common.Managers
