@@ -21,6 +21,7 @@ using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.AutoRefresh.ServerNotifications;
 using Assets.Core.Model.Gameplay.Chat;
 using Assets.Core.Model.Gameplay.DeepLinking;
+using Assets.Core.Model.Gameplay.Journal;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Map;
@@ -69,6 +70,7 @@ namespace Assets.Core.Model
         public static readonly RatingManager Ratings = new RatingManager();
         public static readonly PromotionOfferManager Promotions = new PromotionOfferManager();
         public static readonly ChatManager Chat = new ChatManager();
+        public static readonly JournalManager Journal = new JournalManager();
         public static readonly ErrorManager Errors = new ErrorManager();
         public static readonly StringResourcesManager StringResources = new StringResourcesManager();
         public static readonly LocalNotificationsManager LocalNotifications = new LocalNotificationsManager();

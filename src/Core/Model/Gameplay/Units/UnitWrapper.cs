@@ -35,7 +35,7 @@ namespace Assets.Core.Model.Gameplay.Units {
             var unit = this.FindInBunkerUnit();
 
             if (unit == null) {
-                unit = this.CreateUnit(this.AppModel.UserId, this.AppModel.UserId);
+                unit = this.CreateUnit(AppModel.UserId, AppModel.UserId);
                 unit.SetPayload(new TroopsPayload {Order = TroopsOrderId.Bunker, Troops = new Troops()});
                 unit.StayInSector();
                 this.Add(unit);
@@ -51,7 +51,7 @@ namespace Assets.Core.Model.Gameplay.Units {
         /// is advanced even if the unit is never added.
         /// </summary>
         public Unit CreateUnit(Int64 ownerUserId, Int64 targetUserId, MapObjectTypeId targetTypeId = MapObjectTypeId.UserOrLocation) {
-            if (this.AppModel.UserId != ownerUserId && this.AppModel.UserId != targetUserId)
+            if (AppModel.UserId != ownerUserId && AppModel.UserId != targetUserId)
                 throw new ArgumentException("userId");
             var unitId = ++this.WorldData.LastUnitId;
             if (AppModel.UserId == targetUserId)
@@ -86,7 +86,7 @@ namespace Assets.Core.Model.Gameplay.Units {
         }
 
         public void Load(Unit unit, TroopsPayload troopsPayload, TradingPayload tradingPayload, Troops bunkerTroops = null) {
-            if (this.AppModel.UserId != unit.OwnerUserId && this.AppModel.UserId != unit.TargetUserId) {
+            if (AppModel.UserId != unit.OwnerUserId && AppModel.UserId != unit.TargetUserId) {
                 throw new InvalidOperationException("Unable to load unit");
             }
 
@@ -100,7 +100,7 @@ namespace Assets.Core.Model.Gameplay.Units {
         /// listed in bunkerTroops are not removed from the sector.
         /// </summary>
         public void Load(Unit unit, Troops bunkerTroops = null) {
-            if (this.AppModel.UserId != unit.OwnerUserId && this.AppModel.UserId != unit.TargetUserId) {
+            if (AppModel.UserId != unit.OwnerUserId && AppModel.UserId != unit.TargetUserId) {
                 throw new InvalidOperationException("Unable to load unit");
             }
 
@@ -118,7 +118,7 @@ namespace Assets.Core.Model.Gameplay.Units {
         /// negative throw.
         /// </summary>
         public void Unload(Unit unit) {
-            if (this.AppModel.UserId != unit.OwnerUserId && this.AppModel.UserId != unit.TargetUserId) {
+            if (AppModel.UserId != unit.OwnerUserId && AppModel.UserId != unit.TargetUserId) {
                 throw new InvalidOperationException("Unable to unload unit");
             }
 
@@ -214,7 +214,7 @@ namespace Assets.Core.Model.Gameplay.Units {
         /// This only acts for the owner's Return units that have a pending departure back.
         /// </summary>
         public void Sent(Unit unit) {
-            if (unit.OwnerUserId != this.AppModel.UserId || unit.StatePendingDepartureBack == null ||
+            if (unit.OwnerUserId != AppModel.UserId || unit.StatePendingDepartureBack == null ||
                 unit.TroopsPayload == null || unit.TroopsPayload.Order != TroopsOrderId.Return) {
                 return;
             }
@@ -254,7 +254,7 @@ namespace Assets.Core.Model.Gameplay.Units {
                 return;
             }
 
-            var isSend = this.AppModel.UserId == unit.OwnerUserId;
+            var isSend = AppModel.UserId == unit.OwnerUserId;
             var isSafe = !isSend;
             var userId = !isSend ? unit.OwnerUserId : unit.TargetUserId;
 
@@ -421,9 +421,9 @@ namespace Assets.Core.Model.Gameplay.Units {
             var isMovingForward = (unit.StateMovingForward != null);
             var isMovingBack = (unit.StateMovingBack != null);
 
-            var isUnitOwner = (this.AppModel.UserId == unit.OwnerUserId);
-            var isUnitTarget = (this.AppModel.UserId == unit.TargetUserId) && (unit.TargetTypeId == MapObjectTypeId.UserOrLocation);
-            var isUnitSupport = !isUnitOwner && !isUnitTarget && isTroopsPayload && unit.TroopsPayload.IsSupportedBy(this.AppModel.UserId);
+            var isUnitOwner = (AppModel.UserId == unit.OwnerUserId);
+            var isUnitTarget = (AppModel.UserId == unit.TargetUserId) && (unit.TargetTypeId == MapObjectTypeId.UserOrLocation);
+            var isUnitSupport = !isUnitOwner && !isUnitTarget && isTroopsPayload && unit.TroopsPayload.IsSupportedBy(AppModel.UserId);
 
             if (isTradingPayload && isMovingBack && isUnitOwner && !isUnitTarget) {
                 this.TradingMovingBackOwner(unit);
@@ -616,7 +616,7 @@ namespace Assets.Core.Model.Gameplay.Units {
             state.PrevLastDateVipActivatorUsed = this.WorldData.LastTimeVipActivatorUsed;
             state.PrevNextAvailableRobberyDate = this.WorldData.NextAvailableRobberyDate;
 
-            if (this.AppModel.Settings.Features.IsCheatGrabFixed && vipLevelInfo != null && vipLevelInfo.RobberyCountBonus != 0) {
+            if (AppModel.Settings.Features.IsCheatGrabFixed && vipLevelInfo != null && vipLevelInfo.RobberyCountBonus != 0) {
                 this.User.Units.RefreshNextAvailableRobberyDate();
             }
 
@@ -633,7 +633,7 @@ namespace Assets.Core.Model.Gameplay.Units {
         /// bonuses are added when their data is present.
         /// </summary>
         public Int32 GetCurrentUserRobberyLimit() {
-            if (!this.AppModel.Settings.Features.IsCheatGrabFixed) {
+            if (!AppModel.Settings.Features.IsCheatGrabFixed) {
                 return StaticData.Current.KnownUsersData.UserRobberyLimit;
             }
 
