@@ -26,7 +26,7 @@ namespace Assets.Core.Dependencies.Kayako.Commands
 
         protected override void Action()
         {
-            KayakoSupportManager kService = AppViewModel.KayakoSupport;
+            var kService = AppViewModel.KayakoSupport;
             // please note that parameters must be NOT NULL
             Ticket ticket = _input.Support.Client.Ticket.CreateTicket(kService.Department, _input.Subject, _input.Message, kService.User, _input.TypeId, _input.Subtypeid,
                 _input.ServerId, _input.Lang, _input.Metadata, _input.Breadcrumbs);
