@@ -68,7 +68,6 @@ namespace Assets.Core.ViewModel.Common.Support
             SupportNativeManager.MarkTicketAsUnread += SupportNativeManager_MarkTicketAsUnread;
             SupportNativeManager.TicketNeedsRating += SupportNativeManager_TicketNeedsRating;
             SupportNativeManager.Init();
-            UnityLogger.LogAdded += UnityLoggerLogAdded;
             StaticEvent.SubscribeAsyncOnMainThread<GlobalEventNeedSupport>("Open support", NeedSupportCallback);
         }
 
@@ -208,8 +207,6 @@ namespace Assets.Core.ViewModel.Common.Support
                 TypeId = type,
                 Subtypeid = subtypeid,
                 ServerId = serverId,
-                User = User,
-                Department = Department,
                 Lang = AppModel.Settings.GetDeviceCulture().TwoLetterISOLanguageName,
             });
 
