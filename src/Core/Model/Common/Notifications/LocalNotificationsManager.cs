@@ -31,6 +31,12 @@ namespace Assets.Core.Model.Common.Notifications
 		private const int BuildingAvailableFlag = 0x60000000;
 
 		/// <summary>
+		/// Bits 30 and 28 together (BuildingFlag | ResearchFlag), in the way of BuildingAvailableFlag:
+		/// external buildings number their ids apart from the sector's buildings.
+		/// </summary>
+		private const int ExternalBuildingFlag = 0x50000000;
+
+		/// <summary>
 		/// Keeps bits 0..18, just below the lowest flag bit (AbilityFlag = 1 &lt;&lt; 19). Source
 		/// ids above 524287 wrap: for example, 600000 &amp; IdMask = 75712. So two such ids can
 		/// share a notification id.
@@ -439,6 +445,30 @@ namespace Assets.Core.Model.Common.Notifications
 		public void ScheduleBuildingAvailable(int id, DateTime finishTIme)
 		{
 			Schedule(NotificationTypeId.BuildingAvailable, id & IdMask | BuildingAvailableFlag, finishTIme, "notification-building-available");
+		}
+
+		/// <summary>
+		/// Building, deploying and reviving an external building share its one id, so a new timer
+		/// replaces the one before it.
+		/// </summary>
+		public void ScheduleExternalBuilding(int buildingId, DateTime finishTime)
+		{
+			Schedule(NotificationTypeId.BuildingFinished, buildingId & IdMask | ExternalBuildingFlag, finishTime, "notification-local-buildingFinished");
+		}
+
+		public void ScheduleExternalBuildingDeployed(int buildingId, DateTime finishTime)
+		{
+			ScheduleExternalBuilding(buildingId, finishTime);
+		}
+
+		public void ScheduleExternalBuildingRevived(int buildingId, DateTime finishTime)
+		{
+			ScheduleExternalBuilding(buildingId, finishTime);
+		}
+
+		public void CancelExternalBuilding(int buildingId)
+		{
+			Cancel(buildingId & IdMask | ExternalBuildingFlag);
 		}
 
 		public void CancelBuilding(int buildingId)

@@ -33,6 +33,10 @@ namespace Assets.Core.Model.Gameplay.Payments
         public UserEvent OnProductsChange = new UserEvent("PaymentsManager.OnProductsChange");
 
         public UserEvent OnPurchasesChange = new UserEvent("PaymentsManager.OnPurchasesChange");
+
+        public UserEvent OnPurchasesValidated = new UserEvent("PaymentsManager.OnPurchasesValidated");
+
+        public UserEvent OnPurchasesFailed = new UserEvent("PaymentsManager.OnPurchasesFailed");
         
         private readonly Queue<Purchase> _consumeQueue = new Queue<Purchase>();
         
@@ -310,6 +314,8 @@ namespace Assets.Core.Model.Gameplay.Payments
 
         private void ProcessError(FaultDto f, string steps = null)
         {
+            OnPurchasesFailed.Enqueue();
+
             // → Payment was cancelled during purchase procedure 
             if (f.ErrorCode == ErrorCode.InAppUserCanceled)
             {
@@ -475,6 +481,7 @@ namespace Assets.Core.Model.Gameplay.Payments
                     case PurchaseValidationResult.Success:
                         _consumeQueue.Enqueue(purchase);
                         ReportSuccessPurchase();
+                        OnPurchasesValidated.Enqueue();
                         break;
                         
                     // → Force close

@@ -460,9 +460,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                         if (message.Body.AllianceAchievementTypeId.Value == AllianceAchievementTypeId.CityDowngraded
                             || message.Body.AllianceAchievementTypeId.Value == AllianceAchievementTypeId.CityUpgraded)
                         {
-                            var note = AppModel.LocationNotes.Find(ln => ln.OccupantAllianceId != null &&
+                            var note = AppModel.LocationNotes.Get(ln => ln.OccupantAllianceId != null &&
                                                                      message.Body.AllianceId != null &&
-                                                                     ln.OccupantAllianceId.Value == message.Body.AllianceId.Value);
+                                                                     ln.OccupantAllianceId.Value == message.Body.AllianceId.Value).FirstOrDefault();
                             if (note != null)
                                 userId = -note.Id;
                         }
