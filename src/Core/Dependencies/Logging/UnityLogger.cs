@@ -135,13 +135,13 @@ namespace Assets.Core.Dependencies.Logging
 		private void InfoImpl(object message)
 		{
 			var breadcrumb = WrapMessage(message, null, false);
-			LeaveBreadcrumb(breadcrumb);
+			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
 		}
 
 		private void InfoImpl(object message, Exception exception, UnityEngine.Object context)
 		{
 			var breadcrumb = WrapMessage(message, exception, false);
-			LeaveBreadcrumb(breadcrumb);
+			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
 		}
 		#endregion
 
@@ -193,13 +193,13 @@ namespace Assets.Core.Dependencies.Logging
 		{
 			// Warn and Error breadcrumbs carry a call stack; Info breadcrumbs do not.
 			var breadcrumb = WrapMessage(message, null, true);
-			LeaveBreadcrumb(breadcrumb);
+			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
 		}
 
 		private void WarnImpl(object message, Exception exception, UnityEngine.Object context)
 		{
 			var breadcrumb = WrapMessage(message, exception, true);
-			LeaveBreadcrumb(breadcrumb);
+			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
 		}
 		#endregion
 
@@ -250,7 +250,7 @@ namespace Assets.Core.Dependencies.Logging
 		private void ErrorImpl(object message)
 		{
 			var breadcrumb = WrapMessage(message, null, true);
-			LeaveBreadcrumb(breadcrumb);
+			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
 			
 			// With no exception available, the message is wrapped so Crittercism still receives an
 			// exception object.
@@ -260,7 +260,7 @@ namespace Assets.Core.Dependencies.Logging
 		private void ErrorImpl(object message, Exception exception, UnityEngine.Object context)
 		{
 			var breadcrumb = WrapMessage(message, exception, true);
-			LeaveBreadcrumb(breadcrumb);
+			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
 			
 			// The real exception is preferred; the message is used only when exception is null.
 			LogToCrittercism(exception ?? MessageException.Make(message));
@@ -297,19 +297,6 @@ namespace Assets.Core.Dependencies.Logging
 		}
 		#endregion
 
-
-		/// <summary>
-		/// Raised with each wrapped line that Info, Warn and Error log, on the thread that logs it.
-		/// </summary>
-		public static event Action<string> LogAdded;
-
-		private static void LeaveBreadcrumb(string breadcrumb)
-		{
-			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
-			var handler = LogAdded;
-			if (handler != null)
-				handler(breadcrumb);
-		}
 
 		private static void LogToCrittercism(Exception exception)
 		{
