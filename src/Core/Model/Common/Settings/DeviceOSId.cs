@@ -8,5 +8,6 @@ namespace Assets.Core.Model.Common.Settings
         None = 0,
         iOs = 1,
         Android = 2,
+        WSA = 3,
     }
 }

@@ -40,5 +40,6 @@ namespace Assets.Core.Model.Gameplay.Achievements
         InvitationSent = 28,
         FriendsRegistered = 29,
         FriendsReached15 = 30,
+        SectorAttack = 31,
     }
 }

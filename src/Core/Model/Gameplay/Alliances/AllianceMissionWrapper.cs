@@ -26,8 +26,8 @@ namespace Assets.Core.Model.Gameplay.Alliances
 		public void ProcessBuyTroops(int typeId, long count)
 		{
 			var data = this.UserGameData.AllianceData;
-			// Skips users outside an alliance or with a rank at or above UnknownLow.
-			if (data == null || !data.RankId.HasValue || data.RankId.Value >= AllianceMemberRankId.UnknownLow)
+			// Skips users outside an alliance or with a rank at or above Invited (no member rank).
+			if (data == null || !data.RankId.HasValue || data.RankId.Value >= AllianceMemberRankId.Invited)
 				return;
 
 			var info = StaticData.GetObjectType(typeId);

@@ -53,7 +53,7 @@ namespace Assets.Core.Model.Gameplay.Alliances
 			var permissionType = (AlliancePermissionType)permission[(int)rank];
 			// Passes if any bit in actionType is set for the rank. Rank bits 0110 with action 0100
 			// pass.
-			return (permissionType & actionType) != AlliancePermissionType.Disabled;
+			return (permissionType & actionType) != AlliancePermissionType.None;
 		}
 
 		public bool HasPermission(AlliancePermissionType actionType)

@@ -275,7 +275,7 @@ public class NotificationsWrapper : NotificationsWrapperReadOnly {
 					EnqueueNotification(unit, UiNotificationTypeId.UnitInBunker, "ui-notification-UnitInBunker");
 					break;
 				case TroopsOrderId.Reinforcement:
-					if (unit.TargetTypeId == MapObjectTypeId.Sector) {
+					if (unit.TargetTypeId == MapObjectTypeId.UserOrLocation) {
 						EnqueueNotification(unit, UiNotificationTypeId.ReinforcementUnitArrived, "ui-notification-ReinforcementUnitArrived");
 					}
 					break;

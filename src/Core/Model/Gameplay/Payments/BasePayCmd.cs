@@ -143,7 +143,7 @@ namespace Assets.Core.Model.Gameplay.Payments
             evt.Buttons = ErrorDialogResult.Relogin;
             evt.ResultProcessingAction = result =>
             {
-                var authOption = faultDto != null && faultDto.Code == -100 ? AuthOption.SwitchUser : AuthOption.Relogin;
+                var authOption = faultDto != null && faultDto.Code == -100 ? AuthOption.InteractionRequired : AuthOption.Default;
                 AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.With(authOption));
             };
             StaticEvent.DispatchEnqueue(evt);

@@ -256,7 +256,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 			}
 			// Any device that is not iOS is treated as Android. HideOnClient is tested bitwise, so
 			// a value holding both platforms hides the quest everywhere.
-			QuestPlatformId questPlatformId = ((AppModel.Settings.Device.DeviceType != DeviceOSId.iOs) ? QuestPlatformId.Android : QuestPlatformId.Apple);
+			QuestPlatformId questPlatformId = ((AppModel.Settings.Device.DeviceType != DeviceOSId.iOs) ? QuestPlatformId.Android : QuestPlatformId.IOS);
 			QuestPlatformId? hideOnClient = quest.HideOnClient;
 			if ((hideOnClient & questPlatformId).GetValueOrDefault() > (QuestPlatformId)0)
 			{

@@ -18,6 +18,7 @@ namespace Assets.Core.Model.Gameplay.Ratings
         AllianceWars=13,
         AllianceInfluence=14,
         AlliancePureTerritory=15,
-        Tournament=25
+        Tournament=25,
+        PlayerLeague=26
     }
 }

@@ -43,8 +43,8 @@ namespace Assets.Core.Model.Gameplay.Triggers
 
             DateTime now = AppModel.ServerTime.UtcNow;
             // Returns the first match in list order, not the one expiring soonest. This relies on
-            // the enum values below Discounted being the states still on offer.
-            return TriggerData.TriggerPromotions.FirstOrDefault(tp => tp.ValidTillClient > now && (int)tp.State < (int)TriggerPromotionStateId.Discounted);
+            // the enum values below Closed being the states still on offer.
+            return TriggerData.TriggerPromotions.FirstOrDefault(tp => tp.ValidTillClient > now && (int)tp.State < (int)TriggerPromotionStateId.Closed);
         }
     }
 
@@ -72,7 +72,7 @@ namespace Assets.Core.Model.Gameplay.Triggers
             DateTime now = AppModel.ServerTime.UtcNow;
 
             // This uses >= now, so a promotion expiring exactly now still gets its pack fetched.
-            var unknownPackIds = TriggerData.TriggerPromotions.Where(tp => tp.ValidTillClient >= now && (int)tp.State < (int)TriggerPromotionStateId.Discounted)
+            var unknownPackIds = TriggerData.TriggerPromotions.Where(tp => tp.ValidTillClient >= now && (int)tp.State < (int)TriggerPromotionStateId.Closed)
                                             .Select(tp => tp.TriggerPackId)
                                             .ToList();
 

@@ -43,6 +43,12 @@ namespace Assets.Core.Model.Gameplay.Units
 			set { TroopsData.FreeTroopsLosses = value; }
 		}
 
+		public List<TroopsLosses> MassacreTroopsLosses
+		{
+			get { return base.MassacreTroopsLosses; }
+			set { TroopsData.MassacreTroopsLosses = value; }
+		}
+
 		public TroopsHealing AddHealing(Troops.Troops troops)
 		{
 			if (TroopsData.HealingTroops == null)

@@ -89,7 +89,7 @@ namespace Assets.Core.Model.Gameplay.Units
 
 		public bool TargetIsUser
 		{
-			get { return TargetTypeId == MapObjectTypeId.User && TargetUserId > 0; }
+			get { return TargetTypeId == MapObjectTypeId.UserOrLocation && TargetUserId > 0; }
 		}
 
 		public long TargetLocationId

@@ -101,7 +101,7 @@ namespace Assets.Core.Model.Gameplay.Units
 			// Reinforcement stats count only units aimed at a user, not at a location.
 			if (unit.TargetTypeId != MapObjectTypeId.RaidLocation &&
 			    unit.TroopsPayload != null && unit.TroopsPayload.Order == TroopsOrderId.Reinforcement &&
-			    unit.TargetTypeId == MapObjectTypeId.User && !unit.TargetIsLocation)
+			    unit.TargetTypeId == MapObjectTypeId.UserOrLocation && !unit.TargetIsLocation)
 			{
 				user.Stats.ReinforcementCanceled(unit.TroopsPayload.Troops);
 			}

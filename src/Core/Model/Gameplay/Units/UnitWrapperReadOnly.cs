@@ -287,11 +287,11 @@ namespace Assets.Core.Model.Gameplay.Units
 					{
 						//Взлетать только если сам с альянс-чепухой.
 						var userRank = User.Alliance.UserRankId;
-						// Both this user and the target must have a rank id below Member to get
-						// the speed-up.
-						if (userRank != null && userRank < AllianceMemberRankId.Member)
+						// Both this user and the target must hold a member rank (below Invited)
+						// to get the speed-up.
+						if (userRank != null && userRank < AllianceMemberRankId.Invited)
 						{
-							fastMoving = User.Alliance.Membership.Members.Any(m => m.RankId < AllianceMemberRankId.Member && m.UserId == targetId);
+							fastMoving = User.Alliance.Membership.Members.Any(m => m.RankId < AllianceMemberRankId.Invited && m.UserId == targetId);
 						}
 					}
 				}

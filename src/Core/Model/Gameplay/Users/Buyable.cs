@@ -29,14 +29,14 @@ namespace Assets.Core.Model.Gameplay.Users
         public UserEvent OnChanged = new UserEvent("Buyable.OnChanged");
 
         /// <summary>
-        /// Every status other than Ok, NotEnoughResources and ObjectsOfSameGroupInProgress counts
+        /// Every status other than CanBeBought, NotEnoughResources and ObjectsOfSameGroupInProgress counts
         /// as locked, including any status value added later.
         /// </summary>
         public bool IsLocked
         {
             get
             {
-                return Status != BuyableStatus.Ok && Status != BuyableStatus.NotEnoughResources
+                return Status != BuyableStatus.CanBeBought && Status != BuyableStatus.NotEnoughResources
                     && Status != BuyableStatus.ObjectsOfSameGroupInProgress;
             }
         }

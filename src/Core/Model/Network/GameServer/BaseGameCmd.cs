@@ -228,7 +228,7 @@ namespace Assets.Core.Model.Network.GameServer
                                 case ErrorDialogResult.Relogin:
                                     // Relogin is silent unless another user session is active; in
                                     // that case the user must sign in again.
-                                    AuthOption authOption = isSilent ? AuthOption.Silent : AuthOption.InteractionRequired;
+                                    AuthOption authOption = isSilent ? AuthOption.Default : AuthOption.InteractionRequired;
                                     AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.With(authOption));
                                     break;
                                 case ErrorDialogResult.LogOut:

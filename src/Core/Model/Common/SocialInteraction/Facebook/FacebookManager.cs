@@ -46,11 +46,12 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook
         public enum RequestType
         {
             SendResourcesGift,
-            SendInvite
+            SendInvite,
+            ShareResult
         }
 
         /// <summary>
-        /// Keyed by the enum's int value. Both request types have a tag here.
+        /// Keyed by the enum's int value. ShareResult has no tag here.
         /// </summary>
         public readonly Dictionary<int, string> RequestTypesData = new Dictionary<int, string>
 	    {

@@ -222,14 +222,14 @@ namespace Assets.Core.Model.Gameplay.Alliances.Tactics
             var isDebuff = Alliance.UserAllianceId == allianceToApply.Id && Alliance.UserAllianceId != null;
 
             // When the target is the user's own alliance, the cap is AllianceBuffsTotal and only
-            // Positive effects count against it. For any other alliance, the cap is
-            // AllianceDebuffsTotal and only Negative effects count.
+            // Buff effects count against it. For any other alliance, the cap is
+            // AllianceDebuffsTotal and only Debuff effects count.
             var maxEffectsNumber = !isDebuff ? StaticTacticsData.AllianceDebuffsTotal : StaticTacticsData.AllianceBuffsTotal;
 
             var curEffectsNumber = GetActiveEffectsCount(allianceToApply.ActiveTacticsEffects,
                 isDebuff
-                    ? AllianceEffectsStaticData.AllianceEffectApplyingType.Positive
-                    : AllianceEffectsStaticData.AllianceEffectApplyingType.Negative);
+                    ? AllianceEffectsStaticData.AllianceEffectApplyingType.Buff
+                    : AllianceEffectsStaticData.AllianceEffectApplyingType.Debuff);
 
             if (curEffectsNumber >= maxEffectsNumber)
             {
@@ -601,13 +601,13 @@ namespace Assets.Core.Model.Gameplay.Alliances.Tactics
                 return 0;
             }
 
-            // Effects whose type is not Positive subtract their value. For example, a +10 buff and
+            // Effects whose type is not Buff subtract their value. For example, a +10 buff and
             // a 4-point debuff of the same bonus type sum to 6.
             return GetNormalizedEffects(effects).Select(b => StaticTacticsData.GetEffectType(b.TypeId))
                 .Where(
                     t => t.BonusType == bonusType)
                 .Sum(t =>
-                     !t.ApplyingType.Equals(AllianceEffectsStaticData.AllianceEffectApplyingType.Positive)
+                     !t.ApplyingType.Equals(AllianceEffectsStaticData.AllianceEffectApplyingType.Buff)
                     ? -t.Value : t.Value);
         }
 

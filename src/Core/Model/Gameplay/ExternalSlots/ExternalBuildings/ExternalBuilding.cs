@@ -14,7 +14,7 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings
     {
         public static bool IsMine(this ExternalBuildingTypeId typeId)
         {
-            return typeId == ExternalBuildingTypeId.UranMine || typeId == ExternalBuildingTypeId.StoneMine ||
+            return typeId == ExternalBuildingTypeId.UranMine || typeId == ExternalBuildingTypeId.TitanMine ||
                 typeId == ExternalBuildingTypeId.MoneyMine;
         }
 

@@ -66,9 +66,9 @@ namespace Assets.Core.Model.Gameplay.PromotionOffers.Data
         {
             get
             {
-                // This relies on enum order: every state below Ignored counts as live. It also
+                // This relies on enum order: every state below Closed counts as live. It also
                 // compares the shortened client deadline, not ValidTill, against server time.
-                return ((this.StateId < PromotionOfferStateId.Ignored) && (this.ValidTillClient > AppModel.ServerTime.UtcNow));
+                return ((this.StateId < PromotionOfferStateId.Closed) && (this.ValidTillClient > AppModel.ServerTime.UtcNow));
             }
         }
 

@@ -33,8 +33,8 @@ namespace Assets.Core.Model.Gameplay.Shop.Commands
             // The same IsDestruction flag that picks the boost type here also picks the
             // notification kind.
             input.TypeId = obj.ConstructionInfo.IsDestruction
-                                  ? BoostTypeId.InventoryItemPowderize
-                                  : BoostTypeId.InventoryItemBuild;
+                                  ? BoostTypeId.InstantItemPowdering
+                                  : BoostTypeId.InstantInventoryItem;
             input.ObjectId = obj.Id;
         }
 

@@ -5,7 +5,7 @@ namespace Assets.Core.Model.Gameplay.Triggers.Data
     /// </summary>
     public enum TriggerPromotionStateId
     {
-        New = 0,
+        NotRead = 0,
         IsRead = 5,
         Closed = 8,
         Bought = 9,

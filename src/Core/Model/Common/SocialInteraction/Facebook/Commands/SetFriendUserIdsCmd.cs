@@ -47,7 +47,7 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
 
         private void LoadNotes()
         {
-            var cmd = new UserGetNotesCmd(_userIds, isFbUserIds: true);
+            var cmd = new UserGetNotesCmd(_userIds);
             cmd
                 .DisableErrorPopup()
                 .IfOk(c =>

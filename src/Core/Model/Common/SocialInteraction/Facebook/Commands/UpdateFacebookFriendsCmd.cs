@@ -123,8 +123,8 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
         {
             var invites = AppModel.Social.Facebook.AccountInfo.Requests.GetByContainsData(new[]
                                                                                            {
-                                                                                               AppModel.Social.Facebook.RequestTypesData[(int) FacebookManager.RequestType.Invite],
-                                                                                               AppModel.Social.Facebook.RequestTypesData[(int) FacebookManager.RequestType.Invite] + "_"
+                                                                                               AppModel.Social.Facebook.RequestTypesData[(int) FacebookManager.RequestType.SendInvite],
+                                                                                               AppModel.Social.Facebook.RequestTypesData[(int) FacebookManager.RequestType.SendInvite] + "_"
                                                                                            });
             bool isInviterUnset;
             using (var user = AppModel.ReadUser())

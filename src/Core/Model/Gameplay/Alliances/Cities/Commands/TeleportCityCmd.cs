@@ -55,7 +55,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities.Commands
             if (user.Alliance.City.MapPos == new MapPosStruct(input.Pos))
                 throw new ClientLogicException(ErrorCode.AllianceCity_PositionIsTaken, "Position taken");
 
-            var itemType = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.TeleportCity);
+            var itemType = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.AllianceCityTeleport);
             if (itemType == null)
                 throw new ClientLogicException(ErrorCode.BlackMarket_CannotFindItem, "Item not found!");
             // The item must already be bought; this command spends it and does not charge
@@ -83,7 +83,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities.Commands
         protected override void PreEdit(UserEditGuard user, Input input)
         {
             // The removed instance is kept so that Undo can add back that same item.
-            _removedItem = user.BlackMarket.RemoveActiveItem(BlackMarketItemId.TeleportCity);
+            _removedItem = user.BlackMarket.RemoveActiveItem(BlackMarketItemId.AllianceCityTeleport);
         }
 
         protected override bool Undo(UserEditGuard user, Input input)

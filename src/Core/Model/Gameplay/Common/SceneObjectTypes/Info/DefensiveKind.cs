@@ -5,6 +5,7 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 	/// </summary>
 	public enum DefensiveKind
 	{
+		None = -1,
 		Wall = 0,
 		Gate = 1,
 		Tower = 2,
@@ -14,6 +15,7 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 		Robot = 6,
 		Holidays = 7,
 		Military = 8,
-        Decor = 9
+        Decor = 9,
+        Abatis = 10
 	}
 }

@@ -20,7 +20,7 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands {
     protected override void Validate(UserReadGuard user, ResurrectionCmd.Input input) {
       // The price is set only when that tournament exists, so with none the resource check below
       // is skipped.
-      _hasMassacreTournament = user.GlobalEvents.GetFirstTournament(TournamentStatsType.TowerMassacre, true) != null;
+      _hasMassacreTournament = user.GlobalEvents.GetFirstTournament(TournamentStatsType.TowerTroopsKilled, true) != null;
       if (_hasMassacreTournament) {
         _price = user.Shop.GetResurrectionPrice(input.Troops);
       }
@@ -54,11 +54,11 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands {
     }
 
     protected override List<TroopsLosses> GetLosses(UserReadGuard user) {
-      return user.Troops.MassacreLosses;
+      return user.Troops.MassacreTroopsLosses;
     }
 
     protected override void SetLosses(UserEditGuard user, List<TroopsLosses> losses) {
-      user.Troops.MassacreLosses = losses;
+      user.Troops.MassacreTroopsLosses = losses;
     }
 
   }
