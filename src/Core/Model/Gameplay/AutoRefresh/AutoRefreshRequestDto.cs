@@ -22,6 +22,6 @@ namespace Assets.Core.Model.Gameplay.AutoRefresh
         public MapRefreshInput MapRefresh;
 
         [Json("f")]
-        public FailoverStatistics FailoverStatistics;
+        public FailoverStatisticsDto FailoverStatistics;
     }
 }

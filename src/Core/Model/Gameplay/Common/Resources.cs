@@ -59,6 +59,14 @@ namespace Assets.Core.Model.Gameplay.Common
         /// </summary>
         public static readonly Resources HugeExceptGoldMoney = new Resources(double.MaxValue, Huge, Huge, Huge, Huge, Huge, Huge);
 
+        /// <summary>
+        /// A new all-zero instance on each read, so a caller may change it freely.
+        /// </summary>
+        public static Resources Empty
+        {
+            get { return new Resources(); }
+        }
+
         public static Resources FromGoldMoney(double goldMoney)
         {
             return new Resources(goldMoney, 0, 0, 0, 0, 0, 0);

@@ -1,6 +1,7 @@
 using System;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 
@@ -75,7 +76,7 @@ namespace Assets.Core.Model.Gameplay.Normalization
             // workers and buying see the new state.
             user.ConstructionData.UpdateAcceleration(user, Time);
             user.Workers.Update();
-            user.Buying.Update(doPromoteUpdate:true);
+            user.Buying.Update(true, true);
             user.Sector.OnBuildingFinished.Enqueue(_building);
         }
     }

@@ -15,7 +15,7 @@ namespace Assets.Core.Model.Gameplay.Normalization
         protected override void PostProcess(UserEditGuard user, DateTime fromTime)
         {
             // The job is finished before the change event is queued.
-            user.ResourcesConversion.FinishJob(_job);
+            user.ResourcesConversion.FinishJob(_job, false);
             user.ResourcesConversion.ResourcesConversionJobChanged.Enqueue();
         }
     }

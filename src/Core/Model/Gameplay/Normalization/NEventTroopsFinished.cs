@@ -50,7 +50,7 @@ namespace Assets.Core.Model.Gameplay.Normalization
 			}
 			else
 			{
-				user.ConstructionData.SetConstructionPeriod(_order, Time);
+				user.ConstructionData.SetConstructionPeriod(_order, Time, false);
 				// Without a boost, the next unit's period starts at this event's time.
 				amount = _order.FinishAll ? _order.PendingCount : 1;
 			}
@@ -68,7 +68,7 @@ namespace Assets.Core.Model.Gameplay.Normalization
 				user.Troops.Factory.Orders.Remove(_order);
                 var nextInGroup = user.Troops.Factory.GetFirstOrder(troopsType.TroopsInfo.GroupId);
 				if (nextInGroup != null)
-					user.ConstructionData.SetConstructionPeriod(nextInGroup, Time);
+					user.ConstructionData.SetConstructionPeriod(nextInGroup, Time, false);
 
 				if (showNotification)
 					user.Notifications.TrainingCompleted(_order, Time);

@@ -98,7 +98,7 @@ namespace Assets.Core.Model.Gameplay.PromotionOffers
 			}
 
 			// The player's own locale setting wins over the server credential locale.
-			string localeName = User.GameSettings.SettingsLocalName ?? AppModel.Settings.GameServer.Credentials.Locale;
+			string localeName = User.GameSettings.LocaleName ?? AppModel.Settings.GameServer.Credentials.Locale;
 			var getTextPromoCmd = new GetPromoContentCmd(localeName, localizationIds.ToArray(), imageIds.ToArray());
 			// Stamped before Execute, so the five-second window applies even if the request fails.
 			_lastRequestTime = now;

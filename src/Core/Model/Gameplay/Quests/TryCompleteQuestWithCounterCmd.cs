@@ -18,7 +18,7 @@ namespace Assets.Core.Model.Gameplay.Quests
         private readonly QuestCompletionByClientCode _code;
         private readonly long _param;
 
-        public TryCompleteQuestWithCounterCmd(UserRef<QuestState> questStateRef, QuestCompletionByClientCode code, long param) : base("TryCompleteQuestWithCounterCmd")
+        public TryCompleteQuestWithCounterCmd(UserRef<QuestState> questStateRef, QuestCompletionByClientCode code = QuestCompletionByClientCode.None, long param = 0) : base("TryCompleteQuestWithCounterCmd")
         {
             _questStateRef = questStateRef;
             _code = code;

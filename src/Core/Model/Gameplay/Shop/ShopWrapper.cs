@@ -40,7 +40,7 @@ namespace Assets.Core.Model.Gameplay.Shop
             }
             if (prize.Experience > 0)
             {
-                state.LevelUpState = User.Experience.AddPoints(prize.Experience);
+                state.LevelUpState = User.Experience.AddPoints(prize.Experience, false);
             }
             if (prize.SkillPoints > 0)
             {

@@ -272,7 +272,7 @@ namespace Assets.Core.Model.Gameplay.Troops
             if (sot == null)
                 return null;
             // The unsped unit build time is used, so boosts do not shorten this estimate.
-            var constructionTicks = ConstructionData.GetConstructionTicks(order, applySpeedUp: false);
+            var constructionTicks = ConstructionData.GetConstructionTicks(order, ignoreFastTime: true);
             var constructionLength = TimeSpan.FromTicks(constructionTicks).TotalSeconds;
             // Units still waiting after the one being built. For example, 5 pending, 30 s left on
             // the current unit, 60 s per unit: 4*60+30 = 270 s. With no LeftTime all 5 are counted
@@ -323,7 +323,7 @@ namespace Assets.Core.Model.Gameplay.Troops
             var sot = StaticData.GetObjectType(order.TypeId);
             if (sot == null)
                 return null;
-            var constructionTicks = ConstructionData.GetConstructionTicks(order, applySpeedUp: false);
+            var constructionTicks = ConstructionData.GetConstructionTicks(order, ignoreFastTime: true);
             var constructionLength = TimeSpan.FromTicks(constructionTicks).TotalSeconds;
             // Example: 10 total, 5 pending, 60 s per unit, 20 s left on the current unit. Done =
             // 5*60 = 300 s, current = 40 s, so the start is 340 s before the normalization time.

@@ -62,7 +62,7 @@ namespace Assets.Core.Model.Gameplay.Troops
 					// given time.
 					if (lastOrder == null)
 					{
-						_gameData.ConstructionData.SetConstructionPeriod(item, time);
+						_gameData.ConstructionData.SetConstructionPeriod(item, time, false);
 						orderStarted = true;
 					}
 

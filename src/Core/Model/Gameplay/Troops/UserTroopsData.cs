@@ -84,7 +84,7 @@ namespace Assets.Core.Model.Gameplay.Troops
 
         public void Update(UserEditGuard user, UserTroopsData other)
         {
-            this.Update(user, ref TroopsFactory, other.TroopsFactory);
+            user.Update(ref TroopsFactory, other.TroopsFactory);
             // OnTroopsChanged fires only when the army really changed. OnLossesChanged below fires
             // on every update.
             if (!Troops.Equals(other.Troops))
@@ -101,7 +101,7 @@ namespace Assets.Core.Model.Gameplay.Troops
             NextHealingTroopsId = other.NextHealingTroopsId;
             // Healing entries are matched by Id. Entries that already exist are updated rather
             // than replaced.
-            this.UpdateAll(user, ref HealingTroops, other.HealingTroops, (t, o) => t.Id == o.Id);
+            UpdatableUtils.UpdateAll(user, ref HealingTroops, other.HealingTroops, (t, o) => t.Id == o.Id);
             user.Troops.OnLossesChanged.Enqueue();
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Common.Analytics;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Users;
@@ -142,7 +143,7 @@ namespace Assets.Core.Model.Gameplay.Units
 		/// </summary>
 		public void ChangeTroops(Troops.Troops troops, Action<Troops.Troops, Troops.Troops> changeFunc, bool bunkerAllowed)
 		{
-			var bunker = User.Sector.GetBuildingByType(BuildingTypeId.Bunker);
+			var bunker = User.Sector.GetBuildingByType(BuildingTypeId.BuildingIdBunker);
 			var level = bunker.Level;
 			var type = bunker.Type;
 			var bunkerActive = User.Sector.HasActiveBunker();

@@ -319,7 +319,7 @@ namespace Assets.Core.Model.Gameplay.Units
 	    /// </summary>
 	    static TimeSpan GetTimeSpan(MapPos from, MapPos to, double speed, bool fastMoving, bool includingBunkerTroops)
 	    {
-		    var distance = MapHelper.GetDistance(from, to);
+		    var distance = from.GetDistance(to);
 		    var time = TimeSpan.FromMinutes(distance / (speed * AppModel.Settings.Features.UnitSpeedCoefficient));
 
 		    var addStayTime = true;

@@ -115,7 +115,7 @@ namespace Assets.Core.Model.Gameplay.Users
                         throw new ArgumentException("Worker");
                     if (worker.State == WorkerInfo.WorkerState.Ready)
                         worker.SetState(WorkerInfo.WorkerState.Busy, so);
-                    if (worker.State == WorkerInfo.WorkerState.Deleted)
+                    if (worker.State == WorkerInfo.WorkerState.Disabled)
                         worker.SetState(WorkerInfo.WorkerState.Busy, so, null, null, true);
                 }
             }

@@ -56,7 +56,7 @@ namespace Assets.Core.Model.Gameplay.Users
 		/// Overwrites every field. Omitted arguments reset Until to null and Expired to false, so a
 		/// reused slot never keeps old temporary data.
 		/// </summary>
-		public void SetState(WorkerState newState, SceneObject so, Resources price, System.DateTime? until = null, bool expired = false)
+		public void SetState(WorkerState newState, SceneObject so = null, Resources price = null, System.DateTime? until = null, bool expired = false)
 		{
 			State = newState;
 			SceneObject = so;

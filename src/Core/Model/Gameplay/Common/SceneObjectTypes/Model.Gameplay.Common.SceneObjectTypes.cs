@@ -689,6 +689,15 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 		[Json.JsonAttribute("k")]
 		public double ConsumptionBonusPercent;
 
+		/// <summary>
+		/// Consumption bonuses keyed by troops type, beside the one for all troops above.
+		/// </summary>
+		[Json.JsonAttribute("ks")]
+		public Dictionary<int, double> ConsumptionBonusPercents;
+
+		[Json.JsonAttribute("dm")]
+		public Resources DynamicResourceMiningSpeedBonusPercent;
+
 		[Json.JsonAttribute("ab")]
 		public Dictionary<int, int> TroopsAttackBonus;
 

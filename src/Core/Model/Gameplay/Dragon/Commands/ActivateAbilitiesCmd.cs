@@ -270,16 +270,16 @@ namespace Assets.Core.Model.Gameplay.Dragon.Commands
 
         /// <summary>
         /// Only the field matching the effect type receives effectValue, and gold is always 0.
-        /// Example: MoneyInstantly with 500 gives irMoney 500.
+        /// Example: MoneyInstantly with 500 gives money 500.
         /// </summary>
         private static Resources GetInstantResourcesBonuses(AbilityEffectTypeId effectTypeId, double effectValue)
         {
             return new Resources
             (
                 goldMoney: 0,
-                irMoney: effectTypeId == AbilityEffectTypeId.MoneyInstantly ? effectValue : 0,
+                money: effectTypeId == AbilityEffectTypeId.MoneyInstantly ? effectValue : 0,
                 uranium: effectTypeId == AbilityEffectTypeId.UraniumInstantly ? effectValue : 0,
-                titan: effectTypeId == AbilityEffectTypeId.TitaniteInstantly ? effectValue : 0
+                titanite: effectTypeId == AbilityEffectTypeId.TitaniteInstantly ? effectValue : 0
             );
         }
         

@@ -77,7 +77,7 @@ namespace Assets.Core.Model.Gameplay.Shop.Commands
 
             user.Workers.Update();
 
-            user.Buying.Update(resources: true, mines: true);
+            user.Buying.Update(true, true);
 
             // Type 506 consumes the discount flag. The previous value is kept so Undo can restore
             // it.
@@ -117,7 +117,7 @@ namespace Assets.Core.Model.Gameplay.Shop.Commands
 
             user.Workers.Update();
 
-            user.Buying.Update(resources: true, mines: true);
+            user.Buying.Update(true, true);
 
             // A notification is scheduled only when the server returns a finish time. The id is
             // narrowed to int.
@@ -145,7 +145,7 @@ namespace Assets.Core.Model.Gameplay.Shop.Commands
 
             user.Workers.Update();
 
-            user.Buying.Update(resources: true, mines: true);
+            user.Buying.Update(true, true);
 
             if (sceneObject.TypeId == 506)
             {

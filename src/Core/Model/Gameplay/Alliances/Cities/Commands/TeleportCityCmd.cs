@@ -83,7 +83,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities.Commands
         protected override void PreEdit(UserEditGuard user, Input input)
         {
             // The removed instance is kept so that Undo can add back that same item.
-            _removedItem = user.BlackMarket.RemoveActiveItem(BlackMarketItemId.AllianceCityTeleport);
+            _removedItem = user.BlackMarket.RemoveActiveItem((int) BlackMarketItemId.AllianceCityTeleport);
         }
 
         protected override bool Undo(UserEditGuard user, Input input)

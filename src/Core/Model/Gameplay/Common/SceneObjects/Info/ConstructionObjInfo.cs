@@ -136,7 +136,7 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjects.Info
 
                 if (!InstantFinish && (normalizationTime > ConstructionFinishTime.Value))
                 {
-                    if (Normalizer.Mode == Mode.EnabledClient)
+                    if (Normalizer.Mode == NormalizationMode.Full)
                     {
                         Log.Error("Construction finish time < NormalizationTime");
                     }

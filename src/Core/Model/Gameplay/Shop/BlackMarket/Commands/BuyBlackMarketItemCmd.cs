@@ -202,7 +202,7 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands
                 }
             }
 
-            user.Buying.Update(addProgress: true, addUserRating: false);
+            user.Buying.Update(true, false);
         }
 
         protected override void Edit(UserEditGuard user, Input input, Output output)
@@ -266,7 +266,7 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands
                 }
             }
 
-            user.Buying.Update(addProgress: true, addUserRating: false);
+            user.Buying.Update(true, false);
             
             // The result is true only when the undone activation had caused a level-up.
             if (_activationState != null)
