@@ -5,6 +5,15 @@ namespace Assets.Core.Model.Common.Localization
 {
   public static class Localizer
   {
+    #region Constants
+
+    /// <summary>
+    /// A binding path that starts with this character may find no value without an error log.
+    /// </summary>
+    public const char IgnoreCharacter = '~';
+
+    #endregion
+
     #region Static Fields
 
     private static ILocalizator _localizator;

@@ -7,6 +7,7 @@ namespace Assets.Core.Model.Common.Settings
 		public readonly bool Enabled;
 		public readonly bool ShowInTotal;
 		public readonly int AdditionalPaymentMinutes;
+		public readonly int SignInDelayMinutes;
 
 		public AggressivesPackSettings(SignInResultDto dto)
 		{
@@ -14,6 +15,7 @@ namespace Assets.Core.Model.Common.Settings
 			Enabled = !dto.SignInParameters.Contains("aggressive_packs_disabled");
 			ShowInTotal = !dto.SignInParameters.Contains("show_in_total_disabled");
 			AdditionalPaymentMinutes = ParseInt(dto, "additional_payment_minutes");
+			SignInDelayMinutes = ParseInt(dto, "aggressive_packs_signin_delay_minutes");
 		}
 
 		private static int ParseInt(SignInResultDto dto, string name)

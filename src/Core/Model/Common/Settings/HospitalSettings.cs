@@ -23,6 +23,7 @@ namespace Assets.Core.Model.Common.Settings
             HealingPricePercents = FeatureSettings.GetValue(dto, "hospital_HealingPricePercents", (string input, out double output) => { return double.TryParse(input, out output); });
             HealingInstantPricePercents = FeatureSettings.GetValue(dto, "hospital_HealingInstantPricePercents", (string input, out double output) => { return double.TryParse(input, out output); });
             MaxHealingQueueSize = FeatureSettings.GetValue(dto, "hospital_MaxHealingQueueSize", (string input, out int output) => { return int.TryParse(input, out output); });
+            MassacreLossesMainPercents = FeatureSettings.GetValue(dto, "hospital_MassacreLossesMainPercents", (string input, out double output) => { return double.TryParse(input, out output); });
         }
 
         #endregion
@@ -37,6 +38,7 @@ namespace Assets.Core.Model.Common.Settings
         public readonly double HealingPricePercents;
         public readonly double HealingInstantPricePercents;
         public readonly int MaxHealingQueueSize;
+        public readonly double MassacreLossesMainPercents;
 
         #endregion
     }

@@ -88,5 +88,18 @@ namespace Assets.Core.Model.Gameplay.Map
         {
             return new MapPosStruct(first.X - second.X, first.Y - second.Y);
         }
+
+        public static MapPosStruct operator *(MapPosStruct first, int val)
+        {
+            return new MapPosStruct(first.X * val, first.Y * val);
+        }
+
+        /// <summary>
+        /// Keeps the fraction, so the middle of (1, 0) and (2, 0) is (1.5, 0).
+        /// </summary>
+        public static MapPosStructFloat operator /(MapPosStruct first, float val)
+        {
+            return new MapPosStructFloat(first.X / val, first.Y / val);
+        }
     }
 }

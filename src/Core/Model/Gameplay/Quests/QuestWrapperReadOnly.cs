@@ -276,6 +276,15 @@ namespace Assets.Core.Model.Gameplay.Quests
 			return questState.TimeDeadline.Value - AppModel.ServerTime.UtcNow;
 		}
 
+		/// <summary>
+		/// True once the state's deadline has passed; a state without one never is.
+		/// </summary>
+		public bool IsCompletedByDeadline(QuestState questState)
+		{
+			var left = LeftTimeToDeadLine(questState);
+			return left.HasValue && left.Value <= TimeSpan.Zero;
+		}
+
 		public IEnumerable<int> CompletedFluentQuests
 		{
 			get

@@ -111,6 +111,19 @@ namespace Assets.Core.Model.Gameplay.Units
             }
         }
 
+        public bool IsMassacreLoosesEmpty
+        {
+            get { return this.MassacreTroopsLosses.IsNullOrEmpty(); }
+        }
+
+        /// <summary>
+        /// The latest expiration among the losses, or null when there are none.
+        /// </summary>
+        public DateTime? GetReviveMaxExripationTime(List<TroopsLosses> losses)
+        {
+            return losses.IsNullOrEmpty() ? (DateTime?) null : losses.Max(l => l.ExpirationDate);
+        }
+
         public Troops MassacreTroopsLossesTroops
         {
             get

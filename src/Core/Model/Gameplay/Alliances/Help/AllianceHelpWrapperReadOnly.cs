@@ -272,6 +272,35 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
             return helpRequests.IsNullOrEmpty() ? 0 : helpRequests.Count(x => x.AttackInfo != null && x.AttackInfo.EntityId == id);
         }
 
+        /// <summary>
+        /// The user has an open request of this type aimed at the target.
+        /// </summary>
+        public bool IsOwnRequest(AllianceHelpRequestTypeId typeId, long targetId)
+        {
+            var requests = GetUserRequestsByTypeId(typeId, false);
+            return requests != null && requests.Exists(r => r.AttackInfo != null && r.AttackInfo.EntityId == targetId);
+        }
+
+        /// <summary>
+        /// Today's attack requests have reached the daily cap that AddAttackRequestAllianceHelpCmd
+        /// checks.
+        /// </summary>
+        public bool CheckAttackRequestsLimitReached()
+        {
+            return GetActualRequestsCreatedCount(AllianceHelpRequestTypeId.Attack) >= StaticData.Current.AllianceData.AllianceHelpMaxAttackRequestsPerUserPerDayCount;
+        }
+
+        /// <summary>
+        /// Today's responses have reached the daily cap that RespondAllianceHelpCmd checks; a count
+        /// stamped with another day reads as 0.
+        /// </summary>
+        public bool CheckResponsesGivenLimitReached()
+        {
+            var date = ResponsesGivenActualDate;
+            var given = date != null && date.Value.Date == AppModel.ServerTime.UtcNow.Date ? ResponsesGivenCount : 0;
+            return given >= StaticData.Current.AllianceData.AllianceHelpMaxResponsesPerUserPerDayCount;
+        }
+
         public AllianceHelpBuildingShortInfo FindRequestedBuilding(long buildingId)
         {
             return UserHelpData == null

@@ -8,6 +8,10 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 		/// <summary>
 		/// All = 3 is a plain value, not a combination of the other kinds.
 		/// </summary>
-		All = 3
+		All = 3,
+		/// <summary>
+		/// No static troops type of this version has this kind.
+		/// </summary>
+		Mother = 4
 	}
 }
