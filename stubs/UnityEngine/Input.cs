@@ -1,5 +1,5 @@
-// Stand-in of the Unity engine: input (no device here: no keys pressed, no touches), random numbers,
-// layers, the cursor and the download cache.
+// Stand-in of the Unity engine: input (no device here: no keys pressed, no touches, no on-screen
+// keyboard), random numbers, layers, the cursor and the download cache.
 namespace UnityEngine;
 
 public enum KeyCode { None = 0, Escape = 27, Menu = 319 }
@@ -20,6 +20,12 @@ public static class Input
     public static Touch[] touches => new Touch[0];
     public static Touch GetTouch(int index) => touches[index];
     public static bool GetKeyDown(KeyCode key) => false;
+}
+
+public static class TouchScreenKeyboard
+{
+    public static bool visible => false;
+    public static Rect area => new Rect(0, 0, 0, 0);
 }
 
 public static class Random
