@@ -20,6 +20,7 @@ namespace Assets.Core.Model.Common.Settings
 		public readonly bool EffectDefensePowerBonusEnabled;
 		public readonly bool CeilingPriceRoundingEnabled;
 		public readonly bool EffectAttackAndDefensePowerBonusEnabled;
+		public readonly bool TemporarySkinsEnabled;
 
 		/// <summary>
 		/// Flags are on only when the exact entry is present. Numbers default to 0 when missing or
@@ -43,6 +44,7 @@ namespace Assets.Core.Model.Common.Settings
 			SaleableExperienceMaxCount = ParseInt(dto, "saleable_experience_max_count:");
 			UsedBlackMarketItemResetDailyLimit = ParseInt(dto, "used_blackmarketitem_reset_daily_limit:");
 			EffectAttackAndDefensePowerBonusEnabled = dto.SignInParameters.Contains("bmi_effect_attack_defense_enabled");
+			TemporarySkinsEnabled = dto.SignInParameters.Contains("temporary_skins_enabled");
 		}
 
 		private static int ParseInt(SignInResultDto dto, string name)

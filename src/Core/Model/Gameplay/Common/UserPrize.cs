@@ -5,6 +5,7 @@ using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay.Alliances.Cities.Data;
 using Assets.Core.Model.Gameplay.Dragon;
 using Assets.Core.Model.Gameplay.Quests.Data;
+using Assets.Core.Model.Gameplay.SectorScene;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Technologies;
 using Assets.Core.Model.Gameplay.Troops;
@@ -75,6 +76,8 @@ namespace Assets.Core.Model.Gameplay.Common
 		/// </summary>
 		[JsonAttribute("es")]
 		public int? ExternalBuildingScrews;
+		[JsonAttribute("ts")]
+		public List<TemporarySkin> TemporarySkins;
 
 		public UserPrize()
 		{

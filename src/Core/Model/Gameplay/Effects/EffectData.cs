@@ -31,6 +31,11 @@ namespace Assets.Core.Model.Gameplay.Effects
         /// </summary>
         [JsonAttribute("f")] public EffectItemState FinishedState;
 
+        /// <summary>
+        /// What the effect comes from, such as a black market item or a temporary sector skin.
+        /// </summary>
+        [JsonAttribute("s")] public EffectSource? Source;
+
         public EffectItem()
         {
         }
@@ -46,6 +51,7 @@ namespace Assets.Core.Model.Gameplay.Effects
             ActiveState = other.ActiveState;
             NextState = other.NextState;
             FinishedState = other.FinishedState;
+            Source = other.Source;
         }
         
         /// <summary>
@@ -60,6 +66,7 @@ namespace Assets.Core.Model.Gameplay.Effects
             hashCode = hashCode * 397 ^ (ActiveState == null ? 0 : ActiveState.GetHashCode());
             hashCode = hashCode * 397 ^ (NextState == null ? 0 : NextState.GetHashCode());
             hashCode = hashCode * 397 ^ (FinishedState == null ? 0 : FinishedState.GetHashCode());
+            hashCode = hashCode * 397 ^ Source.GetHashCode();
             return hashCode;
         }
     }
@@ -73,6 +80,7 @@ namespace Assets.Core.Model.Gameplay.Effects
         [JsonAttribute("o")] public long OwnerUserId;
         [JsonAttribute("d")] public System.DateTime Until;
         [JsonAttribute("v")] public double? Power;
+        [JsonAttribute("s")] public EffectSource? Source;
 
         public LightEffectItem()
         {

@@ -1,8 +1,9 @@
 namespace Assets.Core.Model.Gameplay.Effects
 {
     /// <summary>
-    /// Groups: 1 to 15 user and location effects, 16 to 32 dragon effects, 1013 to 1016 mining
-    /// boosts. 5, 6, 10 to 12 and 33 to 1012 are unused.
+    /// Groups: 1 to 15 user and location effects, 16 to 32 dragon effects, 33 to 38 effects of
+    /// temporary sector skins, 1013 to 1016 mining boosts. 5, 6, 10 to 12 and 39 to 1012 are
+    /// unused.
     /// </summary>
     public enum EffectTypeId
 	{
@@ -38,6 +39,13 @@ namespace Assets.Core.Model.Gameplay.Effects
 	    DragonTroopsSpeedBoost				  = 30,
         DragonOffencePowerBoost               = 31,
 	    DragonDefensePowerBoost				  = 32,
+
+        TemporarySectorSkin                   = 33,
+        AllResourcesProductionAcceleration    = 34,
+        AllTroopsTrainingSpeed                = 35,
+        CaravanSpeedBonus                     = 36,
+        ItemsPowderingAcceleration            = 37,
+        ItemsDustBonus                        = 38,
 
 		UraniumMiningBoost			= 1013,
         TitaniteMiningBoost			= 1014,

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
@@ -348,6 +349,32 @@ namespace Assets.Core.Model.Gameplay.SectorScene {
 
 
 		public UserCitySkinData SkinData { get { return GameData.CitySkinsData; } }
+
+		/// <summary>
+		/// Null when the user has no skin data or no temporary skins.
+		/// </summary>
+		public TemporarySectorSkinData TempSkinData
+		{
+			get { return GameData.CitySkinsData == null ? null : GameData.CitySkinsData.TemporarySectorSkinData; }
+		}
+
+		/// <summary>
+		/// The owned temporary skin boxes, or null when there are none.
+		/// </summary>
+		public List<TemporarySkinBox> GetTemporarlySkinBoxes()
+		{
+			var data = TempSkinData;
+			return data == null || data.SkinBoxes.IsNullOrEmpty() ? null : data.SkinBoxes.Values.ToList();
+		}
+
+		/// <summary>
+		/// When the active temporary skin's effect ends, or null when no such effect is active.
+		/// </summary>
+		public DateTime? GetActiveTempSkinExpiratonDate()
+		{
+			var effect = User.Effect.GetActiveEffectForCurrentUser(EffectTypeId.TemporarySectorSkin);
+			return effect == null || effect.ActiveState == null ? (DateTime?) null : effect.ActiveState.Until;
+		}
 
 		public int GetCitySkinDefencePower()
 		{

@@ -15,14 +15,18 @@ namespace Assets.Core.Model.Gameplay.SectorScene
         [JsonAttribute("d")]
         public DateTime LastPurchaseTime;
 
+        [JsonAttribute("t")]
+        public TemporarySectorSkinData TemporarySectorSkinData;
+
         /// <summary>
-        /// The purchased list is taken by reference from the incoming data. OnSkinChanged fires
+        /// The purchased list and the temporary skins are taken by reference from the incoming data. OnSkinChanged fires
         /// only when the current skin id actually changes.
         /// </summary>
         public void Update(UserEditGuard user, UserCitySkinData other)
         {
             PurchasedSkinTypeIds = other.PurchasedSkinTypeIds;
             LastPurchaseTime = other.LastPurchaseTime;
+            TemporarySectorSkinData = other.TemporarySectorSkinData;
 
             if (UpdatableUtils.Update(ref CurrentSkinTypeId, other.CurrentSkinTypeId))
             {
