@@ -2,7 +2,7 @@ namespace Assets.Core.Model.Gameplay.Common
 {
     /// <summary>
     /// Members are grouped by meaning, not by number: InstantHospital = 12 comes after 18. The
-    /// highest value is 18, and 11 is unused.
+    /// highest value is 20, and 11 is unused.
     /// </summary>
     public enum BoostTypeId
     {
@@ -31,7 +31,10 @@ namespace Assets.Core.Model.Gameplay.Common
         ResourcesConsumptionUranium = 8,
         ResourcesConsumptionMoney = 9,
 
-        DailyQuest = 10
+        DailyQuest = 10,
+
+        InstantExternalBuilding = 19,
+        InstantExternalBuildingForScrews = 20
 
     }
 }

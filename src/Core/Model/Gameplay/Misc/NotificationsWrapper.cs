@@ -9,6 +9,7 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Messages.Data;
 using Assets.Core.Model.Gameplay.Quests.Completions;
@@ -222,6 +223,38 @@ public class NotificationsWrapper : NotificationsWrapperReadOnly {
 		if (AlreadyNotified(time)) return;
 		EnqueueNotification(building, UiNotificationTypeId.BuildingCompleted, "ui-notification-buildingCompleted",
 			building.Type.Name, building.Level);
+	}
+
+	/// <summary>
+	/// upgraded tells a finished upgrade from a newly built building.
+	/// </summary>
+	public void BuildingCompleted(ExternalBuilding building, bool upgraded) {
+		EnqueueNotification(building.Id, UiNotificationTypeId.ExternalBuildingCompleted,
+			upgraded ? "ui-notification-externalBuildingUpgraded" : "ui-notification-externalBuildingCompleted",
+			building.Type.Name, building.ConstructionInfo.Level);
+	}
+
+	public void ExternalBuildingRepaired(ExternalBuilding building) {
+		EnqueueNotification(building.Id, UiNotificationTypeId.ExternalBuildingRepaired, "ui-notification-externalBuildingRepaired", building.Type.Name);
+	}
+
+	public void ExternalBuildingDeployed(ExternalBuilding building) {
+		EnqueueNotification(building.Id, UiNotificationTypeId.ExternalBuildingDeployed, "ui-notification-externalBuildingDeployed", building.Type.Name);
+	}
+
+	public void ExternalBuildingInStorage(ExternalBuilding building) {
+		EnqueueNotification(building.Id, UiNotificationTypeId.ExternalBuildingInStorage, "ui-notification-externalBuildingInStorage", building.Type.Name);
+	}
+
+	public void ExternalBuildingCollectPrize(UserPrize prize) {
+		var notification = new Notification(0, UiNotificationTypeId.ExternalBuildingPrizeCollected) {
+			Prize = prize
+		};
+		EnqueueNotification(notification, "ui-notification-rewardReceived");
+	}
+
+	public void WisdomSkillActivated(int skillId) {
+		EnqueueNotification(skillId, UiNotificationTypeId.WisdomSkillActivated, "ui-notification-wisdomSkillActivated");
 	}
 
 	public void TechnologyResearchCompleted(SceneObject technology, DateTime? time = null) {

@@ -10,7 +10,7 @@ namespace Assets.Core.Model.Gameplay.Misc {
         /// </summary>
         AllDisabled = -1,
         /// <summary>
-        /// Real kinds run without gaps from 0 to 84, so a new kind takes 85. Inserting one in the
+        /// Real kinds run without gaps from 0 to 90, so a new kind takes 91. Inserting one in the
         /// middle would renumber every kind after it.
         /// </summary>
         QuestCompleted = 0,
@@ -97,6 +97,12 @@ namespace Assets.Core.Model.Gameplay.Misc {
         AllianceBuildingHelpRequestCreated = 81,
         AllianceBuildingHelpRequestClosed = 82,
         AllianceHelpRequestCreated = 83,
-        AllianceHelpRequestClosed = 84
+        AllianceHelpRequestClosed = 84,
+        ExternalBuildingCompleted = 85,
+        ExternalBuildingRepaired = 86,
+        ExternalBuildingDeployed = 87,
+        ExternalBuildingInStorage = 88,
+        ExternalBuildingPrizeCollected = 89,
+        WisdomSkillActivated = 90
     }
 }

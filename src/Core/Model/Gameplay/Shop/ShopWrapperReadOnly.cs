@@ -14,6 +14,7 @@ namespace Assets.Core.Model.Gameplay.Shop
     using global::Assets.Core.Model.Gameplay.Common.SceneObjects;
     using global::Assets.Core.Model.Gameplay.Dragon.Data;
     using global::Assets.Core.Model.Gameplay.Effects;
+    using global::Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
     using global::Assets.Core.Model.Gameplay.Locations;
     using global::Assets.Core.Model.Gameplay.Locations.Towers;
     using global::Assets.Core.Model.Gameplay.Normalization;
@@ -364,6 +365,9 @@ namespace Assets.Core.Model.Gameplay.Shop
                 case BoostTypeId.InstantHospital:
                     return GetHealingGoldPrice(User.Troops.Healing.Find(th => th.Id == objectId));
 
+                case BoostTypeId.InstantExternalBuilding:
+                    return GetInstantExternalBuildingBoostPrice(User.ExternalBuildings.GetBuildingById((int)objectId.Value));
+
                 default:
                     return null;
             }
@@ -531,6 +535,41 @@ namespace Assets.Core.Model.Gameplay.Shop
             }
 
             return Resources.FromGoldMoney(boostPrice);
+        }
+
+        /// <summary>
+        /// Priced by the time left as other objects are, with the same free window and cap; null
+        /// when the building is not being built.
+        /// </summary>
+        public Resources GetInstantExternalBuildingBoostPrice(ExternalBuilding building)
+        {
+            if (building == null || building.ConstructionInfo == null || building.ConstructionInfo.ConstructionFinishTime == null)
+                return null;
+
+            var lastTime = building.ConstructionInfo.ConstructionFinishTime.Value - AppModel.ServerTime.UtcNow;
+            if (lastTime <= ShopWrapperReadOnly.FreeBoostMinutes)
+            {
+                return Resources.FromGoldMoney(0);
+            }
+
+            var boostPrice = this.CalcBoostPrice((lastTime - ShopWrapperReadOnly.FreeBoostMinutes).TotalHours);
+            var maxLimit = StaticData.Current.BoostMaxLimit;
+            if (maxLimit > 0)
+            {
+                boostPrice = Math.Min(boostPrice, maxLimit);
+            }
+
+            return Resources.FromGoldMoney(boostPrice);
+        }
+
+        /// <summary>
+        /// Screws to finish a repair now: the settings' price per minute for each minute left, a
+        /// started minute counting whole.
+        /// </summary>
+        public double GetInstantExternalBuildingBoostScrewsPrice(DateTime finishTime)
+        {
+            var minutesLeft = Math.Max(0, Math.Ceiling((finishTime - AppModel.ServerTime.UtcNow).TotalMinutes));
+            return minutesLeft * AppModel.Settings.Features.ExternalSlots.BuildingsSettings.UpgradeBoostScrewsPricePerMinute;
         }
 
         /// <summary>

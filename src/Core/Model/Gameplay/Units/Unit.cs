@@ -67,6 +67,12 @@ namespace Assets.Core.Model.Gameplay.Units
 		[JsonAttribute("c")]
 		public List<int> CompensationBlackMarketItems;
 
+		/// <summary>
+		/// The external slot of the target user that the unit goes to or stands at, if any.
+		/// </summary>
+		[JsonAttribute("es")]
+		public int? TargetExternalSlotId;
+
 		private MapId _mapId;
 
 		public Unit() { }
@@ -104,6 +110,7 @@ namespace Assets.Core.Model.Gameplay.Units
 			OwnerUserId = other.OwnerUserId;
 			TargetUserId = other.TargetUserId;
 			TargetTypeId = other.TargetTypeId;
+			TargetExternalSlotId = other.TargetExternalSlotId;
 
 			// The notification checks compare the old state with the incoming one, so they must
 			// run before the state fields below are overwritten.
@@ -142,6 +149,7 @@ namespace Assets.Core.Model.Gameplay.Units
 			hash = (hash * 397) ^ OwnerUserId.GetHashCode();
 			hash = (hash * 397) ^ TargetUserId.GetHashCode();
 			hash = (hash * 397) ^ (int)TargetTypeId;
+			hash = (hash * 397) ^ TargetExternalSlotId.GetHashCode();
 			hash = (hash * 397) ^ (StateMovingForward != null ? StateMovingForward.GetHashCode() : 0);
 			hash = (hash * 397) ^ (StateMovingBack != null ? StateMovingBack.GetHashCode() : 0);
 			hash = (hash * 397) ^ (StateInTargetSector != null ? StateInTargetSector.GetHashCode() : 0);

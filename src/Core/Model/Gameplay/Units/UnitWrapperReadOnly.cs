@@ -87,6 +87,24 @@ namespace Assets.Core.Model.Gameplay.Units
 				&& unit.TargetUserId == targetUserId);
 	    }
 
+	    public Unit FindInExternalSlotUnit(long ownerUserId, long targetUserId, int slotId)
+	    {
+		    return WorldData.Units.FirstOrDefault(unit =>
+			    unit.StateInTargetSector != null
+			    && unit.OwnerUserId == ownerUserId
+			    && unit.TargetUserId == targetUserId
+			    && unit.TargetExternalSlotId == slotId);
+	    }
+
+	    public Unit FindMovingToExernalsSlotUnit(long ownerUserId, long targetUserId, int slotId)
+	    {
+		    return WorldData.Units.FirstOrDefault(unit =>
+			    unit.StateMovingForward != null
+			    && unit.OwnerUserId == ownerUserId
+			    && unit.TargetUserId == targetUserId
+			    && unit.TargetExternalSlotId == slotId);
+	    }
+
 	    public List<Unit> FindInSectorUnits() {
 		    var units = new List<Unit>();
 		    foreach (var unit in WorldData.Units) {

@@ -4,6 +4,7 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
+using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using System.Collections.Generic;
 
 namespace Assets.Core.Model.Gameplay.Users
@@ -59,6 +60,7 @@ namespace Assets.Core.Model.Gameplay.Users
         protected static readonly Dictionary<SceneObject, Buyable> Buyables = new Dictionary<SceneObject, Buyable>();
         protected static readonly Dictionary<ConstructionObjInfo, Constructable> Constructables = new Dictionary<ConstructionObjInfo, Constructable>();
         protected static readonly Dictionary<AllianceCityTechnology, AllianceObjBuyable> AllianceTechBuyables = new Dictionary<AllianceCityTechnology, AllianceObjBuyable>();
+        protected static readonly Dictionary<ExternalBuilding, ExternalBuildingBuyable> ExternalBuildingBuyables = new Dictionary<ExternalBuilding, ExternalBuildingBuyable>();
 
         public UserEvent ResourceMiningBoostsChanged =
             new UserEvent("ConstructionWrapper.ResourceMiningBoostsChanged");
@@ -72,6 +74,7 @@ namespace Assets.Core.Model.Gameplay.Users
             Buyables.Clear();
             Constructables.Clear();
             AllianceTechBuyables.Clear();
+            ExternalBuildingBuyables.Clear();
             UpdatableUtils.MustBeUpdatable<SceneObject>(null);
         }
 
@@ -96,6 +99,17 @@ namespace Assets.Core.Model.Gameplay.Users
             if (!Constructables.TryGetValue(info, out result))
             {
                 Constructables.Add(info, result = new Constructable());
+            }
+
+            return result;
+        }
+
+        public static ExternalBuildingBuyable GetBuyable(ExternalBuilding building)
+        {
+            ExternalBuildingBuyable result;
+            if (!ExternalBuildingBuyables.TryGetValue(building, out result))
+            {
+                ExternalBuildingBuyables.Add(building, result = new ExternalBuildingBuyable());
             }
 
             return result;

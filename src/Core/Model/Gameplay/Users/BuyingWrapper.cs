@@ -8,6 +8,7 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using Assets.Core.Model.Gameplay.Invitation;
 using Assets.Core.Model.Gameplay.Locations;
 using Assets.Core.Model.Gameplay.Normalization;
@@ -27,6 +28,7 @@ namespace Assets.Core.Model.Gameplay.Users
 
         private readonly Dictionary<int, SceneObject> _buyingObjects = new Dictionary<int, SceneObject>();
         private readonly Dictionary<int, AllianceCityTechnology> _buyingAllianceCityTechs = new Dictionary<int, AllianceCityTechnology>();
+        private readonly Dictionary<int, ExternalBuilding> _buyingExternalBuildings = new Dictionary<int, ExternalBuilding>();
 
         private readonly ConstructionData _constructionData;
         private readonly TechnologyCenter _technologyCenter;
@@ -96,6 +98,7 @@ namespace Assets.Core.Model.Gameplay.Users
             // the same states as shop items.
             UpdateObjectsStatus(_user.Sector.Buildings, updateMissingObjects, updateAll);
             UpdateObjectsStatus(_technologyCenter.ReasearchedTechnologies, updateMissingObjects, updateAll);
+            UpdateExternalBuildingsBuyables();
         }
 
         private void UpdateObjectsStatus(IEnumerable<SceneObject> objects, bool updateMissingObjects = false, bool updateAll = false)
@@ -479,6 +482,102 @@ namespace Assets.Core.Model.Gameplay.Users
             if (info.ConstructionSeconds == 0)
                 return false;
             return true;
+        }
+
+        #endregion
+
+        #region External buildings
+
+        /// <summary>
+        /// The not yet built building of the type, standing on no slot, kept so that its buyable
+        /// can be read before it is built.
+        /// </summary>
+        public ExternalBuilding GetBuyingExternalBuilding(int typeId)
+        {
+            ExternalBuilding building;
+            if (!_buyingExternalBuildings.TryGetValue(typeId, out building))
+            {
+                building = new ExternalBuilding((ExternalBuildingTypeId) typeId, 0, 0) { SlotId = null };
+                _buyingExternalBuildings.Add(typeId, building);
+                UpdateExternalBuildingBuyable(building);
+            }
+            return building;
+        }
+
+        /// <summary>
+        /// The wrapper's own construction runs Update before the user's external buildings are
+        /// joined; they are updated from the next call on.
+        /// </summary>
+        private void UpdateExternalBuildingsBuyables()
+        {
+            if (_user.ExternalBuildings == null || !AppModel.Settings.Features.ExternalSlots.BuildingsEnabled)
+                return;
+
+            var buildings = _user.ExternalBuildings.GetAllBuildings();
+            if (buildings != null)
+            {
+                foreach (var building in buildings)
+                    UpdateExternalBuildingBuyable(building);
+            }
+            foreach (var building in _buyingExternalBuildings.Values)
+                UpdateExternalBuildingBuyable(building);
+        }
+
+        private void UpdateExternalBuildingBuyable(ExternalBuilding building)
+        {
+            var buyable = building.Buyable;
+            if (buyable == null)
+                return;
+
+            var oldStatus = buyable.Status;
+            // Both are written before the status, which reads them.
+            buyable.MissingObjects = GetMissingObjects(building.RequiredObjects);
+            buyable.MissingResources = GetExternalBuildingMissingPrice(building);
+            buyable.Status = GetExternalBuildingBuyStatus(building);
+
+            if (oldStatus != buyable.Status)
+                buyable.OnChanged.Enqueue();
+        }
+
+        /// <summary>
+        /// What the user lacks of the next level's price, or null when it can be paid.
+        /// </summary>
+        private ExternalBuildingPrice GetExternalBuildingMissingPrice(ExternalBuilding building)
+        {
+            var levelInfos = building.Type.LevelInfos;
+            if (levelInfos == null || building.ConstructionInfo.Level >= levelInfos.Count)
+                return null;
+
+            var price = levelInfos[building.ConstructionInfo.Level].Price;
+            if (_user.ExternalBuildings.CanSubstractPrice(price))
+                return null;
+
+            var missingResources = price.Resources == null || _user.Resources.IsEnough(price.Resources)
+                ? null
+                : Resources.Substract(price.Resources, _user.Resources.Raw);
+            return new ExternalBuildingPrice(Math.Max(0, price.Screws - _user.ExternalBuildings.GetScrews()), missingResources);
+        }
+
+        private BuyableStatus GetExternalBuildingBuyStatus(ExternalBuilding building)
+        {
+            var levelInfos = building.Type.LevelInfos;
+            if (levelInfos == null || building.ConstructionInfo.Level >= levelInfos.Count)
+                return BuyableStatus.MaximumLevelReached;
+
+            if (!_user.ExternalBuildings.CheckBuidlingRequirementsMet(building))
+                return BuyableStatus.LowUserLevel;
+
+            if (building.Buyable.MissingObjects != null)
+                return BuyableStatus.RequiredObjectsMissing;
+
+            // One external building is built at a time.
+            if (_user.ExternalBuildings.IsConstructionInProgress())
+                return BuyableStatus.ObjectsOfSameGroupInProgress;
+
+            if (building.Buyable.MissingResources != null)
+                return BuyableStatus.NotEnoughResources;
+
+            return BuyableStatus.CanBeBought;
         }
 
         #endregion

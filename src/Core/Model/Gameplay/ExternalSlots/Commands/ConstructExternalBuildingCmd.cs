@@ -6,6 +6,7 @@ using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Data;
 using Assets.Core.Model.Network.GameServer;
 using Json;
@@ -146,7 +147,7 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.Commands
 				throw new ClientLogicException(ErrorCode.ExternalBuilding_NotEnoughResources, "Not enough resources to construct ExternalBuilding");
 
 			ExternalBuilding building = user.ExternalBuildings[(int) input.TypeId];
-			if(building.Buyable.Status != BuyableStatus.Ok)
+			if(building.Buyable.Status != BuyableStatus.CanBeBought)
 				throw new ClientLogicException(ErrorCode.Shop_ObjectCannotBeBought, "Buy validation failed (error {0})", building.Buyable.Status);
 		}
 	}

@@ -8,6 +8,7 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.Commands {
 	using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 	using Assets.Core.Model.Gameplay.Normalization;
 	using Assets.Core.Model.Gameplay.Static;
+	using Assets.Core.Model.Gameplay.Users;
 	using Assets.Core.Model.Network.GameServer;
 
 	/// <summary>
@@ -52,7 +53,7 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.Commands {
 			if (!user.ExternalBuildings.CanSubstractPrice(levelInfo.Price)) {
 				throw new ClientLogicException(ErrorCode.ExternalBuilding_NotEnoughResources, "Not enough resources to construct ExternalBuilding");
 			}
-			if (building.Buyable.Status != BuyableStatus.Available) {
+			if (building.Buyable.Status != BuyableStatus.CanBeBought) {
 				throw new ClientLogicException(ErrorCode.Shop_ObjectCannotBeBought,
 					"Buy validation failed (error {0})", building.Buyable.Status
 				);

@@ -184,6 +184,21 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings
             }
         }
 
+        /// <summary>
+        /// The slot the building stands on, looked up through the guard open on this thread; null
+        /// for a building in storage.
+        /// </summary>
+        [JsonSkip]
+        public ExternalSlot MainSlot
+        {
+            get { return SlotId.HasValue ? UserReadGuard.Current.ExternalBuildings.GetSlotById(SlotId.Value) : null; }
+        }
+
+        public ExternalBuildingUndoState GetUndoState()
+        {
+            return new ExternalBuildingUndoState(this, MainSlot);
+        }
+
         public ExternalBuilding(ExternalBuildingTypeId typeId, int slotId, int id)
         {
             Id = id;

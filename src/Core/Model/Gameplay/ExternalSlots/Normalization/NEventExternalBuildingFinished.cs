@@ -8,7 +8,6 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.Normalization
 	using Assets.Core.Model.Gameplay.Quests.Completions;
 	using Assets.Core.Model.Gameplay.Users;
 	using System;
-	using GameData = Assets.Core.Model.Gameplay.Service.GameData;
 	
 	/// <summary>
 	/// Event fired when external building finishes construction/upgrade or gets repaired.

@@ -22,5 +22,6 @@ namespace Assets.Core.Model.Gameplay.Quests.Completions {
     [JsonAttribute("h")] public QuestCompletionByBlackMarketItem ByBlackMarketItem;
     [JsonAttribute("i")] public QuestCompletionByFirstDeposit ByFirstDeposit;
     [JsonAttribute("n")] public QuestCompletionDynamicMine DynamicMine;
+    [JsonAttribute("eb")] public QuestCompletionByExternalBuilding ByExternalBuilding;
   }
 }
