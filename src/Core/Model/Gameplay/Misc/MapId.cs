@@ -42,6 +42,14 @@ namespace Assets.Core.Model.Gameplay.Misc
 			}
 		}
 
+		/// <summary>
+		/// Null for ids that name no slot.
+		/// </summary>
+		public int? SlotId
+		{
+			get { return _slotId; }
+		}
+
 		private bool Equals(MapId other)
 		{
 			if (other == null)

@@ -6,6 +6,7 @@ using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.Model.Gameplay.Static;
@@ -45,6 +46,10 @@ namespace Assets.Core.Model.Gameplay.Users.Notes
 		[Json("av")] public int? ActiveVipLevel;
 		[Json("k")] public DateTime? LastSectorRobberyDate;
 		[Json("el")] public List<LightEffectItem> EffectItems;
+		/// <summary>
+		/// The user's external slots; UserNoteManager gives each the user's id.
+		/// </summary>
+		[Json("es")] public List<ExternalSlotNote> ExternalSlots;
 
 		public enum UserNoteStatus
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.ExternalSlots;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Core.Model.Gameplay.Static;
@@ -11,7 +12,7 @@ using Assets.Core.Model.Gameplay.Users.Data;
 
 namespace Assets.Core.Model.Gameplay.Users.Notes
 {
-	public class UserNoteManager : NoteManager<long, UserNote>
+	public class UserNoteManager : NoteManager<long, UserNote>, IMapObjectRepository<ExternalSlotNote>
 	{
 		/// <summary>
 		/// Starts inverted so the first position sets all four edges. After one position (5,7) it
@@ -86,9 +87,31 @@ namespace Assets.Core.Model.Gameplay.Users.Notes
 			user.Sector.OnUserInfoChanged.Enqueue();
 		}
 
+		/// <summary>
+		/// The external slot note that a map id of an owner and a slot names, among the owner's
+		/// notes.
+		/// </summary>
+		ExternalSlotNote IMapObjectRepository<ExternalSlotNote>.this[MapId mapId]
+		{
+			get
+			{
+				var note = this[mapId.EntityId];
+				return note == null || note.ExternalSlots == null
+					? null
+					: note.ExternalSlots.FirstOrDefault(n => n.SlotId == mapId.SlotId);
+			}
+		}
+
 		protected override void PostUpdate(List<UserNote> notes)
 		{
 			base.PostUpdate(notes);
+
+			// Slot notes come without their owner's id, which their map ids need.
+			foreach (var note in notes)
+			{
+				if (note.ExternalSlots != null)
+					note.ExternalSlots.ForEach(slot => slot.UserId = note.Id);
+			}
 
 			// Returning here also skips extending _maxRect for this batch.
 			if (!AppModel.IsActive)
