@@ -400,6 +400,15 @@ namespace Assets.Core.Model.Gameplay.Common
 		/// Resources with a capacity below 1 count as empty, as do negative resource bundles.
 		/// Dragon points of zero or below also count as empty.
 		/// </summary>
+		/// <summary>
+		/// The prize gives the sector skin, as a skin or as a temporary skin.
+		/// </summary>
+		public bool ContainsSkin(int skinTypeId)
+		{
+			return (SectorSkinTypes != null && SectorSkinTypes.Contains(skinTypeId)) ||
+				(TemporarySkins != null && TemporarySkins.Exists(s => s.SkinTypeId == skinTypeId));
+		}
+
 		public bool IsEmpty()
 		{
 			return (this.Resources == null || this.Resources.Capacity() < 1.0 || this.Resources.IsNegative()) && (this.AllianceResources == null || this.AllianceResources.IsEmpty()) && EnumerableUtility.IsNullOrEmpty<DrawingPart>(this.DrawingParts) && (this.Troops == null || this.Troops.Capacity() == 0L) && this.Experience == 0L && this.SkillPoints == 0 && this.VipPoints == 0 && this.ConstructionBlocks == 0 && EnumerableUtility.IsNullOrEmpty<int>(this.ArtifactTypes) && EnumerableUtility.IsNullOrEmpty<int>(this.SectorSkinTypes) && EnumerableUtility.IsNullOrEmpty<KeyValuePair<int, int>>(this.BlackMarketItems) && this.ConstructionWorkers == 0 && EnumerableUtility.IsNullOrEmpty<InventoryItemQuestBonus>(this.InventoryItems) && (!this.Mobilizers.HasValue || this.Mobilizers.Value == 0) && (this.DragonResources == null || this.DragonResources.IsNegative()) && (!this.DragonPoints.HasValue || this.DragonPoints.Value <= 0) && (this.AllianceTacticsBonuses == null || (this.AllianceTacticsBonuses.BuffsCount == 0 && this.AllianceTacticsBonuses.DebuffsCount == 0 && !this.AllianceTacticsBonuses.MaxDebuffsNumber.HasValue));

@@ -29,6 +29,12 @@ namespace Assets.Core.Model.Gameplay.Payments
         [JsonAttribute("a")]
         public double Amount;
 
+        /// <summary>
+        /// The price before a discount, 0 when there is none.
+        /// </summary>
+        [JsonAttribute("ao")]
+        public double AmountOld;
+
         [JsonAttribute("h")]
         public bool IsHidden;
 

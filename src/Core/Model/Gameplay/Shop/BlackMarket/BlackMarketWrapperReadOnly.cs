@@ -4,6 +4,7 @@ using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Appliers;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Data;
 
@@ -167,6 +168,45 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket
             }
 
             return count;
+        }
+
+        /// <summary>
+        /// The expiry dates of the user's box of the item, past ones included; empty when there is
+        /// no box.
+        /// </summary>
+        public IEnumerable<System.DateTime> ExportBmiExpiration(BlackMarketItem item)
+        {
+            var box = GetBmiBox(item.Id);
+            return box == null || box.ExpiryDates == null ? Enumerable.Empty<System.DateTime>() : box.ExpiryDates;
+        }
+
+        /// <summary>
+        /// Every caravan capacity boost while the boost is below its maximum, as
+        /// BuyCaravansCapacityBoostCmd checks; none after.
+        /// </summary>
+        public IEnumerable<CaravansCapacityBoostType> AvailableCaravanBoostTypes
+        {
+            get
+            {
+                var boost = GameData.ConstructionData.CaravanCapacityPercentBoost;
+                return boost.HasValue && boost.Value >= StaticData.Current.KnownUsersData.MaxCaravansCapacityBoost
+                    ? Enumerable.Empty<CaravansCapacityBoostType>()
+                    : StaticData.Current.BlackMarketData.CaravansCapacityBoosts ?? Enumerable.Empty<CaravansCapacityBoostType>();
+            }
+        }
+
+        /// <summary>
+        /// Every extra favourite users boost while the count is below its limit, as
+        /// BuyExtraFavoriteUsersCmd checks; none after.
+        /// </summary>
+        public IEnumerable<ExtraFavoriteUsersBoostType> AvailableExtraFavoriteUsersTypes
+        {
+            get
+            {
+                return User.KnownUsers.ExtraFavoriteUsersCount >= StaticData.Current.KnownUsersData.MaxExtraFavoriteUsersLimit
+                    ? Enumerable.Empty<ExtraFavoriteUsersBoostType>()
+                    : StaticData.Current.BlackMarketData.ExtraFavoriteUsersBoosts ?? Enumerable.Empty<ExtraFavoriteUsersBoostType>();
+            }
         }
 
         public BmiBox GetBmiBox(int typeId)
