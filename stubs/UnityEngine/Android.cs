@@ -25,3 +25,8 @@ public class AndroidJavaClass : AndroidJavaObject
 {
     public AndroidJavaClass(string className) : base(className) { }
 }
+
+public static class AndroidJNI
+{
+    public static int AttachCurrentThread() => 0;
+}
