@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
-using Assets.Core.Model.Gameplay.Static;
 
 
 namespace Assets.Core.Model.Gameplay.Troops
@@ -185,14 +183,6 @@ namespace Assets.Core.Model.Gameplay.Troops
         {
             var gold = typeId.ToGold();
             return gold == typeId;
-        }
-
-        /// <summary>
-        /// The group of the type's static troops info.
-        /// </summary>
-        public static TroopsGroupId GetGroupId(this TroopsTypeId typeId)
-        {
-            return StaticData.GetObjectType((int) typeId).TroopsInfo.GroupId;
         }
 
         /// <summary>
