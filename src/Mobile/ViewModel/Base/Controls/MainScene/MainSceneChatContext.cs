@@ -104,11 +104,12 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
         }
 
         /// <summary>
-        /// A regional chat the user never picked is the one of the game's language.
+        /// A regional chat the user never picked (or a user with no chat settings stored) is the one of
+        /// the game's language.
         /// </summary>
         private static Language GetRegionalLanguage(UserReadGuard user)
         {
-            var selected = user.ChatSettings.Get().SelectedRegionalChat;
+            var selected = (user.ChatSettings.Get() ?? new UserChatSettings()).SelectedRegionalChat;
             return string.IsNullOrEmpty(selected) ? AppModel.GetCurrentLanguage() : LanguageHelper.GetLanguage(selected);
         }
 

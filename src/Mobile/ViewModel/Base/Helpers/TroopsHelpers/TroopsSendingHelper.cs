@@ -280,8 +280,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 		/// <summary>
 		/// Get spare counts of all troops that are not entirely selected.
 		/// </summary>
-		/// <param name="markedAsBunker">To get troops only marked as a bunker passed true, else false</param>
-		public static Dictionary<int, long> GetUnselectedTroops(IEnumerable<TroopItemContext> troops, bool? markedAsBunker)
+		/// <param name="markedAsBunker">To get troops only marked as a bunker passed true, else false; null takes all</param>
+		public static Dictionary<int, long> GetUnselectedTroops(IEnumerable<TroopItemContext> troops, bool? markedAsBunker = null)
 		{
 			// A null list gives null, not an empty dictionary.
 			if (troops == null)

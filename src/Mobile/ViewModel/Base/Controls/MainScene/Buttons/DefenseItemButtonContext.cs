@@ -35,7 +35,13 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 			Subscriber.Enable (user.BlackMarket.ItemsChanged);
 		}
 
-		protected override void SetInfo (UserReadGuard user)
+		public override void Set(UserReadGuard user)
+		{
+			SetInfo(user);
+			base.Set(user);
+		}
+
+		private void SetInfo (UserReadGuard user)
 		{
 			// Kept as a reference so later reads resolve the item against the current user state.
 			_effectItemRef = new UserRef<EffectItem>(
