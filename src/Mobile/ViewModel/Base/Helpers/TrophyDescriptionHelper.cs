@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
@@ -16,38 +19,37 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 	public static class TrophyDescriptionHelper
 	{
 		/// <summary>
-		/// Keyed by the int value of the enum, so a lookup id read from an int? field needs no cast
-		/// back to the enum.
+		/// Keyed by SectorTeleportTypeId: 0 for a random teleport, 1 for a directed one.
 		/// </summary>
 		private static readonly Dictionary<int, string> SectorTeleportLocalizationKeys = new Dictionary<int, string>
 			{
-				{ (int)Types.SectorTeleportType.Random, "trophyItems-description-randomSectorTeleport" },
-				{ (int)Types.SectorTeleportType.Targeted, "trophyItems-description-directedSectorTeleport" },
+				{ 0, "trophyItems-description-randomSectorTeleport" },
+				{ 1, "trophyItems-description-directedSectorTeleport" },
 			};
 
 		private static readonly Dictionary<int, string> RaitingLocalizationKeys = new Dictionary<int, string>
 			{
-				{ (int)Types.RatingType.PointsAttacker, "trophyItems-description-ratingPointsAttacker" },
-				{ (int)Types.RatingType.PointsDefender, "trophyItems-description-ratingPointsDefender" },
-				{ (int)Types.RatingType.PointsRaids, "trophyItems-description-ratingPointsRaids" },
-				{ (int)Types.RatingType.PointsRobber, "trophyItems-description-ratingPointsRobber" }
+				{ (int)RatingTypes.RatingPointsAttacker, "trophyItems-description-ratingPointsAttacker" },
+				{ (int)RatingTypes.RatingPointsDefender, "trophyItems-description-ratingPointsDefender" },
+				{ (int)RatingTypes.RatingPointsRaids, "trophyItems-description-ratingPointsRaids" },
+				{ (int)RatingTypes.RatingPointsRobber, "trophyItems-description-ratingPointsRobber" }
 			};
 
 		private static readonly Dictionary<int, string> ResourceLocalizationKeys = new Dictionary<int, string>
 			{
-				{ (int)Types.ResourcesType.Money, "trophyItems-description-resources-money" },
-				{ (int)Types.ResourcesType.Uranium, "trophyItems-description-resources-uranium" },
-				{ (int)Types.ResourcesType.Titanite, "trophyItems-description-resources-titanite" },
-				{ (int)Types.ResourcesType.Biochips, "trophyItems-description-resources-biochips" },
-				{ (int)Types.ResourcesType.GoldMoney, "trophyItems-description-resources-goldMoney" },
-				{ (int)Types.ResourcesType.BlackCrystals, "trophyItems-description-resources-blackCrystals" },
-				{ (int)Types.ResourcesType.ConstrcutionItems, "trophyItems-description-resources-constructionItems" }
+				{ (int)ResourceTypeId.Money, "trophyItems-description-resources-money" },
+				{ (int)ResourceTypeId.Uranium, "trophyItems-description-resources-uranium" },
+				{ (int)ResourceTypeId.Titanite, "trophyItems-description-resources-titanite" },
+				{ (int)ResourceTypeId.Biochips, "trophyItems-description-resources-biochips" },
+				{ (int)ResourceTypeId.GoldMoney, "trophyItems-description-resources-goldMoney" },
+				{ (int)ResourceTypeId.BlackCrystals, "trophyItems-description-resources-blackCrystals" },
+				{ (int)ResourceTypeId.ConstructionItems, "trophyItems-description-resources-constructionItems" }
 			};
 
 		private static readonly Dictionary<int, string> ShieldLocalizationKeys = new Dictionary<int, string>
 			{
-				{ (int)EffectType.FullProtection, "trophyItems-description-shieldFullProtection" },
-				{ (int)EffectType.IntelligenceProtection, "trophyItems-description-shieldIntelligenceProtection" }
+				{ (int)EffectTypeId.UserFullProtection, "trophyItems-description-shieldFullProtection" },
+				{ (int)EffectTypeId.UserProtectionIntelligence, "trophyItems-description-shieldIntelligenceProtection" }
 			};
 
 		/// <summary>
@@ -57,7 +59,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 		private static readonly Dictionary<int, string> RegularLocalizationKeys = new Dictionary<int, string>
 			{
 				{ (int)Types.AllianceBuffItem, "trophyItems-description-allianceBuffItem" },
-				{ (int)Types.AllianceDeBuffItem, "trophyItems-description-allianceDebuffItem" },
+				{ (int)Types.AllianceDebuffItem, "trophyItems-description-allianceDebuffItem" },
 				{ (int)Types.GemChest, "trophyItems-description-gemChest" },
 				{ (int)Types.AllianceFlagItem, "trophyItems-description-allianceFlagItem" },
 				{ (int)Types.GemSlotKey, "trophyItems-description-slotKey" },
@@ -87,35 +89,34 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				{ (int)Types.AllianceCityTeleportItem, "controls-trophyItem-allianceCityTeleportItem" },
 				{ (int)Types.TemporalBreaker, "trophyItems-description-temporalBreaker" },
 				{ (int)Types.TowerBoostItem, "trophyItems-description-towerBoostItem" },
-				{ (int)Types.ExternalBuildingScrews, "trophyItems-description-externalBuildingScrewsItem" },
                 { (int)Types.SectorSkin, "trophyItems-description-SectorSkin" }
 			};
 
 		/// <summary>
-		/// TungstenBoost uses the "money" key, and both all-resources boosts share the "allRes"
+		/// MoneyBoost uses the "money" key, and both all-resources boosts share the "allRes"
 		/// key.
 		/// </summary>
 		private static readonly Dictionary<int, string> ResourcesBoostLocalizationKeys = new Dictionary<int, string>
 			{
-				{ (int)TrophyItemRegularContext.ResourceBoostTypes.UraniumBoost, "trophyItems-description-resourceBoost-uranium" },
-				{ (int)TrophyItemRegularContext.ResourceBoostTypes.TitaniteBoost, "trophyItems-description-resourceBoost-titanite" },
-				{ (int)TrophyItemRegularContext.ResourceBoostTypes.TungstenBoost, "trophyItems-description-resourceBoost-money" },
-				{ (int)TrophyItemRegularContext.ResourceBoostTypes.AllResourcesTypeBoost, "trophyItems-description-resourceBoost-allRes" },
-				{ (int)TrophyItemRegularContext.ResourceBoostTypes.AllAddedResourcesBoost, "trophyItems-description-resourceBoost-allRes" }
+				{ (int)ResouceBoostId.UraniumBoost, "trophyItems-description-resourceBoost-uranium" },
+				{ (int)ResouceBoostId.TitaniteBoost, "trophyItems-description-resourceBoost-titanite" },
+				{ (int)ResouceBoostId.MoneyBoost, "trophyItems-description-resourceBoost-money" },
+				{ (int)ResouceBoostId.AllResBoostShort, "trophyItems-description-resourceBoost-allRes" },
+				{ (int)ResouceBoostId.AllResBoostLong, "trophyItems-description-resourceBoost-allRes" }
 			};
 
 		private static readonly Dictionary<int, string> UpgradePackLocalizationKeys = new Dictionary<int, string>
 			{
-				{ (int)TrophyItemRegularContext.UpgradePackTypes.BuildingUpgrade, "trophyItems-upgradePack-buildings" },
-				{ (int)TrophyItemRegularContext.UpgradePackTypes.NegotiationUpgrade1, "trophyItems-upgradePack-negotiation1" },
-				{ (int)TrophyItemRegularContext.UpgradePackTypes.NegotiationUpgrade2, "trophyItems-upgradePack-negotiation2" }
+				{ (int)BlackMarketPackIconType.UpgradeBuilding, "trophyItems-upgradePack-buildings" },
+				{ (int)BlackMarketPackIconType.UpgradeTechnology1, "trophyItems-upgradePack-negotiation1" },
+				{ (int)BlackMarketPackIconType.UpgradeTechnology2, "trophyItems-upgradePack-negotiation2" }
 			};
 
 		private static readonly Dictionary<int, string> UpdateSectorLocalizationKeys = new Dictionary<int, string>
 			{
-				{ (int)Types.UpdateSectorTypes.RenameSector, "trophyItems-description-renameSectorItem" },
-				{ (int)Types.UpdateSectorTypes.ChangeAvatar, "trophyItems-description-changeAvatarItem" },
-				{ (int)Types.UpdateSectorTypes.SelectCharacter, "trophyItems-description-selectCharacterItem" },
+				{ (int)UpdateSectorType.Rename, "trophyItems-description-renameSectorItem" },
+				{ (int)UpdateSectorType.SetAvatar, "trophyItems-description-changeAvatarItem" },
+				{ (int)UpdateSectorType.SelectCharacter, "trophyItems-description-selectCharacterItem" },
 			};
 
 		/// <summary>
@@ -130,8 +131,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 
 		private static readonly Dictionary<int, string> AllianceResourcesLocalizationKeys = new Dictionary<int, string>
 			{
-				{ (int)TrophyItemRegularContext.AllianceResourcesType.Cash, "controls-trophyItem-AllianceResource-cash" },
-				{ (int)TrophyItemRegularContext.AllianceResourcesType.TechPoints, "controls-trophyItem-AllianceResource-techPoints" },
+				{ (int)AllianceResourceType.Cash, "controls-trophyItem-AllianceResource-cash" },
+				{ (int)AllianceResourceType.TechPoints, "controls-trophyItem-AllianceResource-techPoints" },
 			};
 
 		public static string GetTrophyItemDescription(TrophyItemRegularContext context)
@@ -163,7 +164,6 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 					eId = context.RatingType.Value;
 					break;
 				case Types.Resources:
-				case Types.ResourcePack:
 					localizationKey = ResourceLocalizationKeys;
 					eId = context.ResourceType.Value;
 					break;
@@ -188,25 +188,23 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 					eId = context.ResourceBoostType.Value;
 					break;
 
-				// These cases return directly and skip the table lookup. An icon index outside the
-				// three groups gives empty text.
+				// These cases return directly and skip the table lookup. The icon index is the one
+				// of BlackMarketItemHelper.GetIncreasePowerIconIndex; one outside the three groups
+				// gives empty text.
 				case Types.IncreasePowerItem:
 					string localization;
 					switch (context.IconIndex.Value)
 					{
-						case TrophyItemRegularContext.IncreasePowerItemIconIndex.PowerAttack1:
-						case TrophyItemRegularContext.IncreasePowerItemIconIndex.PowerAttack2:
-						case TrophyItemRegularContext.IncreasePowerItemIconIndex.PowerAttack3:
+						case 1:
 							localization = "trophyItems-description-increasePowerItem-attack";
 							break;
 
-						case TrophyItemRegularContext.IncreasePowerItemIconIndex.PowerDefence1:
-						case TrophyItemRegularContext.IncreasePowerItemIconIndex.PowerDefence2:
-						case TrophyItemRegularContext.IncreasePowerItemIconIndex.PowerDefence3:
+						case 2:
+						case 3:
 							localization = "trophyItems-description-increasePowerItem-deffence";
 							break;
 
-						case TrophyItemRegularContext.IncreasePowerItemIconIndex.PowerShieldAttackDefenceSkill:
+						case 4:
 							localization = "trophyItems-description-increasePowerItem-attackAndDefence";
 							break;
 
@@ -281,7 +279,6 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				case Types.TemporalResearcher:
 				case Types.TemporalBreaker:
 				case Types.TowerBoostItem:
-				case Types.ExternalBuildingScrews:
                 case Types.SectorSkin:
 					if (context.TrophyType != null)
 					{
@@ -300,7 +297,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				return string.Empty;
 			}
 
-			// Some keys take format arguments. GemChest passes Name, ResourceBoost passes Info and
+			// Some keys take format arguments. GemChest passes Info, ResourceBoost passes Info and
 			// then Duration, and all other kinds pass none.
 			switch ((Types)context.TrophyType.Value)
 			{
@@ -309,7 +306,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				case Types.InventoryChest:
 					return Localizer.Instance.Localize(localizationKeyValue, context.Info.Value);
 				case Types.GemChest:
-					return Localizer.Instance.Localize(localizationKeyValue, context.Name.Value);
+					return Localizer.Instance.Localize(localizationKeyValue, context.Info.Value);
 				case Types.InventoryKey:
 					return Localizer.Instance.Localize(localizationKeyValue, context.Info.Value);
 				case Types.ResourceBoost:
