@@ -24,6 +24,8 @@ namespace Assets.Core.Model.Gameplay.Quests
         
         public const int BuildLogisticCenter = -1;
 
+        public const int TroopsManagment = -1;
+
         public const int BuildFarm = 200101;
         public const int BuildMine = 200102;
         public const int BuildHouse = 200103;
