@@ -5,6 +5,7 @@ using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
 using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
@@ -63,7 +64,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 			// Visible only with at least one item and after the TroopsManagment fluent quest is
 			// completed.
 			return GetAllItemsCount(user) > 0
-				&& user.Quests.CompletedFluentQuests.Contains((int)FluentQuestTypes.TroopsManagment);
+				&& user.Quests.CompletedFluentQuests.Contains(FluentQuestId.TroopsManagment);
 		}
 
 		protected override string GetTimerText(UserReadGuard user)
@@ -187,7 +188,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 			using(var user = AppModel.ReadUser())
 				isActive = GetActiveItemsCount(user) > 0;
 
-			AppViewModel.Forms.Open(Core.ViewModel.FormType.MyItemsForm, new MyItemsBaseContext.State(isActive ? Categories.Active : Categories.MyItems));
+			AppViewModel.Forms.Open(Core.ViewModel.FormType.MyItemsForm, new MyItemsBaseContext.State(isActive ? Categories.ActiveItems : Categories.MiscItems));
 		}
 	}
 }
