@@ -18,10 +18,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 		/// </summary>
 		static readonly AllianceHelpRequestTypeId[] DevelopmentHelpRequestTypes =
 		{
-			AllianceHelpRequestTypeId.Buildings,
-			AllianceHelpRequestTypeId.Technologies,
-			AllianceHelpRequestTypeId.InventoryItemPowder,
-			AllianceHelpRequestTypeId.InventoryItemUpgrade
+			AllianceHelpRequestTypeId.Buildings
 		};
 
 		/// <summary>
@@ -36,9 +33,6 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				switch (typeId)
 				{
 					case AllianceHelpRequestTypeId.Buildings:
-					case AllianceHelpRequestTypeId.Technologies:
-					case AllianceHelpRequestTypeId.InventoryItemPowder:
-					case AllianceHelpRequestTypeId.InventoryItemUpgrade:
 						var responsesLimitIsReached = readGuard.Alliance.Help.CheckResponsesGivenLimitReached();
 						if (responsesLimitIsReached)
 						{
@@ -65,7 +59,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 					// through to the limit and permission checks.
 					if (typeId == AllianceHelpRequestTypeId.AttackSector
 						&& targetId.HasValue
-						&& !readGuard.Units.CanAttack(targetId.Value))
+						&& !readGuard.Units.CanAttack(AppModel.UserNotes[targetId.Value]))
 					{
 						errorMessageLocalize = "popup-globalMapMenu-allianceHelpRequest-cannotSendRequest-targetUserInNewbie";
 					}

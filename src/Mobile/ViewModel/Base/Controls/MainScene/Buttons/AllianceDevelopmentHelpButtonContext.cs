@@ -20,13 +20,12 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 
 		protected override void Refresh (UserReadGuard user)
 		{
-			RequestsCount.Set (user.Alliance.Help.GetDevelopmentRequestsCount ());
+			RequestsCount.Set (user.Alliance.Help.GetAllianceRequestsCount (AllianceHelpRequestTypeId.Buildings));
 		}
 
 		public void HelpAll ()
 		{
-			// Opens the embassy on building requests, even though the count covers development
-			// requests.
+			// Development requests are the building requests; the embassy opens on them.
 			AppViewModel.Forms.Open (FormType.EmbassyForm, new EmbassyContext.State (AllianceHelpRequestTypeId.Buildings));
 		}
 	}
