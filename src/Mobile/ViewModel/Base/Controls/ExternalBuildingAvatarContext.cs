@@ -36,8 +36,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             if (AppModel.IsActive == false)
                 return;
             // Nothing happens without a note or map position, or when the owner's map state is
-            // Dead or later in the enum.
-            if(_userNote == null || _userNote.MapPos == null || _userNote.MapStateId >= Core.Model.Gameplay.Map.EMapStateId.Dead)
+            // InactiveLocked or later in the enum (off the map).
+            if(_userNote == null || _userNote.MapPos == null || _userNote.MapStateId >= Core.Model.Gameplay.Map.MapStateId.InactiveLocked)
                 return;
 
             // Clicking your own building does nothing.

@@ -1,5 +1,6 @@
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Locations.Notes;
+using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Raids.Data;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.ViewModel;
@@ -44,9 +45,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                 _noteMapPos = note.MapPos;
                 _noteId = note.Id;
 
-                // User-note coordinates are shown only when its map is Discovered; otherwise the
-                // card shows "?".
-                SetMapPos(note.MapStateId == MapStateId.Discovered);
+                // User-note coordinates are shown only when its sector is Active on the map;
+                // otherwise the card shows "?".
+                SetMapPos(note.MapStateId == MapStateId.Active);
 
                 AvatarContext.Set(note);
             }
@@ -60,7 +61,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             {
                 NoteType.Set((int)Type.LocationNote);
 
-                Name.Set(note.GetLocationName());
+                Name.Set(LocationsHelper.GetLocationName(note));
 
                 _noteMapPos = note.MapPos;
                 _noteId = note.Id;

@@ -281,8 +281,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 			if (!AppModel.IsActive)
 				return;
 
-			// A relation label is shown only for the Inactive and ActiveMoving map states.
-			if (note.MapStateId != MapStateId.Inactive && note.MapStateId != MapStateId.ActiveMoving)
+			// A relation label is shown only for the inactive and ActiveMoving map states.
+			if (note.MapStateId != MapStateId.InactiveLocked && note.MapStateId != MapStateId.InactiveFree && note.MapStateId != MapStateId.ActiveMoving)
 			{
 				UserStatusIndex.Set(0);
 				Status.Set(string.Empty);

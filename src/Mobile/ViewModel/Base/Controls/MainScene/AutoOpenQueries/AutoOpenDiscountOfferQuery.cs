@@ -14,7 +14,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.AutoOpenQueries
 		private readonly bool _notShow = false;
 
 		public AutoOpenDiscountOfferQuery ():
-			base (FormType.BankForm, BankContext.ScrollToType.Discounts)
+			base (FormType.BankForm)
 		{
 			// Decided once at construction; a message shown later does not change this query.
 			using (var user = AppModel.ReadUserOrUseCurrent ()) {
@@ -48,7 +48,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.AutoOpenQueries
 				offerToShow = discountOffers.FirstOrDefault ();
 
 			if (offerToShow != null) {
-				AppViewModel.Forms.Open (Type, new BankContext.State (scrollTo: ScrollTo));
+				AppViewModel.Forms.Open (Type, new BankContext.State (scrollTo: BankContext.ScrollToType.Discounts));
 				return true;
 			}
 

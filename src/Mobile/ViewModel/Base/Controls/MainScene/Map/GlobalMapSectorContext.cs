@@ -113,9 +113,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
 
             User.Set(Note);
             SectorName.Set(TeleportHelper.GetSectorName(Note));
-            // Relies on the declared order of MapStateId: states up to ActiveSocial count as
+            // Relies on the declared order of MapStateId: states up to ActiveMoving count as
             // placed on the map.
-            IsInAlliance.Set(Note.AllianceId.HasValue && Note.MapStateId <= MapStateId.ActiveSocial);
+            IsInAlliance.Set(Note.AllianceId.HasValue && Note.MapStateId <= MapStateId.ActiveMoving);
             Position.Set(new MapPosStruct(Note.MapPos));
             // Inactive sectors get the landing-zone skin (100). The own base uses its chosen skin
             // or one derived from its level.
@@ -175,7 +175,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
             // The own base reads novice protection from live experience. Other bases read it from
             // the note.
             var isUserVip = IsMe ? user.Experience.IsUserUnderNoviceProtection() : AppModel.UserNotes.IsUserUnderNoviceProtection(Note);
-            ShowNoviceDome.Set(isUserVip && Note.MapStateId <= MapStateId.ActiveSocial);
+            ShowNoviceDome.Set(isUserVip && Note.MapStateId <= MapStateId.ActiveMoving);
 
             // The note icon appears only for favorite users and never on landing zones.
             if (favoriteUser != null && 

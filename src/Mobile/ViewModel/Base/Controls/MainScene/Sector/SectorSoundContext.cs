@@ -7,7 +7,6 @@ using Assets.Core.Views.Base.Common.Bindings;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Core.Views.Base.Common.Rendering;
 using UnityEngine;
-using ArrowsController = Assets.Mobile.Views.Base.CommonResources.UIInput.ArrowsController;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Static.Data;

@@ -9,7 +9,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings {
         public readonly FloatProperty ClickerLoadProgress = new FloatProperty();
 
         /// <summary>
-        /// Only user-resource and uranium clickers need normalized updates for the storage bar.
+        /// Only the titanium and uranium resource clickers need normalized updates for the storage bar.
         /// </summary>
         private bool NeedSubscribeNormalized(SceneObject so) {
             var type = GetClickerIconIndex(so);
@@ -18,7 +18,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings {
                 return false;
             }
 
-            return type == ClickerType.UserResource || type == ClickerType.ResourceUranium;
+            return type == ClickerType.ResourceTitanimum || type == ClickerType.ResourceUranium;
         }
 
         protected override void OnDisabled() {

@@ -106,7 +106,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 		protected virtual bool GetHospitalClickerVisibility(UserReadGuard user)
 		{
 			var hasNoFreeLosses = user.Troops.FreeLosses.IsNullOrEmpty();
-			var isHealing = user.IsHealing();
+			var isHealing = TroopsHelper.IsHealing(user);
 
 			// The prompt shows while there are free losses to heal or while healing is under way.
 			return !hasNoFreeLosses || isHealing;
@@ -125,7 +125,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 		{
 			int raidLocationsCount = 0;
 
-			int availableMinesCount = user.GetMineCount();
+			int availableMinesCount = Helpers.LocationsHelper.GetMineCount(user);
 
 			// Raid locations are counted only for type id 138. Other radars count mines alone, and
 			// their badge stays hidden. It also stays hidden until the building is built.
@@ -133,7 +133,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
 			if (hasRaidLocations)
 			{
-				raidLocationsCount = user.GetRaidLocationsCount();
+				raidLocationsCount = Helpers.LocationsHelper.GetRaidLocationsCount(user);
 			}
 
 			this.ClickerVisibility.Set(false);
@@ -159,7 +159,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 		{
 			using (var user = AppModel.ReadUserOrUseCurrent())
 			{
-				var hillingTimeFinish = user.GetHealingTimeFinish();
+				var hillingTimeFinish = TroopsHelper.GetHealingTimeFinish(user);
 
 				if (hillingTimeFinish != null)
 				{

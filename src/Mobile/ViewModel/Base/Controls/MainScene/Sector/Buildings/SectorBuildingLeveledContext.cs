@@ -35,8 +35,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
             // only while some worker is busy.
             bool workersSpace = (user.Workers.AvailableWorkersCount == user.Workers.MaxCount);
             bool upgradeBy = (
-                so.Buyable.Status             == BuyableStatus.Ok ||
-                so.Buyable.StatusForInstantBuying == BuyableStatus.Ok ||
+                so.Buyable.Status             == BuyableStatus.CanBeBought ||
+                so.Buyable.StatusForInstantBuying == BuyableStatus.CanBeBought ||
                 (!workersSpace && (so.Buyable.Status == BuyableStatus.ObjectsOfSameGroupInProgress)) ||
                 CanBuyByResources(so)
                 );
