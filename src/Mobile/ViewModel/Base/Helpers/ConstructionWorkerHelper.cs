@@ -5,10 +5,13 @@ using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Core.Model.Gameplay.Shop.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.Model.Gameplay.Users.Commands;
+using Assets.Core.Model.Network.GameServer;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
@@ -59,6 +62,64 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// An owned extra-worker item of the kind is activated at once. Anything else is bought
+        /// after the purchase confirmation: a regular construction worker for its next price, any
+        /// other worker as its extra-worker item, bought and activated together. OnError runs when
+        /// the command is cancelled or fails.
+        /// </summary>
+        public static void BuyAndUseWorker(UserReadGuard user, State state)
+        {
+            var workers = GetWorkers(user, state.WorkerTypeId);
+            if (state.WorkerTypeId == WorkerTypes.BuildWorker && !state.IsAdditionalWorker)
+            {
+                // Null once every regular worker is bought.
+                var price = workers.GetWorkerNextPrice();
+                if (price != null)
+                    OnOkAction(new MiniBankPurchaseConfirmationContext.State(price, () => Execute(new BuyConstructionWorkerCmd(), state.OnError)));
+                return;
+            }
+
+            bool hasItems;
+            var itemId = GetAdditionalWorkerId(user, workers.AdditionalWorkerIds, out hasItems);
+            if (itemId == null)
+                return;
+
+            if (hasItems)
+            {
+                Execute(new ActivateBlackMarketItemCmd(itemId.Value), state.OnError);
+                return;
+            }
+
+            var id = itemId.Value;
+            OnOkAction(new MiniBankPurchaseConfirmationContext.State(user.Shop.GetBlackMarketItemPrice(id), () => Execute(new BuyBlackMarketItemCmd(id, true), state.OnError)));
+        }
+
+        public static int GetMaxWorkersCount(UserReadGuard user, WorkerTypes typeId)
+        {
+            return GetWorkers(user, typeId).MaxCount;
+        }
+
+        private static BaseWorkerWrapper GetWorkers(UserReadGuard user, WorkerTypes typeId)
+        {
+            switch (typeId)
+            {
+                case WorkerTypes.ResearchWorker:
+                    return user.Researchers;
+                case WorkerTypes.DestroyWorker:
+                    return user.InventoryDestroyers;
+                default:
+                    return user.Workers;
+            }
+        }
+
+        private static void Execute<TIn, TOut>(UserEditCmd<TIn, TOut> cmd, Action onError)
+        {
+            if (onError != null)
+                cmd.IfCancelledOrError(c => onError());
+            cmd.Execute();
         }
 
         private static void OnOkAction(MiniBankPurchaseConfirmationContext.State confirmState)
