@@ -35,6 +35,24 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 			Replace
 		}
 
+		/// <summary>
+		/// The building to place in the external slots mode: its type, status and id (-1 for one
+		/// not built yet).
+		/// </summary>
+		public class ExternalBuildingParams {
+			public bool Enable;
+			public int TypeId;
+			public int Status;
+			public int Id;
+
+			public ExternalBuildingParams() {
+			}
+
+			public ExternalBuildingParams(bool enable) {
+				Enable = enable;
+			}
+		}
+
 		public struct GlobalMapStates {
 
 			public const int Normal = 0;
@@ -131,6 +149,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 		}
 
 		public event Action<GetTowersMapCmd> TowersLocationUpdated;
+
+		/// <summary>
+		/// Raised once a map reply has been applied.
+		/// </summary>
+		public event Action MapUpdated;
 
 		public readonly MapPosContext MapPosInputContext;
 
@@ -372,6 +395,12 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 
 		public virtual void ShowTeleport() { }
 
+		/// <summary>
+		/// The external slots placement mode of the map; Enable false leaves it. The map that has
+		/// external slots overrides this.
+		/// </summary>
+		public virtual void ChangeExternalSlotsMode(ExternalBuildingParams param) { }
+
 		public void RefreshMap() {
 
 			if (!AppModel.IsActive) {
@@ -500,6 +529,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 			if (AppModel.Settings.Features.TrackedMap.Enabled) {
 				FillOtherUnits(c.ResultDto.UnitNotes);
 			}
+
+			MapUpdated?.Invoke();
 		}
 
 		/// <summary>
@@ -620,7 +651,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 			
 			foreach (var allianceCityPlace in places) {
 				
-				var dist = MapHelper.GetDistance(allianceCityPlace, CurrentPosition.GetPos());
+				var dist = allianceCityPlace.GetDistance(CurrentPosition.GetPos());
 				
 				// A strict comparison keeps the first of equally distant places. An empty sequence
 				// yields null.
