@@ -83,7 +83,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
                 using (var user = AppModel.ReadUser())
                 {
                     // If either teleport check fails, the popup closes and no action popup opens.
-                    if (!TeleportHelper.CheckTeleportationAvailability(user) || !TeleportHelper.CheckTeleportTimeLimitAvailability(user))
+                    if (!TeleportHelper.CheckTeleportationAvailability(user) || !TeleportHelper.CheckTeleportTimeLimitAvailability(user, true))
                     {
                         ClosePopup();
                         return;

@@ -105,6 +105,23 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 		protected RaidLocation RaidLocation;
 		protected UserNote OtherUserNote;
 
+		/// <summary>
+		/// Each marker kind supports the Set of its own data; the other one throws.
+		/// </summary>
+		public virtual void Set(UnitNote value) {
+			throw new NotSupportedException();
+		}
+
+		public virtual void Set(Unit value) {
+			throw new NotSupportedException();
+		}
+
+		/// <summary>
+		/// The marker kinds fill their states here.
+		/// </summary>
+		protected override void OnRefresh(UserReadGuard user) {
+		}
+
 		protected override void Subscribe(UserReadGuard user) {
 			Subscriber.EnableOnNormalized(user);
 		}

@@ -70,8 +70,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
 				return;
 			}
 
-			// Defending maps to index 0. Every other kind maps to 1.
-			LocationTypeIndex.Set(locationType.KindId == RaidLocationKindId.Defending ? 0 : 1);
+			// Defensive maps to index 0. Every other kind maps to 1.
+			LocationTypeIndex.Set(locationType.KindId == RaidLocationKindId.Defensive ? 0 : 1);
 			LocationImageIndex.Set(Note.TypeId.GetSpriteId());
 
 			View.Set(new RaidLocationView

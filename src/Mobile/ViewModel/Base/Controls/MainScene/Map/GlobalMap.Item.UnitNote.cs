@@ -120,7 +120,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
 		private void SetTargetTypeData(UserReadGuard user, UnitStaticState staticState)
 		{
 			// Counts as my location only when the unit targets the current user.
-			staticState.TargetType = _note.TargetUserId != user.Id ? MapTargetType.OtherUserLocation : MapTargetType.MyLocation;
+			staticState.TargetType = _note.TargetUserId != user.Id ? MapTargetType.OtherUser : MapTargetType.You;
 		}
 
 		private void SetFrom(UnitStaticState staticState)

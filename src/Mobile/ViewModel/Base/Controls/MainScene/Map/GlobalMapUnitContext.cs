@@ -70,8 +70,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
             // Within this class OtherUserNote is set only for OtherUser targets; while it is null,
             // every refresh rebuilds.
             if (CurrentStaticState.Value == null || OtherUserNote == null || !_isInit &&
-                (!(CurrentStaticState.Value.FromMapPos == user.MapPos || CurrentStaticState.Value.ToMapPos == user.MapPos) ||
-                 !(CurrentStaticState.Value.ToMapPos == OtherUserNote.MapPos || CurrentStaticState.Value.FromMapPos == OtherUserNote.MapPos))) {
+                (!(user.MapPos == CurrentStaticState.Value.FromMapPos || user.MapPos == CurrentStaticState.Value.ToMapPos) ||
+                 !(OtherUserNote.MapPos == CurrentStaticState.Value.ToMapPos || OtherUserNote.MapPos == CurrentStaticState.Value.FromMapPos))) {
                 _isInit = true;
             }
 
@@ -138,14 +138,14 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
                 ShowTroopsButton.Set(true);
 
                 // Unknown orders throw, so a new TroopsOrderId value needs a case here.
-                // Occupations and returns involving a dynamic mine show as Harvest.
+                // Occupations, and returns from a dynamic mine, show as Harvester.
                 switch (unit.TroopsPayload.Order) {
                     case TroopsOrderId.Attack:
                     case TroopsOrderId.Robbery:
                         staticState.UnitType = UnitType.Robbery;
                         break;
                     case TroopsOrderId.Occupation:
-                        staticState.UnitType = IsHarvester(unit) ? UnitType.Harvest : UnitType.Occupation;
+                        staticState.UnitType = UnitType.Harvester;
                         break;
                     case TroopsOrderId.Intelligence:
                         staticState.UnitType = UnitType.Intelligence;
@@ -154,7 +154,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
                         staticState.UnitType = UnitType.Reinforcement;
                         break;
                     case TroopsOrderId.Return:
-                        staticState.UnitType = IsHarvester(unit) ? UnitType.Harvest : UnitType.Returning;
+                        staticState.UnitType = IsHarvester(unit) ? UnitType.Harvester : UnitType.Return;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();

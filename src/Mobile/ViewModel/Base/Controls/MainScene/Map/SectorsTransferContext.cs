@@ -115,7 +115,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
                 // Either check returning false stops the click with no popup.
                 if (!TeleportHelper.CheckTeleportationAvailability(user)) return;
                 
-                if (!TeleportHelper.CheckTeleportTimeLimitAvailability(user, isDirectTeleport:true)) return;
+                if (!TeleportHelper.CheckTeleportTimeLimitAvailability(user, isDirectedTeleportType:true)) return;
                 
                 var gm = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap as MilitaryGlobalMapContext;
                 AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
