@@ -44,9 +44,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
 			NoteChanged = true;
 		}
 
-		public bool NoteChanged { get; private set; }
+		public bool NoteChanged { get; protected set; }
 
-		public MapId MapId
+		public virtual MapId MapId
 		{
 			get { return Note == null ? null : Note.GetMapId(); }
 		}

@@ -327,7 +327,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
                 using (var user = AppModel.ReadUser())
                 {
                     building = user.ExternalBuildings.GetBuildingBySlotId(_slot.Id);
-                    commandCenter = user.Sector.GetBuildingByType((int)UserBuildingTypeId.CommandCenter, 0);
+                    commandCenter = user.Sector.GetBuildingByType(SceneObjectTypeId.CommandCenter, 0);
                     curScrewsOnShip = user.ExternalBuildings.GetScrews();
                 }
                 // The capacity table is indexed by command center level minus one, so level 1
@@ -351,7 +351,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
         }
         #endregion
 
-        protected override Core.Model.Gameplay.Misc.IMapObjectRepository<ExternalSlotNote> GetRepository(UserReadGuard user)
+        protected Core.Model.Gameplay.Misc.IMapObjectRepository<ExternalSlotNote> GetRepository(UserReadGuard user)
         {
             return AppModel.UserNotes;
         }
