@@ -59,7 +59,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
         {
             switch (type)
             {
-                case BlackMarketPackType.UpgradeSceneObject:
+                case BlackMarketPackType.UpgradeBuilding:
                     UpgradeBuilding = count;
                     break;
                 case BlackMarketPackType.UpgradeTechnology1:

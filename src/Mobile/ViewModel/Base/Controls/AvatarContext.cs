@@ -2,6 +2,7 @@ using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay.Alliances.Notes;
+using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Users.Notes;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
@@ -51,7 +52,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 			}
 			
 			_userNote = userNote;
-			Avatar.Set(_userNote.GetAvatarString());
+			Avatar.Set(AvatarHelper.GetAvatarString(_userNote));
 			CurrentLevel.Set(userNote.Level);
 
 			if (allianceNote != null)
@@ -87,13 +88,13 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 		public void OnAvatarClick()
 		{
 			// Clicks are ignored while disabled, while the app is inactive, or with no note or map
-			// position. They are also ignored for map states ordered at or after NpcMassacre, or
-			// for the current user.
+			// position. They are also ignored for map states ordered at or after InactiveLocked
+			// (off the map), or for the current user.
 			if (!GoToSectorEnabled ||
 				!AppModel.IsActive ||
 				_userNote == null ||
 				_userNote.MapPos == null ||
-				_userNote.MapStateId >= MapOperationState.NpcMassacre ||
+				_userNote.MapStateId >= MapStateId.InactiveLocked ||
 				_userNote.Id == AppModel.UserId)
 			{
 				return;

@@ -43,10 +43,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                 user.BlackMarket.GetPackItemsCount(BlackMarketPackType.UpgradeBuilding),
                 user.BlackMarket.GetPackItemsCount(BlackMarketPackType.UpgradeTechnology1),
                 user.BlackMarket.GetPackItemsCount(BlackMarketPackType.UpgradeTechnology2));
-            // Per-hour rates are passed as null here, so they are shown only through the
-            // production strings below.
-            Resources.Set(user, resources, resourcesPerHour: null,
-                skillPoints: user.Skills.Points, addedResources2: additionResources);
+            // Per-hour rates are shown only through the production strings below.
+            Resources.Set(user, resources,
+                skillPoints: user.Skills.Points, additionalResources: additionResources);
 
             UraniumProduction.Set(GetProductionString(resHour.Uranium));
             TitaniteProduction.Set(GetProductionString(resHour.Titanite));

@@ -81,9 +81,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
             TimerText.Set(GetTimerText(user));
 
-            // Opens the offer popup automatically on each refresh while the promotion is Active,
+            // Opens the offer popup automatically on each refresh while the promotion is not read,
             // first-opening conditions are met and no wizard is running.
-            if (protomotion.State == PromotionState.Active && AutoFirstOpenContext.IsConditionsSatisfied && !HasWizard())
+            if (protomotion.State == TriggerPromotionStateId.NotRead && AutoFirstOpenContext.IsConditionsSatisfied && !HasWizard())
                 AppViewModel.Popups.Open(PopupType.OfferPopup, protomotion);
         }
 

@@ -902,9 +902,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                     else
                     {
                         var msg = Localizer.Instance.Localize("forms-formRequirement_buildingUpgrade_description");
-                        // Any pack type other than UpgradeTechnology replaces the building text
+                        // Any pack type other than UpgradeBuilding replaces the building text
                         // with a technology text naming the header of the required pack.
-                        if (itemType != BlackMarketPackType.UpgradeTechnology)
+                        if (itemType != BlackMarketPackType.UpgradeBuilding)
                         {
                             var requiredPackItemName = "forms-blackMarketItems_technologyUpgradeHeader";
                             if (itemType == BlackMarketPackType.UpgradeTechnology2)

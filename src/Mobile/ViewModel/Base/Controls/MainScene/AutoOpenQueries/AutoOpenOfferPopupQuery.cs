@@ -12,8 +12,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.AutoOpenQueries
         }
 
         /// <summary>
-        /// Requires triggers to be enabled, plus a promotion that is both flagged active and in the
-        /// Active state.
+        /// Requires triggers to be enabled, plus a promotion that is both flagged active and not
+        /// read yet.
         /// </summary>
         protected override bool TryOpenImpl(UserReadGuard user)
         {
@@ -22,7 +22,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.AutoOpenQueries
 
             var promotion = user.Triggers.GetActivePromotion();
 
-            if (promotion == null || !promotion.IsActive || promotion.State != UserPromotionState.Active)
+            if (promotion == null || !promotion.IsActive || promotion.State != TriggerPromotionStateId.NotRead)
                 return false;
 
             AppViewModel.Popups.Open(PopupType.OfferPopup, promotion);
