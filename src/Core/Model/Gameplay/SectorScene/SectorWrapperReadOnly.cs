@@ -136,7 +136,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene {
 			return radar == null ? 0 : radar.Level;
 		}
 
-		public SceneObject GetBuildingWithMaxLevel(int typeId, int minLevel, int? maxLevel)
+		public SceneObject GetBuildingWithMaxLevel(int typeId, int minLevel = 0, int? maxLevel = null)
 		{
 			SceneObject result = null;
 			int foundSoLevel = 0;
