@@ -52,8 +52,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 		}
 
 		/// <summary>
-		/// Badge text is "busy/not declined". For example, three workers with one busy and one
-		/// declined gives "1/2".
+		/// Badge text is "busy/not disabled". For example, three workers with one busy and one
+		/// disabled gives "1/2".
 		/// </summary>
 		protected override string GetBage(UserReadGuard user)
 		{
@@ -63,7 +63,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 			{
 				if (worker.State == WorkerInfo.WorkerState.Busy)
 					busy++;
-				if (worker.State != WorkerInfo.WorkerState.Decline)
+				if (worker.State != WorkerInfo.WorkerState.Disabled)
 					builder++;
 			}
 			return string.Format("{0}/{1}", busy, builder);

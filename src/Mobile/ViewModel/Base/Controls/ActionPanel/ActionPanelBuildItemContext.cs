@@ -92,7 +92,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 			if (itemRef.IsNull || _isHelpInProgress)
 				return;
 
-			var helpCmd = new AddBuildingRequestAllianceHelpCmd(itemRef);
+			var helpCmd = new AddBuildingRequestAllianceHelpCmd(itemRef, false, string.Empty);
 			helpCmd
 				.IfStarting(cmd => _isHelpInProgress = true)
 				.IfFinished(cmd => _isHelpInProgress = false)

@@ -43,13 +43,13 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
             var used = 0;
             var total = 0;
 
-            // Empty workers count toward neither number. Every other state adds to total, but only
+            // Disabled workers count toward neither number. Every other state adds to total, but only
             // Busy adds to used, e.g. two busy plus one other gives "2/3".
             foreach (var worker in user.Researchers.Workers)
             {
                 if (worker.State == Core.Model.Gameplay.Users.WorkerInfo.WorkerState.Busy)
                     used++;
-                if (worker.State != Core.Model.Gameplay.Users.WorkerInfo.WorkerState.Empty)
+                if (worker.State != Core.Model.Gameplay.Users.WorkerInfo.WorkerState.Disabled)
                     total++;
             }
 

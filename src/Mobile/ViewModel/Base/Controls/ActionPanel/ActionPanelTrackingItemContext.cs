@@ -160,10 +160,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 					unitOwner = UnitFilterOwnerId.Ally;
 					break;
 			}
-			// Enemy tracking counts attacks only, while the other states also include scouts.
-			var unitType = _state == States.Enemies
-				? UnitFilterTypeId.Attacks
-				: UnitFilterTypeId.AttacksAndScouts;
+			// Troop units; GetUnits leaves out other users' scouts, so enemy tracking counts attacks
+			// only, while the other states also include own scouts.
+			var unitType = UnitFilterTypeId.Troops;
 			var units = user.Units.GetUnits(unitType, unitState, unitOwner, TroopsOrderId.All);
 			// Units without LeftTime can never be picked. So NoUnits can be true while the main
 			// badge still counts such units.

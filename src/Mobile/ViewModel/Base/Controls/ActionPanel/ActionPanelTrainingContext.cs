@@ -210,7 +210,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 
         protected override void Refresh(UserReadGuard user)
         {
-            TroopsUserInfo factory = user.Troops.Factory;
+            TroopsFactoryWrapperReadOnly factory = user.Troops.Factory;
             TroopsOrder order = factory.GetFirstOrder(_currentGroup);
             CurrnetOrder = new UserRef<TroopsOrder>(user, order);
             // There is no type when the group has no order, so Name falls back to the group label.
