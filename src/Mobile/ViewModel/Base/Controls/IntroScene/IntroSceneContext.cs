@@ -77,8 +77,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.IntroScene
         {
             _currentLanguage = AppModel.GetCurrentLanguage();
             Language.Set((int)_currentLanguage);
-            // The language button is hidden when the current language is EN.
-            ShowLanguageButton.Set(Language != (int) Assets.Core.Model.Common.Settings.Language.EN);
+            // The language button is hidden when the current language is English.
+            ShowLanguageButton.Set(Language != (int) Assets.Core.Model.Common.Settings.Language.English);
         }
 
         public void OnViberClick()

@@ -148,11 +148,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls.NotificationPopup
             var contentType = NotificationHelper.GetContentType(notification.TypeId);
             ContentTypeId.Set((int)contentType);
 
-            // Quest-update content binds QuestReward. Every other content type binds
+            // Quest-reward content binds QuestReward. Every other content type binds
             // NotificationInfo. Only the context matching ContentTypeId is refreshed.
             switch (contentType)
             {
-                case NotificationHelper.NotificationContentType.QuestUpdate:
+                case NotificationHelper.NotificationContentType.QuestReward:
                     QuestReward.Set(user, notification);
                     break;
                 default:

@@ -50,9 +50,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems
                 // Recon troops report recon power in the power slot; every other kind reports
                 // attack power.
                 power = (kind != TroopsKindId.Recon)
-                        ? user.Troops.GetAttackPower      (baseObjectType, new TroopsPowerParams())
-                        : user.Troops.GetReconPower       (baseObjectType, new TroopsPowerParams());
-                defence = user.Troops.GetAverageDefenderPower(baseObjectType, new TroopsPowerParams());
+                        ? user.Troops.GetAttackPower      (baseObjectType)
+                        : user.Troops.GetReconPower       (baseObjectType);
+                defence = user.Troops.GetAverageDefenderPower(baseObjectType);
             }
 
             if (supportType)

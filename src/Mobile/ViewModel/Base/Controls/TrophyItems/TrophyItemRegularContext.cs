@@ -437,12 +437,12 @@ namespace  Assets.Mobile.ViewModel.Base.Controls.TrophyItems
         protected virtual void SetInventoryItem()
         {
             Value.Set(GetFormatedValue(Params.Count));
-            var technologyTypeId = TechnologyTypeId.None;
+            var technologyTypeId = default(TechnologyTypeId);
             var rareness = 0;
 
             // Without a quest item, TypeId and DoubleValue give the technology and rareness. A
             // sealed quest item on a chest uses its own tier and rareness. Any other quest item
-            // keeps None and 0 and leaves Info unchanged.
+            // keeps technology 0 and rareness 0 and leaves Info unchanged.
             if (Params.QuestInventoryItem == null)
             {
                 technologyTypeId = (TechnologyTypeId) Params.TypeId;
