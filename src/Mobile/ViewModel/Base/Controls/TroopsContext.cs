@@ -69,7 +69,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 						Params data)
 		{
 			troops = troops ?? new Dictionary<int, long>();
-			var convertedTroops = TroopsFilterHelper.ConvertTroopsList(troops);
+			var convertedTroops = TroopsFilterHelper.ConvertTroopsList(troops, null, false);
 
 			Set(user, convertedTroops, data);
 		}

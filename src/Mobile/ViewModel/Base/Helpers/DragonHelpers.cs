@@ -6,7 +6,6 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Common.Resources;
 using Assets.Core.Model.Gameplay.Dragon.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Core.Model.Common.Collections;
 using UnityEngine;
 using Assets.Core.Model.Gameplay;
-using Assets.Core.Model.Gameplay.Common.Resources;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Locations;
@@ -115,7 +114,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 				}
 
 				// Add throws if two troop ids map to the same SceneObjectType.
-				countByType.Add(kVp.Key.GetObjectType(), tc);
+				countByType.Add(StaticData.GetObjectType(kVp.Key), tc);
 			}
 
 			// An empty result comes back as null, not as an empty dictionary.
