@@ -336,6 +336,26 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                        });
         }
         /// <summary>
+        /// Initial troops add one unit per type with its count as Health; losses set Loses on the
+        /// unit of that type already added. Null troops leave the list as it is.
+        /// </summary>
+        private void SetTroopsCountList(System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<int, long>> troops, System.Collections.Generic.List<Assets.Mobile.ViewModel.Base.Controls.BattleContext.BattleUnitConfig> configs, bool isLoses)
+        {
+            if (troops == null) {
+                return;
+            }
+            foreach (var pair in troops) {
+                if (!isLoses) {
+                    configs.Add(new Assets.Mobile.ViewModel.Base.Controls.BattleContext.BattleUnitConfig { Id = pair.Key, Health = pair.Value });
+                    continue;
+                }
+                var config = configs.Find(c => c.Id == pair.Key);
+                if (config != null) {
+                    config.Loses = pair.Value;
+                }
+            }
+        }
+        /// <summary>
         /// Support units come first, then units with a higher Health × force value. Ties return 0,
         /// and List.Sort is unstable, so tied units may come out in any order.
         /// </summary>

@@ -72,9 +72,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
             var levelRequired = user.Troops.GetRequiredLevelForMutation(groupId);       
             // Level 1 never allows conversion, even if the required level is 1. With required 3,
-            // level 2 is Impossible and level 3 is Possible.
+            // level 2 is Forbidden and level 3 is Allowed.
             return level != 1 && level >= levelRequired
-                ? TroopMutationType.Possible : TroopMutationType.Impossible;
+                ? TroopMutationType.Allowed : TroopMutationType.Forbidden;
         }
 
         protected override string GetHeaderText(UserReadGuard user, TroopsLocationType locationType,
