@@ -201,13 +201,17 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 		Dictionary<int, long> GetUnselectedTroops()
 		{
 			// The None type has no pool, so nothing is unselected.
-			return _selectionType switch
+			switch (_selectionType)
 			{
-				TroopsSelectionType.All => TroopsSendingHelper.SubstractDictionaries(_allTroops, GetAllSelectedTroops()),
-				TroopsSelectionType.Sector => TroopsSendingHelper.SubstractDictionaries(_allSectorTroops, GetSelectedSectorTroops()),
-				TroopsSelectionType.Bunker => TroopsSendingHelper.SubstractDictionaries(_allBunkerTroops, GetSelectedBunkerTroops()),
-				_ => new Dictionary<int, long>()
-			};
+				case TroopsSelectionType.All:
+					return TroopsSendingHelper.SubstractDictionaries(_allTroops, GetAllSelectedTroops());
+				case TroopsSelectionType.Sector:
+					return TroopsSendingHelper.SubstractDictionaries(_allSectorTroops, GetSelectedSectorTroops());
+				case TroopsSelectionType.Bunker:
+					return TroopsSendingHelper.SubstractDictionaries(_allBunkerTroops, GetSelectedBunkerTroops());
+				default:
+					return new Dictionary<int, long>();
+			}
 		}
 
 		Dictionary<int, long> GetAllSelectedTroops()
@@ -236,12 +240,12 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 			if (SelectedSectorTroops != null)
 				return SelectedSectorTroops;
 
-			// The order is HideInStronghold when the owner is the current user and the category is
+			// The order is Bunker when the owner is the current user and the category is
 			// not ThisUserAll. Otherwise the state's order is used.
 			SelectedSectorTroops = new TroopsPayload
 			{
 				Order = _paramsData.FilterSettings.OwnerId == AppModel.UserId &&
-						_paramsData.Filter.CategoryFilter != TroopsFilterCategories.ThisUserAll ? TroopsOrderId.HideInStronghold : _paramsData.OrderId,
+						_paramsData.Filter.CategoryFilter != TroopsFilterCategories.ThisUserAll ? TroopsOrderId.Bunker : _paramsData.OrderId,
 				SlotId = _paramsData.FilterSettings.TowerUnitSlotId,
 				Troops = new Troops { CountByType = new Dictionary<int, long>() },
 			};
@@ -265,11 +269,13 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
 		void CallKindIdTroopsSelection(TroopsKindId kindId = TroopsKindId.All)
 		{
-			using var user = AppModel.ReadUserOrUseCurrent();
-			UnSelectTroops(user, kindId);
-			// The kind is cleared before it is reselected, so repeated picks recompute within the
-			// limits instead of stacking.
-			CallKindIdTroopsSelection(user, kindId);
+			using (var user = AppModel.ReadUserOrUseCurrent())
+			{
+				UnSelectTroops(user, kindId);
+				// The kind is cleared before it is reselected, so repeated picks recompute within the
+				// limits instead of stacking.
+				CallKindIdTroopsSelection(user, kindId);
+			}
 		}
 
 		void CallKindIdTroopsSelection(UserReadGuard user, TroopsKindId kindId = TroopsKindId.All)
@@ -396,7 +402,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
 			if (kindId != TroopsKindId.All)
 			{
-				kvpToInt = TroopsKindIdFiltersHelper.FilterTroopsByKindId(kvpToInt, kindId).ToList();
+				kvpToInt = TroopsKindIdFiltersHelper.FilterTroopsByKindId(kvpToInt, new[] { kindId }).ToList();
 				if (!kvpToInt.Any())
 					return null;
 			}
@@ -513,7 +519,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 			// Totals are recomputed from the whole selection each time, not adjusted
 			// incrementally.
 			_selectedTroopsConsumption = GetTroopsComsumption(user, selectedTroops);
-			_selectedSectorTroopsPower = user.Troops.GetTroopsPower(selectedTroops);
+			_selectedSectorTroopsPower = user.Troops.GetTroopsPower(selectedTroops, true);
 
 			// GetSectorTroopsPayload creates the payload when needed, so this callback never gets
 			// a null sector payload. The bunker selection may be null.
@@ -523,8 +529,10 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
 		void UnSelectTroops(TroopsKindId kindId)
 		{
-			using var user = AppModel.ReadUser();
-			UnSelectTroops(user, kindId);
+			using (var user = AppModel.ReadUser())
+			{
+				UnSelectTroops(user, kindId);
+			}
 		}
 
 		void UnSelectTroops(UserReadGuard user, TroopsKindId kindId)
@@ -556,25 +564,29 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 		#region button actions events
 		public void ClickSelectSectorTroops()
 		{
-			using var user = AppModel.ReadUserOrUseCurrent();
-			// The flag is read before unselecting, because UnSelectSectorTroops refreshes
-			// IsAllSectorSelected. A full selection is cleared, and a partial or empty one is
-			// replaced by the whole sector pool.
-			var fullySelected = IsAllSectorSelected.Value;
-			UnSelectSectorTroops(user);
-			if (!fullySelected)
-				CallManualSelection(user, _allSectorTroops, null);
+			using (var user = AppModel.ReadUserOrUseCurrent())
+			{
+				// The flag is read before unselecting, because UnSelectSectorTroops refreshes
+				// IsAllSectorSelected. A full selection is cleared, and a partial or empty one is
+				// replaced by the whole sector pool.
+				var fullySelected = IsAllSectorSelected.Value;
+				UnSelectSectorTroops(user);
+				if (!fullySelected)
+					CallManualSelection(user, _allSectorTroops, null);
+			}
 		}
 
 		public void ClickSelectBunkerTroops()
 		{
-			using var user = AppModel.ReadUserOrUseCurrent();
-			// Same toggle for the bunker: the flag is captured before UnSelectBunkerTroops resets
-			// it.
-			var fullySelected = IsAllBunkerSelected.Value;
-			UnSelectBunkerTroops(user);
-			if (!fullySelected)
-				CallManualSelection(user, null, _allBunkerTroops);
+			using (var user = AppModel.ReadUserOrUseCurrent())
+			{
+				// Same toggle for the bunker: the flag is captured before UnSelectBunkerTroops resets
+				// it.
+				var fullySelected = IsAllBunkerSelected.Value;
+				UnSelectBunkerTroops(user);
+				if (!fullySelected)
+					CallManualSelection(user, null, _allBunkerTroops);
+			}
 		}
 		#endregion
 
