@@ -190,7 +190,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 			var procliamationWasUsed = _paramsData.MineInfo != null && _formState == TroopsSendingContext.FormStates.SecondState;
 			if (procliamationWasUsed)
 			{
-				var motherTroops = TroopsKindIdFiltersHelper.FilterTroopsByKindId(_allTroops.Keys, TroopsKindId.Mother);
+				var motherTroops = TroopsKindIdFiltersHelper.FilterTroopsByKindId(_allTroops.Keys, new[] { TroopsKindId.Mother });
 				var motherTroopsCount = TroopsKindIdFiltersHelper.FilterTroopsById(_allTroops, motherTroops.ToList());
 				allTroops = TroopsSendingHelper.SubstractDictionaries(allTroops, motherTroopsCount);
 			}
