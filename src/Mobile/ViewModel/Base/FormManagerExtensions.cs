@@ -135,10 +135,10 @@ namespace Assets.Mobile.ViewModel.Base
 					});
 					break;
 				case SceneObjectTypeId.Embassy:
-					// With an alliance the Goals tab opens first, otherwise About.
+					// With an alliance the alliance info tab opens first, otherwise the building info.
 					AppViewModel.Forms.Open(FormType.EmbassyForm, new EmbassyContext.State
 					{
-						TabToOpen = hasAlliance ? EmbassyContext.Tab.Goals : EmbassyContext.Tab.About
+						TabToOpen = hasAlliance ? EmbassyContext.Tab.AllianceInfo : EmbassyContext.Tab.BuildingInfo
 					});
 					break;
 				case SceneObjectTypeId.RadarStation:

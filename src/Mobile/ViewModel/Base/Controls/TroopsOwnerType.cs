@@ -6,6 +6,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls
     public enum TroopsOwnerType
     {
         Own,
-        Foreign
+        Foreign,
+        Hybridator,
+        InventoryStorage
     }
 }

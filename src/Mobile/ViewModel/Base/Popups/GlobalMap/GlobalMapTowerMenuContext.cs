@@ -75,8 +75,8 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
         }
 
         /// <summary>
-        /// The embassy opens on the Communications tab when this tower is among the user's alliance
-        /// occupied towers. Otherwise it opens on the War tab.
+        /// The embassy opens on the alliance info tab when this tower is among the user's alliance
+        /// occupied towers. Otherwise it opens on the alliances list.
         /// </summary>
         protected override EmbassyContext.State GetStateToOpenEmbassy()
         {
@@ -92,7 +92,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
             }
             return new EmbassyContext.State
             {
-                TabToOpen = isTowerOccupiedInAlliance ? EmbassyContext.Tab.Communications : EmbassyContext.Tab.War,
+                TabToOpen = isTowerOccupiedInAlliance ? EmbassyContext.Tab.AllianceInfo : EmbassyContext.Tab.Alliances,
             };
         }
 
