@@ -153,7 +153,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 				Option = o,
 				Note = notes != null ? notes.Find(n => n.SocialId == AuthManager.CreateSocialId(o.SelectAccountData.UserId)) : null,
 				ClusterId = clusterId
-			})).Set(() =>
+			})).Set<AccountSelectionItemContext>(() =>
 			{
 				var context = new AccountSelectionItemContext();
 				context.OnSelection += OnItemChangeSelection;

@@ -41,8 +41,8 @@ namespace Assets.Mobile.ViewModel.Base.Popups
         /// </summary>
         private readonly Dictionary<int /* room id */, List<int /* rank id */>> _defaultRanks = new Dictionary<int, List<int>>
         { 
-            { (int) AllianceChatRoomId.Main,    new List<int> { (int) AllianceMemberRankId.B1, (int) AllianceMemberRankId.B2, (int) AllianceMemberRankId.B3, (int) AllianceMemberRankId.B4, (int) AllianceMemberRankId.C1, (int) AllianceMemberRankId.C2, (int) AllianceMemberRankId.C3, (int) AllianceMemberRankId.D1, (int) AllianceMemberRankId.D2 } },
-            { (int) AllianceChatRoomId.Trusted, new List<int> { (int) AllianceMemberRankId.B1, (int) AllianceMemberRankId.B2 } }
+            { (int) AllianceChatRoomId.Main,    new List<int> { (int) AllianceMemberRankId.Deputy, (int) AllianceMemberRankId.Procurator, (int) AllianceMemberRankId.Elite, (int) AllianceMemberRankId.Diplomat, (int) AllianceMemberRankId.Attacker, (int) AllianceMemberRankId.Intelligence, (int) AllianceMemberRankId.Defender, (int) AllianceMemberRankId.Staff, (int) AllianceMemberRankId.Recruit } },
+            { (int) AllianceChatRoomId.Trusted, new List<int> { (int) AllianceMemberRankId.Deputy, (int) AllianceMemberRankId.Procurator } }
         };
 
         public AllianceChatSettingsContext()

@@ -250,7 +250,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
         {
             if (CurrentState != null && CurrentState.BraredexIdMode)
             {
-                var backAuthOption = AppModel.Auth.HasState() ? AuthOption.Guest : AuthOption.NoAccount;
+                var backAuthOption = AppModel.Auth.HasState() ? AuthOption.Default : AuthOption.InteractionRequired;
                 AppViewModel<ILoginManager>.Impl.RequestRestart(LoginParams.With(backAuthOption));
             }
             else

@@ -102,8 +102,8 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
             AppViewModel.Popups.Open(PopupType.TeleportationUnavailablePopup,
                 new TeleportationUnavailablePopupContext.State(isDirectedTeleportType
-                    ? TeleportInfoType.PurchasedDirectedTeleport
-                    : TeleportInfoType.PurchasedRandomTeleport));
+                    ? TeleportInfoType.DirectTeleportResultInfo
+                    : TeleportInfoType.RandomTeleportResultInfo));
         }
 
         public override void ClosePopup()

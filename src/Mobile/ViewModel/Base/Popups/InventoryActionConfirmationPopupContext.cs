@@ -105,11 +105,10 @@ namespace Assets.Mobile.ViewModel.Base.Popups
                 bool show = quest != null &&
                             !(quest.StateId == QuestStateId.Completed);
                 // The result is in TimeSpan ticks of 100 ns, as FromTicks below expects.
-                var destructionTicks = user.ConstructionData.GetDestructionTicks(artifact,
-                    modifierTypeId: 0, isFast: false);
+                var destructionTicks = user.ConstructionData.GetDestructionTicks(artifact, null);
                 PowderingTime.Set(!show
-                    ? TimeHelper.GetBuildinUntilTimeString(TimeSpan.FromTicks(destructionTicks))
-                    : TimeHelper.GetBuildinUntilTimeString(TimeSpan.FromSeconds(10)));
+                    ? FormatHelper.GetDateTimeString(TimeSpan.FromTicks(destructionTicks))
+                    : FormatHelper.GetDateTimeString(TimeSpan.FromSeconds(10)));
             }
             else
             {
@@ -119,7 +118,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
                 FragmentsQuantity.Set(nextArtifact.DustPrice);
                 // The upgrade time comes from the item's current saleable info, not from the next
                 // level's.
-                PowderingTime.Set(TimeHelper.GetBuildinUntilTimeString(TimeSpan.FromSeconds(artifact.SaleableInfo.ConstructionSeconds)));
+                PowderingTime.Set(FormatHelper.GetDateTimeString(TimeSpan.FromSeconds(artifact.SaleableInfo.ConstructionSeconds)));
             }
 
             // Only a positive base attack bonus counts as an attack effect. Zero selects the other

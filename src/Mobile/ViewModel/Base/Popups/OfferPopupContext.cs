@@ -32,9 +32,9 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
             OfferInfo.Deactivated += OnOfferDeactivated;
 
-            // Only an offer still in the Open state is marked as read. Errors from that command
+            // Only an offer not read yet is marked as read. Errors from that command
             // show no popup.
-            if (CurrentState.State != Core.Model.Gameplay.Data.UserTriggerPromotionState.Open) return;
+            if (CurrentState.State != Core.Model.Gameplay.Triggers.Data.TriggerPromotionStateId.NotRead) return;
             new MarkTriggerPromotionsAsReadCmd(CurrentState.PromotionId).DisableErrorPopup().Execute();
         }
 

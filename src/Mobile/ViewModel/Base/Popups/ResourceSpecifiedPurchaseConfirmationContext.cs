@@ -4,6 +4,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
   using System.Collections.Generic;
 
   using Assets.Core.Model.Gameplay.Common;
+  using ResourceType = Assets.Core.Model.Gameplay.Common.ResourceTypeId;
   using Assets.Core.ViewModel.Common.Contextes;
   using Assets.Core.ViewModel.Common.Contextes.Core;
 
@@ -17,12 +18,13 @@ namespace Assets.Mobile.ViewModel.Base.Popups
     public readonly IntProperty ResourceTypeId = new IntProperty();
 
     /// <summary>
-    /// Maps a resource type to the icon index the view expects: BlackCrystals is 0 and Cash is 1.
+    /// Maps a resource type to the icon index the view expects: BlackCrystals is 0 and GoldMoney
+    /// (cash) is 1.
     /// </summary>
     private readonly Dictionary<int, int> _resourceIndex = new Dictionary<int, int>
     {
       { (int)ResourceType.BlackCrystals, 0 },
-      { (int)ResourceType.Cash, 1 }
+      { (int)ResourceType.GoldMoney, 1 }
     };
     
     protected override void Set()
@@ -34,7 +36,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
       if (this.CurrentState.Resources.GoldMoney > 0)
       {
         this.ResourceCount.Set((int)this.CurrentState.Resources.GoldMoney);
-        this.ResourceTypeId.Set(this._resourceIndex[(int)ResourceType.Cash]);
+        this.ResourceTypeId.Set(this._resourceIndex[(int)ResourceType.GoldMoney]);
       }
       else if (this.CurrentState.Resources.BlackCrystals > 0)
       {

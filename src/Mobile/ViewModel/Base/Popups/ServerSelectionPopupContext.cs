@@ -164,7 +164,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
         {
             IsClustersInfoLoading.Set(false);
             Servers.GetSetter(servers)
-                .Set(
+                .Set<ServerSelectionItemContext>(
                     () =>
                         {
                             // Each new item reports clicks back through OnItemChangeSelection.

@@ -126,7 +126,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
             // entries are flagged. When locked, none are flagged.
             Bonuses.Set(GetBonusesList(state == WisdomHelper.ResearchState.Locked));
 
-            Price.Set(level.Price.GoldMoney);
+            Price.Set((long)level.Price.GoldMoney);
 
             Title.Set(localizer.Localize("popup-masteryPopup-title"));
             Description.Set(description);

@@ -3,7 +3,7 @@ using Assets.Mobile.ViewModel.Base.Forms;
 
 namespace Assets.Mobile.ViewModel.Base.Popups.AllianceEffectsPopup
 {
-	public class EffectItemSimpleContext : AllianceEffectsForm.EffectItemBaseContext
+	public class EffectItemSimpleContext : Forms.AllianceEffectsForm.EffectItemBaseContext
 	{
 		public override void Set(UserReadGuard user, State state)
 		{

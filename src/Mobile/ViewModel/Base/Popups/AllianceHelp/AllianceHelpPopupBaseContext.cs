@@ -113,7 +113,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.AllianceHelp
 			AppViewModel.Dialogs.OpenMessageBox(text, DialogResult.Ok, true, null, null, null, false, ButtonColor.Red);
 		}
 
-		private IEnumerable<AllianceHelpTimeItemContext.State> GetTimeItems(IList<double> durationHours)
+		private IEnumerable<AllianceHelpTimeItemContext.State> GetTimeItems(IList<int> durationHours)
 		{
 			// A null or empty list gives null rather than an empty sequence.
 			if (durationHours.IsNullOrEmpty())
