@@ -72,7 +72,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             // result turns negative once the cutoff has passed, and is null only when the limit or
             // To is null.
             return limit?.To == null 
-                ? null 
+                ? (System.TimeSpan?)null 
                 : (limit.To.Value - System.TimeSpan.FromMinutes(AppModel.Settings.Features.AggressivePacks.AdditionalPaymentMinutes)) - AppModel.ServerTime.UtcNow;
         }
     }

@@ -132,7 +132,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 					return BoostTypes.HelpRequest;
 				}
 			}
-			return HasTimeBoostItems(user) ? BoostTypes.BlackMarketItems : BoostTypes.NoItems;
+			return HasTimeBoostItems(user) ? BoostTypes.BoostWithItems : BoostTypes.BoostWithCrystals;
 		}
 
 		public static int GetTowerBoostIconId(BlackMarketItem item)

@@ -125,9 +125,12 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
         }
 
 
+        /// <summary>
+        /// Without bonus params every dependent object is listed; beside them only the first.
+        /// </summary>
         public static BuildingDependentObjContext.DependentObjectsType GetGependentObjectsType(BuildingBonusType bonusType)
         {
-            return bonusType == BuildingBonusType.None ? BuildingDependentObjContext.DependentObjectsType.NotBouseParams : BuildingDependentObjContext.DependentObjectsType.BonusParams;
+            return bonusType == BuildingBonusType.None ? BuildingDependentObjContext.DependentObjectsType.Total : BuildingDependentObjContext.DependentObjectsType.Shortened;
         }
 
 
@@ -185,7 +188,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 
         public static BuildingConstructionInfoType GetConstructionInfoType(SceneObject sceneObject, BuildingStateType stateType, BuildingInfoTabContext.Mode mode)
         {
-            if (mode == BuildingInfoTabContext.Mode.Short) return BuildingConstructionInfoType.None;
+            if (mode == BuildingInfoTabContext.Mode.Shortened) return BuildingConstructionInfoType.None;
 
             // A built building shows construction info only when it can be upgraded or is broken.
             // An achievement lock shows construction info rather than the required list.

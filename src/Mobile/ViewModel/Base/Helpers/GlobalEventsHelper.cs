@@ -454,7 +454,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                                             eventType == EventType.QuestTeaser ||
                                             eventType == EventType.PersonalEvent && !includeCompleted))
                                 ? GlobalEventSelectorItemContext.UsageType.ListItem
-                                : GlobalEventSelectorItemContext.UsageType.Container;
+                                : GlobalEventSelectorItemContext.UsageType.SectorButton;
 
             var itParams = new GlobalEventSelectorItemContext.Params
                 {

@@ -559,7 +559,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers {
                         break;
                     }
                 }
-                long gatheredPoints = global::Assets.Core.Utils.TournamentHelper.GetTotalCollectedUserPoints(tournament.UserPointsGathered);
+                long gatheredPoints = global::Assets.Mobile.ViewModel.Base.Helpers.TournamentHelper.GetTotalCollectedUserPoints(tournament.UserPointsGathered);
                 string allianceLocalizedReportMessage = !string.IsNullOrEmpty(localizationKey) ? global::Assets.Core.Model.Common.Localization.Localizer.Instance.Localize(localizationKey) : null;
                 // An unmatched subtype leaves the key empty, and an empty localization result also
                 // returns string.Empty instead of formatting a blank template.

@@ -133,18 +133,18 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                 case BlackMarketItemId.EffectUserFullProtection3D:
                 case BlackMarketItemId.EffectUserFullProtection5D:
                     return 
-                        user.BlackMarket.HasItems(BlackMarketItemId.EffectUserFullProtection8H) ||
-                        user.BlackMarket.HasItems(BlackMarketItemId.EffectUserFullProtection8HBlack) ||
-                        user.BlackMarket.HasItems(BlackMarketItemId.EffectUserFullProtection1D) ||
-                        user.BlackMarket.HasItems(BlackMarketItemId.EffectUserFullProtection3D) ||
-                        user.BlackMarket.HasItems(BlackMarketItemId.EffectUserFullProtection5D);
+                        user.BlackMarket.HasItems((int)BlackMarketItemId.EffectUserFullProtection8H) ||
+                        user.BlackMarket.HasItems((int)BlackMarketItemId.EffectUserFullProtection8HBlack) ||
+                        user.BlackMarket.HasItems((int)BlackMarketItemId.EffectUserFullProtection1D) ||
+                        user.BlackMarket.HasItems((int)BlackMarketItemId.EffectUserFullProtection3D) ||
+                        user.BlackMarket.HasItems((int)BlackMarketItemId.EffectUserFullProtection5D);
                 case BlackMarketItemId.EffectUserProtectionIntelligence1D:
                 case BlackMarketItemId.EffectUserProtectionIntelligence1DBlack:
                 case BlackMarketItemId.EffectUserProtectionIntelligence3D:
                     return 
-                        user.BlackMarket.HasItems(BlackMarketItemId.EffectUserProtectionIntelligence1D) ||
-                        user.BlackMarket.HasItems(BlackMarketItemId.EffectUserProtectionIntelligence1DBlack) ||
-                        user.BlackMarket.HasItems(BlackMarketItemId.EffectUserProtectionIntelligence3D);
+                        user.BlackMarket.HasItems((int)BlackMarketItemId.EffectUserProtectionIntelligence1D) ||
+                        user.BlackMarket.HasItems((int)BlackMarketItemId.EffectUserProtectionIntelligence1DBlack) ||
+                        user.BlackMarket.HasItems((int)BlackMarketItemId.EffectUserProtectionIntelligence3D);
                 default:
                     return false;
             }

@@ -276,7 +276,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                 return PvpQuestState.InProgress;
             }
 
-            return rewardExistance ? PvpQuestState.Completed : PvpQuestState.CompletedWithoutReward;
+            return rewardExistance ? PvpQuestState.Won : PvpQuestState.Lost;
         }
         #endregion
 
@@ -1211,8 +1211,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             {
                 // Reaching a threshold exactly counts as completing it.
                 var state = currentPointsValue < checkpoints.Keys[i]
-                                ? ProgressItemState.Closed
-                                : ProgressItemState.Completed;
+                                ? ProgressItemState.Unreached
+                                : ProgressItemState.Reached;
 
                 var positionType = ProgressItemPositionType.Middle;
                 // First is checked before Last, so a list holding only the base checkpoint yields

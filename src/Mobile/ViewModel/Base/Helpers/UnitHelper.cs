@@ -14,7 +14,6 @@ using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Units;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
-using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector.TroopInSectorItemContext;
 using Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers;
 
 namespace Assets.Mobile.ViewModel.Base.Helpers
@@ -169,9 +168,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 
             if (unit.StateMovingBack != null)
             {
-                // A returning unit with a target user (nonzero id) is shown as coming back with
-                // resources; with id 0 it is a plain return.
-                return unit.TargetUserId != 0 ? UnitOrderId.BackWithResorces : UnitOrderId.Return;
+                // A returning unit is shown as a return, with resources or without.
+                return UnitOrderId.Return;
             }
 
             if (unit.TroopsPayload != null)
@@ -442,8 +440,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 
         public static TroopInSectorItemContext.Params CreateEmptyTroopInSectorItem(UserReadGuard user, bool isFirst, TroopsHelpers.TroopsFilterCategories filter)
         {
-            // The item is always last and unclickable. isFirst selects the no-troops info over the
-            // passive-shield info.
+            // The item is always last and unclickable. isFirst selects the empty unit info over the
+            // warning message.
             var param = new TroopInSectorItemContext.Params
             {
                 IsFirstInList = isFirst,
@@ -451,8 +449,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                 IsLastInList = true,
                 IsUnclickable = true,
                 ItemUsageType = isFirst
-                    ? TroopInSectorItemContext.UsageType.TroopsInSectorNoTroopInfo
-                    : TroopInSectorItemContext.UsageType.TroopsInSectorPassiveShieldInfo
+                    ? TroopInSectorItemContext.UsageType.EmptyUnitInfo
+                    : TroopInSectorItemContext.UsageType.WarningMessage
             };
 
             return param;
@@ -493,22 +491,21 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 
             if (slot.UserId != null)
             {
-                // An occupied slot shows the shield variant only when ranks are low and the
-                // occupant is another user. The current user's own slot always gets TroopInfo.
+                // An occupied slot shows as not free only when ranks are low and the occupant is
+                // another user. The current user's own slot always gets UnitInfo.
                 if (oneofThreeLowRanks && slot.UserId.Value != AppModel.UserId)
                 {
-                    return TroopInSectorItemContext.UsageType.TroopsInSectorShieldTroopInfo;
+                    return TroopInSectorItemContext.UsageType.NotFreeUnitSlot;
                 }
 
-                return TroopInSectorItemContext.UsageType.TroopInfo;
+                return TroopInSectorItemContext.UsageType.UnitInfo;
             }
-            // When the slot is free, a unit in another slot or a low rank gives the shield
-            // no-troop variant.
+            // When the slot is free, a unit in another slot or a low rank makes it unavailable.
             if (slot.IsFree())
             {
                 return unitInOtherSlot || oneofThreeLowRanks
-                    ? TroopInSectorItemContext.UsageType.TroopsInSectorShieldNoTroopInfo
-                    : TroopInSectorItemContext.UsageType.NoTroopInfo;
+                    ? TroopInSectorItemContext.UsageType.FreeUnitSlotUnavailable
+                    : TroopInSectorItemContext.UsageType.FreeUnitSlotAvailable;
             }
 
             var unitSlot = StaticData.Current.TowerData.GetUnitSlotById(slot.SlotId);
@@ -516,10 +513,10 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             if (unitSlot.IsPaid() && !slot.Bought)
             {
                 // A null result means no location, no price, or no cheaper unbought paid slot in
-                // this tower. Any of these gives the shield variant of the not-free-slot info.
+                // this tower. Any of these gives the locked variant of the paid slot.
                 return GetChiperNotBoughtSlot(location, unitSlot.Price) == null
-                    ? TroopInSectorItemContext.UsageType.TroopsInSectorShieldNotFreeSlotsInfo
-                    : TroopInSectorItemContext.UsageType.TroopsInSectorNotFreeSlotsInfo;
+                    ? TroopInSectorItemContext.UsageType.PaidNotBoughtUnitSlotLocked
+                    : TroopInSectorItemContext.UsageType.PaidNotBoughtUnitSlot;
             }
 
             return TroopInSectorItemContext.UsageType.GeneralInfo;

@@ -547,7 +547,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.Gems
         public static string GetAffectedFunctionString(GemBonus bonus)
         {
             // Only a positive attack bonus maps to Attacking.
-            var tmpFunction = bonus.AttackBonus > 0 ? TroopsKindId.Attacking : TroopsKindId.Defense;
+            var tmpFunction = bonus.AttackBonus > 0 ? TroopsKindId.Attacking : TroopsKindId.Defensive;
             return TroopsTypeInfoHelper.GetUnitKind(tmpFunction);
         }
 
