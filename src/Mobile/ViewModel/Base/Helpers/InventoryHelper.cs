@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Core.Model.Gameplay.Inventory;
 using Assets.Core.Model.Gameplay.Inventory.Data;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
@@ -12,49 +13,28 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
     {
 
         /// <summary>
-        /// Lazy iterator, so nothing is read from the item until the result is enumerated.
-        /// needUpgrade goes to both the code list and the value lookup so they describe the same
-        /// state.
+        /// One row for each troops group the item type affects, with the item's attack bonus when
+        /// it has one and its defense bonus otherwise. NewValue is the bonus after an upgrade when
+        /// needUpgrade is set, and the current bonus otherwise.
         /// </summary>
         public static IEnumerable<InventoryItemBonusListItem.Params> GetBonuses(SceneObject item, bool needUpgrade = false)
         {
-            foreach (var bonusCode in item.GetBonuses( needUpgrade))
+            var groups = item.Type.InventoryItemInfo.AffectedTroopsGroups;
+            if (groups == null)
+                yield break;
+
+            var isAttacking = item.InventoryItemInfo.BaseAttackBonus > 0;
+            var current = InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item, null);
+            var next = needUpgrade ? InventoryWrapperReadOnly.GetInventoryItemPowerBonus(item, item.Level + 1) : current;
+            foreach (var group in groups)
             {
-                var bonus = InventoryItemInfo.GetBonusDescription(bonusCode);
-                // Codes with no description are skipped rather than shown blank.
-                if(bonus == null)
-                    continue;
-
-                string strValue =  item.GetBonusValue(bonus.Code, needUpgrade).ToString();
-                if (bonus.PercentageType)
-                    strValue += "%";
-
-                var bonusParams = new InventoryItemBonusListItem.Params
-                        {
-                            Tittle = bonus.LocalizationCode,
-                            Icon=bonus.Icon,
-                            Value = strValue
-                        };
-
-                yield return bonusParams;
-            }
-
-            {
-                // Artifact bonus comes last, after all regular bonuses, and only for an
-                // InventoryItem whose BonusItem is set; other scene objects yield regular bonuses
-                // only.
-                var itemArtifact = item as Assets.Core.Model.Gameplay.Inventory.SceneObjects.InventoryItem;
-                if (itemArtifact != null && itemArtifact.BonusItem !=null)
+                yield return new InventoryItemBonusListItem.Params
                 {
-                    var bonusParams = new InventoryItemBonusListItem.Params
-                    {
-                        Tittle = itemArtifact.BonusItem.BonusDescription.LocalizationCode,
-                        Icon = itemArtifact.BonusItem.BonusDescription.Icon,
-                        Value = "+" + itemArtifact.BonusItem.BonusPower.ToString()+ " %"
-                    };
-
-                    yield return bonusParams;
-                }
+                    Group = (TroopsGroupId) group,
+                    IsAttacking = isAttacking,
+                    BonusValue = isAttacking ? current.AttackBonus : current.DefenseBonus,
+                    NewValue = isAttacking ? next.AttackBonus : next.DefenseBonus
+                };
             }
         }
 

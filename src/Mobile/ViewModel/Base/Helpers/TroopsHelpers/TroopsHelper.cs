@@ -69,7 +69,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers {
             long? bunkerMaxHideTroopsPower = bunkerLevelInfo == null ? (long?) null : bunkerLevelInfo.MaxHideTroopsPower;
             if (!bunkerMaxHideTroopsPower.HasValue || (bunkerMaxHideTroopsPower.GetValueOrDefault() == 0)) { return null; }
             Dictionary<int, long> troopsInBunker = TroopsFilterHelper.GetFilteredTroops(user, TroopsFilterCategories.ThisUserInBunker);
-            double troopsInBunkerPower = user.Troops.GetTroopsPower(troopsInBunker);
+            double troopsInBunkerPower = user.Troops.GetTroopsPower(troopsInBunker, true);
             long freeTroopsPower = (long) Math.Ceiling(bunkerMaxHideTroopsPower.Value - troopsInBunkerPower);
             return freeTroopsPower < 0 ? 0 : freeTroopsPower;
         }
@@ -91,13 +91,13 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers {
         #endregion troops power filter
 
         /// <summary>
-        /// Only Support usage narrows the list. Every other usage returns the present group as
+        /// Only Info usage narrows the list. Every other usage returns the present group as
         /// given.
         /// </summary>
         [NotNull]
         public static Dictionary<int, long> GetSelectedStrategySupportGroup(TroopsUsageType troopsUsageType, IEnumerable<TroopItemContext> strategiesAndGroupList,
                                                                             Dictionary<int, long> presentSupportGroupTroops) {
-            return troopsUsageType != TroopsUsageType.Support ? presentSupportGroupTroops
+            return troopsUsageType != TroopsUsageType.Info ? presentSupportGroupTroops
                                                               : TroopsSendingHelper.GetSelectedSupportGroup(strategiesAndGroupList, presentSupportGroupTroops, troopsUsageType);
         }
 
@@ -105,7 +105,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers {
         public static TroopType GetTroopType([CanBeNull] SceneObjectType sot, [CanBeNull] Dictionary<int, long> generalSupportGroupList) {
             if (sot == null) { return TroopType.Regular; }
             if (sot.TroopsInfo.SupportParameters != null) { return TroopType.Strategy; }
-            return generalSupportGroupList == null || !generalSupportGroupList.ContainsKey(sot.Id) ? TroopType.Regular : TroopType.SundryGroup;
+            return generalSupportGroupList == null || !generalSupportGroupList.ContainsKey(sot.Id) ? TroopType.Regular : TroopType.SupportGroup;
         }
 
         /// <summary>

@@ -174,7 +174,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 		{
 			// Capacity is shown only when robbing a location with a positive target id; every
 			// other case shows the troop amount.
-			return orderId == TroopsOrderId.Robbery && mapObjectTypeId == MapObjectTypeId.Location && targetId > 0;
+			return orderId == TroopsOrderId.Robbery && mapObjectTypeId == MapObjectTypeId.UserOrLocation && targetId > 0;
 		}
 
 		public static bool CheckTroopsSelection(TroopsPayload troopsPayload, Troops bunkerTroops)
@@ -462,12 +462,12 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 			}
 			else if (!commandCenterRef.IsNull)
 			{
-				var tabMode = ownerId == AppModel.UserId ? CommandCenterContext.Tab.Outgoing : CommandCenterContext.Tab.ForwardedTroops;
+				var tabMode = ownerId == AppModel.UserId ? CommandCenterContext.Tab.MovingUnits : CommandCenterContext.Tab.UnitsAtFront;
 				AppViewModel.Forms.Open(FormType.CommandCenter, new CommandCenterContext.State(tabMode));
 			}
 			// This runs after whichever branch above was taken, so leaving the bunker map always
 			// switches back to the regular map.
-			if (AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.ReadProperty() == BaseGlobalMapContext.GlobalMapStates.BunkerMap)
+			if (AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Value == BaseGlobalMapContext.GlobalMapStates.BunkerMap)
 			{
 				// Return to previous map mode and open map
 				AppViewModel<MainSceneManager>.Impl.Context.GlobalMap.GlobalMapMode.Set(BaseGlobalMapContext.GlobalMapStates.Normal);
