@@ -355,6 +355,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
 			public TowerUnitSlot UnitsSlot;
 			public Location Location;
             public Action LoadLocations;
+            public bool IsNeedTitle;
         }
 
 		public class GeneralTroopsParameters
@@ -379,6 +380,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
             NotFreeUnitSlot = 6,
             PaidNotBoughtUnitSlot = 7,
             PaidNotBoughtUnitSlotLocked = 8,
+            Single = 9,
+            Group = 10,
         }
 	}
 }
