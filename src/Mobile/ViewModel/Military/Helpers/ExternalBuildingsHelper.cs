@@ -8,6 +8,7 @@ using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
+using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using System;
 using System.Collections.Generic;

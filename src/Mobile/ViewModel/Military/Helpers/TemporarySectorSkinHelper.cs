@@ -123,6 +123,27 @@ namespace Assets.Mobile.ViewModel.Military.Helpers
                 new TemporarySkinInfoFormContext.State { Skin = sectorSkinType });
         }
 
+        private static IEnumerable<ITemporarySkinEffectData> GetPeriodicBonuses(
+            IEnumerable<EffectInfo> collection)
+        {
+            // One entry per troop type that a periodic troops action gives.
+            foreach (var effect in collection)
+            {
+                var troopsAction = effect.PeriodicAction.TroopsAction;
+                if (troopsAction == null)
+                    continue;
+                foreach (var troop in troopsAction.Troops.CountByType)
+                {
+                    yield return new PeriodicTroopsData
+                    {
+                        TroopTypeId = troop.Key,
+                        Quantity = troop.Value,
+                        ActionType = troopsAction.ActionTypeId
+                    };
+                }
+            }
+        }
+
         private static IEnumerable<ITemporarySkinEffectData> GetRegularBonuses(
             IEnumerable<EffectInfo> collection)
         {

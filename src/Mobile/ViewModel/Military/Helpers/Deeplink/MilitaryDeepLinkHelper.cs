@@ -29,11 +29,11 @@ namespace Assets.Mobile.ViewModel.Military.Helpers.Deeplink
                 }
                 case DeepLinkFormTarget.LastNews:
                 {
-                    return new DeeplinkQuery(FormType.NewsForm, query: CreateNewsState);
+                    return new DeeplinkQuery(FormType.NewsForm, action: CreateNewsState);
                 }
                 case DeepLinkFormTarget.MyLeague:
                 {
-                    return new DeeplinkQuery(FormType.EmbassyForm, query: MyLeagueAction);
+                    return new DeeplinkQuery(FormType.EmbassyForm, action: MyLeagueAction);
                 }
                 case DeepLinkFormTarget.Hospital:
                 {
@@ -45,7 +45,7 @@ namespace Assets.Mobile.ViewModel.Military.Helpers.Deeplink
                 }
                 case DeepLinkFormTarget.VipStatus:
                 {
-                    return new DeeplinkQuery(FormType.VipStatusForm, query: VipStatusAction);
+                    return new DeeplinkQuery(FormType.VipStatusForm, action: VipStatusAction);
                 }
                 case DeepLinkFormTarget.Mail:
                 {
