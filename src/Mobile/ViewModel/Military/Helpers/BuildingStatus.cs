@@ -11,6 +11,7 @@ namespace Assets.Mobile.ViewModel.Military.Helpers{
 		Upgrading = 5,
 		Building = 6,
 		Pending = 7,
-		Repairing = 8
+		Repairing = 8,
+		LockedBroken = 9
 	}
 }

@@ -92,7 +92,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 			}
 			else
 			{
-				Status.Set((int)ExternalBuildingStatus.None);
+				Status.Set((int)BuildingStatus.None);
 				// Stops per-tick refresh, so RefreshOnNormalized never sees a null building.
 				Subscriber.DisableOnNormalized();
 				Name.Set(string.Empty);

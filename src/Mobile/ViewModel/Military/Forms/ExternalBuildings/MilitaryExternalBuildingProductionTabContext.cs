@@ -196,7 +196,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 				return false;
 			}
 
-			Status.Set(ExternalBuildingStatus.BrokenId);
+			Status.Set((int)BuildingStatus.Broken);
 
 			ProductionProgress.Set(0);
 			ProductionLeftTime.Set(0);

@@ -86,22 +86,22 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo
 				case EffectTypeId.UserFakeArmy:
 					valueText = value.Power != null ? value.Power.Value.ToString(CultureInfo.InvariantCulture) : string.Empty;
 					break;
-                case EffectTypeId.ResearchAcceleration:
+                case EffectTypeId.DragonResearchAcceleration:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.ConstructionAcceleration:
+                case EffectTypeId.DragonConstructionAcceleration:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.InfantryTrainingBoost:
+                case EffectTypeId.DragonInfantryTrainingBoost:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.ArmoredTrainingBoost:
+                case EffectTypeId.DragonArmoredTrainingBoost:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.ArtilleryTrainingBoost:
+                case EffectTypeId.DragonArtilleryTrainingBoost:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.AirTrainingBoost:
+                case EffectTypeId.DragonAirTrainingBoost:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
                 case EffectTypeId.DragonSectorDefenceBonus:
@@ -110,13 +110,13 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo
                 case EffectTypeId.DragonBiochipConversionSpeed:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.MoneyProduction:
+                case EffectTypeId.DragonMoneyProduction:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.TitaniteProduction:
+                case EffectTypeId.DragonTitaniteProduction:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.UraniumProduction:
+                case EffectTypeId.DragonUraniumProduction:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
                 case EffectTypeId.DragonAbilitiesResearchAcceleration:
@@ -130,7 +130,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo
                     // itself stays positive, e.g. 10 gives "-10%".
                     valueText = value.Power != null ? string.Format("-{0}%", value.Power.Value) : string.Empty;
                     break;
-                case EffectTypeId.TroopsSpeedBoost:
+                case EffectTypeId.DragonTroopsSpeedBoost:
                     valueText = value.Power != null ? string.Format("+{0}%", value.Power.Value) : string.Empty;
                     break;
                 case EffectTypeId.DragonOffencePowerBoost:

@@ -38,12 +38,12 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
       var global = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap as MilitaryGlobalMapContext;
       if (global != null)
       {
-        // OnMap builds a new building of the selected type; InStorage deploys the stored building
+        // None (not built yet) builds a new building of the selected type; InStorage deploys the stored building
         // by its id. Any other status sends nothing, yet the slots are still hidden.
         BuildingStatus status = (BuildingStatus)global.SelectedBuildingStatus.Value;
         switch (status)
         {
-          case BuildingStatus.OnMap:
+          case BuildingStatus.None:
             new ConstructExternalBuildingCmd((ExternalBuildingTypeId)global.SelectedBuildingId.Value,
                                              new MapPos(Position.Value.X, Position.Value.Y)).Execute();
             break;

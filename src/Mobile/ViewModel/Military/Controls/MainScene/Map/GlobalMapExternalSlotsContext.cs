@@ -99,7 +99,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
 
                     foreach (GlobalMapExternalSlotContext externalSlot in Slots)
                     {
-                        if (externalSlot.Position.Value != slot.Pos)
+                        if (slot.Pos != externalSlot.Position.Value)
                         {
                             continue;
                         }

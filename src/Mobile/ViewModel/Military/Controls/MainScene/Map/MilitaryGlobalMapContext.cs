@@ -33,6 +33,14 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
 		public readonly MovingUnitInfoContext UnitInfo = new MovingUnitInfoContext();
 		public readonly MapRectProperty MapSizeProperty = new MapRectProperty();
 		public readonly MapRectProperty MissingRect = new MapRectProperty();
+		public readonly BoolProperty ShowExternalSlots = new BoolProperty();
+		public readonly IntProperty SelectedBuildingId = new IntProperty();
+		public readonly IntProperty SelectedBuildingStatus = new IntProperty();
+
+		/// <summary>
+		/// Id of the stored building that a chosen slot deploys; -1 while a new one is placed.
+		/// </summary>
+		public int ExternalBuildingId { get; private set; }
 
 		protected override void OKHandler(Core.Model.Network.GameServer.WrapperCmd<MapRect, MapOutput> c)
 		{
@@ -81,6 +89,18 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
 			base.OnDisabled();
 			// Closes the teleport panel so it does not reappear when the map is enabled again.
 			ShowSectorTeleport.Set(false);
+		}
+
+		/// <summary>
+		/// Shows or hides the external slots of the sector with the building that a slot click
+		/// places: its type, its status and, for a stored one, its id.
+		/// </summary>
+		public override void ChangeExternalSlotsMode(ExternalBuildingParams param)
+		{
+			SelectedBuildingId.Set(param.TypeId);
+			SelectedBuildingStatus.Set(param.Status);
+			ExternalBuildingId = param.Id;
+			ShowExternalSlots.Set(param.Enable);
 		}
 
 		public override void ShowTeleport()
