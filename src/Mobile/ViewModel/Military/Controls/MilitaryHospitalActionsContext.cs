@@ -134,17 +134,17 @@ namespace Assets.Mobile.ViewModel.Military.Controls
             if (_troops == null)
                 return;
             
-            _healingPrice = user.Shop.GetHealingPrice(_troops);
+            _healingPrice = user.Shop.GetHealingPrice(_troops, false);
             _revivingPrice = user.Shop.GetHealingPrice(_troops, true);
             _healingTime = user.Troops.GetHealingTime(_troops);
 
             // Price minus the resources the user holds, passed along so the price view can show
             // the shortfall.
             var leftRes = _healingPrice.Clone().Substract(user.Resources.Raw);
-            PriceHealing.Set(_healingPrice, resources: leftRes);
+            PriceHealing.Set(_healingPrice, missingResources: leftRes);
 
             leftRes = _revivingPrice.Clone().Substract(user.Resources.Raw);
-            PriceReviving.Set(_revivingPrice, resources: leftRes);
+            PriceReviving.Set(_revivingPrice, missingResources: leftRes);
 
             var time = FormatHelper.GetDateTimeString(_healingTime, DateFormatModes.ThreeValues);
             QueueTimeCurrent.Set(time);

@@ -157,7 +157,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 			var current = (float)_building.ConstructionLeftTime.Value.TotalSeconds;
 			// Indexed by Level itself, one past the bonus entry. For example, 30 minutes gives
 			// 1800 s, and 600 s left gives 1 - 600/1800 = 0.67.
-			var max = _buildingType.LevelInfos[_building.ConstructionInfo.Level].ConstructionMinutes * 60f;
+			var max = (float)_buildingType.LevelInfos[_building.ConstructionInfo.Level].ConstructionMinutes * 60f;
 			ProgressPercentValue.Set(1 - (current / max));
 
 			ProgressText.SetLocalizedValue("forms-externalBuilding-infoTab-pendingProgress");
