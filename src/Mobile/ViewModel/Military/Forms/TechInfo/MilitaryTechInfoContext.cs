@@ -12,7 +12,6 @@ using Assets.Core.Model.Gameplay.Shop.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Localization;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
@@ -144,7 +143,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TechInfo
         {
             Level.SetLocalizedValue("forms-techInfo-level", so.Level, so.MaxLevel);
             TechId.Set(so.Type.Id);
-            CommonDescription.Set(LockedString.Raw(so.Type.TechnologyInfo.BonusDescription));
+            CommonDescription.Set(so.Type.TechnologyInfo.BonusDescription);
         }
 
         protected override void SetSaleInfo()

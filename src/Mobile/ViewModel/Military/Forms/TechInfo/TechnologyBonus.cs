@@ -3,7 +3,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Localization;
 using UnityEngine;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.TechInfo

@@ -7,7 +7,6 @@ using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Core.ViewModel.Common.Localization;
 using Assets.Mobile.ViewModel.Military.Forms.TechInfo;
 
 namespace Assets.Mobile.ViewModel.Military.Forms.TechLevelsInfo
