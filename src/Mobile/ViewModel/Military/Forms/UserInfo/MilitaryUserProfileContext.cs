@@ -54,10 +54,10 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
             var airBonus = !consumptionBonus.ContainsKey((int)TroopsGroupId.Aerospace) ? 0 : consumptionBonus[(int)TroopsGroupId.Aerospace];
 
             // The bonus is shown negated, so a bonus of 10 reads "-10%".
-            BonusConsumptionInfantry.Set($"{(-infantryBonus).ToString(Numbers.CultureInfo)}%");
-            BonusConsumptionArmoured.Set($"{(-armouredBonus).ToString(Numbers.CultureInfo)}%");
-            BonusConsumptionArtillery.Set($"{(-artilleryBonus).ToString(Numbers.CultureInfo)}%");
-            BonusConsumptionAir.Set($"{(-airBonus).ToString(Numbers.CultureInfo)}%");
+            BonusConsumptionInfantry.Set($"{(-infantryBonus).ToString(Localizer.Instance.CurrentCulture)}%");
+            BonusConsumptionArmoured.Set($"{(-armouredBonus).ToString(Localizer.Instance.CurrentCulture)}%");
+            BonusConsumptionArtillery.Set($"{(-artilleryBonus).ToString(Localizer.Instance.CurrentCulture)}%");
+            BonusConsumptionAir.Set($"{(-airBonus).ToString(Localizer.Instance.CurrentCulture)}%");
 
             var consumptionByGroupInfantry = GetConsumptionMoneyGroup(user, TroopsGroupId.Infantry);
             var consumptionByGroupArmoured = GetConsumptionMoneyGroup(user, TroopsGroupId.Armoured);
