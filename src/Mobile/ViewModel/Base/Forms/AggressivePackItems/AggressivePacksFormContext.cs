@@ -87,7 +87,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AggressivePackItems
 	        CurrentPackIndex.Set(currentPackIndex);
 	    }
 
-		private bool IsAvailable(UserReadGuard user, QuestState state)
+		protected bool IsAvailable(UserReadGuard user, QuestState state)
 		{
 			if (!CurrentState.HasValue)
 			{
