@@ -67,23 +67,21 @@ namespace Assets.Mobile.ViewModel.Stormfall.Popups
         {
             if (NewName == user.Dragon.Name)
             {
-                AlertText.Set(TextConstants.
-                              Format(Localizer.Instance.Localize("popup-changeName-sameName")));
+                AlertText.Set(Localizer.Instance.Localize("popup-changeName-sameName"));
                 return false;
             }
 
             if (!ProfanityManager.CheckUserName(NewName))
             {
-                AlertText.Set(TextConstants.
-                              Format(Localizer.Instance.Localize("popups-changeName-wrongWords")));
+                AlertText.Set(Localizer.Instance.Localize("popups-changeName-wrongWords"));
                 return false;
             }
 
             // Only a paid rename (RenameCount above 0) can open the missing resources popup, which
             // gets renameAction to run once resources are granted.
             var miniBankOpened = user.Dragon.RenameCount > 0 && 
-                                 MiniBankHelper.TryOpenMissingResourcesPopup(user, Resources.FromGoldMoney(AppModel.Settings.Features.Dragon.RenamePrice), missingResourcesMode: Base.Popups.MissingResourcesMode.VariaResourcesInfo,
-                                                                             onResourceRewardAction: renameAction);
+                                 MiniBankHelper.TryOpenMissingResourcesPopup(user, Resources.FromGoldMoney(AppModel.Settings.Features.Dragon.RenamePrice), mode: Base.Popups.MissingResourcesMode.VariaResourcesInfo,
+                                                                             onOkCallback: renameAction);
             // This popup closes when the missing resources popup takes over.
             if (miniBankOpened)
                 ClosePopup();

@@ -32,14 +32,14 @@ namespace Assets.Mobile.ViewModel.Nords.Forms.Mail
         protected override void Initialize(UserReadGuard user)
         {
             // Initialize always starts the drop-down on the first entry, the "all" filter.
-            DropDown.Set(FetchFilters(), 0, interactable: true, visible: true);
+            DropDown.Set(FetchFilters(), 0, true, true);
         }
 
         protected override void OnEnabled()
         {
             // On enable the drop-down is restored from the stored ScientificType, so the enum
             // values must match the filter positions.
-            DropDown.Set(FetchFilters(), (int)ScientificMailContext.ScientificType, interactable: true, visible: true);
+            DropDown.Set(FetchFilters(), (int)ScientificMailContext.ScientificType, true, true);
             DropDown.OnItemSelected += MarkAsDirty;
 
             var messagesCmd = new GetNewestMessagesCmd(new[] { AdviserTypeId.Scientific });

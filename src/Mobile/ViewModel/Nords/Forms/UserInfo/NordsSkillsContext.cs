@@ -40,8 +40,8 @@ namespace Assets.Mobile.ViewModel.Nords.Forms.UserInfo
             {
                 for (var j = 0; j < SkillTreeRows[i].Elements.Count; j++)
                 {
-                    var curr = (NordsSkillsItemContext)SkillTreeRows[i][j];
-                    var next = (NordsSkillsItemContext)SkillTreeRows[i - 1][j];
+                    var curr = (NordsSkillsItemContext)SkillTreeRows[i].Elements[j];
+                    var next = (NordsSkillsItemContext)SkillTreeRows[i - 1].Elements[j];
 
                     SetActive(curr, next);
                 }
