@@ -211,7 +211,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
         if (num <= 0)
           AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-unitInfoBlackMarketContext-errorMessage"), DialogResult.Ok, true, null, null, null, false, ButtonColor.Red);
         else if (!user.Troops.IsOperationSafe(this.CurrentUnitType.Id, this.InputSelectorValue.Value))
-          AppViewModel.Popups.Open(PopupType.AlertPopup, (IContextState) new AlertPopupContextState()
+          AppViewModel.Popups.Open(PopupType.AlertPopup, new AlertPopupContextState()
           {
             Buttons = (DialogResult.Ok | DialogResult.Cancel),
             Message = Localizer.Instance.Localize("popups-ConsumptionPerHourExceedPopup-message"),

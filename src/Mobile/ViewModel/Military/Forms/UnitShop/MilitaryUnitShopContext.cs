@@ -83,7 +83,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
 
     protected override ITabContext<UnitShopBaseContext.Tab> CreateQueueTab()
     {
-      return (ITabContext<UnitShopBaseContext.Tab>) new MilitaryUnitShopQueueTabContext();
+      return (ITabContext<UnitShopBaseContext.Tab>) new UnitShopQueueTabContext();
     }
 
     protected override ITabContext<UnitShopBaseContext.Tab> CreateUnitShopTabContext(UnitShopBaseContext.Tab tab)

@@ -71,14 +71,14 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
 
     protected virtual void CheckDiscount(UserReadGuard user)
     {
-      Resources resources;
+      Assets.Core.Model.Gameplay.Common.Resources resources;
       if (this.IsBlackMarket)
       {
         StaticBlackMarketData blackMarketData = StaticData.Current.BlackMarketData;
         // The black-market data must hold exactly one entry for this troop type, because Single
         // throws on zero or several.
         BlackMarketTroopsType blackMarketTroopsType = blackMarketData.TroopTypes.Single<BlackMarketTroopsType>((Func<BlackMarketTroopsType, bool>) (type => (int) type.TroopsTypeId == this.Type.Value.Id));
-        resources = (Resources) blackMarketTroopsType.Price;
+        resources = (Assets.Core.Model.Gameplay.Common.Resources) blackMarketTroopsType.Price;
       }
       else
         resources = user.Shop.GetInstantPrice(this.Type.Value, 1);
