@@ -425,27 +425,27 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AllianceMembers
                             return 0;
                         }
 
-                        // Members without a position, or with a state above Unknown, go after
+                        // Members without a position, or inactive on the map (locked or free), go after
                         // every located member and count as equal among themselves.
-                        if ((lnote.MapPos == null || lnote.MapStateId > SectorState.Unknown)
-                            && (rNote.MapPos == null || rNote.MapStateId > SectorState.Unknown))
+                        if ((lnote.MapPos == null || lnote.MapStateId > MapStateId.ActiveMoving)
+                            && (rNote.MapPos == null || rNote.MapStateId > MapStateId.ActiveMoving))
                         {
                             return 0;
                         }
 
-                        if (lnote.MapPos == null || lnote.MapStateId > SectorState.Unknown)
+                        if (lnote.MapPos == null || lnote.MapStateId > MapStateId.ActiveMoving)
                         {
                             return 1;
                         }
 
-                        if (rNote.MapPos == null || rNote.MapStateId > SectorState.Unknown)
+                        if (rNote.MapPos == null || rNote.MapStateId > MapStateId.ActiveMoving)
                         {
                             return -1;
                         }
 
                         // Nearest to the current user's position comes first.
-                        var ldistance = MapHelper.GetDistance(lnote.MapPos, user.MapPos);
-                        var rDistance = MapHelper.GetDistance(rNote.MapPos, user.MapPos);
+                        var ldistance = lnote.MapPos.GetDistance(user.MapPos);
+                        var rDistance = rNote.MapPos.GetDistance(user.MapPos);
 
                         return ldistance.CompareTo(rDistance);
                     });
