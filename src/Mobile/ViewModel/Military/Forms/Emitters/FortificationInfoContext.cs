@@ -483,7 +483,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
 
             // The boost is paid as BoostCost, which holds the gold part of the boost price, in the
             // first Resources slot. All other slots are zero.
-            var cmd = new ContributeFortificationResourcesCmd(locationId, new Resources(BoostCost.Value, 0, 0, 0, 0, 0, 0), CurrentState.FortificationTypeId);
+            var cmd = new ContributeFortificationResourcesCmd(locationId, new Resources(BoostCost.Value, 0, 0, 0, 0, 0, 0), CurrentState.FortificationTypeId, false);
             cmd.BlockUi().IfFinished(MarkAsDirty).Execute();
         }
 
@@ -496,7 +496,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
                 location = CurrentState.LocationRef.Get(user);
             }
 
-            var cmd = new ContributeFortificationResourcesCmd(location.Id, UpgradeCost.Resources, CurrentState.FortificationTypeId);
+            var cmd = new ContributeFortificationResourcesCmd(location.Id, UpgradeCost.Resources, CurrentState.FortificationTypeId, false);
             // The command is not run here. The confirmation popup runs it only if the player
             // confirms.
             Action command = cmd.BlockUi().IfOk(cm => MarkAsDirty()).Execute;
@@ -528,7 +528,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             // Otherwise the purchase is validated directly. In both paths ExecuteSendResources
             // still asks for confirmation.
             var bankPopupOpened = MiniBankHelper.TryOpenMissingResourcesPopup(UpgradeCost.Resources, 
-                                                                              onOpenCallback: executeHandler);
+                                                                              onOkCallback: executeHandler);
 
             if (!bankPopupOpened)
             {
