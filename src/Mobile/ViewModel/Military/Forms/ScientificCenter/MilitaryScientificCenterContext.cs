@@ -115,7 +115,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ScientificCenter
 
             // A quest targeting this building forces the building info tab. Otherwise the tab
             // saved in the state is reopened.
-            var currentTabIndex = QuestsUtils.CheckTargetBuilding(ScientificCenterTypeId) ? (int) ScientificCenterContext.Tab.BuildingInfo : (int) CurrentState.TabToOpen;
+            var currentTabIndex = QuestsUtils.CheckTargetBuilding(ScientificCenterTypeId) ? (int) ScientificCenterContext.Tab.Info : (int) CurrentState.TabToOpen;
             Tabs.Index = currentTabIndex;
             // Runs after the index is set, so the scroll target goes to the tab that is actually
             // open.
@@ -256,7 +256,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ScientificCenter
             var newTab = (ScientificCenterContext.Tab)Tabs.Index;
             // Building info is always recorded. A tech tree is reset only when it differs from the
             // tab that was saved.
-            if (newTab == ScientificCenterContext.Tab.BuildingInfo)
+            if (newTab == ScientificCenterContext.Tab.Info)
             {
                 CurrentState.TabToOpen = newTab;
             }

@@ -114,7 +114,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ScientificCenter
             // Only entries with TypeId above -1 that the user has an object for are counted. Level
             // above zero counts as developed, e.g. 4 of 10 gives 4/10 with AllDeveloped false. An
             // empty tab gives 0/0 and AllDeveloped true.
-            var elements = StaticData.Current.TechnologyTreeData.Where(element => _treeTabsDictionary[(int) _tab] == element.TechnologyTreeId && element.TypeId > -1).Select(element => user.Technologies[element.TypeId]);
+            var elements = StaticData.Current.TechnologyTreeData.Where(element => _treeTabsDictionary[(int) _tab] == (int) element.TechnologyTreeId && element.TypeId > -1).Select(element => user.Technologies[element.TypeId]);
             var items = elements.Where(o => o != null).ToArray();
             var totalFinalsCount = items.Count(o => o.Level > 0);
             var allFinalsCount = items.Count();
