@@ -113,42 +113,26 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
         }
 
         /// <summary>
-        /// Yields one entry per effect per item, valued at the item's current state; lazy, so it
-        /// runs when Bonuses enumerates it.
+        /// Yields one entry per effect item, with the item's power; lazy, so it runs when Bonuses
+        /// enumerates it.
         /// </summary>
         protected IEnumerable<ITemporarySkinEffectData> GetBonuses(IEnumerable<LightEffectItem> effects)
         {
             foreach (var item in effects)
             {
-                foreach (var effect in item.EffectInfoList)
-                {
-                    long value = 0;
-                    // A missing value for the state is logged and reported as 0 instead of
-                    // stopping the list.
-                    if (!effect.Value.TryGetValue(item.ActiveState.State, out value))
-                        AppDebug.LogError("TemporarySkinInfoContext cannot get value");
-
-                    yield return new TemporarySkinInfoData(item.TypeId, effect.Key, value);
-                }
+                yield return new RegularEffectData { EffectId = item.TypeId, Power = item.Power };
             }
         }
 
         /// <summary>
-        /// Same expansion as the LightEffectItem overload, for full effect items from the user's
-        /// active effects.
+        /// Same as the LightEffectItem overload, for full effect items from the user's active
+        /// effects, with the power of their active state.
         /// </summary>
         protected IEnumerable<ITemporarySkinEffectData> GetBonuses(IEnumerable<EffectItem> effects)
         {
             foreach (var item in effects)
             {
-                foreach (var effect in item.EffectInfoList)
-                {
-                    long value = 0;
-                    if (!effect.Value.TryGetValue(item.ActiveState.State, out value))
-                        AppDebug.LogError("TemporarySkinInfoContext cannot get value");
-
-                    yield return new TemporarySkinInfoData(item.TypeId, effect.Key, value);
-                }
+                yield return new RegularEffectData { EffectId = item.TypeId, Power = item.ActiveState.Power };
             }
         }
     }
