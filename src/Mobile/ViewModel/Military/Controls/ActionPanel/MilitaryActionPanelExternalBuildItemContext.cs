@@ -71,7 +71,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 			_building = buildings.OrderBy(b => b.ConstructionInfo.LeftTime)
 					.FirstOrDefault(b => !b.IsBroken && !b.IsDeploying && b.ConstructionInfo.ConstructionFinishTime.HasValue);
 			IsBuilderAvailable.Set(user.Experience.Level >= RequiredUserLevel);
-			BoostType.Set((int)BoostTypeId.InstantConstruction);
+			BoostType.Set((int)BoostTypeId.InstantBuilding);
 			if (_building != null)
 			{
 				var statusData = ExternalBuildingsHelper.UpdateStatus(_building);

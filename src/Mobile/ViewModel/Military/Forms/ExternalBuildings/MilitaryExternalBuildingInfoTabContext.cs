@@ -420,7 +420,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 
 		private void ExecuteBoostCmd()
 		{
-			var cmd = new BuyExternalBuildingBoostCmd(_building.Id);
+			var cmd = new BuyExternalBuildingBoostCmd(_building.Id, false);
 			cmd
 				.IfStarting(ResetProgress)
 				.IfFinished(MarkAsDirty)
