@@ -51,6 +51,20 @@ public class UIPanel : UIRect
 
     public float height => GetViewSize().y;
 
+    /// <summary>Whether any part of the widget lies inside the panel's view.</summary>
+    public bool IsVisible(UIWidget w)
+    {
+        var view = localCorners;
+        float minX = float.MaxValue, minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
+        foreach (var c in w.worldCorners)
+        {
+            var p = transform.InverseTransformPoint(c);
+            minX = Mathf.Min(minX, p.x); maxX = Mathf.Max(maxX, p.x);
+            minY = Mathf.Min(minY, p.y); maxY = Mathf.Max(maxY, p.y);
+        }
+        return maxX >= view[0].x && minX <= view[2].x && maxY >= view[0].y && minY <= view[2].y;
+    }
+
     /// <summary>The size of the view: the screen in the root's units.</summary>
     public Vector2 GetViewSize()
     {

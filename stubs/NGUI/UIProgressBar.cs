@@ -9,7 +9,12 @@ public class UIProgressBar : MonoBehaviour
         RightToLeft
     }
 
+    private float _value;
+
     public FillDirection fillDirection { get; set; }
+
+    /// <summary>How full the bar is, from 0 to 1.</summary>
+    public float value { get => _value; set => _value = Mathf.Clamp01(value); }
 
     /// <summary>Redraws the bar at once; a plain bar draws nothing.</summary>
     public void ForceUpdate()

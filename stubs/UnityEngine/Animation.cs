@@ -71,9 +71,16 @@ public struct AnimatorStateInfo
 {
     private readonly string _name;
 
-    internal AnimatorStateInfo(string name) { _name = name; }
+    internal AnimatorStateInfo(string name, float normalizedTime)
+    {
+        _name = name;
+        this.normalizedTime = normalizedTime;
+    }
 
     public bool IsName(string name) => _name == name;
+
+    public int fullPathHash => Animator.NameHash(_name);
+    public float normalizedTime { get; }
 }
 
 /// <summary>A script on an animator state, told when the state is entered, updated and left.</summary>
@@ -87,7 +94,9 @@ public abstract class StateMachineBehaviour : ScriptableObject
 public class Animator : Behaviour
 {
     private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+    private static readonly Dictionary<int, string> _names = new Dictionary<int, string>();
     private string _state;
+    private float _normalizedTime;
 
     public RuntimeAnimatorController runtimeAnimatorController { get; set; }
     public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
@@ -97,13 +106,28 @@ public class Animator : Behaviour
     public void SetBool(string name, bool value) => _values[name] = value;
     public bool GetBool(string name) => _values.TryGetValue(name, out var v) && v is bool b && b;
 
-    public void Play(string stateName) => _state = stateName;
-    public void Play(string stateName, int layer, float normalizedTime) => _state = stateName;
-    public void CrossFade(string stateName, float transitionDuration) => _state = stateName;
+    public void Play(string stateName) { _state = stateName; _normalizedTime = 0; }
+    public void Play(string stateName, int layer, float normalizedTime) { _state = stateName; _normalizedTime = normalizedTime; }
+    public void Play(int stateNameHash, int layer, float normalizedTime)
+    {
+        lock (_names) _names.TryGetValue(stateNameHash, out _state);
+        _normalizedTime = normalizedTime;
+    }
+    public void CrossFade(string stateName, float transitionDuration) { _state = stateName; _normalizedTime = 0; }
     public void Stop() { }
-    public void Rebind() { _values.Clear(); _state = null; }
+    public void Rebind() { _values.Clear(); _state = null; _normalizedTime = 0; }
 
-    public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(_state);
+    public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(_state, _normalizedTime);
+
+    /// <summary>A state's hash; the name is kept so that a state played by hash is known by name.</summary>
+    internal static int NameHash(string name)
+    {
+        if (name == null) return 0;
+        int hash = 0;
+        foreach (char c in name) hash = unchecked(hash * 31 + c);
+        lock (_names) _names[hash] = name;
+        return hash;
+    }
 
     /// <summary>The state scripts of the controller: none here.</summary>
     public T GetBehaviour<T>() where T : StateMachineBehaviour => null;

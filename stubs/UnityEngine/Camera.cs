@@ -82,6 +82,8 @@ public class Camera : Behaviour
     private float ScreenWidth => targetTexture != null ? targetTexture.width : Screen.width;
     private float ScreenHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
+    public int pixelWidth => (int)pixelRect.width;
+    public int pixelHeight => (int)pixelRect.height;
     public float aspect => pixelRect.height == 0 ? 1 : pixelRect.width / pixelRect.height;
 
     public static Camera[] allCameras =>

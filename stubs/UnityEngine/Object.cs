@@ -47,6 +47,8 @@ public class Object
 
     /// <summary>Destroys the object at the end of the frame (or after <paramref name="t"/> seconds).</summary>
     public static void Destroy(Object obj, float t = 0) => EngineLoop.QueueDestroy(obj, t);
+    /// <summary>The older name of Destroy.</summary>
+    public static void DestroyObject(Object obj) => Destroy(obj);
 
     public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => EngineLoop.DestroyNow(obj);
 

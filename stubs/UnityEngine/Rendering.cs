@@ -129,6 +129,8 @@ public class Mesh : Object
     public void MarkDynamic() { }
     public void RecalculateBounds() { }
     public void RecalculateNormals() { }
+    /// <summary>Nothing is drawn, so there is no GPU copy; the data stays readable either way.</summary>
+    public void UploadMeshData(bool markNoLongerReadable) { }
 }
 
 public class MeshFilter : Component

@@ -173,6 +173,37 @@ public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     public float spacing { get => m_Spacing; set { m_Spacing = value; SetDirty(); } }
     public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set { m_ChildForceExpandWidth = value; SetDirty(); } }
     public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set { m_ChildForceExpandHeight = value; SetDirty(); } }
+
+    /// <summary>The group's size on an axis: along its own direction the children's preferred sizes with spacing, across it the largest.</summary>
+    protected void CalcAlongAxis(int axis, bool isVertical)
+    {
+        var sizes = rectChildren.Select(c => LayoutUtility.GetPreferredSize(c, axis)).ToList();
+        float pad = axis == 0 ? padding.horizontal : padding.vertical;
+        float total = (axis == 1) == isVertical
+            ? pad + sizes.Sum() + spacing * System.Math.Max(0, sizes.Count - 1)
+            : pad + sizes.DefaultIfEmpty(0).Max();
+        SetLayoutInputForAxis(total, total, 0, axis);
+    }
+
+    /// <summary>Places the children on an axis: one after another along the group's direction, side by side across it (filling the group when forced to expand).</summary>
+    protected void SetChildrenAlongAxis(int axis, bool isVertical)
+    {
+        float start = axis == 0 ? padding.left : padding.top;
+        if ((axis == 1) == isVertical)
+        {
+            foreach (var child in rectChildren)
+            {
+                var size = LayoutUtility.GetPreferredSize(child, axis);
+                SetChildAlongAxis(child, axis, start, size);
+                start += size + spacing;
+            }
+            return;
+        }
+        bool expand = axis == 0 ? childForceExpandWidth : childForceExpandHeight;
+        float free = rectTransform.rect.size[axis] - (axis == 0 ? padding.horizontal : padding.vertical);
+        foreach (var child in rectChildren)
+            SetChildAlongAxis(child, axis, start, expand ? free : LayoutUtility.GetPreferredSize(child, axis));
+    }
 }
 
 /// <summary>Places its children in a row: each at its preferred width, spacing between them.</summary>

@@ -1,4 +1,7 @@
 using System;
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.Users;
+using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views.Base.Common;
 using UnityEngine;
 
@@ -28,6 +31,13 @@ namespace Assets.Core.Views.Base
         /// </summary>
         public int MaxNoRestartPauseSecs = 300;
 
+        public bool EnableFormAnimation = true;
+
+        /// <summary>
+        /// When false the tutorial wizard never starts.
+        /// </summary>
+        public bool ActivateWizard = true;
+
         public LocalizationSettings Localization = new LocalizationSettings();
 
         public ScreenSettings Screen = new ScreenSettings();
@@ -35,6 +45,15 @@ namespace Assets.Core.Views.Base
         public void Apply()
         {
             Application.targetFrameRate = TargetFrameRate;
+            FormsController.EnableFormAnimation = EnableFormAnimation;
+        }
+
+        /// <summary>
+        /// HD mode is on where the device supports it, unless the player has turned it off.
+        /// </summary>
+        public void UpdateScreenSettings()
+        {
+            Screen.IsHdModeEnabled = Screen.IsHdModeSupported && AppModel.Settings.HdModeEnabled != SettingState.Disabled;
         }
     }
 }

@@ -140,7 +140,7 @@ namespace Assets.Core.ViewModel.Common.Managers
 					// The Facebook account belongs to another user: offer to play that one.
 					AppViewModel.Popups.Open(PopupType.ConfirmFacebookAccountPopup, new ConfirmAccountPopupContextState
 					{
-						Type = AccountType.Facebook,
+						Type = Contextes.States.AccountType.Facebook,
 						SocialUserId = AuthManager.CreateSocialId(cmd.ConnectionError.UserId)
 					});
 					break;

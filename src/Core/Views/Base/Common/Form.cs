@@ -13,7 +13,7 @@ namespace Assets.Core.Views.Base.Common
 
 	using UnityEngine;
 
-	public abstract class Form<TContext> : BaseView<TContext>, IAnimatedForm where TContext : FormContext, new()
+	public abstract class Form<TContext> : BaseView<TContext>, IAnimatedFormView where TContext : FormContext, new()
 	{
 		/// <summary>
 		/// Runs once per closed TContext type, and each one keeps its own FormViewHelper.

@@ -84,7 +84,7 @@ namespace Assets.Core.Views.Base.Sound
             // No playing sounds means volume 1; otherwise the curve is sampled at the count, e.g.
             // three sounds uses Curve.Evaluate(3).
             float volume = SoundsCount != 0 ? Curve.Evaluate(SoundsCount) : 1f;
-            AppView.SoundController.TweenParam(GroupName, volume, 0.5f, null);
+            AppView.SoundController.TweenParam(GroupName, volume, 0.5f);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Views.Base;
 using Assets.Core.Views.Base.Common.Misc.PropertyAttributes;
 using UnityEngine;
 using UnityEngine.UI;
@@ -76,7 +77,7 @@ namespace Assets.Core.Views.UnityUI.Common
             StopWaitForLoad();
         }
 
-        protected void Load()
+        public void Load()
         {
             TryLoadBundle(SpriteName);
         }

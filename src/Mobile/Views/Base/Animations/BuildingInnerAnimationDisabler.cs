@@ -33,7 +33,7 @@ namespace Assets.Mobile.Views.Base.Animations
         {
             if (InfoControl == null)
             {
-                Log.Warn("Required InfoControl is missing.", gameObject: gameObject);
+                Log.Warn("Required InfoControl is missing.", null, gameObject);
                 return;
             }
 

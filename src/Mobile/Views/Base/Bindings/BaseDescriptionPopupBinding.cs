@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model.Common.Localization;
+using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Effects;
 using Assets.Core.Model.Gameplay.Quests.Data;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Controls.TrophyItems;
 using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
@@ -37,27 +40,27 @@ namespace Assets.Mobile.Views.Base.Bindings
 		/// </summary>
 		private static readonly Dictionary<int, string> RaitingLocalizationKeys = new Dictionary<int, string>
 		{
-			{(int) RatingType.AttackerRating, "trophyItems-description-ratingPointsAttacker"},
-			{(int) RatingType.DefenderRating, "trophyItems-description-ratingPointsDefender"},
-			{(int) RatingType.RaidRating, "trophyItems-description-ratingPointsRaids"},
-			{(int) RatingType.RobberRating, "trophyItems-description-ratingPointsRobber"}
+			{(int) RatingTypes.RatingPointsAttacker, "trophyItems-description-ratingPointsAttacker"},
+			{(int) RatingTypes.RatingPointsDefender, "trophyItems-description-ratingPointsDefender"},
+			{(int) RatingTypes.RatingPointsRaids, "trophyItems-description-ratingPointsRaids"},
+			{(int) RatingTypes.RatingPointsRobber, "trophyItems-description-ratingPointsRobber"}
 		};
 
 		private static readonly Dictionary<int, string> ResourceLocalizationKeys = new Dictionary<int, string>
 		{
-			{(int) LocalResourceType.Money, "trophyItems-description-resources-money"},
-			{(int) LocalResourceType.Uranium, "trophyItems-description-resources-uranium"},
-			{(int) LocalResourceType.Titanium, "trophyItems-description-resources-titanite"},
-			{(int) LocalResourceType.Biochips, "trophyItems-description-resources-biochips"},
-			{(int) LocalResourceType.GoldMoney, "trophyItems-description-resources-goldMoney"},
-			{(int) LocalResourceType.BlackCrystals, "trophyItems-description-resources-blackCrystals"},
-			{(int) LocalResourceType.ConstructionItems, "trophyItems-description-resources-constructionItems"}
+			{(int) ResourceTypeId.Money, "trophyItems-description-resources-money"},
+			{(int) ResourceTypeId.Uranium, "trophyItems-description-resources-uranium"},
+			{(int) ResourceTypeId.Titanite, "trophyItems-description-resources-titanite"},
+			{(int) ResourceTypeId.Biochips, "trophyItems-description-resources-biochips"},
+			{(int) ResourceTypeId.GoldMoney, "trophyItems-description-resources-goldMoney"},
+			{(int) ResourceTypeId.BlackCrystals, "trophyItems-description-resources-blackCrystals"},
+			{(int) ResourceTypeId.ConstructionItems, "trophyItems-description-resources-constructionItems"}
 		};
 
 		private static readonly Dictionary<int, string> ShieldLocalizationKeys = new Dictionary<int, string>
 		{
-			{(int)EffectType.ProtectionFromAllEnemies, "trophyItems-description-shieldFullProtection"},
-			{(int)EffectType.ProtectionFromNonaffiliatedEnemieswithoutSpies, "trophyItems-description-shieldIntelligenceProtection"}
+			{(int)EffectTypeId.UserFullProtection, "trophyItems-description-shieldFullProtection"},
+			{(int)EffectTypeId.UserProtectionIntelligence, "trophyItems-description-shieldIntelligenceProtection"}
 		};
 
 		/// <summary>
@@ -104,34 +107,34 @@ namespace Assets.Mobile.Views.Base.Bindings
 		/// </summary>
 		private static readonly Dictionary<int, string> ResourcesBoostLocalizationKeys = new Dictionary<int, string>
 		{
-			{(int) ResourceBoostType.Uranium, "trophyItems-description-resourceBoost-uranium"},
-			{(int) ResourceBoostType.Titanite, "trophyItems-description-resourceBoost-titanite"},
-			{(int) ResourceBoostType.Money, "trophyItems-description-resourceBoost-money"},
-			{(int) ResourceBoostType.AllResources, "trophyItems-description-resourceBoost-allRes"},
-			{(int) ResourceBoostType.AllResources_2, "trophyItems-description-resourceBoost-allRes"}
+			{(int) ResouceBoostId.UraniumBoost, "trophyItems-description-resourceBoost-uranium"},
+			{(int) ResouceBoostId.TitaniteBoost, "trophyItems-description-resourceBoost-titanite"},
+			{(int) ResouceBoostId.MoneyBoost, "trophyItems-description-resourceBoost-money"},
+			{(int) ResouceBoostId.AllResBoostShort, "trophyItems-description-resourceBoost-allRes"},
+			{(int) ResouceBoostId.AllResBoostLong, "trophyItems-description-resourceBoost-allRes"}
 		};
 
 		private static readonly Dictionary<int, string> UpgradePackLocalizationKeys = new Dictionary<int, string>
 		{
-			{(int) UpgradePackType.Buildings, "trophyItems-upgradePack-buildings"},
-			{(int) UpgradePackType.NegotiationTier1, "trophyItems-upgradePack-negotiation1"},
-			{(int) UpgradePackType.NegotiationTier2, "trophyItems-upgradePack-negotiation2"}
+			{(int) BlackMarketPackIconType.UpgradeBuilding, "trophyItems-upgradePack-buildings"},
+			{(int) BlackMarketPackIconType.UpgradeTechnology1, "trophyItems-upgradePack-negotiation1"},
+			{(int) BlackMarketPackIconType.UpgradeTechnology2, "trophyItems-upgradePack-negotiation2"}
 		};
 
 		private static readonly Dictionary<int, string> UpdateSectorLocalizationKeys = new Dictionary<int, string>
 		{
-			{(int) UpdateSectorType.UpdateSectorName, "trophyItems-description-renameSectorItem"},
-			{(int) UpdateSectorType.UpdateSectorAvatar, "trophyItems-description-changeAvatarItem"},
-			{(int) UpdateSectorType.UpdateCharacterId, "trophyItems-description-selectCharacterItem"}
+			{(int) UpdateSectorType.Rename, "trophyItems-description-renameSectorItem"},
+			{(int) UpdateSectorType.SetAvatar, "trophyItems-description-changeAvatarItem"},
+			{(int) UpdateSectorType.SelectCharacter, "trophyItems-description-selectCharacterItem"}
 		};
 
 		/// <summary>
-		/// SectorTeleport.None stands for the random teleport.
+		/// 0 stands for the random teleport, 1 for the directed one.
 		/// </summary>
 		private static readonly Dictionary<int, string> SectorTeleportLocalizationKeys = new Dictionary<int, string>
 		{
-			{(int) SectorTeleport.None, "trophyItems-description-randomSectorTeleport"},
-			{(int) SectorTeleport.Directed, "trophyItems-description-directedSectorTeleport"}
+			{0, "trophyItems-description-randomSectorTeleport"},
+			{1, "trophyItems-description-directedSectorTeleport"}
 		};
 
 		/// <summary>
@@ -140,9 +143,9 @@ namespace Assets.Mobile.Views.Base.Bindings
 		/// </summary>
 		private static readonly Dictionary<int, string> ResetDailyLocalizationKeys = new Dictionary<int, string>
 		{
-			{(int) ResetDailyType.Individual, "trophyItems-description-resetDailyIndividual"},
-			{(int) ResetDailyType.Alliance, "trophyItems-description-resetDailyAlliance"},
-			{(int) ResetDailyType.Vip, "trophyItems-description-resetDailyVip"}
+			{(int) DailyQuestKind.Daily, "trophyItems-description-resetDailyIndividual"},
+			{(int) DailyQuestKind.Alliance, "trophyItems-description-resetDailyAlliance"},
+			{(int) DailyQuestKind.Vip, "trophyItems-description-resetDailyVip"}
 		};
 
 		public enum Alignes

@@ -240,14 +240,14 @@ namespace Assets.Mobile.Views.Military.Binding
 
       Level.text = _context.Level;
       // Only two level colours exist: one for the max level and one for every other level.
-      Level.color = _context.IsMaxLevel ? MaxLevelColor : ZeroLevelColor;
+      Level.color = _context.TextColorIndex.Value == 1 ? MaxLevelColor : ZeroLevelColor;
     }
 
     private void SetFrameState()
     {
       if (Frame != null)
       {
-        Frame.sprite = _context.IsMaxLevel ? DevelopedFrame : SimpleFrame;
+        Frame.sprite = _context.TextColorIndex.Value == 1 ? DevelopedFrame : SimpleFrame;
       }
 
       Color color;

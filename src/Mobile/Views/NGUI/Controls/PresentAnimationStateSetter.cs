@@ -1,5 +1,5 @@
 using Assets.Core.Views.Base.Common.Animations;
-using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 
 namespace Assets.Mobile.Views.NGUI.Controls
 {

@@ -1,6 +1,6 @@
 using System;
 using Assets.Core.Views.Base.Common.Animations;
-using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 
 namespace Assets.Mobile.Views.NGUI.Controls
 {

@@ -110,7 +110,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls
 		/// </summary>
 		protected override void ConfigureOpenedFeatures()
 		{
-			var context = Context as PlayerLevelsInfoForm.PlayerLevelInfoDetailsItemContext;
+			var context = Context as ViewModel.Base.Forms.PlayerLevelsInfoForm.PlayerLevelInfoDetailsItemContext;
 			if (context == null)
 			{
 				throw new Exception("Cant find PlayerLevelInfoDetailsItemContext");

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net;
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Gameplay.Login.Bundles;

@@ -23,7 +23,7 @@ namespace Assets.Core.Views.Base.Common.Map
             
         public string GetDistanceString(MapPosStruct pos1, MapPosStruct pos2)
         {
-            double distance = UnitWrapperReadOnly.GetDistance(pos1, pos2);
+            double distance = pos1.GetDistance(pos2);
             return GetDistanceString(distance);
         }
 

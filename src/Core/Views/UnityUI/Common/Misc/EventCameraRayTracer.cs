@@ -20,7 +20,7 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
 
         protected void Start()
         {
-            _currentCamera = GetComponent<Camera>();
+            _currentCamera = GetComponent<UnityEngine.Camera>();
         }
 
         /// <summary>

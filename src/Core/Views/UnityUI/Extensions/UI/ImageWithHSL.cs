@@ -4,7 +4,6 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI
     using Base.Common.Rendering;
     using Dependencies.Config;
     using UnityEngine;
-    using UnityEngine.Rendering;
     using UnityEngine.UI;
 
     /// <summary>

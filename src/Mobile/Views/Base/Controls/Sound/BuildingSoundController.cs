@@ -40,7 +40,7 @@ namespace Assets.Mobile.Views.Base.Controls.Sound
         {
             if (BuildAnimator == null)
             {
-                Log.Warn("Required BuildAnimator is missing.", gameObject: gameObject);
+                Log.Warn("Required BuildAnimator is missing.", null, gameObject);
             }
         }
 

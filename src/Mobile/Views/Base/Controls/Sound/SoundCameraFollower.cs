@@ -46,7 +46,7 @@ namespace Assets.Mobile.Views.Base.Controls.Sound
             MainSceneContext context = AppViewModel<MainSceneManager>.Impl.TryGetContext();
             // Sector camera while SectorActive is true, otherwise the map; null with no main scene
             // context.
-            return context != null ? context.SectorActive.ReadProperty()? SectorTransform : MapTransform : null;
+            return context != null ? context.SectorActive.Value ? SectorTransform : MapTransform : null;
         }
     }
 }

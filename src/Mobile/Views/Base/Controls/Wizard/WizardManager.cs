@@ -81,6 +81,27 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
         public static event Action Created;
         public event Action ActiveWizardStepsChanged;
 
+        /// <summary>
+        /// Returns the manager when it exists. Otherwise returns null and calls onCreated once,
+        /// the next time a manager raises Created.
+        /// </summary>
+        public static WizardManager TryGetManagerInstance(Action onCreated)
+        {
+            if (Instance != null)
+            {
+                return Instance;
+            }
+
+            Action once = null;
+            once = () =>
+            {
+                Created -= once;
+                onCreated();
+            };
+            Created += once;
+            return null;
+        }
+
         #region Local
 
         protected bool TryLoadWizardLocalData()

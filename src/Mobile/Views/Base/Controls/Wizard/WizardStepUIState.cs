@@ -53,6 +53,8 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
 
         public bool ShowLockedZone;
 
+        public WizardAnimationState AnimationState;
+
         #endregion
 
         #region Public Properties
@@ -74,8 +76,8 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
         #region Public Methods
 
         /// <summary>
-        /// Shallow copy; every field is a value type or a string, so nothing mutable is shared with
-        /// the original.
+        /// Shallow copy: the copy shares the original's AnimationState object; every other field is
+        /// a value type or a string.
         /// </summary>
         public WizardStepUIState MakeCopy()
         {

@@ -5,6 +5,7 @@ using Assets.Mobile.Views.UnityUI.Controls.Sector;
 using Assets.Core.Views.Base.Common;
 using UnityEngine;
 using Assets.Mobile.Views.Base.Controls.MainScene.Sector;
+using Assets.Mobile.Views.Base.Controls.MainScene.Sector.Building;
 using Assets.Mobile.Views.Base.Popups;
 
 namespace Assets.Mobile.Views.Military.Controls.Wizard

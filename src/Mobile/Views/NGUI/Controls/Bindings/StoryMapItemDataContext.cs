@@ -1,6 +1,4 @@
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
-using Assets.Mobile.Views.NGUI.Controls.Dialogs;
-using Assets.Mobile.Views.NGUI.Controls.SideMissions;
 using System.Collections.ObjectModel;
 using Assets.Mobile.Views.NGUI.Extensions.Buttons;
 

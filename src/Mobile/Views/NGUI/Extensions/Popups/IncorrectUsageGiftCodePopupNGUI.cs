@@ -1,6 +1,5 @@
 using System;
 using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Localization;
 using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.Views.NGUI.Extensions.UI.Text;

@@ -743,7 +743,7 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
                 var unitAnimationController = controllers != null && controllers.Length > 0 ? controllers[0] : null;
                 if (!unitAnimationController)
                 {
-                    Log.Error("Missing BattleUnitAnimationController on " + unitGameObject.name, obj: unitGameObject);
+                    Log.Error("Missing BattleUnitAnimationController on " + unitGameObject.name, null, unitGameObject);
                     return false;
                 }
 

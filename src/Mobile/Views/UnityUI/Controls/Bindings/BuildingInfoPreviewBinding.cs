@@ -80,9 +80,9 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Bindings
       // There is nothing to apply until the model has loaded and both properties have been found.
       if ((UnityEngine.Object) this._buildingControl == (UnityEngine.Object) null || this._level == null || this._state == null)
         return;
-      // States listed in DisabledStates are shown as Work, so the building control never receives
+      // States listed in DisabledStates are shown as Normal, so the building control never receives
       // those states.
-      SectorBuildingInfoContext.BuildingState state = this.DisabledStates.Contains(this._state.Value) ? SectorBuildingInfoContext.BuildingState.Work : this._state.Value;
+      SectorBuildingInfoContext.BuildingState state = this.DisabledStates.Contains(this._state.Value) ? SectorBuildingInfoContext.BuildingState.Normal : this._state.Value;
       this._buildingControl.Set(this._level.Value, state);
       // Recentring comes after Set so that the configurator sees the children as they are after
       // the update.

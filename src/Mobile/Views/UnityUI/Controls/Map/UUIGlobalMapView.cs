@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Map;
@@ -124,7 +125,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map
             var distance = 0d;
 	        if (IsTowersMode)
 	        {
-	            distance = MapHelper.GetDistance(userPos, controller.CurrentPosition);
+	            distance = userPos.GetDistance(controller.CurrentPosition);
 	            // In towers mode the button also shows when the user's cell is outside the visible
 	            // box, however short the distance.
 	            isShow = distance >= TowersModeGoHomeButtonShowDistance ||
@@ -133,7 +134,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map
 	        else if (controller != null)
 	        {
                 var currentPosition = controller.CurrentPosition;
-                distance = MapHelper.GetDistance(userPos, currentPosition);
+                distance = userPos.GetDistance(currentPosition);
                 // On the global map only the distance between the user and the camera's map
                 // position counts.
                 isShow = distance >= GlobalMapGoHomeButtonShowDistance;
@@ -147,7 +148,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map
 				goHomeButton.UpdateStaticButton(
 					pointByUserPos,
 					rotationPoint.localPosition,
-                    MapHelper.GetDistanceString(distance),
+                    AppViewModel.AppView.MapHelper.GetDistanceString(distance),
 					rotationPoint.localEulerAngles.y
 				);
 			}

@@ -26,6 +26,11 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
         private readonly List<VariableDataContext> _cache = new List<VariableDataContext>();
         private ContextList _list;
 
+        /// <summary>
+        /// The parent of new views: the binding's own object unless a subclass points it elsewhere.
+        /// </summary>
+        protected GameObject Container;
+
         public int Count
         {
             get { return _views.Count; }
@@ -67,6 +72,12 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
                 if (desc == null) continue;
                 yield return desc.gameObject;
             }
+        }
+
+        protected override void OnAwake()
+        {
+            base.OnAwake();
+            Container = gameObject;
         }
 
         protected override void Bind()
@@ -141,7 +152,7 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
             RaiseUpdated();
         }
 
-        private void FectchEnabledView(IContext cx)
+        protected void FectchEnabledView(IContext cx)
         {
             // Reuses the most recently cached view first.
             if (_cache.Count > 0)
@@ -159,7 +170,7 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
                     throw new InvalidOperationException("Cannot instantiate instance of prefab. Template is null");
                 // New instances get an ItemDataContext if the template lacks one. ItemPostInit
                 // fires only for new instances, never for reused ones.
-                gameObject.AddChildWithInit(Template, go =>
+                Container.AddChildWithInit(Template, go =>
                 {
                     var item = go.GetOrAddComponent<ItemDataContext>();
                     InitInstance(item, cx);

@@ -26,7 +26,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
 
         public string GetText()
         {
-            return Key.SafeLocalize();
+            return Localizer.SafeLocalize(Key);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
             // to Keys.
             return Keys == null
                 ? Enumerable.Empty<string>()
-                : Keys.Select(x => x.SafeLocalize());
+                : Keys.Select(x => Localizer.SafeLocalize(x));
         }
     }
 }

@@ -1,3 +1,4 @@
+using Assets.Core.Dependencies.Utility;
 using Assets.Core.Views.UnityUI.Extensions.UI.Effects;
 using UnityEngine;
 using UnityEngine.UI;
@@ -168,8 +169,8 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
             Rect rect = rectTransform.rect;
             Vector2 pivot = GetTextAnchorPivot(alignment);
             Vector2 zero = Vector2.zero;
-            zero.x = pivot.x.IsVeryClose(1f) ? rect.xMax : rect.xMin;
-            zero.y = pivot.y.IsEffectivelyCloseToZero() ? rect.yMin : rect.yMax;
+            zero.x = pivot.x.IsEquals(1f) ? rect.xMax : rect.xMin;
+            zero.y = pivot.y.IsZero() ? rect.yMin : rect.yMax;
 
             Vector2 snappedPt = PixelAdjustPoint(zero) - zero;
 

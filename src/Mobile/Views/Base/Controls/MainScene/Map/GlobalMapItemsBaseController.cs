@@ -107,7 +107,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Map
                 if (view.Context == null)
                     continue;
 
-                view.ForceUpdatePosition(view.Context.Position.Get());
+                view.ForceUpdatePosition(view.Context.Position.Value);
             }
         }
 

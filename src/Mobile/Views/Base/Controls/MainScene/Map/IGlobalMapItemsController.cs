@@ -14,7 +14,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Map
         /// Scrolling reports completion only through callback; offset is a Unity Vector3, separate
         /// from the map position.
         /// </summary>
-        void MoveScrollViewToPos(MapPosStruct pos, UnityEngine.Vector3 offset, Action callback);
+        void MoveScrollViewToPos(MapPosStruct pos, UnityEngine.Vector3 offset, Action callback = null);
         BoolProperty IsActivationRunning { get; }
         ICameraZoom CurrentCameraZoom { get; }
         IDraggableCamera DraggableCamera { get; }

@@ -1,11 +1,13 @@
 using System;
 using System.Collections;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Misc;
+using Assets.Core.Dependencies.Logging;
 using Assets.Core.Dependencies.Utility;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls.NotificationPopup;
@@ -20,6 +22,8 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Notifications
 	/// </summary>
 	public abstract class NotificationBaseView : BaseView, ILayerStateListener
 	{
+		private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
 		/// <summary>
 		/// Пропускать все уведомления без отображения
 		/// </summary>

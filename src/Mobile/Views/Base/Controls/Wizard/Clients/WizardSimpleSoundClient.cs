@@ -21,7 +21,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients
             PlaySound.Stop();
             // A missing context counts as sound enabled.
             if (AppViewModel<MainSceneManager>.Impl.Context != null &&
-                !AppViewModel<MainSceneManager>.Impl.Context.IsSoundEnabled.ReadProperty())
+                !AppViewModel<MainSceneManager>.Impl.Context.IsSoundEnabled.Value)
             {
                 return;
             }

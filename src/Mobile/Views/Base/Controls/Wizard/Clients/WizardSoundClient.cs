@@ -69,7 +69,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients
             // Stops the old voice before any check, so a muted or missing voice means silence.
             PlaySound.Stop();
             if (AppViewModel<MainSceneManager>.Impl.Context != null &&
-                !AppViewModel<MainSceneManager>.Impl.Context.IsSoundEnabled.ReadProperty())
+                !AppViewModel<MainSceneManager>.Impl.Context.IsSoundEnabled.Value)
             {
                 return;
             }

@@ -231,7 +231,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients
 			{
 				_clicker = clickerObject.AddComponent<ClickerHelper>();
 				_clicker.ClikHandler = clickerObject.GetOrAddComponent<WizardPopupClickHandler>();
-				_clicker.ClikHandler.Action = WizardPopupClickHandler.EditorAction.OnClickWizard;
+				_clicker.ClikHandler.Action = (int) WizardPopupActionTypes.Next;
 			}
 
 			_clicker.Arrow = clickerObject.AddChildWithInit(prefab);

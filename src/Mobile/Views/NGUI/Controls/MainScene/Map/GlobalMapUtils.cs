@@ -205,8 +205,8 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
         public static string GetMineLocationSpriteName(MineKindId kindId, int level, bool isDynamicMine)
         {
             var listType = isDynamicMine
-                ? GlobalSpriteNamesList.IconsListType.UI_atlas_Obrivan4_main_DynamicLocations
-                : GlobalSpriteNamesList.IconsListType.UI_atlas_Resource_LocationsMap;
+                ? GlobalSpriteNamesList.IconsListType.DynamicLocations
+                : GlobalSpriteNamesList.IconsListType.Locations;
 
             var icons = GlobalSpriteNamesList.GetIconsNames(listType);
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.Map;
+using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.Views.Base.Controls.MainScene;
@@ -138,7 +139,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
                 if (!GlobalMapUtils.Instance.InvertMapAxisY)
                     viewPos.y = -viewPos.y;
 
-                goHomeButton.UpdateStaticButton(homeVirtualPos, viewPos, homePos.GetDistanceString(CurrentController.CurrentPosition));
+                goHomeButton.UpdateStaticButton(homeVirtualPos, viewPos, AppViewModel.AppView.MapHelper.GetDistanceString(homePos, CurrentController.CurrentPosition));
             }
             else
                 goHomeButton.Hide();

@@ -57,7 +57,7 @@ namespace Assets.Mobile.Views.Stormfall.Controls.Wizard.Clients
         {
             // The target is found again by slot id on every move, so it follows whichever building
             // view currently sits in that slot. If none is found, the old target is kept.
-            var building = SectorView.Sector.GetView<SectorBuildingView>(v => v.BaseContext.Context.Value.Slot.Value.SlotId == SlotId);
+            var building = SectorView.Sector.GetView(v => v.BaseContext.Context.Value.Slot.Value.SlotId == SlotId);
             if (building != null)
             {
                 TargetObject = building.gameObject;

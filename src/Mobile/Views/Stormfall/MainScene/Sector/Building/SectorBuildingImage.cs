@@ -77,8 +77,8 @@ namespace Assets.Mobile.Views.Stormfall.MainScene.Sector.Building
 
         protected void UpdateAnimState(bool force = false)
         {
-            // Skips the call when there is no animation setter or the state is Undefined.
-            if (_animStateSetter== null || State == SectorBuildingInfoContext.BuildingState.Undefined)
+            // Skips the call when there is no animation setter or the state is None.
+            if (_animStateSetter== null || State == SectorBuildingInfoContext.BuildingState.None)
             {
                 return;
             }

@@ -245,8 +245,8 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Sector.Building
 
     protected void UpdateAnimState(bool force = false)
     {
-      // Unknown state is never forwarded to the model.
-      if (this._animStateSetter == null || this._currentState == SectorBuildingInfoContext.BuildingState.Unknown)
+      // The None state is never forwarded to the model.
+      if (this._animStateSetter == null || this._currentState == SectorBuildingInfoContext.BuildingState.None)
       {
         return;
       }

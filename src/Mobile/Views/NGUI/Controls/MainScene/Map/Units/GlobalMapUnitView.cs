@@ -329,7 +329,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Units
         /// </summary>
         protected double GetLineWidth(MapPosStruct first, MapPosStruct second)
         {
-            return MapHelper.GetDistance(first, second);
+            return first.GetDistance(second);
         }
 
         /// <summary>
