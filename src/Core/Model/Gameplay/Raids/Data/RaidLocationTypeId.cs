@@ -6,10 +6,11 @@
 namespace Assets.Core.Model.Gameplay.Raids.Data
 {
     /// <summary>
-    /// Starts at 1, so 0 names no location.
+    /// Starts at 1; None (0) names no location.
     /// </summary>
     public enum RaidLocationTypeId
     {
+        None=0,
         RaidersCamp=1,
         AbandonedBase=2,
         RuinsOfMetropolis=3,

@@ -14,6 +14,10 @@ namespace Assets.Mobile.ViewModel.Base.Controls.ActionPanel
 
 		#endregion
 
+		public ActionPanelContext() : this(null)
+		{
+		}
+
 		/// <summary>
 		/// Any tab not passed in gets the default context, so callers replace only the tabs they
 		/// supply.

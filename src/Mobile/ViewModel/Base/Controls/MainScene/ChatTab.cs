@@ -1,7 +1,7 @@
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
 {
     /// <summary>
-    /// Global is 0; values follow declaration order from 0 to 4.
+    /// Global is 0; values follow declaration order from 0 to 6.
     /// </summary>
     public enum ChatTab
     {
@@ -9,6 +9,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
         Regional,
         Alliance,
         AllianceMain,
-        AllianceTrusted
+        AllianceTrusted,
+        Country,
+        System
     }
 }
