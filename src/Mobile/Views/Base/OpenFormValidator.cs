@@ -28,7 +28,7 @@ namespace Assets.Mobile.Views.Base
                     // The user handle is disposed right after the check, so it is held only for
                     // the duration of the check.
                     using (var user = AppModel.ReadUserOrUseCurrent())
-                        return FormsHelper.CheckCanOpenRadar(user);
+                        return FormsHelper.RadarValidateOpend(user);
                 case Core.ViewModel.FormType.BankForm:
                     using (var user = AppModel.ReadUserOrUseCurrent())
                         return FormsHelper.IsBankCanBeShown(user);

@@ -182,7 +182,7 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
                 prefab = Resources.Load(string.Format(UnitsPrefabsDirectoryPath, unitId)) as GameObject;
                 if (!prefab)
                 {
-                    prefab = AppView.Bundles.GetOrWaitGameObject(prefabName, callback: OnResourcesLoaded, failCallback: OnError);
+                    prefab = AppView.Bundles.GetOrWaitGameObject(prefabName, onLoaded: OnResourcesLoaded, onError: OnError);
                 }
 
                 if (prefab)
@@ -222,7 +222,7 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
                 var prefab = Resources.Load(string.Format(HeroesController.PrefabsPathTemplate, prefabName)) as GameObject;
                 if (!prefab)
                 {
-                    prefab = AppView.Bundles.GetOrWaitGameObject(prefabName, callback: OnResourcesLoaded, failCallback: OnHeroLoadingError);
+                    prefab = AppView.Bundles.GetOrWaitGameObject(prefabName, onLoaded: OnResourcesLoaded, onError: OnHeroLoadingError);
                 }
 
                 if (!prefab && !_loadingPrefabsList.Contains(prefabName))
@@ -244,7 +244,7 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
             foreach (var additionalListName in RequiredGameObjects)
             {
                 var listName = additionalListName.ToLower();
-                var prefab = AppView.Bundles.GetOrWaitGameObject(listName, callback: OnResourcesLoaded, failCallback: OnError);
+                var prefab = AppView.Bundles.GetOrWaitGameObject(listName, onLoaded: OnResourcesLoaded, onError: OnError);
                 if (!prefab && !_loadingPrefabsList.Contains(listName))
                 {
                     if (!_errorPrefabsList.Contains(listName))
