@@ -60,11 +60,11 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
 			}
 			if (Count)
 			{
-				Count.SetText(!countIsKnown ? "??/??" : string.Format("{0}/{1}", current.FormatNumber(), init.FormatNumber()));
+				Count.SetText(!countIsKnown ? "??/??" : string.Format("{0}/{1}", FormatHelper.FormatNumber(current), FormatHelper.FormatNumber(init)));
 			}
 			if (Loses)
 			{
-				Loses.SetText(_loses.FormatNumber());
+				Loses.SetText(FormatHelper.FormatNumber(_loses));
 			}
 			if (ProgressBar)
 			{

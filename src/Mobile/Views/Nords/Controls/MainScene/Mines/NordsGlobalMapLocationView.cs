@@ -1,5 +1,6 @@
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.ViewModel.Common.Contextes.Core;
+using Assets.Core.Views.Base.Common.Misc;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.Base.Controls.MainScene.Map;
 using Assets.Mobile.Views.NGUI.Controls.Bindings;

@@ -46,7 +46,7 @@ namespace Assets.Mobile.Views.Nords.Controls.MainScene.Map.Units
 
         protected bool IsAttack
         {
-            get { return Context.CurrentStaticState.Value.UnitType == BaseGlobalMapUnitContext.UnitType.Unit && Context.CurrentDynamicState.Value.IsForwardDirection; }
+            get { return Context.CurrentStaticState.Value.UnitType == BaseGlobalMapUnitContext.UnitType.Robbery && Context.CurrentDynamicState.Value.IsForwardDirection; }
         }
 
         private float StubAlpha
@@ -277,7 +277,7 @@ namespace Assets.Mobile.Views.Nords.Controls.MainScene.Map.Units
             else
             {
                 StubAlpha = 1f;
-                ModuleLoader.LoadSource = partOfAssetbundle ? ModuleLoader.LoadSources.Fusion : ModuleLoader.LoadSources.Resources;
+                ModuleLoader.LoadSource = partOfAssetbundle ? ModuleLoader.LoadSources.RemoteBundle : ModuleLoader.LoadSources.LocalResource;
                 // Placeholder item holding only the key; OnChange later fills its Object from
                 // ModuleLoader.Instance once the load finishes. Until then the stub stays visible.
                 _currentItem = new InstantiatedPrefabsPool.CachedItem()
