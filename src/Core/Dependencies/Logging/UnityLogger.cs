@@ -135,13 +135,13 @@ namespace Assets.Core.Dependencies.Logging
 		private void InfoImpl(object message)
 		{
 			var breadcrumb = WrapMessage(message, null, false);
-			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
+			LeaveBreadcrumb(breadcrumb);
 		}
 
 		private void InfoImpl(object message, Exception exception, UnityEngine.Object context)
 		{
 			var breadcrumb = WrapMessage(message, exception, false);
-			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
+			LeaveBreadcrumb(breadcrumb);
 		}
 		#endregion
 
@@ -193,13 +193,13 @@ namespace Assets.Core.Dependencies.Logging
 		{
 			// Warn and Error breadcrumbs carry a call stack; Info breadcrumbs do not.
 			var breadcrumb = WrapMessage(message, null, true);
-			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
+			LeaveBreadcrumb(breadcrumb);
 		}
 
 		private void WarnImpl(object message, Exception exception, UnityEngine.Object context)
 		{
 			var breadcrumb = WrapMessage(message, exception, true);
-			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
+			LeaveBreadcrumb(breadcrumb);
 		}
 		#endregion
 
@@ -250,7 +250,7 @@ namespace Assets.Core.Dependencies.Logging
 		private void ErrorImpl(object message)
 		{
 			var breadcrumb = WrapMessage(message, null, true);
-			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
+			LeaveBreadcrumb(breadcrumb);
 			
 			// With no exception available, the message is wrapped so Crittercism still receives an
 			// exception object.
@@ -260,7 +260,7 @@ namespace Assets.Core.Dependencies.Logging
 		private void ErrorImpl(object message, Exception exception, UnityEngine.Object context)
 		{
 			var breadcrumb = WrapMessage(message, exception, true);
-			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
+			LeaveBreadcrumb(breadcrumb);
 			
 			// The real exception is preferred; the message is used only when exception is null.
 			LogToCrittercism(exception ?? MessageException.Make(message));
@@ -306,6 +306,20 @@ namespace Assets.Core.Dependencies.Logging
 				Crittercism.LogHandledException(exception);
 			else
 				AppModel.MainThread.DispatchOrEnqueue( "Crittercism", () => Crittercism.LogHandledException(exception) );
+		}
+
+		/// <summary>
+		/// Raised with each breadcrumb that Info, Warn and Error leave, so support tickets can carry
+		/// the recent log.
+		/// </summary>
+		public static event Action<string> LogAdded;
+
+		private static void LeaveBreadcrumb(string breadcrumb)
+		{
+			AppModel.Advertising.LeaveBreadcrumb(breadcrumb);
+			var handler = LogAdded;
+			if (handler != null)
+				handler(breadcrumb);
 		}
 
 		private string WrapMessage(object message, Exception ex, bool callstack)

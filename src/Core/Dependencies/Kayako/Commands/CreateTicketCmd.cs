@@ -26,9 +26,8 @@ namespace Assets.Core.Dependencies.Kayako.Commands
 
         protected override void Action()
         {
-            KayakoSupportManager kService = AppViewModel.KayakoSupport;
             // please note that parameters must be NOT NULL
-            Ticket ticket = _input.Support.Client.Ticket.CreateTicket(kService.Department, _input.Subject, _input.Message, kService.User, _input.TypeId, _input.Subtypeid,
+            Ticket ticket = _input.Support.Client.Ticket.CreateTicket(_input.Department, _input.Subject, _input.Message, _input.User, _input.TypeId, _input.Subtypeid,
                 _input.ServerId, _input.Lang, _input.Metadata, _input.Breadcrumbs);
             // The file goes onto the ticket's LastPost.
             if (!string.IsNullOrEmpty(_input.Filename))
@@ -126,6 +125,9 @@ namespace Assets.Core.Dependencies.Kayako.Commands
             public string Filename;
 
             public string Lang;
+
+            public int User;
+            public int Department;
         }
     }
 }
