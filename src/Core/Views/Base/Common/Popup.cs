@@ -10,7 +10,7 @@ namespace Assets.Core.Views.Base.Common
     /// its context, through the close action) asks to be closed by calling that callback, and the
     /// manager then closes it. The context is enabled only while the popup is open.
     /// </summary>
-    public abstract class Popup : BaseView, IPopup, Navigation.IPopup
+    public abstract class Popup : BaseView, IPopup
     {
         private Action<PopupType, bool> _closeCallback;
 

@@ -1,5 +1,5 @@
 using System;
-using Assets.Core.ViewModel.Common.Misc;
+using Assets.Core.Views.Base.Common.Bindings.Commands;
 using Assets.Core.Views.Base.Common.Buttons;
 using UnityEngine;
 
