@@ -8,7 +8,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.Views.Base.Common.Bindings.Commands;
-using IClick = Assets.Core.ViewModel.Common.Misc.IClick;
+using IClick = Assets.Core.Views.Base.Common.Bindings.Commands.IClick;
 
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector
 {
