@@ -256,7 +256,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 			}
 			// Any device that is not iOS is treated as Android. HideOnClient is tested bitwise, so
 			// a value holding both platforms hides the quest everywhere.
-			QuestPlatformId questPlatformId = ((AppModel.Settings.Device.DeviceType != DeviceOSId.iOs) ? QuestPlatformId.Android : QuestPlatformId.Apple);
+			QuestPlatformId questPlatformId = ((AppModel.Settings.Device.DeviceType != DeviceOSId.iOs) ? QuestPlatformId.Android : QuestPlatformId.IOS);
 			QuestPlatformId? hideOnClient = quest.HideOnClient;
 			if ((hideOnClient & questPlatformId).GetValueOrDefault() > (QuestPlatformId)0)
 			{
@@ -274,6 +274,15 @@ namespace Assets.Core.Model.Gameplay.Quests
 			// The result is negative once the deadline has passed. Null means the state has no
 			// deadline.
 			return questState.TimeDeadline.Value - AppModel.ServerTime.UtcNow;
+		}
+
+		/// <summary>
+		/// True once the state's deadline has passed; a state without one never is.
+		/// </summary>
+		public bool IsCompletedByDeadline(QuestState questState)
+		{
+			var left = LeftTimeToDeadLine(questState);
+			return left.HasValue && left.Value <= TimeSpan.Zero;
 		}
 
 		public IEnumerable<int> CompletedFluentQuests
