@@ -25,6 +25,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 	using Core.ViewModel.Common.Contextes.Core;
 	using Core.ViewModel.Common.Misc;
 	using Forms.BlackMarket;
+	using Forms.BuildingInfo;
 	using Helpers;
 
 	/// <summary>

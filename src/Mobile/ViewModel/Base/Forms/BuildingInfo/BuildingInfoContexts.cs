@@ -16,7 +16,6 @@ using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
-using Assets.Mobile.ViewModel.Base.Forms.QuestList;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using System;
 using System.Collections.Generic;
@@ -175,7 +174,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
         {
             List<SceneObjectType> defTypes;
             SceneObjectType currentRobot = null;
-            if (user.Buying.ShopTabs.TryGetValue((int)BuildingTabIds.Defensive, out defTypes))
+            if (user.Buying.ShopTabs.TryGetValue((int)BuildingShopContext.Tabs.DefensiveBuildings, out defTypes))
             {
                 if (defTypes.Count==0)
                 {

@@ -187,11 +187,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
 				return;
 
 			IsDecor.Set(buildingInfo.IsDecor);
-			_missingAchievementId = sceneObject.GetMissingAchievementId();
-			BuildingInfoHelper.BuildingStateType buildingStateType = sceneObject.GetBuildingStateType();
-			BuildingInfoHelper.BuildingFunctionType buildingFunctionType = sceneObject.GetBuildingFunctionalType();
-			BuildingLevelInfo levelInfo = buildingInfo.GetLevelInfo<BuildingLevelInfo>(sceneObject.GetBuildingLevel());
-			BuildingInfoHelper.BuildingConstructionInfoType buildingConstructionInfoType = sceneObject.GetConstructionInfoType(buildingStateType, (Mode) BuildingModeId.Value);
+			_missingAchievementId = BuildingInfoHelper.GetMissingAchievementId(sceneObject);
+			BuildingInfoHelper.BuildingStateType buildingStateType = BuildingInfoHelper.GetBuildingStateType(sceneObject);
+			BuildingInfoHelper.BuildingFunctionType buildingFunctionType = BuildingInfoHelper.GetBuildingFunctionalType(sceneObject);
+			BuildingLevelInfo levelInfo = buildingInfo.GetLevelInfo<BuildingLevelInfo>(BuildingInfoHelper.GetBuildingLevel(sceneObject));
+			BuildingInfoHelper.BuildingConstructionInfoType buildingConstructionInfoType = BuildingInfoHelper.GetConstructionInfoType(sceneObject, buildingStateType, (Mode) BuildingModeId.Value);
 
 			SetStateDependentInfo(user, sceneObject, buildingStateType);
 
@@ -241,7 +241,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
 			// Battle parameters need a defence building, a defence bonus at this level and a troop
 			// type.
 			bool isBattleSet = buildingFunctionType == BuildingInfoHelper.BuildingFunctionType.Defense && levelInfo.DefenceBonusPoints.HasValue &&
-								sceneObject.GetTroopTypeId(buildingInfo) != null;
+								BuildingInfoHelper.GetTroopTypeId(sceneObject, buildingInfo) != null;
 
 			BattleParametersVisibility.Set(isBattleSet);
 
@@ -309,7 +309,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
 
 		private void SetDefenseBonusPoint(UserReadGuard user, BuildingTypeInfo buildingInfo, SceneObject sceneObject, BuildingLevelInfo levelInfo)
 		{
-			int? troopTypeId = sceneObject.GetTroopTypeId(buildingInfo);
+			int? troopTypeId = BuildingInfoHelper.GetTroopTypeId(sceneObject, buildingInfo);
 			if (troopTypeId == null)
 				return;
 

@@ -172,15 +172,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
             // 0 or above. With states [Busy, Busy, Idle, Idle], slot 3 is Next: the previous slot
             // is idle and the one before is not. If both previous slots are idle, slot 3 is
             // Disabled.
-            if (worker.State == WorkerInfo.WorkerState.Idle && this.WorkerIndex > 1)
+            if (worker.State == WorkerInfo.WorkerState.Disabled && this.WorkerIndex > 1)
             {
                 var prevWorker = this.GetWorkerWithOffset(user, 1);
                 var pprevWorker = this.GetWorkerWithOffset(user, 2);
-                if (prevWorker.State == WorkerInfo.WorkerState.Idle && pprevWorker.State != WorkerInfo.WorkerState.Idle)
+                if (prevWorker.State == WorkerInfo.WorkerState.Disabled && pprevWorker.State != WorkerInfo.WorkerState.Disabled)
                 {
                     this.VisibleState.Set((int) State.Next);
                 }
-                else if (prevWorker.State == WorkerInfo.WorkerState.Idle && pprevWorker.State == WorkerInfo.WorkerState.Idle)
+                else if (prevWorker.State == WorkerInfo.WorkerState.Disabled && pprevWorker.State == WorkerInfo.WorkerState.Disabled)
                 {
                     this.VisibleState.Set((int) State.Disabled);
                 }
@@ -221,7 +221,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
                 this.BuildingTypeId.Set(-1);
                 this.BuildingLevel.Set(0);
             }
-            else if (worker.State == WorkerInfo.WorkerState.Idle)
+            else if (worker.State == WorkerInfo.WorkerState.Disabled)
             {
                 this.ResetProperties();
                 // An idle slot with no price shows 0.

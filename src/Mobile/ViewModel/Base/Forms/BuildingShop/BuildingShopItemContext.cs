@@ -55,7 +55,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 			Name.Set(data.Type.Name);
 			Description.Set(data.Type.Description);
 			BuildingTypeId.Set(data.Type.Id);
-			Level.Set(BuildingFormatHelper.GetBuildingPreviewLevel(data.Type));
+			Level.Set(BuildingFormatHelper.GetBuildingPreviewLevel(data.Type, 0));
 			// Shows the level-1 defence bonus regardless of preview level; a missing bonus is
 			// shown as 0.
 			DefenseValue.Set(data.Type.BuildingInfo.GetLevelInfo(1).DefenceBonusPoints ?? 0);
@@ -77,7 +77,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 				SetStatueProgress();
 			
 			BuildingsLimit.Set(Type.SaleableInfo.Limit);
-			BuildingsCount.Set(user.Sector.GetBuildingsCount(Type.Id));
+			BuildingsCount.Set(user.Sector.GetBuildingsCount(Type.Id, 0));
 		}
 
 		/// <summary>

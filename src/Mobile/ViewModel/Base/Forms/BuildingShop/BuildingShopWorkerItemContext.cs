@@ -119,14 +119,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 
 			// Slots 0 and 1 are always Normal. For later free slots, with states [Busy, Busy,
 			// Free, Free, Free]: slot 2 is Normal, slot 3 Next, slot 4 Disabled.
-			if(worker.State == WorkerInfo.WorkerState.Free && _workerIndex > 1)
+			if(worker.State == WorkerInfo.WorkerState.Disabled && _workerIndex > 1)
 			{
 				WorkerInfo prevWorker1 = user.Workers.Workers[_workerIndex - 1];
 				WorkerInfo prevWorker2 = user.Workers.Workers[_workerIndex - 2];
 				
-				if(prevWorker1.State == WorkerInfo.WorkerState.Free && prevWorker2.State != WorkerInfo.WorkerState.Free)
+				if(prevWorker1.State == WorkerInfo.WorkerState.Disabled && prevWorker2.State != WorkerInfo.WorkerState.Disabled)
 					VisibleState.Set((int)State.Next);
-				else if(prevWorker1.State == WorkerInfo.WorkerState.Free && prevWorker2.State == WorkerInfo.WorkerState.Free)
+				else if(prevWorker1.State == WorkerInfo.WorkerState.Disabled && prevWorker2.State == WorkerInfo.WorkerState.Disabled)
 					VisibleState.Set((int)State.Disabled);
 				else
 					VisibleState.Set((int)State.Normal);
@@ -165,7 +165,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 				BuildingTypeId.Set(-1);
 				BuildingLevel.Set(0);
 			}
-			else if(worker.State == WorkerInfo.WorkerState.Free)
+			else if(worker.State == WorkerInfo.WorkerState.Disabled)
 			{
 				ResetProperties();
 				WorkerPrice.Set(worker.Price != null ? (int)worker.Price.GoldMoney : 0);

@@ -486,7 +486,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
 				FilterCategory = this.CurrentState.Filter.CategoryFilter,
 			};
 
-			this.Progress.Set(user, this.CurrentState.MineInfo.LocationRef, TroopsSendingHelper.GetUnselectedTroops(TroopsList));
+			this.Progress.Set(user, this.CurrentState.MineInfo.LocationRef, TroopsSendingHelper.GetUnselectedTroops(TroopsList, null));
 			this.BattlesParameters.RefreshParameters(user, battlesParams);
 
 			this.CurrentState.SelectedSectorTroopsPayload = selectedTroopsPayload;
@@ -668,7 +668,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
 
 			// Only positive user ids are checked. A noted user with no map position cannot be
 			// targeted.
-			if (CurrentState.FilterSettings.MapObjTypeId == MapObjectTypeId.User && targetId > 0)
+			if (CurrentState.FilterSettings.MapObjTypeId == MapObjectTypeId.UserOrLocation && targetId > 0)
 			{
 				UserNote note;
 
