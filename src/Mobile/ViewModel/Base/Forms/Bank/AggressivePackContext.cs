@@ -26,103 +26,78 @@ using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 {
-	public class AggressivePackContext : RefreshableContext, ISettableContext<AggressivePackContext.Params>
+	/// <summary>
+	/// One first-deposit or gift-discount pack, driven by a quest state: the pack's rewards, prices
+	/// and countdown come from PackContextBase; this class adds the sale figures, the banner and
+	/// the pack colours.
+	/// </summary>
+	public class AggressivePackContext : PackContextBase, ISettableContext<AggressivePackContext.AggressiveParams>, ISettableContext<AggressivePackContext.Params>
 	{
 	    public readonly BoolProperty ShowChestIcon = new BoolProperty();
-		public readonly StringProperty BannerName = new StringProperty();
-	    public readonly BoolProperty BlueLightActive = new BoolProperty();
-
-		public readonly BoolProperty ShowContent = new BoolProperty();
-	    public readonly BoolProperty ShowTotalSapphiresValues = new BoolProperty();
-
-        public readonly BoolProperty ShowTotalTroopsValues = new BoolProperty();
-	    public readonly BoolProperty ShowAttack = new BoolProperty();
-	    public readonly BoolProperty ShowDefense = new BoolProperty();
-	    public readonly StringProperty TotalAttack = new StringProperty();
-	    public readonly StringProperty TotalDefence = new StringProperty();
-
         public readonly IntProperty DiscountAttempts = new IntProperty();
 		public readonly IntProperty PackIndex = new IntProperty();
-        public readonly StringProperty BlueLightPoints = new StringProperty();
-		public readonly StringProperty Title = new StringProperty();
-		public readonly StringProperty Time = new StringProperty();			  
-		public readonly StringProperty ExtraPercents = new StringProperty();
 		public readonly StringProperty SalePercentage = new StringProperty();
-		public readonly StringProperty OldPrice = new StringProperty();
-	    public readonly StringProperty Price = new StringProperty();
         public readonly BoolProperty ShowExtraAmount = new BoolProperty();
-        public readonly StringProperty TotalItemsWorth = new StringProperty();
 
-		public readonly StringProperty SipphireAmountBase = new StringProperty();
-		public readonly StringProperty SipphireAmountBonus = new StringProperty();
-        public readonly StringProperty SipphireAmount = new StringProperty();
-        public readonly StringProperty TotalSapphires = new StringProperty();
-
-        public readonly IntProperty ColorIndex = new IntProperty();
 		public readonly StringProperty RandomHsvBorderIndex = new StringProperty();
 		public readonly StringProperty RandomHsvBackgroundIndex = new StringProperty();
 	    public readonly StringProperty Color = new StringProperty();
 
-        public readonly BoolProperty ShowSpecialItem = new BoolProperty();
-		public readonly TrophyItemRegularContext SpecialItem = new TrophyItemRegularContext();
+		protected UserRef<QuestState> State;
+		protected QuestDepositDiscount Discount;
 
-		public readonly ContextList<TrophyItemRegularContext> Items = new ContextList<TrophyItemRegularContext>();
-
-		protected static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-
-        Action _expirationCallback;
-		UserRef<QuestState> _state;
-		DateTime? _deadLine;
-	    IapProduct _currentProduct;
-		QuestDepositDiscount _discount;
-		bool _switchItemValues;
-
-		public void Set(Params data)
+		public virtual void Set(AggressiveParams data)
 		{
-            _state = data.State;
-            _switchItemValues = data.SwitchTrophyItemValues;
-			_expirationCallback = data.Callback;
-			_discount = data.Discount;
-		    ShowChestIcon.Set(data.CreatedAsSpecialOffer);
-		    ColorIndex.Set(data.ColorIndex);
-
-            // Without this flag, the new params take effect on the next refresh.
-            if (data.RefreshContext)
-                MarkAsDirty();
+			BaseSet(data);
+            State = data.State;
+			Discount = data.Discount;
+			IsDiscount.Set(false);
 		}
 
 		/// <summary>
-		/// Besides quest states, it refreshes on destroyer, researcher and worker changes, since
-		/// those caps decide whether the special item is shown.
+		/// The older form of the parameters: switched trophy values are the detailed view, and the
+		/// callback runs when the pack expires.
 		/// </summary>
+		public void Set(Params data)
+		{
+		    ShowChestIcon.Set(data.CreatedAsSpecialOffer);
+			Set(new AggressiveParams
+			{
+				State = data.State,
+				Discount = data.Discount,
+				IsDetailedView = data.SwitchTrophyItemValues,
+				ExpirationCallback = data.Callback,
+				RefreshContext = data.RefreshContext,
+				ColorIndex = data.ColorIndex
+			});
+		}
+
 		protected override void Subscribe(UserReadGuard user)
 		{
-			Subscriber.EnableOnNormalized(user);
+			base.Subscribe(user);
 			Subscriber.Enable(user.Quests.StatesChanged);
-            Subscriber.Enable(user.InventoryDestroyers.OnChanged);
-            Subscriber.Enable(user.Researchers.OnChanged);
-            Subscriber.Enable(user.Workers.OnChanged);
 		}
 
 		protected override void Refresh(UserReadGuard user)
 		{
 			// Without a quest state, nothing is updated.
-			if (_state.IsNull) return;
-		    
-            var state = _state.Get(user);
-			var quest = user.Quests[state.QuestId];        
+			if (State.IsNull) return;
+
+            var state = State.Get(user);
+			if (state == null) return;
+			var quest = user.Quests[state.QuestId];
 	        var bonuses = user.Quests.GetBonuses(quest, state);
             // First-deposit quests count down to their own deadline.
-            _deadLine = quest.CategoryId != QuestCategoryId.FirstDeposit ? state.TimeDeadline : state.FirstDepositDeadline;
+            DeadLine = quest.CategoryId != QuestCategoryId.FirstDeposit ? state.TimeDeadline : state.FirstDepositDeadline;
 
-            // A discount passed in through Params takes precedence over the one chosen for the OS.
-            var discount = _discount ?? AppModel.Payments.GetDiscountPackByOs(quest.DepositDiscounts);
+            // A discount passed in through the parameters takes precedence over the one chosen for
+            // the OS.
+            var discount = Discount ?? AppModel.Payments.GetDiscountPackByOs(quest.DepositDiscounts);
 			if (discount == null) return;
 
-			// Product ids match without regard to case. A null product list also ends here,
-			// leaving earlier values in place.
-			_currentProduct = AppModel.Payments.Products?.FirstOrDefault(p => String.Compare(p.ProductId, discount.ProductId, StringComparison.OrdinalIgnoreCase) == 0);
-			if (_currentProduct == null)
+			// Product ids match without regard to case. A missing product ends here, leaving
+			// earlier values in place.
+			if (!TrySetProductInfo(p => String.Compare(p.ProductId, discount.ProductId, StringComparison.OrdinalIgnoreCase) == 0))
 			{
 				Log.ErrorFormat("There is no bank product with id: {0}", discount.ProductId);
 				return;
@@ -130,44 +105,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 
 		    // The store's localized price string wins. SetOldPrice sets Price again, from
 		    // discount.AmountNew when the store has no string.
-		    Price.Set(string.IsNullOrEmpty(_currentProduct.Price) ? FormatHelper.PriceInUsd(_currentProduct.Amount) : _currentProduct.Price);
-		    
+		    Price.Set(string.IsNullOrEmpty(CurrentProduct.Price) ? FormatHelper.PriceInUsd(CurrentProduct.Amount) : CurrentProduct.Price);
+
             Title.Set(quest.Name);
-            
-            if (quest.FirstDepositPackTypeId != null)
-                BannerName.Set(GetBannerName(quest.FirstDepositPackTypeId.Value));
-            
+            SetFirstDepositBanner(quest);
+            SetDefaultBanner(bonuses == null || bonuses.ConstructionWorkers > 0);
+
+		    // SetItemsInfo replaces the amount with the bonus crystals of the prize; they are
+		    // shown through the amounts below rather than as an item.
 		    var diamonds = 0d;
-		    if (bonuses != null)
-		    {
-		        // Bonus crystals are left out of the items because the gem bonus is shown through
-		        // the amounts below.
-		        var trophies = TrophiesHelper.GetTrophyItemContexts(user, bonuses, new TrophiesHelper.MakerParams {ExcludeBonusCrystals = true}).Reverse().ToList();
-                // Runs before sorting and before Items are set, so a dropped special trophy never
-                // reaches Items.
-                SetSpecialItem(user, trophies);
-		        if (bonuses.Resources != null && bonuses.Resources.GoldMoney > 0)
-		            diamonds = bonuses.Resources.GoldMoney;
-                
-                // Sorts only when the bonuses carry weights; otherwise the reversed order is kept.
-                if (bonuses.Weights != null)
-                    trophies.Sort(new AggressivePackHelper.TrophyWeightsComparer());
-                
-			    // Switched values use a different item context and also hide the separate special
-			    // item.
-			    if (_switchItemValues)
-				    Items.GetSetter(trophies).Set<TrophyAggressivePackContext>(user);
-                else
-                    Items.Set(user, trophies);
+		    SetItemsInfo(user, bonuses, ref diamonds);
 
-                SetTroopsValues(user, bonuses);
-		    }
-
-		    ShowContent.Set(Items.Count > 0);
-            if (ShowContent.Value)
-                PackIndex.Set((bonuses != null && bonuses.ConstructionWorkers <= 0) ? 0 : 1);
-
-            ShowTotalSapphiresValues.Set(AppModel.Settings.Features.AggressivePacks.ShowInTotal);
 		    SipphireAmountBase.Set(discount.GoldMoney);
 		    SipphireAmountBonus.Set(diamonds);
 		    SipphireAmount.Set(discount.GoldMoney + diamonds);
@@ -187,9 +135,44 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
             ShowExtraAmount.Set(!string.IsNullOrEmpty(TotalItemsWorth.Value));
 
 		    SetOldPrice(discount);
-		    
+
 		    TotalSapphires.SetLocalizedValue("controls-aggressivePack-totalValueInSapphires", quest.TotalPackageWorth);
 
+		    SetColors(state);
+
+            // The base refresh runs after the product is known: it reads its price for the blue
+            // light points.
+            base.Refresh(user);
+
+            var giftDiscount = user.GlobalEvents.GiftDiscount;
+            // With no gift discount, DiscountAttempts keeps its earlier value.
+            if (giftDiscount == null)
+                return;
+
+            var individualDiscountsLeft = 0;
+            // A missing prototype id leaves the count at 0.
+            if(user.Quests.DiscountData != null && user.Quests.DiscountData.DiscountsLeftByPrototypeId != null)
+                user.Quests.DiscountData.DiscountsLeftByPrototypeId.TryGetValue(giftDiscount.PrototypeId, out individualDiscountsLeft);
+            DiscountAttempts.Set(individualDiscountsLeft);
+        }
+
+		protected virtual void SetFirstDepositBanner(Quest quest)
+		{
+            if (quest.FirstDepositPackTypeId != null)
+                BannerName.Set(GetBannerName(quest.FirstDepositPackTypeId.Value));
+		}
+
+		/// <summary>
+		/// The pack's picture: 1 for a pack with construction workers (or without bonuses), 0
+		/// otherwise.
+		/// </summary>
+		protected virtual void SetDefaultBanner(bool packContainsWorker)
+		{
+			PackIndex.Set(packContainsWorker ? 1 : 0);
+		}
+
+		void SetColors(QuestState state)
+		{
 		    var hsvBorderIndex = String.Empty;
 		    var hsvBackgroundIndex = String.Empty;
             if (StaticData.Current.QuestData.AggressivePacksColors != null)
@@ -209,60 +192,22 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
                         hsvBackgroundIndex = color.Hsv[1].H + " " + color.Hsv[1].S + " " + color.Hsv[1].V;
                     else
                         hsvBackgroundIndex = hsvBorderIndex;
-                }        
+                }
         	}
 
             // Empty strings are written when no colour data applies, clearing earlier values.
             RandomHsvBorderIndex.Set(hsvBorderIndex);
             RandomHsvBackgroundIndex.Set(hsvBackgroundIndex);
-
-            var bluelight = user.Bluelight.GetActive();
-		    BlueLightActive.Set(bluelight != null);
-		    if (bluelight != null) 
-                BlueLightPoints.Set(Localizer.Instance.Localize("controls-bluelight-coins", user.Bluelight.GetPointByPrice(_currentProduct.Amount)));
-
-            var giftDiscount = user.GlobalEvents.GiftDiscount;
-            // With no gift discount, DiscountAttempts keeps its earlier value.
-            if (giftDiscount == null)
-                return;
-
-            var individualDiscountsLeft = 0;
-            // A missing prototype id leaves the count at 0.
-            if(user.Quests.DiscountData != null && user.Quests.DiscountData.DiscountsLeftByPrototypeId != null)
-                user.Quests.DiscountData.DiscountsLeftByPrototypeId.TryGetValue(giftDiscount.PrototypeId, out individualDiscountsLeft);
-            DiscountAttempts.Set(individualDiscountsLeft);
-        }
-
-		protected override void RefreshOnNormalized(UserReadGuard user)
-		{
-			// No countdown until Refresh has found a deadline.
-			if (!_deadLine.HasValue) return;
-            var timeSpan = _deadLine.Value - AppModel.ServerTime.UtcNow;
-		    if (timeSpan.Seconds >= 0)
-		    {
-                Time.Set(FormatHelper.GetDateTimeString(
-                    timeSpan, 
-                    DateFormatModes.ThreeValues));
-                
-            }
-		    else
-		    {
-		        // Periodic updates are switched off before the expiry callback runs.
-		        Subscriber.DisableOnNormalized();
-                
-                if (_expirationCallback != null)
-                    _expirationCallback();
-		    }
 		}
 
 		void SetOldPrice(QuestDepositDiscount discount)
 		{
-            if (!string.IsNullOrEmpty(_currentProduct.Price))
+            if (!string.IsNullOrEmpty(CurrentProduct.Price))
 		    {
-                Log.InfoFormat("<UNITY> NEW PRODUCT PRICE FROM STORE -> {0} = {1}", _currentProduct.Price, _currentProduct.Amount);
-                Price.Set(_currentProduct.Price);
+                Log.InfoFormat("<UNITY> NEW PRODUCT PRICE FROM STORE -> {0} = {1}", CurrentProduct.Price, CurrentProduct.Amount);
+                Price.Set(CurrentProduct.Price);
                 var oldProduct = AppModel.Payments.Products.FirstOrDefault(p =>
-                    !p.IsHidden && p.ProductId != _currentProduct.ProductId && Math.Abs(p.Amount - discount.AmountOld) < 1.0d);
+                    !p.IsHidden && p.ProductId != CurrentProduct.ProductId && Math.Abs(p.Amount - discount.AmountOld) < 1.0d);
                 if (oldProduct != null && !string.IsNullOrEmpty(oldProduct.Price))
                 {
                     Log.InfoFormat("<UNITY> OLD PRODUCT PRICE FROM STORE -> {0} = {1}", oldProduct.Price, oldProduct.Amount);
@@ -284,70 +229,19 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
             }
 		}
 
-	    void SetTroopsValues(UserReadGuard user, UserPrize bonuses)
-	    {
-	        if(bonuses == null) return;
-
-            double attack = 0;
-            double defense = 0;
-
-            // Troop totals appear only when the feature setting is on and the pack has troops.
-            bool value = bonuses.Troops != null && AppModel.Settings.Features.AggressivePacks.ShowInTotal;
-	        ShowTotalTroopsValues.Set(value);
-	        if (value)
-	        {
-	            CalculateTroopsPower(user, bonuses.Troops.CountByType, out attack, out defense);
-
-	            TotalAttack.Set(attack);
-	            TotalDefence.Set(defense);
-	        }
-
-            // With totals off, both stay 0, so both rows are hidden.
-            ShowAttack.Set(attack > double.Epsilon);
-            ShowDefense.Set(defense > double.Epsilon);
-	    }
-
-	    static void CalculateTroopsPower(UserReadGuard user, Dictionary<int, long> troops, out double attack, out double defense)
-        {
-            attack = 0;
-            defense = 0;
-            foreach (var o in troops.Keys)
-            {
-                var type = StaticData.GetObjectType(o);
-                float p;
-                // Power per unit times count, e.g. 100 units at 2.5 adds 250. Kinds other than
-                // these three add nothing.
-                if (type.TroopsInfo.KindId == TroopsKindId.Offensive)
-                {
-                    p = user.Troops.GetAttackPower(type);
-                    attack += p * troops[o];
-                }
-                // Recon troops count toward defense.
-                if (type.TroopsInfo.KindId == TroopsKindId.Defensive ||
-                    type.TroopsInfo.KindId == TroopsKindId.Recon)
-                {
-                    p = user.Troops.GetAverageDefenderPower(type);
-                    defense += p * troops[o];
-                }
-            }
-	        // Rounded once after summing, so per-type fractions are not lost.
-	        attack = Math.Round(attack);
-	        defense = Math.Round(defense);
-        }
-
         string TryFormedOldPrice(QuestDepositDiscount discount)
         {            
-            Log.InfoFormat("TRY FORMED OLD PRODUCT FOR PRODUCT PRICE -> {0} = {1}", _currentProduct.Price, _currentProduct.Amount);
+            Log.InfoFormat("TRY FORMED OLD PRODUCT FOR PRODUCT PRICE -> {0} = {1}", CurrentProduct.Price, CurrentProduct.Amount);
 		    
             // Prices with no room for a three-letter code fall back to the server amount in USD.
-            if (string.IsNullOrEmpty(_currentProduct.Price) ||
-                _currentProduct.Price.Length < 3)
+            if (string.IsNullOrEmpty(CurrentProduct.Price) ||
+                CurrentProduct.Price.Length < 3)
                 return FormatHelper.PriceInUsd(discount.AmountOld);
 		    
             // The last three characters are taken as the currency code, e.g. "4.99 USD" splits
             // into "USD" and "4.99".
-            var currencyCode = _currentProduct.Price.Substring(_currentProduct.Price.Length - 3);
-            var priceString = _currentProduct.Price.Replace(currencyCode, string.Empty).Trim();
+            var currencyCode = CurrentProduct.Price.Substring(CurrentProduct.Price.Length - 3);
+            var priceString = CurrentProduct.Price.Replace(currencyCode, string.Empty).Trim();
             double currentPrice;
             if (!double.TryParse(priceString, out currentPrice))
                 return FormatHelper.PriceInUsd(discount.AmountOld);
@@ -397,80 +291,22 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
         }
 
         /// <summary>
-        /// Picks the first special trophy. If the user has reached the related cap or holds the
-        /// listed black-market items, it is dropped from the list before the items are set.
-        /// Otherwise it stays in the list and is also shown on its own.
+        /// The first special trophy (a temporary breaker, researcher or worker, whose capped
+        /// copies SetItemsInfo has already dropped) is shown on its own and leaves the list.
         /// </summary>
-        void SetSpecialItem(UserReadGuard user, List<Parameters> trophies)
+		protected override void SetSpecificItemsLogic(UserReadGuard user, List<Parameters> secondaryTrophies, List<Parameters> primaryTrophies = null)
 		{
-            var trophy = trophies.FirstOrDefault(t => AggressivePacksSpecialItems.Contains(t.Trophy));
-		    var trophyFound = trophy != null;
-		    var maxDestroyersReached = false;
-		    if (trophyFound)
-		    {
-		        switch (trophy.Trophy)
-		        {
-                    case Types.TemporalBreaker:
-                        if (user.InventoryDestroyers.MaxAdditionalDestroyersCountReached() || user.BlackMarket.HasItems(7002)
-                            || user.BlackMarket.HasItems(7004))
-                            maxDestroyersReached = true;
-                        break;
-                    case Types.TemporalResearcher:
-                        if (user.Researchers.MaxAdditionalResearchersCountReached() || user.BlackMarket.HasItems(7001)
-                            || user.BlackMarket.HasItems(7003))
-                            maxDestroyersReached = true;
-                        break;
-                    case Types.TemporalWorker:
-                        if (user.Workers.MaxAdditionalWorkersCountReached() || user.BlackMarket.HasItems(7000)
-                            || user.BlackMarket.HasItems(7005))
-                            maxDestroyersReached = true;
-                        break;
-                }
-		    }
-
-            if (trophyFound)
-            {
-                if (maxDestroyersReached)
-                    trophies.Remove(trophy);
-            }
-		    // The special item is shown only when found, not capped, and values are not switched.
-		    ShowSpecialItem.Set(trophyFound && !maxDestroyersReached && !_switchItemValues);
-            if(ShowSpecialItem.Value) 
-                SpecialItem.Set(user, trophy);
+			var special = new List<Parameters>();
+			var trophy = secondaryTrophies == null ? null : secondaryTrophies.FirstOrDefault(t => AggressivePacksSpecialItems.Contains(t.Trophy));
+			if (trophy != null)
+			{
+				secondaryTrophies.Remove(trophy);
+				special.Add(trophy);
+			}
+			SpecialItems.Set(user, special);
 		}
 
-	    public void OnGetPack()
-	    {
-            // Does nothing until Refresh has resolved a store product.
-            if (_currentProduct == null) return;
-            
-            // When purchases are blocked, a popup offers Continue or Support instead of starting
-            // the purchase.
-            if (!AppModel.Payments.CanMakePurchases())
-            {
-                AppViewModel.ErrorAlerts.OpenSync(
-                    PopupType.ErrorPopup,
-                    new ErrorPopupContextState
-                        {
-                            Message = Localizer.Instance.Localize("forms-bank-purchasesNotAllowed"),
-                            Caption = null,
-                            ErrorData = null,
-                            ErrorMessageType = ErrorType.Logic,
-                            Buttons = ErrorDialogResult.Continue | ErrorDialogResult.Support,
-                            OnDialogResult = result =>
-                            {
-                                if (result == ErrorDialogResult.Support)
-                                    AppViewModel.KayakoSupport.OpenSupportForm();
-                            },
-                            TimeoutMs = 0
-                        });
-                return;
-            }
-
-            AppModel.Payments.PurchaseItem(_currentProduct);
-	    }
-
-	    public void OnShowMore()
+	    public override void OnShowMore()
 	    {
 	        // Opens the detailed form with the same quest state, the explicit discount and the
 	        // chest flag.
@@ -478,20 +314,26 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
                 new AggressivePackFormContext.State 
                 {
                     ShowBackButton = true,
-                    QuestStateRef = _state,
-                    Discount = _discount,
+                    QuestStateRef = State,
+                    Discount = Discount,
                     CreatedAsSpecialOffer = ShowChestIcon.Value
                 });
 	    }
 
-		public class Params
+		public class AggressiveParams : PackContextBase.Params
+		{
+			public UserRef<QuestState> State;
+			public QuestDepositDiscount Discount;
+		}
+
+		public new class Params
 		{
 			public UserRef<QuestState> State;
 			/// <summary>
 			/// Default colour index is 1 unless the caller sets one.
 			/// </summary>
 			public int ColorIndex = 1;
-			public bool SwitchTrophyItemValues;					   
+			public bool SwitchTrophyItemValues;
 			public Action Callback;
 			public QuestDepositDiscount Discount;
 		    public bool RefreshContext;

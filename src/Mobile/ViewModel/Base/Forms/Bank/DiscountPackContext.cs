@@ -56,7 +56,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 
 			var offer = PromotionOfferRef.Get(user);
 			// An offer that is still Inactive is marked as read once it is displayed.
-			if (offer.StateId == PromotionStateIds.Inactive)
+			if (offer.StateId == PromotionOfferStateId.New)
 				new MarkPromotionAsReadCmd(offer.OfferId).Execute();
 
 			// If the offer's PriceId matches no bank product, the method returns before any field

@@ -65,9 +65,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 		{
 			InventoryEnabled.Set(AppModel.Settings.Features.Inventory.Enabled);
 			InventoryKeys.Set(GetKeys(user));
-			ArtefactItems.GetSetter(GetArtefactItems(user)).Set(user);
-			SpecialItems.GetSetter(BlackMarketItemsProvider.GetVipItems(user, BlackMarketItemsProvider.State.BuyableItems)).Set();
-			ConstructionBlocks.GetSetter(BlackMarketItemsProvider.GetConstructionBlocksItems(user, BlackMarketItemsProvider.State.BuyableItems)).Set();
+			ArtefactItems.GetSetter(GetArtefactItems(user)).Set<SpecialPacksContext>(user);
+			SpecialItems.GetSetter(BlackMarketItemsProvider.GetVipItems(user, BlackMarketItemsProvider.State.BuyableItems)).Set<BlackMarketVipItemContext>();
+			ConstructionBlocks.GetSetter(BlackMarketItemsProvider.GetConstructionBlocksItems(user, BlackMarketItemsProvider.State.BuyableItems)).Set<BlackMarketConstructionBlocksContext>();
 
 			// Checked again after every refresh, because the last artefact can disappear while the
 			// tab is open.

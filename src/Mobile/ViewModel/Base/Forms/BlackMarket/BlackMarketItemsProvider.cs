@@ -470,11 +470,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 
 				if (bmiBox != null)
 				{
-					bmiBox.ExpirationList.RemoveAll(exp => exp <= user.Normalization.Time);
+					bmiBox.ExpiryDates.RemoveAll(exp => exp <= user.Normalization.Time);
 
-					if (!bmiBox.ExpirationList.IsEmpty())
+					if (bmiBox.ExpiryDates.Any())
 					{
-						expiryDate = bmiBox.ExpirationList.Min();
+						expiryDate = bmiBox.ExpiryDates.Min();
 					}
 				}
 
@@ -630,7 +630,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 		/// </summary>
 		public static IEnumerable<BlackMarketItemBaseContext.Parameters> GetSkillDiscardItems(UserReadGuard user, State state, bool ignoreObeliskExistence = false)
 		{
-			if (!ignoreObeliskExistence && user.Sector.GetBuildingByType(BuildingTypeId.SkillCleanerBuilding) == null)
+			if (!ignoreObeliskExistence && user.Sector.GetBuildingByType(SceneObjectTypeId.Obelisk) == null)
 			{
 				yield break;
 			}

@@ -39,7 +39,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.ClanBonusesForm
             TimeSpan? timeLeft = _bonus == null ? (TimeSpan?)null : _bonus.ExpirationDate - AppModel.ServerTime.UtcNow;
             // Closes the form once the bonus has expired; the time text is still set afterwards.
             if (timeLeft != null && timeLeft.Value.TotalSeconds < 0)
-                OnCloseClick();
+                Close();
             SetTime(timeLeft);
         }
 

@@ -187,7 +187,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
             // of showing a stale report.
             if (message == null)//MESSAGE CLEANING after open
             {
-                OnCloseClick();
+                Close();
                 return;
             }
 

@@ -49,7 +49,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
             if (remainTime != null)
             {
                 // A negative remaining time means the event has started, so the teaser closes.
-                if (remainTime.Value.TotalSeconds < 0) OnCloseClick();
+                if (remainTime.Value.TotalSeconds < 0) Close();
             }
         }
 

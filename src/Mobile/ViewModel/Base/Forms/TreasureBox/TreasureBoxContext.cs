@@ -99,7 +99,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TreasureBox
 			// Both events gone means nothing to show, so the form closes.
 			if(!IsTreasureExists(user))
 			{
-				OnCloseClick();
+				Close();
 				return;
 			}
 

@@ -259,7 +259,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
 
             if (!IsFree)
             {
-                ResourcesPriceInit.Set(new Resources(Math.Round(_unitCostWithDiscount, MidpointRounding.AwayFromZero)), string.Empty);
+                ResourcesPriceInit.Set(Resources.FromGoldMoney(Math.Round(_unitCostWithDiscount, MidpointRounding.AwayFromZero)), string.Empty);
             }
             else
             {
@@ -270,12 +270,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
 
                 using (var user = AppModel.ReadUserOrUseCurrent())
                 {
-                    var fullHealingPrice = user.Shop.GetHealingPrice(troops);
+                    var fullHealingPrice = user.Shop.GetHealingPrice(troops, false);
                     // The price minus the user's current resources is passed as the third argument
                     // to ResourcesPriceInit.Set.
                     var finalHealingPrice = fullHealingPrice.Clone().Substract(user.Resources.Raw);
 
-                    ResourcesPriceInit.Set(user.Shop.GetHealingPrice(troops), string.Empty, finalHealingPrice);
+                    ResourcesPriceInit.Set(user.Shop.GetHealingPrice(troops, false), string.Empty, finalHealingPrice);
 
                     HealingTime.Set(
                         FormatHelper.GetDateTimeString(
