@@ -35,6 +35,8 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Data
         ResercherItems = 27,
         ItemDestroyerItems = 28,
         TowerBoostItems = 29,
+        VipItems = 30,
+        MissionObeliskItems = 31,
         ItemsWithoutData = -1,
     }
 }
