@@ -3,6 +3,7 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.PromotionOffers.Data;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes;
@@ -19,7 +20,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AggressivePackItems
 	[ViewModelInject(FormType.AggressivePackItemsForm)]
 	public class AggressivePackFormContext : FormContext<AggressivePackFormContext.State>
 	{
-		public readonly AggressivePackContext AggressivePack = new AggressivePackContext();
+		public readonly AggressivePackContext AggressivePack;
+
+		public AggressivePackFormContext()
+		{
+			AggressivePack = GetAggressivePackContext();
+		}
+
+		protected virtual AggressivePackContext GetAggressivePackContext()
+		{
+			return new AggressivePackContext();
+		}
 
 		protected override void Initialize(UserReadGuard user)
 		{
@@ -64,6 +75,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AggressivePackItems
 		{
 			public QuestDepositDiscount Discount;
 			public UserRef<QuestState> QuestStateRef;
+			public UserRef<UserPromotionOffer> PromotionOffer;
+			public int ColorIndex;
 			public bool ShowBackButton;
 			public bool CreatedAsSpecialOffer;
 		}

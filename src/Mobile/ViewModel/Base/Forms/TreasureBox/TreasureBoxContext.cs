@@ -28,7 +28,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TreasureBox
 		public readonly StringProperty DiscountPercent = new StringProperty();
 		public readonly BoolProperty DiscountShow = new BoolProperty();
 		public readonly BoolProperty JustPlayedTheGame = new BoolProperty();
-		public readonly AggressivePackContext SpecialOffer = new AggressivePackContext();
+		public readonly AggressivePackContext SpecialOffer;
 		public readonly StringProperty SpecialOfferTime = new StringProperty();
 		public readonly StringProperty DiscountAttempts = new StringProperty();
 		public readonly BoolProperty DiscountAttemptsShow = new BoolProperty();
@@ -46,7 +46,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TreasureBox
 		/// further picks are ignored.
 		/// </summary>
 		private bool _openingBoxesInProgress;
-		private double _discountValue;
+		protected double DiscountValue;
+
+		public TreasureBoxContext()
+		{
+			SpecialOffer = GetSpecialOfferContext();
+		}
+
+		protected virtual AggressivePackContext GetSpecialOfferContext()
+		{
+			return new AggressivePackContext();
+		}
 
 		protected override void Initialize(UserReadGuard user)
 		{
@@ -109,7 +119,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TreasureBox
 			}
 		}
 
-		private void InitTreasureBoxDiscount(UserReadGuard user)
+		protected virtual void InitTreasureBoxDiscount(UserReadGuard user)
 		{
 			QuestState questState = user.GlobalEvents.GiftDiscount;
 			if (questState == null)
@@ -146,9 +156,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TreasureBox
 			// and new 6.8 give 32, which becomes 30. Math.Round rounds halves to even, so 32.5
 			// gives 32.
 			double discountDbkValue = System.Math.Round((discount.AmountOld - discount.AmountNew) / discount.AmountOld * 100);
-			_discountValue = System.Math.Round(discountDbkValue / 5) * 5;
+			DiscountValue = System.Math.Round(discountDbkValue / 5) * 5;
 			// Negated so the label reads as a reduction, for example -30.
-			DiscountPercent.Set(-_discountValue);
+			DiscountPercent.Set(-DiscountValue);
 			// The counter is shown only when more than one attempt remains.
 			DiscountAttemptsShow.Set(discountLeft > 1);
 			if (discountLeft > 1)
