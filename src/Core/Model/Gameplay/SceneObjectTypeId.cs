@@ -1,4 +1,5 @@
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 
 namespace Assets.Core.Model.Gameplay
 {
@@ -70,6 +71,15 @@ namespace Assets.Core.Model.Gameplay
         public const int TrooperTowerDefense = 17;
         public const int DogTowerDefense = 18;
         public const int SpyTowerDefense = 29;
+
+        #endregion
+
+        #region Gems
+
+        /// <summary>
+        /// The first gem type; a gem's icon index is its type id less this.
+        /// </summary>
+        public const int GemCats = (int) GemTypeId.GemTypeInfantryAttack;
 
         #endregion
     }

@@ -61,6 +61,12 @@ namespace Assets.Core.Model.Gameplay.Messages.Data
         [Json("te")]
         public int? TechnologyId;
 
+        /// <summary>
+        /// The level of the researched technology in a scientific report.
+        /// </summary>
+        [Json("tl")]
+        public int? TechnologyLevel;
+
         [Json("dp")]
         public DrawingPart DrawingPart;
 
