@@ -1,7 +1,8 @@
 namespace Assets.Core.Model.Gameplay.Common
 {
     /// <summary>
-    /// Money = 0 is the default; 7 to 10 are unused below ConstructionItems = 11.
+    /// Money = 0 is the default; 7 to 10 are unused below ConstructionItems = 11. Gold is no
+    /// resource of this version's Resources; the reward weight tables still list it.
     /// </summary>
     public enum ResourceTypeId
     {
@@ -14,5 +15,6 @@ namespace Assets.Core.Model.Gameplay.Common
         BlackCrystals = 6,
 
         ConstructionItems = 11,
+        Gold = 12,
     }
 }

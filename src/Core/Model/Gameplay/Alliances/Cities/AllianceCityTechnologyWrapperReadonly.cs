@@ -164,6 +164,33 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities
         }
 
         /// <summary>
+        /// Whether the city can research the technology up to the level now. currentLevel is the
+        /// level it has (0 for none); the level's required technologies must be active.
+        /// </summary>
+        public TechnologyResearchableStates CheckIfTechnologyResearchable(AllianceCityTechnologyType type, int level, out int currentLevel)
+        {
+            AllianceCityTechnology tech = this[type.Id];
+            currentLevel = tech == null ? 0 : tech.ConstructionObjInfo.Level;
+
+            if (currentLevel >= level)
+                return TechnologyResearchableStates.AlreadyResearched;
+
+            if (tech != null && tech.ConstructionObjInfo.IsInProgress)
+                return TechnologyResearchableStates.InProgress;
+
+            // The level infos are indexed from 0, so level 2 reads LevelInfos[1].
+            AllianceCityTechnologyLevelInfo levelInfo = type.GetLevelInfo(level - 1);
+            if (levelInfo == null)
+                return TechnologyResearchableStates.NoSuchLevel;
+
+            if (levelInfo.RequiredCityTechnologies != null &&
+                levelInfo.RequiredCityTechnologies.Any(req => !HasActiveTechnology(req.TypeId, req.Level)))
+                return TechnologyResearchableStates.RequirementsMissing;
+
+            return TechnologyResearchableStates.Researchable;
+        }
+
+        /// <summary>
         /// Takes the first item, in list order, dated on or after the processed date. A null date
         /// always yields null.
         /// </summary>

@@ -33,5 +33,11 @@ namespace Assets.Core.Model.Gameplay.Messages.Data
 
         [Json("d")]
         public GlobalMessageDiscussion Discussion;
+
+        /// <summary>
+        /// The kind of news; the news tab lists the kinds in this order.
+        /// </summary>
+        [Json("k")]
+        public int Type;
     }
 }
