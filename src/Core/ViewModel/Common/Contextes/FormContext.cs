@@ -10,6 +10,10 @@ namespace Assets.Core.ViewModel.Common.Contextes
 		public readonly StringProperty TitleText = new StringProperty();
 		public readonly StringProperty HelpText = new StringProperty();
 		public readonly StringProperty ExtraHelpText = new StringProperty();
+		/// <summary>
+		/// Whether the header shows the back button.
+		/// </summary>
+		public readonly BoolProperty CanGoBack = new BoolProperty();
 
 		public virtual void OnBackClick()
 		{
