@@ -285,7 +285,7 @@ namespace Assets.Mobile.Views.Military.Controls.Wizard
                 // True when the maximum multiplier is anything other than exactly 1. For example,
                 // 1.5 gives true and 1.0 gives false.
                 var isMultiplier = Math.Abs(TournamentHelper.GetMaxTournamentMultiplier(proto, userState) - 1d) > double.Epsilon;
-                bool isTeamMarker = TournamentHelper.IsAllianceMarkerRequired(user, proto.Id);
+                bool isTeamMarker = TournamentHelper.GetAllianceTournamentMarker(user, proto.Id);
                 // Picks the wizard for the tournament type. 0 means neither a multiplier nor a
                 // team marker, 1 means a multiplier (even with a team marker), and 2 means a team
                 // marker only.
