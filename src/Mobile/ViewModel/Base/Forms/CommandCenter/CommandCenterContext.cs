@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Locations.Notes;
 using Assets.Core.Model.Gameplay.Map;
+using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.Model.Gameplay.Units;
@@ -74,7 +75,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter
         protected override void Initialize(UserReadGuard user)
         {
             CheckEmptyState();
-            SceneObject obj = user.Sector.GetBuildingByType(BuildingType.CommandCenter);
+            SceneObject obj = user.Sector.GetBuildingByType(SceneObjectTypeId.CommandCenter);
 
             // The form depends on the command center building in the sector, so it fails at once
             // without it.
@@ -97,7 +98,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter
 
             // When a quest targets the command center, Info is forced regardless of the remembered
             // tab.
-            Tab tabToOpen = QuestsUtils.CheckTargetBuilding(BuildingType.CommandCenter)
+            Tab tabToOpen = QuestsUtils.CheckTargetBuilding(SceneObjectTypeId.CommandCenter)
                 ? Tab.Info
                 : CurrentState.TabToOpen;
 

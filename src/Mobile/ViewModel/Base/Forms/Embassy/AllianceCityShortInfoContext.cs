@@ -118,7 +118,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 			this.Level.Set(note.CityInfo.Level);
 			this.MapPos.Set(note.MapPos);
 			// Distance is left empty while the user has no map position.
-			this.Distance.Set((user.MapPos != null) ? MapHelper.GetDistanceString(user.MapPos, note.MapPos) : string.Empty);
+			this.Distance.Set((user.MapPos != null) ? AppViewModel.AppView.MapHelper.GetDistanceString(user.MapPos, note.MapPos) : string.Empty);
 		}
 
 		private static bool HasFlags(Core.Model.Gameplay.Locations.Notes.LocationNote note, int tournamentId)

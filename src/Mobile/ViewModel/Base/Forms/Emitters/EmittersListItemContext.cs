@@ -148,7 +148,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters {
 
             MapPos.Set(LocationsHelper.GetMapPosString(_mapPos));
             // The distance is rounded to two decimals, so 12.3456 is shown as 12.35.
-            double range = Math.Round(MapHelper.GetDistance(user.MapPos, _mapPos), 2);
+            double range = Math.Round(user.MapPos.GetDistance(_mapPos), 2);
             Range.Set(string.Format(rangeName, range));
             RangeValue.Set(range);
 
@@ -221,7 +221,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters {
                Filter = new TroopsFilterHelper.Filter
                {
                   CategoryFilter = TroopsHelpers.TroopsFilterCategories.ThisUserAll,
-                  KindIdfilter = SceneObjectTypes.Info.TroopsKindId.All,
+                  KindIdfilter = Core.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All,
                },
                OrderId = orderId,
                SelectedSectorTroopsPayload = null,

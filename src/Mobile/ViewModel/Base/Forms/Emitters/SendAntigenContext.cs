@@ -207,7 +207,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
         var destination = _selected.LocationRef.Get(user);
         var source = CurrentState.LocationRef.Get(user);
 
-        var distance = MapHelper.GetDistance(source.GameData.MapPos, destination.GameData.MapPos);
+        var distance = source.GameData.MapPos.GetDistance(destination.GameData.MapPos);
 
         var sourceLevel = source.GameData.TowerData.Level;
         var destLevel = destination.GameData.TowerData.Level;
@@ -273,7 +273,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
       // This Id is the target passed to SendAntigenCmd.
       Id = destination.Id;
 
-      var distance = MapHelper.GetDistance(source.GameData.MapPos, destination.GameData.MapPos);
+      var distance = source.GameData.MapPos.GetDistance(destination.GameData.MapPos);
       // The rate is a fraction scaled to percent. For example, 0.153 becomes 15.3 and is shown as
       // 15.
       var rate = user.Locations.GetAntigenTransferPenaltyRate(distance, source.GameData.TowerData.Level,

@@ -186,7 +186,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
                 var ourA = a.OccupantUserId.HasValue && a.OccupantUserId.Value == user.Id;
                 var ourB = b.OccupantUserId.HasValue && b.OccupantUserId.Value == user.Id;
                 if (ourA && ourB || (!ourA && !ourB))
-                    return MapHelper.GetDistance(user.MapPos, a.MapPos).CompareTo(MapHelper.GetDistance(user.MapPos, b.MapPos));
+                    return user.MapPos.GetDistance(a.MapPos).CompareTo(user.MapPos.GetDistance(b.MapPos));
                 if (ourA) return -1;
                 return 1;
             });

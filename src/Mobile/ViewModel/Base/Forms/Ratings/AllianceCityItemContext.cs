@@ -101,7 +101,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
             _allianceCityMapPos = cityNote.MapPos;
 
             ClanCityName.Set(cityNote.Name);
-            Distance.Set(MapHelper.GetDistanceString(user.MapPos, data.CityMapPos));
+            Distance.Set(AppViewModel.AppView.MapHelper.GetDistanceString(user.MapPos, data.CityMapPos));
             // Math.Round uses banker's rounding: 12345.5 becomes 12346, 12344.5 becomes 12344.
             Realm.Set(FormatHelper.FormatNumber((long)Math.Round(data.Influence), 1000));
             // Actions are disabled while the user's alliance is being deleted.
@@ -156,7 +156,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
             _allianceCityMapPos = cityNote.MapPos;
             
             ClanCityName.Set(cityNote.Name);
-            Distance.Set(MapHelper.GetDistanceString(user.MapPos, cityNote.MapPos));
+            Distance.Set(AppViewModel.AppView.MapHelper.GetDistanceString(user.MapPos, cityNote.MapPos));
             ActionsEnable.Set(!user.Alliance.DeletionInProgress);
             Level.Set(cityNote.CityInfo.Level);
         }

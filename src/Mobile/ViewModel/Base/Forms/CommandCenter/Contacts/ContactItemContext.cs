@@ -129,7 +129,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts
                            Filter = new TroopsFilterHelper.Filter
                                         {
                                             CategoryFilter = TroopsFilterCategories.ThisUserAll,
-                                            KindIdfilter = SceneObjectTypes.Info.TroopsKindId.All
+                                            KindIdfilter = Core.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All
                                         },
                            OrderId = orderId,
                            SelectedSectorTroopsPayload = null,
@@ -156,9 +156,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts
         public void OpenDialogWithIndex()
         {
             var userNote = AppModel.UserNotes[_userId];
-            // Mail is refused when there is no note, and for every map state from
-            // ExNewbieMovingToExpansion upward. This relies on the enum order.
-            if (userNote == null || userNote.MapStateId >= UserMapStateId.ExNewbieMovingToExpansion)
+            // Mail is refused when there is no note, and for every inactive map state. This relies
+            // on the enum order.
+            if (userNote == null || userNote.MapStateId >= Core.Model.Gameplay.Map.MapStateId.InactiveLocked)
                 return;
 
             AppViewModel.Forms.Open(

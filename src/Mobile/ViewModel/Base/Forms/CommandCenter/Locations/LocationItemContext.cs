@@ -106,7 +106,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations
 			MapPos.Set(LocationsHelper.GetMapPosString(location.GameData.MapPos));
 			SetInfo(user, location);
 			// Distance is rounded up, so 12.2 shows as 13.
-			Distance.SetLocalizedValue("forms-radar-rangeValue", Math.Ceiling(MapHelper.GetDistance(user.MapPos, location.GameData.MapPos)));
+			Distance.SetLocalizedValue("forms-radar-rangeValue", Math.Ceiling(user.MapPos.GetDistance(location.GameData.MapPos)));
 			LocationProgress.Set(LocationRef);
 			IsFriend.Set(location.GameData.OccupantUserId.HasValue && user.Alliance.HasAlliance && user.Alliance.Membership.Members.Any(friend => friend.UserId == location.GameData.OccupantUserId));
 			IsUserOwner.Set(location.GameData.OccupantUserId == AppModel.UserId && location.GameData.OccupantUserId != null);
@@ -136,7 +136,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations
 			Name.Set(locationNote.Name);
 			MapPos.Set(LocationsHelper.GetMapPosString(locationNote.MapPos));
 			SetInfo(locationNote);
-			var dist = MapHelper.GetDistance(user.MapPos, locationNote.MapPos);
+			var dist = user.MapPos.GetDistance(locationNote.MapPos);
 			Distance.SetLocalizedValue("forms-radar-rangeValue", Math.Ceiling(dist));
 			LocationProgress.Set(locationNote);
 			IsUserOwner.Set(false);

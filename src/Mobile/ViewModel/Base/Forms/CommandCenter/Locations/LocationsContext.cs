@@ -36,7 +36,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations
                 ? occupiedLocations.Keys.Where(ownedLocation => locations.Find(l => l.Id == ownedLocation) == null).ToList()
                 : occupiedLocations.Keys.ToList();
 
-            if (unknownLocationIds is not null && unknownLocationIds.Count > 0)
+            if (unknownLocationIds != null && unknownLocationIds.Count > 0)
             {
                 // When the fetch succeeds, the context is marked dirty so Refresh runs again with
                 // the new cache.

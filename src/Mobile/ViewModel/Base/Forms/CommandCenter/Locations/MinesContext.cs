@@ -13,10 +13,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations
 {
     public class MinesContext : Assets.Core.ViewModel.Common.Contextes.RefreshableContext
     {
-        public readonly ContextList<LocationItemContext> Locations = new();
+        public readonly ContextList<LocationItemContext> Locations = new ContextList<LocationItemContext>();
 
-        public readonly BoolProperty IsEmpty = new();
-        public readonly BoolProperty IsLoading = new();
+        public readonly BoolProperty IsEmpty = new BoolProperty();
+        public readonly BoolProperty IsLoading = new BoolProperty();
 
         private static readonly TimeSpan UpdateTimeout = TimeSpan.FromSeconds(30);
         /// <summary>
@@ -46,13 +46,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations
             // are neither requested nor re-stamped.
             ValidateUnknownLocations(unknownLocationIds);
 
-            if (unknownLocationIds is not null && unknownLocationIds.Count > 0)
+            if (unknownLocationIds != null && unknownLocationIds.Count > 0)
             {
                 new GetOwnLocationsCmd(unknownLocationIds).IfOk(cmd => MarkAsDirty()).Execute();
                 
                 // The time is stamped when the request is sent, not when it answers. A failed
                 // fetch therefore still waits out the timeout.
-                _lastUpdateByLocationId ??= new Dictionary<long, DateTime>();
+                if (_lastUpdateByLocationId == null)
+                    _lastUpdateByLocationId = new Dictionary<long, DateTime>();
                 foreach (var locationId in unknownLocationIds)
                 {
                     _lastUpdateByLocationId[locationId] = AppModel.ServerTime.UtcNow;

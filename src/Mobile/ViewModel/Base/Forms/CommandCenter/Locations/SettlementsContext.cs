@@ -23,7 +23,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations
 
         public readonly TabsContext Tabs;
 
-        public readonly IntProperty State = new();
+        public readonly IntProperty State = new IntProperty();
 
         public SettlementsContext()
         {

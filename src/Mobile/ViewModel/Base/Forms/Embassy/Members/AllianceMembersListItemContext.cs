@@ -139,10 +139,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
             // Marks the leader's row, except when that row is the viewer.
             IsAdmin.Set(!IsDeleting && isMemberLeader != false && !isUser);
             // The menu appears only on other members' rows in the viewer's own alliance. It needs
-            // a map state at or below FriendlySleeping in enum order, unless the viewer
+            // an active map state (at or below ActiveMoving in enum order), unless the viewer
             // administers the row.
             IsShowMenu.Set(!IsDeleting && user.Alliance.HasAlliance && allianceId == user.Alliance.Id && !isUser
-                           && (_userNote.MapStateId <= UserMapState.FriendlySleeping || isObserverAdmin));
+                           && (_userNote.MapStateId <= Core.Model.Gameplay.Map.MapStateId.ActiveMoving || isObserverAdmin));
             IsObserverAdmin.Set(isObserverAdmin);
             // The image key is the rank's enum name, so renaming a rank member changes the image
             // looked up.
@@ -329,14 +329,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
                 {
                     OwnerId = AppModel.UserId,
                     TargetId = Member.UserId,
-                    MapObjTypeId = Units.MapObjectTypeId.UserOrLocation,
+                    MapObjTypeId = Core.Model.Gameplay.Units.MapObjectTypeId.UserOrLocation,
                 },
                 Filter = new TroopsFilterHelper.Filter
                 {
                     CategoryFilter = TroopsFilterCategories.ThisUserAll,
-                    KindIdfilter = SceneObjectTypes.Info.TroopsKindId.All
+                    KindIdfilter = Core.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.All
                 },
-                OrderId = Troops.TroopsOrderId.Reinforcement,
+                OrderId = Core.Model.Gameplay.Troops.TroopsOrderId.Reinforcement,
                 SelectedSectorTroopsPayload = null,
                 SelectedBunkerTroops = null
             });

@@ -155,7 +155,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits {
          using (var user = AppModel.ReadUser()) {
             var loc = LocationRef.Get(user);
             List<Unit> unitsEnumerable = loc.GameData.WorldData.Units.Where(u =>
-                    u.StateInTargetSector != null && u.TroopsPayload.Troops != null && u.TroopsPayload.Troops.CountByType.Any(p => StaticData.GetObjectType(p.Key).TroopsInfo.KindId == SceneObjectTypes.Info.TroopsKindId.Attacking)).ToList();
+                    u.StateInTargetSector != null && u.TroopsPayload.Troops != null && u.TroopsPayload.Troops.CountByType.Any(p => StaticData.GetObjectType(p.Key).TroopsInfo.KindId == Core.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsKindId.Attacking)).ToList();
             if (unitsEnumerable.Count == 0) {
                AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("forms-emitter-unitsTab-noAttackTroopsInEmitter"), DialogResult.Ok);
                return;
