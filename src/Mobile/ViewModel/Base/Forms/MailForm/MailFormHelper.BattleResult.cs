@@ -274,10 +274,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
             _isDynamicMineExpired = true;
             _isDynamicMine = false;
 
-            // A sector of type None with a negative owner id refers to a location note keyed by
+            // A sector of type UserOrLocation with a negative owner id refers to a location note keyed by
             // the negated id. For example, SectorUserId -42 reads LocationNotes[42].
             if (br.AttackerUserId == userId &&
-                br.SectorTypeId == MapObjectTypeId.None && br.SectorUserId < 0)
+                br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId < 0)
             {
                 LocationNote note = AppModel.LocationNotes[-br.SectorUserId];
                 if (note == null) return;
@@ -371,7 +371,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
             // When someone else occupied a dynamic mine, the opponent's losses are limited to
             // attacking troops.
             if (br.AttackerUserId != userId)
-                if (br.AttackerTroopsOrder == TroopsOrderId.Occupation && br.SectorTypeId == MapObjectTypeId.None &&
+                if (br.AttackerTroopsOrder == TroopsOrderId.Occupation && br.SectorTypeId == MapObjectTypeId.UserOrLocation &&
                     br.SectorUserId < 0)
                 {
                     LocationNote note = AppModel.LocationNotes[-br.SectorUserId];
@@ -488,6 +488,44 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
             }
 
             ShieldEffect.SetEmpty();
+        }
+
+        /// <summary>
+        /// What the battle of a report brought: experience, the resources robbed or taken in a
+        /// raid, the rating points of each kind and the antigen gained. Zero amounts are left out.
+        /// </summary>
+        public static IEnumerable<Parameters> GetTrophiesContexts(UserReadGuard user, MessageBody body)
+        {
+            var br = body == null ? null : body.BattleResult;
+            if (br == null)
+                yield break;
+
+            if (br.Experience > 0)
+                yield return new Parameters { Trophy = Questinfo.Trophies.Types.Experience, DoubleValue = br.Experience, Count = br.Experience };
+
+            var resources = br.RobberyResult != null ? br.RobberyResult.Resources
+                : br.RaidResult != null ? br.RaidResult.ResourcesTaken : null;
+            if (resources != null)
+            {
+                foreach (ResourceTypeId typeId in Enum.GetValues(typeof(ResourceTypeId)))
+                {
+                    var value = resources.FromType(typeId);
+                    if (value > 0)
+                        yield return GetResParameters(typeId, value);
+                }
+            }
+
+            if (br.RatingPointsAttacker > 0)
+                yield return GetRatingParameters(RatingTypes.RatingPointsAttacker, br.RatingPointsAttacker);
+            if (br.RatingPointsDefender > 0)
+                yield return GetRatingParameters(RatingTypes.RatingPointsDefender, br.RatingPointsDefender);
+            if (br.RatingPointsRobber > 0)
+                yield return GetRatingParameters(RatingTypes.RatingPointsRobber, br.RatingPointsRobber);
+            if (br.RatingPointsRaids > 0)
+                yield return GetRatingParameters(RatingTypes.RatingPointsRaids, br.RatingPointsRaids);
+
+            if (br.AntigenGained.HasValue && br.AntigenGained.Value > 0)
+                yield return new Parameters { Trophy = Questinfo.Trophies.Types.Antigen, DoubleValue = br.AntigenGained.Value };
         }
 
         private static Parameters GetResParameters(ResourceTypeId typeId, double value)
@@ -741,7 +779,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
 
         private bool LocationIsTowerOrMiner(BattleResult br)
         {
-            if (br.SectorTypeId == MapObjectTypeId.None && br.SectorUserId < 0)
+            if (br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId < 0)
             {
                 LocationNote note = AppModel.LocationNotes[-br.SectorUserId];
                 if (note != null)
@@ -820,7 +858,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
                 {
                     raidLocation = user.Raids.Locations.FirstOrDefault(l => l.Id == oponentId);
                 }
-                else if (br.SectorTypeId == MapObjectTypeId.None && br.SectorUserId < 0)
+                else if (br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId < 0)
                 {
                     locationNote = AppModel.LocationNotes[-br.SectorUserId];
                 }
@@ -843,10 +881,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
             {
                 data.FilterSettings.MapObjTypeId = MapObjectTypeId.RaidLocation;
                 data.FilterSettings.TargetId = raidLocation.Id;
-                // A raid of any non-default kind is sent a defence order. The default kind is
+                // A raid of any non-default kind is sent reinforcements. The default kind is
                 // robbed.
-                data.OrderId = raidLocation.KindId != default(RaidKindTypeId)
-                                   ? TroopsOrderId.Defence
+                data.OrderId = raidLocation.KindId != default(RaidLocationKindId)
+                                   ? TroopsOrderId.Reinforcement
                                    : TroopsOrderId.Robbery;
             }
             else if (locationNote != null)
@@ -870,7 +908,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
                     else
                     {
                         data.OrderId = br.AttackerTroopsOrder == TroopsOrderId.Intelligence && !br.AttackerWon
-                                           ? TroopsOrderId.Observation
+                                           ? TroopsOrderId.Intelligence
                                            : TroopsOrderId.Occupation;
                     }
                     // Dynamic mine info is attached only when occupying, and only when this
@@ -889,7 +927,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
                 data.FilterSettings.MapObjTypeId = MapObjectTypeId.UserOrLocation;
                 data.FilterSettings.TargetId = userNote.Id;
                 data.OrderId = intelligentMissionFailed
-                                   ? TroopsOrderId.Observation
+                                   ? TroopsOrderId.Intelligence
                                    : TroopsOrderId.Robbery;
 
                 // User targets go through the robbery check, which opens its own form, so the
@@ -924,7 +962,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
             // Raid locations and negative-id location sectors share the location story. Any other
             // target uses the plain win story.
             if (br.SectorTypeId == MapObjectTypeId.RaidLocation ||
-                (br.SectorTypeId == MapObjectTypeId.None && br.SectorUserId < 0))
+                (br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId < 0))
             {
                 action = ShareActionBuilder.Build(ShareActionBuilder.OGStoryType.WinBattleOnLocation);
             }

@@ -21,6 +21,7 @@ using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using UnityEngine;
+using Resources = Assets.Core.Model.Gameplay.Common.Resources;
 
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Quests

@@ -239,8 +239,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 					return;
 			}
 
-			// Attacking locations sort troops with the distance-limited order, and other locations
-			// with the unlimited one.
+			// Attacking locations are robbed, and defensive locations get reinforcements, as the
+			// battle report's repeat button does.
 			AppViewModel.Forms.Open(FormType.TroopsSendingForm, new TroopsSendingContext.State()
 			{
 				FilterSettings = new TroopsFilterHelper.FilterSettings
@@ -253,7 +253,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 				{
 					CategoryFilter = TroopsFilterCategories.ThisUserAll
 				},
-				OrderId = IsAttacking ? TroopsOrderId.DistanceLimitedSetAscending : TroopsOrderId.DistanceUnlimitedSetAscending,
+				OrderId = IsAttacking ? TroopsOrderId.Robbery : TroopsOrderId.Reinforcement,
 				SelectedSectorTroopsPayload = null,
 				SelectedBunkerTroops = null
 			});

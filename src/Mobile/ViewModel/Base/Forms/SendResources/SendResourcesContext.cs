@@ -6,6 +6,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
     using Core.Model.Gameplay;
     using Core.Model.Gameplay.Common;
     using Core.Model.Gameplay.Common.SceneObjects;
+    using Core.Model.Gameplay.Common.SceneObjectTypes;
     using Core.Model.Gameplay.Units;
     using Core.Model.Gameplay.Units.Payloads;
     using Core.Model.Network.GameServer;
@@ -197,11 +198,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
                 var movingCaravans = user.Units.GetMovingCaravans().Count();
                 var userCaravansLimit = user.Technologies.GetMovingUnitCountLimit().CaravansCount;
 
-                // All caravans are on the move. At the top Trade_0 level only a notice is shown;
-                // below it the player is offered the Trade_0 tech info.
+                // All caravans are on the move. At the top trade gate level only a notice is shown;
+                // below it the player is offered the trade gate tech info.
                 if (movingCaravans == userCaravansLimit)
                 {
-                    var technology = user.Technologies[Technology.TechId.Trade_0];
+                    var technology = user.Technologies[(int)TechnologyTypeId.TradeGate];
                     if (technology.Level == technology.MaxLevel)
                     {
                         AppViewModel.Dialogs.OpenMessageBox(Core.Model.Common.Localization.Localizer.Instance.Localize("forms-sendResourcesForm-caravansCountLimitAlertMaxLevel"),
@@ -219,7 +220,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
                                 if (res == DialogResult.Yes)
                                 {
                                     AppViewModel.Forms.Open(FormType.TechInfoForm,
-                                                                new TechInfoContext.State((int)TechnologyId.Trade_0));
+                                                                new TechInfoContext.State((int)TechnologyTypeId.TradeGate));
                                 }
                             }
                         });
@@ -229,7 +230,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
             }
 
             // _payload is the one built by SliderValueChanged for the current quantity.
-            var cmd = new UnitSendCmd(AppModel.UserId, CurrentState.TargetUserId, _payload)
+            var cmd = new UnitSendCmd(AppModel.UserId, CurrentState.TargetUserId, _payload, null)
                 .IfStarting(cmd2 =>
                     {
                         _sent = true;
@@ -333,7 +334,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
                     return;
                 }
                 var toPos = allianceMember.MapPos;
-                var deliveryTime = user.Units.GetTimeSpan(_payload, fromPos, toPos, travelHome: true);
+                var deliveryTime = user.Units.GetTimeSpan(_payload, fromPos, toPos, false, false);
 
                 DeliveryTime.Set(FormatHelper.GetDateTimeString(deliveryTime, DateFormatModes.Full));
             }
@@ -361,7 +362,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
         {
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
-                if (user.Technologies.HasActiveTechnology(Technology.TechId.Porters_0))
+                if (user.Technologies.HasActiveTechnology((int)TechnologyTypeId.TransportService))
                 {
                     AppViewModel.Forms.Open(FormType.SendResourcesForm, new SendResourcesContext.State
                         {
@@ -378,7 +379,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.SendResources
                            if (result == DialogResult.Yes)
                            {
                                AppViewModel.Forms.Open(FormType.TechInfoForm,
-                                                           new TechInfoContext.State((int)TechnologyId.Porters_0));
+                                                           new TechInfoContext.State((int)TechnologyTypeId.TransportService));
                            }
                        }, null, null, false, ButtonColor.Red);
                 }

@@ -156,10 +156,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Locations
                     var mapPos = position;
                     new UnitSendCmd(
                         AppModel.UserId,
-                        targetLocationId: -LocationId, 
-                        payload: troopsPayload,
-                        targetUnitType: MapObjectTypeId.UserOrLocation,
-                        missionSectors: mapPos)
+                        -LocationId,
+                        null,
+                        troopsPayload,
+                        MapObjectTypeId.UserOrLocation,
+                        null,
+                        mapPos)
                         .IfOk(
                             cmd =>
                                 {

@@ -85,7 +85,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                 // the user was on.
                 if(battleResult.AttackerTroopsOrder == TroopsOrderId.Intelligence)
                 {
-                    kindId = opponentTroopskindId = TroopsKindId.Scout;
+                    kindId = opponentTroopskindId = TroopsKindId.Recon;
                 }
                 else
                 {
@@ -93,8 +93,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                     // GetWonState. An attacker gets offensive power for their own losses and
                     // defensive power for the opponent's.
                     var attackerIsPlayer = battleResult.AttackerUserId == user.Id;
-                    opponentTroopskindId = attackerIsPlayer ? TroopsKindId.Defensive : TroopsKindId.Offensive;
-                    kindId = attackerIsPlayer ? TroopsKindId.Offensive : TroopsKindId.Defensive;
+                    opponentTroopskindId = attackerIsPlayer ? TroopsKindId.Defensive : TroopsKindId.Attacking;
+                    kindId = attackerIsPlayer ? TroopsKindId.Attacking : TroopsKindId.Defensive;
                 }
 
                 // The right value holds the opponent's losses, counted as foreign troops (isOwn
@@ -307,7 +307,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
         public static bool IsRobbery(BattleResult br, MessageTypeId msgTypeId)
         {
             return br != null && (
-                (br.SectorTypeId == MapObjectTypeId.Sector && br.SectorUserId > 0 && br.AttackerTroopsOrder == TroopsOrderId.Robbery) ||
+                (br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId > 0 && br.AttackerTroopsOrder == TroopsOrderId.Robbery) ||
                  (msgTypeId == MessageTypeId.UserUnderNoviceProtection && br.AttackerTroopsOrder == TroopsOrderId.Robbery));
         }
 
@@ -329,7 +329,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
         /// </summary>
         public static bool IsUserSector(BattleResult br)
         {
-            return br != null && (br.SectorTypeId == MapObjectTypeId.Sector && br.SectorUserId >= 0);
+            return br != null && (br.SectorTypeId == MapObjectTypeId.UserOrLocation && br.SectorUserId >= 0);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                 return false;
             }
 
-            if (br.SectorTypeId != MapObjectTypeId.Sector || br.SectorUserId >= 0)
+            if (br.SectorTypeId != MapObjectTypeId.UserOrLocation || br.SectorUserId >= 0)
             {
                 return false;
             }
@@ -703,7 +703,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                 return null;
             }
 
-            if (br.SectorTypeId != MapObjectTypeId.Sector || br.SectorUserId >= 0)
+            if (br.SectorTypeId != MapObjectTypeId.UserOrLocation || br.SectorUserId >= 0)
             {
                 return null;
             }
@@ -1050,7 +1050,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
         private static string GetSectorPrefix(Message message)
         {
             var battleResult = message.Body.BattleResult;
-            if (battleResult != null && battleResult.SectorTypeId == MapObjectTypeId.Sector && battleResult.SectorUserId > 0)
+            if (battleResult != null && battleResult.SectorTypeId == MapObjectTypeId.UserOrLocation && battleResult.SectorUserId > 0)
             {
                 // Uses the user-sector template with an empty name and trims it, which leaves only
                 // its prefix word. Only player sectors (owner id above zero) get a prefix.
@@ -1169,7 +1169,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 
         public static string GetBattleResultTypeTitle(MilitaryReportItemContext.Result resultType)
         {
-            var localizationKey = resultType == MilitaryReportItemContext.Result.Victory ? "forms-battleResultForm-victoryTitle" : "forms-battleResultForm-defeatTitle";
+            var localizationKey = resultType == MilitaryReportItemContext.Result.Positive ? "forms-battleResultForm-victoryTitle" : "forms-battleResultForm-defeatTitle";
             return Localizer.Instance.Localize(localizationKey);
         }
 

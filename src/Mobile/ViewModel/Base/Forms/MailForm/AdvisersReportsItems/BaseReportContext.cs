@@ -37,7 +37,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 
 			// Edit mode is taken from the shared mail flag on every Set, not from this row.
 			UpdateEditMode();
-			DateTime.Set(value.Message.Body.Time.GetLocalDateTimeString(false, " ", null, value.DayFormat));
+			DateTime.Set(Localizer.GetLocalDateTimeString(value.Message.Body.Time, false, " ", null, value.DayFormat));
 			MessageId.Set(value.Message.Header.Id);
 			IsRead.Set(value.Message.Header.IsRead);
 			Message.Set(AdvisersReportHelper.GetReportText(value.Message));

@@ -90,7 +90,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
 					ResultType.Set((int)Result.Positive);
 					break;
 				case MessageTypeId.BattleResult:
-					ResultType.Set(value.Message.GetWonState() ? (int)Result.Positive : (int)Result.Negative);
+					ResultType.Set(AdvisersReportHelper.GetWonState(value.Message) ? (int)Result.Positive : (int)Result.Negative);
 					SetReportType(value.Message.Body.BattleResult.AttackerTroopsOrder);
 					// This is true only when the attacker id equals the negated current user id.
 					FirstAttack.Set(value.Message.Body.BattleResult.AttackerUserId == -1 * AppModel.UserId);

@@ -75,7 +75,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
  
          // Clear resources first so a reused item never shows the previous message's resources.
          // Only resource arrivals fill it again below.
-         Resources.Set(new Resources());
+         Resources.Set(new Core.Model.Gameplay.Common.Resources());
  
          _allianceId = value.Message.Body.AllianceId;
  
