@@ -33,8 +33,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
         public class Params
         {
             public QuestState State;
-            public Quests.Discount Discount;
-            public Quests.GlobalEvent Event;
+            public Discount Discount;
+            public GlobalEvent Event;
             public long EventId;
             public UsageType UsageType;
             public GlobalEventsHelper.EventType EventType;
