@@ -28,7 +28,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
     public readonly Core.StringProperty Comment = new Core.StringProperty();
     public readonly Core.BoolProperty IsCanWrtiteNewMessage = new Core.BoolProperty();
     
-    public readonly Core.ContextList<SupportDialogMilitaryListItem> Items = new Core.ContextList<SupportDialogMilitaryListItem>();
+    public readonly Core.ContextList<SupportDialogListItem> Items = new Core.ContextList<SupportDialogListItem>();
     public readonly StarsHolderContext RateContext = new StarsHolderContext();
 
     protected override void OnEnabled()
@@ -91,7 +91,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
       // Rating is offered only on a closed ticket that still needs one, and starts at 5 of 5
       // stars.
       ShowRate.Set(CurrentState.IsClosed && CurrentState.NeedRate);
-      Items.Set(GetItems(posts));
+      SetItems(GetItems(posts));
       if (ShowRate)
       {
         RateContext.Init(5, true);
@@ -104,7 +104,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
       ShowAttach.Set(AppViewModel.KayakoSupport.HasAttachemt);
     }
 
-    private static IEnumerable<TicketPost> GetItems(IEnumerable<TicketPost> messages)
+    /// <summary>
+    /// Each post becomes a list item; a flavour may bind its own item type.
+    /// </summary>
+    protected virtual void SetItems(IEnumerable<TicketPost> items)
+    {
+      Items.GetSetter(items).Set<SupportDialogMilitaryListItem>();
+    }
+
+    protected virtual IEnumerable<TicketPost> GetItems(IEnumerable<TicketPost> messages)
     {
       // A null sequence becomes an empty list rather than an error.
       if (messages == null)

@@ -99,7 +99,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
 			TicketTypeFilters.Set(ticketsTypesList);
 			// Label order must match the Status enum, because IsNeedToDisplay casts the index to
 			// it.
-			StatusFilters.Set(Localizer.GetLocalized("forms-supportForm-filter-all", "forms-supportForm-filter-open", "forms-supportForm-filter-notRead", "forms-supportForm-filter-closed"), 0, isRequired: true);
+			StatusFilters.Set(new[] { "forms-supportForm-filter-all", "forms-supportForm-filter-open", "forms-supportForm-filter-notRead", "forms-supportForm-filter-closed" }, 0);
 
 			Inited.Set(true);
 		}

@@ -325,7 +325,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms
         {
             // Shows an alert and returns false when the sector has no radar. Choosing OK opens the
             // building shop at the radar's target slot.
-            var radarBuilding = user.Sector.GetBuildingByType((int)ObjectTypeId.Radar);
+            var radarBuilding = user.Sector.GetBuildingByType(SceneObjectTypeId.RadarStation);
             if (radarBuilding == null)
             {
                 AppViewModel.Alerts.Open(PopupType.AlertPopup, new Common.Contextes.States.AlertPopupContextState()
@@ -343,7 +343,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms
                         // longer be usable, so it takes its own read.
                         using (var user1 = AppModel.ReadUser())
                         {
-                            targetId = user1.Sector.GetTargetSlot((int)ObjectTypeId.Radar);
+                            targetId = user1.Sector.GetTargetSlot(SceneObjectTypeId.RadarStation);
                         }
                         AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShop.BuildingShopContext.State()
                         {
@@ -381,6 +381,19 @@ namespace Assets.Mobile.ViewModel.Base.Forms
                 return true;
 
             AppViewModel.Dialogs.OpenMessageBox(Localizer.SafeLocalize("forms-bank-notAvailable"), Common.Misc.DialogResult.Ok, true, null, null, null, false, Common.Navigation.ButtonColor.Red);
+            return false;
+        }
+
+        /// <summary>
+        /// The event selector opens only when there is an event to show in it, finished ones
+        /// included; otherwise a message says so.
+        /// </summary>
+        public static bool CheckCanOpenEventForm(UserReadGuard user)
+        {
+            if (Helpers.GlobalEventsHelper.GetGlobalEventContextToShow(user, null, true) != null)
+                return true;
+
+            AppViewModel.Dialogs.OpenMessageBox(Localizer.SafeLocalize("forms-globalEventSelector-noEvents"), Common.Misc.DialogResult.Ok, true, null, null, null, false, Common.Navigation.ButtonColor.Red);
             return false;
         }
 
