@@ -4,6 +4,7 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
+using AllianceEffectsStaticData = Assets.Core.Model.Gameplay.Alliances.Tactics.AllianceEffectsStaticData;
 using Assets.Core.Model.Gameplay.Alliances.Tactics.Commands;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;

@@ -72,7 +72,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
                     bmItems = BlackMarketItemsProvider.GetResourceAccelerationItems(user, BlackMarketItemsProvider.State.AllItems).Where(
                         bmI =>
                             {
-                                var type = bmI.Item.ResourcesBoostData.Resources.GetResourceBoostTypeId();
+                                var type = BlackMarketItemHelper.GetResourceBoostTypeId(bmI.Item.ResourcesBoostData.Resources);
                                 // Items without a single resource type apply to every resource and
                                 // are kept.
                                 return !type.HasValue || type.Value == resourceTypeId.Value;

@@ -47,7 +47,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
             // Union drops elements equal under the element type's default equality, so an item in
             // two lists is counted as expired once.
             ExpiredItemsCount.Set(UnitsItems
-                .Union(SectorItems)
+                .Union<ActiveEffectItemContext>(SectorItems)
                 .Union(ResourcesItems)
                 .Union(MiscItems).Count(context => context.IsExpired));
         }

@@ -31,7 +31,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
                     // maintenance reduction item is on sale.
                     case EffectTypeId.MoneyConsumptionReduce:
                         if (AppModel.Settings.Features.NewResourceBoostsEnabled
-                            && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[BlackMarketItemType.ArmyMaintenanceCostReduce].Count > 0)
+                            && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.ResourceConsumptionItems].Count > 0)
                         {
                             yield return effect;
                         }
@@ -57,7 +57,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
 					case EffectTypeId.UserAutoMoveTroopsBunker:
 						// Requires a bunker auto-repair item whose effect is this exact type, not
 						// just any item of that category.
-						if (AppModel.Settings.Features.UnitAutoHideEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[BlackMarketItemType.BunkerAutoRepair].Any(item => item.EffectData.TypeId == EffectTypeId.UserAutoMoveTroopsBunker))
+						if (AppModel.Settings.Features.UnitAutoHideEnabled && StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.EffectItems].Any(item => item.EffectData.TypeId == EffectTypeId.UserAutoMoveTroopsBunker))
 						    yield return effect;
 						break;
 				}

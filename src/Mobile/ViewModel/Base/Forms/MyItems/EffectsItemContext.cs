@@ -29,9 +29,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
         {
             // Stored before the lists are built; SetTime uses it at the next normalized refresh,
             // not now.
-            TimeToExpire = effects.GetTime();
+            TimeToExpire = AllianceTacticsHelper.GetTime(effects);
             List<EffectItemBaseContext.State> buffList, debuffList;
-            effects.FillEffectsLists(out buffList, out debuffList);
+            AllianceTacticsHelper.FillEffectsLists(effects, out buffList, out debuffList);
             
             BuffList.Set(user, buffList);
             DebuffList.Set(user, debuffList);

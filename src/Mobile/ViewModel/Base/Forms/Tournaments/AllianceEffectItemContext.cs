@@ -1,5 +1,6 @@
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay.Alliances.Tactics;
+using AllianceEffectsStaticData = Assets.Core.Model.Gameplay.Alliances.Tactics.AllianceEffectsStaticData;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
