@@ -73,7 +73,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
                 rows.Add(context);
             }
             
-            var item = rows[j][i];
+            var item = rows[j].Elements[i];
             item?.Set(treeElement);
         }
 

@@ -115,9 +115,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
                     // reload. It is retried on later pages until such an item exists.
                     if (!_headerSet)
                     {
-                        if (Alliances.Count(a => !(bool)a.IsInvitation) != 0)
+                        if (Alliances.Count<AllianceListItemContext>(a => !(bool)a.IsInvitation) != 0)
                         {
-                            Alliances.First(a => !(bool)a.IsInvitation)
+                            Alliances.First<AllianceListItemContext>(a => !(bool)a.IsInvitation)
                                 .SetHeader(Localizer.Instance.Localize("forms-embassyForm-recommendedGroupHeader"));
                             _headerSet = true;
                         }
@@ -154,7 +154,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 
                 Alliances.AddRange(list);
                 if (Alliances.Count != 0)
-                    Alliances.First().SetHeader(Localizer.Instance.Localize("forms-embassyForm-invitationsGroupHeader"));
+                    Alliances.First<AllianceListItemContext>().SetHeader(Localizer.Instance.Localize("forms-embassyForm-invitationsGroupHeader"));
             }
         }
 
@@ -201,7 +201,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
             if (removedIndex != 0)
                 return;
 
-            var newheader = Alliances.FirstOrDefault(a => (bool)a.IsInvitation);
+            var newheader = Alliances.FirstOrDefault<AllianceListItemContext>(a => (bool)a.IsInvitation);
             if (newheader == null)
                 return;
             newheader.ShowHeader.Set(true);

@@ -195,7 +195,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
             // Sends the per-sending cost from the last Refresh, only after the player confirms. On
             // success the tab is marked dirty so progress re-reads.
             var cmd = new ContributeResourcesCmd(_id, _upgradeCost, false);
-            Action onOkCallback = cmd.BlockUi().IfOk(delegate { MarkAsDirty(); }).Execute;
+            Action onOkCallback = cmd.BlockUi().IfOk(delegate() { MarkAsDirty(); }).Execute;
             AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, new MiniBankPurchaseConfirmationContext.State(_upgradeCost, onOkCallback, Localizer.Instance.Localize("popup-purchaseConformation-emitterUpgradeDescription"), Localizer.Instance.Localize("popups-purchaseConformationPopup-button-confirm")));
         }
 
@@ -211,7 +211,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
             // An empty resource set with the flag set to true. Only the fortification check blocks
             // this request.
             var cmd = new ContributeResourcesCmd(_id, new Resources(), true);
-            cmd.BlockUi().IfOk(delegate { MarkAsDirty(); }).Execute();
+            cmd.BlockUi().IfOk(delegate() { MarkAsDirty(); }).Execute();
         }
 
         public void OnSendResources()
@@ -255,7 +255,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
                 // FullUpgradeCost last shown.
                 var resPrice = user.Shop.GetTowerBoostUpgradePrice(location);
                 var cmd = new ContributeResourcesCmd(_id, resPrice, false);
-                Action onOkCallback = cmd.BlockUi().IfOk(delegate { MarkAsDirty(); }).Execute;
+                Action onOkCallback = cmd.BlockUi().IfOk(delegate() { MarkAsDirty(); }).Execute;
                 AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, new MiniBankPurchaseConfirmationContext.State(resPrice, onOkCallback));
             }
         }

@@ -106,7 +106,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
       {
         if (hasPermission)
         {
-          SelectedEmitterChanged(Emitters.First());
+          SelectedEmitterChanged(Emitters.First<SmallEmittersListItemContext>());
         }
       }
       

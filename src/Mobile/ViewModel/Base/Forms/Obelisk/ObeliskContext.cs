@@ -175,7 +175,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Obelisk
 					records.AddRange(GetRows(records.Count, maximumHeight));
 				}
 				TreeRowContext<SkillsItemContext> row = records[y];
-				SkillsItemContext skillsItemContext = row[x];
+				SkillsItemContext skillsItemContext = row.Elements[x];
 				skillsItemContext.Set(user, GetState(item));
 			}
 			SkillTreeRows.Set(records);

@@ -336,7 +336,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
         {
             var cmd = new DeclineAllianceInvitationCmd(invitation);
 
-            cmd.IfOk(delegate
+            cmd.IfOk(delegate()
             {
                 // Declining rebuilds everything from scratch, invitations included, so the
                 // declined one disappears.

@@ -185,7 +185,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.ScientificCenter
                 ));
             }
 
-            var technologyContext = rows[y][x];
+            var technologyContext = rows[y].Elements[x];
 
             if (technologyContext != null)
                 technologyContext.Set(treeElement);

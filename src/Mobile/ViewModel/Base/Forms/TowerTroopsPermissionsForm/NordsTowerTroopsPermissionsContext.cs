@@ -41,7 +41,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm
             // Members in the three lowest ranks are never listed, so they can never be granted
             // either permission here.
             var result =
-                user.Alliance.Membership.Members.Where(m => !user.Alliance.CheckIsOneOfThreeLowRangs(m))
+                user.Alliance.Membership.Members.Where<NordsMemberPermissionListItemContext>(m => !user.Alliance.CheckIsOneOfThreeLowRangs(m))
                     .Select(
                         member =>
                         {
@@ -72,7 +72,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm
         {
             // Sends the full set of members whose tower permission is on, rather than only the
             // changes.
-            var command = new SetMembersPermittedToReturnTowerTroopsCmd(Members.Where(m => (bool)m.PermissiontSet).Select(m => m.MemberId).ToList());
+            var command = new SetMembersPermittedToReturnTowerTroopsCmd(Members.Where<NordsMemberPermissionListItemContext>(m => (bool)m.PermissiontSet).Select(m => m.MemberId).ToList());
             command.IfFinished((IGameCmd cmd) =>
             {
                 SetPermissionsToReturnTowerTroopsFromSlots();
@@ -81,7 +81,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm
 
         private void SetPermissionsToReturnTowerTroopsFromSlots()
         {
-            var command = new SetMembersPermittedToReturnTowerTroopsFromSlots(Members.Where(m => (bool)m.ReturnFromSlotPermissiontSet).Select(m => m.MemberId).ToList());
+            var command = new SetMembersPermittedToReturnTowerTroopsFromSlots(Members.Where<NordsMemberPermissionListItemContext>(m => (bool)m.ReturnFromSlotPermissiontSet).Select(m => m.MemberId).ToList());
             command.IfFinished((IGameCmd cmd) =>
                           {
                             Assets.Core.ViewModel.AppViewModel.Forms.OpenPrevious();

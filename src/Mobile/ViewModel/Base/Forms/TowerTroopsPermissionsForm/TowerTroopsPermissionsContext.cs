@@ -70,13 +70,13 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm
         {
             if (CurrentState.IsReturnAttackPermissions)
             {
-                new SetMembersPermittedToReturnTowerTroopsCmd(Members.Where(m => m.HasPermission).Select(m => m.MemberId).ToList())
+                new SetMembersPermittedToReturnTowerTroopsCmd(Members.Where<MemberPermissionListItemContext>(m => m.HasPermission).Select(m => m.MemberId).ToList())
                     .IfOk(cmd => AppViewModel.Forms.OpenPrevious())
                     .Execute();
             }
             else
             {
-                new SetMembersPermittedToReturnTowerTroopsFromSlots(Members.Where(m => m.HasPermission).Select(m => m.MemberId).ToList())
+                new SetMembersPermittedToReturnTowerTroopsFromSlots(Members.Where<MemberPermissionListItemContext>(m => m.HasPermission).Select(m => m.MemberId).ToList())
                     .IfOk(cmd => AppViewModel.Forms.OpenPrevious())
                     .Execute();
             }

@@ -61,7 +61,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 		{
 			AllianceHelpRequests
 			.GetSetter(GetSortedAllianceHelpRequests(user))
-			.Set(user);
+			.Set<T>(user);
 		}
 
 		protected virtual IEnumerable<AllianceHelpRequestItemBaseContext.State> GetSortedAllianceHelpRequests(UserReadGuard user)

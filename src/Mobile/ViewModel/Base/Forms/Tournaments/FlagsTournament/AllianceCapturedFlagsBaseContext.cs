@@ -75,13 +75,13 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
             // Collects owner and holder alliance ids for the tournament. On success it moves on to
             // the city notes.
             var cmd = new Assets.Core.Model.Gameplay.Alliances.Notes.AllianceGetNotesCmd(GetAllianceIdList(GetFlagsList(user, prototypeId), GetFlagsLocationsList(user, prototypeId), prototypeId).ToList(), true);
-            cmd.IfStarting(delegate {
+            cmd.IfStarting(delegate() {
                                        AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked);
                                        _isLoading = true;
-                                   }).IfFinished(delegate {
+                                   }).IfFinished(delegate() {
                                                              AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
                                                              _isLoading = false;
-                                                         }).IfOk(delegate { UpdateLocationNotes(prototypeId); }).IfError(delegate { MarkAsDirty(); }).Execute();
+                                                         }).IfOk(delegate() { UpdateLocationNotes(prototypeId); }).IfError(delegate() { MarkAsDirty(); }).Execute();
         }
 
         private void UpdateLocationNotes(int prototypeId)
@@ -107,13 +107,13 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
             }
 
             var cmd = new GetLocationNotesCmd(list);
-            cmd.IfStarting(delegate {
+            cmd.IfStarting(delegate() {
                                AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked);
                                _isLoading = true;
-                           }).IfFinished(delegate {
+                           }).IfFinished(delegate() {
                                                      AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
                                                      _isLoading = false;
-                                                 }).IfOk(delegate {
+                                                 }).IfOk(delegate() {
                                                              _isLoaded = true;
                                                              MarkAsDirty();
                                                          }).Execute();

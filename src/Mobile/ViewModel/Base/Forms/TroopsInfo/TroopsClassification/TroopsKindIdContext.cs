@@ -123,7 +123,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
                 var suppTroops = TroopsSendingHelper.GetSelectedSupportGroup(
                     StrategyTroopsList, _existantSupportGroupTroops, _paramsData.GeneralParams.UsageType);
 
-                foreach (var troop in StrategyTroopsList.Where(troop => troop.Type == TroopType.Strategy))
+                foreach (var troop in StrategyTroopsList.Where<TroopItemContext>(troop => troop.Type == TroopType.Strategy))
                 {
                     var exist = user.Troops.GetStrategyExistingSupportGroup(
                         troop.SceneObjType, suppTroops, troop.SelectableTroop.SelectedQuantity);
