@@ -47,9 +47,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingLevelsInfo
 			var sceneObject = CurrentState.SceneObjectRef.Get(user);
 
 			var states = BuildingInfoHelper.GetBuildingStateType(sceneObject);
-			// The description type is taken at the maximum level as not upgradable, so it stays
-			// the same whatever the current level.
-			var descriptionType = BuildingInfoHelper.GetBuildingDescriptionType(sceneObject, sceneObject.MaxLevel, isUpgradable : false, bonusType : BuildingInfoHelper.BuildingBonusType.CurrentLevel, stateType : states);
+			// The description type is taken at the maximum level without dependent objects, so it
+			// stays the same whatever the current level.
+			var descriptionType = BuildingInfoHelper.GetBuildingDescriptionType(sceneObject, sceneObject.MaxLevel, dependentObjExistance : false, bonusType : BuildingInfoHelper.BuildingBonusType.CurrentLevel, stateType : states);
 
 			// This must be set before GetLevelsInfo runs, because every level state copies
 			// DescriptionTypeId.Value.

@@ -126,7 +126,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.ChooseHeroForm
             RaceIndex.Set((int) currentInfo.CharacterRace);
             HeroIndex.Set(id);
 
-            Character.Set(id);
+            Character.Set(id, false);
             Character.ResetCameraTrigger.Set();
 
             // A race that is not listed keeps the previous RaceTitle.

@@ -259,12 +259,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
                 var improveTime = user.Dragon.GetAbilityImprovementTime(levelInfo);
                 ConstructionSeconds.Set(improveTime.GetDateTimeString(DateFormatModes.Short));
 
-                ResourcesPrice.Set(levelInfo.ImprovementPrice.Resources, missing: GetMissingResources(user));
+                ResourcesPrice.Set(levelInfo.ImprovementPrice.Resources, missingResources: GetMissingResources(user));
                 DragonResourcesPrice.Set(
                     levelInfo.ImprovementPrice.DragonResources,
-                    missing: GetMissingDragonResources(user),
-                    points: (int)levelInfo.ImprovementPrice.DragonPoints,
-                    missingPoints: GetMissingDragonPoints(user));
+                    missingResources: GetMissingDragonResources(user),
+                    dragonPoints: (int)levelInfo.ImprovementPrice.DragonPoints,
+                    missingDragonPoints: GetMissingDragonPoints(user));
             }
         }
 

@@ -244,14 +244,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 
 			if (_allianceCityId != null)
 			{
-				TournamentHelper.ValidateAllianceCityActions(_allianceCityId.Value, _allianceId, SendBurnLevel);
+				TournamentHelper.ValidateAllianceCityActions(_allianceCityId.Value, _allianceId, SendBurnLevel, true);
 			}
 		}
 		public void OnIntelligence()
 		{
 			if (_allianceCityId != null)
 			{
-				TournamentHelper.ValidateAllianceCityActions(_allianceCityId.Value, _allianceId,  SendSpy, isForTroops: false);
+				TournamentHelper.ValidateAllianceCityActions(_allianceCityId.Value, _allianceId,  SendSpy, isAttack: false);
 			}
 		}
 

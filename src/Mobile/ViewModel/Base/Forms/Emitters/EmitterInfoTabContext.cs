@@ -116,7 +116,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
             UpgradesOccupancy.Set(!IsMaxLevel ? ((float)howMuchTowerCanAccept / updateSendingsCount) : 1);
 
             AntigenCount.Set(string.Format("{0}[-]/{1}", data.Antigen, staticData.AntigenLimitByLevel[data.Level - 1]));
-            AntigenOccupancy.Set(((float)data.Antigen / staticData.AntigenLimitByLevel[data.Level - 1]));
+            AntigenOccupancy.Set((float)((float)data.Antigen / staticData.AntigenLimitByLevel[data.Level - 1]));
 
             // Only a Leader or Deputy may move antigen.
             ShowSendAntigenButton.Set(user.Alliance.UserRankId == AllianceMemberRankId.Leader || user.Alliance.UserRankId == AllianceMemberRankId.Deputy);

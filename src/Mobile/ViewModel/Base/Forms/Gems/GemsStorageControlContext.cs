@@ -64,7 +64,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 
 		private Action<long, int, int> _onGemSelected;
 
-		private GemsHelper.FilterGemTroopsType _filterGemByTroopsType = GemsHelper.FilterGemTroopsType.None;
+		private GemsHelper.FilterGemTroopsType _filterGemByTroopsType = GemsHelper.FilterGemTroopsType.All;
 
 		private int _filterGemByTroopsGroup = -1;
 
@@ -222,7 +222,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 			// A gem counts as attack when its first level has an AttackBonus above zero; every
 			// other gem counts as defence.
 			bool flag3 = gem.Type.GemInfo.LevelInfos.First<GemLevelInfo>().Bonus.AttackBonus > 0.0;
-			if (this._filterGemByTroopsType == GemsHelper.FilterGemTroopsType.None)
+			if (this._filterGemByTroopsType == GemsHelper.FilterGemTroopsType.All)
 			{
 				flag = true;
 			}

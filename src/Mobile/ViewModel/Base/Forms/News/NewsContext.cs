@@ -302,9 +302,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
             {
                 var qs = user.Quests.OpenedStates.FirstOrDefault(i => i.PrototypeId == action.ArgInt);
                 var quest = user.Quests.GetByPrototype(action.ArgInt.Value);
-                // Shown only when the prototype exists and its opened state is NotStarted or
+                // Shown only when the prototype exists and its opened state is New or
                 // InProgress. Finished quests get no button.
-                ShowGoto.Set(quest != null && qs != null && (qs.StateId == QuestStateId.NotStarted || qs.StateId == QuestStateId.InProgress));
+                ShowGoto.Set(quest != null && qs != null && (qs.StateId == QuestStateId.New || qs.StateId == QuestStateId.InProgress));
                 ButtonText.SetLocalizedValue("forms-news-buttonAction-gotoQuest");
             }
         }
@@ -476,7 +476,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
 
                 // Treasure quests that are not started or in progress open the treasure box
                 // instead of the quest info form.
-                if (quest.CategoryId == QuestCategoryId.Treasure && qs != null && (qs.StateId == QuestStateId.NotStarted || qs.StateId == QuestStateId.InProgress))
+                if (quest.CategoryId == QuestCategoryId.Treasure && qs != null && (qs.StateId == QuestStateId.New || qs.StateId == QuestStateId.InProgress))
                     AppViewModel.Forms.Open(FormType.TreasureBoxForm);
                 else 
                     AppViewModel.Forms.Open(FormType.QuestInfoForm, new QuestInfoContext.State(UserRef.Make(user, qs)));

@@ -30,9 +30,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.PlayerLevelsInfoForm
 			// at level 10.
 			IsEarned.Set(value.ByUserLevel <= user.Experience.Level);
 			// Values follow OpenedFeatureType order: 0 Functional, 1 Building, 2 Technology.
-			// Non-building kinds stay 0.
+			// Kinds other than scene objects stay 0.
 			int type = 0; // Functional
-			if (value.Kind == OpenedFeatureKind.Building)
+			if (value.Kind == OpenedFeatureKindId.SceneObject)
 			{
 				type = !StaticData.GetObjectType((int) value.TypeId).IsTechnology ? 1 : 2;
 			}

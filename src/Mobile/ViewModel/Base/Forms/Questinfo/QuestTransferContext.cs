@@ -182,8 +182,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
             // Units with support parameters always open from the black market, whatever the
             // required count.
             var sotState = soType.TroopsInfo.SupportParameters != null
-                ? new UnitInfoContext.State(soType, UnitInfoContext.UnitSource.BlackMarket, null, TroopsOwnerType.Own, null)
-                : new UnitInfoContext.State(soType, source, null, TroopsOwnerType.Own, null);
+                ? new UnitInfoContext.State(soType, UnitInfoContext.UnitSource.BlackMarket, null, TroopsOwnerType.Own, default(UserRef<Core.Model.Gameplay.Locations.Location>))
+                : new UnitInfoContext.State(soType, source, null, TroopsOwnerType.Own, default(UserRef<Core.Model.Gameplay.Locations.Location>));
 
             AppViewModel.Forms.OpenSync(FormType.UnitInfoForm, sotState);
         }

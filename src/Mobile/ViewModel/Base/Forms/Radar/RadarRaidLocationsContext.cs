@@ -79,7 +79,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 
 		protected override void Initialize(UserReadGuard user)
 		{
-			var radarBuilding = user.Sector.GetBuildingByType(Kinds.Radar);
+			var radarBuilding = user.Sector.GetBuildingByType(SceneObjectTypeId.RadarStation);
 			if (radarBuilding == null)
 				throw new System.NullReferenceException("Radar building os not present on the sector. Cannot open radar form.");
 

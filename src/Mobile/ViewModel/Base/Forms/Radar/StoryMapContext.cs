@@ -109,14 +109,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 		}
 
 		/// <summary>
-		/// Returns the zero-based index of the last item whose state is not Missing. With no such
+		/// Returns the zero-based index of the last item whose state is not Unavailable. With no such
 		/// item it returns 0, the same result as when only the first item is unlocked.
 		/// </summary>
 		public int GetLastLevelUpUnlockedItem()
 		{
 			for (var i = _levelUpMissions.Count - 1; i >= 0; i--)
 			{
-				if (_levelUpMissions[i].State.Value != (int) MissionStoryState.Missing)
+				if (_levelUpMissions[i].State.Value != (int) StoryMapItemContext.MapItemState.Unavailable)
 					return i;
 			}
 

@@ -665,7 +665,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
         {
             // A null list and an empty list both count as no requirements. The only missing items
             // tolerated are the two tech level upgrade pack types.
-            return missingObjects == null || missingObjects.All(o => o.RequiredType == RequiredType.BlackMarketPackItem && (o.TypeId == (int) BlackMarketPackType.BlackMarketTechLevelUpgrade || o.TypeId == (int) BlackMarketPackType.BlackMarketTechLevelUpHigher));
+            return missingObjects == null || missingObjects.All(o => o.RequiredType == RequiredType.BlackMarketPackItem && (o.TypeId == (int) BlackMarketPackType.UpgradeTechnology1 || o.TypeId == (int) BlackMarketPackType.UpgradeTechnology2));
         }
 
         private void SetResourcesData(UserReadGuard user, SceneObject so)
@@ -677,7 +677,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                 var levelInfo = so.Type.SaleableInfo.GetLevelInfo(so.NextLevel);
                 var additionalResources = AdditionalResources.GetAdditionalResources(levelInfo);
 
-                SaleInfo.Value.Price.Set(user, levelInfo.Price, string.Empty, missingResources: so.Buyable.MissingResources, activeResource: additionalResources);
+                SaleInfo.Value.Price.Set(user, levelInfo.Price, string.Empty, missingResources: so.Buyable.MissingResources, additionalResources: additionalResources);
                 SetInstantPrice(user, so, additionalResources);
                 // Boost data is recomputed here as well, so a normalized refresh also updates the
                 // boost price.
@@ -910,7 +910,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                 if(missingObj != null)
                 {
                     var headerLocalizationKey = "forms-blackMarketItems_technologyUpgradeHeader";
-                    if(missingObj.TypeId == (int) BlackMarketPackType.BlackMarketTechLevelUpHigher)
+                    if(missingObj.TypeId == (int) BlackMarketPackType.UpgradeTechnology2)
                     {
                         headerLocalizationKey = "forms-blackMarketItems_technologyHigherLevelUpgradeHeader";
                     }

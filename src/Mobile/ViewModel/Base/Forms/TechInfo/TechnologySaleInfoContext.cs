@@ -41,7 +41,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
 				{
 					using (UserReadGuard userReadGuard = AppModel.ReadUser())
 					{
-						Experience.Set(userReadGuard.Experience.GetPoints(sceneObject));
+						Experience.Set(userReadGuard.Experience.GetPoints(sceneObject, true));
 					}
 				}
 			}

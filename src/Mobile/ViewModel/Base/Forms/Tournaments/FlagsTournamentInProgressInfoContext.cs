@@ -61,7 +61,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 							StatisticsType = TournamentStatsType.AllianceCityFlags,
 							CollectedPoints = (int)user.Alliance.Tactics.GetOwnTournamentPoints(user, questState.PrototypeId),
 							PointsVisibility = true,
-							Callback = _onOpenFlagsTab
+							// The flag points are won on the other alliances' flags.
+							Callback = () => { if (_onOpenFlagsTab != null) _onOpenFlagsTab((int)FlagsTournament.TournamentFlagsTabContext.Tab.OtherAlliancesFlags); }
 						});
 						AllianceFlagRequirment.Set(user, questState, note, _onOpenFlagsTab);
 						Reward.Set(user, questState);

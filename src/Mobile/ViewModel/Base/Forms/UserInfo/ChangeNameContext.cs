@@ -192,5 +192,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo {
 			// MarkAsDirty after buying lets the next refresh update the stock count and IsBought.
 			BuyItem(_item.GetPrice(), _item.Id, MarkAsDirty);
 		}
+
+		/// <summary>
+		/// After the purchase is confirmed, one item is bought and onBought runs on success.
+		/// </summary>
+		private static void BuyItem(Core.Model.Gameplay.Common.Resources price, int itemId, Action onBought) {
+			MiniBankHelper.ValidatePurchase(new MiniBankHelper.Params {
+				Price = price,
+				OnOkCallback = () => new Core.Model.Gameplay.Shop.BlackMarket.Commands.BuyBlackMarketItemCmd(itemId).IfOk(() => onBought()).Execute()
+			});
+		}
 	}
 }

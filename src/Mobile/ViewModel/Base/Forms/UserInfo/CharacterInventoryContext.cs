@@ -189,7 +189,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 			// A default type is used when the player has no character data.
 			var characterTypeId = gameData.CharacterData == null ? DefaultCharacterTypeId : gameData.CharacterData.TypeId;
 			CharacterId.Set(characterTypeId);
-			Character.Set(characterTypeId);
+			Character.Set(characterTypeId, false);
 			InventoryBonuses.Set(gameData, userId);
 			LeftSlots.Set(user, SetSlots(true, gameData));
 			RightSlots.Set(user, SetSlots(false, gameData));

@@ -97,7 +97,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterConversion
             // Conversion is hidden when the tower holds no antigen, is at level 1, or the member's
             // rank lacks the antigen permission.
             var mutationAvailability = emitterEmpty || emitterIsLevelOne || permitionExistance == false
-                ? TroopMutationType.Hiden
+                ? TroopMutationType.None
                 : TroopMutationType.Allowed;
             TroopsContext.Params parameters = new TroopsContext.Params
             {

@@ -149,6 +149,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterUnits
         {
             var payFree = unitSlots.Where(s => !UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId));
             var slots = isPayFree ? SortPayFreeTowerSlots(unitSlots.Where(s => UnitHelper.CheckIfIsFreeUnitSlot(s.SlotId))) : payFree;
+            // A free slot is unavailable to a player who already holds another slot here.
+            var unitInOtherSlot = unitSlots.Any(s => s.UserId == AppModel.UserId);
             foreach (var slot in slots)
             {
                 yield return ContextUtils.Make<EmitterUnitsSlotItem, TroopInSectorItemContext.Params>(user, new TroopInSectorItemContext.Params()
@@ -156,7 +158,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterUnits
                     Location = location,
                     UnitsSlot = slot,
                     Filter = TroopsHelpers.TroopsFilterCategories.AllyUnitsAll,
-                    ItemUsageType = isPayFree ? TroopInSectorItemContext.UsageType.UnitSlots : TroopInSectorItemContext.UsageType.PaidSlots,
+                    ItemUsageType = UnitHelper.GetItemUsageType(slot, location, user.Alliance.HasOneOfThreeLowRangs, unitInOtherSlot),
                 });
             }
             
