@@ -7,10 +7,12 @@ namespace Assets.Core.Model.Gameplay.Quests.Completions
 {
     /// <summary>
     /// Values run without gaps from 0 to 32, and RatingTop10 is the default. A new stat takes 33.
+    /// None (-1) marks a completion without a stat.
     /// Blank lines only group related stats and play no part in the numbers.
     /// </summary>
     public enum StatsTypeId
     {             
+        None = -1,
         RatingTop10 = 0,
         RatingWin = 1,
         SectorsLiberation = 2,
