@@ -490,6 +490,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
             ShieldEffect.SetEmpty();
         }
 
+        private static readonly ResourceTypeId[] BattleResourceTypes =
+        {
+            ResourceTypeId.Money, ResourceTypeId.Uranium, ResourceTypeId.Titanite, ResourceTypeId.GoldMoney,
+            ResourceTypeId.Biochips, ResourceTypeId.BlackCrystals, ResourceTypeId.ConstructionItems
+        };
+
         /// <summary>
         /// What the battle of a report brought: experience, the resources robbed or taken in a
         /// raid, the rating points of each kind and the antigen gained. Zero amounts are left out.
@@ -507,7 +513,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
                 : br.RaidResult != null ? br.RaidResult.ResourcesTaken : null;
             if (resources != null)
             {
-                foreach (ResourceTypeId typeId in Enum.GetValues(typeof(ResourceTypeId)))
+                foreach (var typeId in BattleResourceTypes)
                 {
                     var value = resources.FromType(typeId);
                     if (value > 0)

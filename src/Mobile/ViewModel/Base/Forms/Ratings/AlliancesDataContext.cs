@@ -253,7 +253,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
                 // Influence points fill Territory, and the rows themselves come from the basic
                 // rating.
                 findAllianceCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AllianceInfluence, out RatingTop prevRating);
-                findAllianceCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AllianceBasic, out RatingTop rating);
+                findAllianceCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AllianceLevel, out RatingTop rating);
 
                 if (rating != null)
                 {
@@ -353,7 +353,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
           {
               FindAlliancesRatingCmd findAlliancesCmd = (FindAlliancesRatingCmd)cmd;
               findAlliancesCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AllianceInfluence, out RatingTop prevRating);
-              findAlliancesCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AllianceBasic, out RatingTop rating);
+              findAlliancesCmd.Response.Dto.Tops.TryGetValue((long)RatingType.AllianceLevel, out RatingTop rating);
 
               // An empty first search shows a message and clears the list. An empty later page
               // just ends paging silently.
