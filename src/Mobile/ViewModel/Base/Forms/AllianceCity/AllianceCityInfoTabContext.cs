@@ -533,7 +533,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceCity
                     var time = user.Alliance.City.UpgradeFinishTime.Value;
                     var price = user.Shop.GetInstantAllianceCityPrice(time);
                     var state = new MiniBankPurchaseConfirmationContext.State(price, ExecuteBoost,
-                                                                              timeOfPurchase: time);
+                                                                              deadLine: time);
                     AppViewModel.Popups.Open(PopupType.PurchaseConfirmationPopup, state);
                     return;
                 }
