@@ -41,7 +41,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm
             // Members in the three lowest ranks are never listed, so they can never be granted
             // either permission here.
             var result =
-                user.Alliance.Membership.Members.Where<NordsMemberPermissionListItemContext>(m => !user.Alliance.CheckIsOneOfThreeLowRangs(m))
+                user.Alliance.Membership.Members.Where(m => !user.Alliance.CheckIsOneOfThreeLowRangs(m))
                     .Select(
                         member =>
                         {

@@ -9,6 +9,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
+using UserEditState = Assets.Core.Model.Network.GameServer.UserEditState;
 using Assets.Mobile.ViewModel.Base.Forms.Ratings;
 using Assets.Mobile.ViewModel.Base.Helpers;
 
@@ -94,7 +95,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
             _flagOwnerCityId = data.AllianceNote.AllianceCityId.Value;
 
             AllianceCityInfo.Set(user, data.AllianceNote);
-            CapturedFlagsList.Set(user, TournamentHelper.GetCapturedFlagsPointsParams(user, data.AllianceCity, data.TournamentId, category, pointsCost));
+            CapturedFlagsList.Set(TournamentHelper.GetCapturedFlagsPointsParams(user, data.AllianceCity, data.TournamentId, category, pointsCost));
             // The flag belongs to the user's alliance but is held by a different alliance.
             IsOwnFlagStolen.Set(data.IsOwnFlag && data.AllianceNote.Id != user.Alliance.UserAllianceId);
             MarkAsDirtyAndResubscribe();

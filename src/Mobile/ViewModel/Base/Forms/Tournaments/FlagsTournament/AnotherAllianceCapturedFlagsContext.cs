@@ -70,7 +70,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 			// False sorts before true, so flags owned by the viewer's alliance come last. OrderBy
 			// is stable, so the rest keep their order.
 			flagList = flagList.OrderBy(f => f.OwnerAllianceId == user.Alliance.Id);
-			return TournamentHelper.GetCapturedFlagsParams(user, flagList, prototypeId);
+			return TournamentHelper.GetCapturedFlagsParams(user, flagList, prototypeId, null);
 		}
 	}
 }

@@ -54,7 +54,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 
             var state = _questStateRef.Get(user);
             var flag = TournamentHelper.GetCurrentAllianceFlagLocation(user, state).ToList();
-            var capturedFlagsParams = TournamentHelper.GetCapturedFlagsParams(user, user.Alliance.City.TournamentFlags, state.PrototypeId);
+            var capturedFlagsParams = TournamentHelper.GetCapturedFlagsParams(user, user.Alliance.City.TournamentFlags, state.PrototypeId, null);
 
             // The own flag entries always come before the captured ones.
             return flag.Concat(capturedFlagsParams);

@@ -5,7 +5,6 @@ using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Misc;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.FormType;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 
 namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
