@@ -10,6 +10,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 	using Assets.Core.Model.Gameplay.Inventory;
 	using Assets.Core.Model.Gameplay.Inventory.Data;
 	using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
+	using Assets.Core.Model.Gameplay.Static;
 	using Assets.Core.Model.Gameplay.Users.Data;
 	using Assets.Core.Model.Gameplay;
 	
@@ -172,16 +173,16 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 
 		private IEnumerable<InventoryKeyItemContext.Params> SetKeys(UserReadGuard user, long techId, int type)
 		{
-			// Skips chest items and keys with rareness 0. Each remaining market item for this
-			// technology gives one entry, with ItemCount cast to int.
-			IEnumerable<BlackMarketItem> universalInventoryKeys = user.BlackMarket.Items.List.Where(i => !i.IsInventoryChestItem && i.InventoryKeyData.Rareness != 0 && i.InventoryKeyData.RequiredTechnology == techId);
+			// Skips chest items and keys with rareness 0. Each remaining market key for this
+			// technology gives one entry with the user's count of it.
+			IEnumerable<BlackMarketItem> universalInventoryKeys = StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId[(int)BlackMarketItemTypeId.InventoryKeyItems].Where(i => !i.IsInventoryChestItem && i.InventoryKeyData.Rareness != 0 && i.InventoryKeyData.RequiredTechnology == techId);
 			
 			foreach (BlackMarketItem key in universalInventoryKeys)
 			{
 				yield return new InventoryKeyItemContext.Params
 				{
 					Rarity = (int)key.InventoryKeyData.Rareness,
-					Quantity = (int)key.ItemCount,
+					Quantity = user.BlackMarket.GetItemsCount(key),
 					Type = type + 1
 				};
 			}
