@@ -189,7 +189,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceCity
             // The level value indexes the next level's entry; a missing entry shows a zero
             // duration.
             var nextLevel = tech?.Level ?? 0;
-            var timeSpan = techType.GetLevelInfo(nextLevel)?.ConstructionTime ?? System.TimeSpan.Zero;
+            var levelInfo = techType.GetLevelInfo(nextLevel);
+            var timeSpan = levelInfo != null ? System.TimeSpan.FromSeconds(levelInfo.ConstructionSeconds) : System.TimeSpan.Zero;
             DevelopTime.Set(FormatHelper.GetDateTimeString(timeSpan));
         }
 

@@ -146,8 +146,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
                 {
                     yield return new NotificationSettingsItemContext.State
                     {
-                        Group = groupData.GroupType,
-                        NotificationState = user.Notifications.GetSetting((int) groupType)
+                        Group = groupType,
+                        NotifState = user.Notifications.GetStateForGroup(user, groupType)
                     };
                 }
             }
