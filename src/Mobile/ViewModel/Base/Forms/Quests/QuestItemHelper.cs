@@ -50,7 +50,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Quests
 				return QuestGroup.Completed;
 			if(state.TimeDeadline != null)
 				return QuestGroup.TimeDeadline;
-			if(state.IsVariaCategory())
+			if(QuestWrapperReadOnly.IsVariaCategory(state))
 				return QuestGroup.Varia;
 
 			return GetQuestGroupByCategory(quest.CategoryId);
