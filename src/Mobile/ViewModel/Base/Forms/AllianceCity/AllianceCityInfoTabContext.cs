@@ -23,7 +23,6 @@ using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Misc;
 using DateFormatModes = Assets.Core.ViewModel.Common.Misc.DateFormatModes;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.ViewModel.Base.Controls.MainScene.Forms.AllianceCity;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy.Emblem;

@@ -4,7 +4,7 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 
-namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Forms.AllianceCity
+namespace Assets.Mobile.ViewModel.Base.Forms.AllianceCity
 {
 	/// <summary>
 	/// The alliance flag of the running flags tournament as the alliance city shows it: whether
