@@ -54,7 +54,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
         protected override void Subscribe(UserReadGuard user)
         {
-            var tournamentState = user.GlobalEvents.GetFirstTournament(TournamentStatsType.TowerMassacre, true);
+            var tournamentState = user.GlobalEvents.GetFirstTournament(TournamentStatsType.TowerTroopsKilled, true);
             if (tournamentState != null)
             {
                 // The reference lets later refreshes re-read the quest state. It is set only if a
@@ -75,7 +75,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             // The deadline is kept only while the tournament is not completed; otherwise the timer
             // falls back to revive expiry.
             _tournamentDeadline = isTournamentInProgress ? tournamentState.TimeDeadline : (DateTime?)null;
-            _maxExpireReviveDate = user.Troops.GetReviveMaxExripationTime(user.Troops.MassacreLosses);
+            _maxExpireReviveDate = user.Troops.GetReviveMaxExripationTime(user.Troops.MassacreTroopsLosses);
 
             IsMassacreInProgress.Set(isTournamentInProgress);
             FreeRevivePercent.Set(AppModel.Settings.Features.Hospital.MassacreLossesMainPercents);
@@ -155,11 +155,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             var troops = new Troops();
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
-                if (user.Troops.MassacreLosses == null)
+                if (user.Troops.MassacreTroopsLosses == null)
                 {
                     return;
                 }
-                troops.AddTroops(user.Troops.MassacreLosses.Select(l => l.Losses));
+                troops.AddTroops(user.Troops.MassacreTroopsLosses.Select(l => l.Losses));
             }
 
             var resurrectionCmd = new BuyTowerMassacreTournamentResurrectionCmd(troops);
