@@ -159,7 +159,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                 {
                     return;
                 }
-                troops.AddTroops(user.Troops.MassacreTroopsLosses.Select(l => l.Losses));
+                troops.AddTroops(user.Troops.MassacreTroopsLossesTroops);
             }
 
             var resurrectionCmd = new BuyTowerMassacreTournamentResurrectionCmd(troops);
