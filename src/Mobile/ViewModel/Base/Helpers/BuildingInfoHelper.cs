@@ -126,6 +126,14 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 
 
         /// <summary>
+        /// The localized name of a building bonus; the bonus helper of the views gives its key.
+        /// </summary>
+        public static string GetBuildingBonusName(Core.Model.Gameplay.BuildingBonuses.SingleBuildingBonus.BuildingBonusType type)
+        {
+            return Localizer.Instance.Localize(Core.Model.AppModel<Core.Model.Gameplay.BuildingBonuses.IBuildingBonusesHelper>.Impl.GetBonusName((int)type));
+        }
+
+        /// <summary>
         /// Without bonus params every dependent object is listed; beside them only the first.
         /// </summary>
         public static BuildingDependentObjContext.DependentObjectsType GetGependentObjectsType(BuildingBonusType bonusType)

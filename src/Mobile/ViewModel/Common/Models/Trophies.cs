@@ -250,6 +250,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
 			public List<AllianceCityFlag> Flags;
 			public bool IsPositiveValue;
 			public int Index;
+			public int PromotionOrder;
 
 			public Parameters()
 			{
