@@ -55,7 +55,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 		/// The single resource a boost raises, or null when it raises none or several (the combined
 		/// boosts).
 		/// </summary>
-		public static ResourceTypeId? GetResourceBoostTypeId(Resources resources)
+		public static ResourceTypeId? GetResourceBoostTypeId(this Resources resources)
 		{
 			if (resources == null)
 			{
@@ -276,6 +276,27 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 				}
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// The name of the first black market item that grants the effect's type; empty when none
+		/// does.
+		/// </summary>
+		public static string GetEffectName(this EffectItem effect)
+		{
+			var items = StaticData.Current.BlackMarketData.Items;
+			var item = items == null ? null : items.FirstOrDefault(i => i.EffectData != null && i.EffectData.TypeId == effect.TypeId);
+			return item == null ? string.Empty : item.Name.Value;
+		}
+
+		/// <summary>
+		/// True when the shop sells an item of this kind, that is one with a price.
+		/// </summary>
+		public static bool CheckBlackMarketItemInProducts(this UserReadGuard user, BlackMarketItemTypeId bmTypeId)
+		{
+			List<BlackMarketItem> items;
+			return StaticData.Current.BlackMarketData.BlackMarketItemsByTypeId.TryGetValue((int)bmTypeId, out items)
+				&& items.Any(i => i.HasPrice);
 		}
 
 		/// <summary>
