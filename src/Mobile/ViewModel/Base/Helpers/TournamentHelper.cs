@@ -1052,6 +1052,29 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             return result;
         }
 
+        /// <summary>
+        /// One row for each rating item of a member of the user's alliance, in rating order; with
+        /// findMe only the user's own row.
+        /// </summary>
+        public static IEnumerable<AllianceMissionRatingItemContext.Params> GetAllianceMembersRatingList(UserReadGuard user, RatingTop ratingsTop, bool findMe)
+        {
+            foreach (var item in ratingsTop.Items)
+            {
+                var member = user.Alliance.Membership.GetMember(item.EntityId);
+                var isYou = item.EntityId == user.Id;
+                if (member == null || findMe && !isYou)
+                    continue;
+
+                yield return new AllianceMissionRatingItemContext.Params
+                {
+                    UserId = item.EntityId,
+                    Points = item.Points,
+                    Rank = member.RankId,
+                    IsYou = isYou
+                };
+            }
+        }
+
         public static IEnumerable<IRatingItemParameter> GetTournamentAllianceRatingList (UserReadGuard user, List<RatingItem> ratingItems, BonusScale leagueBonuses, string searchText, bool showOwnAlliance)
         {
             if (ratingItems == null)
