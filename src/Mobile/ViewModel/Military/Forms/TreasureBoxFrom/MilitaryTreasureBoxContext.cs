@@ -49,7 +49,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TreasureBoxFrom
 			// Closes as soon as the box stops being showable, even between promotion changes.
 			if (!GlobalEventsHelper.CheckIfTreasureBoxCanBeShown(user))
 			{
-                OnCloseClick();
+                Close();
 				return;
 			}
 			
@@ -62,7 +62,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TreasureBoxFrom
 		{
 			if (!GlobalEventsHelper.CheckIfTreasureBoxCanBeShown(user))
             {
-                OnCloseClick();
+                Close();
                 return;
             }
 
