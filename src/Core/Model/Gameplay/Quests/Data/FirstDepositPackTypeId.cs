@@ -14,6 +14,7 @@ namespace Assets.Core.Model.Gameplay.Quests.Data
         SpecialMixedItems,
         ExtraGoldMixedItems,
         SpecialHero,
-        ExtraGoldMixedUnitsAndItems
+        ExtraGoldMixedUnitsAndItems,
+        TemporarySkin
     }
 }
