@@ -1,7 +1,7 @@
 namespace Assets.Core.Model.Gameplay.Quests.Data
 { 
     /// <summary>
-    /// Values follow declaration order, UnitsAttack 0 to ExtraGoldMixedUnitsAndItems 9.
+    /// Values follow declaration order, UnitsAttack 0 to TemporarySkin 10.
     /// </summary>
     public enum FirstDepositPackTypeId
     {
