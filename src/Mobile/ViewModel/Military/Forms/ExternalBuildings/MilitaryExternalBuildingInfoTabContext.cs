@@ -262,7 +262,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 					throw new ArgumentNullException(string.Format("GetInstantObjectPrice returned null for external building id: {0}.", _building.Id));
 				}
 
-				var freeBoostPrice = user.Shop.GetInstantExternalBuildingBoostPrice(BoostTypeId.InstantExternalBuilding, _building);
+				var freeBoostPrice = user.Shop.GetInstantExternalBuildingBoostPrice(_building);
 				FreeBoost.Set(freeBoostPrice.GoldMoney <= 0);
 				// Pay straight in gold only when the boost is not free, the building is not broken
 				// and the player has no time-boost items. Otherwise OnBoost opens BoostForm
