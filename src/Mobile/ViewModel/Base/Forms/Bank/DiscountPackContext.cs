@@ -61,7 +61,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 
 			// If the offer's PriceId matches no bank product, the method returns before any field
 			// below is set, and base.Refresh is skipped as well.
-			if (!TrySetProductInfo(p => p.Id == offer.PriceId))
+			if (!TrySetProductInfo(p => p.EntityId == offer.PriceId))
 			{
 				Log.ErrorFormat("There is no bank product with id: {0}", offer.PriceId);
 				return;

@@ -148,7 +148,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
 			{
 				// Offers with no matching product all get the key string.Empty, so they are
 				// grouped together and deduplicated as well.
-				var product = AppModel.Payments.Products.FirstOrDefault(p => p.Id == offer.PriceId);
+				var product = AppModel.Payments.Products.FirstOrDefault(p => p.EntityId == offer.PriceId);
 				return product != null ? product.ProductId : string.Empty;
 			});
 
@@ -184,7 +184,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Bank
             // The value is the items' sapphire worth, plus the product's sapphires, plus any
             // positive sapphire resources in either prize.
             double goldMoneyCount = offer.GoldMoneyPrice;
-            var goldMoneyPrice = AppModel.Payments.Products.FirstOrDefault(p => p.Id == offer.PriceId);
+            var goldMoneyPrice = AppModel.Payments.Products.FirstOrDefault(p => p.EntityId == offer.PriceId);
             if (goldMoneyPrice != null)
                 goldMoneyCount += goldMoneyPrice.GoldMoney;
 

@@ -489,7 +489,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
             IconIndex.Set(values.Level - 1);
             // The type index is the offset from GemCats, so GemCats itself gives 0 and GemCats + 2
             // gives 2.
-            TypeIndex.Set(values.TypeId - ((int)ObjectTypeId.GemCats));
+            TypeIndex.Set(values.TypeId - SceneObjectTypeId.GemCats);
             GemEnabled.Set(values.Enabled);
             GemsLevel.Set(Localizer.Instance.Localize("froms-gems-gemItem-level", values.Level));
         }
