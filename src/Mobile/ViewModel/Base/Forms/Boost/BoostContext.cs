@@ -92,6 +92,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 			public UserRef<Location> LocationRef { get; private set; }
 			public ConstructionViewModelInfo ConstructionInfo { get; private set; }
 			public bool MovingTroopsForwardFlag { get; private set; }
+			public int ExternalBuildingId { get; private set; }
 
 			#endregion
 			#region Constructor
@@ -175,6 +176,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 				LocationRef = locationRef;
 				TowerForiFortificationTypeId = fortificationTypeId;
 				BoostType = BoostActionType.FortificationUpgrading;
+			}
+
+			public State(int externalBuildingId)
+			{
+				ExternalBuildingId = externalBuildingId;
+				BoostType = BoostActionType.ExternalBuilding;
 			}
 
 			#endregion
@@ -261,6 +268,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 						var towerData = location.GameData.TowerData;
 						ConstructionInfo.Set(towerData.UpgradeStartTime, towerData.UpgradeFinishTime);
 						break;
+					case BoostActionType.ExternalBuilding:
+						// A building that is gone leaves ConstructionInfo unchanged.
+						var externalBuilding = user.ExternalBuildings.GetBuildingById(ExternalBuildingId);
+						if (externalBuilding != null)
+							ConstructionInfo.Set(externalBuilding.ConstructionInfo);
+						break;
 					default:
 						throw new ArgumentOutOfRangeException();
 				}
@@ -282,7 +295,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 				DailyQuest,
 				UnitsMoving,
 				EmitterUpgrading,
-				FortificationUpgrading
+				FortificationUpgrading,
+				ExternalBuilding
 			}
 
 			#endregion
@@ -385,6 +399,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 					Subscriber.Enable(
 						user.Locations.LocationsChanged);
 					break;
+				case State.BoostActionType.ExternalBuilding:
+					Subscriber.Enable(user.ExternalBuildings.OnChanged);
+					break;
 				default:
 					throw new ArgumentOutOfRangeException();
 			}
@@ -425,6 +442,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 				case State.BoostActionType.DailyQuest:
 				case State.BoostActionType.EmitterUpgrading:
 				case State.BoostActionType.FortificationUpgrading:
+				case State.BoostActionType.ExternalBuilding:
 					state = false;
 					break;
 				case State.BoostActionType.UnitsMoving:
@@ -540,6 +558,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 				case State.BoostActionType.DragonAbility:
 				case State.BoostActionType.DailyQuest:
 				case State.BoostActionType.UnitsMoving:
+				case State.BoostActionType.ExternalBuilding:
 					// Troop-send and construction items are merged, and the filters below decide
 					// which apply.
 					items = BlackMarketItemsProvider.GetSendTroopsBoostItems(user, BlackMarketItemsProvider.State.OwnItemsOnly)
@@ -586,7 +605,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 						IsTroopsGoingBack = _movingTroopsStateOnInit == MovingTroopsState.Back,
 						IdToUse = blackMarketItemBaseContextParameters.ItemId,
                         FortificationTypeId = CurrentState.TowerForiFortificationTypeId,
-                        LocationId = location != null ? location.Id : 0
+                        LocationId = location != null ? location.Id : 0,
+                        ExternalBuildingId = CurrentState.ExternalBuildingId
 					};
 				// Starting or finishing an item marks the form dirty so it refreshes.
 				state.OnStart.Subscribe(MarkAsDirty, null);
@@ -746,6 +766,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 					}
 					break;
 				}
+				case State.BoostActionType.ExternalBuilding:
+				{
+					// A building that is gone or no longer under construction ends the boost.
+					var building = user.ExternalBuildings.GetBuildingById(CurrentState.ExternalBuildingId);
+					if (building == null || building.ConstructionInfo == null || !building.ConstructionInfo.IsInProgress)
+					{
+						AppViewModel.Forms.OpenPrevious();
+						return;
+					}
+					break;
+				}
 				default:
 					throw new ArgumentOutOfRangeException();
 			}
@@ -773,6 +804,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 				case State.BoostActionType.UnitsMoving:
 				case State.BoostActionType.EmitterUpgrading:
 				case State.BoostActionType.FortificationUpgrading:
+				case State.BoostActionType.ExternalBuilding:
 					var leftTime = CurrentState.ConstructionInfo.GetLeftTime(user);
 					if (leftTime != null)
 					{
@@ -960,6 +992,16 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 					_boostCost = user.Shop.GetTowerFortificationBoostPrice(user.Locations.GetFortification(CurrentState.LocationRef.Get(user), CurrentState.TowerForiFortificationTypeId));
 					break;
 				}
+				case State.BoostActionType.ExternalBuilding:
+				{
+					if (!CurrentState.ConstructionInfo.GetIsInProgress(user))
+					{
+						AppViewModel.Forms.OpenPrevious();
+						return;
+					}
+					_boostCost = user.Shop.GetInstantObjectPrice(BoostTypeId.InstantExternalBuilding, CurrentState.ExternalBuildingId);
+					break;
+				}
 			}
 
 			// A null price means the instant finish is free and is shown as 0.
@@ -1070,6 +1112,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 					boostCmd.IfFinished(MarkAsDirty).Execute();
 					return;
 				}
+				case State.BoostActionType.ExternalBuilding:
+					cmd = new BuyExternalBuildingBoostCmd(CurrentState.ExternalBuildingId, false);
+					break;
 				default:
 					throw new ArgumentOutOfRangeException();
 			}

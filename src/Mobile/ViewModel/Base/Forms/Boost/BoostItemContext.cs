@@ -150,6 +150,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 				case BoostContext.State.BoostActionType.DragonAbility:
 					cmd = new BuyAbilityBoostCmd(_currentState.AbilityRef, _currentState.IdToUse);
 					break;
+				case BoostContext.State.BoostActionType.ExternalBuilding:
+					cmd = new BuyExternalBuildingBoostCmd(_currentState.ExternalBuildingId, false, _currentState.IdToUse);
+					break;
 				case BoostContext.State.BoostActionType.UnitsMoving:
 					// Unit movement may first need a confirmation dialog, so it runs its own path
 					// and skips the shared execution below.
@@ -273,6 +276,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 			public UserRef<Unit> UnitRef;
 			public long LocationId;
 			public TowerFortificationTypeId FortificationTypeId;
+			public int ExternalBuildingId;
 			public bool IsTroopsGoingBack;
 			public int IdToUse;
 			
