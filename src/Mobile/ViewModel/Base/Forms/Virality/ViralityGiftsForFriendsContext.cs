@@ -42,20 +42,22 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Virality
 
         IEnumerable<FreeFBGiftItem.State> GetItems(UserReadGuard user)
         {
-            foreach (var note in AppModel.Social.Facebook.Notes.List)
+            // Friends who play on the current server (they have a social id there) and were not
+            // sent a gift today; the same test ViralityContext uses to open the gifts tab.
+            var friends = AppModel.Social.Facebook.Friends;
+            if (friends != null)
             {
-                // Only friends who have the game installed are offered.
-                if (!note.IsInstalled)
-                    continue;
-                var userNote = AppModel.UserNotes.Notes[note.FacebookId];
-                // A friend is listed with no user note at all. A friend who has one is listed only
-                // if they have no pending gifts and are not in today's recipients. A null
-                // recipients map counts as empty.
-                if (userNote == null || (userNote.FreeGiftCount <= 0 &&
-                                        (user.Stats.FreeGiftRecipients == null ||
-                                         !user.Stats.FreeGiftRecipients.ContainsKey(userNote.User.FacebookId))))
+                var sentToday = user.Stats.FreeGifts == null ? null : user.Stats.FreeGifts.SentToSocialIdsToday;
+                foreach (var note in friends)
                 {
-                    yield return new FreeFBGiftItem.State(false, note, userNote);
+                    var socialId = note.SocialId;
+                    if (string.IsNullOrEmpty(socialId))
+                        continue;
+                    if (sentToday != null && sentToday.Contains(socialId))
+                        continue;
+
+                    var userNote = AppModel.UserNotes.GetBySocialId(socialId);
+                    yield return new FreeFBGiftItem.State(false, new ViralityGiftNoteInformation(note, userNote));
                 }
             }
 
@@ -104,10 +106,13 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Virality
 
         bool IsFromCurrentCluster(FreeFBGiftItem item)
         {
+            // The friend rows come from the friends list, whose notes need not be in the note cache.
             var note = AppModel.Social.Facebook.Notes[item.FacebookId];
+            if ((note == null || note.SocialIds == null) && AppModel.Social.Facebook.Friends != null)
+                note = AppModel.Social.Facebook.Friends.FirstOrDefault(f => f.Id == item.FacebookId);
             var clusterId = AppModel.Auth.GetCurrentClusterId();
             // With no current cluster, every friend is excluded.
-            if (clusterId == null)
+            if (clusterId == null || note == null || note.SocialIds == null)
                 return false;
             return note.SocialIds.ContainsKey(clusterId.Value);
         }

@@ -64,22 +64,20 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Virality
 
         IEnumerable<FreeFBGiftItem.State> GetItems(UserReadGuard user)
         {
-            // Largest gifts come first, by Money + Titanite + Uranium. For example, 100+50+0 = 150
-            // sorts before 120+0+0.
-            foreach (var gift in user.Stats.FreeGifts.Gifts.OrderByDescending(g => g.Resources.Money + g.Resources.Titanite + g.Resources.Uranium))
+            var freeGifts = user.Stats.FreeGifts;
+            if (freeGifts != null && freeGifts.Gifts != null)
             {
-                if (string.IsNullOrEmpty(gift.SocialId))
-                    continue;
+                // Largest gifts come first, by Money + Titanite + Uranium. For example, 100+50+0 =
+                // 150 sorts before 120+0+0.
+                foreach (var gift in freeGifts.Gifts.OrderByDescending(g => g.Resources.Money + g.Resources.Titanite + g.Resources.Uranium))
+                {
+                    if (string.IsNullOrEmpty(gift.FromSocialId))
+                        continue;
 
-                // The sender is matched against any of the friend's social ids, on any server; the
-                // first matching note wins.
-                var friendNote = AppModel.Social.Facebook.Notes.List.FirstOrDefault(n => n.SocialIds.Any(id => id.Value == gift.SocialId));
-                if (friendNote == null || friendNote.FacebookId <= 0)
-                    continue;
-
-                // True when the player has already sent this sender a gift today.
-                var alreadySend = friendNote != null && user.Stats.FreeGifts.SentToSocialIdsToday != null && user.Stats.FreeGifts.SentToSocialIdsToday.Contains(gift.SocialId);
-                yield return new FreeFBGiftItem.State(alreadySend, friendNote, AppModel.UserNotes.Notes[friendNote.FacebookId], gift, user);
+                    // The row finds the sender's Facebook note and user note itself; a sender with
+                    // no known Facebook note gets no name and is not sent a gift back.
+                    yield return new FreeFBGiftItem.State(false, null, new ViralityGiftUserInformation(user, gift));
+                }
             }
 
             yield return _dummy;

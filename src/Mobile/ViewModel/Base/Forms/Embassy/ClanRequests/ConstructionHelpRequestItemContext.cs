@@ -1,5 +1,6 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Help.Commands;
+using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
@@ -26,7 +27,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests
 			// alliance city exists and its level equals HighestLevel.
 			IsCityUpgradeAvailable.Set(ValidateCityUpgradeAvailability(user) && state.IsOwnRequest);
 
-			if (state.BuildingInfo == null || state.Type == null || state.Type.BuildingInfo == null)
+			if (state.BuildingInfo == null || state.Type == null || state.TypeId != AllianceHelpRequestTypeId.Buildings)
 				return;
 
 			var maxResponsesCount = user.Alliance.Help.GetMaxResponsesCount();
