@@ -16,7 +16,16 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
         public readonly ContextList<BlackMarketBoostItemContext> EmitterBoostItemsCollection = new ContextList<BlackMarketBoostItemContext>();
 
         public MiscTabExtendedContext()
-            : base(new GroupLink(Categories.MissionChest,
+            : base(GetGroupLink())
+        {
+        }
+
+        /// <summary>
+        /// The tab's one group link; the my-items button counts the owned items through it.
+        /// </summary>
+        public static GroupLink GetGroupLink()
+        {
+            return new GroupLink(Categories.MissionChest,
                                  Categories.ResetDailyItem,
                                  Categories.VipActivators,
                                  Categories.VipPoints,
@@ -25,8 +34,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
                                  Categories.GemRemovals,
                                  Categories.VipItems,
                                  Categories.Boosts,
-        Categories.ActiveTemporyResearcher))
-        {
+        Categories.ActiveTemporyResearcher);
         }
 
         protected override void FillData(UserReadGuard user)

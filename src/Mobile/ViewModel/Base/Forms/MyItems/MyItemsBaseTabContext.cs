@@ -1,5 +1,6 @@
 namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
 {
+    using System.Collections.Generic;
     using BlackMarket;
     using Core.Model.Gameplay;
     using Core.ViewModel.Common.Contextes.Core;
@@ -30,8 +31,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
         /// </summary>
         protected virtual int GetItemsCount(UserReadGuard user)
         {
+            return GetItemsCount(user, Links);
+        }
+
+        /// <summary>
+        /// The same sum over the given links, for counting the items of tabs that are not open
+        /// (the my-items button).
+        /// </summary>
+        public static int GetItemsCount(UserReadGuard user, IEnumerable<GroupLink> links)
+        {
             int count = 0;
-            foreach (var link in Links)
+            foreach (var link in links)
             {
                 for (var i = 0; i < link.Datas.Length; i++)
                 {

@@ -14,10 +14,18 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
         /// this tab.
         /// </summary>
         public UnitsTabExtendedContext()
-            : base(new MultiTabContext<Categories>.GroupLink(
-                Categories.CombatBoosts, 
-                Categories.ConsumptionBoosts, Categories.UnitTravelBoost))
+            : base(GetGroupLink())
         {
+        }
+
+        /// <summary>
+        /// The tab's one group link; the my-items button counts the owned items through it.
+        /// </summary>
+        public static MultiTabContext<Categories>.GroupLink GetGroupLink()
+        {
+            return new MultiTabContext<Categories>.GroupLink(
+                Categories.CombatBoosts, 
+                Categories.ConsumptionBoosts, Categories.UnitTravelBoost);
         }
 
         protected override void FillData(UserReadGuard user)
