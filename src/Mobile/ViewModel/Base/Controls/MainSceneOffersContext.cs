@@ -128,7 +128,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             return OfferInfo.IsActive.Value;
         }
 
-        private void GenerateIconsQueue(UserTriggerPromotion promotion)
+        protected virtual void GenerateIconsQueue(UserTriggerPromotion promotion)
         {
             if (promotion == null)
                 return;

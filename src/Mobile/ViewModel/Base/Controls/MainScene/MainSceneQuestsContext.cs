@@ -23,7 +23,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
         public readonly BoolProperty ShowEnterWebVersionQuest = new BoolProperty();
         public readonly BoolProperty ShowGlobalEventButton = new BoolProperty();
         public readonly DailyQuestButtonContext DailyQuestButton = new DailyQuestButtonContext();
-        public readonly MyItemsButtonContext MyItemsButton = new MyItemsButtonContext();
+        public readonly MyItemsButtonContext MyItemsButton;
         public readonly RadarButtonContext RadarButton = new RadarButtonContext();
         public readonly AggressivePackButtonContext AggressivePackButton = new AggressivePackButtonContext();
         public readonly TreasureBoxButtonContext TreasureBoxButton = new TreasureBoxButtonContext();
@@ -31,6 +31,12 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
 
         public MainSceneQuestsContext()
         {
+            MyItemsButton = GetMyItemsButtonContext();
+        }
+
+        protected virtual MyItemsButtonContext GetMyItemsButtonContext()
+        {
+            return new MyItemsButtonContext();
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 
 		public readonly CharacterContext Character = new CharacterContext();
 
-		public readonly InventoryItemInfoContext ItemInfoContext = new InventoryItemInfoContext();
+		public readonly InventoryItemInfoContext ItemInfoContext;
 
 		public readonly InventoryChestInfoContext ChestInfoContext = new InventoryChestInfoContext();
 
@@ -94,8 +94,16 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 
 
 
-		public CharacterInventoryContext()
+		public CharacterInventoryContext() : this(new InventoryItemInfoContext())
 		{
+		}
+
+		/// <summary>
+		/// A flavour passes its own item info context.
+		/// </summary>
+		protected CharacterInventoryContext(InventoryItemInfoContext itemInfoContext)
+		{
+			ItemInfoContext = itemInfoContext;
 			Tabs = new TabsContext(new IContext[]
 			{
 				InventoryBonuses,
@@ -193,6 +201,33 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 			InventoryBonuses.Set(gameData, userId);
 			LeftSlots.Set(user, SetSlots(true, gameData));
 			RightSlots.Set(user, SetSlots(false, gameData));
+			SetPropertiesForWizard(user);
+
+			var characterUserNote = AppModel.UserNotes[userId];
+			var hasAlliane = characterUserNote != null && characterUserNote.AllianceId != null;
+			// This is reset before the early returns so that an alliance shown for a previously
+			// viewed user does not persist.
+			HasAnAlliance.Set(false);
+			if (!hasAlliane)
+			{
+				return;
+			}
+			var allianceNote = AppModel.AllianceNotes[characterUserNote.AllianceId.Value];
+			var allianceExists = !(allianceNote == null);
+			HasAnAlliance.Set(allianceExists);
+			if (!allianceExists)
+			{
+				return;
+			}
+			var emblemData = new AllianceEmblemData().Set(allianceNote.Logo, allianceNote.Id);
+			AllianceEmblem.Set(emblemData, allianceNote.Name);
+		}
+
+		/// <summary>
+		/// Marks the wizard's target slot among the items that can be used or powdered.
+		/// </summary>
+		protected virtual void SetPropertiesForWizard(UserReadGuard user)
+		{
 			// The candidate list holds the selectable main store items, then the first selectable
 			// left slot and the first selectable right slot; each of the last two may be null.
 			var itemsToPowder = MainStore.Slots.List.Where((s) => s.CanBeSelected).ToList();
@@ -213,25 +248,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 					firstAvaliableItem.MarkAsWizardTarget(true);
 				}
 			}
-
-			var characterUserNote = AppModel.UserNotes[userId];
-			var hasAlliane = characterUserNote != null && characterUserNote.AllianceId != null;
-			// This is reset before the early returns so that an alliance shown for a previously
-			// viewed user does not persist.
-			HasAnAlliance.Set(false);
-			if (!hasAlliane)
-			{
-				return;
-			}
-			var allianceNote = AppModel.AllianceNotes[characterUserNote.AllianceId.Value];
-			var allianceExists = !(allianceNote == null);
-			HasAnAlliance.Set(allianceExists);
-			if (!allianceExists)
-			{
-				return;
-			}
-			var emblemData = new AllianceEmblemData().Set(allianceNote.Logo, allianceNote.Id);
-			AllianceEmblem.Set(emblemData, allianceNote.Name);
 		}
 
 		private void SetCurrentUserInfo(UserReadGuard user)
@@ -346,7 +362,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 			}
 		}
 
-		private void ProcessItemSelection(InventorySlotItem item)
+		protected virtual void ProcessItemSelection(InventorySlotItem item)
 		{
 			// A null, locked or empty item clears every selection.
 			if (item == null || item.Locked || !item.ContainsItem)
@@ -493,7 +509,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 			AppViewModel.Forms.Open(FormType.ChooseCharacterForm);
 		}
 
-		public void OnOpenKeysInfo()
+		public virtual void OnOpenKeysInfo()
 		{
 			ShowKeys.Set(!ShowKeys);
 		}

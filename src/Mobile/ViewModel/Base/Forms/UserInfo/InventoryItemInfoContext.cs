@@ -47,15 +47,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 		public readonly StringProperty BoostText = new StringProperty();
 		public readonly StringProperty BoostCost = new StringProperty();
 
-		private long _artifactId;
+		protected long _artifactId;
 		private int? _targetActiveSlotId;
 		private long? _sameGroupItemId;
 		private bool _userHasEnoughLevel;
 		private bool _upgrageDenied;
-		private bool _powderingDenied;
+		protected bool _powderingDenied;
 		private bool _inited;
 		private Resources _boostCost;
-		private UserRef<SceneObject> _item;
+		protected UserRef<SceneObject> _item;
 
 		private Action _boosted;
 		private Action _onActionFinished;
@@ -269,7 +269,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 			return true;
 		}
 
-		private void OnActionFinished()
+		protected void OnActionFinished()
 		{
 			if (_onActionFinished != null) _onActionFinished.Invoke();
 		}
@@ -365,7 +365,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 			}
 		}
 
-		public void OnDestroy()
+		public virtual void OnDestroy()
 		{
 			if(_powderingDenied)
 			{

@@ -1,4 +1,4 @@
-using Assets.Core.Model.Gameplay.PromotionOffers.Data;
+using Assets.Core.Model.Gameplay.Triggers.Data;
 using Assets.Mobile.ViewModel.Base.Controls;
 
 namespace Assets.Mobile.ViewModel.Military.Controls.MainScene
@@ -13,14 +13,14 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene
         /// A null promotion leaves IconId unchanged. Otherwise the icon id is the trigger event
         /// type as an int.
         /// </summary>
-        protected override void GenerateIconsQueue(UserPromotionOffer promotion)
+        protected override void GenerateIconsQueue(UserTriggerPromotion promotion)
         {
             if (promotion == null)
             {
                 return;
             }
 
-            IconId.Set((int)promotion.TriggerData.TriggerEventType);
+            IconId.Set((int)promotion.TriggerEventType);
         }
     }
 }

@@ -18,12 +18,17 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
 		public readonly ContextList<BlackMarketItemBaseContext> TitaniteKits = new ContextList<BlackMarketItemBaseContext>();
 		public readonly ContextList<BlackMarketItemBaseContext> UraniumKits = new ContextList<BlackMarketItemBaseContext>();
 
-		public MilitaryResourcesItemsTabContext() : base(new[]
+		public MilitaryResourcesItemsTabContext() : base(new[] { GetGroupLink() })
 		{
-			new GroupLink(Categories.ActiveTemporyWorker, Categories.ResourceAcceleration, Categories.UraniumKits,
-				Categories.TitaniteKits, Categories.MoneyKits, Categories.ConstructionItems)
-		})
+		}
+
+		/// <summary>
+		/// The tab's one group link; the my-items button counts the owned items through it.
+		/// </summary>
+		public static GroupLink GetGroupLink()
 		{
+			return new GroupLink(Categories.ActiveTemporyWorker, Categories.ResourceAcceleration, Categories.UraniumKits,
+				Categories.TitaniteKits, Categories.MoneyKits, Categories.ConstructionItems);
 		}
 
 		/// <summary>

@@ -72,7 +72,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Hospital
             // shop price and healing time below are computed only when IsFree is true.
             if (!IsFree.Value)
             {
-                ResourcesPriceInit.Set(new Assets.Core.Model.Gameplay.Common.Resources(Math.Round(_unitCostWithDiscount, MidpointRounding.AwayFromZero)), string.Empty);
+                ResourcesPriceInit.Set(Assets.Core.Model.Gameplay.Common.Resources.FromGoldMoney(Math.Round(_unitCostWithDiscount, MidpointRounding.AwayFromZero)), string.Empty);
                 return;
             }
 

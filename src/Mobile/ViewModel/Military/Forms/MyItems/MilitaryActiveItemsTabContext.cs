@@ -103,6 +103,14 @@ namespace Assets.Mobile.ViewModel.Military.Forms.MyItems
         /// </summary>
         protected override int GetItemsCount(Core.Model.Gameplay.UserReadGuard user)
         {
+            return GetActiveItemsCount(user);
+        }
+
+        /// <summary>
+        /// The tab's count, also read by the my-items button.
+        /// </summary>
+        public static int GetActiveItemsCount(Core.Model.Gameplay.UserReadGuard user)
+        {
             var count = user.Effect.GetAllActiveEffects(false).Count();
             // VIP counts only if a state exists and its end is strictly after the current time; an
             // end equal to now counts as expired.

@@ -10,7 +10,15 @@ namespace Assets.Mobile.ViewModel.Military.Forms.MyItems
     public class MilitarySectorItemsTabContext : SectorItemsTabContext
     {
         public MilitarySectorItemsTabContext()
-            : base(new GroupLink(Categories.SectorItems, Categories.Teleports, Categories.UnitsAutoHideItem,
-                                 Categories.SectorShield, Categories.AdditionalRaidLocations, Categories.TemporaryImprovements)) { }
+            : base(GetGroupLink()) { }
+
+        /// <summary>
+        /// The tab's one group link; the my-items button counts the owned items through it.
+        /// </summary>
+        public static GroupLink GetGroupLink()
+        {
+            return new GroupLink(Categories.SectorItems, Categories.Teleports, Categories.UnitsAutoHideItem,
+                                 Categories.SectorShield, Categories.AdditionalRaidLocations, Categories.TemporaryImprovements);
+        }
     }
 }

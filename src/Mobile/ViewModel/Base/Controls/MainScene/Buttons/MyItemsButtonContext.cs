@@ -119,7 +119,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 			return _time == null || time <= _time.Value;
 		}
 
-		private static int GetAllItemsCount(UserReadGuard user)
+		protected virtual int GetAllItemsCount(UserReadGuard user)
 		{
 			return user.BlackMarket.GetAllItemsCount() + GetActiveItemsCount(user);
 		}

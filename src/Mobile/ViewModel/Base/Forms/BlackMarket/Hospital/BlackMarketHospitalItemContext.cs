@@ -77,9 +77,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
         public readonly ResourcesContext ResourcesPriceInit = new ResourcesContext();
         public readonly StringProperty HealingTime = new StringProperty();
 
-        private double _unitCostWithDiscount;
-        private double _unitInitialCost;
-        private double _discount;
+        protected double _unitCostWithDiscount;
+        protected double _unitInitialCost;
+        protected double _discount;
         private TimeSpan _unitHealingTime;
         private TimeSpan _troopsHealingTime;
         private Action<int, HospitalTroopParams> _selectedQuantityChanged;
@@ -98,7 +98,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
         {
         }
 
-        public void Set([NotNull] UserReadGuard user, [NotNull] Params value)
+        public virtual void Set([NotNull] UserReadGuard user, [NotNull] Params value)
         {
             // Selection starts at zero each time the entry is rebound.
             InputSelectorValue.Set(0);
@@ -228,7 +228,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
             }
         }
 
-        private void SetPriceValues(int quantity = 0)
+        protected virtual void SetPriceValues(int quantity = 0)
         {
             // Quantity 0 is priced as 1.
             quantity = quantity != 0 ? quantity : 1;
