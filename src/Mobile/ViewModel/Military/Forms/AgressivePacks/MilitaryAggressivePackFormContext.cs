@@ -16,6 +16,11 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks
     /// </summary>
     public class MilitaryAggressivePackFormContext : AggressivePackFormContext
     {
+        /// <summary>
+        /// The pack of an active promotion offer.
+        /// </summary>
+        public readonly MilitaryDiscountPackContext DiscountPack = new MilitaryDiscountPackContext();
+
         protected override AggressivePackContext GetAggressivePackContext()
         {
             return new MilitaryAggressivePackContext();
@@ -66,12 +71,22 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AgressivePacks
             }
 
 
-            // When an offer is active, aggressivePackState stays null and the pack is driven by
-            // PromotionOfferRef.
+            // An active offer is shown by the discount pack.
+            if (promotionOfferIsActive)
+            {
+                DiscountPack.Set(new DiscountPackContext.DiscountParams
+                {
+                    PromotionOfferRef = CurrentState.PromotionOffer,
+                    IsDetailedView = true,
+                    ExpirationCallback = AppViewModel.Forms.Close,
+                    ColorIndex = CurrentState.ColorIndex
+                });
+                return;
+            }
+
             AggressivePack.Set(new AggressivePackContext.Params
                                    {
                                        State = UserRef.Make(user, aggressivePackState),
-                                       PromotionOfferRef = CurrentState.PromotionOffer,
                                        SwitchTrophyItemValues = true,
                                        Callback = AppViewModel.Forms.Close,
                                        Discount = CurrentState.Discount,

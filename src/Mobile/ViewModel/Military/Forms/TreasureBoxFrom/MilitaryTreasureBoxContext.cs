@@ -18,6 +18,12 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TreasureBoxFrom
     /// </summary>
     public class MilitaryTreasureBoxContext : TreasureBoxContext
     {
+        /// <summary>
+        /// The discount promotion shown as the special offer; a promotion offer's pack is a
+        /// discount pack.
+        /// </summary>
+        public readonly MilitaryDiscountPackContext DiscountPack = new MilitaryDiscountPackContext();
+
         protected override AggressivePackContext GetSpecialOfferContext()
         {
             return new MilitaryAggressivePackContext();
@@ -85,11 +91,10 @@ namespace Assets.Mobile.ViewModel.Military.Forms.TreasureBoxFrom
             if (discountPromotion.UsageCount > 1)
                 DiscountAttempts.Set(Localizer.Instance.Localize("form-wheelOfFortune-discountAttempts", discountPromotion.UsageCount));
 
-            SpecialOffer.Set(new AggressivePackContext.Params
+            DiscountPack.Set(new DiscountPackContext.DiscountParams
                 {
                     PromotionOfferRef = UserRef.Make(user, discountPromotion),
                     RefreshContext = true,
-                    CreatedAsSpecialOffer = true,
                     ColorIndex = 0
                 });
         }
