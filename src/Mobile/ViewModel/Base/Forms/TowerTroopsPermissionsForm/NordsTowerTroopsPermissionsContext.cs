@@ -72,7 +72,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm
         {
             // Sends the full set of members whose tower permission is on, rather than only the
             // changes.
-            var command = new SetMembersPermittedToReturnTowerTroopsCmd(Members.Where(m => (bool)m.PermissiontSet).Select(m => m.MemberId).ToList());
+            var command = new SetMembersPermittedToReturnTowerTroopsCmd(Members.Where<NordsMemberPermissionListItemContext>(m => (bool)m.PermissiontSet).Select(m => m.MemberId).ToList());
             command.IfFinished((IGameCmd cmd) =>
             {
                 SetPermissionsToReturnTowerTroopsFromSlots();
@@ -81,7 +81,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TowerTroopsPermissionsForm
 
         private void SetPermissionsToReturnTowerTroopsFromSlots()
         {
-            var command = new SetMembersPermittedToReturnTowerTroopsFromSlots(Members.Where(m => (bool)m.ReturnFromSlotPermissiontSet).Select(m => m.MemberId).ToList());
+            var command = new SetMembersPermittedToReturnTowerTroopsFromSlots(Members.Where<NordsMemberPermissionListItemContext>(m => (bool)m.ReturnFromSlotPermissiontSet).Select(m => m.MemberId).ToList());
             command.IfFinished((IGameCmd cmd) =>
                           {
                             Assets.Core.ViewModel.AppViewModel.Forms.OpenPrevious();
