@@ -58,6 +58,7 @@ public static class Program
         var authUrl = SetAuthServer(port);
         Print("host", "auth server " + authUrl);
 
+        WatchLog();
         SceneManager.ScenesInBuild = Scenes;
         SceneManager.sceneLoaded += (scene, mode) => Print("scene", "loaded " + scene.name + " (" + scene.buildIndex + ")");
 
@@ -161,6 +162,25 @@ public static class Program
             return type;
         var kinds = _game.GetTypes().Where(t => !t.IsAbstract && type.IsAssignableFrom(t)).ToList();
         return kinds.Count == 1 ? kinds[0] : kinds.FirstOrDefault(t => t.Namespace != null && t.Namespace.Contains("." + Flavour));
+    }
+
+    /// <summary>
+    /// The program's own log: each line UnityLogger leaves (UnityLogger.LogAdded), printed without
+    /// its time and the call stack it carries for warnings and errors.
+    /// </summary>
+    private static void WatchLog()
+    {
+        var logAdded = GameType("Assets.Core.Dependencies.Logging.UnityLogger")?.GetEvent("LogAdded");
+        if (logAdded == null)
+            return;
+        Action<string> print = line =>
+        {
+            var stack = line.IndexOf(Environment.NewLine + Environment.NewLine + "Logged", StringComparison.Ordinal);
+            if (stack >= 0) line = line.Substring(0, stack);
+            var header = line.IndexOf(" - ", StringComparison.Ordinal);
+            Print("log", (header >= 0 ? line.Substring(header + 3) : line).TrimEnd().Replace(Environment.NewLine, " "));
+        };
+        logAdded.AddEventHandler(null, print);
     }
 
     /// <summary>
