@@ -6,8 +6,8 @@ set -euo pipefail
 cd "$(dirname "$0")"
 PORT="${GAME_AUTH_PORT:-5480}"
 
-dotnet build stubs/GameServer/GameServer.csproj -nologo -v q -clp:NoSummary
-dotnet build host/Host.csproj -nologo -v q -clp:NoSummary
+dotnet build stubs/GameServer/GameServer.csproj -nologo -v q -clp:NoSummary\;ErrorsOnly
+dotnet build host/Host.csproj -nologo -v q -clp:NoSummary\;ErrorsOnly
 
 dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "$PORT" &
 SERVER=$!

@@ -14,6 +14,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -54,6 +55,10 @@ public static class Program
 
         _game = Assembly.Load("Game");
         AppDomain.CurrentDomain.UnhandledException += (s, e) => Print("unhandled", e.ExceptionObject.ToString());
+
+        // The engine makes the application's folders before the program starts.
+        Directory.CreateDirectory(Application.persistentDataPath);
+        Directory.CreateDirectory(Application.temporaryCachePath);
 
         var authUrl = SetAuthServer(port);
         Print("host", "auth server " + authUrl);
@@ -143,13 +148,35 @@ public static class Program
                 }
                 var child = new GameObject(type.Name);
                 child.transform.SetParent(root.transform);
-                field.SetValue(appView, child.AddComponent(type));
+                var manager = child.AddComponent(type);
+                field.SetValue(appView, manager);
                 Print("host", appViewType.Name + "." + field.Name + " = " + type.FullName);
+                SetBlankAssets(manager);
             }
         }
 
         root.SetActive(true);
         return appView;
+    }
+
+    /// <summary>
+    /// The assets a manager's serialized fields name in the scene (an audio mixer...), each a blank
+    /// one of its type.
+    /// </summary>
+    private static void SetBlankAssets(Component component)
+    {
+        for (var t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var type = field.FieldType;
+                if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)
+                        || type.IsAbstract || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(component) != null)
+                    continue;
+                field.SetValue(component, Activator.CreateInstance(type));
+                Print("host", t.Name + "." + field.Name + " = a blank " + type.Name);
+            }
+        }
     }
 
     /// <summary>
