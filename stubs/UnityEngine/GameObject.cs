@@ -74,6 +74,7 @@ public sealed class GameObject : Object
             return transform;
         }
         var c = (Component)Activator.CreateInstance(type, nonPublic: true);
+        FillSerializedFields(c);
         foreach (var required in type.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>().SelectMany(r => r.Types))
             if (required != null && !required.IsAbstract && GetComponent(required) == null) AddComponent(required, wake);
         Attach(c);

@@ -118,6 +118,39 @@ public class Object
         return copy;
     }
 
+    /// <summary>
+    /// What the engine's serializer gives a new component: each field of the game's that it
+    /// serializes and that holds nothing gets an empty string, list or array, or a new instance of
+    /// a serializable class (filled the same way); references to engine objects stay null.
+    /// </summary>
+    private protected static void FillSerializedFields(object target, int depth = 0)
+    {
+        for (var t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+        {
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null)
+                    continue;
+                var type = f.FieldType;
+                object value = null;
+                if (type == typeof(string))
+                    value = "";
+                else if (type.IsArray && type.GetArrayRank() == 1)
+                    value = Array.CreateInstance(type.GetElementType(), 0);
+                else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    value = Activator.CreateInstance(type);
+                else if (depth < 7 && type.IsClass && !type.IsAbstract && !type.IsGenericType && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type)
+                         && type.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    value = Activator.CreateInstance(type);
+                    FillSerializedFields(value, depth + 1);
+                }
+                if (value != null)
+                    f.SetValue(target, value);
+            }
+        }
+    }
+
     private static void CopySerializedFields(Component from, Component to, Dictionary<Object, Object> map)
     {
         for (var t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
