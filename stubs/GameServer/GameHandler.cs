@@ -1,14 +1,15 @@
 // Stand-in of the game's game server segment (/segment.ashx): checks the request's sign-code and
 // sign-in headers as the client makes them, and answers signed. SignIn2 gives the SignInResultDto2
-// (the user with its game data, and the static data); PostSignIn an empty result. Any other method
-// is answered by the envelope its body shows: a RequestDto (user-edit commands, AutoRefresh) gets a
-// ResponseDto with the revision and the server time, the whole game data too when the client asks
-// for a full refresh; a MessagesDto gets no messages; an AllianceRequestDto the refresh timeouts;
-// a plain command an empty result (an empty list where the client reads a list). The command's own
-// result ("o") is never computed: no game rules.
+// (the user with its game data, and the static data unless the client keeps it); PostSignIn an empty
+// result. Any other method is answered by the envelope its body shows: a RequestDto (user-edit
+// commands, AutoRefresh) gets a ResponseDto with the revision and the server time, the whole game
+// data too when the client asks for a full refresh; a MessagesDto gets no messages; an
+// AllianceRequestDto the refresh timeouts; a plain command an empty result (an empty list where the
+// client reads a list). The command's own result ("o") is never computed: no game rules.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -48,7 +49,7 @@ namespace GameServer
         private string Answer(string method, NameValueCollection headers, string body)
         {
             if (method == "SignIn2")
-                return SignIn(headers["locale-name"] ?? "en");
+                return SignIn(headers["locale-name"] ?? "en", body);
             if (method == "PostSignIn")
                 return "{}";
 
@@ -71,8 +72,14 @@ namespace GameServer
             return ListResults.Contains(method) ? "[]" : "{}";
         }
 
-        private string SignIn(string locale)
+        /// <summary>
+        /// The static data comes along unless the client names its hash among those it keeps.
+        /// </summary>
+        private string SignIn(string locale, string body)
         {
+            var known = (JsonNode.Parse(body) as JsonObject)?["h"] as JsonArray;
+            var staticKnown = known != null && known.Any(h => (string)h == _state.StaticDataHash);
+
             string user;
             string note;
             lock (_state.Sync)
@@ -104,7 +111,7 @@ namespace GameServer
             foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
                 result[list] = new JsonArray();
             result["rp"] = new JsonObject();
-            return new JsonObject { ["l"] = result, ["s"] = JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
+            return new JsonObject { ["l"] = result, ["s"] = staticKnown ? null : JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
         }
 
         /// <summary>
