@@ -224,10 +224,10 @@ namespace Assets.Mobile.ViewModel.Base.Login
 			AppModel.Settings.Update(signIn);
 			AppModel.ServerTime.Update(signIn.ServerTime);
 			AppModel.AbTest.Update(signIn.AbTestGroupIds);
-			AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 
 			Log.InfoFormat("Signed in [user={0}, session={1}]", signIn.User.Id, signIn.SessionId);
 			AppModel.Start(signIn.User, signIn.UserFriendIds);
+			AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			next(null);
 		}
 
