@@ -14,6 +14,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -55,9 +56,14 @@ public static class Program
         _game = Assembly.Load("Game");
         AppDomain.CurrentDomain.UnhandledException += (s, e) => Print("unhandled", e.ExceptionObject.ToString());
 
+        // The engine makes the application's folders before the program starts.
+        Directory.CreateDirectory(Application.persistentDataPath);
+        Directory.CreateDirectory(Application.temporaryCachePath);
+
         var authUrl = SetAuthServer(port);
         Print("host", "auth server " + authUrl);
 
+        WatchLog();
         SceneManager.ScenesInBuild = Scenes;
         SceneManager.sceneLoaded += (scene, mode) => Print("scene", "loaded " + scene.name + " (" + scene.buildIndex + ")");
 
@@ -142,13 +148,35 @@ public static class Program
                 }
                 var child = new GameObject(type.Name);
                 child.transform.SetParent(root.transform);
-                field.SetValue(appView, child.AddComponent(type));
+                var manager = child.AddComponent(type);
+                field.SetValue(appView, manager);
                 Print("host", appViewType.Name + "." + field.Name + " = " + type.FullName);
+                SetBlankAssets(manager);
             }
         }
 
         root.SetActive(true);
         return appView;
+    }
+
+    /// <summary>
+    /// The assets a manager's serialized fields name in the scene (an audio mixer...), each a blank
+    /// one of its type.
+    /// </summary>
+    private static void SetBlankAssets(Component component)
+    {
+        for (var t = component.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        {
+            foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                var type = field.FieldType;
+                if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)
+                        || type.IsAbstract || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(component) != null)
+                    continue;
+                field.SetValue(component, Activator.CreateInstance(type));
+                Print("host", t.Name + "." + field.Name + " = a blank " + type.Name);
+            }
+        }
     }
 
     /// <summary>
@@ -161,6 +189,25 @@ public static class Program
             return type;
         var kinds = _game.GetTypes().Where(t => !t.IsAbstract && type.IsAssignableFrom(t)).ToList();
         return kinds.Count == 1 ? kinds[0] : kinds.FirstOrDefault(t => t.Namespace != null && t.Namespace.Contains("." + Flavour));
+    }
+
+    /// <summary>
+    /// The program's own log: each line UnityLogger leaves (UnityLogger.LogAdded), printed without
+    /// its time and the call stack it carries for warnings and errors.
+    /// </summary>
+    private static void WatchLog()
+    {
+        var logAdded = GameType("Assets.Core.Dependencies.Logging.UnityLogger")?.GetEvent("LogAdded");
+        if (logAdded == null)
+            return;
+        Action<string> print = line =>
+        {
+            var stack = line.IndexOf(Environment.NewLine + Environment.NewLine + "Logged", StringComparison.Ordinal);
+            if (stack >= 0) line = line.Substring(0, stack);
+            var header = line.IndexOf(" - ", StringComparison.Ordinal);
+            Print("log", (header >= 0 ? line.Substring(header + 3) : line).TrimEnd().Replace(Environment.NewLine, " "));
+        };
+        logAdded.AddEventHandler(null, print);
     }
 
     /// <summary>
