@@ -49,11 +49,12 @@ namespace Assets.Core.Model
         #region Managers
 
         /// <summary>
-        /// Settings and the main thread come first: the managers below may read them while they
-        /// are being built.
+        /// Settings, the main thread and advertising come first: the managers below may read them,
+        /// or log (which leaves a breadcrumb through Advertising), while they are being built.
         /// </summary>
         public static readonly SettingsManager Settings = new SettingsManager();
         public static readonly MainThreadManager MainThread = new MainThreadManager();
+        public static readonly AdvertisingManager Advertising = new AdvertisingManager();
         public static readonly ServerTimeManager ServerTime = new ServerTimeManager();
 
         public static readonly UserNoteManager UserNotes = new UserNoteManager();
@@ -78,7 +79,6 @@ namespace Assets.Core.Model
         public static readonly AllianceRequestResponseManager ServerAllianceRequestResponse = new AllianceRequestResponseManager();
         public static readonly LaunchManager Launch = new LaunchManager();
         public static readonly AbTestManager AbTest = new AbTestManager();
-        public static readonly AdvertisingManager Advertising = new AdvertisingManager();
         public static readonly AnalyticsManager Analytics = new AnalyticsManager();
         public static readonly CrossPromotionManager CrossPromotion = new CrossPromotionManager();
         public static readonly LogServiceManager LogService = new LogServiceManager();
