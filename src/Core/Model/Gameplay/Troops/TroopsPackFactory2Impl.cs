@@ -2,6 +2,7 @@ using System;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Common.SceneObjects.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;

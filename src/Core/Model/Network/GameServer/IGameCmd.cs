@@ -1,8 +1,16 @@
+using Assets.Core.Model.Common.Analytics;
+using Assets.Core.Model.Network.GameServer.Utils;
+using Assets.Core.Model.Network.HttpServer;
+
 namespace Assets.Core.Model.Network.GameServer
 {
-    public interface IGameCmd : Utils.ICmd, Core.Model.Network.HttpServer.IHttpCmd
+    /// <summary>
+    /// Adds Execute and Abort from IHttpCmd to ICmd's Tag; Session is the only settable member.
+    /// </summary>
+    public interface IGameCmd : ICmd, IHttpCmd
     {
         GameRequest Request { get; }
+
         GameResponse Response { get; }
 
         /// <summary>
@@ -10,6 +18,9 @@ namespace Assets.Core.Model.Network.GameServer
         /// matches the current session.
         /// </summary>
         int Session { get; set; }
+
         bool IgnoreSession { get; }
+
+        EventCategory Category { get; }
     }
 }
