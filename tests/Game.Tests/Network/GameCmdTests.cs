@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Common.Settings;
@@ -16,14 +17,14 @@ namespace Game.Tests.Network
         /// <summary>
         /// Sends the sign-in as the login does, on the main thread, and waits for it to finish.
         /// </summary>
-        internal static SignInCmd SignIn(out bool ok)
+        internal static SignInCmd SignIn(out bool ok, int timeoutMs = 3000)
         {
             SignInCmd cmd = null;
             var okSeen = false;
             MainLoop.RunUntil(done =>
             {
                 cmd = new SignInCmd(null, default(SocialInvitationNetworkId), new string[0]);
-                cmd.Timeout = 3000;
+                cmd.Timeout = timeoutMs;
                 cmd.IfOk(() => okSeen = true).IfFinished(() => done.Set());
                 cmd.Execute();
             });
@@ -57,6 +58,7 @@ namespace Game.Tests.Network
         [InlineData("tampered reply", typeof(ClientLogicException), "Invalid response signature", false)]
         [InlineData("server fault", null, "Not authenticated", false)]
         [InlineData("no server", typeof(WebException), null, true)]
+        [InlineData("slow server", typeof(WebException), null, true)]
         public void SignIn_ThatCannotBeTrusted_EndsInTheFaultTheCodeRaises(string kind, Type exception, string message, bool countedTowardRelogin)
         {
             using (var server = new StandInServer())
@@ -69,10 +71,12 @@ namespace Game.Tests.Network
                     gameServer.Segments = new ServerSegmentSettings(new[] { "127.0.0.1:" + StandInServer.FreePort() }, 0, false);
                 if (kind == "tampered reply")
                     server.Rewrite = (method, reply) => reply.Replace("Commander", "Intruder");
+                if (kind == "slow server")
+                    server.Rewrite = (method, reply) => { Thread.Sleep(1500); return reply; };
                 var errorsBefore = GameServerConnectionStatus.ErrorsInRaw;
 
                 bool ok;
-                var cmd = SignIn(out ok);
+                var cmd = SignIn(out ok, kind == "slow server" ? 500 : 3000);
 
                 Assert.False(ok);
                 Assert.Null(cmd.Response.Dto);
