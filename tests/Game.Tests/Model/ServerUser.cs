@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using Assets.Core.Model;
+using Assets.Core.Model.Common.Settings;
+using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.Model.Gameplay.Login;
+using Json;
+
+namespace Game.Tests.Model
+{
+    /// <summary>
+    /// The user and static data that the game server stand-in serves (stubs/GameServer), read
+    /// through JsonMain and stamped with the times the server stamps at its start; the model
+    /// started on them as the login does, its user thread suspended so that a test alone moves it.
+    /// </summary>
+    public static class ServerUser
+    {
+        private static string Read(string name)
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "GameServer", name)))
+                dir = dir.Parent;
+            return File.ReadAllText(Path.Combine(dir.FullName, "stubs", "GameServer", name));
+        }
+
+        /// <summary>
+        /// What the login's StartModel does with the server's sign-in answer: the static data, the
+        /// settings and server time of the answer, then AppModel.Start on its user. The lists the
+        /// server sends empty come empty; auto-refresh stays off (no server runs).
+        /// </summary>
+        private static void Start()
+        {
+            StaticData.SetCurrent(Read("static.json").FromJsonStr<StaticData>());
+            var signIn = ("{\"a\": [\"127.0.0.1:9\"], \"k\": \"test\", \"u\": " + Read("user.json") + ", \"f\": [], \"o\": [], \"rp\": {}, "
+                + "\"z\": [], \"lm\": [], \"l\": [], \"y\": [], \"q\": [], \"asd\": [], \"usd\": [], \"up\": [], \"j\": [], \"ctl\": [], \"trp\": [], \"uge\": []}")
+                .FromJsonStr<SignInResultDto>();
+            var now = DateTime.UtcNow;
+            signIn.ServerTime = now;
+            var data = signIn.User.GameData;
+            data.NormalizationTime = data.CommonData.RegistrationTime = data.CommonData.LastSignInTime = data.CommonData.LastActivityTime = now;
+            if (AppModel.Settings.GameServer == null)
+                AppModel.Settings.GameServer = new GameServerSettings("1", "en");
+            AppModel.Settings.Update(signIn);
+            AppModel.ServerTime.Update(signIn.ServerTime);
+            AppModel.Start(signIn.User, signIn.UserFriendIds);
+        }
+
+        /// <summary>
+        /// Starts the model on the server's user, runs the test and stops the model.
+        /// </summary>
+        public static void Started(Action test)
+        {
+            Start();
+            AppModel.Suspend();
+            try
+            {
+                test();
+            }
+            finally
+            {
+                AppModel.Stop();
+            }
+        }
+    }
+}
