@@ -1,9 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Assets.Core.Model;
+using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Login;
+using Assets.Core.Views.Base.Common;
 using Json;
 
 namespace Game.Tests.Model
@@ -46,10 +49,19 @@ namespace Game.Tests.Model
         }
 
         /// <summary>
-        /// Starts the model on the server's user, runs the test and stops the model.
+        /// Starts the model on the server's user, with the English strings in place as AppView
+        /// loads them before the login, runs the test, then stops the model and puts the strings
+        /// back.
         /// </summary>
         public static void Started(Action test)
         {
+            var strings = Localizer.Instance;
+            MainLoop.Run(() =>
+            {
+                var english = new LocalizerWrapper { CurrentCulture = CultureInfo.GetCultureInfo("en") };
+                english.Init("en");
+                Localizer.Init(english);
+            });
             Start();
             AppModel.Suspend();
             try
@@ -59,6 +71,7 @@ namespace Game.Tests.Model
             finally
             {
                 AppModel.Stop();
+                Localizer.Init(strings);
             }
         }
     }
