@@ -227,6 +227,8 @@ namespace Assets.Mobile.ViewModel.Base.Login
 
 			Log.InfoFormat("Signed in [user={0}, session={1}]", signIn.User.Id, signIn.SessionId);
 			AppModel.Start(signIn.User, signIn.UserFriendIds);
+			using (var user = AppModel.EditUser())
+				user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
 			AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			next(null);
 		}
