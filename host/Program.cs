@@ -1,8 +1,8 @@
 // The start: plays the engine's part for the game client, and no more. It builds the startup scene
-// (the `_AppView` object with AppView and the managers its serialized fields name), sets the scene
-// list, runs the engine stand-in's frame loop and prints what happens: the engine's log, the loading
-// stages the program raises and the scenes it switches to. It runs until the program quits, or for
-// the frames or seconds given.
+// (the `_AppView` object with AppView and the managers its serialized fields name) and, when the
+// program loads it, the main scene's root view; sets the scene list, runs the engine stand-in's frame
+// loop and prints what happens: the engine's log, the loading stages the program raises and the
+// scenes it switches to. It runs until the program quits, or for the frames or seconds given.
 //
 // Usage: Host [--port N] [--frames N] [--seconds S] [--fps N]
 //   --port N     the auth server's port on 127.0.0.1 (also GAME_AUTH_PORT); by default the address
@@ -29,7 +29,7 @@ public static class Program
     private const string Flavour = "Military";
 
     private static readonly Stopwatch Clock = Stopwatch.StartNew();
-    private static Assembly _game;
+    private static readonly Assembly _game = Assembly.Load("Game");
 
     public static int Main(string[] args)
     {
@@ -53,9 +53,28 @@ public static class Program
             }
         }
 
-        _game = Assembly.Load("Game");
         AppDomain.CurrentDomain.UnhandledException += (s, e) => Print("unhandled", e.ExceptionObject.ToString());
+        WatchLog();
+        SceneManager.sceneLoaded += (scene, mode) => Print("scene", "loaded " + scene.name + " (" + scene.buildIndex + ")");
 
+        if (BuildStartupScene(port) == null)
+            return 1;
+        WatchLoadingStages();
+
+        var frame = RunFrames(frames, seconds, fps);
+
+        Print("host", "stopping after " + frame + " frames in scene " + SceneManager.GetActiveScene().name);
+        EngineLoop.Quit();
+        return 0;
+    }
+
+    /// <summary>
+    /// The startup scene as the engine has it when the program starts: the application's folders,
+    /// the build settings (their auth server on this machine's port when one is given), the scene
+    /// list and the `_AppView` object, awake. Null when AppView is not in the build.
+    /// </summary>
+    public static Component BuildStartupScene(int? port)
+    {
         // The engine makes the application's folders before the program starts.
         Directory.CreateDirectory(Application.persistentDataPath);
         Directory.CreateDirectory(Application.temporaryCachePath);
@@ -63,32 +82,32 @@ public static class Program
         var authUrl = SetAuthServer(port);
         Print("host", "auth server " + authUrl);
 
-        WatchLog();
         SceneManager.ScenesInBuild = Scenes;
-        SceneManager.sceneLoaded += (scene, mode) => Print("scene", "loaded " + scene.name + " (" + scene.buildIndex + ")");
+        SceneManager.sceneLoaded += BuildMainScene;
+        return BuildAppView();
+    }
 
-        var appView = BuildAppView();
-        if (appView == null)
-            return 1;
-        WatchLoadingStages();
-
+    /// <summary>
+    /// Runs the engine's frame loop, fps frames a second, until the program quits or the frames or
+    /// seconds given are over; gives the frames run.
+    /// </summary>
+    public static int RunFrames(int? frames, double? seconds, int fps)
+    {
+        var clock = Stopwatch.StartNew();
         var frameTime = 1.0 / fps;
         var frame = 0;
         while (!EngineLoop.QuitRequested)
         {
             if (frames != null && frame >= frames) break;
-            if (seconds != null && Clock.Elapsed.TotalSeconds >= seconds) break;
+            if (seconds != null && clock.Elapsed.TotalSeconds >= seconds) break;
 
             EngineLoop.Tick((float)frameTime);
             frame++;
 
-            var wait = frame * frameTime - Clock.Elapsed.TotalSeconds;
+            var wait = frame * frameTime - clock.Elapsed.TotalSeconds;
             if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
         }
-
-        Print("host", "stopping after " + frame + " frames in scene " + SceneManager.GetActiveScene().name);
-        EngineLoop.Quit();
-        return 0;
+        return frame;
     }
 
     private static void Print(string kind, string text)
@@ -121,8 +140,7 @@ public static class Program
     }
 
     /// <summary>
-    /// The startup scene: `_AppView` holds AppView; each manager its serialized fields name sits on
-    /// a child object, and the fields are filled, as the scene file would, before the objects wake.
+    /// The startup scene: `_AppView` holds AppView and the managers its serialized fields name.
     /// </summary>
     private static Component BuildAppView()
     {
@@ -130,11 +148,33 @@ public static class Program
         if (appViewType == null)
             return null;
 
-        var root = new GameObject("_AppView");
-        root.SetActive(false);
-        var appView = root.AddComponent(appViewType);
+        return BuildRoot("_AppView", appViewType);
+    }
 
-        for (var t = appViewType; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+    /// <summary>
+    /// The main scene, built when the program loads it, before the program hears of the load (the
+    /// engine wakes a scene's objects first): its root object holds the flavour's main scene view.
+    /// </summary>
+    private static void BuildMainScene(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name != "Main")
+            return;
+        var viewType = GameType("Assets.Mobile.Views." + Flavour + "." + Flavour + "MainSceneView");
+        if (viewType != null)
+            BuildRoot(viewType.Name, viewType);
+    }
+
+    /// <summary>
+    /// A root object holding the view; each component its serialized fields name sits on a child
+    /// object, and the fields are filled, as the scene file would, before the objects wake.
+    /// </summary>
+    private static Component BuildRoot(string name, Type viewType)
+    {
+        var root = new GameObject(name);
+        root.SetActive(false);
+        var view = root.AddComponent(viewType);
+
+        for (var t = viewType; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
         {
             foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
@@ -143,20 +183,21 @@ public static class Program
                 var type = Concrete(field.FieldType);
                 if (type == null)
                 {
-                    Print("host", "no component for " + appViewType.Name + "." + field.Name + " (" + field.FieldType.Name + ")");
+                    Print("host", "no component for " + viewType.Name + "." + field.Name + " (" + field.FieldType.Name + ")");
                     continue;
                 }
                 var child = new GameObject(type.Name);
                 child.transform.SetParent(root.transform);
-                var manager = child.AddComponent(type);
-                field.SetValue(appView, manager);
-                Print("host", appViewType.Name + "." + field.Name + " = " + type.FullName);
-                SetBlankAssets(manager);
+                var component = child.AddComponent(type);
+                field.SetValue(view, component);
+                Print("host", viewType.Name + "." + field.Name + " = " + type.FullName);
+                SetBlankAssets(component);
             }
         }
 
         root.SetActive(true);
-        return appView;
+        Print("host", "built " + name + " (" + viewType.FullName + ")");
+        return view;
     }
 
     /// <summary>

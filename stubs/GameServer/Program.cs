@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace GameServer
@@ -22,19 +23,40 @@ namespace GameServer
             }
 
             var state = State.Load(AppContext.BaseDirectory, "127.0.0.1:" + port);
+            Start(state, port);
+            Console.WriteLine("Game server stand-in on http://127.0.0.1:{0}/ (auth: any other path, game: /segment.ashx), user {1}", port, state.SocialId);
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+
+        /// <summary>
+        /// Serves the state's user on 127.0.0.1:port in the background until the listener is closed.
+        /// </summary>
+        public static HttpListener Start(State state, int port)
+        {
             var auth = new AuthHandler(state);
             var game = new GameHandler(state);
 
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            Console.WriteLine("Game server stand-in on http://127.0.0.1:{0}/ (auth: any other path, game: /segment.ashx), user {1}", port, state.SocialId);
-
-            while (true)
+            Task.Run(() =>
             {
-                var context = listener.GetContext();
-                Task.Run(() => Serve(context, auth, game));
-            }
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = listener.GetContext();
+                    }
+                    catch (Exception) when (!listener.IsListening)
+                    {
+                        return;
+                    }
+                    Task.Run(() => Serve(context, auth, game));
+                }
+            });
+            return listener;
         }
 
         private static void Serve(HttpListenerContext context, AuthHandler auth, GameHandler game)
