@@ -1,10 +1,5 @@
-using System.Collections.Generic;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Normalization;
-using Assets.Core.Model.Gameplay.Skills;
-using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Gameplay.Static.Data;
-using Json;
 using Xunit;
 
 namespace Game.Tests.Model
@@ -20,13 +15,8 @@ namespace Game.Tests.Model
         {
             ServerUser.Started(() =>
             {
-                // The server's static data leaves out the experience a finished building gives.
-                StaticData.Current.UserLevelData = @"{ ""p"": [0, 100, 300], ""a"": {}, ""bf"": 10, ""bfu"": 5 }".FromJsonStr<StaticUserLevelData>();
                 using (var user = AppModel.EditUser())
                 {
-                    // As the server sends a new user: no skill learnt, no troops accelerated.
-                    user.RawGameData.SkillData.Skills = new List<Skill>();
-                    user.ConstructionData.TroopsAcceleration = new Dictionary<int, double>();
                     var from = user.Normalization.Time;
                     var mine = user.Sector.GetBuilding(2); // uranium mine: 100 an hour, 200 at level 2
                     mine.ConstructionInfo.ConstructionStartTime = from.AddMinutes(-5);
