@@ -47,6 +47,7 @@ namespace Assets.Core.ViewModel.Common.Contextes
 
 		protected virtual void RefreshOnNormalized(UserReadGuard user)
 		{
+			Refresh(user);
 		}
 
 		#endregion
