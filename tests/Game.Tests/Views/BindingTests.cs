@@ -1,9 +1,11 @@
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.Localization;
+using Resources = Assets.Core.Model.Gameplay.Common.Resources;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.UnityUI.Bindings.TextBindings;
+using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.Views.Base.Controls.LoadingScene;
 using UnityEngine;
 using UnityEngine.UI;
@@ -53,6 +55,53 @@ namespace Game.Tests.Views
                     Object.DestroyImmediate(screen);
                 }
             });
+        }
+
+        /// <summary>
+        /// A row of a list: its bindings resolve against the row's data context, under the
+        /// master path met on the way, and get the row's context when it is set later; "#1" skips
+        /// the row and reaches the screen's context.
+        /// </summary>
+        [Fact]
+        public void Binding_ResolvesAgainstTheNearestDataContextUnderItsMasterPath_OrOneLevelUpWithDepth()
+        {
+            MainLoop.Run(() =>
+            {
+                InitLocalizer();
+                var screen = new GameObject("LoadingState");
+                screen.AddComponent<LoadingStateView>();
+                var row = new GameObject("Price");
+                row.transform.SetParent(screen.transform);
+                var rowContext = row.AddComponent<VariableDataContext>();
+                var cell = new GameObject("Money");
+                cell.transform.SetParent(row.transform);
+                cell.AddComponent<BindingMasterPath>().MasterPath = "Money";
+                var money = Label(cell, "Value");
+                var status = Label(row, "#1.ProgressStatus");
+                try
+                {
+                    EngineLoop.Tick(0.02f);
+                    var price = new ResourcesContext();
+                    price.Set(new Resources { Money = 1200 });
+                    rowContext.SetContext(price);
+
+                    Assert.Equal("1200", money.text);
+                    Assert.Equal("Starting", status.text);
+                }
+                finally
+                {
+                    Object.DestroyImmediate(screen);
+                }
+            });
+        }
+
+        private static Text Label(GameObject parent, string path)
+        {
+            var label = new GameObject(path);
+            label.transform.SetParent(parent.transform);
+            var text = label.AddComponent<Text>();
+            label.AddComponent<UUITextBinding>().Path = new BindingPath(path);
+            return text;
         }
     }
 }
