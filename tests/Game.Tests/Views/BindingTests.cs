@@ -4,17 +4,21 @@ using Assets.Core.Model.Common.Localization;
 using Resources = Assets.Core.Model.Gameplay.Common.Resources;
 using Assets.Core.Views.Base.Common;
 using Assets.Core.Views.Base.Common.Bindings.Core;
+using Assets.Core.Views.UnityUI.Bindings;
 using Assets.Core.Views.UnityUI.Bindings.TextBindings;
+using Assets.Core.Views.UnityUI.Common;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.Views.Base.Controls.LoadingScene;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests.Views
 {
     /// <summary>
-    /// The loading screen: a label bound to its context's status shows the stage of the login.
+    /// Widgets bound to the contexts of real screens, woken and run by the engine's frames: the
+    /// loading screen's status label, a price row in a list, the resources header's button.
     /// </summary>
     public class BindingTests
     {
@@ -87,6 +91,39 @@ namespace Game.Tests.Views
 
                     Assert.Equal("1200", money.text);
                     Assert.Equal("Starting", status.text);
+                }
+                finally
+                {
+                    Object.DestroyImmediate(screen);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A tap on the header's button calls the context's command (OnExtend toggles the extended
+        /// view); a click that ends a drag is a swipe and calls nothing.
+        /// </summary>
+        [Fact]
+        public void Tap_CallsTheBoundCommand_ButAClickEndingADragDoesNot()
+        {
+            MainLoop.Run(() =>
+            {
+                var screen = new GameObject("Header");
+                var header = new HeaderResourcesContext();
+                var button = new GameObject("Extend");
+                button.transform.SetParent(screen.transform);
+                var trigger = button.AddComponent<UUICustomEventTrigger>();
+                button.AddComponent<UUIOnClickBinding>().Path = new BindingPath("OnExtend");
+                try
+                {
+                    screen.AddComponent<VariableDataContext>().SetContext(header);
+                    EngineLoop.Tick(0.02f);
+
+                    trigger.OnPointerClick(new PointerEventData());
+                    Assert.True(header.IsExtended.Value);
+
+                    trigger.OnPointerClick(new PointerEventData { dragging = true });
+                    Assert.True(header.IsExtended.Value);
                 }
                 finally
                 {
