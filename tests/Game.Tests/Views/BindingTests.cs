@@ -1,13 +1,16 @@
+using System.Linq;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.Localization;
 using Resources = Assets.Core.Model.Gameplay.Common.Resources;
 using Assets.Core.Views.Base.Common;
+using Assets.Core.Views.Base.Common.Bindings.Collections;
 using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.UnityUI.Bindings;
 using Assets.Core.Views.UnityUI.Bindings.TextBindings;
 using Assets.Core.Views.UnityUI.Common;
 using Assets.Mobile.ViewModel.Base.Controls;
+using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.Views.Base.Controls.LoadingScene;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -130,6 +133,48 @@ namespace Game.Tests.Views
                     Object.DestroyImmediate(screen);
                 }
             });
+        }
+
+        /// <summary>
+        /// A drop-down's list: one row per choice, made from the template, and rows taken out when
+        /// the choices shrink.
+        /// </summary>
+        [Fact]
+        public void ListBinding_ShowsARowPerItem_AndFollowsTheList()
+        {
+            MainLoop.Run(() =>
+            {
+                var screen = new GameObject("Filter");
+                var template = new GameObject("Row");
+                Label(template, "TextValue");
+                var list = new GameObject("List");
+                list.transform.SetParent(screen.transform);
+                var rows = list.AddComponent<ContextListBinding>();
+                rows.Template = template;
+                rows.Path = new BindingPath("DropDownList");
+                var filter = new DropDownContext();
+                try
+                {
+                    screen.AddComponent<VariableDataContext>().SetContext(filter);
+                    EngineLoop.Tick(0.02f);
+                    filter.Set(new[] { "All", "Friends", "Enemies" }, 0, false);
+
+                    Assert.Equal(new[] { "All", "Friends", "Enemies" }, Shown(list));
+
+                    filter.Set(new[] { "All", "Friends" }, 0, false);
+                    Assert.Equal(new[] { "All", "Friends" }, Shown(list));
+                }
+                finally
+                {
+                    Object.DestroyImmediate(screen);
+                    Object.DestroyImmediate(template);
+                }
+            });
+        }
+
+        private static string[] Shown(GameObject list)
+        {
+            return list.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
         }
 
         private static Text Label(GameObject parent, string path)
