@@ -31,10 +31,10 @@ namespace Game.Tests.Model
         /// settings and server time of the answer, then AppModel.Start on its user. The lists the
         /// server sends empty come empty; auto-refresh stays off (no server runs).
         /// </summary>
-        private static void Start()
+        internal static void Start()
         {
             StaticData.SetCurrent(Read("static.json").FromJsonStr<StaticData>());
-            var signIn = ("{\"a\": [\"127.0.0.1:9\"], \"k\": \"test\", \"u\": " + Read("user.json") + ", \"f\": [], \"o\": [], \"rp\": {}, "
+            var signIn = ("{\"a\": [\"127.0.0.1:9\"], \"k\": \"test\", \"auto\": false, \"u\": " + Read("user.json") + ", \"f\": [], \"o\": [], \"rp\": {}, "
                 + "\"z\": [], \"lm\": [], \"l\": [], \"y\": [], \"q\": [], \"asd\": [], \"usd\": [], \"up\": [], \"j\": [], \"ctl\": [], \"trp\": [], \"uge\": []}")
                 .FromJsonStr<SignInResultDto>();
             var now = DateTime.UtcNow;

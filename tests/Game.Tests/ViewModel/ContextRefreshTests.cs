@@ -1,16 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Threading;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Common;
-using Assets.Core.Model.Gameplay.Static;
-using Assets.Core.Model.Common.Settings;
-using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls;
-using Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Game.Tests.ViewModel
@@ -21,35 +14,6 @@ namespace Game.Tests.ViewModel
     /// </summary>
     public class ContextRefreshTests
     {
-        /// <summary>
-        /// Starts the model as LoginManager.StartModel does, with a sign-in answer that carries
-        /// the user and the static data that the game server stand-in serves (no server
-        /// addresses, no auto refresh).
-        /// </summary>
-        internal static void StartModel()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "GameServer", "user.json")))
-                dir = dir.Parent;
-            var server = Path.Combine(dir.FullName, "stubs", "GameServer");
-            var now = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
-            var user = JObject.Parse(File.ReadAllText(Path.Combine(server, "user.json")));
-            user["g"]["t"] = now;
-            user["g"]["cd"]["r"] = user["g"]["cd"]["v"] = user["g"]["cd"]["e"] = now;
-            var signIn = new JObject { ["a"] = new JArray("127.0.0.1:1"), ["k"] = "session", ["c"] = "en", ["t"] = now, ["auto"] = false, ["u"] = user, ["f"] = new JArray(), ["o"] = new JArray() };
-            foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
-                signIn[list] = new JArray();
-            signIn["rp"] = new JObject();
-            var dto = new JObject { ["l"] = signIn, ["s"] = JObject.Parse(File.ReadAllText(Path.Combine(server, "static.json"))) }
-                .ToString().FromJsonStr<SignInResultDto2>();
-
-            StaticData.SetCurrent(dto.StaticData);
-            AppModel.Settings.GameServer = new GameServerSettings("1", "en");
-            AppModel.Settings.Update(dto.SignInResult);
-            AppModel.ServerTime.Update(dto.SignInResult.ServerTime);
-            AppModel.Start(dto.SignInResult.User, dto.SignInResult.UserFriendIds);
-        }
-
         /// <summary>
         /// Runs the refresh queue on the main thread, as each frame does, until the value reads
         /// as expected (3 s at most); the user thread may hold the user for a moment.
@@ -71,7 +35,7 @@ namespace Game.Tests.ViewModel
             var header = new HeaderResourcesContext();
             try
             {
-                MainLoop.Run(() => { StartModel(); header.Enable(); });
+                MainLoop.Run(() => { Model.ServerUser.Start(); header.Enable(); });
                 Assert.Equal("5000", RefreshUntil("5000", () => header.Resources.Money.Value.Value));
 
                 using (var user = AppModel.EditUser())
