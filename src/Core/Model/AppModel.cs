@@ -202,14 +202,18 @@ namespace Assets.Core.Model
         }
 
         /// <summary>
-        /// Takes the signed-in user and starts the thread that keeps it up to date.
+        /// Takes the signed-in user, lets prepare set up what the user thread's first refresh reads
+        /// (the chat's rooms), and starts the thread that keeps the user up to date.
         /// </summary>
-        public static void Start(User user, List<long> friendIds)
+        public static void Start(User user, List<long> friendIds, System.Action<UserEditGuard> prepare = null)
         {
             Log.Info("Start");
             StaticEvent.DispatchEnqueue(GlobalEventGameLoadingProgress.ModelStarting);
 
             _user = new UserWrapper(user, friendIds);
+            if (prepare != null)
+                using (var guard = EditUser())
+                    prepare(guard);
             _userThread = new UserThread();
 
             StaticEvent.DispatchEnqueue(GlobalEventGameLoadingProgress.ModelStarted);

@@ -1,5 +1,5 @@
 using System;
-using Assets.Core.Dependencies.Threads;
+using Assets.Core.Model;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.GlobalEvents;
 using Assets.Core.Model.Network.GameServer;
@@ -81,23 +81,23 @@ namespace Assets.Core.ViewModel.Common.Contextes
             switch (state)
             {
                 case UserEditState.Blocked:
-                    MainThread.DispatchOrEnqueue("WaitingViewManager.ShowWating", ShowWaiting);
+                    AppModel.MainThread.DispatchOrEnqueue("WaitingViewManager.ShowWating", ShowWaiting);
                     break;
                 case UserEditState.ClickersBlocked:
-                    MainThread.DispatchOrEnqueue("WaitingViewManager.HideWating", HideWaiting);
+                    AppModel.MainThread.DispatchOrEnqueue("WaitingViewManager.HideWating", HideWaiting);
                     break;
                 case UserEditState.Unblocked:
                     var callback = _clickerCallback;
                     if (callback == null)
                     {
-                        MainThread.DispatchOrEnqueue("WaitingViewManager.HideWating", HideWaiting);
+                        AppModel.MainThread.DispatchOrEnqueue("WaitingViewManager.HideWating", HideWaiting);
                     }
                     else
                     {
                         // Cleared before dispatch so a second Unblocked event cannot run the same
                         // callbacks again.
                         _clickerCallback = null;
-                        MainThread.DispatchOrEnqueue(
+                        AppModel.MainThread.DispatchOrEnqueue(
                             "WaitingViewManager.HideWating+Callback",
                             () =>
                             {

@@ -5,7 +5,6 @@ using System.Reflection;
 using Assets.Core.Dependencies.Build;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Dependencies.Support;
-using Assets.Core.Dependencies.Threads;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Advertising.Enum;
 using Assets.Core.Model.Common.Events;
@@ -104,9 +103,9 @@ namespace Assets.Core.ViewModel.Common.Support
 
         public void OpenSupportForm(Action callback = null)
         {
-            if (!MainThread.IsCurrent)
+            if (!AppModel.MainThread.IsCurrent)
             {
-                MainThread.DispatchOrEnqueue("OpenSupportForm", () => OpenSupportForm(callback));
+                AppModel.MainThread.DispatchOrEnqueue("OpenSupportForm", () => OpenSupportForm(callback));
                 return;
             }
 
@@ -296,7 +295,7 @@ namespace Assets.Core.ViewModel.Common.Support
             ticket.KnownPostId = ticket.Posts.Max(item => item.Id);
             ticket.IsRead = true;
 
-            MainThread.DispatchOrEnqueue("Kayako.UpdateTicketPosts", () =>
+            AppModel.MainThread.DispatchOrEnqueue("Kayako.UpdateTicketPosts", () =>
             {
                 var postsCache = AppModel.Settings.KnownPostsIds ?? new Dictionary<int, int>();
                 if (postsCache.ContainsKey(ticket.Id))
@@ -361,7 +360,7 @@ namespace Assets.Core.ViewModel.Common.Support
         {
             if (attachment.Contents == null || string.IsNullOrEmpty(attachment.FileName)) return;
 
-            MainThread.DispatchOrEnqueue("SaveAttachment", () => SupportNativeManager.ShowImage(attachment));
+            AppModel.MainThread.DispatchOrEnqueue("SaveAttachment", () => SupportNativeManager.ShowImage(attachment));
         }
 
         public static void LeaveBreadcrumbs(string breadcrumb)

@@ -226,10 +226,11 @@ namespace Assets.Mobile.ViewModel.Base.Login
 			AppModel.AbTest.Update(signIn.AbTestGroupIds);
 
 			Log.InfoFormat("Signed in [user={0}, session={1}]", signIn.User.Id, signIn.SessionId);
-			AppModel.Start(signIn.User, signIn.UserFriendIds);
-			using (var user = AppModel.EditUser())
+			AppModel.Start(signIn.User, signIn.UserFriendIds, user =>
+			{
 				user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
-			AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
+				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
+			});
 			next(null);
 		}
 
