@@ -75,8 +75,9 @@ public class Object
 
     /// <summary>
     /// Copies the object. A GameObject or Component is copied with its whole hierarchy: each component
-    /// gets its serialized fields copied shallowly, references into the copied hierarchy pointing at
-    /// the copies; the copy is then woken like a new object.
+    /// gets its serialized fields copied as the engine's serializer copies them (CopyValue),
+    /// references into the copied hierarchy pointing at the copies; the copy is then woken like a
+    /// new object.
     /// </summary>
     public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 
@@ -151,6 +152,45 @@ public class Object
         }
     }
 
+    /// <summary>
+    /// A serialized value as the engine's serializer copies it: engine objects by reference (to the
+    /// copy where they point into the copied hierarchy), plain values as they are, and arrays, lists
+    /// and the game's serializable classes anew: a class is built by its constructor and gets its
+    /// serialized fields copied the same way.
+    /// </summary>
+    private static object CopyValue(object value, Dictionary<Object, Object> map, int depth = 0)
+    {
+        if (value is Object o)
+            return map.TryGetValue(o, out var mapped) ? mapped : o;
+        var type = value?.GetType();
+        if (value == null || value is string || type.IsValueType || depth >= 7)
+            return value;
+        if (value is Array array)
+        {
+            var copy = Array.CreateInstance(type.GetElementType(), array.Length);
+            for (var i = 0; i < array.Length; i++)
+                copy.SetValue(CopyValue(array.GetValue(i), map, depth + 1), i);
+            return copy;
+        }
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        {
+            var list = (System.Collections.IList)Activator.CreateInstance(type);
+            foreach (var item in (System.Collections.IList)value)
+                list.Add(CopyValue(item, map, depth + 1));
+            return list;
+        }
+        if (!type.IsSerializable || type.Assembly == typeof(object).Assembly || typeof(Delegate).IsAssignableFrom(type))
+            return value;
+        var instance = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+            ? Activator.CreateInstance(type, true)
+            : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+        for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                    f.SetValue(instance, CopyValue(f.GetValue(value), map, depth + 1));
+        return instance;
+    }
+
     private static void CopySerializedFields(Component from, Component to, Dictionary<Object, Object> map)
     {
         for (var t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
@@ -163,9 +203,7 @@ public class Object
                         ? !(f.FieldType.IsValueType || f.FieldType == typeof(string) || typeof(Object).IsAssignableFrom(f.FieldType))
                         : f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))
                     continue;
-                var value = f.GetValue(from);
-                if (value is Object o && map.TryGetValue(o, out var mapped)) value = mapped;
-                f.SetValue(to, value);
+                f.SetValue(to, CopyValue(f.GetValue(from), map));
             }
         }
         if (from is Behaviour b) ((Behaviour)to).SetEnabledState(b.enabled);
