@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
@@ -28,7 +26,7 @@ namespace Game.Tests.Start
 
         private static void LogsIn()
         {
-            var port = FreePort();
+            var port = Network.StandInServer.FreePort();
             var state = GameServer.State.Load(AppContext.BaseDirectory, "127.0.0.1:" + port);
             var loggedIn = false;
             UnityLogger.LogAdded += line => loggedIn |= line.Contains("Logged in");
@@ -56,7 +54,7 @@ namespace Game.Tests.Start
             var restarted = false;
             AppViewModel.OnRestarting += () => restarted = true;
 
-            Run(FreePort(), () => restarted, () =>
+            Run(Network.StandInServer.FreePort(), () => restarted, () =>
             {
                 Assert.True(restarted);
                 Assert.Equal("Loading", SceneManager.GetActiveScene().name);
@@ -85,15 +83,6 @@ namespace Game.Tests.Start
                 EngineLoop.Quit();
                 Directory.Delete(folder, true);
             }
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }
