@@ -12,11 +12,13 @@
 // The game's types are reached by name, so that the host builds whatever part of the game is in
 // the build and says what of the start is missing.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -84,6 +86,7 @@ public static class Program
 
         SceneManager.ScenesInBuild = Scenes;
         SceneManager.sceneLoaded += BuildMainScene;
+        Resources.FillPlaceholder = FillPrefab;
         return BuildAppView();
     }
 
@@ -153,7 +156,8 @@ public static class Program
 
     /// <summary>
     /// The main scene, built when the program loads it, before the program hears of the load (the
-    /// engine wakes a scene's objects first): its root object holds the flavour's main scene view.
+    /// engine wakes a scene's objects first): its root object holds the flavour's main scene view;
+    /// the layer manager's root (LayerManagerRoot), which the forms and popups hang under, is blank.
     /// </summary>
     private static void BuildMainScene(Scene scene, LoadSceneMode mode)
     {
@@ -162,6 +166,71 @@ public static class Program
         var viewType = GameType("Assets.Mobile.Views." + Flavour + "." + Flavour + "MainSceneView");
         if (viewType != null)
             BuildRoot(viewType.Name, viewType);
+        var layersRoot = GameType("Assets.Core.Views.UnityUI.Extensions.Navigation.LayerManagerRoot");
+        if (layersRoot != null)
+            new GameObject(layersRoot.Name, layersRoot);
+    }
+
+    /// <summary>
+    /// The prefab that the program loads by path, as its placeholder (an inactive blank object)
+    /// comes from the engine stand-in: a form's or popup's holds the view that serves its FormType
+    /// or PopupType value (Prefabs/Forms/BuildingInfoForm: MilitaryBuildingInfoForm), filled as
+    /// BuildRoot fills a scene's view; the layers' camera holds a Camera; any other stays blank.
+    /// </summary>
+    public static void FillPrefab(string path, GameObject prefab)
+    {
+        if (path == "Prefabs/Controls/UICamera")
+        {
+            prefab.AddComponent<Camera>();
+            return;
+        }
+        Type viewType;
+        if (Views.Value.TryGetValue(path, out viewType))
+            Fill(prefab, viewType);
+    }
+
+    /// <summary>
+    /// The views that serve a prefab path, by path (SfmPathBuilder's: the folder and the value's
+    /// name, its underscores as slashes): for each FormType and PopupType value, the concrete view
+    /// whose Type it is, the flavour's where several serve it.
+    /// </summary>
+    public static readonly Lazy<Dictionary<string, Type>> Views = new Lazy<Dictionary<string, Type>>(() =>
+    {
+        var folders = new Dictionary<string, string>
+        {
+            { "Assets.Core.ViewModel.Common.Navigation.IForm", "Prefabs/Forms/" },
+            { "Assets.Core.ViewModel.Common.Navigation.IPopup", "Prefabs/Popups/" }
+        };
+        var views = new Dictionary<string, Type>();
+        foreach (var folder in folders)
+        {
+            var kind = GameType(folder.Key);
+            if (kind == null)
+                continue;
+            var served = from t in _game.GetTypes()
+                         where kind.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && typeof(Component).IsAssignableFrom(t)
+                         let type = t.GetProperties(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(p => p.Name == "Type" && p.PropertyType.IsEnum)
+                         where type != null
+                         group t by folder.Value + type.GetValue(RuntimeHelpers.GetUninitializedObject(t)).ToString().Replace("_", "/") into g
+                         select new { Path = g.Key, View = g.OrderBy(Rank).First() };
+            foreach (var view in served)
+                views[view.Path] = view.View;
+        }
+        return views;
+    });
+
+    /// <summary>
+    /// Which of several views serving one value the program builds: the flavour's, then the
+    /// shared ones (its view layer's before the other's), then another flavour's.
+    /// </summary>
+    private static int Rank(Type view)
+    {
+        var ns = view.Namespace ?? "";
+        if (ns.Contains("." + Flavour)) return 0;
+        if (ns.Contains(".UnityUI")) return 1;
+        if (ns.Contains(".Base")) return 2;
+        if (ns.Contains(".NGUI")) return 3;
+        return 4;
     }
 
     /// <summary>
@@ -172,6 +241,18 @@ public static class Program
     {
         var root = new GameObject(name);
         root.SetActive(false);
+        var view = Fill(root, viewType);
+        root.SetActive(true);
+        Print("host", "built " + name + " (" + viewType.FullName + ")");
+        return view;
+    }
+
+    /// <summary>
+    /// Adds the view to the inactive object and a blank child component for each component its
+    /// serialized fields name.
+    /// </summary>
+    private static Component Fill(GameObject root, Type viewType)
+    {
         var view = root.AddComponent(viewType);
 
         for (var t = viewType; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -194,9 +275,6 @@ public static class Program
                 SetBlankAssets(component);
             }
         }
-
-        root.SetActive(true);
-        Print("host", "built " + name + " (" + viewType.FullName + ")");
         return view;
     }
 

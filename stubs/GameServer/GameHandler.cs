@@ -5,7 +5,8 @@
 // commands, AutoRefresh) gets a ResponseDto with the revision and the server time, the whole game
 // data too when the client asks for a full refresh; a MessagesDto gets no messages; an
 // AllianceRequestDto the refresh timeouts; a plain command an empty result (an empty list where the
-// client reads a list). The command's own result ("o") is never computed: no game rules.
+// client reads a list). Each area of the game (Areas/*.cs, an IArea each) first answers the
+// commands that are its own, from its data files and what the client sent before. No game rules.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -26,10 +27,16 @@ namespace GameServer
         };
 
         private readonly State _state;
+        private readonly List<IArea> _areas;
 
         public GameHandler(State state)
         {
             _state = state;
+            _areas = typeof(IArea).Assembly.GetTypes()
+                .Where(t => typeof(IArea).IsAssignableFrom(t) && !t.IsAbstract)
+                .OrderBy(t => t.FullName, StringComparer.Ordinal)
+                .Select(t => (IArea)Activator.CreateInstance(t))
+                .ToList();
         }
 
         public string Handle(string method, NameValueCollection headers, string body)
@@ -65,6 +72,13 @@ namespace GameServer
 
             if (dto != null && dto.ContainsKey("r") && dto.ContainsKey("t") && dto.ContainsKey("j"))
                 return UserEdit(method, dto);
+            lock (_state.Sync)
+                foreach (var area in _areas)
+                {
+                    var answer = area.Answer(method, request, _state);
+                    if (answer != null)
+                        return answer.ToJsonString();
+                }
             if (dto != null && dto.ContainsKey("cr") && dto.ContainsKey("mr"))
                 return "[]";
             if (dto != null && dto.ContainsKey("i") && dto.ContainsKey("r") && dto.Count == (dto.ContainsKey("o") ? 3 : 2))
@@ -147,6 +161,9 @@ namespace GameServer
                     gameData["z"] = request["w"].DeepClone();
                 if (method != "AutoRefresh")
                     _state.Revision++;
+                JsonNode result = null;
+                foreach (var area in _areas)
+                    result = result ?? area.Edit(method, request, _state);
 
                 var reply = new JsonObject
                 {
@@ -155,6 +172,8 @@ namespace GameServer
                     ["t"] = Reply.Time(DateTime.UtcNow),
                     ["v"] = _state.Revision
                 };
+                if (result != null)
+                    reply["o"] = result;
                 if ((bool?)request["j"] == true)
                     reply["g"] = gameData.DeepClone();
                 return reply.ToJsonString();

@@ -17,11 +17,20 @@ namespace UnityEngine;
 /// first `src/Resources` (or `Resources`) folder found walking up from the program's folder.
 /// A file of that path (any extension) is read into a TextAsset, or, when a ScriptableObject type is
 /// asked for, into a new instance of it whose serialized fields are filled from the file's JSON.
-/// Anything else (prefabs, textures, sounds) is not shipped: null.
+/// A prefab (GameObject) with no file is a blank placeholder: an object named after the path's last
+/// part, that <see cref="FillPlaceholder"/> (the host's part) fills with the view that serves the
+/// path; one a path. Like a prefab asset it is active but out of the scenes (under an inactive
+/// holder kept across scene switches), so that only its copies wake. Anything else (textures,
+/// sounds) is not shipped: null.
 /// </summary>
 public static class Resources
 {
     private static string _root;
+    private static readonly Dictionary<string, GameObject> Placeholders = new Dictionary<string, GameObject>();
+    private static GameObject _assets;
+
+    /// <summary>Fills a new placeholder prefab (path, prefab) with what serves that path, if anything.</summary>
+    public static Action<string, GameObject> FillPlaceholder;
 
     public static string Root
     {
@@ -54,7 +63,8 @@ public static class Resources
     public static Object Load(string path, Type systemTypeInstance)
     {
         var file = FindFile(path);
-        if (file == null) return null;
+        if (file == null)
+            return systemTypeInstance.IsAssignableFrom(typeof(GameObject)) ? Placeholder(path) : null;
         if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
         {
             using var json = JsonDocument.Parse(File.ReadAllText(file));
@@ -65,6 +75,21 @@ public static class Resources
         if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
         return null;
+    }
+
+    private static GameObject Placeholder(string path)
+    {
+        if (Placeholders.TryGetValue(path, out var prefab) && !prefab.IsDestroyed) return prefab;
+        if (_assets == null || _assets.IsDestroyed)
+        {
+            _assets = new GameObject("Resources");
+            _assets.SetActiveState(false);
+            _assets.KeepOnLoad(true);
+        }
+        prefab = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+        prefab.transform.SetParent(_assets.transform, false);
+        FillPlaceholder?.Invoke(path, prefab);
+        return Placeholders[path] = prefab;
     }
 
     /// <summary>Every live object of that type, active or not.</summary>

@@ -12,20 +12,12 @@ using Json;
 namespace Game.Tests.Model
 {
     /// <summary>
-    /// The user and static data that the game server stand-in serves (stubs/GameServer), read
-    /// through JsonMain and stamped with the times the server stamps at its start; the model
+    /// The user and static data that the game server stand-in serves (stubs/GameServer: its
+    /// State), read through JsonMain and stamped with the times the server stamps at its start; the model
     /// started on them as the login does, its user thread suspended so that a test alone moves it.
     /// </summary>
     public static class ServerUser
     {
-        private static string Read(string name)
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "GameServer", name)))
-                dir = dir.Parent;
-            return File.ReadAllText(Path.Combine(dir.FullName, "stubs", "GameServer", name));
-        }
-
         /// <summary>
         /// What the login's StartModel does with the server's sign-in answer: the static data, the
         /// settings and server time of the answer, then AppModel.Start on its user. The lists the
@@ -33,8 +25,9 @@ namespace Game.Tests.Model
         /// </summary>
         internal static void Start()
         {
-            StaticData.SetCurrent(Read("static.json").FromJsonStr<StaticData>());
-            var signIn = ("{\"a\": [\"127.0.0.1:9\"], \"k\": \"test\", \"auto\": false, \"u\": " + Read("user.json") + ", \"f\": [], \"o\": [], \"rp\": {}, "
+            var server = global::GameServer.State.Load(AppContext.BaseDirectory, "127.0.0.1:9");
+            StaticData.SetCurrent(server.StaticDataJson.FromJsonStr<StaticData>());
+            var signIn = ("{\"a\": [\"127.0.0.1:9\"], \"k\": \"test\", \"auto\": false, \"u\": " + server.User.ToJsonString() + ", \"f\": [], \"o\": [], \"rp\": {}, "
                 + "\"z\": [], \"lm\": [], \"l\": [], \"y\": [], \"q\": [], \"asd\": [], \"usd\": [], \"up\": [], \"j\": [], \"ctl\": [], \"trp\": [], \"uge\": []}")
                 .FromJsonStr<SignInResultDto>();
             var now = DateTime.UtcNow;

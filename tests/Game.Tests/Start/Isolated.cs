@@ -19,7 +19,8 @@ namespace Game.Tests.Start
         }
 
         /// <summary>
-        /// Runs the static method in the copy of this assembly; its failure is the test's.
+        /// Runs the static method, or the lambda that captures nothing, in the copy of this
+        /// assembly; its failure is the test's.
         /// </summary>
         public static void Run(Action body)
         {
@@ -28,7 +29,7 @@ namespace Game.Tests.Start
             var method = copy.ManifestModule.ResolveMethod(body.Method.MetadataToken);
             try
             {
-                method.Invoke(null, null);
+                method.Invoke(method.IsStatic ? null : Activator.CreateInstance(method.DeclaringType, true), null);
             }
             catch (TargetInvocationException e)
             {
