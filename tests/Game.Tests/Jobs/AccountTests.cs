@@ -1,0 +1,88 @@
+using System.Linq;
+using Assets.Core.Model;
+using Assets.Core.Model.Common.Settings;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Base.Forms.Settings;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
+using Assets.Mobile.ViewModel.Base.Popups;
+using Game.Tests.Start;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The jobs of the start and account, the settings and profile, the tutorial and the main
+    /// scene's HUD, each run after the login as the program reaches it, against the game server
+    /// stand-in (stubs/GameServer/Areas/Account.cs).
+    /// </summary>
+    public class AccountTests
+    {
+        [Fact]
+        public void Settings_SavesTheNotificationGroups() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var options = Options(session);
+            Assert.True(options.Notifications.Count >= 2);
+            Assert.True(options.Languages.Count >= 2);
+
+            options.Notifications.First<NotificationSettingsItemContext>().OnDisabledClick();
+            options.OnSave();
+            session.Until(() => Alert() != null);
+
+            Assert.Contains(session.Server.Requests, r => r.Method == "UnityNotificationManager.SaveSettings");
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(Assets.Core.Model.Gameplay.Misc.NotificationState.Disabled,
+                    user.Notifications.GetStateForGroup(user, options.Notifications.First<NotificationSettingsItemContext>().Group));
+        }));
+
+        [Fact]
+        public void ChooseLanguage_SetsTheLocaleAndRestarts() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var restarted = false;
+            AppViewModel.OnRestarting += () => restarted = true;
+            var options = Options(session);
+            options.OnChangeLanguage();
+            session.Frames(3);
+            var popup = Popup<ChooseLanguageContext>(PopupType.ChooseLanguagePopup);
+            Assert.True(popup.Languages.Count >= 2);
+
+            popup.Languages.First<LanguageListItemContext>(l => l.LanguageValue == Language.German).OnClick();
+            session.Until(() => Alert() != null);
+            Alert().FirstButtonClickCallback();
+            session.Until(() => restarted);
+
+            Assert.Equal("\"de-DE\"", session.Server.Requests.Last(r => r.Method == "SetUserLocale").Body);
+            Assert.Equal("de-DE", AppModel.Settings.GameServer.Credentials.Locale);
+            Assert.Equal("de-DE", (string)session.Server.State.GameData["s"]["c"]);
+        }));
+
+        /// <summary>
+        /// The settings as the quest's "go to profile" opens them, on the options tab the user picks.
+        /// </summary>
+        private static OptionsContext Options(LoggedIn session)
+        {
+            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile });
+            settings.Tabs.Index = (int)SettingsContext.Tab.VariaSettings;
+            session.Frames(2);
+            return (OptionsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[0];
+        }
+
+        /// <summary>
+        /// The open popup's context.
+        /// </summary>
+        private static TContext Popup<TContext>(PopupType type) where TContext : class
+        {
+            var view = LoggedIn.Opened<IPopupState>(p => p.Type == type && p.IsOpened);
+            return view == null ? null : view.GetType().GetProperties().Where(p => p.Name == "Context")
+                .Select(p => p.GetValue(view)).OfType<TContext>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The alert popup that is open (AppViewModel.Dialogs' message box), or null.
+        /// </summary>
+        private static AlertPopupContext Alert()
+        {
+            return Popup<AlertPopupContext>(PopupType.AlertPopup);
+        }
+    }
+}
