@@ -1,6 +1,7 @@
 // Stand-in of the game's server: the account and settings area. It keeps what the client sends of
 // its settings (notification settings, locale...) in the user's game data, so that a later read
 // shows it. It computes no game rules.
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer.Areas
@@ -25,6 +26,17 @@ namespace GameServer.Areas
                 case "SetUserLocale":
                     gameData["s"]["c"] = request.DeepClone();
                     return new JsonObject();
+                case "CheckUserNameNotTaken":
+                    // Names that other players hold (account-names.json) are taken; their
+                    // alternatives come along.
+                    var names = state.Data("account-names");
+                    var taken = ((JsonArray)names["taken"]).Any(n => (string)n == (string)request);
+                    return new JsonObject
+                    {
+                        ["i"] = false,
+                        ["t"] = taken,
+                        ["a"] = taken ? names["alternatives"].DeepClone() : new JsonArray()
+                    };
                 default:
                     return null;
             }
@@ -32,7 +44,18 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
-            return null;
+            var gameData = state.GameData;
+            switch (method)
+            {
+                case "SetSectorNameForItem":
+                    // The client shows a placeholder until the renamed sector comes back in the
+                    // whole game data, as on a full refresh.
+                    gameData["sd"]["i"] = request["o"]["n"].DeepClone();
+                    request["j"] = true;
+                    return null;
+                default:
+                    return null;
+            }
         }
     }
 }

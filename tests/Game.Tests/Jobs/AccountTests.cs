@@ -6,6 +6,8 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
 using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
+using Assets.Mobile.ViewModel.Military.Popups;
 using Game.Tests.Start;
 using Xunit;
 
@@ -54,6 +56,40 @@ namespace Game.Tests.Jobs
             Assert.Equal("\"de-DE\"", session.Server.Requests.Last(r => r.Method == "SetUserLocale").Body);
             Assert.Equal("de-DE", AppModel.Settings.GameServer.Credentials.Locale);
             Assert.Equal("de-DE", (string)session.Server.State.GameData["s"]["c"]);
+        }));
+
+        [Fact]
+        public void ChangeName_RenamesTheSector() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The user info's inventory opens the popup with no state.
+            var popup = session.OpenPopup<MilitaryChangeNamePopupContext>(PopupType.ChangeNamePopup);
+            Assert.Equal("Rename", popup.ChangeName.Name.Value);
+            popup.ChangeName.NewName.Set("Ironside");
+            popup.ChangeName.OnUseItem();
+            session.Until(() => Popup<MilitaryChangeNamePopupContext>(PopupType.ChangeNamePopup) == null);
+
+            Assert.Contains("\"b\":true", session.Server.Requests.Single(r => r.Method == "SetSectorNameForItem").Body);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal("Ironside", user.Sector.Name);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ChangeName_RefusesAnEmptyOrTakenName() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var changeName = session.OpenPopup<MilitaryChangeNamePopupContext>(PopupType.ChangeNamePopup).ChangeName;
+
+            // An empty name is refused before any command.
+            changeName.OnUseItem();
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "CheckUserNameNotTaken");
+
+            // A taken name offers the server's alternatives; picking one fills the name in.
+            changeName.NewName.Set("Warlord");
+            changeName.OnUseItem();
+            session.Until(() => changeName.IsAlreadyUsed && changeName.Items.Count == 3);
+            ((AvailableNameItem)changeName.Items[1]).OnClick();
+            Assert.Equal("WarlordX", changeName.NewName.Value);
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "SetSectorNameForItem");
         }));
 
         /// <summary>
