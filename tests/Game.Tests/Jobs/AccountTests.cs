@@ -5,6 +5,8 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
+using Assets.Mobile.ViewModel.Base.Controls;
+using Assets.Mobile.ViewModel.Base.Forms.PlayerLevelsInfoForm;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Popups;
@@ -92,6 +94,32 @@ namespace Game.Tests.Jobs
             Assert.DoesNotContain(session.Server.Requests, r => r.Method == "SetSectorNameForItem");
         }));
 
+        [Fact]
+        public void LevelUp_ShowsTheGiftsAndThenTheUnlockedFeature() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // Experience that a finished building brings (static ul: level 2 at 100 points).
+            using (var user = AppModel.EditUser())
+                user.Experience.AddPoints(150, true);
+            session.Until(() => Popup<MilitaryLevelUpContext>(PopupType.LevelUpPopup) != null);
+            var levelUp = Popup<MilitaryLevelUpContext>(PopupType.LevelUpPopup);
+            Assert.Equal(2, levelUp.Level.Value);
+            Assert.Equal(100, levelUp.Experience.Value);
+            Assert.Equal(2, levelUp.Gifts.Count);
+            Assert.Equal(2, levelUp.OpenedFeatures.Count);
+
+            levelUp.ClosePopup();
+            session.Until(() => Popup<OpenedFeaturePopupContext>(PopupType.OpenedFeaturePopup) != null);
+            Assert.Equal(108, Popup<OpenedFeaturePopupContext>(PopupType.OpenedFeaturePopup).UnlockedFeature.SceneObjectTypId);
+
+            // The header's level control opens what each level unlocks.
+            new UserLevelControlContext().OnOpenLevelsInfo();
+            session.Until(() => Form<PlayerLevelsInfoContext>(FormType.PlayerLevelsInfoForm) != null);
+            var levels = Form<PlayerLevelsInfoContext>(FormType.PlayerLevelsInfoForm);
+            Assert.Equal(2, levels.Level.Value);
+            Assert.Equal(2, levels.Items.Count);
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The settings as the quest's "go to profile" opens them, on the options tab the user picks.
         /// </summary>
@@ -104,11 +132,23 @@ namespace Game.Tests.Jobs
         }
 
         /// <summary>
-        /// The open popup's context.
+        /// The open popup's context, or null.
         /// </summary>
         private static TContext Popup<TContext>(PopupType type) where TContext : class
         {
-            var view = LoggedIn.Opened<IPopupState>(p => p.Type == type && p.IsOpened);
+            return Context<TContext>(LoggedIn.Opened<IPopupState>(p => p.Type == type && p.IsOpened));
+        }
+
+        /// <summary>
+        /// The open form's context, or null.
+        /// </summary>
+        private static TContext Form<TContext>(FormType type) where TContext : class
+        {
+            return Context<TContext>(LoggedIn.Opened<IFormState>(f => f.Type == type && f.IsOpened));
+        }
+
+        private static TContext Context<TContext>(object view) where TContext : class
+        {
             return view == null ? null : view.GetType().GetProperties().Where(p => p.Name == "Context")
                 .Select(p => p.GetValue(view)).OfType<TContext>().FirstOrDefault();
         }

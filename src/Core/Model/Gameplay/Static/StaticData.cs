@@ -347,13 +347,14 @@ namespace Assets.Core.Model.Gameplay.Static
                 _technologyByDrawing[drawing.Id] = technology;
             }
 
+            // A level that the user's level unlocks is announced in the opened-feature popup too.
             foreach (var type in SceneObjectTypes.Where(t => t.SaleableInfo != null && t.SaleableInfo.LevelInfos != null))
             {
                 for (var i = 0; i < type.SaleableInfo.LevelInfos.Length; i++)
                 {
                     var userLevel = type.SaleableInfo.LevelInfos[i].RequiredUserLevel;
                     if (userLevel != null)
-                        OpeningByUserLevelTypes.Add(new OpenedFeature(userLevel.Value, i + 1, type.Id));
+                        OpeningByUserLevelTypes.Add(new OpenedFeature(userLevel.Value, i + 1, type.Id, showInOpenedFeaturePopup: true));
                 }
             }
             OpeningByUserLevelTypes.Sort((a, b) => a.ByUserLevel.CompareTo(b.ByUserLevel));

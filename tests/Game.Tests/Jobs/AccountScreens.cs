@@ -1,0 +1,76 @@
+using System.Collections.Generic;
+using Assets.Core.Model;
+using Assets.Core.Model.Common.Settings;
+using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Contextes.States;
+using Assets.Core.ViewModel.Common.Misc;
+using Assets.Mobile.ViewModel.Base.Forms.Settings;
+using Assets.Mobile.ViewModel.Base.Popups;
+using Game.Tests.Views;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The account, settings, tutorial and HUD screens that their openers give a state or open
+    /// through the alerts' manager.
+    /// </summary>
+    public sealed class AccountScreens : IScreenStates
+    {
+        public IEnumerable<ScreenOpening> Openings
+        {
+            get
+            {
+                // LevelUpManagerContext, on a level risen from the one before.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.LevelUpPopup,
+                    State = () =>
+                    {
+                        using (var user = AppModel.ReadUser())
+                            return new LevelUpContext.State
+                            {
+                                OldLevel = user.Experience.Level,
+                                NewLevel = user.Experience.Level + 1,
+                                Experience = StaticData.Current.UserLevelData.PointsForLevel[user.Experience.Level]
+                            };
+                    },
+                    Manager = () => AppViewModel.Alerts
+                };
+                // MilitaryLevelUpContext, for the level that unlocks a feature.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.OpenedFeaturePopup,
+                    State = () =>
+                    {
+                        using (var user = AppModel.ReadUser())
+                            return new OpenedFeaturePopupContext.State { PlayerLevel = user.Experience.Level + 1 };
+                    }
+                };
+                // OptionsContext.OnChangeLanguage.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.ChooseLanguagePopup,
+                    State = () =>
+                    {
+                        using (var user = AppModel.ReadUser())
+                            return new ChooseLanguageContext.State { AllianceLanguage = LanguageHelper.GetLanguage(user.GameSettings.LocaleName) };
+                    }
+                };
+                // A quest's "go to profile".
+                yield return new ScreenOpening
+                {
+                    Screen = FormType.SettingsForm,
+                    State = () => new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile }
+                };
+                // AppViewModel.Dialogs.OpenMessageBox.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.AlertPopup,
+                    State = () => new AlertPopupContextState { Message = "ok", Buttons = DialogResult.Ok, IsCancellable = true },
+                    Manager = () => AppViewModel.Alerts
+                };
+            }
+        }
+    }
+}
