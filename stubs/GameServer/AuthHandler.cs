@@ -1,7 +1,9 @@
 // Stand-in of the game's auth server: answers the client's auth methods (server-method header,
 // AuthRequestDto body) with an AuthResponseDto whose device auth actions ("a") give the device
 // this stand-in's one user on cluster 1, whose segment address is this stand-in; the command's own
-// result goes under "o". Methods it does not know get an empty reply (no actions, no result).
+// result goes under "o". The global account (e-mail and password) that the device logs in with or
+// links the user to is kept until it logs off, and the user comes as its non-guest while it is.
+// Methods it does not know get an empty reply (no actions, no result).
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -14,6 +16,7 @@ namespace GameServer
         private const int SetCurrentCluster = 10;
 
         private readonly State _state;
+        private JsonNode _globalCredentials;
 
         public AuthHandler(State state)
         {
@@ -25,7 +28,22 @@ namespace GameServer
             switch (method)
             {
                 case "AuthenticateExtended":
+                    var login = Input(body)?["ld"]?["g"];
+                    if (login != null)
+                        _globalCredentials = login.DeepClone();
                     return Authenticate().ToJsonString();
+                case "ConnectToGlobalId":
+                    // The account is made or linked unconfirmed; the device's block now has it.
+                    _globalCredentials = Input(body)["c"].DeepClone();
+                    var linked = Authenticate();
+                    linked["a"].AsArray().RemoveAt(1);
+                    linked["o"] = new JsonObject { ["c"] = false };
+                    return linked.ToJsonString();
+                case "Logoff":
+                    _globalCredentials = null;
+                    return "{}";
+                case "GetActionLinkExt":
+                    return new JsonObject { ["o"] = "http://" + _state.SegmentAddress + "/account?action=" + (int)Input(body)["a"] }.ToJsonString();
                 case "GetClustersInfo":
                     return new JsonObject
                     {
@@ -62,6 +80,12 @@ namespace GameServer
                 ["h"] = ClusterHash,
                 ["c"] = Cluster()
             };
+            if (_globalCredentials != null)
+                block["n"] = new JsonObject
+                {
+                    ["c"] = new JsonObject { ["i"] = _state.UserId, ["a"] = _state.DeviceAuthKey },
+                    ["g"] = _globalCredentials.DeepClone()
+                };
             JsonNode socialData;
             lock (_state.Sync)
                 socialData = _state.User["s"].DeepClone();
@@ -82,6 +106,11 @@ namespace GameServer
                     }
                 }
             };
+        }
+
+        private static JsonNode Input(string body)
+        {
+            return JsonNode.Parse(body)?["o"];
         }
 
         private JsonObject Cluster()

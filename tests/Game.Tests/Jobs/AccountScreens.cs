@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.States;
 using Assets.Core.ViewModel.Common.Misc;
+using Assets.Mobile.ViewModel.Base.Forms.Authorization;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Game.Tests.Views;
@@ -62,6 +63,12 @@ namespace Game.Tests.Jobs
                 {
                     Screen = FormType.SettingsForm,
                     State = () => new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile }
+                };
+                // The profile's "sign in".
+                yield return new ScreenOpening
+                {
+                    Screen = FormType.LoginForm,
+                    State = () => new LoginContext.State { ShowState = LoginContext.State.Operation.LoginWithAccount }
                 };
                 // AppViewModel.Dialogs.OpenMessageBox.
                 yield return new ScreenOpening

@@ -6,8 +6,10 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
 using Assets.Mobile.ViewModel.Base.Controls;
+using Assets.Mobile.ViewModel.Base.Forms.Authorization;
 using Assets.Mobile.ViewModel.Base.Forms.PlayerLevelsInfoForm;
 using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Military.Forms.Authorization;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Game.Tests.Start;
@@ -83,6 +85,7 @@ namespace Game.Tests.Jobs
 
             // An empty name is refused before any command.
             changeName.OnUseItem();
+            Assert.NotEmpty(changeName.AlertText.Value);
             Assert.DoesNotContain(session.Server.Requests, r => r.Method == "CheckUserNameNotTaken");
 
             // A taken name offers the server's alternatives; picking one fills the name in.
@@ -120,6 +123,70 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
+        [Fact]
+        public void Register_LinksTheUserToANewAccount() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Profile(session).OnCreateAccount();
+            session.Until(() => Form<MilitaryRegistrationContext>(FormType.RegistrationForm) != null);
+            var registration = Form<MilitaryRegistrationContext>(FormType.RegistrationForm);
+            registration.EMail.Set("commander@example.com");
+            registration.Password.Set("secret1");
+            registration.ConfirmPassword.Set("secret1");
+            registration.OnSend();
+            session.Until(() => Alert() != null && Form<SettingsContext>(FormType.SettingsForm) != null);
+
+            Assert.Contains("\"n\":true", session.Server.Requests.Single(r => r.Method == "ConnectToGlobalId").Body);
+            Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
+            Assert.False(AppModel.Settings.SocialUser.Data.IsApproved);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void LogIn_RestartsWithTheAccount() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var restarted = false;
+            AppViewModel.OnRestarting += () => restarted = true;
+            Profile(session).OnSignIn();
+            session.Until(() => Form<LoginContext>(FormType.LoginForm) != null);
+            var login = Form<LoginContext>(FormType.LoginForm);
+            login.EMail.Set("commander@example.com");
+            login.Password.Set("secret1");
+            login.OnActionClick();
+            session.Until(() => restarted);
+            session.Until(() => AppModel.IsActive && AppModel.Auth.GetCurrent() != null && AppModel.Auth.GetCurrent().GlobalCredentials != null);
+
+            Assert.Contains(session.Server.Requests, r => r.Method == "Logoff");
+            Assert.Contains("commander@example.com", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
+            Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
+        }));
+
+        [Fact]
+        public void LogInAndRegister_RefuseAMissingOrUnconfirmedPassword() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var profile = Profile(session);
+            profile.OnSignIn();
+            session.Until(() => Form<LoginContext>(FormType.LoginForm) != null);
+            var login = Form<LoginContext>(FormType.LoginForm);
+            login.EMail.Set("commander@example.com");
+            login.OnActionClick();
+            session.Until(() => Alert() != null);
+            Alert().FirstButtonClickCallback();
+            session.Until(() => Alert() == null);
+
+            AppViewModel.Forms.OpenPrevious();
+            session.Frames(3);
+            profile.OnCreateAccount();
+            session.Until(() => Form<MilitaryRegistrationContext>(FormType.RegistrationForm) != null);
+            var registration = Form<MilitaryRegistrationContext>(FormType.RegistrationForm);
+            registration.EMail.Set("commander@example.com");
+            registration.Password.Set("secret1");
+            registration.ConfirmPassword.Set("secret2");
+            registration.OnSend();
+            session.Until(() => Alert() != null);
+
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "Logoff" || r.Method == "ConnectToGlobalId");
+        }));
+
         /// <summary>
         /// The settings as the quest's "go to profile" opens them, on the options tab the user picks.
         /// </summary>
@@ -129,6 +196,15 @@ namespace Game.Tests.Jobs
             settings.Tabs.Index = (int)SettingsContext.Tab.VariaSettings;
             session.Frames(2);
             return (OptionsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[0];
+        }
+
+        /// <summary>
+        /// The settings' profile tab, as the quest's "go to profile" opens it.
+        /// </summary>
+        private static ProfileContext Profile(LoggedIn session)
+        {
+            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile });
+            return (ProfileContext)settings.Tabs[0];
         }
 
         /// <summary>
