@@ -1,7 +1,8 @@
 // Stand-in of the game's auth server: answers the client's auth methods (server-method header,
 // AuthRequestDto body) with an AuthResponseDto whose device auth actions ("a") give the device
 // this stand-in's one user on cluster 1, whose segment address is this stand-in; the command's own
-// result goes under "o". The global account (e-mail and password) that the device logs in with or
+// result goes under "o". It lists two clusters, both served by this stand-in; a login that names
+// one (a move to another server) makes it the device's current one. The global account (e-mail and password) that the device logs in with or
 // links the user to is kept until it logs off, and the user comes as its non-guest while it is.
 // Methods it does not know get an empty reply (no actions, no result).
 using System.Text.Json.Nodes;
@@ -17,6 +18,7 @@ namespace GameServer
 
         private readonly State _state;
         private JsonNode _globalCredentials;
+        private int _clusterId = State.ClusterId;
 
         public AuthHandler(State state)
         {
@@ -28,9 +30,11 @@ namespace GameServer
             switch (method)
             {
                 case "AuthenticateExtended":
-                    var login = Input(body)?["ld"]?["g"];
-                    if (login != null)
-                        _globalCredentials = login.DeepClone();
+                    var login = Input(body)?["ld"];
+                    if (login?["g"] != null)
+                        _globalCredentials = login["g"].DeepClone();
+                    if (login?["c"] != null)
+                        _clusterId = (int)login["c"];
                     return Authenticate().ToJsonString();
                 case "ConnectToGlobalId":
                     // The account is made or linked unconfirmed; the device's block now has it.
@@ -45,14 +49,14 @@ namespace GameServer
                 case "GetActionLinkExt":
                     return new JsonObject { ["o"] = "http://" + _state.SegmentAddress + "/account?action=" + (int)Input(body)["a"] }.ToJsonString();
                 case "GetClustersInfo":
-                    return new JsonObject
-                    {
-                        ["a"] = new JsonArray(new JsonObject
+                    var clusters = new JsonArray();
+                    foreach (var id in new[] { State.ClusterId, State.ClusterId + 1 })
+                        clusters.Add(new JsonObject
                         {
                             ["t"] = ReplaceClusterConnectionData,
-                            ["n"] = new JsonObject { ["h"] = ClusterHash, ["d"] = Cluster() }
-                        })
-                    }.ToJsonString();
+                            ["n"] = new JsonObject { ["h"] = ClusterHash(id), ["d"] = Cluster(id) }
+                        });
+                    return new JsonObject { ["a"] = clusters }.ToJsonString();
                 case "GetBundlesManifest":
                     return Manifest().ToJsonString();
                 case "ProcessAction":
@@ -63,9 +67,9 @@ namespace GameServer
             }
         }
 
-        private string ClusterHash
+        private string ClusterHash(int id)
         {
-            get { return "cluster-" + State.ClusterId + "-" + _state.SegmentAddress; }
+            return "cluster-" + id + "-" + _state.SegmentAddress;
         }
 
         /// <summary>
@@ -77,8 +81,8 @@ namespace GameServer
             var block = new JsonObject
             {
                 ["g"] = new JsonObject { ["c"] = new JsonObject { ["i"] = _state.UserId, ["a"] = _state.DeviceAuthKey } },
-                ["h"] = ClusterHash,
-                ["c"] = Cluster()
+                ["h"] = ClusterHash(_clusterId),
+                ["c"] = Cluster(_clusterId)
             };
             if (_globalCredentials != null)
                 block["n"] = new JsonObject
@@ -93,8 +97,8 @@ namespace GameServer
             return new JsonObject
             {
                 ["a"] = new JsonArray(
-                    new JsonObject { ["t"] = ReplaceClusterBlock, ["r"] = new JsonObject { ["c"] = State.ClusterId, ["u"] = block } },
-                    new JsonObject { ["t"] = SetCurrentCluster, ["c"] = new JsonObject { ["c"] = State.ClusterId } }),
+                    new JsonObject { ["t"] = ReplaceClusterBlock, ["r"] = new JsonObject { ["c"] = _clusterId, ["u"] = block } },
+                    new JsonObject { ["t"] = SetCurrentCluster, ["c"] = new JsonObject { ["c"] = _clusterId } }),
                 ["o"] = new JsonObject
                 {
                     ["s"] = new JsonObject
@@ -113,14 +117,14 @@ namespace GameServer
             return JsonNode.Parse(body)?["o"];
         }
 
-        private JsonObject Cluster()
+        private JsonObject Cluster(int id)
         {
             return new JsonObject
             {
-                ["i"] = State.ClusterId,
+                ["i"] = id,
                 ["c"] = "en",
                 ["s"] = new JsonArray(_state.SegmentAddress),
-                ["d"] = new JsonObject { ["p"] = 0, ["l"] = "en", ["n"] = "Local" }
+                ["d"] = new JsonObject { ["p"] = 0, ["l"] = "en", ["n"] = id == State.ClusterId ? "Local" : "Local " + id }
             };
         }
 

@@ -37,6 +37,25 @@ namespace GameServer.Areas
                         ["t"] = taken,
                         ["a"] = taken ? names["alternatives"].DeepClone() : new JsonArray()
                     };
+                case "GetUserNotes":
+                    // The user's own note, which the server list shows on the user's cluster;
+                    // other players' notes are other areas' answers.
+                    var socialIds = request["s"] as JsonArray;
+                    if (socialIds == null || !socialIds.Any(id => (string)id == state.SocialId))
+                        return null;
+                    return new JsonObject
+                    {
+                        ["z"] = new JsonArray(new JsonObject
+                        {
+                            ["i"] = state.UserId,
+                            ["v"] = state.Revision,
+                            ["s"] = state.SocialId,
+                            ["r"] = gameData["cd"]["r"].DeepClone(),
+                            ["l"] = gameData["a"]["l"].DeepClone(),
+                            ["a"] = gameData["sd"]["i"].DeepClone(),
+                            ["u"] = gameData["sd"]["a"].DeepClone()
+                        })
+                    };
                 default:
                     return null;
             }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Static;
@@ -69,6 +70,16 @@ namespace Game.Tests.Jobs
                 {
                     Screen = FormType.LoginForm,
                     State = () => new LoginContext.State { ShowState = LoginContext.State.Operation.LoginWithAccount }
+                };
+                // A server row's "switch to server" (ServerSelectionItemContext), on the user's cluster.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.ServerSwitchingPopup,
+                    State = () => new ServerSwitchingPopupContext.State
+                    {
+                        ServerInfo = AppModel.Auth.GetClusters().First(c => c.Id == AppModel.Auth.GetCurrentClusterId()),
+                        Note = AppModel.UserNotes[AppModel.UserId]
+                    }
                 };
                 // AppViewModel.Dialogs.OpenMessageBox.
                 yield return new ScreenOpening

@@ -187,6 +187,34 @@ namespace Game.Tests.Jobs
             Assert.DoesNotContain(session.Server.Requests, r => r.Method == "Logoff" || r.Method == "ConnectToGlobalId");
         }));
 
+        [Fact]
+        public void MoveToAnotherServer_RestartsOnItsCluster() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var restarted = false;
+            AppViewModel.OnRestarting += () => restarted = true;
+            // The server card's "settings" opens the server list.
+            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State
+            {
+                TabToOpen = SettingsContext.Tab.VariaSettings,
+                VariaSettingsState = new VariaSettingsContext.State { TabToOpen = VariaSettingsContext.Tab.ServerSettings }
+            });
+            var servers = (ServerSelectionSettingsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[1];
+            session.Until(() => servers.ServersList.Count == 2 && ((ServerSelectionItemContext)servers.ServersList[0]).ServerInfo.IsUserExist);
+            var current = (ServerSelectionItemContext)servers.ServersList[0];
+            Assert.True(current.IsCurrentServer);
+            Assert.Equal("Outpost", current.ServerInfo.User.SectorName.Value);
+
+            ((ServerSelectionItemContext)servers.ServersList[1]).SwithToServer();
+            session.Until(() => Popup<ServerSwitchingPopupContext>(PopupType.ServerSwitchingPopup) != null);
+            var switching = Popup<ServerSwitchingPopupContext>(PopupType.ServerSwitchingPopup);
+            Assert.Equal(2, switching.ServerInfo.ServerNumber.Value);
+            switching.Click();
+            session.Until(() => restarted);
+            session.Until(() => AppModel.IsActive && AppModel.Auth.GetCurrentClusterId() == 2);
+
+            Assert.Contains("\"c\":2", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
+        }));
+
         /// <summary>
         /// The settings as the quest's "go to profile" opens them, on the options tab the user picks.
         /// </summary>
