@@ -155,15 +155,18 @@ public static class Program
     }
 
     /// <summary>
-    /// The main scene, built when the program loads it, before the program hears of the load (the
-    /// engine wakes a scene's objects first): its root object holds the flavour's main scene view;
-    /// the layer manager's root (LayerManagerRoot), which the forms and popups hang under, is blank.
+    /// The scene that the program loads, built before the program hears of the load (the engine
+    /// wakes a scene's objects first). The main scene's root object holds the flavour's main scene
+    /// view; the intro scene, where a login that waits for the user's choice stays, holds the
+    /// flavour's intro view (its context's commands continue the login); the loading scene, where
+    /// the login's popups open, holds none of them. Each holds the layer manager's root
+    /// (LayerManagerRoot), blank, which the forms and popups hang under.
     /// </summary>
     private static void BuildMainScene(Scene scene, LoadSceneMode mode)
     {
-        if (scene.name != "Main")
-            return;
-        var viewType = GameType("Assets.Mobile.Views." + Flavour + "." + Flavour + "MainSceneView");
+        var viewType = scene.name == "Main" ? GameType("Assets.Mobile.Views." + Flavour + "." + Flavour + "MainSceneView")
+            : scene.name == "IntroLoading" ? GameType("Assets.Mobile.Views." + Flavour + ".Controls.LoadingScene." + Flavour + "IntroLoadingStateView")
+            : null;
         if (viewType != null)
             BuildRoot(viewType.Name, viewType);
         var layersRoot = GameType("Assets.Core.Views.UnityUI.Extensions.Navigation.LayerManagerRoot");

@@ -13,6 +13,8 @@ using Assets.Mobile.ViewModel.Military.Forms.Authorization;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Game.Tests.Start;
+using Assets.Mobile.Views.Military.Controls.LoadingScene;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests.Jobs
@@ -156,6 +158,28 @@ namespace Game.Tests.Jobs
             session.Until(() => AppModel.IsActive && AppModel.Auth.GetCurrent() != null && AppModel.Auth.GetCurrent().GlobalCredentials != null);
 
             Assert.Contains(session.Server.Requests, r => r.Method == "Logoff");
+            Assert.Contains("commander@example.com", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
+            Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
+        }));
+
+        [Fact]
+        public void LogOff_WaitsInTheIntro_WhoseLoginPopupLogsInWithTheAccount() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Profile(session).OnLogout();
+            session.Until(() => Alert() != null);
+            Alert().FirstButtonClickCallback();
+            session.Until(() => SceneManager.GetActiveScene().name == "IntroLoading" && LoggedIn.Opened<MilitaryIntroLoadingStateView>(v => v.isActiveAndEnabled) != null);
+            Assert.Contains(session.Server.Requests, r => r.Method == "Logoff");
+
+            var intro = LoggedIn.Opened<MilitaryIntroLoadingStateView>(v => true).Context;
+            intro.OnOpenLoginPopup();
+            session.Until(() => Popup<AuthorizationContext>(PopupType.AuthorizationPopup) != null);
+            var authorization = Popup<AuthorizationContext>(PopupType.AuthorizationPopup);
+            authorization.Email.Set("commander@example.com");
+            authorization.Password.Set("secret1");
+            authorization.OnEnter();
+            session.Until(() => SceneManager.GetActiveScene().name == "Main" && AppModel.IsActive);
+
             Assert.Contains("commander@example.com", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
             Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
         }));

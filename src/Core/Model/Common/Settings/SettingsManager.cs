@@ -41,7 +41,7 @@ namespace Assets.Core.Model.Common.Settings
     public GameServerSettings GameServer;
     public LogServiceSettings LogService;
     public BundleSettings Bundles;
-    public IntroScreenData WelcomeScreenData;
+    public IntroScreenData WelcomeScreenData = new IntroScreenData();
     public string InstallReferredUrl;
     public CommonSocialData SocialUser;
     public FeatureSettings Features;
