@@ -81,6 +81,8 @@ namespace Game.Tests.Jobs
                         Note = AppModel.UserNotes[AppModel.UserId]
                     }
                 };
+                // The developer panel's "ForceLogin".
+                yield return new ScreenOpening { Screen = PopupType.ForceLoginPopup, Manager = () => AppViewModel.Alerts };
                 // AppViewModel.Dialogs.OpenMessageBox.
                 yield return new ScreenOpening
                 {

@@ -6,6 +6,9 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
 using Assets.Mobile.ViewModel.Base.Controls;
+using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
+using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Forms.Authorization;
 using Assets.Mobile.ViewModel.Base.Forms.PlayerLevelsInfoForm;
 using Assets.Mobile.ViewModel.Base.Popups;
@@ -237,6 +240,36 @@ namespace Game.Tests.Jobs
             session.Until(() => AppModel.IsActive && AppModel.Auth.GetCurrentClusterId() == 2);
 
             Assert.Contains("\"c\":2", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
+        }));
+
+        [Fact]
+        public void DeveloperPanel_ForcesALoginWithTypedCredentials() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var restarted = false;
+            AppViewModel.OnRestarting += () => restarted = true;
+            // The sector's development button opens the panel; its buttons are its marked methods.
+            ((MilitarySectorContext)AppViewModel<MainSceneManager>.Impl.Context.Sector).OnShowDevelopmentPopup();
+            session.Until(() => Popup<DevelopmentPopupContext>(PopupType.DevelopmentPopup) != null);
+            var panel = Popup<DevelopmentPopupContext>(PopupType.DevelopmentPopup);
+            Assert.True(panel.Buttons.Count >= 2);
+            panel.Buttons.First<DevelopmentButtonContext>(b => b.ButtonName.Value == "ForceLogin").OnButtonClick();
+            session.Until(() => Popup<ForceLoginPopupContenxt>(PopupType.ForceLoginPopup) != null);
+            var forceLogin = Popup<ForceLoginPopupContenxt>(PopupType.ForceLoginPopup);
+
+            // A cluster id that is no number is refused.
+            forceLogin.Email.Set("qa@example.com");
+            forceLogin.Password.Set("secret1");
+            forceLogin.ClusterId.Set("one");
+            forceLogin.DoLogin();
+            session.Until(() => Alert() != null);
+            Alert().FirstButtonClickCallback();
+
+            forceLogin.ClusterId.Set("1");
+            forceLogin.DoLogin();
+            session.Until(() => restarted);
+            session.Until(() => SceneManager.GetActiveScene().name == "Main" && AppModel.IsActive);
+            Assert.Equal("qa@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
+            Assert.Contains("qa@example.com", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
         }));
 
         /// <summary>
