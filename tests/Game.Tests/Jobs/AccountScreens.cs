@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Settings;
+using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.States;
@@ -83,6 +84,23 @@ namespace Game.Tests.Jobs
                 };
                 // The developer panel's "ForceLogin".
                 yield return new ScreenOpening { Screen = PopupType.ForceLoginPopup, Manager = () => AppViewModel.Alerts };
+                // ErrorPopupManager, on a command that the server refused.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.ErrorPopup,
+                    State = () => new ErrorPopupContextState { Message = "Name refused", Buttons = ErrorDialogResult.Ok },
+                    Manager = () => AppViewModel.ErrorAlerts
+                };
+                // The session chest icon's timer.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.TimerPopup,
+                    State = () =>
+                    {
+                        using (var user = AppModel.ReadUser())
+                            return new TimerPopupContext.State { Deadline = user.SessionChest.NextChestFinishTime, Message = "Next chest" };
+                    }
+                };
                 // AppViewModel.Dialogs.OpenMessageBox.
                 yield return new ScreenOpening
                 {

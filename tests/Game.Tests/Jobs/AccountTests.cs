@@ -6,6 +6,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
 using Assets.Mobile.ViewModel.Base.Controls;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Assets.Mobile.Views.Base.Popups;
@@ -270,6 +271,27 @@ namespace Game.Tests.Jobs
             session.Until(() => SceneManager.GetActiveScene().name == "Main" && AppModel.IsActive);
             Assert.Equal("qa@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
             Assert.Contains("qa@example.com", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
+        }));
+
+        [Fact]
+        public void Alerts_ShowTheServersFaultAndACountdown() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // A command that the server refuses: its fault comes up in the error popup, the
+            // rename is undone and the popup's context shows the refusal.
+            session.Server.Rewrite = (method, reply) => method == "SetSectorNameForItem" ? GameServer.Reply.Fault("Name refused") : reply;
+            var changeName = session.OpenPopup<MilitaryChangeNamePopupContext>(PopupType.ChangeNamePopup).ChangeName;
+            changeName.NewName.Set("Ironside");
+            changeName.OnUseItem();
+            session.Until(() => Popup<ErrorPopupContext>(PopupType.ErrorPopup) != null);
+            Assert.Equal("Name refused", Popup<ErrorPopupContext>(PopupType.ErrorPopup).Message.Value);
+            Assert.True(changeName.IsAlreadyUsed);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal("Outpost", user.Sector.Name);
+
+            // The session chest's timer counts down to the chest's finish time.
+            new SessionChestLoyaltyIconContext().OnClickTimer();
+            session.Until(() => Popup<TimerPopupContext>(PopupType.TimerPopup) != null);
+            Assert.NotEmpty(Popup<TimerPopupContext>(PopupType.TimerPopup).Timer.Value);
         }));
 
         /// <summary>
