@@ -97,6 +97,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             _slotId = slotId;
             _typeToBuild = type;
             _currentRobotRef = currentSotRef;
+            MarkAsDirtyAndResubscribe();
         }
 
         protected override void Subscribe(UserReadGuard user)

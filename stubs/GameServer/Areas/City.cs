@@ -1,0 +1,131 @@
+// Stand-in of the game's server: the city area (the sector's buildings, technologies and troops
+// bought, boosted, cancelled, repaired). It keeps the objects the client sends in the user's game
+// data and answers with the ids, prices (the static data's price of the level bought) and times
+// the client reads. It computes no game rules: the times are the ones the client sent.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer.Areas
+{
+    public class City : IArea
+    {
+        public JsonNode Answer(string method, JsonNode request, State state)
+        {
+            return null;
+        }
+
+        public JsonNode Edit(string method, JsonObject request, State state)
+        {
+            var input = request["o"] as JsonObject;
+            switch (method)
+            {
+                case "Buy":
+                    return Buy(input, state);
+                case "BuyBoost":
+                    return new JsonObject { ["r"] = input["p"]?.DeepClone() ?? new JsonObject() };
+                case "CancelBuy":
+                    return CancelBuy(input, state);
+                case "RepairBuilding":
+                    return Repair(input, state);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// BuyCmd.Output: the object's id (a new one for a new object), the price of the level
+        /// bought, the start and finish the client set; the object is kept.
+        /// </summary>
+        private static JsonObject Buy(JsonObject input, State state)
+        {
+            var so = input["o"].DeepClone().AsObject();
+            var type = Type(state, (int)so["t"]);
+            var level = (int?)so["c"]?["l"] ?? 0;
+            var count = (int?)so["ti"]?["c"] ?? 1;
+            var levels = type?["si"]?["lc"] as JsonArray;
+            var price = levels != null && level < levels.Count ? levels[level]["p"].DeepClone().AsObject() : new JsonObject();
+            foreach (var resource in price.ToList())
+                price[resource.Key] = (double)resource.Value * count;
+
+            var start = so["c"]?["s"]?.DeepClone() ?? Reply.Time(DateTime.UtcNow);
+            var finish = so["c"]?["f"]?.DeepClone();
+            if (so["ti"] != null && levels != null)
+                finish = Reply.Time(DateTime.UtcNow.AddSeconds((double)levels[0]["c"] * count));
+
+            if ((long)so["i"] <= 0)
+                so["i"] = NewId(state);
+            if (so["bi"] != null)
+                Keep(state.GameData["sd"]["s"]["o"].AsArray(), so);
+
+            return new JsonObject
+            {
+                ["i"] = (long)so["i"],
+                ["p"] = price,
+                ["c"] = 0,
+                ["t"] = start,
+                ["f"] = finish,
+                ["g"] = new JsonArray()
+            };
+        }
+
+        /// <summary>
+        /// CancelBuy.Output: what was paid for the level comes back; the object leaves the kept
+        /// ones when it was a new one.
+        /// </summary>
+        private static JsonObject CancelBuy(JsonObject input, State state)
+        {
+            var objects = state.GameData["sd"]["s"]["o"].AsArray();
+            var so = objects.FirstOrDefault(o => (long)o["i"] == (long)input["i"]);
+            var level = (int?)so?["c"]?["l"] ?? 0;
+            var levels = Type(state, (int)input["t"])?["si"]?["lc"] as JsonArray;
+            if (so != null && level == 0)
+                objects.Remove(so);
+            return new JsonObject
+            {
+                ["c"] = levels != null && level < levels.Count ? levels[level]["p"].DeepClone() : new JsonObject(),
+                ["b"] = 0
+            };
+        }
+
+        /// <summary>
+        /// RepairBuildingCmd.Output: the repair starts now and takes the static data's repair
+        /// time of the building's level.
+        /// </summary>
+        private static JsonObject Repair(JsonObject input, State state)
+        {
+            var so = state.GameData["sd"]["s"]["o"].AsArray().First(o => (long)o["i"] == (long)input["i"]);
+            var level = (int)so["c"]["l"];
+            var now = DateTime.UtcNow;
+            var seconds = (double?)Type(state, (int)so["t"])["bi"]["lc"][level - 1]["t"] ?? 0;
+            so["bi"]["b"] = false;
+            return new JsonObject { ["s"] = Reply.Time(now), ["f"] = Reply.Time(now.AddSeconds(seconds)) };
+        }
+
+        /// <summary>
+        /// The static data's scene object type.
+        /// </summary>
+        private static JsonObject Type(State state, int id)
+        {
+            return JsonNode.Parse(state.StaticDataJson)["t"].AsArray().FirstOrDefault(t => (int)t["i"] == id) as JsonObject;
+        }
+
+        private static long NewId(State state)
+        {
+            var objects = state.GameData["sd"]["s"]["o"].AsArray();
+            return objects.Select(o => (long)o["i"]).DefaultIfEmpty(0).Max() + 1;
+        }
+
+        /// <summary>
+        /// Puts the object in the list in place of the one with its id, or adds it.
+        /// </summary>
+        private static void Keep(JsonArray objects, JsonObject so)
+        {
+            var old = objects.FirstOrDefault(o => (long)o["i"] == (long)so["i"]);
+            if (old != null)
+                objects[objects.IndexOf(old)] = so;
+            else
+                objects.Add(so);
+        }
+    }
+}

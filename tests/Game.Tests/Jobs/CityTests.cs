@@ -1,0 +1,168 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Base.Forms.Boost;
+using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
+using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
+using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
+using Assets.Mobile.ViewModel.Military.Popups;
+using Game.Tests.Start;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The city's jobs as the Military program runs them after the login: the sector's building
+    /// taps, the screens they open and their commands, answered by the game server stand-in.
+    /// </summary>
+    public class CityTests
+    {
+        [Fact]
+        public void TapABuilding_UpgradesIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var info = Upgrade(session, 2); // the uranium mine
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(102, info.CurrentState.ObjectRef.Get(user).TypeId);
+                Assert.True(user.Sector.GetBuilding(2).ConstructionInfo.IsInProgress);
+                Assert.Equal(5000 - 600, user.Resources.Raw.Money, 3); // level 2 costs 600
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TapAnEmptySlot_BuildsANewBuildingFromTheShop() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Build(session, 5, 108); // a warehouse
+            Answered(session, "Buy");
+
+            Assert.Equal(108, Read(user => user.Sector.GetBuildingOnSlot(5).TypeId));
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void AnUpgradeWhileTheWorkerIsBusy_OffersToSpeedUpTheBusyOne() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Build(session, 5, 127); // a research center takes the one worker
+            Answered(session, "Buy");
+            Build(session, 11, 127);
+            var busy = Popup<MilitaryConstructionAvailabilityContext>(PopupType.ConstructionAvailabilityPopup);
+            Assert.Equal("Builder for a day", busy.Name.Value); // the extra worker it offers
+            Assert.NotEmpty(busy.LeftTime.Value); // of the busy one
+
+            busy.OnBoostClick();
+            Answered(session, "BuyBoost");
+
+            session.Until(() => Read(user => user.Sector.GetBuildingOnSlot(5).Level) == 1); // its last 5 minutes are free
+            Assert.Single(session.Server.Requests, r => r.Method == "Buy");
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void BoostForm_SpeedsUpAnUpgradeWithAnOwnedItem() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var headquarters = Upgrade(session, 1); // 10 minutes
+
+            headquarters.BuildingInfo.UpgradeObject.OnBoostClick();
+            session.Frames(3);
+            var boost = Shown<BoostContext>(FormType.BoostForm);
+            Assert.Equal("5", boost.BoostCost.Value); // in gold, for the 5 minutes past the free ones
+            var item = boost.Boosts.List.Single(); // the 1 hour speed-up the user has two of
+            item.OnUseItem();
+            Answered(session, "BuyBoost");
+
+            session.Until(() => Read(user => user.Sector.GetBuilding(1).Level) == 2);
+            Assert.Equal(1, Read(user => user.BlackMarket.GetItemsCount(1102)));
+            Assert.Equal(50, Read(user => user.Resources.Raw.GoldMoney), 3);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// Taps the building and starts its upgrade from its info form, as the player does.
+        /// </summary>
+        private static BuildingInfoContext Upgrade(LoggedIn session, int slotId)
+        {
+            var info = Tap<BuildingInfoContext>(session, slotId);
+            Command(info.BuildingInfo.UpgradeObject, "OnActionClick");
+            Answered(session, "Buy");
+            return info;
+        }
+
+        /// <summary>
+        /// Taps the empty slot, picks the type in the building shop and starts building it.
+        /// </summary>
+        private static void Build(LoggedIn session, int slotId, int typeId)
+        {
+            var shop = Tap<BuildingShopContext>(session, slotId);
+            shop.RegularBuildings.List.First(b => b.Type.Id == typeId).OnOpenCallback();
+            session.Frames(3);
+            Command(Shown<BuildingInfoContext>(FormType.BuildingInfoForm).BuildingInfo.UpgradeObject, "OnActionClick");
+            session.Frames(3);
+        }
+
+        /// <summary>
+        /// Taps the sector's slot as the player does, and gives the context of the form it opens.
+        /// </summary>
+        private static T Tap<T>(LoggedIn session, int slotId) where T : class
+        {
+            var sector = (MilitarySectorContext)((MilitaryMainSceneContext)AppViewModel<MainSceneManager>.Impl.Context).Sector;
+            sector[slotId].Context.Value.Click();
+            session.Frames(4);
+            return Shown<T>(AppViewModel.Forms.CurrentForm.Type);
+        }
+
+        private static T Shown<T>(FormType type) where T : class
+        {
+            return ContextOf<T>(LoggedIn.Opened<IFormState>(f => f.Type == type && f.IsOpened), type);
+        }
+
+        private static T Popup<T>(PopupType type) where T : class
+        {
+            return ContextOf<T>(LoggedIn.Opened<IPopupState>(p => p.Type == type && p.IsOpened), type);
+        }
+
+        private static T ContextOf<T>(object view, Enum screen) where T : class
+        {
+            Assert.True(view != null, screen + " not opened");
+            return view.GetType().GetProperties().Where(p => p.Name == "Context").Select(p => p.GetValue(view)).OfType<T>().First();
+        }
+
+        /// <summary>
+        /// Calls the context's method that a button's binding names, as the binding finds it.
+        /// </summary>
+        private static void Command(object context, string name, params object[] args)
+        {
+            context.GetType().GetMethod(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Invoke(context, args);
+        }
+
+        private static T Read<T>(Func<UserReadGuard, T> read)
+        {
+            using (var user = AppModel.ReadUser())
+                return read(user);
+        }
+
+        /// <summary>
+        /// Runs frames until the server got the command, and then those its answer takes.
+        /// </summary>
+        private static void Answered(LoggedIn session, string method)
+        {
+            session.Until(() => Sent(session, method) != null);
+            session.Frames(10);
+        }
+
+        private static Network.StandInServer.Request Sent(LoggedIn session, string method)
+        {
+            lock (session.Server.Requests)
+                return session.Server.Requests.LastOrDefault(r => r.Method == method);
+        }
+    }
+}
+
