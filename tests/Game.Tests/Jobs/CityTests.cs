@@ -7,6 +7,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingInfo;
+using Assets.Mobile.ViewModel.Base.Forms.BuildingLevelsInfo;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
@@ -35,6 +36,37 @@ namespace Game.Tests.Jobs
                 Assert.True(user.Sector.GetBuilding(2).ConstructionInfo.IsInProgress);
                 Assert.Equal(5000 - 600, user.Resources.Raw.Money, 3); // level 2 costs 600
             }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TapABrokenBuilding_RepairsIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var tower = Tap<BuildingInfoContext>(session, 10); // the broken guard tower
+            Assert.True(tower.BuildingInfo.IsBroken.Value);
+
+            Command(tower.BuildingInfo.UpgradeObject, "OnActionClick");
+            Answered(session, "RepairBuilding");
+
+            using (var user = AppModel.ReadUser())
+            {
+                var building = user.Sector.GetBuilding(9);
+                Assert.Equal(60, (building.ConstructionInfo.ConstructionFinishTime - building.ConstructionInfo.ConstructionStartTime).Value.TotalSeconds, 0);
+                Assert.Equal(5000, user.Resources.Raw.Money, 3); // a repair costs nothing
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void BuildingInfo_OpensItsLevelsTable() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var mine = Tap<BuildingInfoContext>(session, 2);
+
+            mine.BuildingInfo.OnMoreInformationClick();
+            session.Frames(3);
+
+            var levels = Shown<BuildingLevelsInfoContext>(FormType.BuildingLevelsInfoForm);
+            Assert.Equal(2, levels.LevelsInfo.Count); // 100 and 200 uranium an hour
             Assert.Empty(session.Errors);
         }));
 
@@ -165,4 +197,5 @@ namespace Game.Tests.Jobs
         }
     }
 }
+
 
