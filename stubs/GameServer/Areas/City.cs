@@ -57,6 +57,8 @@ namespace GameServer.Areas
                 so["i"] = NewId(state);
             if (so["bi"] != null)
                 Keep(state.GameData["sd"]["s"]["o"].AsArray(), so);
+            if (so["tci"] != null)
+                Keep(state.GameData["hd"]["tl"].AsArray(), so);
 
             return new JsonObject
             {
@@ -75,7 +77,7 @@ namespace GameServer.Areas
         /// </summary>
         private static JsonObject CancelBuy(JsonObject input, State state)
         {
-            var objects = state.GameData["sd"]["s"]["o"].AsArray();
+            var objects = Type(state, (int)input["t"])?["ci"] != null ? state.GameData["hd"]["tl"].AsArray() : state.GameData["sd"]["s"]["o"].AsArray();
             var so = objects.FirstOrDefault(o => (long)o["i"] == (long)input["i"]);
             var level = (int?)so?["c"]?["l"] ?? 0;
             var levels = Type(state, (int)input["t"])?["si"]?["lc"] as JsonArray;
@@ -112,7 +114,7 @@ namespace GameServer.Areas
 
         private static long NewId(State state)
         {
-            var objects = state.GameData["sd"]["s"]["o"].AsArray();
+            var objects = state.GameData["sd"]["s"]["o"].AsArray().Concat(state.GameData["hd"]["tl"].AsArray());
             return objects.Select(o => (long)o["i"]).DefaultIfEmpty(0).Max() + 1;
         }
 

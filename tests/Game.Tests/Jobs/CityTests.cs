@@ -11,6 +11,8 @@ using Assets.Mobile.ViewModel.Base.Forms.BuildingLevelsInfo;
 using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
+using Assets.Mobile.ViewModel.Military.Forms.ScientificCenter;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Military.Popups;
@@ -116,6 +118,50 @@ namespace Game.Tests.Jobs
             Assert.Equal(50, Read(user => user.Resources.Raw.GoldMoney), 3);
             Assert.Empty(session.Errors);
         }));
+
+        [Fact]
+        public void ResearchCenter_ShowsItsTechnologyTree() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var center = Tap<MilitaryScientificCenterContext>(session, 6);
+
+            var technologies = Technologies(center);
+            Assert.Equal(new[] { "Ballistics", "Armour plating" }, technologies.Select(e => e.Name.Value));
+            Assert.Equal(1, center.TechTree1.DevelopedLevelsSum.Value); // ballistics is researched
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TechnologyInfo_StartsAResearch_AndCancelsIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Technologies(Tap<MilitaryScientificCenterContext>(session, 6))[1].OnOpenCallback();
+            session.Frames(3);
+            var armour = Shown<TechInfoContext>(FormType.TechInfoForm);
+
+            armour.OnBuyClick();
+            Answered(session, "Buy");
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.True(user.Technologies[202].ConstructionInfo.IsInProgress);
+                Assert.Equal(5000 - 400, user.Resources.Raw.Money, 3);
+            }
+
+            armour.OnCancelClick();
+            Answered(session, "CancelBuy");
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.False(user.Technologies[202]?.ConstructionInfo.IsInProgress ?? false);
+                Assert.Equal(5000, user.Resources.Raw.Money, 3); // the stand-in gives back what was paid
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The technologies in the research center's first tree, in their rows' order.
+        /// </summary>
+        private static System.Collections.Generic.List<MilitaryTechTreeElementContext> Technologies(MilitaryScientificCenterContext center)
+        {
+            return center.TechTree1.TechTreeRows.List.SelectMany(row => row.Elements.List).Where(e => e.Name.Value != null).ToList();
+        }
 
         /// <summary>
         /// Taps the building and starts its upgrade from its info form, as the player does.
