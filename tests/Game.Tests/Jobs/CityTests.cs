@@ -12,7 +12,9 @@ using Assets.Mobile.ViewModel.Base.Forms.BuildingShop;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
+using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
 using Assets.Mobile.ViewModel.Military.Forms.ScientificCenter;
+using Assets.Mobile.ViewModel.Military.Forms.UnitShop;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Military.Popups;
@@ -155,6 +157,45 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
+        [Fact]
+        public void Barracks_TrainTroopsInTheUnitShop() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Command(Sector[4].Context.Value, "OnBarraksClick"); // the barracks' clicker
+            session.Frames(4);
+            var shop = Shown<MilitaryUnitShopContext>(FormType.UnitShopForm);
+            var tab = (MilitaryUnitShopTabContext)shop.RootTabs.Tabs[shop.RootTabs.Tabs.Index];
+            Assert.Equal(new[] { 1, 3 }, tab.Collection.List.Select(i => i.Type.Value.Id).OrderBy(id => id)); // the infantry types
+            var infantry = (MilitaryUnitShopItemContext)tab.Collection.List.First(i => i.Type.Value.Id == 1);
+            infantry.OnSelectCallback();
+            shop.BuyContext.InputSelectorValue.Set(10);
+            session.Frames(2);
+            shop.BuyContext.OnBuy();
+            Answered(session, "Buy");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(10, user.Troops.Factory.GetAllOrders((Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info.TroopsGroupId)1).Sum(o => o.TotalCount));
+                Assert.Equal(5000 - 10 * 50, user.Resources.Raw.Money, 3);
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TechnologyInfo_OpensTheUnitItUnlocks() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Technologies(Tap<MilitaryScientificCenterContext>(session, 6))[0].OnOpenCallback();
+            session.Frames(3);
+            var ballistics = Shown<TechInfoContext>(FormType.TechInfoForm);
+            Assert.True(ballistics.ShowDepended.Value);
+
+            ballistics.DependedUnit.OnOpenRelated();
+            session.Frames(4);
+
+            var grenadier = Shown<UnitInfoContext>(FormType.UnitInfoForm);
+            Assert.Equal("Grenadier", grenadier.Name.Value);
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The technologies in the research center's first tree, in their rows' order.
         /// </summary>
@@ -191,10 +232,14 @@ namespace Game.Tests.Jobs
         /// </summary>
         private static T Tap<T>(LoggedIn session, int slotId) where T : class
         {
-            var sector = (MilitarySectorContext)((MilitaryMainSceneContext)AppViewModel<MainSceneManager>.Impl.Context).Sector;
-            sector[slotId].Context.Value.Click();
+            Sector[slotId].Context.Value.Click();
             session.Frames(4);
             return Shown<T>(AppViewModel.Forms.CurrentForm.Type);
+        }
+
+        private static MilitarySectorContext Sector
+        {
+            get { return (MilitarySectorContext)((MilitaryMainSceneContext)AppViewModel<MainSceneManager>.Impl.Context).Sector; }
         }
 
         private static T Shown<T>(FormType type) where T : class
