@@ -142,7 +142,8 @@ namespace GameServer
                 ["r"] = gameData["cd"]["r"].DeepClone(),
                 ["l"] = gameData["a"]["l"].DeepClone(),
                 ["a"] = gameData["sd"]["i"].DeepClone(),
-                ["u"] = gameData["sd"]["a"].DeepClone()
+                ["u"] = gameData["sd"]["a"].DeepClone(),
+                ["m"] = gameData["map"]?.DeepClone()
             };
         }
 

@@ -1,0 +1,35 @@
+using System.Linq;
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.Ratings;
+using Assets.Core.ViewModel;
+using Assets.Mobile.ViewModel.Base.Forms.Ratings;
+using Assets.Mobile.Views.Base.Forms;
+using Game.Tests.Start;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// Tournaments and ratings: the screens opened as the program opens them after the login,
+    /// their commands run as their buttons run them, against the game server stand-in.
+    /// </summary>
+    public class TournamentsTests
+    {
+        [Fact]
+        public void RatingsListTheTopAndOpenTheOwnRating() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // A quest's go-to button opens the ratings with no state; the personal tab loads the top.
+            var ratings = session.OpenForm<RatingsContext>(FormType.RatingsForm);
+            session.Until(() => ratings.PersonalRatings.RatingItems.Count == 3);
+            Assert.Equal(5400, AppModel.Ratings[RatingPeriod.ThisWeek, RatingType.UserAttacker].Items[0].Points);
+
+            // Its "my rating" button opens the own rating with the user and the period.
+            ratings.PersonalRatings.ShowMyRating();
+            session.Frames(3);
+            var own = LoggedIn.Opened<OwnRatingForm>(f => f.IsOpened).Context;
+            session.Until(() => own.RatingSimpleContext.OwnRatingItems.Count == 4);
+            Assert.Contains(session.Server.Requests, r => r.Method == "Rating.GetUserRatingsWithPosition" && r.Body == AppModel.UserId.ToString());
+            Assert.Empty(session.Errors);
+        }));
+    }
+}
