@@ -1,8 +1,15 @@
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Map;
+using Assets.Core.Model.Gameplay.Troops;
+using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
+using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
+using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
 using Game.Tests.Start;
 using Xunit;
 
@@ -15,16 +22,103 @@ namespace Game.Tests.Jobs
     public class MapTests
     {
         [Fact]
-        public void TheMapShowsTheSectorsAroundTheUser() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TheMapShowsTheSectorsAndLocationsAroundTheUser() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = OpenMap(session);
+            Assert.Equal(new MapPosStruct(100, 100), map.CurrentPosition.Value);
+            Assert.Equal(3, map.Sectors.Count);
+            Assert.Equal(new[] { "Titanite deposit", "Uranium field" }, map.Locations.Contexts.Select(l => l.View.Value.LocationName).OrderBy(n => n));
+            Assert.Equal(1, map.TowerLocations.Count);
+            Assert.Equal(2, map.Raids.Count);
+
+            // The go-to button's keypad moves the map to the typed coordinates, inside the map's size.
+            var input = map.MapPosInputContext;
+            map.OnGoToButtonClick();
+            input.OnClick1(); input.OnClick2(); input.OnClick0();
+            input.OnEnterY();
+            input.OnClick9(); input.OnClick0();
+            input.OnApply();
+            Assert.Equal(new MapPosStruct(120, 90), map.CurrentPosition.Value);
+            Assert.False(input.IsShowMapPosInput.Value);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ASectorMenuSendsTroopsToThatPlayer() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = OpenMap(session);
+            map.Sectors.Contexts.Single(s => s.User.UserId == 1002).OpenMenu();
+            session.Frames(3);
+            var menu = Popup<MilitaryGlobalMapSectorMenuContext>(PopupType.GlobalMapSectorMenuPopup);
+            Assert.Equal("Ridgeback", menu.SectorName.Value);
+
+            menu.OnAttack();
+            session.Frames(3);
+            var sending = Form<TroopsSendingContext>(FormType.TroopsSendingForm);
+            Assert.Equal(1002, sending.CurrentState.FilterSettings.TargetId);
+            Assert.Equal(TroopsOrderId.Attack, sending.CurrentState.OrderId);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void LocationMenusSendTroopsToTheMineAndTheRaid() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = OpenMap(session);
+            map.Locations.Contexts.Single(l => !l.IsDynamicMine).OpenMenu();
+            session.Frames(3);
+            Popup<GlobalMapLocationMenuContext>(PopupType.GlobalMapLocationMenuPopup).OnAttack();
+            session.Frames(3);
+            Assert.Equal(-2001, Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState.FilterSettings.TargetId);
+            AppViewModel.Forms.CloseSync();
+
+            map.Locations.Contexts.Single(l => l.IsDynamicMine).OpenMenu();
+            session.Frames(3);
+            Popup<GlobalMapDynamicLocationMenuContext>(PopupType.GlobalMapDynamicLocationMenuPopup).OnAttack();
+            session.Frames(3);
+            Assert.Equal(-2002, Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState.FilterSettings.TargetId);
+            AppViewModel.Forms.CloseSync();
+
+            map.Raids.Contexts.First().OpenMenu();
+            session.Frames(3);
+            var raidMenu = Popup<GlobalMapRaidLocationMenuContext>(PopupType.GlobalMapRaidLocationMenuPopup);
+            session.Until(() => raidMenu.Location.Level.Value > 0);
+            raidMenu.OnAttack();
+            session.Frames(3);
+            var raid = Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState;
+            Assert.Equal(MapObjectTypeId.RaidLocation, raid.FilterSettings.MapObjTypeId);
+            Assert.Equal(TroopsOrderId.Robbery, raid.OrderId);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The map opened as the main scene's map button opens it, showing the rect that the map
+        /// view's scroll controller gives, once its notes are loaded.
+        /// </summary>
+        internal static BaseGlobalMapContext OpenMap(LoggedIn session)
         {
             var scene = AppViewModel<MainSceneManager>.Impl;
             scene.OpenMap();
             var map = scene.Context.GlobalMap;
-            // The map view's scroll controller gives the rect it shows.
-            map.SetRect(new MapRectStruct(map.CurrentPosition.Value, 20));
-            session.Until(() => map.Sectors.Count == 3);
-            Assert.Contains(session.Server.Requests, r => r.Method == "GetMap");
-            Assert.Empty(session.Errors);
-        }));
+            map.SetRect(new MapRectStruct(map.CurrentPosition.Value, 30));
+            session.Until(() => map.Sectors.Count == 3 && map.Locations.Count == 2);
+            return map;
+        }
+
+        internal static TContext Popup<TContext>(PopupType type) where TContext : class
+        {
+            return ContextOf<TContext>(LoggedIn.Opened<IPopupState>(p => p.Type == type && p.IsOpened));
+        }
+
+        internal static TContext Form<TContext>(FormType type) where TContext : class
+        {
+            return ContextOf<TContext>(LoggedIn.Opened<IFormState>(f => f.Type == type && f.IsOpened));
+        }
+
+        private static TContext ContextOf<TContext>(object view) where TContext : class
+        {
+            Assert.True(view != null, "not opened");
+            return view.GetType().GetProperties().Where(p => p.Name == "Context")
+                .Select(p => p.GetValue(view)).OfType<TContext>().First();
+        }
     }
 }

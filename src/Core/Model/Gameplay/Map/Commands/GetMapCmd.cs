@@ -154,6 +154,7 @@ namespace Assets.Core.Model.Gameplay.Map.Commands
 
                 cmd.SwitchNotifierToSyncMode().IfOk(gameCmd =>
                 {
+                    ResultDto.MapSize = AppModel.Map.GetMapSize(CacheId);
                     if (TryGetUnknownAlliances()) return;
                     Notifier.OnOk();
                     Notifier.OnFinished();
