@@ -28,6 +28,12 @@ namespace GameServer.Areas
                         ["l"] = new JsonArray(world["locations"].AsArray().Where(l => l["t"] != null || l["l"] != null).Select(l => l.DeepClone()).ToArray()),
                         ["a"] = world["alliances"].DeepClone()
                     };
+                case "GetRadarLocations":
+                    return new JsonObject
+                    {
+                        ["l"] = new JsonArray(world["locations"].AsArray().Where(l => l["n"] != null).Select(l => l.DeepClone()).ToArray()),
+                        ["n"] = world["users"].DeepClone()
+                    };
                 case "GetMapSize":
                 case "GetTowersMapSize":
                     return new JsonObject { ["m"] = world["size"].DeepClone() };

@@ -6,7 +6,9 @@ using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
+using Assets.Mobile.ViewModel.Base.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
+using Assets.Mobile.ViewModel.Military.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
 using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
@@ -87,6 +89,23 @@ namespace Game.Tests.Jobs
             var raid = Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState;
             Assert.Equal(MapObjectTypeId.RaidLocation, raid.FilterSettings.MapObjTypeId);
             Assert.Equal(TroopsOrderId.Robbery, raid.OrderId);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TheRadarListsTheRaidsAndMinesAndSendsTroopsToARaid() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            OpenMap(session).OnRadarButtonClick();
+            session.Frames(3);
+            var radar = Form<MilitaryRadarContext>(FormType.RadarForm);
+            var raids = (RadarRaidLocationsContext)radar.Tabs[(int)RadarContext.Tab.RaidLocations];
+            session.Until(() => radar.LocationsCount.Value == 1 && radar.DynamicLocationsCount.Value == 1);
+            Assert.Equal(2, raids.Collection.Count);
+            Assert.Contains(session.Server.Requests, r => r.Method == "GetRadarLocations");
+
+            raids.Collection.List[0].Action();
+            session.Frames(3);
+            Assert.Equal(MapObjectTypeId.RaidLocation, Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState.FilterSettings.MapObjTypeId);
             Assert.Empty(session.Errors);
         }));
 
