@@ -8,6 +8,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Military.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
@@ -89,6 +90,40 @@ namespace Game.Tests.Jobs
             var raid = Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState;
             Assert.Equal(MapObjectTypeId.RaidLocation, raid.FilterSettings.MapObjTypeId);
             Assert.Equal(TroopsOrderId.Robbery, raid.OrderId);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ATowerMenuShowsItsOwnerAndSendsTroopsToOccupyIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            OpenMap(session).TowerLocations.Contexts.Single().OpenMenu();
+            session.Frames(3);
+            var menu = Popup<MilitaryGlobalMapTowerMenuContext>(PopupType.GlobalMapTowerMenuPopup);
+            session.Until(() => menu.OwnerName.Value == "Iron Wolves");
+            Assert.Equal(2, menu.Level.Value);
+            Assert.Equal((int)GlobalMapAllianceSectorMenuContext.ButtonStates.Foreigh, menu.ButtonsState.Value);
+
+            menu.OnOccupy();
+            session.Frames(3);
+            var sending = Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState;
+            Assert.Equal(-3001, sending.FilterSettings.TargetId);
+            Assert.Equal(TroopsOrderId.Occupation, sending.OrderId);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void AMovingUnitShowsItsInfoAndTheMapGoesToItsTarget() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = (MilitaryGlobalMapContext)OpenMap(session);
+            session.Until(() => map.Units.Count == 1);
+            map.Units.Contexts.Single().OpenMenu();
+            Assert.True(map.UnitInfo.ShowUnitInfo.Value);
+            Assert.True(map.UnitInfo.IsMe.Value);
+
+            map.UnitInfo.OnShowTarget();
+            session.Frames(3);
+            Assert.False(map.UnitInfo.ShowUnitInfo.Value);
+            Assert.Equal(new MapPosStruct(104, 101), map.CurrentPosition.Value);
             Assert.Empty(session.Errors);
         }));
 
