@@ -1,6 +1,6 @@
 // Stand-in of the game's server: the world map area (the map's blocks and size, other players'
-// sector notes, locations and towers) answered from map-world.json, and what the client sent
-// before (a teleport moves the user's own position). It computes no game rules.
+// sector notes, locations and towers, the radar's locations) answered from map-world.json; the
+// battle reports the client reads are kept read. It computes no game rules.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -42,8 +42,16 @@ namespace GameServer.Areas
             }
         }
 
+        /// <summary>
+        /// The messages the client has read (a battle report opened) are kept read.
+        /// </summary>
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            var read = request["m"] as JsonArray;
+            var messages = state.GameData["md"]?["m"] as JsonArray;
+            if (read != null && messages != null)
+                foreach (var message in messages.Where(m => read.Any(id => (long)id == (long)m["h"]["i"])))
+                    message["h"]["r"] = true;
             return null;
         }
 

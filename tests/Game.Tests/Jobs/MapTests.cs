@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Map;
@@ -6,9 +7,11 @@ using Assets.Core.Model.Gameplay.Units;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
+using Assets.Mobile.ViewModel.Base.Forms.MailForm;
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
+using Assets.Mobile.ViewModel.Military.Forms.MailForm;
 using Assets.Mobile.ViewModel.Military.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
@@ -134,8 +137,7 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             var radar = Form<MilitaryRadarContext>(FormType.RadarForm);
             var raids = (RadarRaidLocationsContext)radar.Tabs[(int)RadarContext.Tab.RaidLocations];
-            session.Until(() => radar.LocationsCount.Value == 1 && radar.DynamicLocationsCount.Value == 1);
-            Assert.Equal(2, raids.Collection.Count);
+            session.Until(() => radar.LocationsCount.Value == 1 && radar.DynamicLocationsCount.Value == 1 && raids.Collection.Count == 2);
             Assert.Contains(session.Server.Requests, r => r.Method == "GetRadarLocations");
 
             raids.Collection.List[0].Action();
@@ -143,6 +145,41 @@ namespace Game.Tests.Jobs
             Assert.Equal(MapObjectTypeId.RaidLocation, Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState.FilterSettings.MapObjTypeId);
             Assert.Empty(session.Errors);
         }));
+
+        [Fact]
+        public void ABattleReportShowsTheFightAndRepeatsTheAttack() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The opponent's note is known from the map; a report's row in the mail's military
+            // tab opens the report by its id.
+            OpenMap(session);
+            var report = session.OpenForm<MilitaryBattleResultContext>(FormType.BattleResultForm, new BattleResultContext.State { MessageId = 901 });
+            session.Until(() => report.ShowContent.Value);
+            // The user attacked and won: the defender's side lost.
+            Assert.False(report.SecondWin.Value);
+            Assert.True(ReportRead(901));
+
+            // Its button sends more troops to the same player; the server keeps the report read.
+            report.AdditionalTroopsCallback();
+            session.Frames(3);
+            var sending = Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState;
+            Assert.Equal(1002, sending.FilterSettings.TargetId);
+            Assert.Equal(TroopsOrderId.Robbery, sending.OrderId);
+            session.Until(() => ServerReportRead(session, 901));
+            Assert.False(ServerReportRead(session, 902));
+            Assert.Empty(session.Errors);
+        }));
+
+        private static bool ServerReportRead(LoggedIn session, long id)
+        {
+            lock (session.Server.State.Sync)
+                return session.Server.State.GameData["md"]["m"].AsArray().Any(m => (long)m["h"]["i"] == id && (bool)m["h"]["r"]);
+        }
+
+        private static bool? ReportRead(long id)
+        {
+            using (var user = AppModel.ReadUser())
+                return user.Messages.Repository.GetMessage(id)?.Header.IsRead;
+        }
 
         /// <summary>
         /// The map opened as the main scene's map button opens it, showing the rect that the map
