@@ -1,7 +1,7 @@
 // Stand-in of the game's server: the one user it serves and the static data, kept in memory. It
 // starts from user.json (the client's User DTO: id, social data, game data) and static.json (the
 // client's StaticData DTO), each with the area files beside it (user.<area>.json, static.<area>.json)
-// merged in, stamps the times the files leave out with the start time, and then keeps what the
+// merged in, and the areas' additions to the sign-in (signin.<area>.json), stamps the times the files leave out with the start time, and then keeps what the
 // client sends (settings) and the user's revision. It computes no game rules.
 using System;
 using System.IO;
@@ -31,13 +31,19 @@ namespace GameServer
         public readonly string StaticDataJson;
         public readonly string StaticDataHash;
 
+        /// <summary>
+        /// What the areas add to the sign-in's result (signin.&lt;area&gt;.json: its parameters...).
+        /// </summary>
+        public readonly JsonObject SignIn;
+
         public readonly string DeviceAuthKey = NewKey();
         public readonly string GameAuthKey = NewKey();
         public readonly string GameAuthSeed = NewKey();
         public string SessionId;
 
-        private State(string directory, string segmentAddress, JsonObject user, string staticDataJson)
+        private State(string directory, string segmentAddress, JsonObject user, string staticDataJson, JsonObject signIn)
         {
+            SignIn = signIn;
             Directory = directory;
             SegmentAddress = segmentAddress;
             User = user;
@@ -82,7 +88,7 @@ namespace GameServer
             common.TryAdd("v", now);
             common.TryAdd("e", now);
 
-            return new State(directory, segmentAddress, user, staticData.ToJsonString());
+            return new State(directory, segmentAddress, user, staticData.ToJsonString(), Merged(directory, "signin").AsObject());
         }
 
         /// <summary>
@@ -94,12 +100,13 @@ namespace GameServer
         }
 
         /// <summary>
-        /// name.json with each name.*.json merged in, in name order: objects member by member,
-        /// lists one after the other, a value replaced.
+        /// name.json (an empty object where there is none) with each name.*.json merged in, in name
+        /// order: objects member by member, lists one after the other, a value replaced.
         /// </summary>
         private static JsonNode Merged(string directory, string name)
         {
-            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(directory, name + ".json")));
+            var path = Path.Combine(directory, name + ".json");
+            var data = File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)) : new JsonObject();
             foreach (var file in System.IO.Directory.GetFiles(directory, name + ".*.json").OrderBy(f => f, StringComparer.Ordinal))
                 Merge(data.AsObject(), JsonNode.Parse(File.ReadAllText(file)).AsObject());
             return data;

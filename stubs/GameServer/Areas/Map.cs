@@ -1,6 +1,7 @@
 // Stand-in of the game's server: the world map area (the map's blocks and size, other players'
 // sector notes, locations and towers, the radar's locations) answered from map-world.json; the
-// battle reports the client reads are kept read. It computes no game rules.
+// battle reports the client reads are kept read, a teleport keeps the place the client chose.
+// It computes no game rules.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -47,12 +48,31 @@ namespace GameServer.Areas
         /// </summary>
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            if (method == "TeleportV2")
+                return Teleport(request["o"], state.GameData);
             var read = request["m"] as JsonArray;
             var messages = state.GameData["md"]?["m"] as JsonArray;
             if (read != null && messages != null)
                 foreach (var message in messages.Where(m => read.Any(id => (long)id == (long)m["h"]["i"])))
                     message["h"]["r"] = true;
             return null;
+        }
+
+        /// <summary>
+        /// The sector moves to the place the client chose, as the client itself records it: moving
+        /// there, its teleport item spent.
+        /// </summary>
+        private static JsonNode Teleport(JsonNode input, JsonObject gameData)
+        {
+            var item = gameData["bm"]?["bmi"]?[(bool?)input?["r"] == true ? "1701" : "1700"];
+            if (item != null)
+                item["c"] = (int)item["c"] - 1;
+            var target = input?["p"];
+            if (target == null)
+                return new JsonObject();
+            gameData["map2"] = target.DeepClone();
+            gameData["ms"] = 1;
+            return new JsonObject { ["p"] = target.DeepClone() };
         }
 
         private JsonObject World(State state)

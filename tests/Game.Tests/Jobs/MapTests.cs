@@ -13,6 +13,8 @@ using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Military.Forms.MailForm;
 using Assets.Mobile.ViewModel.Military.Forms.Radar;
+using Assets.Mobile.ViewModel.Military.Popups;
+using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
 using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
@@ -127,6 +129,34 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             Assert.False(map.UnitInfo.ShowUnitInfo.Value);
             Assert.Equal(new MapPosStruct(104, 101), map.CurrentPosition.Value);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TheSectorTeleportsToTheChosenPlaceAndItsItemIsSpent() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = (MilitaryGlobalMapContext)OpenMap(session);
+            // The map's teleport button shows the placing panel while the user has a teleport.
+            map.OnSectorTeleportClick();
+            Assert.True(map.ShowSectorTeleport.Value);
+
+            // The panel's apply button asks to confirm the chosen place, as SectorsTransferContext does.
+            AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
+            {
+                Position = new MapPos(110, 90), IsDirectTeleport = true, OnUseTeleport = map.OnSectorTeleportClick
+            });
+            session.Frames(3);
+            Popup<MilitaryTeleportActionPopupContext>(PopupType.TeleportActionPopup).OnMove();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.TeleportationUnavailablePopup && p.IsOpened) != null);
+            Assert.Contains("\"p\":{\"x\":110,\"y\":90}", session.Server.Requests.Single(r => r.Method == "TeleportV2").Body);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(MapStateId.ActiveMoving, user.Map.StateId);
+                Assert.Equal(new MapPosStruct(110, 90), new MapPosStruct(user.Map.ChangingToMapPos));
+                Assert.False(user.BlackMarket.HasItems(1700));
+            }
+            Assert.False(map.ShowSectorTeleport.Value);
+            Assert.Equal(1, (int)session.Server.State.GameData["ms"]);
             Assert.Empty(session.Errors);
         }));
 
