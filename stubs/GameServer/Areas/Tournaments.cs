@@ -1,6 +1,7 @@
 // Stand-in of the game's server: the ratings and tournaments area (rating tops, a user's own
-// ratings) answered from tournaments-ratings.json. It computes no game rules: the tops come as the
-// file lists them.
+// ratings, a tournament league's top) answered from tournaments-ratings.json; the tournaments
+// themselves are the user's quests (user.tournaments.json) and the sign-in's quest definitions
+// (signin.tournaments.json). It computes no game rules: the tops come as the file lists them.
 using System.Text.Json.Nodes;
 
 namespace GameServer.Areas
@@ -20,6 +21,16 @@ namespace GameServer.Areas
                     return new JsonObject
                     {
                         ["t"] = after == 0 ? ratings["top"].DeepClone() : new JsonArray(),
+                        ["u"] = ratings["users"].DeepClone(),
+                        ["a"] = ratings["alliances"].DeepClone()
+                    };
+                case "Rating.GetUsersTournamentRating":
+                    // A tournament league's top, under the league's rating id (the tournament's
+                    // prototype id and the league).
+                    var league = (long)request["i"] * 100 + (long)request["l"];
+                    return new JsonObject
+                    {
+                        ["t"] = new JsonObject { [league.ToString()] = new JsonObject { ["t"] = ratings["top"].DeepClone() } },
                         ["u"] = ratings["users"].DeepClone(),
                         ["a"] = ratings["alliances"].DeepClone()
                     };

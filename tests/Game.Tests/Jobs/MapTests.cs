@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Map;

@@ -3,6 +3,8 @@ using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Ratings;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Forms.Ratings;
+using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
+using Assets.Mobile.ViewModel.Military.Forms.Tournaments;
 using Assets.Mobile.Views.Base.Forms;
 using Game.Tests.Start;
 using Xunit;
@@ -29,6 +31,27 @@ namespace Game.Tests.Jobs
             var own = LoggedIn.Opened<OwnRatingForm>(f => f.IsOpened).Context;
             session.Until(() => own.RatingSimpleContext.OwnRatingItems.Count == 4);
             Assert.Contains(session.Server.Requests, r => r.Method == "Rating.GetUserRatingsWithPosition" && r.Body == AppModel.UserId.ToString());
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TheEventsListTheTournamentsAndATournamentOpensWithItsProgress() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The events' button opens the event list with no state; a tournament's row opens it.
+            var events = session.OpenForm<MilitaryTournamentSelectorContext>(FormType.TournamentSelectorForm);
+            session.Until(() => events.Tournaments.Count == 2);
+            Assert.False(events.NoEvents.Value);
+
+            events.Tournaments.List[0].Click();
+            session.Frames(3);
+            var tournament = MapTests.Form<MilitaryTournamentContext>(FormType.TournamentForm);
+            session.Until(() => tournament.TitleText.Value == "Week of battles");
+
+            // Its personal rating tab loads the tournament league's top.
+            tournament.Tabs.Index = (int)TournamentContext.Tab.PersonalRating;
+            var personal = (TournamentPersonalRatingsContext)tournament.Tabs[(int)TournamentContext.Tab.PersonalRating];
+            session.Until(() => personal.RatingList.Count == 3);
+            Assert.Contains(session.Server.Requests, r => r.Method == "Rating.GetUsersTournamentRating" && r.Body.Contains("\"i\":7001"));
             Assert.Empty(session.Errors);
         }));
     }

@@ -230,6 +230,8 @@ namespace Assets.Mobile.ViewModel.Base.Login
 			AppModel.Start(signIn.User, signIn.UserFriendIds, user =>
 			{
 				user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
+				user.Quests.Update(signIn.Quests);
+				user.Quests.CacheStates();
 				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			});
 			next(null);
