@@ -1,0 +1,244 @@
+using System.Linq;
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.Map;
+using Assets.Core.Model.Gameplay.Troops;
+using Assets.Core.Model.Gameplay.Units;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
+using Assets.Mobile.ViewModel.Base.Forms.MailForm;
+using Assets.Mobile.ViewModel.Base.Forms.Radar;
+using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
+using Assets.Mobile.ViewModel.Military.Forms.MailForm;
+using Assets.Mobile.ViewModel.Military.Forms.Radar;
+using Assets.Mobile.ViewModel.Military.Popups;
+using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
+using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
+using Game.Tests.Start;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The world map and its locations: the map opened as the main scene opens it after the
+    /// login, its menus and forms as the map's items open them, against the game server stand-in.
+    /// </summary>
+    public class MapTests
+    {
+        [Fact]
+        public void TheMapShowsTheSectorsAndLocationsAroundTheUser() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = OpenMap(session);
+            Assert.Equal(new MapPosStruct(100, 100), map.CurrentPosition.Value);
+            Assert.Equal(3, map.Sectors.Count);
+            Assert.Equal(new[] { "Titanite deposit", "Uranium field" }, map.Locations.Contexts.Select(l => l.View.Value.LocationName).OrderBy(n => n));
+            Assert.Equal(1, map.TowerLocations.Count);
+            Assert.Equal(2, map.Raids.Count);
+
+            // The go-to button's keypad moves the map to the typed coordinates, inside the map's size.
+            var input = map.MapPosInputContext;
+            map.OnGoToButtonClick();
+            input.OnClick1(); input.OnClick2(); input.OnClick0();
+            input.OnEnterY();
+            input.OnClick9(); input.OnClick0();
+            input.OnApply();
+            Assert.Equal(new MapPosStruct(120, 90), map.CurrentPosition.Value);
+            Assert.False(input.IsShowMapPosInput.Value);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ASectorMenuSendsTroopsToThatPlayer() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = OpenMap(session);
+            map.Sectors.Contexts.Single(s => s.User.UserId == 1002).OpenMenu();
+            session.Frames(3);
+            var menu = Popup<MilitaryGlobalMapSectorMenuContext>(PopupType.GlobalMapSectorMenuPopup);
+            Assert.Equal("Ridgeback", menu.SectorName.Value);
+
+            menu.OnAttack();
+            session.Frames(3);
+            var sending = Form<TroopsSendingContext>(FormType.TroopsSendingForm);
+            Assert.Equal(1002, sending.CurrentState.FilterSettings.TargetId);
+            Assert.Equal(TroopsOrderId.Attack, sending.CurrentState.OrderId);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void LocationMenusSendTroopsToTheMineAndTheRaid() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = OpenMap(session);
+            map.Locations.Contexts.Single(l => !l.IsDynamicMine).OpenMenu();
+            session.Frames(3);
+            Popup<GlobalMapLocationMenuContext>(PopupType.GlobalMapLocationMenuPopup).OnAttack();
+            session.Frames(3);
+            Assert.Equal(-2001, Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState.FilterSettings.TargetId);
+            AppViewModel.Forms.CloseSync();
+
+            map.Locations.Contexts.Single(l => l.IsDynamicMine).OpenMenu();
+            session.Frames(3);
+            Popup<GlobalMapDynamicLocationMenuContext>(PopupType.GlobalMapDynamicLocationMenuPopup).OnAttack();
+            session.Frames(3);
+            Assert.Equal(-2002, Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState.FilterSettings.TargetId);
+            AppViewModel.Forms.CloseSync();
+
+            map.Raids.Contexts.First().OpenMenu();
+            session.Frames(3);
+            var raidMenu = Popup<GlobalMapRaidLocationMenuContext>(PopupType.GlobalMapRaidLocationMenuPopup);
+            session.Until(() => raidMenu.Location.Level.Value > 0);
+            raidMenu.OnAttack();
+            session.Frames(3);
+            var raid = Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState;
+            Assert.Equal(MapObjectTypeId.RaidLocation, raid.FilterSettings.MapObjTypeId);
+            Assert.Equal(TroopsOrderId.Robbery, raid.OrderId);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ATowerMenuShowsItsOwnerAndSendsTroopsToOccupyIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            OpenMap(session).TowerLocations.Contexts.Single().OpenMenu();
+            session.Frames(3);
+            var menu = Popup<MilitaryGlobalMapTowerMenuContext>(PopupType.GlobalMapTowerMenuPopup);
+            session.Until(() => menu.OwnerName.Value == "Iron Wolves");
+            Assert.Equal(2, menu.Level.Value);
+            Assert.Equal((int)GlobalMapAllianceSectorMenuContext.ButtonStates.Foreigh, menu.ButtonsState.Value);
+
+            menu.OnOccupy();
+            session.Frames(3);
+            var sending = Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState;
+            Assert.Equal(-3001, sending.FilterSettings.TargetId);
+            Assert.Equal(TroopsOrderId.Occupation, sending.OrderId);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void AMovingUnitShowsItsInfoAndTheMapGoesToItsTarget() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = (MilitaryGlobalMapContext)OpenMap(session);
+            session.Until(() => map.Units.Count == 1);
+            map.Units.Contexts.Single().OpenMenu();
+            Assert.True(map.UnitInfo.ShowUnitInfo.Value);
+            Assert.True(map.UnitInfo.IsMe.Value);
+
+            map.UnitInfo.OnShowTarget();
+            session.Frames(3);
+            Assert.False(map.UnitInfo.ShowUnitInfo.Value);
+            Assert.Equal(new MapPosStruct(104, 101), map.CurrentPosition.Value);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TheSectorTeleportsToTheChosenPlaceAndItsItemIsSpent() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = (MilitaryGlobalMapContext)OpenMap(session);
+            // The map's teleport button shows the placing panel while the user has a teleport.
+            map.OnSectorTeleportClick();
+            Assert.True(map.ShowSectorTeleport.Value);
+
+            // The panel's apply button asks to confirm the chosen place, as SectorsTransferContext does.
+            AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
+            {
+                Position = new MapPos(110, 90), IsDirectTeleport = true, OnUseTeleport = map.OnSectorTeleportClick
+            });
+            session.Frames(3);
+            Popup<MilitaryTeleportActionPopupContext>(PopupType.TeleportActionPopup).OnMove();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.TeleportationUnavailablePopup && p.IsOpened) != null);
+            Assert.Contains("\"p\":{\"x\":110,\"y\":90}", session.Server.Requests.Single(r => r.Method == "TeleportV2").Body);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(MapStateId.ActiveMoving, user.Map.StateId);
+                Assert.Equal(new MapPosStruct(110, 90), new MapPosStruct(user.Map.ChangingToMapPos));
+                Assert.False(user.BlackMarket.HasItems(1700));
+            }
+            Assert.False(map.ShowSectorTeleport.Value);
+            Assert.Equal(1, (int)session.Server.State.GameData["ms"]);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TheRadarListsTheRaidsAndMinesAndSendsTroopsToARaid() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            OpenMap(session).OnRadarButtonClick();
+            session.Frames(3);
+            var radar = Form<MilitaryRadarContext>(FormType.RadarForm);
+            var raids = (RadarRaidLocationsContext)radar.Tabs[(int)RadarContext.Tab.RaidLocations];
+            session.Until(() => radar.LocationsCount.Value == 1 && radar.DynamicLocationsCount.Value == 1 && raids.Collection.Count == 2);
+            Assert.Contains(session.Server.Requests, r => r.Method == "GetRadarLocations");
+
+            raids.Collection.List[0].Action();
+            session.Frames(3);
+            Assert.Equal(MapObjectTypeId.RaidLocation, Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState.FilterSettings.MapObjTypeId);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ABattleReportShowsTheFightAndRepeatsTheAttack() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The opponent's note is known from the map; a report's row in the mail's military
+            // tab opens the report by its id.
+            OpenMap(session);
+            var report = session.OpenForm<MilitaryBattleResultContext>(FormType.BattleResultForm, new BattleResultContext.State { MessageId = 901 });
+            session.Until(() => report.ShowContent.Value);
+            // The user attacked and won: the defender's side lost.
+            Assert.False(report.SecondWin.Value);
+            Assert.True(ReportRead(901));
+
+            // Its button sends more troops to the same player; the server keeps the report read.
+            report.AdditionalTroopsCallback();
+            session.Frames(3);
+            var sending = Form<TroopsSendingContext>(FormType.TroopsSendingForm).CurrentState;
+            Assert.Equal(1002, sending.FilterSettings.TargetId);
+            Assert.Equal(TroopsOrderId.Robbery, sending.OrderId);
+            session.Until(() => ServerReportRead(session, 901));
+            Assert.False(ServerReportRead(session, 902));
+            Assert.Empty(session.Errors);
+        }));
+
+        private static bool ServerReportRead(LoggedIn session, long id)
+        {
+            lock (session.Server.State.Sync)
+                return session.Server.State.GameData["md"]["m"].AsArray().Any(m => (long)m["h"]["i"] == id && (bool)m["h"]["r"]);
+        }
+
+        private static bool? ReportRead(long id)
+        {
+            using (var user = AppModel.ReadUser())
+                return user.Messages.Repository.GetMessage(id)?.Header.IsRead;
+        }
+
+        /// <summary>
+        /// The map opened as the main scene's map button opens it, showing the rect that the map
+        /// view's scroll controller gives, once its notes are loaded.
+        /// </summary>
+        internal static BaseGlobalMapContext OpenMap(LoggedIn session)
+        {
+            var scene = AppViewModel<MainSceneManager>.Impl;
+            scene.OpenMap();
+            var map = scene.Context.GlobalMap;
+            map.SetRect(new MapRectStruct(map.CurrentPosition.Value, 30));
+            session.Until(() => map.Sectors.Count == 3 && map.Locations.Count == 2);
+            return map;
+        }
+
+        internal static TContext Popup<TContext>(PopupType type) where TContext : class
+        {
+            return ContextOf<TContext>(LoggedIn.Opened<IPopupState>(p => p.Type == type && p.IsOpened));
+        }
+
+        internal static TContext Form<TContext>(FormType type) where TContext : class
+        {
+            return ContextOf<TContext>(LoggedIn.Opened<IFormState>(f => f.Type == type && f.IsOpened));
+        }
+
+        private static TContext ContextOf<TContext>(object view) where TContext : class
+        {
+            Assert.True(view != null, "not opened");
+            return view.GetType().GetProperties().Where(p => p.Name == "Context")
+                .Select(p => p.GetValue(view)).OfType<TContext>().First();
+        }
+    }
+}
