@@ -125,6 +125,8 @@ namespace GameServer
             foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
                 result[list] = new JsonArray();
             result["rp"] = new JsonObject();
+            // The areas' parts of it (signin.<area>.json).
+            _state.MergeSignIn(result);
             return new JsonObject { ["l"] = result, ["s"] = staticKnown ? null : JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
         }
 
@@ -163,7 +165,10 @@ namespace GameServer
                     _state.Revision++;
                 JsonNode result = null;
                 foreach (var area in _areas)
-                    result = result ?? area.Edit(method, request, _state);
+                {
+                    var answer = area.Edit(method, request, _state);
+                    result = result ?? answer;
+                }
 
                 var reply = new JsonObject
                 {

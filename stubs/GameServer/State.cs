@@ -94,6 +94,15 @@ namespace GameServer
         }
 
         /// <summary>
+        /// Merges the areas' parts of the sign-in result (signin.<area>.json) into it.
+        /// </summary>
+        public void MergeSignIn(JsonObject result)
+        {
+            foreach (var file in System.IO.Directory.GetFiles(Directory, "signin.*.json").OrderBy(f => f, StringComparer.Ordinal))
+                Merge(result, JsonNode.Parse(File.ReadAllText(file)).AsObject());
+        }
+
+        /// <summary>
         /// name.json with each name.*.json merged in, in name order: objects member by member,
         /// lists one after the other, a value replaced.
         /// </summary>

@@ -45,7 +45,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
 
 		public virtual void OpenDialogWithIndex()
 		{
-			AppViewModel.Forms.Open(FormType.MailForm, new MailDialogContext.State { UserId = _userId });
+			AppViewModel.Forms.Open(FormType.MailDialogForm, new MailDialogContext.State { UserId = _userId });
 		}
 	}
 }
