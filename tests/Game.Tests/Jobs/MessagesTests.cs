@@ -4,9 +4,14 @@ using Assets.Core.Model;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
+using Assets.Mobile.ViewModel.Base.Forms.Settings;
+using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Misc;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Forms.MailForm;
 using Assets.Mobile.Views.Base.Forms;
+using Assets.Mobile.Views.Base.Popups;
+using Assets.Mobile.Views.Military.Forms;
 using Assets.Mobile.Views.Military.Popups;
 using Game.Tests.Start;
 using Xunit;
@@ -80,6 +85,84 @@ namespace Game.Tests.Jobs
             session.Until(() => dialogs.BlackList.Count == 1);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(new long[] { 2004 }, user.Messages.BlackList);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The main scene's chat strip shows the global room's last lines and opens the chat; a
+        /// line sent goes to the chat server and comes back with the next refresh. A tap on a
+        /// line's author offers mail to them; the chat's language popup moves the regional room
+        /// to the language picked, which the user's chat settings keep on the server.
+        /// </summary>
+        [Fact]
+        public void ChatSendsALineWritesToAnAuthorAndChangesLanguage() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var strip = new BottomChatItemContext();
+            strip.Set(ChatTab.Global);
+            strip.Enable();
+            session.Until(() => strip.Messages.Count == 2);
+            Assert.Equal("Count me in.", strip.Messages.List[1].Message.Value);
+            strip.OnClick();
+            session.Frames(3);
+            var chat = LoggedIn.Opened<MilitaryChatForm>(f => f.IsOpened).Context;
+            session.Until(() => chat.Messages.GlobalChatMessages.Count == 2);
+            Assert.False(chat.IsBanned.Value);
+
+            chat.MessageText.Set("  Ready at noon.  ");
+            chat.OnSendClick();
+            Assert.Equal(string.Empty, chat.MessageText.Value);
+            session.Until(() => chat.Messages.GlobalChatMessages.Count == 3);
+            Assert.Equal("Ready at noon.", chat.Messages.GlobalChatMessages.List[2].Message.Value);
+            Assert.Contains(session.Server.Requests, r => r.Method == "ChatSendMessage" && r.Body.Contains("\"m.2\""));
+
+            chat.Messages.GlobalChatMessages.List[0].OnClick();
+            session.Frames(3);
+            var author = LoggedIn.Opened<ChatUserPopup>(p => p.IsOpened).Context;
+            Assert.Equal("Ironclad", author.UserName.Value);
+            Assert.False(author.CanBan.Value);
+            author.OnWriteMessage();
+            session.Frames(3);
+            Assert.Equal(2001, LoggedIn.Opened<MailDialogForm>(f => f.IsOpened).Context.CurrentState.UserId);
+            AppViewModel.Forms.OpenPrevious();
+            session.Frames(3);
+
+            chat.OnLanguageClick();
+            session.Frames(3);
+            var languages = LoggedIn.Opened<ChatLanguagePopup>(p => p.IsOpened).Context;
+            Assert.True(languages.Languages.Count > 1);
+            languages.Languages.List.Single(l => l.LanguageValue == Language.German).OnClick();
+            session.Until(() => (string)session.Server.State.GameData["z"]["sc"] == "de-DE");
+            session.Until(() => chat.RegionalLanguageName.Value == LanguageHelper.LanguagesLocalizedNames[(int)Language.German]);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The mailbox's news tab lists the news, unread first; an item opens the news form,
+        /// which steps to the next one; what was shown counts as read on the server.
+        /// </summary>
+        [Fact]
+        public void NewsOpensFromTheMailboxAndStepsThrough() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var mail = session.OpenForm<MilitaryMailFormContext>(FormType.MailForm, new MailBaseContext.State(MailBaseContext.Tab.News));
+            var news = (NewsTabContext)mail.Tabs[(int)MailBaseContext.Tab.News];
+            session.Until(() => news.NewsList.Count == 2);
+            Assert.Equal(2, mail.UnreadNewsCount.Value);
+            Assert.Equal(new[] { "Alliance week", "New season" }, news.NewsList.List.Select(n => n.Title.Value));
+            Assert.Equal("The new season starts today.", news.NewsList.List[1].Description.Value);
+
+            news.NewsList.List[1].OnClick();
+            session.Frames(3);
+            var item = LoggedIn.Opened<MilitaryNewsForm>(f => f.IsOpened).Context;
+            Assert.Equal("New season", item.NewsTitle.Value);
+            Assert.True(item.ShowNext.Value);
+            Assert.False(item.ShowPrevious.Value);
+            item.OnNext();
+            session.Frames(2);
+            Assert.Equal("Alliance week", item.NewsTitle.Value);
+            Assert.False(item.ShowNext.Value);
+            session.Until(() => session.Server.State.GameData["gm"]["u"].AsArray().Count == 0);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(0, user.Messages.GetGlobalMessagesUnreadCount());
             Assert.Empty(session.Errors);
         }));
     }
