@@ -49,7 +49,7 @@ namespace Assets.Core.ViewModel.Common.Support
 
         public EventNoExcept OnUserUpdated = new EventNoExcept();
 
-        public static bool CanUse;
+        public static bool CanUse { get { return AppModel.Settings.CanUseKayako; } }
 
         public bool IsInited;
 

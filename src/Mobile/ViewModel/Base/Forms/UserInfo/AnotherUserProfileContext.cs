@@ -27,6 +27,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo {
 
 		public void Set(long userId) {
 			_userId = userId;
+			MarkAsDirtyAndResubscribe();
 		}
 
 		protected override void Subscribe(Core.Model.Gameplay.UserReadGuard user) {

@@ -1,0 +1,87 @@
+using System.Linq;
+using Assets.Core.Model;
+using Assets.Core.ViewModel;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene;
+using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.Views.Base.Forms;
+using Assets.Mobile.Views.Base.Popups;
+using Assets.Mobile.Views.Military.Forms;
+using Game.Tests.Start;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// Social jobs, each run as the Military program reaches it after the login against the game
+    /// server stand-in.
+    /// </summary>
+    public class SocialTests
+    {
+        /// <summary>
+        /// A chat author's profile shows their note; going to them on the map opens the global map
+        /// at their position.
+        /// </summary>
+        [Fact]
+        public void AnotherPlayersProfileOpensFromTheChatAndGoesToTheMap() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var strip = new BottomChatItemContext();
+            strip.Set(ChatTab.Global);
+            strip.Enable();
+            session.Until(() => strip.Messages.Count == 2);
+            strip.OnClick();
+            session.Frames(3);
+            var chat = LoggedIn.Opened<MilitaryChatForm>(f => f.IsOpened).Context;
+            session.Until(() => chat.Messages.GlobalChatMessages.Count == 2);
+            chat.Messages.GlobalChatMessages.List[1].OnClick();
+            session.Frames(3);
+            LoggedIn.Opened<ChatUserPopup>(p => p.IsOpened).Context.OnProfileClick();
+            session.Frames(3);
+
+            var profile = LoggedIn.Opened<AnotherUserInfoForm>(f => f.IsOpened).Context;
+            Assert.Equal(2002, profile.CurrentState.UserId);
+            session.Until(() => profile.Profile.Name.Value == "Falcon");
+            Assert.Contains("40", profile.Profile.MapPos.Value);
+            session.Until(() => profile.Profile.OweRaitingContext.OwnRatingItems.Count == 4);
+
+            // The map opens only for a user who is on it; else the code's refusal says so.
+            bool onMap;
+            using (var user = AppModel.ReadUser())
+                onMap = user.MapPos != null;
+            profile.Profile.OnGoToOnMap();
+            var mainScene = AppViewModel<MainSceneManager>.Impl.Context;
+            session.Until(() => onMap ? !mainScene.SectorActive.Value : LoggedIn.Opened<AlertPopup>(p => p.IsOpened) != null);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// After a won battle the rate prompt comes after its delay; five stars lead to the store,
+        /// and the prompt is not offered again. Low stars lead to the support form instead.
+        /// </summary>
+        [Fact]
+        public void RatePromptSendsAGoodRatingToTheStoreAndALowOneToSupport() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            AppViewModel.Support.TryShowReviewAlert();
+            session.Until(() => LoggedIn.Opened<AppRatePopup>(p => p.IsOpened) != null);
+            var rate = LoggedIn.Opened<AppRatePopup>(p => p.IsOpened).Context;
+            Assert.False(rate.EnableRateButton.Value);
+            rate.StarsContext.RateStars.List[4].OnClick();
+            Assert.True(rate.EnableRateButton.Value);
+            rate.OnRate();
+            session.Frames(3);
+            LoggedIn.Opened<AlertPopup>(p => p.IsOpened).Context.FirstButtonClickCallback();
+            session.Frames(3);
+            Assert.Equal(1, AppModel.Settings.Local.GetInt("SupportManager.DoNotShowRateMePopupAgain"));
+
+            AppViewModel.Alerts.Open(PopupType.AppRatePopup);
+            session.Frames(3);
+            rate = LoggedIn.Opened<AppRatePopup>(p => p.IsOpened).Context;
+            rate.StarsContext.RateStars.List[1].OnClick();
+            rate.OnRate();
+            session.Frames(3);
+            LoggedIn.Opened<AlertPopup>(p => p.IsOpened).Context.FirstButtonClickCallback();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<SupportForm>(f => f.IsOpened));
+            Assert.Empty(session.Errors);
+        }));
+    }
+}
