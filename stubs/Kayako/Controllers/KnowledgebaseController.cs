@@ -1,5 +1,5 @@
-// Stand-in for the Kayako client's knowledgebase calls (KayakoClient.Knoweledgebase). Nothing
-// publishes categories or articles through this client, so the knowledgebase is empty.
+// Stand-in for the Kayako client's knowledgebase calls (KayakoClient.Knoweledgebase): the
+// categories and articles the desk publishes (Desk), in every language.
 using System.Collections.Generic;
 using KayakoRestApi.Core.Knowledgebase;
 
@@ -13,18 +13,19 @@ namespace KayakoRestApi.Controllers
 
         public List<KnowledgebaseCategory> GetKnowledgebaseCategories(string appId, string lang)
         {
-            return new List<KnowledgebaseCategory>();
+            return Desk.Read().KnowledgebaseCategories;
         }
 
         public List<KnowledgebaseArticle> GetKnowledgebaseArticles(string appId, string lang)
         {
-            return new List<KnowledgebaseArticle>();
+            return Desk.Read().KnowledgebaseArticles;
         }
 
-        /// <summary>The article's content newer than knownEditTime; null, as no article exists.</summary>
+        /// <summary>The article with its content when it was edited after knownEditTime; else null.</summary>
         public KnowledgebaseArticle GetArticleContent(int articleId, long? knownEditTime)
         {
-            return null;
+            var article = Desk.Read().KnowledgebaseArticles.Find(a => a.Id == articleId);
+            return article != null && (knownEditTime == null || article.LastEditTime > knownEditTime) ? article : null;
         }
     }
 }

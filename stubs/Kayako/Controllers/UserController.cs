@@ -19,7 +19,7 @@ namespace KayakoRestApi.Controllers
 
         /// <summary>
         /// Returns the user registered for the device guid in the JSON request, registering a new
-        /// one (next id, no ticket categories) the first time.
+        /// one (next id, the desk's ticket categories) the first time.
         /// </summary>
         public UserData GetUser(string request)
         {
@@ -30,7 +30,7 @@ namespace KayakoRestApi.Controllers
                 UserData user;
                 if (!_store.UsersByGuid.TryGetValue(guid, out user))
                 {
-                    user = new UserData { UserId = ++_store.LastUserId, TicketCategories = new List<TicketCategory>() };
+                    user = new UserData { UserId = ++_store.LastUserId, TicketCategories = Desk.Read().TicketCategories };
                     _store.UsersByGuid.Add(guid, user);
                 }
                 return new UserData { UserId = user.UserId, DepartmentId = user.DepartmentId, TicketCategories = new List<TicketCategory>(user.TicketCategories) };

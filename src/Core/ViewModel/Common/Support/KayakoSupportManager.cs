@@ -207,6 +207,8 @@ namespace Assets.Core.ViewModel.Common.Support
                 Subtypeid = subtypeid,
                 ServerId = serverId,
                 Lang = AppModel.Settings.GetDeviceCulture().TwoLetterISOLanguageName,
+                User = User,
+                Department = Department,
             });
 
             cmd.IfStarting(c => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked))

@@ -44,6 +44,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
       AppViewModel.KayakoSupport.OnTicketUpdated.Subscribe(DummyRefresh);
       AppViewModel.KayakoSupport.OnAttachmentUpdated.Subscribe(AttachmentRefresh);
 
+      // The posts loaded before these subscriptions, and those OnDisabled cleared, show again.
+      DummyRefresh(CurrentState.Id);
+
       // This reads CurrentState.IsClosed, so the state must be set before the form is enabled.
       UpdateItemsState();
       Items.OnItemsChanged += UpdateItemsState;

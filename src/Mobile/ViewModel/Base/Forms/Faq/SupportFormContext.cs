@@ -96,7 +96,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
 				i++;
 			}
 
-			TicketTypeFilters.Set(ticketsTypesList);
+			TicketTypeFilters.Set(ticketsTypesList, 0, false);
 			// Label order must match the Status enum, because IsNeedToDisplay casts the index to
 			// it.
 			StatusFilters.Set(new[] { "forms-supportForm-filter-all", "forms-supportForm-filter-open", "forms-supportForm-filter-notRead", "forms-supportForm-filter-closed" }, 0);

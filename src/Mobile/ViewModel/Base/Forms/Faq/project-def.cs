@@ -213,7 +213,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
         void SetSubCategoriesList()
         {
             var list = CurrentState.TicketCategory.SubCategories.Select(s => s.Title).ToList();
-            SubCategoriesList.Set(list);
+            SubCategoriesList.Set(list, 0, false);
         }
 
         void GetServerList()

@@ -57,6 +57,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
             IsTwitterEnabled.Set(HasLocalization("common-twitter-groupUrl"));
             IsInstagramEnabled.Set(HasLocalization("common-instagram-groupUrl"));
             IsSupportEnabled.Set(HasLocalization("common-kayako-ticketsUrl"));
+
+            // The desk's FAQ that OnHelp opens (nothing else loads it).
+            AppViewModel.KayakoSupport.Init();
+            AppViewModel.KayakoSupport.LoadFaq(AppModel.Settings.GetDeviceCulture().TwoLetterISOLanguageName);
         }
 
         protected override void Subscribe(UserReadGuard user)
