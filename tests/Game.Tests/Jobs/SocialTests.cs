@@ -2,6 +2,8 @@ using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
+using Assets.Mobile.ViewModel.Base.Forms.Settings;
+using Assets.Mobile.ViewModel.Base.Forms.Virality;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.Views.Base.Forms;
 using Assets.Mobile.Views.Base.Popups;
@@ -81,6 +83,35 @@ namespace Game.Tests.Jobs
             LoggedIn.Opened<AlertPopup>(p => p.IsOpened).Context.FirstButtonClickCallback();
             session.Frames(3);
             Assert.NotNull(LoggedIn.Opened<SupportForm>(f => f.IsOpened));
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The profile's invite button opens the virality building on its info tab, which counts
+        /// the friends the user invited; the friends tab lists them, and one is written to. The
+        /// Facebook button tries to sign in, which the sign-in service cancels.
+        /// </summary>
+        [Fact]
+        public void ViralityListsInvitedFriendsAndWritesToOne() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile });
+            ((ProfileContext)settings.Tabs[(int)SettingsContext.Tab.Profile]).OnInviteFriends();
+            session.Frames(3);
+            var virality = LoggedIn.Opened<ViralityForm>(f => f.IsOpened).Context;
+            Assert.Equal("Logistics center", virality.TitleText.Value);
+            Assert.Equal((int)ViralityContext.Tab.ViralityInfo, virality.Tabs.Index);
+            var info = (ViralityInfoTabContext)virality.Tabs[(int)ViralityContext.Tab.ViralityInfo];
+            session.Until(() => info.AcceptedInvitationsCount.Value == 2);
+            info.ConnectControl.OnFBCLick();
+            session.Frames(3);
+            Assert.False(info.ConnectControl.FacebookIsAuthenticated.Value);
+
+            virality.Tabs.TabIndex.Set((int)ViralityContext.Tab.InvitedFriends);
+            var friends = (InvitedFriendsTabContext)virality.Tabs[(int)ViralityContext.Tab.InvitedFriends];
+            session.Until(() => friends.Friends.List.Select(f => f.UserNote.SectorName.Value).SequenceEqual(new[] { "Falcon", "Ironclad" }));
+            friends.Friends.List[1].OnSendMessage();
+            session.Frames(3);
+            Assert.Equal(2001, LoggedIn.Opened<MailDialogForm>(f => f.IsOpened).Context.CurrentState.UserId);
             Assert.Empty(session.Errors);
         }));
     }
