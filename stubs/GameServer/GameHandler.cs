@@ -166,7 +166,10 @@ namespace GameServer
                     _state.Revision++;
                 JsonNode result = null;
                 foreach (var area in _areas)
-                    result = result ?? area.Edit(method, request, _state);
+                {
+                    var answer = area.Edit(method, request, _state);
+                    result = result ?? answer;
+                }
 
                 var reply = new JsonObject
                 {

@@ -49,7 +49,7 @@ namespace Assets.Core.ViewModel.Common.Support
 
         public EventNoExcept OnUserUpdated = new EventNoExcept();
 
-        public static bool CanUse;
+        public static bool CanUse { get { return AppModel.Settings.CanUseKayako; } }
 
         public bool IsInited;
 
@@ -207,6 +207,8 @@ namespace Assets.Core.ViewModel.Common.Support
                 Subtypeid = subtypeid,
                 ServerId = serverId,
                 Lang = AppModel.Settings.GetDeviceCulture().TwoLetterISOLanguageName,
+                User = User,
+                Department = Department,
             });
 
             cmd.IfStarting(c => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked))
