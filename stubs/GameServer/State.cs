@@ -31,6 +31,12 @@ namespace GameServer
         public readonly string StaticDataJson;
         public readonly string StaticDataHash;
 
+        /// <summary>
+        /// What the sign-in result carries beside its defaults: the signin.<area>.json files merged
+        /// (the parameters "z" that switch the game's features on).
+        /// </summary>
+        public readonly JsonObject SignIn = new JsonObject();
+
         public readonly string DeviceAuthKey = NewKey();
         public readonly string GameAuthKey = NewKey();
         public readonly string GameAuthSeed = NewKey();
@@ -82,7 +88,10 @@ namespace GameServer
             common.TryAdd("v", now);
             common.TryAdd("e", now);
 
-            return new State(directory, segmentAddress, user, staticData.ToJsonString());
+            var state = new State(directory, segmentAddress, user, staticData.ToJsonString());
+            foreach (var file in System.IO.Directory.GetFiles(directory, "signin.*.json").OrderBy(f => f, StringComparer.Ordinal))
+                Merge(state.SignIn, JsonNode.Parse(File.ReadAllText(file)).AsObject());
+            return state;
         }
 
         /// <summary>

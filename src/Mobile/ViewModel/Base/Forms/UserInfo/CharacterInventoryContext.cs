@@ -142,6 +142,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
 			// on MainStore, and another player's opens on Bonuses.
 			var indexTab = (Tab)(_isCurrentUser ? 1 : 0);
 			Tabs.Index = (int)indexTab;
+			// The user is known only now: what the first refresh subscribed and showed was for none.
+			MarkAsDirtyAndResubscribe();
 		}
 
 		protected override void Subscribe(UserReadGuard user)

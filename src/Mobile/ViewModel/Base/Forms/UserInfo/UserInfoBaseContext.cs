@@ -10,7 +10,7 @@ using System.Linq;
 namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo {
   public abstract class UserInfoBaseContext : FormContext<UserInfoBaseContext.State> {
     public readonly TabsContext Tabs;
-    public readonly CharacterInventoryContext CharacterInventory = new CharacterInventoryContext();
+    public readonly CharacterInventoryContext CharacterInventory;
     public readonly BoolProperty InventoryEnabled = new BoolProperty();
 
     public enum Tab {
@@ -22,7 +22,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo {
     protected abstract IContext CreateProfileContext();
     protected abstract IContext CreateSkillsContext();
 
-    protected UserInfoBaseContext() {
+    protected UserInfoBaseContext() : this(new CharacterInventoryContext()) {
+    }
+
+    /// <summary>
+    /// A flavour passes its own inventory context.
+    /// </summary>
+    protected UserInfoBaseContext(CharacterInventoryContext characterInventory) {
+      CharacterInventory = characterInventory;
       // Tab contexts are stored in enum order, so each Tab value is also its index in Tabs;
       // reordering Tab reorders the tabs.
       var tabValues = (Tab[])Enum.GetValues(typeof(Tab));

@@ -5,6 +5,10 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
 {
     public class MilitaryUserInfoContext : UserInfoBaseContext
     {
+        public MilitaryUserInfoContext() : base(new MilitaryCharacterInventoryContext())
+        {
+        }
+
         protected override IContext CreateProfileContext()
         {
             return new MilitaryUserProfileContext();

@@ -1,0 +1,96 @@
+// Stand-in of the game's server: the hero's area (the hero's inventory, character, skills, gems,
+// wisdom skills, the dragon and the owned black market items). It keeps in the user's game data
+// what the client sends (an item's new slot, a chosen character, a new name...) and answers
+// with the data files' values (user.hero.json, static.hero.json, signin.hero.json); it computes
+// no game rules.
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public class Hero : IArea
+    {
+        public JsonNode Answer(string method, JsonNode request, State state)
+        {
+            return null;
+        }
+
+        public JsonNode Edit(string method, JsonObject request, State state)
+        {
+            var gameData = state.GameData;
+            var input = request["o"];
+            var inventory = gameData["vn"].AsObject();
+            switch (method)
+            {
+                case "Inventory.Reorder":
+                    foreach (var pair in input["s"].AsObject())
+                        SetSlot(inventory, long.Parse(pair.Key), (int)pair.Value);
+                    return null;
+                case "Inventory.MoveItemToActiveSlot":
+                case "Inventory.MoveItemFromActiveSlot":
+                case "Inventory.MoveItemToStorageSlot":
+                    SetSlot(inventory, (long)input["i"], (int)input["s"]);
+                    return null;
+                case "Inventory.SwapItems":
+                    var first = Item(inventory, (long)input["f"])["ri"].AsObject();
+                    var second = Item(inventory, (long)input["s"])["ri"].AsObject();
+                    var slot = first["s"]?.DeepClone();
+                    first["s"] = second["s"]?.DeepClone();
+                    second["s"] = slot;
+                    return null;
+                case "Inventory.UnsealItem":
+                    var sealedItem = Item(inventory, (long)input);
+                    sealedItem["ri"]["e"] = false;
+                    return new JsonObject { ["i"] = sealedItem.DeepClone() };
+                case "Inventory.RemoveItem":
+                    inventory["it"].AsObject().Remove(((long)input).ToString());
+                    return null;
+                case "Inventory.BuyStorageSlots":
+                    return BuyStorageSlot(state, inventory);
+            }
+            return null;
+        }
+
+        private static JsonObject Item(JsonObject inventory, long id)
+        {
+            return inventory["it"][id.ToString()].AsObject();
+        }
+
+        private static void SetSlot(JsonObject inventory, long itemId, int slotId)
+        {
+            Item(inventory, itemId)["ri"]["s"] = slotId;
+        }
+
+        /// <summary>
+        /// The first locked slot opens, at its listed price.
+        /// </summary>
+        private static JsonObject BuyStorageSlot(State state, JsonObject inventory)
+        {
+            var slot = inventory["sl"].AsObject().Select(p => p.Value.AsObject()).First(s => (bool?)s["l"] == true);
+            var id = (int)slot["i"];
+            slot["l"] = false;
+            inventory["u"] = id;
+            var price = StaticData(state)["in"]["is"].AsArray().First(s => (int)s["i"] == id)["p"];
+            var account = state.GameData["a"].AsObject();
+            Pay(account, price);
+            return new JsonObject { ["a"] = account.DeepClone(), ["s"] = new JsonArray(id) };
+        }
+
+        private static void Pay(JsonObject account, JsonNode price)
+        {
+            var resources = account["r"].AsObject();
+            foreach (var pair in price.AsObject())
+                resources[pair.Key] = Number(resources[pair.Key]) - Number(pair.Value);
+        }
+
+        private static double Number(JsonNode value)
+        {
+            return value == null ? 0 : double.Parse(value.ToJsonString(), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        private static JsonNode StaticData(State state)
+        {
+            return JsonNode.Parse(state.StaticDataJson);
+        }
+    }
+}
