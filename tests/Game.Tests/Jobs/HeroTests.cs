@@ -1,6 +1,8 @@
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Game.Tests.Start;
@@ -43,5 +45,52 @@ namespace Game.Tests.Jobs
             Assert.Contains(inventory.LeftSlots.List.Concat(inventory.RightSlots.List), s => s.InventoryItemId == 101);
             Assert.Equal(2, (int)session.Server.State.GameData["vn"]["it"]["101"]["ri"]["s"]);
         }));
+        [Fact]
+        public void InventoryUpgradesAnItemUnlocksASlotAndBuysAKey() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var form = session.OpenForm<MilitaryUserInfoContext>(FormType.CurrentUserInfoForm);
+            var inventory = form.CharacterInventory;
+
+            // The item's upgrade button asks first (InventoryActionConfirmationPopup); its action
+            // upgrades for dust.
+            inventory.MainStore.Slots.List.First(s => s.InventoryItemId == 101).OnSelect();
+            session.Frames(3);
+            inventory.ItemInfoContext.OnUpgrade();
+            session.Frames(3);
+            Act(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.InventoryActionConfirmationPopup && p.IsOpened), "OnAction");
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.UpgradeItem"));
+            session.Frames(3);
+            Assert.Equal("15", inventory.DustQuantity.Value);
+
+            // The locked store slot offers its unlock (InventorySlotsUnlockPopup), paid in money.
+            inventory.MainStore.Slots.List.First(s => s.Locked).OnSelect();
+            var unlock = session.OpenPopup<InventorySlotsUnlockPopupContext>(PopupType.InventorySlotsUnlockPopup);
+            Assert.True(unlock.CanBuy);
+            unlock.OnBuy();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.BuyStorageSlots"));
+            session.Frames(3);
+            Assert.False(inventory.MainStore.Slots.List.Any(s => s.Locked));
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(4000, user.Resources.Raw.Money);
+
+            // A chest's key is bought from its popup (InventoryChestInfoContext.OnBuyKey).
+            var key = session.OpenPopup<InventoryKeyBuyingPopupContext>(PopupType.InventoryKeyBuyingPopup, HeroScreens.Key());
+            Assert.Equal(2, key.KeysQuantity.Value);
+            key.OnBuy();
+            session.Frames(3);
+            Act(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.PurchaseConfirmationPopup && p.IsOpened), "OnOkClick");
+            // The black market's area answers the purchase.
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BlackMarket.BuyItem" && r.Body.Contains("\"i\":2500")));
+        }));
+
+        /// <summary>
+        /// A command as its button's binding calls it, on a context of the view.
+        /// </summary>
+        private static void Act(object view, string command)
+        {
+            Assert.NotNull(view);
+            var context = view.GetType().GetProperties().Where(p => p.Name == "Context").Select(p => p.GetValue(view)).First(c => c != null);
+            context.GetType().GetMethod(command).Invoke(context, null);
+        }
     }
 }
