@@ -47,8 +47,22 @@ namespace GameServer
                     return null;
                 case "Inventory.BuyStorageSlots":
                     return BuyStorageSlot(state, inventory);
+                case "SetRaceAndGender":
+                case "SetRaceAndGenderEx":
+                    gameData["ap"]["r"] = (int)(input is JsonObject ex ? ex["c"] : input);
+                    UseItem(gameData, 902);
+                    return null;
             }
             return null;
+        }
+
+        /// <summary>
+        /// One of the owned black market items is used up.
+        /// </summary>
+        private static void UseItem(JsonObject gameData, int typeId)
+        {
+            var box = gameData["bm"]["bmi"][typeId.ToString()];
+            box["c"] = (int)box["c"] - 1;
         }
 
         private static JsonObject Item(JsonObject inventory, long id)

@@ -4,6 +4,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
+using Assets.Mobile.ViewModel.Military.Forms.ChooseHeroForm;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Game.Tests.Start;
 using Xunit;
@@ -83,14 +84,45 @@ namespace Game.Tests.Jobs
             session.Until(() => session.Server.Requests.Any(r => r.Method == "BlackMarket.BuyItem" && r.Body.Contains("\"i\":2500")));
         }));
 
+        [Fact]
+        public void ChoosesAnotherHero() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The profile's change-hero button (CharacterInventoryContext.OnChangeCharacter).
+            var form = session.OpenForm<MilitaryUserInfoContext>(FormType.CurrentUserInfoForm);
+            form.CharacterInventory.OnChangeCharacter();
+            session.Frames(3);
+            var choose = (MilitaryChooseCharacterFormContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.ChooseCharacterForm && f.IsOpened));
+            Assert.Equal(3, choose.Characters.List.Count);
+            Assert.Equal("Sergeant", choose.Name.Value);
+            Assert.Equal(1, choose.Quantity.Value);
+
+            choose.Characters.List[1].OnSelect();
+            choose.OnUseItem();
+            // The sector's avatar is none of the static ones: the Military form asks for another.
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "SetRaceAndGenderEx"));
+            session.Frames(5);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(2, user.Character.CharacterTypeId);
+                Assert.Equal(0, user.BlackMarket.GetItemsCount(902));
+            }
+            Assert.Equal("Tank commander", choose.Name.Value);
+            Assert.False(choose.ShowUseButton);
+        }));
+
         /// <summary>
-        /// A command as its button's binding calls it, on a context of the view.
+        /// A command as its button's binding calls it, on the context of the view.
         /// </summary>
         private static void Act(object view, string command)
         {
-            Assert.NotNull(view);
-            var context = view.GetType().GetProperties().Where(p => p.Name == "Context").Select(p => p.GetValue(view)).First(c => c != null);
+            var context = ContextOf(view);
             context.GetType().GetMethod(command).Invoke(context, null);
+        }
+
+        private static object ContextOf(object view)
+        {
+            Assert.NotNull(view);
+            return view.GetType().GetProperties().Where(p => p.Name == "Context").Select(p => p.GetValue(view)).First(c => c != null);
         }
     }
 }
