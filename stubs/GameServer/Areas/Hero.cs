@@ -20,6 +20,7 @@ namespace GameServer
             var gameData = state.GameData;
             var input = request["o"];
             var inventory = gameData["vn"].AsObject();
+            var gems = gameData["ed"].AsObject();
             switch (method)
             {
                 case "Inventory.Reorder":
@@ -47,6 +48,29 @@ namespace GameServer
                     return null;
                 case "Inventory.BuyStorageSlots":
                     return BuyStorageSlot(state, inventory);
+                case "ActivateGem":
+                    var gem = TakeGem(gems, "g", (long)input["g"]);
+                    gem["ge"]["s"] = (int)input["s"];
+                    gems["a"].AsArray().Add(gem);
+                    return null;
+                case "RemoveGem":
+                    var removed = TakeGem(gems, "a", (long)input["g"]);
+                    removed["ge"]["s"] = -1;
+                    gems["g"].AsArray().Add(removed);
+                    UseItem(gameData, (int)input["i"]);
+                    return null;
+                case "BreakGem":
+                    // Extracted free, as the client offers it for low gems.
+                    var broken = TakeGem(gems, "a", (long)input["i"]);
+                    broken["ge"]["s"] = -1;
+                    gems["g"].AsArray().Add(broken);
+                    return null;
+                case "UpgradeGem":
+                    var merged = input["g"].AsArray().Select(id => TakeGem(gems, "g", (long)id)).ToList();
+                    gems["g"].AsArray().Add(NewGem(gems, (int)merged[0]["t"], (int)merged[0]["c"]["l"] + 1));
+                    return new JsonObject { ["g"] = gems["g"].DeepClone() };
+                case "BlackMarket.ActivateItem":
+                    return OpenGemChest(state, gems, (int)input["i"]);
                 case "SetRaceAndGender":
                 case "SetRaceAndGenderEx":
                     gameData["ap"]["r"] = (int)(input is JsonObject ex ? ex["c"] : input);
@@ -54,6 +78,39 @@ namespace GameServer
                     return null;
             }
             return null;
+        }
+
+        private static JsonObject TakeGem(JsonObject gems, string list, long id)
+        {
+            var gem = gems[list].AsArray().First(g => (long)g["i"] == id);
+            gems[list].AsArray().Remove(gem);
+            return gem.AsObject();
+        }
+
+        private static JsonObject NewGem(JsonObject gems, int typeId, int level)
+        {
+            var id = (long)gems["n"];
+            gems["n"] = id + 1;
+            return new JsonObject { ["i"] = id, ["t"] = typeId, ["c"] = new JsonObject { ["l"] = level }, ["ge"] = new JsonObject { ["s"] = -1 } };
+        }
+
+        /// <summary>
+        /// A gem chest gives the gems of its data file (hero-chest.json); other items are not
+        /// this area's.
+        /// </summary>
+        private static JsonObject OpenGemChest(State state, JsonObject gems, int chestId)
+        {
+            if (chestId < 400 || chestId > 411)
+                return null;
+            UseItem(state.GameData, chestId);
+            var found = new JsonArray();
+            foreach (var gem in state.Data("hero-chest").AsArray())
+            {
+                var added = NewGem(gems, (int)gem["t"], (int)gem["l"]);
+                gems["g"].AsArray().Add(added);
+                found.Add(added.DeepClone());
+            }
+            return new JsonObject { ["c"] = new JsonObject { ["g"] = found } };
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Game.Tests.Views;
@@ -16,7 +19,25 @@ namespace Game.Tests.Jobs
             get
             {
                 yield return new ScreenOpening { Screen = PopupType.InventoryKeyBuyingPopup, State = Key };
+                // The gem workshop's stored gem when no slot is free (GemsActivationControlContext).
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.GemBonusesPopup, Manager = () => AppViewModel.Alerts,
+                    State = () => new GemBonusesPopupContext.State { GemType = StaticData.GetObjectType(301), GemLevel = 1 }
+                };
+                // A stored gem for a free slot (GemsActivationControlContext).
+                yield return new ScreenOpening { Screen = PopupType.ActivateGemPopup, State = () => new ActivateGemPopupContext.State { GemId = 201, SlotId = 2 } };
+                // An active gem's slot (GemSlotContext).
+                yield return new ScreenOpening { Screen = PopupType.ExtractGemPopup, State = () => new ExtractGemPopupContext.State { Gem = ActiveGem() } };
+                // A gem above the laboratory's level (MilitaryGemsFormContext).
+                yield return new ScreenOpening { Screen = PopupType.CraftLockedGemPopup, State = () => new CraftLockedGemPopupContext.State { GemId = 203 } };
             }
+        }
+
+        private static SceneObject ActiveGem()
+        {
+            using (var user = AppModel.ReadUser())
+                return user.Gem.ActiveGems[0];
         }
 
         /// <summary>

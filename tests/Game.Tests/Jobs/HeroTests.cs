@@ -1,10 +1,15 @@
 using System.Linq;
 using Assets.Core.Model;
+using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Base;
+using Assets.Mobile.ViewModel.Base.Forms.Gems;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Forms.ChooseHeroForm;
+using Assets.Mobile.ViewModel.Military.Forms.Gems;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Game.Tests.Start;
 using Xunit;
@@ -110,6 +115,63 @@ namespace Game.Tests.Jobs
             Assert.False(choose.ShowUseButton);
         }));
 
+        [Fact]
+        public void GemWorkshopActivatesCraftsAndExtractsGems() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The gem laboratory's building opens the workshop on its activation tab.
+            using (var user = AppModel.ReadUser())
+                AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, user.Sector.GetBuildingByType(151)));
+            session.Frames(5);
+            var gems = (MilitaryGemsFormContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.GemsForm && f.IsOpened));
+            Assert.Equal((int)GemsFormContext.Tab.Activation, gems.TabIndex.Value);
+            Assert.True(gems.GemsActivationControl.GemSlot1.GemInserted);
+            Assert.True(gems.GemsActivationControl.GemSlot3.SlotLocked);
+            var storage = gems.GemsStorageControl.CollectionGemsItems.List;
+            Assert.True(storage.Count >= 3);
+
+            // A stored gem goes into the free slot (ActivateGemPopup).
+            storage.First(g => g.GemControl.Id == 201).OnClick();
+            var activate = Opened<ActivateGemPopupContext>(PopupType.ActivateGemPopup);
+            activate.Click();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "ActivateGem"));
+            session.Frames(3);
+            Assert.True(gems.GemsActivationControl.GemSlot2.GemInserted);
+
+            // With no free slot left, a stored gem shows its bonuses (GemBonusesPopup).
+            storage.First(g => g.GemControl.Id == 202).OnClick();
+            session.Frames(3);
+            var bonuses = (GemBonusesPopupContext)ContextOf(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.GemBonusesPopup && p.IsOpened));
+            Assert.Equal(1, bonuses.CurrentState.GemLevel);
+            bonuses.OnClose();
+
+            // The first slot's low gem comes out free (ExtractGemPopup).
+            Invoke(gems.GemsActivationControl.GemSlot1, "OnClick");
+            var extract = Opened<ExtractGemPopupContext>(PopupType.ExtractGemPopup);
+            extract.Extractors.List.First().Click();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BreakGem"));
+            session.Frames(3);
+            Assert.False(gems.GemsActivationControl.GemSlot1.GemInserted);
+
+            // The crafting tab merges two alike gems into one of the next level.
+            gems.TabIndex.Set((int)GemsFormContext.Tab.Crafting);
+            session.Frames(3);
+            gems.GemsStorageControl.CollectionGemsItems.List.First(g => g.GemControl.Id == 202).OnClick();
+            var crafting = (MilitaryGemsCraftingControlContext)gems.GemsCraftingControl.Value;
+            Assert.Equal(2, crafting.InsertedGemsCount.Value);
+            Invoke(crafting, "OnButtonCraftClick");
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "UpgradeGem"));
+            session.Frames(3);
+            using (var user = AppModel.ReadUser())
+                Assert.Contains(user.Gem.Gems, g => g.TypeId == 301 && g.Level == 2);
+
+            // A gem above the laboratory's level is locked for crafting (CraftLockedGemPopup).
+            gems.GemsStorageControl.CollectionGemsItems.List.First(g => g.GemControl.Id == 203).OnClick();
+            Opened<CraftLockedGemPopupContext>(PopupType.CraftLockedGemPopup).Click();
+            session.Frames(5);
+            gems = (MilitaryGemsFormContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.GemsForm && f.IsOpened));
+            Assert.Equal((int)GemsFormContext.Tab.Info, gems.TabIndex.Value);
+        }));
+
         /// <summary>
         /// A command as its button's binding calls it, on the context of the view.
         /// </summary>
@@ -117,6 +179,17 @@ namespace Game.Tests.Jobs
         {
             var context = ContextOf(view);
             context.GetType().GetMethod(command).Invoke(context, null);
+        }
+
+        private static TContext Opened<TContext>(PopupType type)
+        {
+            Program.RunFrames(3, null, 30);
+            return (TContext)ContextOf(LoggedIn.Opened<IPopupState>(p => p.Type == type && p.IsOpened));
+        }
+
+        private static void Invoke(object context, string method)
+        {
+            context.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(context, null);
         }
 
         private static object ContextOf(object view)

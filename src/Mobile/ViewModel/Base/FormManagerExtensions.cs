@@ -170,7 +170,7 @@ namespace Assets.Mobile.ViewModel.Base
 				case SceneObjectTypeId.GemActivator:
 					if (level > 0)
 					{
-						forms.OpenSync(FormType.BankForm, new GemsFormContext.State { TabToOpen = GemsFormContext.Tab.Activation });
+						forms.OpenSync(FormType.GemsForm, new GemsFormContext.State { TabToOpen = GemsFormContext.Tab.Activation });
 						break;
 					}
 					OpenInfo(forms, sceneObjectRef, slotId);

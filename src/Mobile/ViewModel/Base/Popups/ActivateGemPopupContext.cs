@@ -1,3 +1,5 @@
+using System.Linq;
+using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Gems.Commands;
 using Assets.Core.ViewModel;
@@ -31,6 +33,26 @@ namespace Assets.Mobile.ViewModel.Base.Popups{
 	    public ActivateGemPopupContext()
         {
         }
+
+		/// <summary>
+		/// The state's gem, and whether the gem lab's level lets it be activated.
+		/// </summary>
+		protected override void Set()
+		{
+			using (var user = AppModel.ReadUser())
+			{
+				var gem = user.Gem.Gems.FirstOrDefault(IsRequestedGem);
+				var gemLab = user.Sector.GetBuildingByType(151, 0);
+				if (gem == null || gemLab == null)
+					return;
+				_gemId = gem.Id;
+				_activationAllowed = GemsHelper.GetGemActivationState(gemLab.Level, gem.Level);
+				GemInfo.Set(gem.Type, gem.Level, _activationAllowed);
+				GemActivationStateId.Set(_activationAllowed ? 0 : 1);
+				InfoText.Set(GemsHelper.GetActivationInfoText(_activationAllowed, GemsHelper.GetRequiredGemLabLevel(gemLab.Level, gem.Level)));
+				ButtonText.Set(GemsHelper.GetButtonText(_activationAllowed));
+			}
+		}
 
         /// <summary>
         /// The popup always closes after either branch, so a click is handled once.
