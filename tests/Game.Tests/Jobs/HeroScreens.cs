@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
@@ -29,9 +30,17 @@ namespace Game.Tests.Jobs
                 yield return new ScreenOpening { Screen = PopupType.ActivateGemPopup, State = () => new ActivateGemPopupContext.State { GemId = 201, SlotId = 2 } };
                 // An active gem's slot (GemSlotContext).
                 yield return new ScreenOpening { Screen = PopupType.ExtractGemPopup, State = () => new ExtractGemPopupContext.State { Gem = ActiveGem() } };
+                // The gems of an opened chest (TrophyItemRegularContext.OpenChest).
+                yield return new ScreenOpening { Screen = PopupType.OpenGemChestPopup, State = () => new OpenGemChestPopupContext.State { Gems = StoredGems(), ChestsCount = 1 } };
                 // A gem above the laboratory's level (MilitaryGemsFormContext).
                 yield return new ScreenOpening { Screen = PopupType.CraftLockedGemPopup, State = () => new CraftLockedGemPopupContext.State { GemId = 203 } };
             }
+        }
+
+        private static List<SceneObject> StoredGems()
+        {
+            using (var user = AppModel.ReadUser())
+                return user.Gem.Gems.Take(2).ToList();
         }
 
         private static SceneObject ActiveGem()

@@ -6,6 +6,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base;
+using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 using Assets.Mobile.ViewModel.Base.Forms.Gems;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Forms.ChooseHeroForm;
@@ -170,6 +171,27 @@ namespace Game.Tests.Jobs
             session.Frames(5);
             gems = (MilitaryGemsFormContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.GemsForm && f.IsOpened));
             Assert.Equal((int)GemsFormContext.Tab.Info, gems.TabIndex.Value);
+        }));
+
+        [Fact]
+        public void OpensAGemChestFromTheGemStorage() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // A quest's step opens the workshop on its crafting tab (QuestTransferBaseContext).
+            var gems = session.OpenForm<MilitaryGemsFormContext>(FormType.GemsForm, new GemsFormContext.State { TabToOpen = GemsFormContext.Tab.Crafting });
+            gems.GemsStorageControl.CollectionGemsItems.List.First(g => g.TrophyType.Value == (int)Trophies.Types.GemChest).OnClick();
+            session.Frames(3);
+            Act(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AlertPopup && p.IsOpened), "FirstButtonClickCallback");
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BlackMarket.ActivateItem"));
+            var chest = Opened<OpenGemChestPopupContext>(PopupType.OpenGemChestPopup);
+            Assert.Equal(2, chest.Gems.List.Count);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(0, user.BlackMarket.GetItemsCount(400));
+                Assert.Equal(6, user.Gem.Gems.Count);
+            }
+            chest.OpenGemsLab();
+            session.Frames(5);
+            Assert.Equal((int)GemsFormContext.Tab.Activation, ((GemsFormContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.GemsForm && f.IsOpened))).TabIndex.Value);
         }));
 
         /// <summary>

@@ -39,6 +39,17 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
         #endregion
 
+        /// <summary>
+        /// Several chests opened at once come with no gem list, only their count.
+        /// </summary>
+        protected override void Set()
+        {
+            HideGems.Set(CurrentState.Gems == null);
+            GoToBlackMarketShow.Set(CurrentState.ButtonGoToBlackMarket);
+            if (CurrentState.Gems != null)
+                Gems.Set(CurrentState.Gems);
+        }
+
         #region external
 
         public void OpenGemsLab()
