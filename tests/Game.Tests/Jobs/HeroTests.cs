@@ -7,7 +7,10 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
+using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
+using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.GemChestRemoval;
 using Assets.Mobile.ViewModel.Base.Forms.Gems;
+using Assets.Mobile.ViewModel.Base.Forms.MyItems;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Forms.ChooseHeroForm;
 using Assets.Mobile.ViewModel.Military.Forms.Gems;
@@ -194,6 +197,29 @@ namespace Game.Tests.Jobs
             Assert.Equal((int)GemsFormContext.Tab.Activation, ((GemsFormContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.GemsForm && f.IsOpened))).TabIndex.Value);
         }));
 
+        [Fact]
+        public void MyItemsListsOwnedItemsAndUsesAGemChest() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The main scene's items button (MyItemsButtonContext) with no active item.
+            var form = session.OpenForm<MyItemsBaseContext>(FormType.MyItemsForm, new MyItemsBaseContext.State(Categories.MiscItems));
+            // The misc tab, as the user picks it.
+            form.RootTabs.Tabs.TabIndex.Set((int)MyItemsBaseContext.FormTab.Misc);
+            session.Frames(3);
+            var misc = form.RootTabs.Tabs[form.RootTabs.Tabs.Index];
+            Assert.Equal(2, List(misc, "InventoryKeys").Count());
+            var chest = (BlackMarketGemChestRemovalItemContext)List(misc, "GemChestsCollection").Single();
+
+            chest.UseItemAtOnce();
+            session.Frames(3);
+            Act(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AlertPopup && p.IsOpened), "FirstButtonClickCallback");
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BlackMarket.ActivateItem"));
+            var opened = Opened<OpenGemChestPopupContext>(PopupType.OpenGemChestPopup);
+            Assert.Equal(2, opened.Gems.List.Count);
+            Assert.True(opened.GoToBlackMarketShow);
+            session.Frames(3);
+            Assert.Empty(List(misc, "GemChestsCollection"));
+        }));
+
         /// <summary>
         /// A command as its button's binding calls it, on the context of the view.
         /// </summary>
@@ -212,6 +238,11 @@ namespace Game.Tests.Jobs
         private static void Invoke(object context, string method)
         {
             context.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Invoke(context, null);
+        }
+
+        private static System.Collections.Generic.IEnumerable<object> List(object context, string field)
+        {
+            return ((System.Collections.IEnumerable)context.GetType().GetField(field).GetValue(context).GetType().GetProperty("List").GetValue(context.GetType().GetField(field).GetValue(context))).Cast<object>();
         }
 
         private static object ContextOf(object view)
