@@ -71,6 +71,10 @@ namespace GameServer
                     return new JsonObject { ["g"] = gems["g"].DeepClone() };
                 case "BlackMarket.ActivateItem":
                     return OpenGemChest(state, gems, (int)input["i"]);
+                case "ImproveSkill":
+                    return new JsonObject { ["s"] = ImproveSkill(state, (int)input["i"]) };
+                case "DiscardPoints":
+                    return DiscardPoints(state, input["i"].AsObject());
                 case "SetRaceAndGender":
                 case "SetRaceAndGenderEx":
                     gameData["ap"]["r"] = (int)(input is JsonObject ex ? ex["c"] : input);
@@ -78,6 +82,44 @@ namespace GameServer
                     return null;
             }
             return null;
+        }
+
+        /// <summary>
+        /// A point goes into the skill's research, for its level's listed time.
+        /// </summary>
+        private static JsonNode ImproveSkill(State state, int typeId)
+        {
+            var skills = state.GameData["sa"].AsObject();
+            var skill = skills["s"].AsArray().FirstOrDefault(s => (int)s["t"] == typeId);
+            if (skill == null)
+                skills["s"].AsArray().Add(skill = new JsonObject { ["t"] = typeId, ["c"] = new JsonObject { ["l"] = 0 } });
+            skills["p"] = (int)skills["p"] - 1;
+            var level = (int)skill["c"]["l"] + 1;
+            var type = StaticData(state)["sk"]["s"].AsArray().First(s => (int)s["i"] == typeId);
+            var now = System.DateTime.UtcNow;
+            skill["c"]["s"] = Reply.Time(now);
+            skill["c"]["f"] = Reply.Time(now.AddSeconds((double)type["l"][level - 1]["t"]));
+            return skill.DeepClone();
+        }
+
+        /// <summary>
+        /// The points the client takes back return to the pool, at the price of this attempt.
+        /// </summary>
+        private static JsonObject DiscardPoints(State state, JsonObject pointsBySkill)
+        {
+            var skills = state.GameData["sa"].AsObject();
+            foreach (var pair in pointsBySkill)
+            {
+                var skill = skills["s"].AsArray().First(s => (int)s["t"] == int.Parse(pair.Key));
+                skill["c"]["l"] = (int)skill["c"]["l"] - (int)pair.Value;
+                skills["p"] = (int)skills["p"] + (int)pair.Value;
+            }
+            var prices = StaticData(state)["sk"]["d"].AsArray();
+            var attempt = (int)skills["d"];
+            var price = prices[System.Math.Min(attempt, prices.Count - 1)];
+            skills["d"] = attempt + 1;
+            Pay(state.GameData["a"].AsObject(), price);
+            return new JsonObject { ["p"] = price.DeepClone() };
         }
 
         private static JsonObject TakeGem(JsonObject gems, string list, long id)

@@ -32,6 +32,8 @@ namespace Game.Tests.Jobs
                 yield return new ScreenOpening { Screen = PopupType.ExtractGemPopup, State = () => new ExtractGemPopupContext.State { Gem = ActiveGem() } };
                 // The gems of an opened chest (TrophyItemRegularContext.OpenChest).
                 yield return new ScreenOpening { Screen = PopupType.OpenGemChestPopup, State = () => new OpenGemChestPopupContext.State { Gems = StoredGems(), ChestsCount = 1 } };
+                // A skill's cell in the skill tree (SkillsItemContext.OnOpenCallback).
+                yield return new ScreenOpening { Screen = PopupType.SkillInfoPopup, State = () => StaticData.Current.SkillTreeData[0] };
                 // A gem above the laboratory's level (MilitaryGemsFormContext).
                 yield return new ScreenOpening { Screen = PopupType.CraftLockedGemPopup, State = () => new CraftLockedGemPopupContext.State { GemId = 203 } };
             }

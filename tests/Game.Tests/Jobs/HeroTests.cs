@@ -11,6 +11,7 @@ using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.GemChestRemoval;
 using Assets.Mobile.ViewModel.Base.Forms.Gems;
 using Assets.Mobile.ViewModel.Base.Forms.MyItems;
+using Assets.Mobile.ViewModel.Base.Forms.Obelisk;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Forms.ChooseHeroForm;
 using Assets.Mobile.ViewModel.Military.Forms.Gems;
@@ -218,6 +219,47 @@ namespace Game.Tests.Jobs
             Assert.True(opened.GoToBlackMarketShow);
             session.Frames(3);
             Assert.Empty(List(misc, "GemChestsCollection"));
+        }));
+
+        [Fact]
+        public void SkillTreeImprovesASkillAndDiscardsPoints() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The skill point center's building opens the skill tree (ObeliskForm).
+            using (var user = AppModel.ReadUser())
+                AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, user.Sector.GetBuildingByType(144)));
+            session.Frames(5);
+            var obelisk = (ObeliskContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.ObeliskForm && f.IsOpened));
+            var skills = new System.Collections.Generic.List<SkillsItemContext>();
+            foreach (var row in obelisk.SkillTreeRows)
+                skills.AddRange(row.Where(c => c.Type != null));
+            Assert.Equal(3, skills.Count);
+            Assert.True(obelisk.EnableChangeButton);
+
+            // A skill's cell shows its details (SkillInfoPopup), whose button improves it.
+            skills.First(c => c.Type.Id == 702).OnOpenCallback();
+            session.Frames(3);
+            Act(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.SkillInfoPopup && p.IsOpened), "OnClick");
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "ImproveSkill"));
+            session.Frames(3);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(2, user.Skills.Points);
+                Assert.NotNull(user.Skills[702].ConstructionInfo.ConstructionFinishTime);
+            }
+
+            // The change mode takes points back from a learnt skill, for money.
+            obelisk.OnChange();
+            skills.First(c => c.Type.Id == 701).OnDiscard();
+            obelisk.OnApply();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "DiscardPoints"));
+            session.Frames(3);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(3, user.Skills.Points);
+                Assert.Equal(1, user.Skills[701].ConstructionInfo.Level);
+                Assert.Equal(4000, user.Resources.Raw.Money);
+            }
+            Assert.False(obelisk.ChangeModeEnabled);
         }));
 
         /// <summary>
