@@ -21,6 +21,7 @@ namespace GameServer
             var input = request["o"];
             var inventory = gameData["vn"].AsObject();
             var gems = gameData["ed"].AsObject();
+            var dragon = gameData["dr"].AsObject();
             switch (method)
             {
                 case "Inventory.Reorder":
@@ -75,6 +76,18 @@ namespace GameServer
                     return new JsonObject { ["s"] = ImproveSkill(state, (int)input["i"]) };
                 case "DiscardPoints":
                     return DiscardPoints(state, input["i"].AsObject());
+                case "RenameDragon":
+                    dragon["n"] = input["n"]?.DeepClone();
+                    dragon["l"] = (int)(dragon["l"] ?? 0) + 1;
+                    return null;
+                case "Dragon.SaveAbilities":
+                    var selected = new JsonObject();
+                    foreach (var id in input["i"].AsArray())
+                        selected[((int)id).ToString()] = (int)id;
+                    dragon["q"] = selected;
+                    return null;
+                case "Dragon.ImproveAbility":
+                    return new JsonObject { ["s"] = ImproveAbility(state, dragon, (int)input["i"]) };
                 case "SetRaceAndGender":
                 case "SetRaceAndGenderEx":
                     gameData["ap"]["r"] = (int)(input is JsonObject ex ? ex["c"] : input);
@@ -120,6 +133,24 @@ namespace GameServer
             skills["d"] = attempt + 1;
             Pay(state.GameData["a"].AsObject(), price);
             return new JsonObject { ["p"] = price.DeepClone() };
+        }
+
+        /// <summary>
+        /// The ability's next level goes into research, for its listed time and points.
+        /// </summary>
+        private static JsonNode ImproveAbility(State state, JsonObject dragon, int typeId)
+        {
+            var ability = dragon["a"].AsArray().FirstOrDefault(a => (int)a["t"] == typeId);
+            if (ability == null)
+                dragon["a"].AsArray().Add(ability = new JsonObject { ["t"] = typeId, ["c"] = new JsonObject { ["l"] = 0 } });
+            var type = StaticData(state)["da"]["s"].AsArray().First(a => (int)a["i"] == typeId);
+            var levelInfo = type["l"][(int)ability["c"]["l"]];
+            dragon["p"] = Number(dragon["p"]) - Number(levelInfo["i"]["p"]);
+            Subtract(dragon["d"].AsObject(), levelInfo["i"]["d"]);
+            var now = System.DateTime.UtcNow;
+            ability["c"]["s"] = Reply.Time(now);
+            ability["c"]["f"] = Reply.Time(now.AddSeconds(Number(levelInfo["s"])));
+            return ability.DeepClone();
         }
 
         private static JsonObject TakeGem(JsonObject gems, string list, long id)
@@ -191,7 +222,11 @@ namespace GameServer
 
         private static void Pay(JsonObject account, JsonNode price)
         {
-            var resources = account["r"].AsObject();
+            Subtract(account["r"].AsObject(), price);
+        }
+
+        private static void Subtract(JsonObject resources, JsonNode price)
+        {
             foreach (var pair in price.AsObject())
                 resources[pair.Key] = Number(resources[pair.Key]) - Number(pair.Value);
         }

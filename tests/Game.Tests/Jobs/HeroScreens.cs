@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
+using Assets.Mobile.ViewModel.Base.Forms.Dragon;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Game.Tests.Views;
 
@@ -34,6 +35,10 @@ namespace Game.Tests.Jobs
                 yield return new ScreenOpening { Screen = PopupType.OpenGemChestPopup, State = () => new OpenGemChestPopupContext.State { Gems = StoredGems(), ChestsCount = 1 } };
                 // A skill's cell in the skill tree (SkillsItemContext.OnOpenCallback).
                 yield return new ScreenOpening { Screen = PopupType.SkillInfoPopup, State = () => StaticData.Current.SkillTreeData[0] };
+                // The robot's abilities button (DragonHelpers.OpenSelectAbilitiesForm).
+                yield return new ScreenOpening { Screen = FormType.DragonAbilitiesSelectForm, State = () => new DragonAbilitiesSelectContext.State { ResetSelection = true } };
+                // An ability's cell in the abilities tree (DragonAbilitiesTreeItemContext).
+                yield return new ScreenOpening { Screen = FormType.DragonAbilityInfoForm, State = () => new DragonAbilityInfoContext.State { TypeId = 801 } };
                 // A gem above the laboratory's level (MilitaryGemsFormContext).
                 yield return new ScreenOpening { Screen = PopupType.CraftLockedGemPopup, State = () => new CraftLockedGemPopupContext.State { GemId = 203 } };
             }

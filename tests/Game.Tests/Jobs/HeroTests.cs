@@ -8,12 +8,14 @@ using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
+using Assets.Mobile.ViewModel.Base.Forms.Dragon;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.GemChestRemoval;
 using Assets.Mobile.ViewModel.Base.Forms.Gems;
 using Assets.Mobile.ViewModel.Base.Forms.MyItems;
 using Assets.Mobile.ViewModel.Base.Forms.Obelisk;
 using Assets.Mobile.ViewModel.Base.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Forms.ChooseHeroForm;
+using Assets.Mobile.ViewModel.Stormfall.Popups;
 using Assets.Mobile.ViewModel.Military.Forms.Gems;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Game.Tests.Start;
@@ -260,6 +262,76 @@ namespace Game.Tests.Jobs
                 Assert.Equal(4000, user.Resources.Raw.Money);
             }
             Assert.False(obelisk.ChangeModeEnabled);
+        }));
+
+        [Fact]
+        public void DragonShowsItsAbilitiesAndSelectsTheActiveOnes() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // A quest's step opens the robot's form (MilitaryQuestTransferContext.DoDragonInfoAction).
+            var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm);
+            var info = (DragonInfoTabContext)dragon.Tabs[(int)DragonInfoContext.Tab.Info];
+            Assert.Equal("100", info.UserDragonResources.Jade.Value.Value);
+            Assert.False(info.HasSelectedAbility);
+
+            // Its abilities button opens the selection (DragonAbilitiesSelectForm).
+            info.OnSelectAbilities();
+            session.Frames(3);
+            var select = (DragonAbilitiesSelectContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.DragonAbilitiesSelectForm && f.IsOpened));
+            Assert.Equal(2, select.SimpleAbilities.List.Count);
+            foreach (var ability in select.SimpleAbilities.List)
+                ability.OnSelectCallback();
+            select.OnSaveChanges();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Dragon.SaveAbilities"));
+            session.Frames(5);
+            Assert.True(info.HasSelectedAbility);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(new[] { 801, 802 }, user.Dragon.SelectedAbilities.OrderBy(i => i));
+        }));
+
+        [Fact]
+        public void DragonAbilityDetailsResearchTheNextLevel() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The abilities tree's cell opens the ability's details (DragonAbilityInfoForm).
+            var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm, new DragonInfoContext.State(DragonInfoContext.Tab.AbilitiesTree));
+            var tree = (DragonAbilitiesTreeContext)dragon.Tabs[(int)DragonInfoContext.Tab.AbilitiesTree];
+            var cells = new System.Collections.Generic.List<DragonAbilitiesTreeItemContext>();
+            foreach (var row in tree.AbilitiesTreeRows)
+                cells.AddRange(row);
+            cells.First(c => c.AbilityId.Value == 801).OnOpenCallback();
+            session.Frames(3);
+            var details = (DragonAbilityInfoContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.DragonAbilityInfoForm && f.IsOpened));
+            Assert.Equal(1, details.Level.Value);
+            Assert.True(details.IsAvailable);
+
+            details.OnBuyClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Dragon.ImproveAbility"));
+            session.Frames(3);
+            Assert.True(details.InProgress);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(40, user.Dragon.Points);
+        }));
+
+        [Fact]
+        public void RenamesTheDragonAndRefusesAnEmptyName() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm);
+            var info = (DragonInfoTabContext)dragon.Tabs[(int)DragonInfoContext.Tab.Info];
+            info.OnChangeName();
+            session.Frames(3);
+            var rename = (ChangeDragonNamePopupContext)ContextOf(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ChangeDragonNamePopup && p.IsOpened));
+
+            // An empty name is the dragon's own (none yet): the popup says so and sends nothing.
+            rename.OnRename();
+            session.Frames(3);
+            Assert.NotNull(rename.AlertText.Value);
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "RenameDragon");
+
+            rename.NewName.Set("Smaug");
+            rename.OnRename();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "RenameDragon"));
+            session.Frames(5);
+            Assert.Equal("Smaug", info.Name.Value);
+            Assert.Equal("Smaug", (string)session.Server.State.GameData["dr"]["n"]);
         }));
 
         /// <summary>
