@@ -1,0 +1,54 @@
+using System.Linq;
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.Quests.Data;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene;
+using Assets.Mobile.Views.Military.Controls.MainScene;
+using Assets.Mobile.Views.Military.Forms;
+using Assets.Mobile.Views.Military.Popups;
+using Game.Tests.Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The quests' jobs as the Military program runs them from the main scene's quest button,
+    /// against the game server stand-in (stubs/GameServer/Areas/Quests.cs).
+    /// </summary>
+    public class QuestsTests
+    {
+        /// <summary>
+        /// The quest list, its details (a skippable quest skipped) and the reward of a completed
+        /// quest claimed from the button's badge.
+        /// </summary>
+        [Fact]
+        public void QuestListDetailsAndReward() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var button = new GameObject("QuestButton", typeof(MilitaryQuestButtonView)).GetComponent<MilitaryQuestButtonView>().Context;
+            session.Frames(2);
+            Assert.Equal(1, button.Amount.Value);
+
+            button.OnClick();
+            session.Frames(3);
+            var quests = LoggedIn.Opened<MilitaryQuestsForm>(f => f.IsOpened).Context;
+            Assert.Equal(1001, quests.RecommendedQuest.Value.QuestPrototypeId.Value);
+            Assert.Equal(new[] { 1002, 1003 }, quests.QuestsCollection.List.Select(q => q.QuestPrototypeId.Value));
+
+            quests.QuestsCollection.List.First(q => q.QuestPrototypeId.Value == 1003).OnOpenQuestInfo();
+            session.Frames(3);
+            var info = LoggedIn.Opened<MilitaryQuestInfoForm>(f => f.IsOpened).Context;
+            Assert.True(info.ShowHideButton.Value);
+            info.OnHideButtonClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "TryCompleteQuest"));
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(3).StateId == QuestStateId.Completed; });
+
+            button.OnBadgeClick();
+            session.Frames(3);
+            var reward = LoggedIn.Opened<MilitaryQuestRewardPopup>(p => p.IsOpened).Context;
+            Assert.Equal(3, reward.QuestReward.Count);
+            reward.OnGetRewardClick();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(2) == null; });
+            Assert.Empty(session.Errors);
+        }));
+    }
+}
