@@ -1,20 +1,24 @@
-// Stand-in of the Unity engine: calls into Android's Java side. There is no Java side here: calls
-// do nothing; one that returns a Java object returns another such inert object, others the default.
+// Stand-in of the Unity engine: calls into Android's Java side. There is no Java side here but the
+// store plugin's stand-in (AndroidStore): other calls do nothing; one that returns a Java object
+// returns another such inert object, others the default.
 using System;
 
 namespace UnityEngine;
 
 public class AndroidJavaObject : IDisposable
 {
-    public AndroidJavaObject(string className, params object[] args) { }
+    private readonly string _className;
+
+    public AndroidJavaObject(string className, params object[] args) { _className = className; }
 
     private static T Default<T>() =>
         typeof(AndroidJavaObject).IsAssignableFrom(typeof(T)) ? (T)(object)new AndroidJavaObject("") : default;
 
     public void Call(string methodName, params object[] args) { }
     public T Call<T>(string methodName, params object[] args) => Default<T>();
-    public void CallStatic(string methodName, params object[] args) { }
-    public T CallStatic<T>(string methodName, params object[] args) => Default<T>();
+    public void CallStatic(string methodName, params object[] args) => CallStatic<object>(methodName, args);
+    public T CallStatic<T>(string methodName, params object[] args) =>
+        _className == AndroidStore.ClassName ? (T)AndroidStore.Call(methodName, args) : Default<T>();
     public T Get<T>(string fieldName) => Default<T>();
     public T GetStatic<T>(string fieldName) => Default<T>();
     public void Set<T>(string fieldName, T value) { }

@@ -152,4 +152,11 @@ public sealed class GameObject : Object
             if (t.gameObject.activeInHierarchy && t.gameObject.GetComponent(type) is Component c) return c;
         return null;
     }
+
+    /// <summary>Calls the method of that name on each script of the object that has one.</summary>
+    public void SendMessage(string methodName, object value)
+    {
+        foreach (var c in Components.OfType<MonoBehaviour>().ToList())
+            c.GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(c, new[] { value });
+    }
 }

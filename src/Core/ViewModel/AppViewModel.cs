@@ -79,6 +79,7 @@ namespace Assets.Core.ViewModel
         {
             Log.Info("Init");
             AppView = appView;
+            ErrorPopupManager.Init();
             StaticEvent.DispatchEnqueue(new GlobalEventAppViewModelInit());
         }
 

@@ -2,6 +2,8 @@ using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
+using Assets.Mobile.Views.Base.Controls.MainScene.Sector;
+using Assets.Mobile.Views.Base.Forms;
 using Assets.Mobile.Views.Military.Controls.MainScene;
 using Assets.Mobile.Views.Military.Forms;
 using Assets.Mobile.Views.Military.Popups;
@@ -48,6 +50,24 @@ namespace Game.Tests.Jobs
             Assert.Equal(3, reward.QuestReward.Count);
             reward.OnGetRewardClick();
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(2) == null; });
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The daily quests, opened from the main scene's sector quests, list the user's two and
+        /// start one.
+        /// </summary>
+        [Fact]
+        public void DailyQuestsStart() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var sector = new GameObject("SectorQuests", typeof(SectorQuestsView)).GetComponent<SectorQuestsView>().Context;
+            sector.Daily.Click();
+            session.Frames(3);
+            var daily = LoggedIn.Opened<DailyQuestsForm>(f => f.IsOpened).Context;
+            Assert.Equal(2, daily.Items.Count);
+
+            daily.Items.List[0].OnStartQuest();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(4).StateId == QuestStateId.InProgress; });
             Assert.Empty(session.Errors);
         }));
     }

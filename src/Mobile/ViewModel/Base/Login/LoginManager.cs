@@ -224,12 +224,14 @@ namespace Assets.Mobile.ViewModel.Base.Login
 			AppModel.Settings.Update(signIn);
 			AppModel.ServerTime.Update(signIn.ServerTime);
 			AppModel.AbTest.Update(signIn.AbTestGroupIds);
+			AppModel.Payments.LoadStore(signIn.UnityProducts);
 
 			Log.InfoFormat("Signed in [user={0}, session={1}]", signIn.User.Id, signIn.SessionId);
 			AppModel.Start(signIn.User, signIn.UserFriendIds, user =>
 			{
 				user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
 				user.Quests.Update(signIn.Quests);
+				user.Quests.CacheStates();
 				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			});
 			next(null);
