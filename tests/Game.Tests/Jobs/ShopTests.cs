@@ -2,7 +2,10 @@ using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
 using Assets.Mobile.Views.Base.Controls;
+using Assets.Mobile.Views.Base.Popups;
+using Assets.Mobile.Views.Military.Controls.MainScene;
 using Assets.Mobile.Views.Military.Forms;
 using Game.Tests.Start;
 using UnityEngine;
@@ -34,5 +37,38 @@ namespace Game.Tests.Jobs
             session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
             Assert.False(AppModel.Payments.HasPayments);
         }));
+
+        /// <summary>
+        /// The main navigation's black market lists its items; one bought is confirmed in the
+        /// purchase confirmation, goes to the server and leaves its price, and the user owns it.
+        /// </summary>
+        [Fact]
+        public void BlackMarketItemBoughtAfterConfirmation() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var items = OpenBlackMarketItems(session);
+            Assert.Equal(2, items.ConstructionItemsCollection.Count);
+
+            items.ConstructionItemsCollection.List[1].OnBuy();
+            session.Frames(3);
+            LoggedIn.Opened<PurchaseConfirmationPopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BlackMarket.BuyItem"));
+            session.Frames(10);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(50 - 30, user.Resources.Raw.GoldMoney);
+                Assert.Equal(1, user.BlackMarket.GetItemsCount(102));
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        private static MilitaryItemsTabContext OpenBlackMarketItems(LoggedIn session)
+        {
+            new GameObject("Navigation", typeof(MilitaryMainNavigationView)).GetComponent<MilitaryMainNavigationView>().Context.OnShowBlackMarketClick();
+            session.Until(() => LoggedIn.Opened<MilitaryBlackMarketForm>(f => f.IsOpened) != null);
+            var market = LoggedIn.Opened<MilitaryBlackMarketForm>(f => f.IsOpened).Context;
+            market.RootTabs.Tabs.TabIndex.Set(0);
+            session.Frames(3);
+            return (MilitaryItemsTabContext)market.RootTabs.Tabs.First();
+        }
     }
 }

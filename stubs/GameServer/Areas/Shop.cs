@@ -1,0 +1,39 @@
+// Stand-in of the game's server: the shop area (black market). The black market's items and their
+// prices come with the static data (static.shop.json). A bought item is answered with its listed
+// price, which leaves the user's gold, and the purchase is counted in the user's black market data,
+// as the client counts it. It computes no game rules.
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer.Areas
+{
+    public class Shop : IArea
+    {
+        public JsonNode Answer(string method, JsonNode request, State state)
+        {
+            return null;
+        }
+
+        public JsonNode Edit(string method, JsonObject request, State state)
+        {
+            if (method != "BlackMarket.BuyItem")
+                return null;
+            var input = request["o"];
+            var typeId = (int)input["i"];
+            var count = (int)input["c"];
+            var item = JsonNode.Parse(state.StaticDataJson)["bm"]["i"].AsArray().First(i => (int)i["i"] == typeId);
+            var price = new JsonObject();
+            var resources = state.GameData["a"]["r"].AsObject();
+            foreach (var pair in item["p"].AsObject())
+            {
+                price[pair.Key] = (double)pair.Value * count;
+                resources[pair.Key] = (double)resources[pair.Key] - (double)price[pair.Key];
+            }
+
+            var blackMarket = state.GameData["bm"].AsObject();
+            var counts = blackMarket["c"] as JsonObject ?? (JsonObject)(blackMarket["c"] = new JsonObject());
+            counts[typeId.ToString()] = ((int?)counts[typeId.ToString()] ?? 0) + count;
+            return new JsonObject { ["p"] = price };
+        }
+    }
+}
