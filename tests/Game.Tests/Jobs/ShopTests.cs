@@ -45,8 +45,8 @@ namespace Game.Tests.Jobs
         [Fact]
         public void BlackMarketItemBoughtAfterConfirmation() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            var items = OpenBlackMarketItems(session);
-            Assert.Equal(2, items.ConstructionItemsCollection.Count);
+            var items = OpenBlackMarket(session, 0) as MilitaryItemsTabContext;
+            Assert.Equal(3, items.ConstructionItemsCollection.Count);
 
             items.ConstructionItemsCollection.List[1].OnBuy();
             session.Frames(3);
@@ -61,14 +61,56 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
-        private static MilitaryItemsTabContext OpenBlackMarketItems(LoggedIn session)
+        /// <summary>
+        /// A resource pack opens its buying popup; too little gold for an item opens the missing
+        /// resources popup, which leads to the bank; the server's refusal of a purchase gives the
+        /// gold back and ends in the error alert.
+        /// </summary>
+        [Fact]
+        public void PurchaseRules() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var resources = OpenBlackMarket(session, 4) as MilitaryResourcesTabContext;
+            Assert.Equal(2, resources.MoneyKitCollection.Count);
+            resources.MoneyKitCollection.List[0].OnBuy();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ResourcePackBuyingPopup && p.IsOpened));
+            AppViewModel.Alerts.CloseAllPopups();
+            session.Frames(3);
+
+            var items = Tab<MilitaryItemsTabContext>(session, 0);
+            items.ConstructionItemsCollection.List[2].OnBuy();
+            session.Frames(3);
+            LoggedIn.Opened<MissingResourcesSimplePopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened) != null);
+            AppViewModel.Forms.OpenPrevious();
+            session.Frames(3);
+
+            items = Tab<MilitaryItemsTabContext>(session, 0);
+            session.Server.Rewrite = (method, reply) => method == "BlackMarket.BuyItem" ? GameServer.Reply.Fault("Refused") : reply;
+            items.ConstructionItemsCollection.List[0].OnBuy();
+            session.Frames(3);
+            LoggedIn.Opened<PurchaseConfirmationPopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(50, user.Resources.Raw.GoldMoney);
+        }));
+
+        /// <summary>
+        /// The black market as the main navigation opens it, on the tab of that index.
+        /// </summary>
+        private static object OpenBlackMarket(LoggedIn session, int tab)
         {
             new GameObject("Navigation", typeof(MilitaryMainNavigationView)).GetComponent<MilitaryMainNavigationView>().Context.OnShowBlackMarketClick();
             session.Until(() => LoggedIn.Opened<MilitaryBlackMarketForm>(f => f.IsOpened) != null);
+            return Tab<object>(session, tab);
+        }
+
+        private static T Tab<T>(LoggedIn session, int index) where T : class
+        {
             var market = LoggedIn.Opened<MilitaryBlackMarketForm>(f => f.IsOpened).Context;
-            market.RootTabs.Tabs.TabIndex.Set(0);
+            market.RootTabs.Tabs.TabIndex.Set(index);
             session.Frames(3);
-            return (MilitaryItemsTabContext)market.RootTabs.Tabs.First();
+            return market.RootTabs.Tabs.ElementAt(index) as T;
         }
     }
 }
