@@ -1,7 +1,8 @@
 // Stand-in of the game's server: the shop area (black market). The black market's items and their
 // prices come with the static data (static.shop.json). A bought item is answered with its listed
 // price, which leaves the user's gold, and the purchase is counted in the user's black market data,
-// as the client counts it. It computes no game rules.
+// as the client counts it. Bought experience takes the user to the level the client asks for, at
+// that level's first points. It computes no game rules.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -16,6 +17,8 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            if (method == "BlackMarket.BuyExperience")
+                return BuyExperience((int)request["o"], state);
             if (method != "BlackMarket.BuyItem")
                 return null;
             var input = request["o"];
@@ -34,6 +37,14 @@ namespace GameServer.Areas
             var counts = blackMarket["c"] as JsonObject ?? (JsonObject)(blackMarket["c"] = new JsonObject());
             counts[typeId.ToString()] = ((int?)counts[typeId.ToString()] ?? 0) + count;
             return new JsonObject { ["p"] = price };
+        }
+
+        private static JsonNode BuyExperience(int level, State state)
+        {
+            var experience = state.GameData["a"];
+            experience["l"] = level;
+            experience["x"] = (long)JsonNode.Parse(state.StaticDataJson)["ul"]["p"][level - 1];
+            return new JsonObject { ["Item1"] = (double)experience["r"]["g"], ["Item2"] = (long)experience["x"] };
         }
     }
 }

@@ -62,6 +62,30 @@ namespace Game.Tests.Jobs
         }));
 
         /// <summary>
+        /// The level control's purchase of the experience missing for the next level, confirmed,
+        /// raises the user's level for its gold.
+        /// </summary>
+        [Fact]
+        public void ExperienceBoughtForTheNextLevel() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            new GameObject("Level", typeof(UserLevelControl)).GetComponent<UserLevelControl>().Context.OnBuyLevelUp();
+            session.Frames(3);
+            var popup = LoggedIn.Opened<PurchaseLevelUpPopup>(p => p.IsOpened).Context;
+            Assert.Equal(100, popup.RequiredExperience.Value);
+            popup.OnClick();
+            session.Frames(3);
+            LoggedIn.Opened<PurchaseConfirmationPopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BlackMarket.BuyExperience"));
+            session.Frames(10);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(2, user.Experience.Level);
+                Assert.Equal(50 - popup.ResourceCount.Value, user.Resources.Raw.GoldMoney);
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
         /// A resource pack opens its buying popup; too little gold for an item opens the missing
         /// resources popup, which leads to the bank; the server's refusal of a purchase gives the
         /// gold back and ends in the error alert.
