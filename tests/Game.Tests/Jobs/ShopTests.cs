@@ -1,9 +1,12 @@
+using System;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
 using Assets.Mobile.Views.Base.Controls;
+using Assets.Mobile.Views.Base.Forms;
 using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.Views.Military.Controls.MainScene;
 using Assets.Mobile.Views.Military.Forms;
@@ -118,6 +121,37 @@ namespace Game.Tests.Jobs
             using (var user = AppModel.ReadUser())
                 Assert.Equal(50, user.Resources.Raw.GoldMoney);
         }));
+
+        /// <summary>
+        /// A VIP level-up that the sign-in tells of opens the VIP level-up popup as the main scene
+        /// starts, with the level's bonuses; its explanation opens the VIP status explanation.
+        /// </summary>
+        [Fact]
+        public void VipLevelUpOpensAtTheStart() => Isolated.Run(() => LoggedIn.Run(server => SignInWith(server, signIn => signIn["vl"] = true), session =>
+        {
+            session.Until(() => LoggedIn.Opened<VipLevelUpPopup>(p => p.IsOpened) != null);
+            var popup = LoggedIn.Opened<VipLevelUpPopup>(p => p.IsOpened).Context;
+            Assert.Equal(1, popup.Level.Value);
+            Assert.True(popup.Bonuses.Count >= 2);
+            popup.ExplanationVipStatusCurrentLevelClickHandler();
+            session.Until(() => LoggedIn.Opened<VipStatusExplanationForm>(f => f.IsOpened) != null);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The sign-in's result (its "l") changed as it goes on the wire, signed anew.
+        /// </summary>
+        private static void SignInWith(Network.StandInServer server, Action<JsonObject> change)
+        {
+            server.Rewrite = (method, reply) =>
+            {
+                if (method != "SignIn2")
+                    return reply;
+                var result = JsonNode.Parse(reply.Substring(reply.IndexOf('\n') + 1));
+                change(result["l"].AsObject());
+                return GameServer.Reply.Sign(result.ToJsonString(), method + server.State.SocialId + server.State.GameAuthKey);
+            };
+        }
 
         /// <summary>
         /// The black market as the main navigation opens it, on the tab of that index.

@@ -34,6 +34,15 @@ namespace Game.Tests.Start
 
         public static void Run(Action<LoggedIn> test)
         {
+            Run(null, test);
+        }
+
+        /// <summary>
+        /// As Run, with before run on the stand-in server first, ahead of the login (its state,
+        /// Rewrite): for what the program reads at its start, such as an auto-opened screen.
+        /// </summary>
+        public static void Run(Action<Network.StandInServer> before, Action<LoggedIn> test)
+        {
             var folder = Directory.CreateTempSubdirectory("game-client-test").FullName;
             Application.persistentDataPath = Path.Combine(folder, "persistent");
             Application.temporaryCachePath = Path.Combine(folder, "cache");
@@ -52,6 +61,8 @@ namespace Game.Tests.Start
                     if (type == LogType.Exception || type == LogType.Error)
                         session.Errors.Add(text);
                 };
+                if (before != null)
+                    before(server);
                 try
                 {
                     Assert.NotNull(Program.BuildStartupScene(int.Parse(server.Address.Split(':')[1])));

@@ -232,6 +232,7 @@ namespace Assets.Mobile.ViewModel.Base.Login
 				user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
 				user.Quests.Update(signIn.Quests);
 				user.Quests.CacheStates();
+				user.Vip.LevelUpOnSignIn = signIn.VipLevelUp == true;
 				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			});
 			next(null);
