@@ -2,7 +2,10 @@
 // prices come with the static data (static.shop.json). A bought item is answered with its listed
 // price, which leaves the user's gold, and the purchase is counted in the user's black market data,
 // as the client counts it. Bought experience takes the user to the level the client asks for, at
-// that level's first points. It computes no game rules.
+// that level's first points. The session chest's rewards are the prizes of shop-chests.json in turn,
+// one a chest, and a claimed chest starts the next one after that file's minutes. It computes no
+// game rules.
+using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -17,6 +20,8 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            if (method == "CalculateReward" || method == "ClaimReward")
+                return SessionChest(method, state);
             if (method == "BlackMarket.BuyExperience")
                 return BuyExperience((int)request["o"], state);
             if (method != "BlackMarket.BuyItem")
@@ -37,6 +42,22 @@ namespace GameServer.Areas
             var counts = blackMarket["c"] as JsonObject ?? (JsonObject)(blackMarket["c"] = new JsonObject());
             counts[typeId.ToString()] = ((int?)counts[typeId.ToString()] ?? 0) + count;
             return new JsonObject { ["p"] = price };
+        }
+
+        private static JsonNode SessionChest(string method, State state)
+        {
+            var chests = state.Data("shop-chests");
+            var chest = state.GameData["ch"] as JsonObject ?? (JsonObject)(state.GameData["ch"] = new JsonObject());
+            var count = (int?)chest["c"] ?? 0;
+            if (method == "CalculateReward")
+            {
+                chest["p"] = chests["prizes"][count % chests["prizes"].AsArray().Count].DeepClone();
+                return new JsonObject { ["p"] = chest["p"].DeepClone() };
+            }
+            chest["c"] = count + 1;
+            chest["p"] = null;
+            chest["t"] = Reply.Time(DateTime.UtcNow.AddMinutes((double)chests["minutes"]));
+            return new JsonObject { ["n"] = chest["t"].DeepClone(), ["p"] = null };
         }
 
         private static JsonNode BuyExperience(int level, State state)
