@@ -225,6 +225,7 @@ namespace Assets.Mobile.ViewModel.Base.Login
 			AppModel.ServerTime.Update(signIn.ServerTime);
 			AppModel.AbTest.Update(signIn.AbTestGroupIds);
 			AppModel.UserNotes.Update(signIn.UserNotes);
+			AppModel.Payments.LoadStore(signIn.UnityProducts);
 
 			Log.InfoFormat("Signed in [user={0}, session={1}]", signIn.User.Id, signIn.SessionId);
 			AppModel.Start(signIn.User, signIn.UserFriendIds, user =>
@@ -232,6 +233,7 @@ namespace Assets.Mobile.ViewModel.Base.Login
 				user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
 				user.Quests.Update(signIn.Quests);
 				user.Quests.CacheStates();
+				user.Vip.LevelUpOnSignIn = signIn.VipLevelUp == true;
 				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			});
 			next(null);

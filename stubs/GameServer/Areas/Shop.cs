@@ -1,0 +1,71 @@
+// Stand-in of the game's server: the shop area (black market). The black market's items and their
+// prices come with the static data (static.shop.json). A bought item is answered with its listed
+// price, which leaves the user's gold, and the purchase is counted in the user's black market data,
+// as the client counts it. Bought experience takes the user to the level the client asks for, at
+// that level's first points. The session chest's rewards are the prizes of shop-chests.json in turn,
+// one a chest, and a claimed chest starts the next one after that file's minutes. It computes no
+// game rules.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer.Areas
+{
+    public class Shop : IArea
+    {
+        public JsonNode Answer(string method, JsonNode request, State state)
+        {
+            return null;
+        }
+
+        public JsonNode Edit(string method, JsonObject request, State state)
+        {
+            if (method == "CalculateReward" || method == "ClaimReward")
+                return SessionChest(method, state);
+            if (method == "BlackMarket.BuyExperience")
+                return BuyExperience((int)request["o"], state);
+            if (method != "BlackMarket.BuyItem")
+                return null;
+            var input = request["o"];
+            var typeId = (int)input["i"];
+            var count = (int)input["c"];
+            var item = JsonNode.Parse(state.StaticDataJson)["bm"]["i"].AsArray().First(i => (int)i["i"] == typeId);
+            var price = new JsonObject();
+            var resources = state.GameData["a"]["r"].AsObject();
+            foreach (var pair in item["p"].AsObject())
+            {
+                price[pair.Key] = (double)pair.Value * count;
+                resources[pair.Key] = (double)resources[pair.Key] - (double)price[pair.Key];
+            }
+
+            var blackMarket = state.GameData["bm"].AsObject();
+            var counts = blackMarket["c"] as JsonObject ?? (JsonObject)(blackMarket["c"] = new JsonObject());
+            counts[typeId.ToString()] = ((int?)counts[typeId.ToString()] ?? 0) + count;
+            return new JsonObject { ["p"] = price };
+        }
+
+        private static JsonNode SessionChest(string method, State state)
+        {
+            var chests = state.Data("shop-chests");
+            var chest = state.GameData["ch"] as JsonObject ?? (JsonObject)(state.GameData["ch"] = new JsonObject());
+            var count = (int?)chest["c"] ?? 0;
+            if (method == "CalculateReward")
+            {
+                chest["p"] = chests["prizes"][count % chests["prizes"].AsArray().Count].DeepClone();
+                return new JsonObject { ["p"] = chest["p"].DeepClone() };
+            }
+            chest["c"] = count + 1;
+            chest["p"] = null;
+            chest["t"] = Reply.Time(DateTime.UtcNow.AddMinutes((double)chests["minutes"]));
+            return new JsonObject { ["n"] = chest["t"].DeepClone(), ["p"] = null };
+        }
+
+        private static JsonNode BuyExperience(int level, State state)
+        {
+            var experience = state.GameData["a"];
+            experience["l"] = level;
+            experience["x"] = (long)JsonNode.Parse(state.StaticDataJson)["ul"]["p"][level - 1];
+            return new JsonObject { ["Item1"] = (double)experience["r"]["g"], ["Item2"] = (long)experience["x"] };
+        }
+    }
+}

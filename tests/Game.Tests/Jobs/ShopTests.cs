@@ -1,0 +1,174 @@
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Assets.Core.Model;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
+using Assets.Mobile.Views.Base.Controls;
+using Assets.Mobile.Views.Base.Forms;
+using Assets.Mobile.Views.Base.Popups;
+using Assets.Mobile.Views.Military.Controls.MainScene;
+using Assets.Mobile.Views.Military.Forms;
+using Game.Tests.Start;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The shop's jobs as the Military program runs them, against the game server stand-in
+    /// (stubs/GameServer/Areas/Shop.cs) and the store plugin's stand-in, which answers each
+    /// purchase as not paid.
+    /// </summary>
+    public class ShopTests
+    {
+        /// <summary>
+        /// The header's bank button opens the bank, which lists the store's products; a purchase
+        /// ends in the code's own unpaid path (its error alert).
+        /// </summary>
+        [Fact]
+        public void BankPurchaseEndsUnpaid() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var header = new GameObject("Header", typeof(HeaderResourcesView)).GetComponent<HeaderResourcesView>().Context;
+            header.OnBank();
+            session.Until(() => LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened) != null);
+            var bank = LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened).Context;
+            Assert.Equal(new[] { 500L, 1200L }, bank.BankItems.List.Select(i => i.Amount.Value));
+
+            bank.BankItems.List[0].OnClickBuy();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+            Assert.False(AppModel.Payments.HasPayments);
+        }));
+
+        /// <summary>
+        /// The main navigation's black market lists its items; one bought is confirmed in the
+        /// purchase confirmation, goes to the server and leaves its price, and the user owns it.
+        /// </summary>
+        [Fact]
+        public void BlackMarketItemBoughtAfterConfirmation() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var items = OpenBlackMarket(session, 0) as MilitaryItemsTabContext;
+            Assert.Equal(3, items.ConstructionItemsCollection.Count);
+
+            items.ConstructionItemsCollection.List[1].OnBuy();
+            session.Frames(3);
+            LoggedIn.Opened<PurchaseConfirmationPopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BlackMarket.BuyItem"));
+            session.Frames(10);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(50 - 30, user.Resources.Raw.GoldMoney);
+                Assert.Equal(1, user.BlackMarket.GetItemsCount(102));
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The level control's purchase of the experience missing for the next level, confirmed,
+        /// raises the user's level for its gold.
+        /// </summary>
+        [Fact]
+        public void ExperienceBoughtForTheNextLevel() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            new GameObject("Level", typeof(UserLevelControl)).GetComponent<UserLevelControl>().Context.OnBuyLevelUp();
+            session.Frames(3);
+            var popup = LoggedIn.Opened<PurchaseLevelUpPopup>(p => p.IsOpened).Context;
+            Assert.Equal(100, popup.RequiredExperience.Value);
+            popup.OnClick();
+            session.Frames(3);
+            LoggedIn.Opened<PurchaseConfirmationPopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BlackMarket.BuyExperience"));
+            session.Frames(10);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(2, user.Experience.Level);
+                Assert.Equal(50 - popup.ResourceCount.Value, user.Resources.Raw.GoldMoney);
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// A resource pack opens its buying popup; too little gold for an item opens the missing
+        /// resources popup, which leads to the bank; the server's refusal of a purchase gives the
+        /// gold back and ends in the error alert.
+        /// </summary>
+        [Fact]
+        public void PurchaseRules() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var resources = OpenBlackMarket(session, 4) as MilitaryResourcesTabContext;
+            Assert.Equal(2, resources.MoneyKitCollection.Count);
+            resources.MoneyKitCollection.List[0].OnBuy();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ResourcePackBuyingPopup && p.IsOpened));
+            AppViewModel.Alerts.CloseAllPopups();
+            session.Frames(3);
+
+            var items = Tab<MilitaryItemsTabContext>(session, 0);
+            items.ConstructionItemsCollection.List[2].OnBuy();
+            session.Frames(3);
+            LoggedIn.Opened<MissingResourcesSimplePopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened) != null);
+            AppViewModel.Forms.OpenPrevious();
+            session.Frames(3);
+
+            items = Tab<MilitaryItemsTabContext>(session, 0);
+            session.Server.Rewrite = (method, reply) => method == "BlackMarket.BuyItem" ? GameServer.Reply.Fault("Refused") : reply;
+            items.ConstructionItemsCollection.List[0].OnBuy();
+            session.Frames(3);
+            LoggedIn.Opened<PurchaseConfirmationPopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(50, user.Resources.Raw.GoldMoney);
+        }));
+
+        /// <summary>
+        /// A VIP level-up that the sign-in tells of opens the VIP level-up popup as the main scene
+        /// starts, with the level's bonuses; its explanation opens the VIP status explanation.
+        /// </summary>
+        [Fact]
+        public void VipLevelUpOpensAtTheStart() => Isolated.Run(() => LoggedIn.Run(server => SignInWith(server, signIn => signIn["vl"] = true), session =>
+        {
+            session.Until(() => LoggedIn.Opened<VipLevelUpPopup>(p => p.IsOpened) != null);
+            var popup = LoggedIn.Opened<VipLevelUpPopup>(p => p.IsOpened).Context;
+            Assert.Equal(1, popup.Level.Value);
+            Assert.True(popup.Bonuses.Count >= 2);
+            popup.ExplanationVipStatusCurrentLevelClickHandler();
+            session.Until(() => LoggedIn.Opened<VipStatusExplanationForm>(f => f.IsOpened) != null);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The sign-in's result (its "l") changed as it goes on the wire, signed anew.
+        /// </summary>
+        private static void SignInWith(Network.StandInServer server, Action<JsonObject> change)
+        {
+            server.Rewrite = (method, reply) =>
+            {
+                if (method != "SignIn2")
+                    return reply;
+                var result = JsonNode.Parse(reply.Substring(reply.IndexOf('\n') + 1));
+                change(result["l"].AsObject());
+                return GameServer.Reply.Sign(result.ToJsonString(), method + server.State.SocialId + server.State.GameAuthKey);
+            };
+        }
+
+        /// <summary>
+        /// The black market as the main navigation opens it, on the tab of that index.
+        /// </summary>
+        private static object OpenBlackMarket(LoggedIn session, int tab)
+        {
+            new GameObject("Navigation", typeof(MilitaryMainNavigationView)).GetComponent<MilitaryMainNavigationView>().Context.OnShowBlackMarketClick();
+            session.Until(() => LoggedIn.Opened<MilitaryBlackMarketForm>(f => f.IsOpened) != null);
+            return Tab<object>(session, tab);
+        }
+
+        private static T Tab<T>(LoggedIn session, int index) where T : class
+        {
+            var market = LoggedIn.Opened<MilitaryBlackMarketForm>(f => f.IsOpened).Context;
+            market.RootTabs.Tabs.TabIndex.Set(index);
+            session.Frames(3);
+            return market.RootTabs.Tabs.ElementAt(index) as T;
+        }
+    }
+}
