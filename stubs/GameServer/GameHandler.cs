@@ -96,11 +96,17 @@ namespace GameServer
 
             string user;
             string note;
+            var signInLists = new Dictionary<string, string>();
             lock (_state.Sync)
             {
                 _state.SessionId = Guid.NewGuid().ToString("N");
                 user = _state.User.ToJsonString();
                 note = OwnNote().ToJsonString();
+                // An area's own lists of the sign-in (the notes it knows of): its answer to SignIn2.
+                foreach (var area in _areas)
+                    if (area.Answer("SignIn2", null, _state) is JsonObject part)
+                        foreach (var list in part.ToList())
+                            signInLists[list.Key] = list.Value.ToJsonString();
             }
 
             var result = new JsonObject
@@ -123,7 +129,7 @@ namespace GameServer
             };
             // The lists the client reads without a null check (SignInParameters...) come empty.
             foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
-                result[list] = new JsonArray();
+                result[list] = signInLists.TryGetValue(list, out var items) ? JsonNode.Parse(items) : new JsonArray();
             result["rp"] = new JsonObject();
             return new JsonObject { ["l"] = result, ["s"] = staticKnown ? null : JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
         }

@@ -1,0 +1,204 @@
+// Stand-in of the game's server: the alliance area. The user's own alliance and the others it
+// knows (alliance-alliances.json: each alliance's note, rating and game data, and the notes of
+// their members) are kept in memory; an alliance command keeps what the client sends in its
+// alliance's game data and moves its revision on, so that the next refresh gives it back. The
+// user's own membership is user.alliance.json (the game data's "aa"), the static alliance data
+// static.alliance.json. It computes no game rules: the client's own code decides.
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer.Areas
+{
+    public class Alliance : IArea
+    {
+        private const int Leader = 10;
+        private const int Deputy = 20;
+        private const int Recruit = 80;
+
+        private JsonObject _data;
+
+        public JsonNode Answer(string method, JsonNode request, State state)
+        {
+            var data = _data ?? (_data = state.Data("alliance-alliances").AsObject());
+            switch (method)
+            {
+                case "SignIn2":
+                    return new JsonObject { ["y"] = new JsonArray(Own(state).Select(a => a["note"].DeepClone()).ToArray()) };
+                case "GetAlliance":
+                    return Found((long)request, (alliance, id) => new JsonObject
+                    {
+                        ["i"] = id,
+                        ["n"] = alliance["note"]["a"].DeepClone(),
+                        ["d"] = alliance["d"].DeepClone(),
+                        ["u"] = UserNotes(alliance),
+                        ["p"] = alliance["p"].DeepClone(),
+                        ["v"] = alliance["v"].DeepClone()
+                    });
+                case "VisitAlliance":
+                    return Found((long)request, (alliance, id) => new JsonObject
+                    {
+                        ["i"] = id,
+                        ["n"] = alliance["note"]["a"].DeepClone(),
+                        ["d"] = alliance["d"].DeepClone(),
+                        ["p"] = alliance["p"].DeepClone(),
+                        ["v"] = alliance["v"].DeepClone(),
+                        ["w"] = new JsonArray()
+                    });
+                case "GetAllianceNotes":
+                    return Notes(request as JsonArray);
+                case "UserNoteManager.GetNotes":
+                    var users = UserNotes(request["u"] as JsonArray);
+                    var alliances = Notes(request["a"] as JsonArray);
+                    return users.Count + alliances.Count == 0 ? null : new JsonObject { ["u"] = users, ["a"] = alliances, ["l"] = new JsonArray() };
+            }
+            var dto = request as JsonObject;
+            if (dto == null || !dto.ContainsKey("i") || !dto.ContainsKey("r"))
+                return null;
+            var own = Find((long)dto["i"]);
+            if (own == null)
+                return null;
+            // The game data comes along when the client's revision was behind before the command.
+            var behind = (long)dto["r"] < (long)own["d"]["r"];
+            var reply = Command(method, dto["o"], own, state);
+            if (reply == null && method != "Alliance.Refresh")
+                return null;
+            var answer = new JsonObject { ["e"] = State.RefreshTimeoutMs, ["f"] = State.RefreshUserNoteTimeoutMs };
+            if (behind)
+            {
+                answer["n"] = own["note"]["a"].DeepClone();
+                answer["d"] = own["d"].DeepClone();
+            }
+            if (reply is JsonObject value && value.Count > 0)
+                answer["o"] = value;
+            return answer;
+        }
+
+        public JsonNode Edit(string method, JsonObject request, State state)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// An alliance command on the user's own alliance: keeps what it sends in the alliance's
+        /// game data and gives its own result ("o"), an empty object when none; null when the
+        /// method is not one of them.
+        /// </summary>
+        private JsonNode Command(string method, JsonNode input, JsonObject alliance, State state)
+        {
+            var gameData = alliance["d"].AsObject();
+            var membership = gameData["m"].AsObject();
+            var members = membership["m"].AsArray();
+            switch (method)
+            {
+                case "Alliance.Refresh":
+                    return null;
+                case "Alliance.RemoveFromAlliance":
+                    Remove(members, m => (long)m["u"] == (long)input);
+                    break;
+                case "Alliance.ChangeRank":
+                    foreach (var member in members.Where(m => (long)m["u"] == (long)input["u"]))
+                        member["r"] = input["r"].DeepClone();
+                    if ((int)input["r"] == Leader)
+                        foreach (var member in members.Where(m => (long)m["u"] == state.UserId))
+                            member["r"] = state.GameData["aa"]["r"] = Deputy;
+                    break;
+                case "Alliance.SavePermissions":
+                    gameData["p"] = new JsonObject { ["p"] = input["p"].DeepClone() };
+                    break;
+                case "Alliance.AcceptRequest":
+                    var requested = new JsonObject { ["u"] = input.DeepClone(), ["r"] = Recruit, ["s"] = new JsonObject { ["d"] = Reply.Time(DateTime.UtcNow), ["s"] = 0 }, ["j"] = Reply.Time(DateTime.UtcNow) };
+                    Remove(membership["c"].AsArray(), r => (long)r["i"] == (long)input);
+                    members.Add(requested);
+                    Changed(alliance);
+                    return requested.DeepClone();
+                case "Alliance.DeclineRequest":
+                    Remove(membership["c"].AsArray(), r => (long)r["i"] == (long)input);
+                    break;
+                case "Alliance.DeclineAllRequests":
+                    membership["c"] = new JsonArray();
+                    break;
+                case "Alliance.CancelInvitation":
+                    Remove(membership["i"].AsArray(), i => (long)i["u"] == (long)input);
+                    break;
+                case "Alliance.UpdateSettings":
+                    var appearance = gameData["a"].AsObject();
+                    if (input["d"] != null)
+                        appearance["d"] = input["d"].DeepClone();
+                    if (input["e"] != null)
+                        appearance["e"] = input["e"].DeepClone();
+                    if (input["r"] != null)
+                        membership["r"] = input["r"].DeepClone();
+                    membership["n"] = input["n"].DeepClone();
+                    if (input["l"] != null)
+                        membership["a"] = input["l"].DeepClone();
+                    if (input["a"] != null)
+                        gameData["n"] = input["a"].DeepClone();
+                    break;
+                case "SetMembersPermittedToReturnTowerTroops":
+                    gameData["t"]["p"] = input.DeepClone();
+                    break;
+                case "SetMembersPermittedToReturnTowerTroopsFromSlots":
+                    gameData["t"]["ts"] = input.DeepClone();
+                    break;
+                default:
+                    return null;
+            }
+            Changed(alliance);
+            return new JsonObject();
+        }
+
+        private static void Remove(JsonArray list, Func<JsonNode, bool> which)
+        {
+            foreach (var item in list.Where(which).ToList())
+                list.Remove(item);
+        }
+
+        private static void Changed(JsonObject alliance)
+        {
+            alliance["d"]["r"] = (long)alliance["d"]["r"] + 1;
+            alliance["note"]["v"] = (long)alliance["note"]["v"] + 1;
+        }
+
+        private JsonNode Found(long id, Func<JsonObject, long, JsonNode> answer)
+        {
+            var alliance = Find(id);
+            return alliance == null ? null : answer(alliance, id);
+        }
+
+        private JsonObject Find(long id)
+        {
+            return _data["alliances"].AsArray().Select(a => a.AsObject()).FirstOrDefault(a => (long)a["note"]["i"] == id);
+        }
+
+        private JsonObject[] Own(State state)
+        {
+            var id = (long?)state.GameData["aa"]["i"];
+            return id == null ? new JsonObject[0] : new[] { Find(id.Value) };
+        }
+
+        private JsonArray Notes(JsonArray ids)
+        {
+            var wanted = ids == null ? new long[0] : ids.Select(i => (long)i).ToArray();
+            return new JsonArray(_data["alliances"].AsArray()
+                .Where(a => wanted.Contains((long)a["note"]["i"])).Select(a => a["note"].DeepClone()).ToArray());
+        }
+
+        private JsonArray UserNotes(JsonArray ids)
+        {
+            var wanted = ids == null ? new long[0] : ids.Select(i => (long)i).ToArray();
+            return new JsonArray(_data["users"].AsArray()
+                .Where(u => wanted.Contains((long)u["i"])).Select(u => u.DeepClone()).ToArray());
+        }
+
+        private JsonArray UserNotes(JsonObject alliance)
+        {
+            var membership = alliance["d"]["m"];
+            var ids = membership["m"].AsArray().Select(m => m["u"])
+                .Concat(membership["c"].AsArray().Select(r => r["i"]))
+                .Concat(membership["i"].AsArray().Select(i => i["u"]))
+                .Select(i => JsonValue.Create((long)i)).ToArray();
+            return UserNotes(new JsonArray(ids));
+        }
+    }
+}

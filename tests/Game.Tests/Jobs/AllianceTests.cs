@@ -1,0 +1,145 @@
+using System.Linq;
+using System.Reflection;
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Alliances.Data;
+using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Contextes.Core;
+using Assets.Mobile.ViewModel.Base;
+using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Military.Controls.Embassy;
+using Assets.Mobile.ViewModel.Military.Forms.AllianceMembers;
+using Assets.Mobile.ViewModel.Military.Forms.Embassy;
+using Assets.Mobile.Views.Base.Popups;
+using Assets.Mobile.Views.Military.Forms;
+using Game.Tests.Start;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The alliance's screens, reached as the Military program reaches them after the login, with
+    /// the user leading the alliance of stubs/GameServer/alliance-alliances.json (members 1001,
+    /// 1002 the deputy, 1003 a recruit; requests of 1004 and 1005; invitations of 1006 and 1007).
+    /// </summary>
+    public class AllianceTests
+    {
+        [Fact]
+        public void EmbassyShowsTheOwnAlliance() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var embassy = OpenEmbassy(session);
+            var info = AllianceInfo(embassy);
+            Assert.Equal("3", info.MembersQuantity.Value);
+            Assert.Equal("Iron Wolves", info.AllianceInfoHeader.AllianceName.Value);
+            Assert.True(embassy.ShowSettings);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ManagesMembersRanksAndRequests() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var form = OpenMembers(session);
+            Assert.Equal(3, form.Members.Members.Count);
+
+            // A member's rank (the row's set-rank button, then the popup's save).
+            Row(form, 1003).OnSetRank();
+            session.Frames(3);
+            var changeRank = LoggedIn.Opened<ChangeRankPopup>(p => p.IsOpened).Context;
+            changeRank.Ranks.Cast<RankListItemContext>().First(r => r.Rank == AllianceMemberRankId.Elite).OnSelect();
+            changeRank.OnSaveClick();
+            session.Until(() => Member(1003).RankId == AllianceMemberRankId.Elite);
+            Assert.Equal(AllianceMemberRankId.Elite, AppModel.UserNotes[1003].AllianceRankId);
+            session.Until(() => Row(form, 1003).RankId.Value == (int)AllianceMemberRankId.Elite);
+
+            // Removing a member, confirmed in the alert.
+            Row(form, 1003).OnRemove();
+            Answer(session, 0);
+            session.Until(() => Member(1003) == null);
+            session.Until(() => form.Members.Members.Count == 2);
+
+            // Join requests: one accepted, the rest declined.
+            Tab(session, form, MilitaryClanMembersFormContext.Tabs.Requests);
+            Assert.Equal(2, form.PlayersRequests.Requests.Count);
+            ((Assets.Mobile.ViewModel.Base.Forms.Embassy.Members.AllianceRequestsListItemContext)form.PlayersRequests.Requests[0]).OnAccept();
+            session.Until(() => Member(1004) != null);
+            form.PlayersRequests.OnDeclineAllClick();
+            session.Until(() => form.PlayersRequests.IsEmptyList);
+
+            // Invitations: one cancelled.
+            Tab(session, form, MilitaryClanMembersFormContext.Tabs.Invited);
+            Assert.Equal(2, form.InvitedPlayers.Invites.Count);
+            ((Assets.Mobile.ViewModel.Base.Forms.Embassy.Members.AllianceInvitesListItemContext)form.InvitedPlayers.Invites[0]).OnDecline();
+            session.Until(() => form.InvitedPlayers.Invites.Count == 1);
+            Assert.Equal(new[] { "Alliance.ChangeRank", "Alliance.RemoveFromAlliance", "Alliance.AcceptRequest", "Alliance.DeclineAllRequests", "Alliance.CancelInvitation" },
+                session.Server.Requests.Select(r => r.Method).Where(m => m.StartsWith("Alliance.") && m != "Alliance.Refresh"));
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The embassy building's tap (SectorBuildingInfoContext), once the alliance came in.
+        /// </summary>
+        internal static MilitaryEmbassyContext OpenEmbassy(LoggedIn session)
+        {
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+            using (var user = AppModel.ReadUser())
+                AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, user.Sector.GetBuildingByType(101, 0)));
+            session.Frames(4);
+            var embassy = LoggedIn.Opened<MilitaryEmbassyForm>(f => f.IsOpened).Context;
+            session.Until(() => AllianceInfo(embassy).MembersQuantity.Value != null);
+            return embassy;
+        }
+
+        internal static MilitaryAllianceInfoControl AllianceInfo(EmbassyContext embassy)
+        {
+            return (MilitaryAllianceInfoControl)embassy.Tabs.ElementAt((int)EmbassyContext.Tab.AllianceInfo);
+        }
+
+        /// <summary>
+        /// The alliance info's members button.
+        /// </summary>
+        internal static MilitaryClanMembersFormContext OpenMembers(LoggedIn session)
+        {
+            AllianceInfo(OpenEmbassy(session)).OnMembersOpen();
+            session.Frames(3);
+            var form = LoggedIn.Opened<MilitaryAllianceMembersForm>(f => f.IsOpened).Context;
+            session.Until(() => form.Members.Members.Count > 0);
+            return form;
+        }
+
+        internal static MilitaryClanMemberListItemContext Row(MilitaryClanMembersFormContext form, long userId)
+        {
+            return form.Members.Members.Cast<MilitaryClanMemberListItemContext>().First(m => m.Member.UserId == userId);
+        }
+
+        internal static AllianceMember Member(long userId)
+        {
+            using (var user = AppModel.ReadUser())
+                return user.Alliance.Membership.GetMember(userId);
+        }
+
+        /// <summary>
+        /// The tab bar's binding sets the form's TabIndex.
+        /// </summary>
+        internal static void Tab(LoggedIn session, MilitaryClanMembersFormContext form, MilitaryClanMembersFormContext.Tabs tab)
+        {
+            var index = (IntProperty)typeof(MilitaryClanMembersFormContext).GetField("TabIndex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            index.Set((int)tab);
+            session.Frames(2);
+        }
+
+        /// <summary>
+        /// Presses the open alert's button (0 the first).
+        /// </summary>
+        internal static void Answer(LoggedIn session, int button)
+        {
+            session.Frames(3);
+            var alert = LoggedIn.Opened<AlertPopup>(p => p.IsOpened).Context;
+            if (button == 0)
+                alert.FirstButtonClickCallback();
+            else
+                alert.SecondButtonClickCallback();
+        }
+    }
+}
