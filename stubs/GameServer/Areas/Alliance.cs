@@ -45,6 +45,26 @@ namespace GameServer.Areas
                         ["v"] = alliance["v"].DeepClone(),
                         ["w"] = new JsonArray()
                     });
+                case "Alliance.FindAppropriateAlliances":
+                    var ownId = (long?)state.GameData["aa"]["i"];
+                    var found = data["alliances"].AsArray().Where(a => (long)a["note"]["i"] != ownId)
+                        .Skip((int)request["f"]).Take((int)request["c"]).ToList();
+                    return new JsonObject
+                    {
+                        ["a"] = new JsonArray(found.Select(a => (JsonNode)new JsonObject
+                        {
+                            ["i"] = a["note"]["i"].DeepClone(),
+                            ["s"] = a["note"]["g"].DeepClone(),
+                            ["f"] = (int)a["d"]["m"]["l"] - a["d"]["m"]["m"].AsArray().Count,
+                            ["n"] = a["d"]["m"]["n"].DeepClone(),
+                            ["e"] = a["d"]["n"]["e"].DeepClone(),
+                            ["v"] = a["d"]["n"]["u"].DeepClone(),
+                            ["a"] = a["d"]["m"]["a"].DeepClone(),
+                            ["r"] = a["p"].DeepClone(),
+                            ["g"] = a["d"]["m"]["r"].DeepClone()
+                        }).ToArray()),
+                        ["n"] = new JsonArray(found.Select(a => a["note"].DeepClone()).ToArray())
+                    };
                 case "GetAllianceNotes":
                     return Notes(request as JsonArray);
                 case "UserNoteManager.GetNotes":
@@ -76,7 +96,28 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            var input = request["o"];
+            var own = Own(state).FirstOrDefault();
+            switch (method)
+            {
+                case "Alliance.Rename":
+                    var alliance = Find((long)input["i"]);
+                    alliance["note"]["a"] = input["n"].DeepClone();
+                    alliance["note"]["s"] = alliance["d"]["a"]["s"] = input["s"].DeepClone();
+                    Changed(alliance);
+                    break;
+                case "Alliance.Extend":
+                    var extension = StaticAlliance(state)["e"].AsArray().First(e => (int)e["i"] == (int)input["i"]);
+                    Find((long)input["a"])["d"]["m"]["l"] = extension["l"].DeepClone();
+                    Changed(Find((long)input["a"]));
+                    break;
+            }
             return null;
+        }
+
+        private static JsonObject StaticAlliance(State state)
+        {
+            return JsonNode.Parse(state.StaticDataJson)["al"].AsObject();
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using Assets.Core.Dependencies.Logging;
 using System.Reflection;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
@@ -8,6 +10,10 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceStatistics;
+using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
+using Assets.Core.Model.Gameplay.Alliances.Commands;
+using Assets.Mobile.Views.Base.Forms;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Controls.Embassy;
 using Assets.Mobile.ViewModel.Military.Forms.AllianceMembers;
@@ -29,17 +35,20 @@ namespace Game.Tests.Jobs
         [Fact]
         public void EmbassyShowsTheOwnAlliance() => Isolated.Run(() => LoggedIn.Run(session =>
         {
+            var faults = Faults();
             var embassy = OpenEmbassy(session);
             var info = AllianceInfo(embassy);
             Assert.Equal("3", info.MembersQuantity.Value);
             Assert.Equal("Iron Wolves", info.AllianceInfoHeader.AllianceName.Value);
             Assert.True(embassy.ShowSettings);
             Assert.Empty(session.Errors);
+            Assert.Empty(faults);
         }));
 
         [Fact]
         public void ManagesMembersRanksAndRequests() => Isolated.Run(() => LoggedIn.Run(session =>
         {
+            var faults = Faults();
             var form = OpenMembers(session);
             Assert.Equal(3, form.Members.Members.Count);
 
@@ -75,7 +84,115 @@ namespace Game.Tests.Jobs
             Assert.Equal(new[] { "Alliance.ChangeRank", "Alliance.RemoveFromAlliance", "Alliance.AcceptRequest", "Alliance.DeclineAllRequests", "Alliance.CancelInvitation" },
                 session.Server.Requests.Select(r => r.Method).Where(m => m.StartsWith("Alliance.") && m != "Alliance.Refresh"));
             Assert.Empty(session.Errors);
+            Assert.Empty(faults);
         }));
+
+        [Fact]
+        public void SavesRankPermissions() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            // A member row's ranks button; each switch saves at once.
+            Row(OpenMembers(session), 1002).OnOpenRanksSetting();
+            session.Frames(3);
+            var form = LoggedIn.Opened<MilitaryRankPermissionsListForm>(f => f.IsOpened).Context;
+            var deputy = form.PermissionsItems.Cast<RankPermissionsItemContext>().First(r => r.RankId.Value == (int)AllianceMemberRankId.Deputy);
+            Assert.Equal(5, deputy.Permissions.Count);
+            deputy.Permissions.Cast<PermissionContext>().First(p => p.Type == AlliancePermissionType.Statistics).OnClick();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return !user.Alliance.Permissions.HasPermission(AllianceMemberRankId.Deputy, AlliancePermissionType.Statistics); });
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void EditsTheAllianceSettings() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var embassy = OpenEmbassy(session);
+            embassy.OpenSettings();
+            session.Frames(3);
+            var settings = LoggedIn.Opened<AllianceSettingsForm>(f => f.IsOpened).Context;
+            Assert.Equal("We hold the north ridge.", settings.Description.Value);
+            Assert.True(settings.Languages.Count >= 2);
+
+            // One more member slot, bought for gold after the confirmation.
+            settings.OnExtend();
+            session.Frames(3);
+            LoggedIn.Opened<PurchaseConfirmationPopup>(p => p.IsOpened).Context.OnOkClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Alliance.Extend"));
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(30, user.Resources.Raw.GoldMoney);
+
+            settings.Description.Set("Hold the line.");
+            settings.OnSave();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Appearance.Description == "Hold the line."; });
+            // The alliance's refresh (on the server's alliance note) brings the new limit.
+            new AllianceRefreshCmd().Execute();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Membership.MembersLimit == 25; });
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void FindsAndViewsAnotherAlliance() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            // The embassy's alliances tab, its "enter" list of alliances that take members.
+            var embassy = OpenEmbassy(session);
+            embassy.Tabs.TabIndex.Set((int)EmbassyContext.Tab.Alliances);
+            session.Frames(2);
+            var alliances = (AlliancesTabContext)embassy.Tabs[(int)EmbassyContext.Tab.Alliances];
+            alliances.Tabs.TabIndex.Set((int)AlliancesTabContext.Tab.EnterToAlliance);
+            var list = (EnterImmediatelyTabContext)alliances.Tabs[(int)AlliancesTabContext.Tab.EnterToAlliance];
+            session.Until(() => list.Alliances.Count == 2);
+
+            // A row opens the alliance's description, whose info control visits it.
+            list.Alliances.Cast<AllianceListItemContext>().First(a => a.AllianceId == 502).OnClick();
+            session.Frames(3);
+            var description = LoggedIn.Opened<MilitaryAllianceDescriptionForm>(f => f.IsOpened).Context;
+            session.Until(() => description.AllianceInfo.MembersQuantity.Value == "2");
+            Assert.Equal("Red Dawn", description.AllianceInfo.AllianceInfoHeader.AllianceName.Value);
+
+            // Its info button: the visited alliance's header and description.
+            description.AllianceInfo.OnInfoOpen();
+            session.Frames(3);
+            var info = LoggedIn.Opened<AllianceInfoForm>(f => f.IsOpened).Context;
+            session.Until(() => info.Description.Value == "Training alliance for new players.");
+            Assert.Equal("RD", info.AllianceInfoHeader.ShortName.Value);
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void ShowsTheMembersStatistics() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            AllianceInfo(OpenEmbassy(session)).OnStatisticsOpen();
+            session.Frames(3);
+            var statistics = LoggedIn.Opened<AllianceStatisticsForm>(f => f.IsOpened).Context;
+            Assert.Equal(2, statistics.StatisticsItems.Count);
+            // Sorted by power, the deputy's 1300 comes before the leader's 500.
+            statistics.SortType.OnSelectItem((int)AllianceStatisticsContext.SortTypes.Power);
+            session.Frames(2);
+            Assert.Equal(new double[] { 1300, 500 }, statistics.StatisticsItems.Cast<MemberStatisticsItemContext>().Select(i => i.CurrentValue.Value));
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        /// <summary>
+        /// The exceptions that the program's own log reports from here on (a refresh or a
+        /// command's callback that threw).
+        /// </summary>
+        internal static List<string> Faults()
+        {
+            var faults = new List<string>();
+            UnityLogger.LogAdded += line =>
+            {
+                if (line.Contains("Exception:"))
+                    lock (faults)
+                        faults.Add(line);
+            };
+            return faults;
+        }
 
         /// <summary>
         /// The embassy building's tap (SectorBuildingInfoContext), once the alliance came in.
