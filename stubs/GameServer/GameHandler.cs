@@ -96,7 +96,7 @@ namespace GameServer
 
             string user;
             string note;
-            var signInLists = new Dictionary<string, string>();
+            var signInLists = new Dictionary<string, JsonArray>();
             lock (_state.Sync)
             {
                 _state.SessionId = Guid.NewGuid().ToString("N");
@@ -106,7 +106,8 @@ namespace GameServer
                 foreach (var area in _areas)
                     if (area.Answer("SignIn2", null, _state) is JsonObject part)
                         foreach (var list in part.ToList())
-                            signInLists[list.Key] = list.Value.ToJsonString();
+                            foreach (var item in list.Value.AsArray())
+                                (signInLists.TryGetValue(list.Key, out var items) ? items : signInLists[list.Key] = new JsonArray()).Add(item.DeepClone());
             }
 
             var result = new JsonObject
@@ -129,7 +130,7 @@ namespace GameServer
             };
             // The lists the client reads without a null check (SignInParameters...) come empty.
             foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
-                result[list] = signInLists.TryGetValue(list, out var items) ? JsonNode.Parse(items) : new JsonArray();
+                result[list] = signInLists.TryGetValue(list, out var items) ? items : new JsonArray();
             result["rp"] = new JsonObject();
             return new JsonObject { ["l"] = result, ["s"] = staticKnown ? null : JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
         }

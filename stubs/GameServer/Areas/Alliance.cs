@@ -15,6 +15,7 @@ namespace GameServer.Areas
         private const int Leader = 10;
         private const int Deputy = 20;
         private const int Recruit = 80;
+        private const int Trainee = 90;
 
         private JsonObject _data;
 
@@ -24,7 +25,40 @@ namespace GameServer.Areas
             switch (method)
             {
                 case "SignIn2":
-                    return new JsonObject { ["y"] = new JsonArray(Own(state).Select(a => a["note"].DeepClone()).ToArray()) };
+                    // The academy's invite (the sign-in parameters of its feature) and the notes of the user's alliance.
+                    return new JsonObject
+                    {
+                        ["z"] = new JsonArray("academy_invite_enabled", "ask_join_academy_delay_seconds:0", "ask_join_academy_user_level:1"),
+                        ["y"] = new JsonArray(Own(state).Select(a => a["note"].DeepClone()).ToArray())
+                    };
+                case "LeaveAlliance":
+                    return Leave(Find((long)request), state);
+                case "CancelDeleteAlliance":
+                    var deleted = Find((long)request)["d"].AsObject();
+                    deleted["d"] = false;
+                    deleted.Remove("e");
+                    Changed(Find((long)request));
+                    return new JsonObject();
+                case "Alliance.AddRequest":
+                    var requested = Find((long)request["a"]);
+                    var date = Reply.Time(DateTime.UtcNow);
+                    requested["d"]["m"]["c"].AsArray().Add(new JsonObject { ["i"] = state.UserId, ["d"] = date });
+                    var sent = new JsonObject { ["i"] = request["a"].DeepClone(), ["d"] = date };
+                    state.GameData["aa"]["a"].AsArray().Add(sent.DeepClone());
+                    Changed(requested);
+                    return new JsonObject { ["r"] = sent };
+                case "Alliance.JoinAcademy":
+                    var academy = Find((long)request["i"]);
+                    academy["d"]["m"]["m"].AsArray().Add(new JsonObject { ["u"] = state.UserId, ["r"] = Trainee, ["s"] = new JsonObject { ["d"] = Reply.Time(DateTime.UtcNow), ["s"] = 0 }, ["j"] = Reply.Time(DateTime.UtcNow) });
+                    var membership = state.GameData["aa"].AsObject();
+                    membership["i"] = academy["note"]["i"].DeepClone();
+                    membership["r"] = Trainee;
+                    membership["t"] = true;
+                    Changed(academy);
+                    return new JsonObject();
+                case "Alliance.RespondJoinAcademy":
+                    state.GameData["cd"]["ja"] = Reply.Time(DateTime.UtcNow);
+                    return new JsonObject();
                 case "GetAlliance":
                     return Found((long)request, (alliance, id) => new JsonObject
                     {
@@ -97,9 +131,42 @@ namespace GameServer.Areas
         public JsonNode Edit(string method, JsonObject request, State state)
         {
             var input = request["o"];
-            var own = Own(state).FirstOrDefault();
             switch (method)
             {
+                case "CreateAlliance":
+                    var id = _data["alliances"].AsArray().Max(a => (long)a["note"]["i"]) + 1;
+                    var now = Reply.Time(DateTime.UtcNow);
+                    var note = new JsonObject
+                    {
+                        ["i"] = id, ["g"] = 0, ["v"] = 1, ["o"] = state.UserId, ["a"] = input["n"].DeepClone(), ["f"] = input["f"].DeepClone(),
+                        ["m"] = 1, ["l"] = 20, ["n"] = 1, ["u"] = 1, ["s"] = input["s"].DeepClone(), ["y"] = new JsonObject { ["e"] = false, ["u"] = 0 }, ["b"] = now
+                    };
+                    _data["alliances"].AsArray().Add(new JsonObject
+                    {
+                        ["note"] = note.DeepClone(), ["p"] = 0, ["v"] = 0,
+                        ["d"] = new JsonObject
+                        {
+                            ["r"] = 1, ["d"] = false, ["c"] = false, ["b"] = now,
+                            ["a"] = new JsonObject { ["s"] = input["s"].DeepClone(), ["d"] = "", ["e"] = "", ["f"] = input["f"].DeepClone() },
+                            ["m"] = new JsonObject
+                            {
+                                ["m"] = new JsonArray(new JsonObject { ["u"] = state.UserId, ["r"] = Leader, ["c"] = true, ["d"] = true, ["s"] = new JsonObject { ["d"] = now, ["s"] = 0 }, ["j"] = now }),
+                                ["l"] = 20, ["n"] = true, ["a"] = 1, ["c"] = new JsonArray(), ["i"] = new JsonArray(), ["d"] = new JsonObject()
+                            },
+                            ["x"] = new JsonObject { ["s"] = new JsonArray() }, ["w"] = new JsonObject { ["k"] = new JsonArray(), ["r"] = new JsonArray() },
+                            ["t"] = new JsonObject { ["t"] = new JsonArray(), ["l"] = new JsonObject(), ["p"] = new JsonArray(), ["ts"] = new JsonArray() },
+                            ["h"] = new JsonObject { ["l"] = true, ["a"] = new JsonArray() }, ["n"] = new JsonObject { ["e"] = false, ["u"] = 0 },
+                            ["p"] = new JsonObject { ["p"] = StaticAlliance(state)["rp"].DeepClone() }
+                        }
+                    });
+                    var created = state.GameData["aa"].AsObject();
+                    created["i"] = id;
+                    created["r"] = Leader;
+                    return new JsonObject { ["i"] = id, ["n"] = note };
+                case "Alliance.CancelRequest":
+                    Remove(state.GameData["aa"]["a"].AsArray(), r => (long)r["i"] == (long)input);
+                    Remove(Find((long)input)["d"]["m"]["c"].AsArray(), r => (long)r["i"] == state.UserId);
+                    break;
                 case "Alliance.Rename":
                     var alliance = Find((long)input["i"]);
                     alliance["note"]["a"] = input["n"].DeepClone();
@@ -176,6 +243,16 @@ namespace GameServer.Areas
                     if (input["a"] != null)
                         gameData["n"] = input["a"].DeepClone();
                     break;
+                case "Alliance.SendMessage":
+                    // The day's count of the sender's rank; the text and its ranks kept beside.
+                    var leader = (int?)members.First(m => (long)m["u"] == state.UserId)["r"] == Leader;
+                    var sent = gameData["y"] as JsonObject ?? new JsonObject { ["l"] = 0, ["d"] = 0 };
+                    sent["t"] = Reply.Time(DateTime.UtcNow);
+                    sent[leader ? "l" : "d"] = (int)sent[leader ? "l" : "d"] + 1;
+                    gameData["y"] = sent;
+                    Messages(alliance).Add(input.DeepClone());
+                    Changed(alliance);
+                    return new JsonObject { ["l"] = sent["l"].DeepClone(), ["d"] = sent["d"].DeepClone() };
                 case "SetMembersPermittedToReturnTowerTroops":
                     gameData["t"]["p"] = input.DeepClone();
                     break;
@@ -187,6 +264,40 @@ namespace GameServer.Areas
             }
             Changed(alliance);
             return new JsonObject();
+        }
+
+        /// <summary>
+        /// The leader leaving starts the alliance's deletion (a day on); any other member leaves it.
+        /// </summary>
+        private static JsonNode Leave(JsonObject alliance, State state)
+        {
+            var membership = state.GameData["aa"].AsObject();
+            var time = DateTime.UtcNow;
+            if ((int?)membership["r"] == Leader)
+            {
+                time = time.AddDays(1);
+                alliance["d"]["d"] = true;
+                alliance["d"]["e"] = Reply.Time(time);
+            }
+            else
+            {
+                Remove(alliance["d"]["m"]["m"].AsArray(), m => (long)m["u"] == state.UserId);
+                membership["o"] = membership["i"].DeepClone();
+                membership["i"] = null;
+                membership["r"] = null;
+            }
+            Changed(alliance);
+            return new JsonObject { ["t"] = Reply.Time(time) };
+        }
+
+        /// <summary>
+        /// The alliance's broadcast messages as the client sent them (text and ranks).
+        /// </summary>
+        private static JsonArray Messages(JsonObject alliance)
+        {
+            if (!(alliance["messages"] is JsonArray messages))
+                alliance["messages"] = messages = new JsonArray();
+            return messages;
         }
 
         private static void Remove(JsonArray list, Func<JsonNode, bool> which)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using Assets.Core.Dependencies.Logging;
 using System.Reflection;
 using Assets.Core.Model;
@@ -10,6 +11,7 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceStatistics;
 using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
 using Assets.Core.Model.Gameplay.Alliances.Commands;
@@ -20,6 +22,7 @@ using Assets.Mobile.ViewModel.Military.Forms.AllianceMembers;
 using Assets.Mobile.ViewModel.Military.Forms.Embassy;
 using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.Views.Military.Forms;
+using Assets.Mobile.Views.Military.Popups;
 using Game.Tests.Start;
 using Xunit;
 
@@ -178,6 +181,146 @@ namespace Game.Tests.Jobs
             Assert.Empty(faults);
         }));
 
+        [Fact]
+        public void BroadcastsAMessageToRanks() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            // The members form's "write to all" (bound to the protected OnWriteToAll).
+            var members = OpenMembers(session).Members;
+            members.GetType().GetMethod("OnWriteToAll", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(members, null);
+            session.Frames(3);
+            var recipients = LoggedIn.Opened<AllianceMessageRecipientsPopup>(p => p.IsOpened).Context;
+            Assert.True(recipients.Ranks.Count >= 2);
+            foreach (var rank in recipients.Ranks.Cast<RankCheckerItemContext>().Where(r => r.RankId != AllianceMemberRankId.Deputy))
+                rank.OnClick();
+            recipients.OnWrite();
+            session.Frames(3);
+            var form = LoggedIn.Opened<AllianceBroadcastMessageForm>(f => f.IsOpened).Context;
+            Assert.Equal(3, form.AvailableMessageCount.Value);
+
+            form.TextMessageToSend.Set(" Muster at dawn. ");
+            form.OnSend();
+            session.Until(() => form.TextMessageToSend.Value == string.Empty);
+            Assert.Contains("{\"t\":\"Muster at dawn.\",\"r\":[20]}", session.Server.Requests.Last(r => r.Method == "Alliance.SendMessage").Body);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(1, user.Alliance.Message.LeaderDailyMessagesSent);
+            form.MarkAsDirty();
+            session.Frames(2);
+            Assert.Equal(2, form.AvailableMessageCount.Value);
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void TheLeaderLeavingDeletesTheAllianceUntilRestored() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var form = OpenMembers(session);
+            Row(form, 1001).OnRemove();
+            Answer(session, 0);
+            session.Until(() => form.Members.ShowCountdown);
+            using (var user = AppModel.ReadUser())
+                Assert.True(user.Alliance.DeletionInProgress && user.Alliance.DeletionTime > AppModel.ServerTime.UtcNow);
+
+            // The countdown's restore button (bound to the protected OnCancelClanDeletion).
+            form.Members.GetType().GetMethod("OnCancelClanDeletion", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.Members, null);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return !user.Alliance.DeletionInProgress; });
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void JoinsATrainingAllianceFromTheInvite() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            // Without an alliance, the main scene asks to join an academy once the session began.
+            session.Until(() => LoggedIn.Opened<MilitaryJoinAcademyPopup>(p => p.IsOpened) != null);
+            var invite = LoggedIn.Opened<MilitaryJoinAcademyPopup>(p => p.IsOpened).Context;
+            session.Until(() => invite.AllianceName.Value == "[IW] Iron Wolves");
+            invite.OnAcceptInvite();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.LastJoinAcademyAskTime != null; });
+            Assert.Equal(new[] { "Alliance.JoinAcademy", "Alliance.RespondJoinAcademy" }, session.Server.Requests.Select(r => r.Method).Where(m => m.Contains("Academy")));
+            Assert.Equal(501, (long)session.Server.State.GameData["aa"]["i"]);
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }, WithoutAlliance));
+
+        [Fact]
+        public void CreatesAnAllianceAndRefusesAnEmptyName() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var embassy = OpenEmbassy(session, false);
+            embassy.Tabs.TabIndex.Set((int)EmbassyContext.Tab.CreateAlliance);
+            session.Frames(2);
+            var create = (CreateAllianceContext)embassy.Tabs[(int)EmbassyContext.Tab.CreateAlliance];
+
+            // An empty name: the name check refuses it in a message and nothing goes out.
+            create.OnCreateAllianceClick();
+            Confirm(session);
+            Answer(session, 0);
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "CreateAlliance");
+
+            create.AllianceName.Set("Night Watch");
+            create.AllianceAbb.Set("NW");
+            create.OnCreateAllianceClick();
+            Confirm(session);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal("Night Watch", user.Alliance.Name);
+                Assert.Equal(AllianceMemberRankId.Leader, user.Alliance.UserRankId);
+                Assert.Equal(30, user.Resources.Raw.GoldMoney);
+            }
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }, WithoutAlliance));
+
+        [Fact]
+        public void SendsAndCancelsAJoinRequest() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var embassy = OpenEmbassy(session, false);
+            embassy.Tabs.TabIndex.Set((int)EmbassyContext.Tab.Alliances);
+            session.Frames(2);
+            var alliances = (AlliancesTabContext)embassy.Tabs[(int)EmbassyContext.Tab.Alliances];
+            alliances.Tabs.TabIndex.Set((int)AlliancesTabContext.Tab.EnterToAlliance);
+            var list = (EnterImmediatelyTabContext)alliances.Tabs[(int)AlliancesTabContext.Tab.EnterToAlliance];
+            session.Until(() => list.Alliances.Count == 3);
+
+            var steel = list.Alliances.Cast<AllianceListItemContext>().First(a => a.AllianceId == 503);
+            steel.AllianceNote.OnSendRequest();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.UserAllianceRequests.Count == 1; });
+            Answer(session, 0);
+
+            // The alliance's description offers to cancel the request.
+            steel.OnClick();
+            session.Frames(3);
+            var description = LoggedIn.Opened<MilitaryAllianceDescriptionForm>(f => f.IsOpened).Context;
+            session.Until(() => description.CanCancelRequest);
+            description.OnCancelRequest();
+            session.Until(() => !description.CanCancelRequest);
+            Assert.Empty(session.Server.State.GameData["aa"]["a"].AsArray());
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }, WithoutAlliance));
+
+        /// <summary>
+        /// The user of the data files without the alliance.
+        /// </summary>
+        internal static void WithoutAlliance(global::GameServer.State state)
+        {
+            state.GameData["aa"] = new JsonObject { ["a"] = new JsonArray(), ["n"] = new JsonArray(), ["e"] = new JsonArray(), ["ms"] = new JsonArray() };
+        }
+
+        /// <summary>
+        /// Confirms the gold purchase that the open confirmation asks for.
+        /// </summary>
+        internal static void Confirm(LoggedIn session)
+        {
+            session.Frames(3);
+            LoggedIn.Opened<PurchaseConfirmationPopup>(p => p.IsOpened).Context.OnOkClick();
+        }
+
         /// <summary>
         /// The exceptions that the program's own log reports from here on (a refresh or a
         /// command's callback that threw).
@@ -197,14 +340,14 @@ namespace Game.Tests.Jobs
         /// <summary>
         /// The embassy building's tap (SectorBuildingInfoContext), once the alliance came in.
         /// </summary>
-        internal static MilitaryEmbassyContext OpenEmbassy(LoggedIn session)
+        internal static MilitaryEmbassyContext OpenEmbassy(LoggedIn session, bool hasAlliance = true)
         {
-            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance == hasAlliance; });
             using (var user = AppModel.ReadUser())
                 AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, user.Sector.GetBuildingByType(101, 0)));
             session.Frames(4);
             var embassy = LoggedIn.Opened<MilitaryEmbassyForm>(f => f.IsOpened).Context;
-            session.Until(() => AllianceInfo(embassy).MembersQuantity.Value != null);
+            session.Until(() => !hasAlliance || AllianceInfo(embassy).MembersQuantity.Value != null);
             return embassy;
         }
 

@@ -32,7 +32,11 @@ namespace Game.Tests.Start
             Server = server;
         }
 
-        public static void Run(Action<LoggedIn> test)
+        /// <summary>
+        /// prepare, when given, changes the stand-in's state before the program starts (another
+        /// user's data than the data files give).
+        /// </summary>
+        public static void Run(Action<LoggedIn> test, Action<global::GameServer.State> prepare = null)
         {
             var folder = Directory.CreateTempSubdirectory("game-client-test").FullName;
             Application.persistentDataPath = Path.Combine(folder, "persistent");
@@ -40,6 +44,9 @@ namespace Game.Tests.Start
             using (var server = new Network.StandInServer())
             {
                 var session = new LoggedIn(server);
+                if (prepare != null)
+                    lock (server.State.Sync)
+                        prepare(server.State);
                 var loggedIn = false;
                 UnityLogger.LogAdded += line =>
                 {
