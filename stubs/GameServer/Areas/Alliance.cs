@@ -16,6 +16,8 @@ namespace GameServer.Areas
         private const int Deputy = 20;
         private const int Recruit = 80;
         private const int Trainee = 90;
+        private const int BonusActive = 2;
+        private const int BonusApplied = 3;
 
         private JsonObject _data;
 
@@ -25,10 +27,10 @@ namespace GameServer.Areas
             switch (method)
             {
                 case "SignIn2":
-                    // The academy's invite (the sign-in parameters of its feature) and the notes of the user's alliance.
+                    // The academy's invite and the alliance's help (the sign-in parameters of the features) and the notes of the user's alliance.
                     return new JsonObject
                     {
-                        ["z"] = new JsonArray("academy_invite_enabled", "ask_join_academy_delay_seconds:0", "ask_join_academy_user_level:1"),
+                        ["z"] = new JsonArray("academy_invite_enabled", "ask_join_academy_delay_seconds:0", "ask_join_academy_user_level:1", "alliance_help_enabled"),
                         ["y"] = new JsonArray(Own(state).Select(a => a["note"].DeepClone()).ToArray())
                     };
                 case "LeaveAlliance":
@@ -166,6 +168,32 @@ namespace GameServer.Areas
                 case "Alliance.CancelRequest":
                     Remove(state.GameData["aa"]["a"].AsArray(), r => (long)r["i"] == (long)input);
                     Remove(Find((long)input)["d"]["m"]["c"].AsArray(), r => (long)r["i"] == state.UserId);
+                    break;
+                case "AllianceHelp.AddRequest":
+                    // The request goes to the alliance's list; the user's own keeps its personal id.
+                    var help = Find((long)state.GameData["aa"]["i"]);
+                    var requestId = help["d"]["f"]["r"].AsArray().Select(r => (long)r["i"]).DefaultIfEmpty(0).Max() + 1;
+                    help["d"]["f"]["r"].AsArray().Add(new JsonObject
+                    {
+                        ["i"] = requestId, ["u"] = state.UserId, ["t"] = input["t"].DeepClone(), ["s"] = input["s"].DeepClone(),
+                        ["c"] = Reply.Time(DateTime.UtcNow), ["n"] = 0, ["r"] = new JsonArray(), ["o"] = input["r"]?.DeepClone()
+                    });
+                    var own = state.GameData["aa"]["ah"].AsObject();
+                    own["r"].AsArray().Add(new JsonObject
+                    {
+                        ["i"] = requestId, ["p"] = input["p"].DeepClone(), ["t"] = input["t"].DeepClone(), ["st"] = 1, ["im"] = input["i"].DeepClone(),
+                        ["s"] = input["s"].DeepClone(), ["c"] = Reply.Time(DateTime.UtcNow), ["r"] = new JsonArray()
+                    });
+                    own["n"] = (long)input["p"] + 1;
+                    Changed(help);
+                    return new JsonObject { ["i"] = requestId };
+                case "AllianceAchievement.ApplyBonus":
+                    var achievement = state.GameData["pd"]["ex"].AsArray().First(a => (int)a["t"] == (int)input);
+                    foreach (var level in achievement["i"].AsObject().Select(l => l.Value).Where(l => (int)l["b"] == BonusActive))
+                    {
+                        level["b"] = BonusApplied;
+                        level["u"] = state.GameData["aa"]["i"].DeepClone();
+                    }
                     break;
                 case "Alliance.Rename":
                     var alliance = Find((long)input["i"]);

@@ -5,12 +5,17 @@ using Assets.Core.Dependencies.Logging;
 using System.Reflection;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Achievements;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests;
+using Assets.Core.Model.Gameplay.Alliances.Help.Data;
+using Assets.Mobile.Views.Base.Popups.AllianceHelp;
+using Assets.Mobile.ViewModel.Base.Forms.Embassy.EmbassyItems;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceStatistics;
 using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
@@ -303,6 +308,59 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }, WithoutAlliance));
+
+        [Fact]
+        public void TakesAnAchievementsPersonalBonus() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var info = AllianceInfo(OpenEmbassy(session));
+            Assert.Equal(2, info.Achievements.Count);
+            var steel = info.Achievements.Cast<AchieveItemContext>().First(a => a.TypeId.Value == (int)AllianceAchievementTypeId.BrotherhoodOfSteel);
+            Assert.Equal(2, steel.Level.Value);
+            Assert.True(steel.HasUserBonus);
+
+            steel.OnCliCk();
+            session.Frames(3);
+            var popup = LoggedIn.Opened<AllianceAchievementPopup>(p => p.IsOpened).Context;
+            Assert.True(popup.ShowPersonalReward);
+            Assert.Equal("Train 2000 troops", popup.DescriptionText.Value);
+            popup.GetReward();
+            session.Until(() => !steel.HasUserBonus);
+            Assert.Equal(3, (int)session.Server.State.GameData["pd"]["ex"][0]["i"]["2"]["b"]);
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void AsksTheAllianceForReinforcementOnceAtATime() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var embassy = OpenEmbassy(session);
+            embassy.Tabs.TabIndex.Set((int)EmbassyContext.Tab.Requests);
+            session.Frames(2);
+            var requests = ((AllianceHelpRequestsContext)embassy.Tabs[(int)EmbassyContext.Tab.Requests]).Reinforcement;
+            session.Until(() => requests.AllianceHelpRequests.Count == 2);
+
+            requests.OpenPopup();
+            session.Frames(3);
+            var ask = LoggedIn.Opened<ReinforcementAllianceHelpPopup>(p => p.IsOpened).Context;
+            Assert.Equal(3, ask.TimeItems.Count);
+            ask.Description.Set("Hold the bridge");
+            ask.OnCreateClick();
+            session.Until(() => requests.AllianceHelpRequests.Count == 3);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Help.GetUserRequestsByTypeId(AllianceHelpRequestTypeId.Reinforcement, true).Single().Id == 73; });
+            Assert.Contains("\"s\":\"Hold the bridge\"", session.Server.Requests.Single(r => r.Method == "AllianceHelp.AddRequest").Body);
+
+            // One request of the kind at a time: the second ends in the limit's message.
+            requests.OpenPopup();
+            session.Until(() => LoggedIn.Opened<ReinforcementAllianceHelpPopup>(p => p.IsOpened) != null);
+            LoggedIn.Opened<ReinforcementAllianceHelpPopup>(p => p.IsOpened).Context.OnCreateClick();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
+            Assert.Single(session.Server.Requests, r => r.Method == "AllianceHelp.AddRequest");
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
 
         /// <summary>
         /// The user of the data files without the alliance.
