@@ -58,6 +58,10 @@ namespace GameServer.Areas
                     membership["t"] = true;
                     Changed(academy);
                     return new JsonObject();
+                case "AllianceMission.SetUserAllianceMissionState":
+                    foreach (var mission in state.GameData["aa"]["ms"].AsArray().Where(m => (long)m["a"] == (long)request["a"] && (long)m["m"] == (long)request["m"]))
+                        mission["s"] = request["s"].DeepClone();
+                    return new JsonObject();
                 case "Alliance.RespondJoinAcademy":
                     state.GameData["cd"]["ja"] = Reply.Time(DateTime.UtcNow);
                     return new JsonObject();

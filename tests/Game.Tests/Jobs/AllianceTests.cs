@@ -9,9 +9,12 @@ using Assets.Core.Model.Gameplay.Achievements;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
+using Assets.Mobile.ViewModel.Base.Forms.GlobalEvents;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Mobile.Views.Base.Popups.AllianceHelp;
@@ -358,6 +361,48 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
             Assert.Single(session.Server.Requests, r => r.Method == "AllianceHelp.AddRequest");
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void SendingResourcesNeedsTheTransportService() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            // Without the transport service the row's button offers the technology instead.
+            Row(OpenMembers(session), 1002).OnSendResources();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
+            Answer(session, 1);
+            session.Frames(3);
+            Assert.Null(LoggedIn.Opened<IFormState>(f => f.Type == FormType.SendResourcesForm && f.IsOpened));
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method.StartsWith("Unit"));
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void ShowsTheCompletedMissionOnce() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            // The main scene's events button opens the selector; its alliance mission opens the form.
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance; });
+            AppViewModel.Forms.Open(FormType.TournamentSelectorForm);
+            session.Frames(3);
+            var selector = LoggedIn.Opened<MilitaryTournamentSelectorForm>(f => f.IsOpened).Context;
+            Assert.Equal(1, selector.AllianceMissions.Count);
+            ((GlobalEventAllianceMissionItemContext)selector.AllianceMissions[0]).Click();
+            session.Frames(3);
+            var mission = LoggedIn.Opened<MilitaryAllianceMissionForm>(f => f.IsOpened).Context;
+            Assert.True(mission.MissionCompleted);
+
+            // Its outro is shown once: the user's mission state goes to the server.
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Missions.GetUserAllianceMission(501, 2).State == AllianceMissionState.OutroShown; });
+            Assert.Equal((int)AllianceMissionState.OutroShown, (int)session.Server.State.GameData["aa"]["ms"][1]["s"]);
+
+            mission.Tabs.TabIndex.Set((int)AllianceMissionContext.Tab.Ratings);
+            session.Frames(2);
+            Assert.Equal(3, ((AllianceMissionRatings)mission.Tabs[(int)AllianceMissionContext.Tab.Ratings]).Members.Count);
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
