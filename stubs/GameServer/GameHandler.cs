@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -96,18 +97,11 @@ namespace GameServer
 
             string user;
             string note;
-            var signInLists = new Dictionary<string, JsonArray>();
             lock (_state.Sync)
             {
                 _state.SessionId = Guid.NewGuid().ToString("N");
                 user = _state.User.ToJsonString();
                 note = OwnNote().ToJsonString();
-                // An area's own lists of the sign-in (the notes it knows of): its answer to SignIn2.
-                foreach (var area in _areas)
-                    if (area.Answer("SignIn2", null, _state) is JsonObject part)
-                        foreach (var list in part.ToList())
-                            foreach (var item in list.Value.AsArray())
-                                (signInLists.TryGetValue(list.Key, out var items) ? items : signInLists[list.Key] = new JsonArray()).Add(item.DeepClone());
             }
 
             var result = new JsonObject
@@ -130,8 +124,11 @@ namespace GameServer
             };
             // The lists the client reads without a null check (SignInParameters...) come empty.
             foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
-                result[list] = signInLists.TryGetValue(list, out var items) ? items : new JsonArray();
+                result[list] = new JsonArray();
             result["rp"] = new JsonObject();
+            // The areas' own sign-in lists (signin.<area>.json: the quests' definitions...) are merged in.
+            foreach (var file in Directory.GetFiles(_state.Directory, "signin.*.json").OrderBy(f => f, StringComparer.Ordinal))
+                State.Merge(result, JsonNode.Parse(File.ReadAllText(file)).AsObject());
             return new JsonObject { ["l"] = result, ["s"] = staticKnown ? null : JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
         }
 

@@ -1,9 +1,10 @@
 // Stand-in of the game's server: the alliance area. The user's own alliance and the others it
-// knows (alliance-alliances.json: each alliance's note, rating and game data, and the notes of
-// their members) are kept in memory; an alliance command keeps what the client sends in its
-// alliance's game data and moves its revision on, so that the next refresh gives it back. The
-// user's own membership is user.alliance.json (the game data's "aa"), the static alliance data
-// static.alliance.json. It computes no game rules: the client's own code decides.
+// knows (alliance-alliances.json: each alliance's note, rating and game data, its city's location
+// and note, and the notes of their members) are kept in memory; an alliance command keeps what the
+// client sends in its alliance's game data and moves its revision on, so that the next refresh
+// gives it back. The user's own membership is user.alliance.json (the game data's "aa"), the
+// static alliance data static.alliance.json, the sign-in's alliance note and feature parameters
+// signin.alliance.json. It computes no game rules: the client's own code decides.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -26,13 +27,6 @@ namespace GameServer.Areas
             var data = _data ?? (_data = state.Data("alliance-alliances").AsObject());
             switch (method)
             {
-                case "SignIn2":
-                    // The academy's invite and the alliance's help (the sign-in parameters of the features) and the notes of the user's alliance.
-                    return new JsonObject
-                    {
-                        ["z"] = new JsonArray("academy_invite_enabled", "ask_join_academy_delay_seconds:0", "ask_join_academy_user_level:1", "alliance_help_enabled"),
-                        ["y"] = new JsonArray(Own(state).Select(a => a["note"].DeepClone()).ToArray())
-                    };
                 case "LeaveAlliance":
                     return Leave(Find((long)request), state);
                 case "CancelDeleteAlliance":
@@ -110,7 +104,10 @@ namespace GameServer.Areas
                 case "UserNoteManager.GetNotes":
                     var users = UserNotes(request["u"] as JsonArray);
                     var alliances = Notes(request["a"] as JsonArray);
-                    return users.Count + alliances.Count == 0 ? null : new JsonObject { ["u"] = users, ["a"] = alliances, ["l"] = new JsonArray() };
+                    var cities = CityNotes(request["l"] as JsonArray);
+                    return users.Count + alliances.Count + cities.Count == 0 ? null : new JsonObject { ["u"] = users, ["a"] = alliances, ["l"] = cities };
+                case "GetAllianceCity":
+                    return Found((long)request["c"], (alliance, id) => alliance["city"]?.DeepClone());
             }
             var dto = request as JsonObject;
             if (dto == null || !dto.ContainsKey("i") || !dto.ContainsKey("r"))
@@ -137,6 +134,7 @@ namespace GameServer.Areas
         public JsonNode Edit(string method, JsonObject request, State state)
         {
             var input = request["o"];
+            _data = _data ?? state.Data("alliance-alliances").AsObject();
             switch (method)
             {
                 case "CreateAlliance":
@@ -199,6 +197,11 @@ namespace GameServer.Areas
                         level["u"] = state.GameData["aa"]["i"].DeepClone();
                     }
                     break;
+                case "RenameCity":
+                    var named = Find((long)state.GameData["aa"]["i"]);
+                    named["city"]["g"]["n"] = named["cityNote"]["a"] = input["n"].DeepClone();
+                    City(named);
+                    return new JsonObject { ["p"] = StaticCity(state)["p"].DeepClone() };
                 case "Alliance.Rename":
                     var alliance = Find((long)input["i"]);
                     alliance["note"]["a"] = input["n"].DeepClone();
@@ -212,6 +215,20 @@ namespace GameServer.Areas
                     break;
             }
             return null;
+        }
+
+        private static JsonObject StaticCity(State state)
+        {
+            return JsonNode.Parse(state.StaticDataJson)["ac"].AsObject();
+        }
+
+        /// <summary>
+        /// The alliance's city changed: its location's revision moves on.
+        /// </summary>
+        private static void City(JsonObject alliance)
+        {
+            alliance["city"]["g"]["r"] = (long)alliance["city"]["g"]["r"] + 1;
+            alliance["cityNote"]["v"] = (long)alliance["cityNote"]["v"] + 1;
         }
 
         private static JsonObject StaticAlliance(State state)
@@ -285,6 +302,18 @@ namespace GameServer.Areas
                     Messages(alliance).Add(input.DeepClone());
                     Changed(alliance);
                     return new JsonObject { ["l"] = sent["l"].DeepClone(), ["d"] = sent["d"].DeepClone() };
+                case "UpgradeCity":
+                    // The upgrade runs from now for the next level's hours, paid from the city's cash.
+                    var city = alliance["city"]["g"]["cd"].AsObject();
+                    var next = StaticCity(state)["c"][(int)city["l"]];
+                    var cash = gameData["i"]["s"].AsObject();
+                    cash["c"] = (double)cash["c"] - (double)next["c"];
+                    city["us"] = Reply.Time(DateTime.UtcNow);
+                    city["uf"] = Reply.Time(DateTime.UtcNow.AddHours((double)next["t"]));
+                    gameData["i"]["g"] = true;
+                    City(alliance);
+                    Changed(alliance);
+                    return cash.DeepClone();
                 case "SetMembersPermittedToReturnTowerTroops":
                     gameData["t"]["p"] = input.DeepClone();
                     break;
@@ -355,17 +384,18 @@ namespace GameServer.Areas
             return _data["alliances"].AsArray().Select(a => a.AsObject()).FirstOrDefault(a => (long)a["note"]["i"] == id);
         }
 
-        private JsonObject[] Own(State state)
-        {
-            var id = (long?)state.GameData["aa"]["i"];
-            return id == null ? new JsonObject[0] : new[] { Find(id.Value) };
-        }
-
         private JsonArray Notes(JsonArray ids)
         {
             var wanted = ids == null ? new long[0] : ids.Select(i => (long)i).ToArray();
             return new JsonArray(_data["alliances"].AsArray()
                 .Where(a => wanted.Contains((long)a["note"]["i"])).Select(a => a["note"].DeepClone()).ToArray());
+        }
+
+        private JsonArray CityNotes(JsonArray ids)
+        {
+            var wanted = ids == null ? new long[0] : ids.Select(i => (long)i).ToArray();
+            return new JsonArray(_data["alliances"].AsArray().Select(a => a["cityNote"])
+                .Where(c => c != null && wanted.Contains((long)c["i"])).Select(c => c.DeepClone()).ToArray());
         }
 
         private JsonArray UserNotes(JsonArray ids)

@@ -407,6 +407,44 @@ namespace Game.Tests.Jobs
             Assert.Empty(faults);
         }));
 
+        [Fact]
+        public void UpgradesAndRenamesTheAllianceCity() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var cityInfo = AllianceInfo(OpenEmbassy(session)).AllianceCityInfo;
+            session.Until(() => cityInfo.IsOwnCity);
+            cityInfo.OnClick();
+            session.Frames(3);
+            var city = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityInfoTabContext;
+            session.Until(() => city.Name.Value == "Wolfden");
+            Assert.Equal(1, city.Level.Value);
+            Assert.Equal(1500, city.AllianceCashCount.Value);
+
+            city.OnUpgrade();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "UpgradeCity"));
+            // The city's form reads the city anew when it opens again.
+            AppViewModel.Forms.Close();
+            session.Frames(3);
+            cityInfo.OnClick();
+            session.Frames(3);
+            city = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityInfoTabContext;
+            session.Until(() => city.IsUpgradeCityInProgress);
+
+            city.OnChangeName();
+            session.Frames(3);
+            var rename = LoggedIn.Opened<ChangeAllianceCityNamePopup>(p => p.IsOpened).Context;
+            Assert.Equal("Wolfden", rename.NewName.Value);
+            rename.NewName.Set("Wolf Keep");
+            rename.OnRename();
+            Confirm(session);
+            session.Until(() => city.Name.Value == "Wolf Keep");
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(20, user.Resources.Raw.GoldMoney);
+            Assert.Equal("Wolf Keep", (string)session.Server.Requests.Where(r => r.Method == "RenameCity").Select(r => JsonNode.Parse(r.Body)["o"]["n"]).Single());
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
         /// <summary>
         /// The user of the data files without the alliance.
         /// </summary>
