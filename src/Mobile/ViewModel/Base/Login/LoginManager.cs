@@ -226,6 +226,7 @@ namespace Assets.Mobile.ViewModel.Base.Login
 			AppModel.AbTest.Update(signIn.AbTestGroupIds);
 			AppModel.UserNotes.Update(signIn.UserNotes);
 			AppModel.Payments.LoadStore(signIn.UnityProducts);
+			AppModel.AllianceNotes.Update(signIn.AllianceNotes);
 
 			Log.InfoFormat("Signed in [user={0}, session={1}]", signIn.User.Id, signIn.SessionId);
 			AppModel.Start(signIn.User, signIn.UserFriendIds, user =>
