@@ -125,8 +125,8 @@ namespace GameServer
             foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
                 result[list] = new JsonArray();
             result["rp"] = new JsonObject();
-            foreach (var member in _state.SignIn)
-                result[member.Key] = member.Value.DeepClone();
+            // The areas' parts (signin.<area>.json) merged in: lists follow the defaults and the own note.
+            State.Merge(result, _state.SignIn.DeepClone().AsObject());
             return new JsonObject { ["l"] = result, ["s"] = staticKnown ? null : JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
         }
 

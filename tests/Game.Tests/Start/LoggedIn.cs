@@ -38,7 +38,11 @@ namespace Game.Tests.Start
         /// </summary>
         public static void Run(Action<LoggedIn> test, Action<global::GameServer.State> prepare = null)
         {
-            Run(null, test);
+            Run(prepare == null ? null : (Action<Network.StandInServer>)(server =>
+            {
+                lock (server.State.Sync)
+                    prepare(server.State);
+            }), test);
         }
 
         /// <summary>
@@ -53,9 +57,6 @@ namespace Game.Tests.Start
             using (var server = new Network.StandInServer())
             {
                 var session = new LoggedIn(server);
-                if (prepare != null)
-                    lock (server.State.Sync)
-                        prepare(server.State);
                 var loggedIn = false;
                 UnityLogger.LogAdded += line =>
                 {
