@@ -294,6 +294,21 @@ namespace Game.Tests.Jobs
             Assert.NotEmpty(Popup<TimerPopupContext>(PopupType.TimerPopup).Timer.Value);
         }));
 
+        [Fact]
+        public void MainScene_FollowsTheSoundSettings() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var mainScene = AppViewModel<MainSceneManager>.Impl.Context;
+            Assert.True(mainScene.SectorActive && mainScene.IsMusicEnabled && mainScene.IsSoundEnabled);
+
+            // The options' switches: the scene follows, and the next request takes them along.
+            var options = Options(session);
+            options.MusicOn.IsOn.Set(false);
+            options.SoundOn.IsOn.Set(false);
+            session.Until(() => !mainScene.IsMusicEnabled && !mainScene.IsSoundEnabled);
+            session.Until(() => session.Server.State.GameData["s"]["m"].GetValue<bool>() == false && session.Server.State.GameData["s"]["s"].GetValue<bool>() == false);
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The settings as the quest's "go to profile" opens them, on the options tab the user picks.
         /// </summary>

@@ -231,6 +231,7 @@ namespace Assets.Mobile.ViewModel.Base.Login
 				user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
 				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			});
+			AppModel.UserNotes.Update(signIn.UserNotes);
 			next(null);
 		}
 
