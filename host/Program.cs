@@ -87,7 +87,10 @@ public static class Program
         SceneManager.ScenesInBuild = Scenes;
         SceneManager.sceneLoaded += BuildMainScene;
         Resources.FillPlaceholder = FillPrefab;
-        return BuildAppView();
+        var appView = BuildAppView();
+        if (appView != null)
+            BuildMainScene(SceneManager.GetActiveScene(), LoadSceneMode.Single);
+        return appView;
     }
 
     /// <summary>
@@ -159,14 +162,14 @@ public static class Program
     /// wakes a scene's objects first). The main scene's root object holds the flavour's main scene
     /// view; the intro scene, where a login that waits for the user's choice stays, holds the
     /// flavour's intro view (its context's commands continue the login); the loading scene, where
-    /// the login's popups open, holds none of them. Each holds the layer manager's root
-    /// (LayerManagerRoot), blank, which the forms and popups hang under.
+    /// the login's popups open, holds the flavour's loading view (the login's stages and
+    /// progress). Each holds the layer manager's root (LayerManagerRoot), blank, which the forms
+    /// and popups hang under.
     /// </summary>
     private static void BuildMainScene(Scene scene, LoadSceneMode mode)
     {
         var viewType = scene.name == "Main" ? GameType("Assets.Mobile.Views." + Flavour + "." + Flavour + "MainSceneView")
-            : scene.name == "IntroLoading" ? GameType("Assets.Mobile.Views." + Flavour + ".Controls.LoadingScene." + Flavour + "IntroLoadingStateView")
-            : null;
+            : GameType("Assets.Mobile.Views." + Flavour + ".Controls.LoadingScene." + Flavour + (scene.name == "IntroLoading" ? "IntroLoadingStateView" : "LoadingStateView"));
         if (viewType != null)
             BuildRoot(viewType.Name, viewType);
         var layersRoot = GameType("Assets.Core.Views.UnityUI.Extensions.Navigation.LayerManagerRoot");

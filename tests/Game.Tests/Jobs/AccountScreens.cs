@@ -101,6 +101,8 @@ namespace Game.Tests.Jobs
                             return new TimerPopupContext.State { Deadline = user.SessionChest.NextChestFinishTime, Message = "Next chest" };
                     }
                 };
+                // A form's helper binding (WizardFormHelper, simple type): the localized help text.
+                yield return new ScreenOpening { Screen = PopupType.FormWizardHelperSimplePopup, State = () => "How this form works" };
                 // AppViewModel.Dialogs.OpenMessageBox.
                 yield return new ScreenOpening
                 {

@@ -31,6 +31,15 @@ namespace Game.Tests.Jobs
     public class AccountTests
     {
         [Fact]
+        public void Launch_TheLoadingScreenFollowsTheLoginsStages() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The loading scene's view stays over the main scene as it loads.
+            var loading = LoggedIn.Opened<MilitaryLoadingStateView>(v => true).Context;
+            Assert.Equal("Loading the main scene", loading.ProgressStatus.Value);
+            Assert.Equal(0.95f, loading.ProgressValue.Value);
+        }));
+
+        [Fact]
         public void Settings_SavesTheNotificationGroups() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var options = Options(session);
