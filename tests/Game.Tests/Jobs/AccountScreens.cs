@@ -103,6 +103,18 @@ namespace Game.Tests.Jobs
                 };
                 // A form's helper binding (WizardFormHelper, simple type): the localized help text.
                 yield return new ScreenOpening { Screen = PopupType.FormWizardHelperSimplePopup, State = () => "How this form works" };
+                // The intro's "log in".
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.AuthorizationPopup,
+                    State = () => new AuthorizationContext.State { BraredexIdMode = true }
+                };
+                // The login popup's "new game", with several servers known.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.ServerSelectionPopup,
+                    State = () => new ServerSelectionPopupContext.State { ViewState = ServerSelectionPopupContext.ViewState.NewGame, OnClusterSelect = cluster => { } }
+                };
                 // AppViewModel.Dialogs.OpenMessageBox.
                 yield return new ScreenOpening
                 {

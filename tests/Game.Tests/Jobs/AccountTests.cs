@@ -198,6 +198,28 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void ChooseServer_ForANewGameAtTheLogin() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // Logged off, the intro's login popup starts a new game; with two servers known (the
+            // settings' server list fetched them) it asks which.
+            var servers = ServerList(session);
+            session.Until(() => servers.ServersList.Count == 2);
+            Profile(session).OnLogoutWithoutLogout();
+            session.Until(() => LoggedIn.Opened<MilitaryIntroLoadingStateView>(v => v.isActiveAndEnabled) != null);
+            LoggedIn.Opened<MilitaryIntroLoadingStateView>(v => true).Context.OnOpenLoginPopup();
+            session.Until(() => Popup<AuthorizationContext>(PopupType.AuthorizationPopup) != null);
+            Popup<AuthorizationContext>(PopupType.AuthorizationPopup).OnNewGame();
+            session.Until(() => Popup<ServerSelectionPopupContext>(PopupType.ServerSelectionPopup) != null);
+            var selection = Popup<ServerSelectionPopupContext>(PopupType.ServerSelectionPopup);
+            session.Until(() => selection.Servers.Count == 2);
+
+            ((ServerSelectionItemContext)selection.Servers[1]).OnClick();
+            selection.OnOk();
+            session.Until(() => SceneManager.GetActiveScene().name == "Main" && AppModel.IsActive && AppModel.Auth.GetCurrentClusterId() == 2);
+            Assert.Contains("\"n\":true", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
+        }));
+
+        [Fact]
         public void LogInAndRegister_RefuseAMissingOrUnconfirmedPassword() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var profile = Profile(session);
@@ -229,13 +251,7 @@ namespace Game.Tests.Jobs
         {
             var restarted = false;
             AppViewModel.OnRestarting += () => restarted = true;
-            // The server card's "settings" opens the server list.
-            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State
-            {
-                TabToOpen = SettingsContext.Tab.VariaSettings,
-                VariaSettingsState = new VariaSettingsContext.State { TabToOpen = VariaSettingsContext.Tab.ServerSettings }
-            });
-            var servers = (ServerSelectionSettingsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[1];
+            var servers = ServerList(session);
             session.Until(() => servers.ServersList.Count == 2 && ((ServerSelectionItemContext)servers.ServersList[0]).ServerInfo.IsUserExist);
             var current = (ServerSelectionItemContext)servers.ServersList[0];
             Assert.True(current.IsCurrentServer);
@@ -336,6 +352,19 @@ namespace Game.Tests.Jobs
         {
             var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile });
             return (ProfileContext)settings.Tabs[0];
+        }
+
+        /// <summary>
+        /// The settings' server list, as the server card's "settings" opens it.
+        /// </summary>
+        private static ServerSelectionSettingsContext ServerList(LoggedIn session)
+        {
+            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State
+            {
+                TabToOpen = SettingsContext.Tab.VariaSettings,
+                VariaSettingsState = new VariaSettingsContext.State { TabToOpen = VariaSettingsContext.Tab.ServerSettings }
+            });
+            return (ServerSelectionSettingsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[1];
         }
 
         /// <summary>
