@@ -141,7 +141,8 @@ namespace Game.Tests.Jobs
         [Fact]
         public void Register_LinksTheUserToANewAccount() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            Profile(session).OnCreateAccount();
+            var profile = Profile(session);
+            profile.OnCreateAccount();
             session.Until(() => Form<MilitaryRegistrationContext>(FormType.RegistrationForm) != null);
             var registration = Form<MilitaryRegistrationContext>(FormType.RegistrationForm);
             registration.EMail.Set("commander@example.com");
@@ -153,6 +154,14 @@ namespace Game.Tests.Jobs
             Assert.Contains("\"n\":true", session.Server.Requests.Single(r => r.Method == "ConnectToGlobalId").Body);
             Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
             Assert.False(AppModel.Settings.SocialUser.Data.IsApproved);
+
+            // The unconfirmed account's profile sends the confirmation again and links to a new password.
+            Alert().FirstButtonClickCallback();
+            profile.OnSendNewEmail();
+            profile.OnChangePassword();
+            session.Until(() => Alert() != null && session.Server.Requests.Any(r => r.Method == "GetActionLinkExt"));
+            Assert.Contains(session.Server.Requests, r => r.Method == "SendConfirmationEmailExt");
+            Assert.Contains("\"a\":1", session.Server.Requests.Single(r => r.Method == "GetActionLinkExt").Body);
             Assert.Empty(session.Errors);
         }));
 
