@@ -2,9 +2,12 @@
 // AuthRequestDto body) with an AuthResponseDto whose device auth actions ("a") give the device
 // this stand-in's one user on cluster 1, whose segment address is this stand-in; the command's own
 // result goes under "o". It lists two clusters, both served by this stand-in; a login that names
-// one (a move to another server) makes it the device's current one. The global account (e-mail and password) that the device logs in with or
-// links the user to is kept until it logs off, and the user comes as its non-guest while it is.
+// one (a move to another server) makes it the device's current one. The global account (e-mail
+// and password) that the device logs in with or links the user to is kept until it logs off, and
+// the user comes as its non-guest while it is; linking an existing account asks the user first.
 // Methods it does not know get an empty reply (no actions, no result).
+using System;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -15,6 +18,9 @@ namespace GameServer
         private const int ReplaceClusterBlock = 1;
         private const int ReplaceClusterConnectionData = 2;
         private const int SetCurrentCluster = 10;
+        private const int AskQuestion = 20;
+
+        private const int LinkOption = 1;
 
         private readonly State _state;
         private JsonNode _globalCredentials;
@@ -37,8 +43,16 @@ namespace GameServer
                         _clusterId = (int)login["c"];
                     return Authenticate().ToJsonString();
                 case "ConnectToGlobalId":
-                    // The account is made or linked unconfirmed; the device's block now has it.
-                    _globalCredentials = Input(body)["c"].DeepClone();
+                    // An existing account is linked once the user has answered the question
+                    // (sent back with the action results); "cancel" refuses. A new account is made
+                    // at once. Either comes unconfirmed, the device's block now having it.
+                    var request = JsonNode.Parse(body);
+                    var answer = (request["r"] as JsonArray)?.Select(r => r?["q"]?["s"]).FirstOrDefault(a => a != null);
+                    if ((bool?)request["o"]["n"] != true && answer == null)
+                        return LinkQuestion((string)request["o"]["c"]["e"]).ToJsonString();
+                    if (answer != null && (int)answer != LinkOption)
+                        return new JsonObject { ["f"] = new JsonObject { ["c"] = 0, ["m"] = "Linking cancelled" } }.ToJsonString();
+                    _globalCredentials = request["o"]["c"].DeepClone();
                     var linked = Authenticate();
                     linked["a"].AsArray().RemoveAt(1);
                     linked["o"] = new JsonObject { ["c"] = false };
@@ -109,6 +123,33 @@ namespace GameServer
                         ["sc"] = false
                     }
                 }
+            };
+        }
+
+        /// <summary>
+        /// The question whether to link the device's user to the account: link or cancel, the
+        /// answer sent back.
+        /// </summary>
+        private static JsonObject LinkQuestion(string email)
+        {
+            Func<int, string, JsonObject> option = (id, text) => new JsonObject
+            {
+                ["i"] = id,
+                ["r"] = true,
+                ["t"] = new JsonObject { ["t"] = new JsonObject { ["c"] = text } }
+            };
+            return new JsonObject
+            {
+                ["a"] = new JsonArray(new JsonObject
+                {
+                    ["t"] = AskQuestion,
+                    ["q"] = new JsonObject
+                    {
+                        ["i"] = 1,
+                        ["t"] = new JsonObject { ["t"] = new JsonObject { ["c"] = "Link this game to " + email + "?" } },
+                        ["o"] = new JsonArray(option(LinkOption, "Link"), option(LinkOption + 1, "Cancel"))
+                    }
+                })
             };
         }
 

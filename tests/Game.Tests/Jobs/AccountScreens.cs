@@ -3,6 +3,8 @@ using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Common.Errors;
+using Assets.Core.Model.Common.Localization;
+using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.States;
@@ -114,6 +116,25 @@ namespace Game.Tests.Jobs
                 {
                     Screen = PopupType.ServerSelectionPopup,
                     State = () => new ServerSelectionPopupContext.State { ViewState = ServerSelectionPopupContext.ViewState.NewGame, OnClusterSelect = cluster => { } }
+                };
+                // AskQuestionPopupManager, on the auth server's question (linking an existing account).
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.AuthQuestionPopup,
+                    State = () => new AuthQuestionContext.State
+                    {
+                        QuestionParams = new AskQuestionParams
+                        {
+                            Id = 1,
+                            TextData = new AskQuestionText { Text = (LocalizedText)"Link this game?" },
+                            Options = new List<QuestionOption>
+                            {
+                                new QuestionOption { OptionId = 1, SendResult = true, TextData = new QuesionOptionText { Text = (LocalizedText)"Link" } },
+                                new QuestionOption { OptionId = 2, SendResult = true, TextData = new QuesionOptionText { Text = (LocalizedText)"Cancel" } }
+                            }
+                        },
+                        OnOptionSelected = option => { }
+                    }
                 };
                 // AppViewModel.Dialogs.OpenMessageBox.
                 yield return new ScreenOpening

@@ -185,6 +185,27 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void LinkExistingAccount_AsksTheUserFirst() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Profile(session).OnUserExistingAccount();
+            session.Until(() => Form<LoginContext>(FormType.LoginForm) != null);
+            var login = Form<LoginContext>(FormType.LoginForm);
+            login.EMail.Set("commander@example.com");
+            login.Password.Set("secret1");
+            login.OnActionClick();
+            session.Until(() => Popup<AuthQuestionContext>(PopupType.AuthQuestionPopup) != null);
+            var question = Popup<AuthQuestionContext>(PopupType.AuthQuestionPopup);
+            Assert.Equal("Link this game to commander@example.com?", question.Message.Value);
+            Assert.Equal("Link", question.FirstButtonText.Value);
+
+            question.FirstButtonClickCallback();
+            session.Until(() => login.IsLinked);
+            Assert.Equal(2, session.Server.Requests.Count(r => r.Method == "ConnectToGlobalId"));
+            Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
         public void LogOff_WaitsInTheIntro_WhoseLoginPopupLogsInWithTheAccount() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             Profile(session).OnLogout();
