@@ -1,5 +1,6 @@
 // Stand-in of the game's game server segment (/segment.ashx): checks the request's sign-code and
-// sign-in headers as the client makes them, and answers signed. SignIn2 gives the SignInResultDto2
+// sign-in headers as the client makes them (a device not signed in may read notes), and answers
+// signed. SignIn2 gives the SignInResultDto2
 // (the user with its game data, and the static data unless the client keeps it); PostSignIn an empty
 // result. Any other method is answered by the envelope its body shows: a RequestDto (user-edit
 // commands, AutoRefresh) gets a ResponseDto with the revision and the server time, the whole game
@@ -26,6 +27,12 @@ namespace GameServer
             "GetAllianceNotes", "GetLocationNotes", "Rating.GetPrizes2"
         };
 
+        /// <summary>
+        /// Commands that a device not signed in may send (the login's popups show the device's
+        /// users from their notes).
+        /// </summary>
+        private static readonly HashSet<string> PublicMethods = new HashSet<string> { "GetUserNotes" };
+
         private readonly State _state;
         private readonly List<IArea> _areas;
 
@@ -47,7 +54,7 @@ namespace GameServer
 
             if (!string.Equals(headers["sign-code"], Reply.Md5(Reply.RequestSignaturePreSeed + body + seed), StringComparison.OrdinalIgnoreCase))
                 return Reply.Fault("Invalid request signature");
-            if (userId != _state.SocialId || authKey != _state.GameAuthKey)
+            if ((userId != _state.SocialId || authKey != _state.GameAuthKey) && !(userId == null && PublicMethods.Contains(method)))
                 return Reply.Fault("Not authenticated");
 
             return Reply.Sign(Answer(method, headers, body), seed);

@@ -218,6 +218,8 @@ namespace Game.Tests.Jobs
             intro.OnOpenLoginPopup();
             session.Until(() => Popup<AuthorizationContext>(PopupType.AuthorizationPopup) != null);
             var authorization = Popup<AuthorizationContext>(PopupType.AuthorizationPopup);
+            // The device's user, to continue with, shows from its note.
+            session.Until(() => authorization.ContinueBlockUser.SectorName.Value == "Outpost");
             authorization.Email.Set("commander@example.com");
             authorization.Password.Set("secret1");
             authorization.OnEnter();
@@ -225,6 +227,7 @@ namespace Game.Tests.Jobs
 
             Assert.Contains("commander@example.com", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
             Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
+            Assert.Empty(session.Errors);
         }));
 
         [Fact]
