@@ -1,6 +1,7 @@
 // Stand-in of the game's server: the account and settings area. It keeps what the client sends of
-// its settings (notification settings, locale...) in the user's game data, so that a later read
-// shows it. It computes no game rules.
+// its settings (notification settings, locale, sector name) in the user's game data, so that a
+// later read shows it; says whether a name is taken (account-names.json); gives the user's own
+// note; refuses gift codes. It computes no game rules.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -66,6 +67,9 @@ namespace GameServer.Areas
             var gameData = state.GameData;
             switch (method)
             {
+                case "Gift.ApplyCode":
+                    // This stand-in knows no gift codes: a wrong code blocks codes for a minute.
+                    return new JsonObject { ["b"] = Reply.Time(System.DateTime.UtcNow.AddMinutes(1)) };
                 case "SetSectorNameForItem":
                     // The client shows a placeholder until the renamed sector comes back in the
                     // whole game data, as on a full refresh.

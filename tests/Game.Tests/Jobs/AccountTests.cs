@@ -40,7 +40,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void Settings_SavesTheNotificationGroups() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void Settings_SavesTheNotificationGroups_AndTakesAGiftCode() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var options = Options(session);
             Assert.True(options.Notifications.Count >= 2);
@@ -54,6 +54,15 @@ namespace Game.Tests.Jobs
             using (var user = AppModel.ReadUser())
                 Assert.Equal(Assets.Core.Model.Gameplay.Misc.NotificationState.Disabled,
                     user.Notifications.GetStateForGroup(user, options.Notifications.First<NotificationSettingsItemContext>().Group));
+
+            // A gift code: an empty one is pointed out; a wrong one blocks codes for a while.
+            options.GiftCode.OnApplyClick();
+            Assert.True(options.GiftCode.ShowAlert);
+            options.GiftCode.GiftCode.Set("NOSUCHCODE");
+            Assert.False(options.GiftCode.ShowAlert);
+            options.GiftCode.OnApplyClick();
+            session.Until(() => !options.GiftCode.IsAvailable);
+            Assert.Equal("\"NOSUCHCODE\"", System.Text.Json.Nodes.JsonNode.Parse(session.Server.Requests.Single(r => r.Method == "Gift.ApplyCode").Body)["o"].ToJsonString());
         }));
 
         [Fact]
