@@ -262,7 +262,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void LogInAndRegister_RefuseAMissingOrUnconfirmedPassword() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void LogInAndRegister_RefuseAMissingOrUnconfirmedPassword_AndLinkAForgottenOne() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var profile = Profile(session);
             profile.OnSignIn();
@@ -272,6 +272,10 @@ namespace Game.Tests.Jobs
             login.OnActionClick();
             session.Until(() => Alert() != null);
             Alert().FirstButtonClickCallback();
+            // The forgotten password's link instead.
+            login.OnRestorePassword();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "GetActionLinkExt"));
+            Assert.Contains("\"a\":3", session.Server.Requests.Single(r => r.Method == "GetActionLinkExt").Body);
             session.Until(() => Alert() == null);
 
             AppViewModel.Forms.OpenPrevious();
