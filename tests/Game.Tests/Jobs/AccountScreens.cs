@@ -3,6 +3,8 @@ using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Common.Errors;
+using Assets.Core.Model.Common.Localization;
+using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.States;
@@ -99,6 +101,39 @@ namespace Game.Tests.Jobs
                     {
                         using (var user = AppModel.ReadUser())
                             return new TimerPopupContext.State { Deadline = user.SessionChest.NextChestFinishTime, Message = "Next chest" };
+                    }
+                };
+                // A form's helper binding (WizardFormHelper, simple type): the localized help text.
+                yield return new ScreenOpening { Screen = PopupType.FormWizardHelperSimplePopup, State = () => "How this form works" };
+                // The intro's "log in".
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.AuthorizationPopup,
+                    State = () => new AuthorizationContext.State { BraredexIdMode = true }
+                };
+                // The login popup's "new game", with several servers known.
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.ServerSelectionPopup,
+                    State = () => new ServerSelectionPopupContext.State { ViewState = ServerSelectionPopupContext.ViewState.NewGame, OnClusterSelect = cluster => { } }
+                };
+                // AskQuestionPopupManager, on the auth server's question (linking an existing account).
+                yield return new ScreenOpening
+                {
+                    Screen = PopupType.AuthQuestionPopup,
+                    State = () => new AuthQuestionContext.State
+                    {
+                        QuestionParams = new AskQuestionParams
+                        {
+                            Id = 1,
+                            TextData = new AskQuestionText { Text = (LocalizedText)"Link this game?" },
+                            Options = new List<QuestionOption>
+                            {
+                                new QuestionOption { OptionId = 1, SendResult = true, TextData = new QuesionOptionText { Text = (LocalizedText)"Link" } },
+                                new QuestionOption { OptionId = 2, SendResult = true, TextData = new QuesionOptionText { Text = (LocalizedText)"Cancel" } }
+                            }
+                        },
+                        OnOptionSelected = option => { }
                     }
                 };
                 // AppViewModel.Dialogs.OpenMessageBox.

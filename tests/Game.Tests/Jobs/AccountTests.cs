@@ -3,21 +3,21 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Mobile.ViewModel.Base.Forms.Settings;
-using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
-using Assets.Mobile.ViewModel.Base.Managers;
-using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
-using Assets.Mobile.Views.Base.Popups;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceSettings;
 using Assets.Mobile.ViewModel.Base.Forms.Authorization;
 using Assets.Mobile.ViewModel.Base.Forms.PlayerLevelsInfoForm;
+using Assets.Mobile.ViewModel.Base.Forms.Settings;
+using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Military.Forms.Authorization;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Popups;
-using Game.Tests.Start;
+using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.Views.Military.Controls.LoadingScene;
+using Game.Tests.Start;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -31,7 +31,16 @@ namespace Game.Tests.Jobs
     public class AccountTests
     {
         [Fact]
-        public void Settings_SavesTheNotificationGroups() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void Launch_TheLoadingScreenFollowsTheLoginsStages() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The loading scene's view stays over the main scene as it loads.
+            var loading = LoggedIn.Opened<MilitaryLoadingStateView>(v => true).Context;
+            Assert.Equal("Loading the main scene", loading.ProgressStatus.Value);
+            Assert.Equal(0.95f, loading.ProgressValue.Value);
+        }));
+
+        [Fact]
+        public void Settings_SavesTheNotificationGroups_AndTakesAGiftCode() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var options = Options(session);
             Assert.True(options.Notifications.Count >= 2);
@@ -45,6 +54,15 @@ namespace Game.Tests.Jobs
             using (var user = AppModel.ReadUser())
                 Assert.Equal(Assets.Core.Model.Gameplay.Misc.NotificationState.Disabled,
                     user.Notifications.GetStateForGroup(user, options.Notifications.First<NotificationSettingsItemContext>().Group));
+
+            // A gift code: an empty one is pointed out; a wrong one blocks codes for a while.
+            options.GiftCode.OnApplyClick();
+            Assert.True(options.GiftCode.ShowAlert);
+            options.GiftCode.GiftCode.Set("NOSUCHCODE");
+            Assert.False(options.GiftCode.ShowAlert);
+            options.GiftCode.OnApplyClick();
+            session.Until(() => !options.GiftCode.IsAvailable);
+            Assert.Equal("\"NOSUCHCODE\"", System.Text.Json.Nodes.JsonNode.Parse(session.Server.Requests.Single(r => r.Method == "Gift.ApplyCode").Body)["o"].ToJsonString());
         }));
 
         [Fact]
@@ -132,7 +150,8 @@ namespace Game.Tests.Jobs
         [Fact]
         public void Register_LinksTheUserToANewAccount() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            Profile(session).OnCreateAccount();
+            var profile = Profile(session);
+            profile.OnCreateAccount();
             session.Until(() => Form<MilitaryRegistrationContext>(FormType.RegistrationForm) != null);
             var registration = Form<MilitaryRegistrationContext>(FormType.RegistrationForm);
             registration.EMail.Set("commander@example.com");
@@ -144,6 +163,14 @@ namespace Game.Tests.Jobs
             Assert.Contains("\"n\":true", session.Server.Requests.Single(r => r.Method == "ConnectToGlobalId").Body);
             Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
             Assert.False(AppModel.Settings.SocialUser.Data.IsApproved);
+
+            // The unconfirmed account's profile sends the confirmation again and links to a new password.
+            Alert().FirstButtonClickCallback();
+            profile.OnSendNewEmail();
+            profile.OnChangePassword();
+            session.Until(() => Alert() != null && session.Server.Requests.Any(r => r.Method == "GetActionLinkExt"));
+            Assert.Contains(session.Server.Requests, r => r.Method == "SendConfirmationEmailExt");
+            Assert.Contains("\"a\":1", session.Server.Requests.Single(r => r.Method == "GetActionLinkExt").Body);
             Assert.Empty(session.Errors);
         }));
 
@@ -167,6 +194,27 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void LinkExistingAccount_AsksTheUserFirst() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Profile(session).OnUserExistingAccount();
+            session.Until(() => Form<LoginContext>(FormType.LoginForm) != null);
+            var login = Form<LoginContext>(FormType.LoginForm);
+            login.EMail.Set("commander@example.com");
+            login.Password.Set("secret1");
+            login.OnActionClick();
+            session.Until(() => Popup<AuthQuestionContext>(PopupType.AuthQuestionPopup) != null);
+            var question = Popup<AuthQuestionContext>(PopupType.AuthQuestionPopup);
+            Assert.Equal("Link this game to commander@example.com?", question.Message.Value);
+            Assert.Equal("Link", question.FirstButtonText.Value);
+
+            question.FirstButtonClickCallback();
+            session.Until(() => login.IsLinked);
+            Assert.Equal(2, session.Server.Requests.Count(r => r.Method == "ConnectToGlobalId"));
+            Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
         public void LogOff_WaitsInTheIntro_WhoseLoginPopupLogsInWithTheAccount() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             Profile(session).OnLogout();
@@ -179,6 +227,8 @@ namespace Game.Tests.Jobs
             intro.OnOpenLoginPopup();
             session.Until(() => Popup<AuthorizationContext>(PopupType.AuthorizationPopup) != null);
             var authorization = Popup<AuthorizationContext>(PopupType.AuthorizationPopup);
+            // The device's user, to continue with, shows from its note.
+            session.Until(() => authorization.ContinueBlockUser.SectorName.Value == "Outpost");
             authorization.Email.Set("commander@example.com");
             authorization.Password.Set("secret1");
             authorization.OnEnter();
@@ -186,10 +236,33 @@ namespace Game.Tests.Jobs
 
             Assert.Contains("commander@example.com", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
             Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
+            Assert.Empty(session.Errors);
         }));
 
         [Fact]
-        public void LogInAndRegister_RefuseAMissingOrUnconfirmedPassword() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void ChooseServer_ForANewGameAtTheLogin() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // Logged off, the intro's login popup starts a new game; with two servers known (the
+            // settings' server list fetched them) it asks which.
+            var servers = ServerList(session);
+            session.Until(() => servers.ServersList.Count == 2);
+            Profile(session).OnLogoutWithoutLogout();
+            session.Until(() => LoggedIn.Opened<MilitaryIntroLoadingStateView>(v => v.isActiveAndEnabled) != null);
+            LoggedIn.Opened<MilitaryIntroLoadingStateView>(v => true).Context.OnOpenLoginPopup();
+            session.Until(() => Popup<AuthorizationContext>(PopupType.AuthorizationPopup) != null);
+            Popup<AuthorizationContext>(PopupType.AuthorizationPopup).OnNewGame();
+            session.Until(() => Popup<ServerSelectionPopupContext>(PopupType.ServerSelectionPopup) != null);
+            var selection = Popup<ServerSelectionPopupContext>(PopupType.ServerSelectionPopup);
+            session.Until(() => selection.Servers.Count == 2);
+
+            ((ServerSelectionItemContext)selection.Servers[1]).OnClick();
+            selection.OnOk();
+            session.Until(() => SceneManager.GetActiveScene().name == "Main" && AppModel.IsActive && AppModel.Auth.GetCurrentClusterId() == 2);
+            Assert.Contains("\"n\":true", session.Server.Requests.Last(r => r.Method == "AuthenticateExtended").Body);
+        }));
+
+        [Fact]
+        public void LogInAndRegister_RefuseAMissingOrUnconfirmedPassword_AndLinkAForgottenOne() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var profile = Profile(session);
             profile.OnSignIn();
@@ -199,6 +272,10 @@ namespace Game.Tests.Jobs
             login.OnActionClick();
             session.Until(() => Alert() != null);
             Alert().FirstButtonClickCallback();
+            // The forgotten password's link instead.
+            login.OnRestorePassword();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "GetActionLinkExt"));
+            Assert.Contains("\"a\":3", session.Server.Requests.Single(r => r.Method == "GetActionLinkExt").Body);
             session.Until(() => Alert() == null);
 
             AppViewModel.Forms.OpenPrevious();
@@ -220,13 +297,7 @@ namespace Game.Tests.Jobs
         {
             var restarted = false;
             AppViewModel.OnRestarting += () => restarted = true;
-            // The server card's "settings" opens the server list.
-            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State
-            {
-                TabToOpen = SettingsContext.Tab.VariaSettings,
-                VariaSettingsState = new VariaSettingsContext.State { TabToOpen = VariaSettingsContext.Tab.ServerSettings }
-            });
-            var servers = (ServerSelectionSettingsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[1];
+            var servers = ServerList(session);
             session.Until(() => servers.ServersList.Count == 2 && ((ServerSelectionItemContext)servers.ServersList[0]).ServerInfo.IsUserExist);
             var current = (ServerSelectionItemContext)servers.ServersList[0];
             Assert.True(current.IsCurrentServer);
@@ -294,6 +365,21 @@ namespace Game.Tests.Jobs
             Assert.NotEmpty(Popup<TimerPopupContext>(PopupType.TimerPopup).Timer.Value);
         }));
 
+        [Fact]
+        public void MainScene_FollowsTheSoundSettings() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var mainScene = AppViewModel<MainSceneManager>.Impl.Context;
+            Assert.True(mainScene.SectorActive && mainScene.IsMusicEnabled && mainScene.IsSoundEnabled);
+
+            // The options' switches: the scene follows, and the next request takes them along.
+            var options = Options(session);
+            options.MusicOn.IsOn.Set(false);
+            options.SoundOn.IsOn.Set(false);
+            session.Until(() => !mainScene.IsMusicEnabled && !mainScene.IsSoundEnabled);
+            session.Until(() => session.Server.State.GameData["s"]["m"].GetValue<bool>() == false && session.Server.State.GameData["s"]["s"].GetValue<bool>() == false);
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The settings as the quest's "go to profile" opens them, on the options tab the user picks.
         /// </summary>
@@ -312,6 +398,19 @@ namespace Game.Tests.Jobs
         {
             var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile });
             return (ProfileContext)settings.Tabs[0];
+        }
+
+        /// <summary>
+        /// The settings' server list, as the server card's "settings" opens it.
+        /// </summary>
+        private static ServerSelectionSettingsContext ServerList(LoggedIn session)
+        {
+            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State
+            {
+                TabToOpen = SettingsContext.Tab.VariaSettings,
+                VariaSettingsState = new VariaSettingsContext.State { TabToOpen = VariaSettingsContext.Tab.ServerSettings }
+            });
+            return (ServerSelectionSettingsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[1];
         }
 
         /// <summary>

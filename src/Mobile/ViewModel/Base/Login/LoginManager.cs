@@ -237,6 +237,7 @@ namespace Assets.Mobile.ViewModel.Base.Login
 				user.Vip.LevelUpOnSignIn = signIn.VipLevelUp == true;
 				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			});
+			AppModel.UserNotes.Update(signIn.UserNotes);
 			next(null);
 		}
 
