@@ -9,6 +9,7 @@ using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
+using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Military.Forms.MailForm;
 using Assets.Mobile.ViewModel.Military.Forms.Radar;
@@ -139,13 +140,8 @@ namespace Game.Tests.Jobs
             map.OnSectorTeleportClick();
             Assert.True(map.ShowSectorTeleport.Value);
 
-            // The panel's apply button asks to confirm the chosen place, as SectorsTransferContext does.
-            AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
-            {
-                Position = new MapPos(110, 90), IsDirectTeleport = true, OnUseTeleport = map.OnSectorTeleportClick
-            });
-            session.Frames(3);
-            Popup<MilitaryTeleportActionPopupContext>(PopupType.TeleportActionPopup).OnMove();
+            // The panel's apply button asks to confirm the chosen place.
+            Teleport(session, map, true);
             session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.TeleportationUnavailablePopup && p.IsOpened) != null);
             Assert.Contains("\"p\":{\"x\":110,\"y\":90}", session.Server.Requests.Single(r => r.Method == "TeleportV2").Body);
             using (var user = AppModel.ReadUser())
@@ -158,6 +154,52 @@ namespace Game.Tests.Jobs
             Assert.Equal(1, (int)session.Server.State.GameData["ms"]);
             Assert.Empty(session.Errors);
         }));
+
+        [Fact]
+        public void TheMapRefusesCoordinatesOffItAndTeleportsTheServerOrTheItemsRefuse() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = (MilitaryGlobalMapContext)OpenMap(session);
+            // Typed coordinates off the map's size: an alert, and the map stays.
+            map.OnGoToButtonClick();
+            map.MapPosInputContext.OnClick5(); map.MapPosInputContext.OnClick0(); map.MapPosInputContext.OnClick0(); map.MapPosInputContext.OnClick0();
+            map.MapPosInputContext.OnApply();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AlertPopup && p.IsOpened));
+            Assert.Equal(new MapPosStruct(100, 100), map.CurrentPosition.Value);
+
+            // A teleport the server refuses is undone: the sector stays and keeps its item.
+            session.Server.Rewrite = (method, reply) => method == "TeleportV2" ? GameServer.Reply.Fault("The place is taken") : reply;
+            Teleport(session, map, true);
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "TeleportV2"));
+            session.Frames(10);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(MapStateId.Active, user.Map.StateId);
+                Assert.True(user.BlackMarket.HasItems(1700));
+            }
+
+            // A random teleport needs its own item, which the user lacks: the popup offers it and
+            // nothing goes out.
+            Teleport(session, map, false);
+            var offer = Popup<MilitaryTeleportationUnavailablePopupContext>(PopupType.TeleportationUnavailablePopup);
+            Assert.Equal(TeleportInfoType.ItemInfo, offer.CurrentState.InfoType);
+            Assert.Single(session.Server.Requests, r => r.Method == "TeleportV2");
+        }));
+
+        /// <summary>
+        /// The sector placing panel's apply button, as SectorsTransferContext.OnApplyClick opens
+        /// the confirmation, and its move button.
+        /// </summary>
+        private static void Teleport(LoggedIn session, MilitaryGlobalMapContext map, bool directed)
+        {
+            AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
+            {
+                Position = new MapPos(110, 90), IsDirectTeleport = directed, OnUseTeleport = map.OnSectorTeleportClick
+            });
+            session.Frames(3);
+            Popup<MilitaryTeleportActionPopupContext>(PopupType.TeleportActionPopup).OnMove();
+            session.Frames(3);
+        }
 
         [Fact]
         public void TheRadarListsTheRaidsAndMinesAndSendsTroopsToARaid() => Isolated.Run(() => LoggedIn.Run(session =>
