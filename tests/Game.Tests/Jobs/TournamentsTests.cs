@@ -35,6 +35,23 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void TheAlliancesTabListsTheAlliancesAndFindsOneByName() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var ratings = session.OpenForm<RatingsContext>(FormType.RatingsForm);
+            ratings.TabIndex.Set((int)RatingsContext.ViewMode.AllincesRatings);
+            var alliances = ratings.AlliancesData;
+            session.Until(() => alliances.RatingItems.Count == 2);
+
+            // The search field's text is what the search asks for.
+            alliances.SearchText.Set("Salt");
+            alliances.OnAllianceSearch();
+            session.Until(() => alliances.RatingItems.Count == 1);
+            Assert.Equal(502, alliances.RatingItems.List[0].AllianceId);
+            Assert.Contains("\"n\":\"salt\"", session.Server.Requests.Single(r => r.Method == "Rating.FindAlliances").Body);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
         public void TheEventsListTheTournamentsAndATournamentOpensWithItsProgress() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // The events' button opens the event list with no state; a tournament's row opens it.
