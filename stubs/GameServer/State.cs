@@ -1,8 +1,9 @@
 // Stand-in of the game's server: the one user it serves and the static data, kept in memory. It
 // starts from user.json (the client's User DTO: id, social data, game data) and static.json (the
 // client's StaticData DTO), each with the area files beside it (user.<area>.json, static.<area>.json)
-// merged in, and the areas' additions to the sign-in (signin.<area>.json), stamps the times the files leave out with the start time, and then keeps what the
-// client sends (settings) and the user's revision. It computes no game rules.
+// merged in, and the areas' additions to the sign-in (signin.<area>.json); it stamps the times the
+// files leave out with the start time, and then keeps what the client sends (settings) and the
+// user's revision. It computes no game rules.
 using System;
 using System.IO;
 using System.Linq;
