@@ -48,6 +48,13 @@ namespace Game.Tests.Jobs
             input.OnApply();
             Assert.Equal(new MapPosStruct(120, 90), map.CurrentPosition.Value);
             Assert.False(input.IsShowMapPosInput.Value);
+
+            // The mode button switches to the towers' map there, which loads the towers alone.
+            map.OnSwitchModeClick();
+            session.Until(() => map.GlobalMapMode.Value == BaseGlobalMapContext.GlobalMapStates.Towers);
+            map.SetRect(new MapRectStruct(map.CurrentTowersPosition.Value, 30));
+            session.Until(() => map.TowerLocations.Count == 1 && session.Server.Requests.Any(r => r.Method == "GetTowersMap"));
+            Assert.Equal(new MapPosStruct(120, 90), map.CurrentTowersPosition.Value);
             Assert.Empty(session.Errors);
         }));
 
