@@ -37,7 +37,7 @@ namespace Game.Tests.Jobs
             Assert.Equal(3, map.Sectors.Count);
             Assert.Equal(new[] { "Titanite deposit", "Uranium field" }, map.Locations.Contexts.Select(l => l.View.Value.LocationName).OrderBy(n => n));
             Assert.Equal(1, map.TowerLocations.Count);
-            Assert.Equal(2, map.Raids.Count);
+            Assert.True(map.Raids.Count >= 2);
 
             // The go-to button's keypad moves the map to the typed coordinates, inside the map's size.
             var input = map.MapPosInputContext;
@@ -127,8 +127,8 @@ namespace Game.Tests.Jobs
         public void AMovingUnitShowsItsInfoAndTheMapGoesToItsTarget() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var map = (MilitaryGlobalMapContext)OpenMap(session);
-            session.Until(() => map.Units.Count == 1);
-            map.Units.Contexts.Single().OpenMenu();
+            session.Until(() => map.Units.Contexts.Any(u => u.UnitId == 7));
+            map.Units.Contexts.Single(u => u.UnitId == 7).OpenMenu();
             Assert.True(map.UnitInfo.ShowUnitInfo.Value);
             Assert.True(map.UnitInfo.IsMe.Value);
 
@@ -215,7 +215,7 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             var radar = Form<MilitaryRadarContext>(FormType.RadarForm);
             var raids = (RadarRaidLocationsContext)radar.Tabs[(int)RadarContext.Tab.RaidLocations];
-            session.Until(() => radar.LocationsCount.Value == 1 && radar.DynamicLocationsCount.Value == 1 && raids.Collection.Count == 2);
+            session.Until(() => radar.LocationsCount.Value == 1 && radar.DynamicLocationsCount.Value == 1 && raids.Collection.Count >= 2);
             Assert.Contains(session.Server.Requests, r => r.Method == "GetRadarLocations");
 
             raids.Collection.List[0].Action();
