@@ -13,10 +13,10 @@ using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Military.Forms.MailForm;
 using Assets.Mobile.ViewModel.Military.Forms.Radar;
-using Assets.Mobile.ViewModel.Military.Popups;
-using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
+using Assets.Mobile.ViewModel.Military.Popups;
 using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
 using Game.Tests.Start;
 using Xunit;
@@ -24,8 +24,9 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The world map and its locations: the map opened as the main scene opens it after the
-    /// login, its menus and forms as the map's items open them, against the game server stand-in.
+    /// The world map, its locations and the battle reports: the map opened as the main scene
+    /// opens it after the login, its menus and forms as the map's items open them, against the
+    /// game server stand-in.
     /// </summary>
     public class MapTests
     {
