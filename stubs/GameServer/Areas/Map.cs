@@ -44,7 +44,8 @@ namespace GameServer.Areas
         }
 
         /// <summary>
-        /// The messages the client has read (a battle report opened) are kept read.
+        /// A teleport's place is kept; the messages the client has read (a battle report opened)
+        /// are kept read.
         /// </summary>
         public JsonNode Edit(string method, JsonObject request, State state)
         {

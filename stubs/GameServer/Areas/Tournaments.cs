@@ -1,7 +1,8 @@
 // Stand-in of the game's server: the ratings and tournaments area (rating tops, the alliances
 // found by name, a user's own ratings, a tournament league's top) answered from
 // tournaments-ratings.json; the tournaments themselves are the user's quests
-// (user.tournaments.json) and the sign-in's quest definitions (signin.tournaments.json). It computes no game rules: the tops come as the file lists them.
+// (user.tournaments.json) and the sign-in's quest definitions (signin.tournaments.json). It
+// computes no game rules: the tops come as the file lists them.
 using System.Linq;
 using System.Text.Json.Nodes;
 
