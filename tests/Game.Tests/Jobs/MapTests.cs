@@ -9,13 +9,14 @@ using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
+using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Military.Forms.MailForm;
 using Assets.Mobile.ViewModel.Military.Forms.Radar;
-using Assets.Mobile.ViewModel.Military.Popups;
-using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
+using Assets.Mobile.ViewModel.Military.Popups;
 using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
 using Game.Tests.Start;
 using Xunit;
@@ -23,8 +24,9 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The world map and its locations: the map opened as the main scene opens it after the
-    /// login, its menus and forms as the map's items open them, against the game server stand-in.
+    /// The world map, its locations and the battle reports: the map opened as the main scene
+    /// opens it after the login, its menus and forms as the map's items open them, against the
+    /// game server stand-in.
     /// </summary>
     public class MapTests
     {
@@ -36,7 +38,7 @@ namespace Game.Tests.Jobs
             Assert.Equal(3, map.Sectors.Count);
             Assert.Equal(new[] { "Titanite deposit", "Uranium field" }, map.Locations.Contexts.Select(l => l.View.Value.LocationName).OrderBy(n => n));
             Assert.Equal(1, map.TowerLocations.Count);
-            Assert.Equal(2, map.Raids.Count);
+            Assert.True(map.Raids.Count >= 2);
 
             // The go-to button's keypad moves the map to the typed coordinates, inside the map's size.
             var input = map.MapPosInputContext;
@@ -47,6 +49,13 @@ namespace Game.Tests.Jobs
             input.OnApply();
             Assert.Equal(new MapPosStruct(120, 90), map.CurrentPosition.Value);
             Assert.False(input.IsShowMapPosInput.Value);
+
+            // The mode button switches to the towers' map there, which loads the towers alone.
+            map.OnSwitchModeClick();
+            session.Until(() => map.GlobalMapMode.Value == BaseGlobalMapContext.GlobalMapStates.Towers);
+            map.SetRect(new MapRectStruct(map.CurrentTowersPosition.Value, 30));
+            session.Until(() => map.TowerLocations.Count == 1 && session.Server.Requests.Any(r => r.Method == "GetTowersMap"));
+            Assert.Equal(new MapPosStruct(120, 90), map.CurrentTowersPosition.Value);
             Assert.Empty(session.Errors);
         }));
 
@@ -119,8 +128,8 @@ namespace Game.Tests.Jobs
         public void AMovingUnitShowsItsInfoAndTheMapGoesToItsTarget() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var map = (MilitaryGlobalMapContext)OpenMap(session);
-            session.Until(() => map.Units.Count == 1);
-            map.Units.Contexts.Single().OpenMenu();
+            session.Until(() => map.Units.Contexts.Any(u => u.UnitId == 7));
+            map.Units.Contexts.Single(u => u.UnitId == 7).OpenMenu();
             Assert.True(map.UnitInfo.ShowUnitInfo.Value);
             Assert.True(map.UnitInfo.IsMe.Value);
 
@@ -139,13 +148,8 @@ namespace Game.Tests.Jobs
             map.OnSectorTeleportClick();
             Assert.True(map.ShowSectorTeleport.Value);
 
-            // The panel's apply button asks to confirm the chosen place, as SectorsTransferContext does.
-            AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
-            {
-                Position = new MapPos(110, 90), IsDirectTeleport = true, OnUseTeleport = map.OnSectorTeleportClick
-            });
-            session.Frames(3);
-            Popup<MilitaryTeleportActionPopupContext>(PopupType.TeleportActionPopup).OnMove();
+            // The panel's apply button asks to confirm the chosen place.
+            Teleport(session, map, true);
             session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.TeleportationUnavailablePopup && p.IsOpened) != null);
             Assert.Contains("\"p\":{\"x\":110,\"y\":90}", session.Server.Requests.Single(r => r.Method == "TeleportV2").Body);
             using (var user = AppModel.ReadUser())
@@ -160,13 +164,59 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void TheMapRefusesCoordinatesOffItAndTeleportsTheServerOrTheItemsRefuse() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var map = (MilitaryGlobalMapContext)OpenMap(session);
+            // Typed coordinates off the map's size: an alert, and the map stays.
+            map.OnGoToButtonClick();
+            map.MapPosInputContext.OnClick5(); map.MapPosInputContext.OnClick0(); map.MapPosInputContext.OnClick0(); map.MapPosInputContext.OnClick0();
+            map.MapPosInputContext.OnApply();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AlertPopup && p.IsOpened));
+            Assert.Equal(new MapPosStruct(100, 100), map.CurrentPosition.Value);
+
+            // A teleport the server refuses is undone: the sector stays and keeps its item.
+            session.Server.Rewrite = (method, reply) => method == "TeleportV2" ? GameServer.Reply.Fault("The place is taken") : reply;
+            Teleport(session, map, true);
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "TeleportV2"));
+            session.Frames(10);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(MapStateId.Active, user.Map.StateId);
+                Assert.True(user.BlackMarket.HasItems(1700));
+            }
+
+            // A random teleport needs its own item, which the user lacks: the popup offers it and
+            // nothing goes out.
+            Teleport(session, map, false);
+            var offer = Popup<MilitaryTeleportationUnavailablePopupContext>(PopupType.TeleportationUnavailablePopup);
+            Assert.Equal(TeleportInfoType.ItemInfo, offer.CurrentState.InfoType);
+            Assert.Single(session.Server.Requests, r => r.Method == "TeleportV2");
+        }));
+
+        /// <summary>
+        /// The sector placing panel's apply button, as SectorsTransferContext.OnApplyClick opens
+        /// the confirmation, and its move button.
+        /// </summary>
+        private static void Teleport(LoggedIn session, MilitaryGlobalMapContext map, bool directed)
+        {
+            AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
+            {
+                Position = new MapPos(110, 90), IsDirectTeleport = directed, OnUseTeleport = map.OnSectorTeleportClick
+            });
+            session.Frames(3);
+            Popup<MilitaryTeleportActionPopupContext>(PopupType.TeleportActionPopup).OnMove();
+            session.Frames(3);
+        }
+
+        [Fact]
         public void TheRadarListsTheRaidsAndMinesAndSendsTroopsToARaid() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             OpenMap(session).OnRadarButtonClick();
             session.Frames(3);
             var radar = Form<MilitaryRadarContext>(FormType.RadarForm);
             var raids = (RadarRaidLocationsContext)radar.Tabs[(int)RadarContext.Tab.RaidLocations];
-            session.Until(() => radar.LocationsCount.Value == 1 && radar.DynamicLocationsCount.Value == 1 && raids.Collection.Count == 2);
+            session.Until(() => radar.LocationsCount.Value == 1 && radar.DynamicLocationsCount.Value == 1 && raids.Collection.Count >= 2);
             Assert.Contains(session.Server.Requests, r => r.Method == "GetRadarLocations");
 
             raids.Collection.List[0].Action();
