@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
+using Assets.Mobile.ViewModel.Base.Forms.Chat;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
@@ -81,7 +82,16 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             dialogs.TabIndex.Set((int)MilitaryDialogsMailContext.Categories.BlackList);
             session.Until(() => dialogs.BlackList.Count == 2 && dialogs.BlackList.List.All(b => b.User.SectorName.Value != "???"));
-            dialogs.BlackList.List.Single(b => b.User.SectorName.Value == "Raider").OnRemoveClick();
+            var raider = dialogs.BlackList.List.Single(b => b.User.SectorName.Value == "Raider");
+
+            // With the notes at their limit, a note on one more player is refused.
+            raider.User.OnNoteAddClick();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
+            Assert.Null(LoggedIn.Opened<MilitaryContactsNotePopup>(p => p.IsOpened));
+            AppViewModel.Alerts.CloseAllPopups();
+
+            raider.OnRemoveClick();
             session.Until(() => dialogs.BlackList.Count == 1);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(new long[] { 2004 }, user.Messages.BlackList);
@@ -163,6 +173,35 @@ namespace Game.Tests.Jobs
             session.Until(() => session.Server.State.GameData["gm"]["u"].AsArray().Count == 0);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(0, user.Messages.GetGlobalMessagesUnreadCount());
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// A blank line is not sent; a line the chat server refuses for a ban records the ban,
+        /// which the chat then shows, and no further line goes out.
+        /// </summary>
+        [Fact]
+        public void ChatSendsNoBlankLineAndShowsTheServersBan() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var chat = session.OpenForm<ChatContext>(FormType.ChatForm);
+            session.Until(() => chat.Messages.GlobalChatMessages.Count == 2);
+            chat.MessageText.Set("   ");
+            chat.OnSendClick();
+            session.Frames(3);
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "ChatSendMessage");
+
+            var server = session.Server;
+            var until = GameServer.Reply.Time(System.DateTime.UtcNow.AddHours(2));
+            server.Rewrite = (method, reply) => method != "ChatSendMessage" ? reply
+                : GameServer.Reply.Sign("{\"s\":false,\"b\":\"" + until + "\",\"r\":\"Flood\"}", method + server.State.SocialId + server.State.GameAuthKey);
+            chat.MessageText.Set("Buy gold here");
+            chat.OnSendClick();
+            session.Until(() => chat.IsBanned.Value);
+            Assert.Equal("Flood", AppModel.Chat.GetBanInfo(AppModel.Chat.RadioRoomId).Reason);
+            chat.MessageText.Set("Again");
+            chat.OnSendClick();
+            session.Frames(3);
+            Assert.Single(session.Server.Requests, r => r.Method == "ChatSendMessage");
             Assert.Empty(session.Errors);
         }));
     }
