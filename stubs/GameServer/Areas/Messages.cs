@@ -28,10 +28,13 @@ namespace GameServer.Areas
                     return new JsonArray(state.GameData["md"]["m"].AsArray()
                         .Where(m => (int)m["b"]["t"] == 10 && (withUser == null || (long?)m["b"]["f"] == withUser || (long?)m["b"]["o"] == withUser))
                         .Select(m => m.DeepClone()).ToArray());
+                // Only the notes of the players it holds; other players are left to the other areas.
                 case "UserNoteManager.GetNotes":
-                    return new JsonObject { ["u"] = Notes(request["u"], state), ["a"] = new JsonArray(), ["l"] = new JsonArray() };
+                    var notes = Notes(request["u"], state);
+                    return notes.Count == 0 ? null : new JsonObject { ["u"] = notes, ["a"] = new JsonArray(), ["l"] = new JsonArray() };
                 case "GetUserNotes":
-                    return new JsonObject { ["z"] = Notes(request["u"], state) };
+                    var userNotes = Notes(request["u"], state);
+                    return userNotes.Count == 0 ? null : new JsonObject { ["z"] = userNotes };
                 case "GetBanInfo":
                     return new JsonObject { ["r"] = new JsonObject() };
                 case "ChatSendMessage":
