@@ -43,7 +43,7 @@ namespace GameServer.Areas
                         Rooms(state)[(string)request["r"]] = room = new JsonArray();
                     room.Add(new JsonObject
                     {
-                        ["i"] = Rooms(state).SelectMany(r => r.Value.AsArray()).Max(m => (long)m["i"]) + 1,
+                        ["i"] = Rooms(state).SelectMany(r => r.Value.AsArray()).Select(m => (long)m["i"]).DefaultIfEmpty(0).Max() + 1,
                         ["t"] = Reply.Time(DateTime.UtcNow),
                         ["u"] = state.UserId,
                         ["s"] = State.ClusterId,
@@ -67,8 +67,8 @@ namespace GameServer.Areas
                 {
                     var userId = (long)favorite["u"];
                     Remove(gameData["ku"].AsObject(), "k", f => (long)f["u"] == userId);
-                    // Removed (0) takes the note off.
-                    if ((int)favorite["t"] != 0)
+                    // Removed (-1) takes the note off.
+                    if ((int)favorite["t"] != -1)
                         gameData["ku"]["k"].AsArray().Add(favorite.DeepClone());
                 }
             if (method == "AutoRefresh" && request["o"]?["c"] is JsonObject chat)
