@@ -148,7 +148,8 @@ namespace Game.Tests.Jobs
 
         /// <summary>
         /// The mailbox's news tab lists the news, unread first; an item opens the news form,
-        /// which steps to the next one; what was shown counts as read on the server.
+        /// which steps to the next one; what was shown counts as read on the server. A news item
+        /// with a building goes to it.
         /// </summary>
         [Fact]
         public void NewsOpensFromTheMailboxAndStepsThrough() => Isolated.Run(() => LoggedIn.Run(session =>
@@ -170,9 +171,16 @@ namespace Game.Tests.Jobs
             session.Frames(2);
             Assert.Equal("Alliance week", item.NewsTitle.Value);
             Assert.False(item.ShowNext.Value);
+            Assert.True(item.ShowPrevious.Value);
             session.Until(() => session.Server.State.GameData["gm"]["u"].AsArray().Count == 0);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(0, user.Messages.GetGlobalMessagesUnreadCount());
+
+            // Its button goes to the building the news names, which the user has.
+            Assert.True(item.ShowGoto.Value);
+            item.OnGoto();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<ViralityForm>(f => f.IsOpened));
             Assert.Empty(session.Errors);
         }));
 
