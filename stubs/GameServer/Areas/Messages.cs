@@ -28,10 +28,13 @@ namespace GameServer.Areas
                     return new JsonArray(state.GameData["md"]["m"].AsArray()
                         .Where(m => (int)m["b"]["t"] == 10 && (withUser == null || (long?)m["b"]["f"] == withUser || (long?)m["b"]["o"] == withUser))
                         .Select(m => m.DeepClone()).ToArray());
+                // Only the notes of the players it holds; other players are left to the other areas.
                 case "UserNoteManager.GetNotes":
-                    return new JsonObject { ["u"] = Notes(request["u"], state), ["a"] = new JsonArray(), ["l"] = new JsonArray() };
+                    var notes = Notes(request["u"], state);
+                    return notes.Count == 0 ? null : new JsonObject { ["u"] = notes, ["a"] = new JsonArray(), ["l"] = new JsonArray() };
                 case "GetUserNotes":
-                    return new JsonObject { ["z"] = Notes(request["u"], state) };
+                    var userNotes = Notes(request["u"], state);
+                    return userNotes.Count == 0 ? null : new JsonObject { ["z"] = userNotes };
                 case "GetBanInfo":
                     return new JsonObject { ["r"] = new JsonObject() };
                 case "ChatSendMessage":
@@ -40,7 +43,7 @@ namespace GameServer.Areas
                         Rooms(state)[(string)request["r"]] = room = new JsonArray();
                     room.Add(new JsonObject
                     {
-                        ["i"] = Rooms(state).SelectMany(r => r.Value.AsArray()).Max(m => (long)m["i"]) + 1,
+                        ["i"] = Rooms(state).SelectMany(r => r.Value.AsArray()).Select(m => (long)m["i"]).DefaultIfEmpty(0).Max() + 1,
                         ["t"] = Reply.Time(DateTime.UtcNow),
                         ["u"] = state.UserId,
                         ["s"] = State.ClusterId,
@@ -64,8 +67,8 @@ namespace GameServer.Areas
                 {
                     var userId = (long)favorite["u"];
                     Remove(gameData["ku"].AsObject(), "k", f => (long)f["u"] == userId);
-                    // Removed (0) takes the note off.
-                    if ((int)favorite["t"] != 0)
+                    // Removed (-1) takes the note off.
+                    if ((int)favorite["t"] != -1)
                         gameData["ku"]["k"].AsArray().Add(favorite.DeepClone());
                 }
             if (method == "AutoRefresh" && request["o"]?["c"] is JsonObject chat)
