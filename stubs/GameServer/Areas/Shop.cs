@@ -2,7 +2,7 @@
 // prices come with the static data (static.shop.json). A bought item is answered with its listed
 // price, which leaves the user's gold, and the purchase is counted in the user's black market data,
 // as the client counts it. Bought experience takes the user to the level the client asks for, at
-// that level's first points. The session chest's rewards are the prizes of shop-chests.json in turn,
+// that level's first points. A promotion the client has shown is marked read. The session chest's rewards are the prizes of shop-chests.json in turn,
 // one a chest, and a claimed chest starts the next one after that file's minutes. It computes no
 // game rules.
 using System;
@@ -13,9 +13,17 @@ namespace GameServer.Areas
 {
     public class Shop : IArea
     {
+        private const int IsRead = 5;
+
         public JsonNode Answer(string method, JsonNode request, State state)
         {
-            return null;
+            if (method != "MarkOfferRead")
+                return null;
+            var offers = state.GameData["po"]?["e"] as JsonArray;
+            var offer = offers?.FirstOrDefault(o => (long)o["i"] == (long)request);
+            if (offer != null)
+                offer["s"] = IsRead;
+            return new JsonObject();
         }
 
         public JsonNode Edit(string method, JsonObject request, State state)

@@ -139,6 +139,38 @@ namespace Game.Tests.Jobs
         }));
 
         /// <summary>
+        /// With a treasure event, the header's bank button opens the treasure box, which shows
+        /// the user's discount promotion and marks it read with the server; its full pack opens
+        /// the promotion pack form, whose purchase ends in the code's own unpaid path.
+        /// </summary>
+        [Fact]
+        public void TreasureBoxShowsTheDiscountPack() => Isolated.Run(() => LoggedIn.Run(WithTreasureAndDiscount, session =>
+        {
+            new GameObject("Header", typeof(HeaderResourcesView)).GetComponent<HeaderResourcesView>().Context.OnBank();
+            session.Until(() => LoggedIn.Opened<MilitaryTreasureBoxForm>(f => f.IsOpened) != null);
+            var box = LoggedIn.Opened<MilitaryTreasureBoxForm>(f => f.IsOpened).Context;
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "MarkOfferRead"));
+            Assert.Equal(2, box.DiscountPack.Items.Count + box.DiscountPack.SpecialItems.Count);
+
+            box.DiscountPack.OnShowMore();
+            session.Until(() => LoggedIn.Opened<MilitaryPromotionPackForm>(f => f.IsOpened) != null);
+            session.Frames(3);
+            LoggedIn.Opened<MilitaryPromotionPackForm>(f => f.IsOpened).Context.Pack.Value.OnGetPack();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+        }));
+
+        /// <summary>
+        /// The user has a treasure event and a discount promotion on the second store product.
+        /// </summary>
+        private static void WithTreasureAndDiscount(Network.StandInServer server)
+        {
+            var gameData = server.State.GameData;
+            gameData["qd"]["q"].AsArray().Add(JsonNode.Parse("{\"l\": 6, \"i\": 9001, \"s\": 5, \"a\": \"2026-01-01T00:00:00.000Z\", \"c\": []}"));
+            gameData["po"] = JsonNode.Parse("{\"n\": 2, \"e\": [{\"i\": 1, \"t\": 3, \"z\": 2, \"u\": 3, \"bp\": 20, \"gp\": 300, \"isj\": \"{}\", \"g\": \"2026-01-01T00:00:00.000Z\", \"v\": \"2099-01-01T00:00:00.000Z\", "
+                + "\"p\": {\"p\": {\"r\": {\"m\": 5000}}, \"s\": {\"r\": {\"u\": 2000}}}}]}");
+        }
+
+        /// <summary>
         /// The sign-in's result (its "l") changed as it goes on the wire, signed anew.
         /// </summary>
         private static void SignInWith(Network.StandInServer server, Action<JsonObject> change)
