@@ -160,6 +160,38 @@ namespace Game.Tests.Jobs
         }));
 
         /// <summary>
+        /// The bank lists the user's first-deposit packs; one shown in full in the promotion pack
+        /// form is bought unpaid.
+        /// </summary>
+        [Fact]
+        public void FirstDepositPackFromTheBank() => Isolated.Run(() => LoggedIn.Run(WithFirstDepositPacks, session =>
+        {
+            new GameObject("Header", typeof(HeaderResourcesView)).GetComponent<HeaderResourcesView>().Context.OnBank();
+            session.Until(() => LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened) != null);
+            var bank = LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened).Context;
+            session.Frames(3);
+            Assert.Equal(2, bank.AggressiveItems.Count);
+
+            bank.AggressiveItems.List[0].OnShowMore();
+            session.Until(() => LoggedIn.Opened<MilitaryPromotionPackForm>(f => f.IsOpened) != null);
+            session.Frames(3);
+            var pack = LoggedIn.Opened<MilitaryPromotionPackForm>(f => f.IsOpened).Context.Pack.Value;
+            Assert.Equal("Starter pack", pack.Title.Value);
+            pack.OnGetPack();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+        }));
+
+        /// <summary>
+        /// The user has two first-deposit quests open.
+        /// </summary>
+        private static void WithFirstDepositPacks(Network.StandInServer server)
+        {
+            var states = server.State.GameData["qd"]["q"].AsArray();
+            for (var i = 0; i < 2; i++)
+                states.Add(JsonNode.Parse("{\"l\": " + (7 + i) + ", \"i\": " + (60001 + i) + ", \"s\": 5, \"a\": \"2026-01-01T00:00:00.000Z\", \"c\": [{\"s\": 0, \"i\": {\"c\": 0, \"w\": " + i + "}}]}"));
+        }
+
+        /// <summary>
         /// The user has a treasure event and a discount promotion on the second store product.
         /// </summary>
         private static void WithTreasureAndDiscount(Network.StandInServer server)
