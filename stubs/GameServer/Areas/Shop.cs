@@ -2,7 +2,8 @@
 // prices come with the static data (static.shop.json). A bought item is answered with its listed
 // price, which leaves the user's gold, and the purchase is counted in the user's black market data,
 // as the client counts it. Bought experience takes the user to the level the client asks for, at
-// that level's first points. A promotion the client has shown is marked read. The session chest's rewards are the prizes of shop-chests.json in turn,
+// that level's first points. A gift code of shop-gifts.json gives its gift quest, which joins the
+// user's quests; another code gives nothing. A promotion the client has shown is marked read. The session chest's rewards are the prizes of shop-chests.json in turn,
 // one a chest, and a claimed chest starts the next one after that file's minutes. It computes no
 // game rules.
 using System;
@@ -28,6 +29,8 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            if (method == "Gift.ApplyCode")
+                return ApplyGiftCode((string)request["o"], state);
             if (method == "CalculateReward" || method == "ClaimReward")
                 return SessionChest(method, state);
             if (method == "BlackMarket.BuyExperience")
@@ -50,6 +53,15 @@ namespace GameServer.Areas
             var counts = blackMarket["c"] as JsonObject ?? (JsonObject)(blackMarket["c"] = new JsonObject());
             counts[typeId.ToString()] = ((int?)counts[typeId.ToString()] ?? 0) + count;
             return new JsonObject { ["p"] = price };
+        }
+
+        private static JsonNode ApplyGiftCode(string code, State state)
+        {
+            var gift = state.Data("shop-gifts")[code ?? string.Empty];
+            if (gift == null)
+                return new JsonObject { ["b"] = null };
+            state.GameData["qd"]["q"].AsArray().Add(gift["s"].DeepClone());
+            return new JsonObject { ["q"] = gift["q"].DeepClone(), ["s"] = gift["s"].DeepClone(), ["b"] = null };
         }
 
         private static JsonNode SessionChest(string method, State state)

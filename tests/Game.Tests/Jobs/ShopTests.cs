@@ -4,6 +4,7 @@ using System.Text.Json.Nodes;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
 using Assets.Mobile.Views.Base.Controls;
 using Assets.Mobile.Views.Base.Forms;
@@ -179,6 +180,33 @@ namespace Game.Tests.Jobs
             Assert.Equal("Starter pack", pack.Title.Value);
             pack.OnGetPack();
             session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+        }));
+
+        /// <summary>
+        /// A gift code entered in the settings' options gives its gift, whose reward popup lists
+        /// its prizes and takes them by closing the gift's quest; an empty code shows the alert and
+        /// sends nothing.
+        /// </summary>
+        [Fact]
+        public void GiftCodeGivesItsGift() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile });
+            settings.Tabs.Index = (int)SettingsContext.Tab.VariaSettings;
+            session.Frames(2);
+            var giftCode = ((OptionsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[0]).GiftCode;
+            giftCode.OnApplyClick();
+            Assert.True(giftCode.ShowAlert.Value);
+
+            giftCode.GiftCode.Set("MILITARY-GIFT");
+            giftCode.OnApplyClick();
+            session.Until(() => LoggedIn.Opened<GiftRewardPopup>(p => p.IsOpened) != null);
+            var gift = LoggedIn.Opened<GiftRewardPopup>(p => p.IsOpened).Context;
+            session.Frames(2);
+            Assert.Equal("Welcome gift", gift.Name.Value);
+            Assert.Equal(3, gift.Reward.Count);
+            gift.OnGetRewardClick();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(20) == null; });
+            Assert.Single(session.Server.Requests, r => r.Method == "Gift.ApplyCode");
         }));
 
         /// <summary>
