@@ -3,7 +3,8 @@
 // price, which leaves the user's gold, and the purchase is counted in the user's black market data,
 // as the client counts it. Bought experience takes the user to the level the client asks for, at
 // that level's first points. A gift code of shop-gifts.json gives its gift quest, which joins the
-// user's quests; another code gives nothing. A promotion the client has shown is marked read. The session chest's rewards are the prizes of shop-chests.json in turn,
+// user's quests; another code gives nothing. A bluelight bonus the client takes leaves the
+// bluelight's obtained bonuses; an item the client activates leaves the user's items. A promotion the client has shown is marked read. The session chest's rewards are the prizes of shop-chests.json in turn,
 // one a chest, and a claimed chest starts the next one after that file's minutes. It computes no
 // game rules.
 using System;
@@ -29,6 +30,14 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            if (method == "bluelight.removebonus")
+            {
+                var bonuses = state.GameData["bl"]["d"][((long)request["o"]["i"]).ToString()]["ob"].AsArray();
+                bonuses.Remove(bonuses.FirstOrDefault(b => (int)b == (int)request["o"]["bi"]));
+                return null;
+            }
+            if (method == "BlackMarket.ActivateItem")
+                return ActivateItem(request["o"], state);
             if (method == "Gift.ApplyCode")
                 return ApplyGiftCode((string)request["o"], state);
             if (method == "CalculateReward" || method == "ClaimReward")
@@ -53,6 +62,15 @@ namespace GameServer.Areas
             var counts = blackMarket["c"] as JsonObject ?? (JsonObject)(blackMarket["c"] = new JsonObject());
             counts[typeId.ToString()] = ((int?)counts[typeId.ToString()] ?? 0) + count;
             return new JsonObject { ["p"] = price };
+        }
+
+        private static JsonNode ActivateItem(JsonNode input, State state)
+        {
+            var count = (int?)input["c"] ?? 1;
+            var box = state.GameData["bm"]["bmi"]?[((int)input["i"]).ToString()];
+            if (box != null)
+                box["c"] = (int)box["c"] - count;
+            return new JsonObject { ["a"] = count };
         }
 
         private static JsonNode ApplyGiftCode(string code, State state)

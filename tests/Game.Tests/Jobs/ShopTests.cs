@@ -4,7 +4,9 @@ using System.Text.Json.Nodes;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
+using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
 using Assets.Mobile.Views.Base.Controls;
 using Assets.Mobile.Views.Base.Forms;
@@ -208,6 +210,39 @@ namespace Game.Tests.Jobs
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(20) == null; });
             Assert.Single(session.Server.Requests, r => r.Method == "Gift.ApplyCode");
         }));
+
+        /// <summary>
+        /// A bluelight bonus the user has obtained opens the bluelight popup as the main scene
+        /// starts, with the chest's prizes, and takes the bonus; the chest, opened, gives them.
+        /// </summary>
+        [Fact]
+        public void BluelightChestOpensAtTheStart() => Isolated.Run(() => LoggedIn.Run(WithBluelightBonus, session =>
+        {
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.BlueLightPopup && p.IsOpened) != null);
+            var view = LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.BlueLightPopup && p.IsOpened);
+            var popup = ((Popup<BlueLightPopupContext>)view).Context;
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "bluelight.removebonus"));
+            Assert.Equal(2, popup.Content.Count);
+
+            popup.OnOpenChest();
+            session.Until(() => popup.Opened.Value);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(5000 + 3000, user.Resources.Raw.Money, 0);
+                Assert.Equal(0, user.BlackMarket.GetItemsCount(12001));
+            }
+        }));
+
+        /// <summary>
+        /// The user's bluelight has given its chest, which the user holds.
+        /// </summary>
+        private static void WithBluelightBonus(Network.StandInServer server)
+        {
+            var gameData = server.State.GameData;
+            gameData["bl"] = JsonNode.Parse("{\"l\": 1, \"d\": {\"1\": {\"i\": 1, \"si\": 1, \"sp\": [100, 300], \"pc\": 150, \"pr\": 300, \"bs\": 1, \"bi\": 12001, \"ob\": [12001], "
+                + "\"st\": \"2026-01-01T00:00:00.000Z\", \"et\": \"2099-01-01T00:00:00.000Z\"}}}");
+            gameData["bm"]["bmi"] = JsonNode.Parse("{\"12001\": {\"c\": 1}}");
+        }
 
         /// <summary>
         /// The user has two first-deposit quests open.
