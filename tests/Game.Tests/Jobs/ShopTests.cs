@@ -212,6 +212,23 @@ namespace Game.Tests.Jobs
         }));
 
         /// <summary>
+        /// With the attack and defence boost on offer, its offer popup opens as the main scene
+        /// starts, with the boost's store price; buying it ends in the code's own unpaid path.
+        /// </summary>
+        [Fact]
+        public void AttackDefenseBoostOfferOpensAtTheStart() => Isolated.Run(() => LoggedIn.Run(
+            server => SignInWith(server, signIn => signIn["z"].AsArray().Add("bmi_effect_attack_defense_enabled")), session =>
+        {
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AttackDefenseBoostItemOfferPopup && p.IsOpened) != null);
+            var view = LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AttackDefenseBoostItemOfferPopup && p.IsOpened);
+            var offer = ((Popup<AttackDefenseBoostItemOfferPopupContext>)view).Context.AttackDefenseBoostItem;
+            session.Frames(2);
+            Assert.True(offer.IsActive.Value);
+            offer.BuyOffer();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+        }));
+
+        /// <summary>
         /// A bluelight bonus the user has obtained opens the bluelight popup as the main scene
         /// starts, with the chest's prizes, and takes the bonus; the chest, opened, gives them.
         /// </summary>

@@ -224,6 +224,7 @@ namespace Assets.Mobile.ViewModel.Base.Login
 			AppModel.Settings.Update(signIn);
 			AppModel.ServerTime.Update(signIn.ServerTime);
 			AppModel.AbTest.Update(signIn.AbTestGroupIds);
+			AppModel.UserNotes.Update(signIn.UserNotes);
 			AppModel.Payments.LoadStore(signIn.UnityProducts);
 
 			Log.InfoFormat("Signed in [user={0}, session={1}]", signIn.User.Id, signIn.SessionId);
