@@ -6,6 +6,7 @@ using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Forms.DailyQuests;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
 using Assets.Mobile.ViewModel.Base.Forms.Quests;
+using Assets.Mobile.ViewModel.Base.Forms.SideMissions;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Game.Tests.Views;
 
@@ -47,6 +48,12 @@ namespace Game.Tests.Jobs
                                 return new MilitaryQuestRewardPopupContext.State { QuestState = UserRef.Make(user, completed) };
                         return null;
                     }
+                };
+                // QuestItemContext.OnOpenQuestInfo, a story quest's first step.
+                yield return new ScreenOpening
+                {
+                    Screen = FormType.SideMissionForm,
+                    State = () => new SideMissionContext.State { StoryId = 1, StepId = 1 }
                 };
                 // SectorQuestsContext's daily quests.
                 yield return new ScreenOpening

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
@@ -70,5 +71,38 @@ namespace Game.Tests.Jobs
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(4).StateId == QuestStateId.InProgress; });
             Assert.Empty(session.Errors);
         }));
+
+        /// <summary>
+        /// A story quest of the quest list opens its side mission, which starts the quest as it
+        /// shows the step; completing it closes the quest.
+        /// </summary>
+        [Fact]
+        public void SideMissionFromTheQuestList() => Isolated.Run(() => LoggedIn.Run(WithStoryQuest, session =>
+        {
+            var button = new GameObject("QuestButton", typeof(MilitaryQuestButtonView)).GetComponent<MilitaryQuestButtonView>().Context;
+            session.Frames(2);
+            button.OnClick();
+            session.Frames(3);
+            var quests = LoggedIn.Opened<MilitaryQuestsForm>(f => f.IsOpened).Context;
+            quests.QuestsCollection.List.Concat(new[] { quests.RecommendedQuest.Value }).First(q => q.QuestPrototypeId.Value == 100001).OnOpenQuestInfo();
+            session.Until(() => LoggedIn.Opened<SideMissionForm>(f => f.IsOpened) != null);
+            var mission = LoggedIn.Opened<SideMissionForm>(f => f.IsOpened).Context;
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(30).StateId == QuestStateId.InProgress; });
+            Assert.Equal("Border crossing", mission.StepTitle.Value);
+
+            mission.OnComplete();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(30) == null; });
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The story raids are on and the user has the story's first step open.
+        /// </summary>
+        private static void WithStoryQuest(Network.StandInServer server)
+        {
+            server.State.GameData["qd"]["q"].AsArray().Add(JsonNode.Parse(
+                "{\"l\": 30, \"i\": 100001, \"s\": 0, \"a\": \"2026-01-01T00:00:00.000Z\", \"c\": [{\"s\": 0, \"o\": {\"y\": 1, \"p\": 1, \"l\": 1, \"s\": 2}}]}"));
+            ShopTests.SignInWith(server, signIn => signIn["z"].AsArray().Add("story_raid_locations_enabled"));
+        }
     }
 }

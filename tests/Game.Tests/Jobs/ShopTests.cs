@@ -285,7 +285,7 @@ namespace Game.Tests.Jobs
         /// <summary>
         /// The sign-in's result (its "l") changed as it goes on the wire, signed anew.
         /// </summary>
-        private static void SignInWith(Network.StandInServer server, Action<JsonObject> change)
+        internal static void SignInWith(Network.StandInServer server, Action<JsonObject> change)
         {
             server.Rewrite = (method, reply) =>
             {
