@@ -1,12 +1,13 @@
-// Stand-in of the game's server: the shop area (black market). The black market's items and their
-// prices come with the static data (static.shop.json). A bought item is answered with its listed
-// price, which leaves the user's gold, and the purchase is counted in the user's black market data,
-// as the client counts it. Bought experience takes the user to the level the client asks for, at
-// that level's first points. A gift code of shop-gifts.json gives its gift quest, which joins the
-// user's quests; another code gives nothing. A bluelight bonus the client takes leaves the
-// bluelight's obtained bonuses; an item the client activates leaves the user's items. A promotion the client has shown is marked read. The session chest's rewards are the prizes of shop-chests.json in turn,
-// one a chest, and a claimed chest starts the next one after that file's minutes. It computes no
-// game rules.
+// Stand-in of the game's server: the shop area (black market, VIP, gifts, bluelight, session chest,
+// promotions). The black market's items and their prices come with the static data
+// (static.shop.json). A bought item is answered with its listed price, which leaves the user's
+// gold, and the purchase is counted in the user's black market data, as the client counts it.
+// Bought experience takes the user to the level the client asks for, at that level's first points.
+// A gift code of shop-gifts.json gives its gift quest, which joins the user's quests; another code
+// gives nothing. A bluelight bonus the client takes leaves the bluelight's obtained bonuses; an item
+// the client activates leaves the user's items. A promotion the client has shown is marked read.
+// The session chest's rewards are the prizes of shop-chests.json in turn, one a chest, and a
+// claimed chest starts the next one after that file's minutes. It computes no game rules.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -30,23 +31,31 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
-            if (method == "bluelight.removebonus")
-            {
-                var bonuses = state.GameData["bl"]["d"][((long)request["o"]["i"]).ToString()]["ob"].AsArray();
-                bonuses.Remove(bonuses.FirstOrDefault(b => (int)b == (int)request["o"]["bi"]));
-                return null;
-            }
-            if (method == "BlackMarket.ActivateItem")
-                return ActivateItem(request["o"], state);
-            if (method == "Gift.ApplyCode")
-                return ApplyGiftCode((string)request["o"], state);
-            if (method == "CalculateReward" || method == "ClaimReward")
-                return SessionChest(method, state);
-            if (method == "BlackMarket.BuyExperience")
-                return BuyExperience((int)request["o"], state);
-            if (method != "BlackMarket.BuyItem")
-                return null;
             var input = request["o"];
+            switch (method)
+            {
+                case "BlackMarket.BuyItem":
+                    return BuyItem(input, state);
+                case "BlackMarket.ActivateItem":
+                    return ActivateItem(input, state);
+                case "BlackMarket.BuyExperience":
+                    return BuyExperience((int)input, state);
+                case "Gift.ApplyCode":
+                    return ApplyGiftCode((string)input, state);
+                case "CalculateReward":
+                case "ClaimReward":
+                    return SessionChest(method, state);
+                case "bluelight.removebonus":
+                    var bonuses = state.GameData["bl"]["d"][((long)input["i"]).ToString()]["ob"].AsArray();
+                    bonuses.Remove(bonuses.FirstOrDefault(b => (int)b == (int)input["bi"]));
+                    return null;
+                default:
+                    return null;
+            }
+        }
+
+        private static JsonNode BuyItem(JsonNode input, State state)
+        {
             var typeId = (int)input["i"];
             var count = (int)input["c"];
             var item = JsonNode.Parse(state.StaticDataJson)["bm"]["i"].AsArray().First(i => (int)i["i"] == typeId);
