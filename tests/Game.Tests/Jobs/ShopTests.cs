@@ -4,6 +4,9 @@ using System.Text.Json.Nodes;
 using Assets.Core.Model;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Core.Views.Base.Common;
+using Assets.Mobile.ViewModel.Base.Forms.Settings;
+using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
 using Assets.Mobile.Views.Base.Controls;
 using Assets.Mobile.Views.Base.Forms;
@@ -139,9 +142,150 @@ namespace Game.Tests.Jobs
         }));
 
         /// <summary>
+        /// With a treasure event, the header's bank button opens the treasure box, which shows
+        /// the user's discount promotion and marks it read with the server; its full pack opens
+        /// the promotion pack form, whose purchase ends in the code's own unpaid path.
+        /// </summary>
+        [Fact]
+        public void TreasureBoxShowsTheDiscountPack() => Isolated.Run(() => LoggedIn.Run(WithTreasureAndDiscount, session =>
+        {
+            new GameObject("Header", typeof(HeaderResourcesView)).GetComponent<HeaderResourcesView>().Context.OnBank();
+            session.Until(() => LoggedIn.Opened<MilitaryTreasureBoxForm>(f => f.IsOpened) != null);
+            var box = LoggedIn.Opened<MilitaryTreasureBoxForm>(f => f.IsOpened).Context;
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "MarkOfferRead"));
+            Assert.Equal(2, box.DiscountPack.Items.Count + box.DiscountPack.SpecialItems.Count);
+
+            box.DiscountPack.OnShowMore();
+            session.Until(() => LoggedIn.Opened<MilitaryPromotionPackForm>(f => f.IsOpened) != null);
+            session.Frames(3);
+            LoggedIn.Opened<MilitaryPromotionPackForm>(f => f.IsOpened).Context.Pack.Value.OnGetPack();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+        }));
+
+        /// <summary>
+        /// The bank lists the user's first-deposit packs; one shown in full in the promotion pack
+        /// form is bought unpaid.
+        /// </summary>
+        [Fact]
+        public void FirstDepositPackFromTheBank() => Isolated.Run(() => LoggedIn.Run(WithFirstDepositPacks, session =>
+        {
+            new GameObject("Header", typeof(HeaderResourcesView)).GetComponent<HeaderResourcesView>().Context.OnBank();
+            session.Until(() => LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened) != null);
+            var bank = LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened).Context;
+            session.Frames(3);
+            Assert.Equal(2, bank.AggressiveItems.Count);
+
+            bank.AggressiveItems.List[0].OnShowMore();
+            session.Until(() => LoggedIn.Opened<MilitaryPromotionPackForm>(f => f.IsOpened) != null);
+            session.Frames(3);
+            var pack = LoggedIn.Opened<MilitaryPromotionPackForm>(f => f.IsOpened).Context.Pack.Value;
+            Assert.Equal("Starter pack", pack.Title.Value);
+            pack.OnGetPack();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+        }));
+
+        /// <summary>
+        /// A gift code entered in the settings' options gives its gift, whose reward popup lists
+        /// its prizes and takes them by closing the gift's quest; an empty code shows the alert and
+        /// sends nothing.
+        /// </summary>
+        [Fact]
+        public void GiftCodeGivesItsGift() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var settings = session.OpenForm<SettingsContext>(FormType.SettingsForm, new SettingsContext.State { TabToOpen = SettingsContext.Tab.Profile });
+            settings.Tabs.Index = (int)SettingsContext.Tab.VariaSettings;
+            session.Frames(2);
+            var giftCode = ((OptionsContext)((VariaSettingsContext)settings.Tabs[2]).Tabs[0]).GiftCode;
+            giftCode.OnApplyClick();
+            Assert.True(giftCode.ShowAlert.Value);
+
+            giftCode.GiftCode.Set("MILITARY-GIFT");
+            giftCode.OnApplyClick();
+            session.Until(() => LoggedIn.Opened<GiftRewardPopup>(p => p.IsOpened) != null);
+            var gift = LoggedIn.Opened<GiftRewardPopup>(p => p.IsOpened).Context;
+            session.Frames(2);
+            Assert.Equal("Welcome gift", gift.Name.Value);
+            Assert.Equal(3, gift.Reward.Count);
+            gift.OnGetRewardClick();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(20) == null; });
+            Assert.Single(session.Server.Requests, r => r.Method == "Gift.ApplyCode");
+        }));
+
+        /// <summary>
+        /// With the attack and defence boost on offer, its offer popup opens as the main scene
+        /// starts, with the boost's store price; buying it ends in the code's own unpaid path.
+        /// </summary>
+        [Fact]
+        public void AttackDefenseBoostOfferOpensAtTheStart() => Isolated.Run(() => LoggedIn.Run(
+            server => SignInWith(server, signIn => signIn["z"].AsArray().Add("bmi_effect_attack_defense_enabled")), session =>
+        {
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AttackDefenseBoostItemOfferPopup && p.IsOpened) != null);
+            var view = LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AttackDefenseBoostItemOfferPopup && p.IsOpened);
+            var offer = ((Popup<AttackDefenseBoostItemOfferPopupContext>)view).Context.AttackDefenseBoostItem;
+            session.Frames(2);
+            Assert.True(offer.IsActive.Value);
+            offer.BuyOffer();
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
+        }));
+
+        /// <summary>
+        /// A bluelight bonus the user has obtained opens the bluelight popup as the main scene
+        /// starts, with the chest's prizes, and takes the bonus; the chest, opened, gives them.
+        /// </summary>
+        [Fact]
+        public void BluelightChestOpensAtTheStart() => Isolated.Run(() => LoggedIn.Run(WithBluelightBonus, session =>
+        {
+            session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.BlueLightPopup && p.IsOpened) != null);
+            var view = LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.BlueLightPopup && p.IsOpened);
+            var popup = ((Popup<BlueLightPopupContext>)view).Context;
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "bluelight.removebonus"));
+            Assert.Equal(2, popup.Content.Count);
+
+            popup.OnOpenChest();
+            session.Until(() => popup.Opened.Value);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(5000 + 3000, user.Resources.Raw.Money, 0);
+                Assert.Equal(0, user.BlackMarket.GetItemsCount(12001));
+            }
+        }));
+
+        /// <summary>
+        /// The user's bluelight has given its chest, which the user holds.
+        /// </summary>
+        private static void WithBluelightBonus(Network.StandInServer server)
+        {
+            var gameData = server.State.GameData;
+            gameData["bl"] = JsonNode.Parse("{\"l\": 1, \"d\": {\"1\": {\"i\": 1, \"si\": 1, \"sp\": [100, 300], \"pc\": 150, \"pr\": 300, \"bs\": 1, \"bi\": 12001, \"ob\": [12001], "
+                + "\"st\": \"2026-01-01T00:00:00.000Z\", \"et\": \"2099-01-01T00:00:00.000Z\"}}}");
+            gameData["bm"]["bmi"] = JsonNode.Parse("{\"12001\": {\"c\": 1}}");
+        }
+
+        /// <summary>
+        /// The user has two first-deposit quests open.
+        /// </summary>
+        private static void WithFirstDepositPacks(Network.StandInServer server)
+        {
+            var states = server.State.GameData["qd"]["q"].AsArray();
+            for (var i = 0; i < 2; i++)
+                states.Add(JsonNode.Parse("{\"l\": " + (7 + i) + ", \"i\": " + (60001 + i) + ", \"s\": 5, \"a\": \"2026-01-01T00:00:00.000Z\", \"c\": [{\"s\": 0, \"i\": {\"c\": 0, \"w\": " + i + "}}]}"));
+        }
+
+        /// <summary>
+        /// The user has a treasure event and a discount promotion on the second store product.
+        /// </summary>
+        private static void WithTreasureAndDiscount(Network.StandInServer server)
+        {
+            var gameData = server.State.GameData;
+            gameData["qd"]["q"].AsArray().Add(JsonNode.Parse("{\"l\": 6, \"i\": 9001, \"s\": 5, \"a\": \"2026-01-01T00:00:00.000Z\", \"c\": []}"));
+            gameData["po"] = JsonNode.Parse("{\"n\": 2, \"e\": [{\"i\": 1, \"t\": 3, \"z\": 2, \"u\": 3, \"bp\": 20, \"gp\": 300, \"isj\": \"{}\", \"g\": \"2026-01-01T00:00:00.000Z\", \"v\": \"2099-01-01T00:00:00.000Z\", "
+                + "\"p\": {\"p\": {\"r\": {\"m\": 5000}}, \"s\": {\"r\": {\"u\": 2000}}}}]}");
+        }
+
+        /// <summary>
         /// The sign-in's result (its "l") changed as it goes on the wire, signed anew.
         /// </summary>
-        private static void SignInWith(Network.StandInServer server, Action<JsonObject> change)
+        internal static void SignInWith(Network.StandInServer server, Action<JsonObject> change)
         {
             server.Rewrite = (method, reply) =>
             {
