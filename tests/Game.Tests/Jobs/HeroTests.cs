@@ -1,5 +1,7 @@
 using System.Linq;
 using Assets.Core.Model;
+using Assets.Core.Model.Common.Events;
+using Assets.Core.Model.Network.GameServer.Utils;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.ViewModel;
@@ -332,6 +334,53 @@ namespace Game.Tests.Jobs
             session.Frames(5);
             Assert.Equal("Smaug", info.Name.Value);
             Assert.Equal("Smaug", (string)session.Server.State.GameData["dr"]["n"]);
+        }));
+
+        [Fact]
+        public void AnEquipRefusedByTheServerIsUndoneAndShown() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            session.Server.Rewrite = (method, reply) => method == "Inventory.MoveItemToActiveSlot" ? global::GameServer.Reply.Fault("Slot busy") : reply;
+            GlobalEventGameCmdError shown = null;
+            System.Action<GlobalEventGameCmdError> show = e => shown = e;
+            StaticEvent.SubscribeSync("test", show);
+            var inventory = session.OpenForm<MilitaryUserInfoContext>(FormType.CurrentUserInfoForm).CharacterInventory;
+            inventory.MainStore.Slots.List.First(s => s.InventoryItemId == 101).OnSelect();
+            session.Frames(3);
+            inventory.ItemInfoContext.OnUse();
+            session.Until(() => shown != null);
+            session.Frames(3);
+            StaticEvent.Unsubscribe(show);
+
+            Assert.Equal("Slot busy", shown.FaultDto.Message);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(11, user.Inventory.GetInventoryItem(101).InventoryItemInfo.SlotId);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 101);
+        }));
+
+        [Fact]
+        public void SameHeroNoAbilitiesAndTooFewResourcesSendNothing() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The hero the user has already.
+            var choose = session.OpenForm<MilitaryChooseCharacterFormContext>(FormType.ChooseCharacterForm);
+            choose.OnUseItem();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AlertPopup && p.IsOpened));
+            AppViewModel.Alerts.CloseSync(PopupType.AlertPopup);
+
+            // No robot ability picked.
+            var select = session.OpenForm<DragonAbilitiesSelectContext>(FormType.DragonAbilitiesSelectForm, new DragonAbilitiesSelectContext.State());
+            select.OnSaveChanges();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AlertPopup && p.IsOpened));
+            AppViewModel.Alerts.CloseSync(PopupType.AlertPopup);
+
+            // Too few opals for the drill's research: the missing resources are offered instead.
+            var details = session.OpenForm<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm, new DragonAbilityInfoContext.State { TypeId = 803 });
+            details.OnBuyClick();
+            session.Frames(3);
+            Assert.Equal(PopupType.MissingResourcesAdvancedPopup, AppViewModel.Popups.OpenedPopupType);
+
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "SetRaceAndGender" || r.Method == "SetRaceAndGenderEx" || r.Method.StartsWith("Dragon."));
         }));
 
         /// <summary>
