@@ -86,6 +86,11 @@ namespace GameServer
                         selected[((int)id).ToString()] = (int)id;
                     dragon["q"] = selected;
                     return null;
+                case "Dragon.ActivateAbilities":
+                    // Active for the hour the client's settings give by default; no effects come back.
+                    dragon["t"] = Reply.Time(System.DateTime.UtcNow.AddHours(1));
+                    dragon["c"] = (int)(dragon["c"] ?? 0) + 1;
+                    return new JsonObject { ["s"] = new JsonArray(), ["t"] = new JsonObject(), ["r"] = new JsonObject() };
                 case "Dragon.ImproveAbility":
                     return new JsonObject { ["s"] = ImproveAbility(state, dragon, (int)input["i"]) };
                 case "SetRaceAndGender":

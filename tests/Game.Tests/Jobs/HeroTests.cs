@@ -267,7 +267,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void DragonShowsItsAbilitiesAndSelectsTheActiveOnes() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void DragonShowsItsAbilitiesAndSelectsAndActivatesThem() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // A quest's step opens the robot's form (MilitaryQuestTransferContext.DoDragonInfoAction).
             var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm);
@@ -288,6 +288,13 @@ namespace Game.Tests.Jobs
             Assert.True(info.HasSelectedAbility);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(new[] { 801, 802 }, user.Dragon.SelectedAbilities.OrderBy(i => i));
+
+            // The info tab's button activates them, for jade.
+            info.OnActivateDragon();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Dragon.ActivateAbilities"));
+            session.Frames(5);
+            Assert.True(info.DragonIsActive);
+            Assert.Equal("90", info.UserDragonResources.Jade.Value.Value);
         }));
 
         [Fact]

@@ -144,6 +144,13 @@ namespace Assets.Core.Model.Gameplay.Units
 		public void ChangeTroops(Troops.Troops troops, Action<Troops.Troops, Troops.Troops> changeFunc, bool bunkerAllowed)
 		{
 			var bunker = User.Sector.GetBuildingByType(BuildingTypeId.BuildingIdBunker);
+			// A sector with no bunker keeps every troop outside.
+			if (bunker == null)
+			{
+				changeFunc(TroopsData.Troops, troops);
+				OnTroopsChanged.Enqueue();
+				return;
+			}
 			var level = bunker.Level;
 			var type = bunker.Type;
 			var bunkerActive = User.Sector.HasActiveBunker();
