@@ -32,7 +32,7 @@ namespace Game.Tests.Jobs
     public class HeroTests
     {
         [Fact]
-        public void ProfileShowsTheHeroInventoryAndSortsAndEquipsItems() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void ProfileShowsTheHeroInventorySortsEquipsAndOpensAChest() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // The own avatar opens the profile (UserNoteContext.OnAvatarClick).
             var form = session.OpenForm<MilitaryUserInfoContext>(FormType.CurrentUserInfoForm);
@@ -40,6 +40,7 @@ namespace Game.Tests.Jobs
             Assert.Equal((int)UserInfoBaseContext.Tab.Inventory, form.Tabs.Index);
             Assert.Equal("Outpost", inventory.Name.Value);
             Assert.Equal(new[] { 101L, 102L }, inventory.MainStore.Slots.List.Where(s => s.ContainsItem).Select(s => s.InventoryItemId));
+            Assert.Single(inventory.MainStore.Slots.List, s => s.ContainsChest);
             Assert.Equal("25", inventory.DustQuantity.Value);
             Assert.Equal("3", inventory.KeysQuantity.Value);
 
@@ -59,6 +60,22 @@ namespace Game.Tests.Jobs
                 Assert.Equal(2, user.Inventory.GetInventoryItem(101).InventoryItemInfo.SlotId);
             Assert.Contains(inventory.LeftSlots.List.Concat(inventory.RightSlots.List), s => s.InventoryItemId == 101);
             Assert.Equal(2, (int)session.Server.State.GameData["vn"]["it"]["101"]["ri"]["s"]);
+
+            // And comes off into the store's free slot.
+            inventory.LeftSlots.List.Concat(inventory.RightSlots.List).First(s => s.InventoryItemId == 101).OnSelect();
+            session.Frames(3);
+            inventory.ItemInfoContext.OnTakeOff();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.MoveItemFromActiveSlot"));
+            session.Frames(5);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 101);
+
+            // The chest in the store opens into its item (InventoryChestInfoContext).
+            inventory.MainStore.Slots.List.First(s => s.ContainsChest).OnSelect();
+            session.Frames(3);
+            inventory.ChestInfoContext.OnOpen();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.UnsealItem"));
+            session.Frames(5);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 103 && s.ContainsItem);
         }));
         [Fact]
         public void InventoryUpgradesAnItemUnlocksASlotAndBuysAKey() => Isolated.Run(() => LoggedIn.Run(session =>
