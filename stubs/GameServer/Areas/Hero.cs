@@ -47,6 +47,10 @@ namespace GameServer
                 case "Inventory.RemoveItem":
                     inventory["it"].AsObject().Remove(((long)input).ToString());
                     return null;
+                case "Inventory.UpgradeItem":
+                case "Inventory.PowderItem":
+                    StartItemWork(state, inventory, (long)input, method == "Inventory.PowderItem");
+                    return null;
                 case "Inventory.BuyStorageSlots":
                     return BuyStorageSlot(state, inventory);
                 case "ActivateGem":
@@ -208,6 +212,23 @@ namespace GameServer
         private static void SetSlot(JsonObject inventory, long itemId, int slotId)
         {
             Item(inventory, itemId)["ri"]["s"] = slotId;
+        }
+
+        /// <summary>
+        /// The item's next level's listed time starts (and its dust is paid for an upgrade).
+        /// </summary>
+        private static void StartItemWork(State state, JsonObject inventory, long itemId, bool powder)
+        {
+            var item = Item(inventory, itemId);
+            var level = (int)item["c"]["l"];
+            var type = StaticData(state)["t"].AsArray().First(t => (int)t["i"] == (int)item["t"]);
+            var next = type["si"]["lc"][level];
+            if (!powder)
+                inventory["d"] = Number(inventory["d"]) - Number(next["u"]);
+            var now = System.DateTime.UtcNow;
+            item["c"]["s"] = Reply.Time(now);
+            item["c"]["f"] = Reply.Time(now.AddSeconds(Number(next[powder ? "d" : "c"])));
+            item["c"]["d"] = powder;
         }
 
         /// <summary>

@@ -93,6 +93,7 @@ namespace Game.Tests.Jobs
             session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.UpgradeItem"));
             session.Frames(3);
             Assert.Equal("15", inventory.DustQuantity.Value);
+            Assert.Equal(15, (double)session.Server.State.GameData["vn"]["d"]);
 
             // The locked store slot offers its unlock (InventorySlotsUnlockPopup), paid in money.
             inventory.MainStore.Slots.List.First(s => s.Locked).OnSelect();
