@@ -32,7 +32,7 @@ namespace Game.Tests.Jobs
     public class HeroTests
     {
         [Fact]
-        public void ProfileShowsTheHeroInventorySortsEquipsAndOpensAChest() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void ProfileShowsTheHeroInventoryAndItsItemActionsRun() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // The own avatar opens the profile (UserNoteContext.OnAvatarClick).
             var form = session.OpenForm<MilitaryUserInfoContext>(FormType.CurrentUserInfoForm);
@@ -61,14 +61,6 @@ namespace Game.Tests.Jobs
             Assert.Contains(inventory.LeftSlots.List.Concat(inventory.RightSlots.List), s => s.InventoryItemId == 101);
             Assert.Equal(2, (int)session.Server.State.GameData["vn"]["it"]["101"]["ri"]["s"]);
 
-            // And comes off into the store's free slot.
-            inventory.LeftSlots.List.Concat(inventory.RightSlots.List).First(s => s.InventoryItemId == 101).OnSelect();
-            session.Frames(3);
-            inventory.ItemInfoContext.OnTakeOff();
-            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.MoveItemFromActiveSlot"));
-            session.Frames(5);
-            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 101);
-
             // The chest in the store opens into its item (InventoryChestInfoContext).
             inventory.MainStore.Slots.List.First(s => s.ContainsChest).OnSelect();
             session.Frames(3);
@@ -76,6 +68,24 @@ namespace Game.Tests.Jobs
             session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.UnsealItem"));
             session.Frames(5);
             Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 103 && s.ContainsItem);
+
+            // The chest's helmet replaces the worn one.
+            inventory.MainStore.Slots.List.First(s => s.InventoryItemId == 103).OnSelect();
+            session.Frames(3);
+            Assert.True(inventory.ItemInfoContext.ShowSameGroupPutOnItem);
+            inventory.ItemInfoContext.OnReplace();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.SwapItems"));
+            session.Frames(5);
+            Assert.Contains(inventory.LeftSlots.List.Concat(inventory.RightSlots.List), s => s.InventoryItemId == 103);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 101);
+
+            // Then it comes off into the store's free slot.
+            inventory.LeftSlots.List.Concat(inventory.RightSlots.List).First(s => s.InventoryItemId == 103).OnSelect();
+            session.Frames(3);
+            inventory.ItemInfoContext.OnTakeOff();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.MoveItemFromActiveSlot"));
+            session.Frames(5);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 103);
         }));
         [Fact]
         public void InventoryUpgradesAnItemUnlocksASlotAndBuysAKey() => Isolated.Run(() => LoggedIn.Run(session =>
