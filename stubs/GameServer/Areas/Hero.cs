@@ -95,6 +95,11 @@ namespace GameServer
                     dragon["t"] = Reply.Time(System.DateTime.UtcNow.AddHours(1));
                     dragon["c"] = (int)(dragon["c"] ?? 0) + 1;
                     return new JsonObject { ["s"] = new JsonArray(), ["t"] = new JsonObject(), ["r"] = new JsonObject() };
+                case "Dragon.RefreshMonster":
+                    // The next monster's hits come from its data file (hero-monster.json).
+                    dragon["o"] = state.Data("hero-monster");
+                    dragon["w"] = (int)dragon["w"] + 1;
+                    return new JsonObject { ["s"] = dragon["o"].DeepClone(), ["m"] = (int)dragon["w"], ["j"] = null };
                 case "Dragon.ImproveAbility":
                     return new JsonObject { ["s"] = ImproveAbility(state, dragon, (int)input["i"]) };
                 case "SetRaceAndGender":

@@ -295,7 +295,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void DragonShowsItsAbilitiesAndSelectsAndActivatesThem() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void DragonShowsItsAbilitiesActivatesThemAndFights() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // A quest's step opens the robot's form (MilitaryQuestTransferContext.DoDragonInfoAction).
             var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm);
@@ -323,6 +323,22 @@ namespace Game.Tests.Jobs
             session.Frames(5);
             Assert.True(info.DragonIsActive);
             Assert.Equal("90", info.UserDragonResources.Jade.Value.Value);
+
+            // The battle tab: two hits kill the monster; its reward brings the next one.
+            dragon.Tabs.Index = (int)DragonInfoContext.Tab.Battle;
+            session.Frames(3);
+            var battle = (DragonBattleContext)dragon.Tabs[(int)DragonInfoContext.Tab.Battle];
+            battle.OnHit();
+            battle.OnHit();
+            session.Frames(3);
+            Assert.True(battle.IsKilled);
+            Assert.Equal(65, battle.Points.Value);
+            battle.OnGetReward();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Dragon.RefreshMonster"));
+            session.Frames(5);
+            Assert.False(battle.IsKilled);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(2, user.Dragon.MonsterId);
         }));
 
         [Fact]
