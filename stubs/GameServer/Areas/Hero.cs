@@ -47,6 +47,10 @@ namespace GameServer
                 case "Inventory.RemoveItem":
                     inventory["it"].AsObject().Remove(((long)input).ToString());
                     return null;
+                case "Inventory.UpgradeItem":
+                case "Inventory.PowderItem":
+                    StartItemWork(state, inventory, (long)input, method == "Inventory.PowderItem");
+                    return null;
                 case "Inventory.BuyStorageSlots":
                     return BuyStorageSlot(state, inventory);
                 case "ActivateGem":
@@ -86,6 +90,16 @@ namespace GameServer
                         selected[((int)id).ToString()] = (int)id;
                     dragon["q"] = selected;
                     return null;
+                case "Dragon.ActivateAbilities":
+                    // Active for the hour the client's settings give by default; no effects come back.
+                    dragon["t"] = Reply.Time(System.DateTime.UtcNow.AddHours(1));
+                    dragon["c"] = (int)(dragon["c"] ?? 0) + 1;
+                    return new JsonObject { ["s"] = new JsonArray(), ["t"] = new JsonObject(), ["r"] = new JsonObject() };
+                case "Dragon.RefreshMonster":
+                    // The next monster's hits come from its data file (hero-monster.json).
+                    dragon["o"] = state.Data("hero-monster");
+                    dragon["w"] = (int)dragon["w"] + 1;
+                    return new JsonObject { ["s"] = dragon["o"].DeepClone(), ["m"] = (int)dragon["w"], ["j"] = null };
                 case "Dragon.ImproveAbility":
                     return new JsonObject { ["s"] = ImproveAbility(state, dragon, (int)input["i"]) };
                 case "SetRaceAndGender":
@@ -203,6 +217,23 @@ namespace GameServer
         private static void SetSlot(JsonObject inventory, long itemId, int slotId)
         {
             Item(inventory, itemId)["ri"]["s"] = slotId;
+        }
+
+        /// <summary>
+        /// The item's next level's listed time starts (and its dust is paid for an upgrade).
+        /// </summary>
+        private static void StartItemWork(State state, JsonObject inventory, long itemId, bool powder)
+        {
+            var item = Item(inventory, itemId);
+            var level = (int)item["c"]["l"];
+            var type = StaticData(state)["t"].AsArray().First(t => (int)t["i"] == (int)item["t"]);
+            var next = type["si"]["lc"][level];
+            if (!powder)
+                inventory["d"] = Number(inventory["d"]) - Number(next["u"]);
+            var now = System.DateTime.UtcNow;
+            item["c"]["s"] = Reply.Time(now);
+            item["c"]["f"] = Reply.Time(now.AddSeconds(Number(next[powder ? "d" : "c"])));
+            item["c"]["d"] = powder;
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System.Linq;
 using Assets.Core.Model;
+using Assets.Core.Model.Common.Events;
+using Assets.Core.Model.Network.GameServer.Utils;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.ViewModel;
@@ -30,7 +32,7 @@ namespace Game.Tests.Jobs
     public class HeroTests
     {
         [Fact]
-        public void ProfileShowsTheHeroInventoryAndSortsAndEquipsItems() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void ProfileShowsTheHeroInventoryAndItsItemActionsRun() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // The own avatar opens the profile (UserNoteContext.OnAvatarClick).
             var form = session.OpenForm<MilitaryUserInfoContext>(FormType.CurrentUserInfoForm);
@@ -38,6 +40,7 @@ namespace Game.Tests.Jobs
             Assert.Equal((int)UserInfoBaseContext.Tab.Inventory, form.Tabs.Index);
             Assert.Equal("Outpost", inventory.Name.Value);
             Assert.Equal(new[] { 101L, 102L }, inventory.MainStore.Slots.List.Where(s => s.ContainsItem).Select(s => s.InventoryItemId));
+            Assert.Single(inventory.MainStore.Slots.List, s => s.ContainsChest);
             Assert.Equal("25", inventory.DustQuantity.Value);
             Assert.Equal("3", inventory.KeysQuantity.Value);
 
@@ -57,6 +60,32 @@ namespace Game.Tests.Jobs
                 Assert.Equal(2, user.Inventory.GetInventoryItem(101).InventoryItemInfo.SlotId);
             Assert.Contains(inventory.LeftSlots.List.Concat(inventory.RightSlots.List), s => s.InventoryItemId == 101);
             Assert.Equal(2, (int)session.Server.State.GameData["vn"]["it"]["101"]["ri"]["s"]);
+
+            // The chest in the store opens into its item (InventoryChestInfoContext).
+            inventory.MainStore.Slots.List.First(s => s.ContainsChest).OnSelect();
+            session.Frames(3);
+            inventory.ChestInfoContext.OnOpen();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.UnsealItem"));
+            session.Frames(5);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 103 && s.ContainsItem);
+
+            // The chest's helmet replaces the worn one.
+            inventory.MainStore.Slots.List.First(s => s.InventoryItemId == 103).OnSelect();
+            session.Frames(3);
+            Assert.True(inventory.ItemInfoContext.ShowSameGroupPutOnItem);
+            inventory.ItemInfoContext.OnReplace();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.SwapItems"));
+            session.Frames(5);
+            Assert.Contains(inventory.LeftSlots.List.Concat(inventory.RightSlots.List), s => s.InventoryItemId == 103);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 101);
+
+            // Then it comes off into the store's free slot.
+            inventory.LeftSlots.List.Concat(inventory.RightSlots.List).First(s => s.InventoryItemId == 103).OnSelect();
+            session.Frames(3);
+            inventory.ItemInfoContext.OnTakeOff();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.MoveItemFromActiveSlot"));
+            session.Frames(5);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 103);
         }));
         [Fact]
         public void InventoryUpgradesAnItemUnlocksASlotAndBuysAKey() => Isolated.Run(() => LoggedIn.Run(session =>
@@ -74,6 +103,7 @@ namespace Game.Tests.Jobs
             session.Until(() => session.Server.Requests.Any(r => r.Method == "Inventory.UpgradeItem"));
             session.Frames(3);
             Assert.Equal("15", inventory.DustQuantity.Value);
+            Assert.Equal(15, (double)session.Server.State.GameData["vn"]["d"]);
 
             // The locked store slot offers its unlock (InventorySlotsUnlockPopup), paid in money.
             inventory.MainStore.Slots.List.First(s => s.Locked).OnSelect();
@@ -265,7 +295,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void DragonShowsItsAbilitiesAndSelectsTheActiveOnes() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void DragonShowsItsAbilitiesActivatesThemAndFights() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // A quest's step opens the robot's form (MilitaryQuestTransferContext.DoDragonInfoAction).
             var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm);
@@ -286,6 +316,29 @@ namespace Game.Tests.Jobs
             Assert.True(info.HasSelectedAbility);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(new[] { 801, 802 }, user.Dragon.SelectedAbilities.OrderBy(i => i));
+
+            // The info tab's button activates them, for jade.
+            info.OnActivateDragon();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Dragon.ActivateAbilities"));
+            session.Frames(5);
+            Assert.True(info.DragonIsActive);
+            Assert.Equal("90", info.UserDragonResources.Jade.Value.Value);
+
+            // The battle tab: two hits kill the monster; its reward brings the next one.
+            dragon.Tabs.Index = (int)DragonInfoContext.Tab.Battle;
+            session.Frames(3);
+            var battle = (DragonBattleContext)dragon.Tabs[(int)DragonInfoContext.Tab.Battle];
+            battle.OnHit();
+            battle.OnHit();
+            session.Frames(3);
+            Assert.True(battle.IsKilled);
+            Assert.Equal(65, battle.Points.Value);
+            battle.OnGetReward();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Dragon.RefreshMonster"));
+            session.Frames(5);
+            Assert.False(battle.IsKilled);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(2, user.Dragon.MonsterId);
         }));
 
         [Fact]
@@ -332,6 +385,53 @@ namespace Game.Tests.Jobs
             session.Frames(5);
             Assert.Equal("Smaug", info.Name.Value);
             Assert.Equal("Smaug", (string)session.Server.State.GameData["dr"]["n"]);
+        }));
+
+        [Fact]
+        public void AnEquipRefusedByTheServerIsUndoneAndShown() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            session.Server.Rewrite = (method, reply) => method == "Inventory.MoveItemToActiveSlot" ? global::GameServer.Reply.Fault("Slot busy") : reply;
+            GlobalEventGameCmdError shown = null;
+            System.Action<GlobalEventGameCmdError> show = e => shown = e;
+            StaticEvent.SubscribeSync("test", show);
+            var inventory = session.OpenForm<MilitaryUserInfoContext>(FormType.CurrentUserInfoForm).CharacterInventory;
+            inventory.MainStore.Slots.List.First(s => s.InventoryItemId == 101).OnSelect();
+            session.Frames(3);
+            inventory.ItemInfoContext.OnUse();
+            session.Until(() => shown != null);
+            session.Frames(3);
+            StaticEvent.Unsubscribe(show);
+
+            Assert.Equal("Slot busy", shown.FaultDto.Message);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(11, user.Inventory.GetInventoryItem(101).InventoryItemInfo.SlotId);
+            Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 101);
+        }));
+
+        [Fact]
+        public void SameHeroNoAbilitiesAndTooFewResourcesSendNothing() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The hero the user has already.
+            var choose = session.OpenForm<MilitaryChooseCharacterFormContext>(FormType.ChooseCharacterForm);
+            choose.OnUseItem();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AlertPopup && p.IsOpened));
+            AppViewModel.Alerts.CloseSync(PopupType.AlertPopup);
+
+            // No robot ability picked.
+            var select = session.OpenForm<DragonAbilitiesSelectContext>(FormType.DragonAbilitiesSelectForm, new DragonAbilitiesSelectContext.State());
+            select.OnSaveChanges();
+            session.Frames(3);
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.AlertPopup && p.IsOpened));
+            AppViewModel.Alerts.CloseSync(PopupType.AlertPopup);
+
+            // Too few opals for the drill's research: the missing resources are offered instead.
+            var details = session.OpenForm<DragonAbilityInfoContext>(FormType.DragonAbilityInfoForm, new DragonAbilityInfoContext.State { TypeId = 803 });
+            details.OnBuyClick();
+            session.Frames(3);
+            Assert.Equal(PopupType.MissingResourcesAdvancedPopup, AppViewModel.Popups.OpenedPopupType);
+
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "SetRaceAndGender" || r.Method == "SetRaceAndGenderEx" || r.Method.StartsWith("Dragon."));
         }));
 
         /// <summary>
