@@ -175,7 +175,10 @@ namespace GameServer
                 foreach (var area in _areas)
                 {
                     var answer = area.Edit(method, request, _state);
-                    result = result ?? answer;
+                    if (result is JsonObject whole && answer is JsonObject part)
+                        State.Merge(whole, part);
+                    else
+                        result = result ?? answer;
                 }
 
                 var reply = new JsonObject

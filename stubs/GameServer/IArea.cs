@@ -14,9 +14,11 @@ namespace GameServer
         JsonNode Answer(string method, JsonNode request, State state);
 
         /// <summary>
-        /// A user-edit command (a RequestDto: its own fields beside r, t, j): keeps what it sends
-        /// in the state's game data and gives the command's own result (the reply's "o"), or null
-        /// when there is none or the method is not this area's. Runs under the state's lock.
+        /// A user-edit command (a RequestDto: the command's own fields under "o", beside r, t, j
+        /// and what the client sends with each request): keeps what it sends in the state's game
+        /// data and gives the command's own result (the reply's "o"; the areas' results of one
+        /// request are merged), or null when there is none or the method is not this area's. Each
+        /// area sees each request. Runs under the state's lock.
         /// </summary>
         JsonNode Edit(string method, JsonObject request, State state);
     }
