@@ -61,7 +61,8 @@ namespace Game.Tests.Start
                 UnityLogger.LogAdded += line =>
                 {
                     loggedIn |= line.Contains("Logged in");
-                    if (line.Contains("ERROR") || line.Contains("FATAL"))
+                    // A failed command's line says ERROR or FATAL; a caught exception's carries it.
+                    if (line.Contains("ERROR") || line.Contains("FATAL") || line.Contains("Exception: "))
                         session.Errors.Add(line);
                 };
                 Application.logMessageReceived += (text, stack, type) =>
