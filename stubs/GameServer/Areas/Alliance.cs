@@ -199,13 +199,24 @@ namespace GameServer.Areas
                     break;
                 case "RenameCity":
                     var named = Find((long)state.GameData["aa"]["i"]);
-                    named["city"]["g"]["n"] = named["cityNote"]["a"] = input["n"].DeepClone();
+                    named["city"]["g"]["n"] = input["n"].DeepClone();
+                    named["cityNote"]["a"] = input["n"].DeepClone();
                     City(named);
                     return new JsonObject { ["p"] = StaticCity(state)["p"].DeepClone() };
+                case "TeleportCity":
+                    // The city moves; the teleport the user had is spent.
+                    var moved = Find((long)state.GameData["aa"]["i"]);
+                    moved["city"]["g"]["m"] = input["p"].DeepClone();
+                    moved["cityNote"]["m"] = input["p"].DeepClone();
+                    moved["city"]["g"]["cd"]["m"] = Reply.Time(DateTime.UtcNow);
+                    City(moved);
+                    state.GameData["bm"]["bmi"].AsObject().Remove("13000");
+                    return new JsonObject { ["i"] = 13000 };
                 case "Alliance.Rename":
                     var alliance = Find((long)input["i"]);
                     alliance["note"]["a"] = input["n"].DeepClone();
-                    alliance["note"]["s"] = alliance["d"]["a"]["s"] = input["s"].DeepClone();
+                    alliance["note"]["s"] = input["s"].DeepClone();
+                    alliance["d"]["a"]["s"] = input["s"].DeepClone();
                     Changed(alliance);
                     break;
                 case "Alliance.Extend":
@@ -258,7 +269,10 @@ namespace GameServer.Areas
                         member["r"] = input["r"].DeepClone();
                     if ((int)input["r"] == Leader)
                         foreach (var member in members.Where(m => (long)m["u"] == state.UserId))
-                            member["r"] = state.GameData["aa"]["r"] = Deputy;
+                        {
+                            member["r"] = Deputy;
+                            state.GameData["aa"]["r"] = Deputy;
+                        }
                     break;
                 case "Alliance.SavePermissions":
                     gameData["p"] = new JsonObject { ["p"] = input["p"].DeepClone() };

@@ -5,10 +5,14 @@ using Assets.Core.Dependencies.Logging;
 using System.Reflection;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Achievements;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.ViewModel;
+using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base;
@@ -132,6 +136,14 @@ namespace Game.Tests.Jobs
             session.Until(() => session.Server.Requests.Any(r => r.Method == "Alliance.Extend"));
             using (var user = AppModel.ReadUser())
                 Assert.Equal(30, user.Resources.Raw.GoldMoney);
+
+            // Renaming costs more gold than is left: the missing gold is offered, nothing goes out.
+            settings.AllianceName.Set("Grey Wolves");
+            settings.OnRename();
+            session.Until(() => LoggedIn.Opened<MissingResourcesSimplePopup>(p => p.IsOpened) != null);
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "Alliance.Rename");
+            LoggedIn.Opened<MissingResourcesSimplePopup>(p => p.IsOpened).Context.ClosePopup();
+            session.Frames(3);
 
             settings.Description.Set("Hold the line.");
             settings.OnSave();
@@ -441,6 +453,51 @@ namespace Game.Tests.Jobs
             using (var user = AppModel.ReadUser())
                 Assert.Equal(20, user.Resources.Raw.GoldMoney);
             Assert.Equal("Wolf Keep", (string)session.Server.Requests.Where(r => r.Method == "RenameCity").Select(r => JsonNode.Parse(r.Body)["o"]["n"]).Single());
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void MovesTheAllianceCityOnTheMap() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var cityInfo = AllianceInfo(OpenEmbassy(session)).AllianceCityInfo;
+            session.Until(() => cityInfo.IsOwnCity);
+            cityInfo.OnClick();
+            session.Frames(3);
+            var city = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityInfoTabContext;
+            session.Until(() => city.Name.Value == "Wolfden");
+
+            // The city's move button asks the map for the places a city may take; the map's place
+            // (an empty slot of the map's view) opens its menu, which moves the city there.
+            city.OnMoveCity();
+            var map = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap;
+            session.Until(() => map.ShowAllianceCityPlaces);
+            session.Frames(3);
+            // A user not placed on the map is told the map can't open now (the map's own data).
+            if (LoggedIn.Opened<AlertPopup>(p => p.IsOpened) != null)
+                Answer(session, 0);
+            var place = new GlobalMapAllianceCityPlaceContext();
+            place.Set(new GlobalMapAllianceCityPlaceContext.State(new MapPos(33, 25)));
+            place.OpenMenu();
+            session.Until(() => LoggedIn.Opened<GlobalMapAllianceCityPlacePopup>(p => p.IsOpened) != null);
+            var menu = LoggedIn.Opened<GlobalMapAllianceCityPlacePopup>(p => p.IsOpened).Context;
+            Assert.False(menu.IsBuildMode);
+            menu.OnClick();
+            session.Until(() => LoggedIn.Opened<AllianceCityTeleportPopup>(p => p.IsOpened) != null);
+            var teleport = LoggedIn.Opened<AllianceCityTeleportPopup>(p => p.IsOpened).Context;
+            Assert.Equal(new MapPos(30, 22), teleport.CurrentMapPos.GetPos());
+            teleport.OnMove();
+            session.Until(() => LoggedIn.Opened<AllianceCityTeleportationAlertPopup>(p => p.IsOpened) != null);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(0, user.BlackMarket.GetItemsCount((int)BlackMarketItemId.AllianceCityTeleport));
+            Assert.Empty(session.Server.State.GameData["bm"]["bmi"].AsObject());
+
+            // The city's info reads the city at its new place.
+            AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null);
+            session.Frames(3);
+            city = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityInfoTabContext;
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.City.MapPos.X == 33; });
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
