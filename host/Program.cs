@@ -221,12 +221,15 @@ public static class Program
 
     /// <summary>
     /// Which of several views serving one value the program builds: the flavour's, then the
-    /// shared ones (its view layer's before the other's), then another flavour's.
+    /// shared ones (its view layer's before the other's), then another flavour's (by its folder
+    /// or its name).
     /// </summary>
     private static int Rank(Type view)
     {
         var ns = view.Namespace ?? "";
         if (ns.Contains("." + Flavour)) return 0;
+        // A view named for another flavour is that flavour's, whichever folder it lies in.
+        if (view.Name.StartsWith("Nords") || view.Name.StartsWith("Stormfall")) return 4;
         if (ns.Contains(".UnityUI")) return 1;
         if (ns.Contains(".Base")) return 2;
         if (ns.Contains(".NGUI")) return 3;

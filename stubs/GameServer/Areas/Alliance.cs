@@ -106,6 +106,12 @@ namespace GameServer.Areas
                     var alliances = Notes(request["a"] as JsonArray);
                     var cities = CityNotes(request["l"] as JsonArray);
                     return users.Count + alliances.Count + cities.Count == 0 ? null : new JsonObject { ["u"] = users, ["a"] = alliances, ["l"] = cities };
+                case "GetOwnLocations":
+                    // The alliance's towers the client asks for; the other locations are not this area's.
+                    var wanted = request["l"].AsArray().Select(i => (long)i).ToList();
+                    var towers = data["alliances"].AsArray().SelectMany(a => a["towers"]?.AsArray() ?? new JsonArray())
+                        .Where(t => wanted.Contains((long)t["i"])).Select(t => t.DeepClone()).ToArray();
+                    return towers.Length == 0 ? null : new JsonObject { ["l"] = new JsonArray(towers), ["u"] = new JsonArray() };
                 case "GetAllianceCity":
                     return Found((long)request["c"], (alliance, id) => alliance["city"]?.DeepClone());
             }
@@ -405,10 +411,14 @@ namespace GameServer.Areas
                 .Where(a => wanted.Contains((long)a["note"]["i"])).Select(a => a["note"].DeepClone()).ToArray());
         }
 
+        /// <summary>
+        /// The notes of the alliances' cities and towers.
+        /// </summary>
         private JsonArray CityNotes(JsonArray ids)
         {
             var wanted = ids == null ? new long[0] : ids.Select(i => (long)i).ToArray();
-            return new JsonArray(_data["alliances"].AsArray().Select(a => a["cityNote"])
+            return new JsonArray(_data["alliances"].AsArray()
+                .SelectMany(a => new[] { a["cityNote"] }.Concat(a["towerNotes"]?.AsArray() ?? new JsonArray()))
                 .Where(c => c != null && wanted.Contains((long)c["i"])).Select(c => c.DeepClone()).ToArray());
         }
 

@@ -17,6 +17,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using Assets.Mobile.ViewModel.Base.Forms.Embassy.Members;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
 using Assets.Mobile.ViewModel.Base.Forms.GlobalEvents;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests;
@@ -32,6 +33,7 @@ using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Controls.Embassy;
 using Assets.Mobile.ViewModel.Military.Forms.AllianceMembers;
 using Assets.Mobile.ViewModel.Military.Forms.Embassy;
+using Assets.Mobile.ViewModel.Military.Forms.Emitters;
 using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.Views.Military.Forms;
 using Assets.Mobile.Views.Military.Popups;
@@ -468,15 +470,12 @@ namespace Game.Tests.Jobs
             var city = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityInfoTabContext;
             session.Until(() => city.Name.Value == "Wolfden");
 
-            // The city's move button asks the map for the places a city may take; the map's place
-            // (an empty slot of the map's view) opens its menu, which moves the city there.
+            // The city's move button opens the map with the places a city may take; a place (the
+            // map makes one for each empty slot in its view: the map's own answers) opens its menu,
+            // which moves the city there.
             city.OnMoveCity();
             var map = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap;
-            session.Until(() => map.ShowAllianceCityPlaces);
-            session.Frames(3);
-            // A user not placed on the map is told the map can't open now (the map's own data).
-            if (LoggedIn.Opened<AlertPopup>(p => p.IsOpened) != null)
-                Answer(session, 0);
+            session.Until(() => map.ShowAllianceCityPlaces && map.Enabled);
             var place = new GlobalMapAllianceCityPlaceContext();
             place.Set(new GlobalMapAllianceCityPlaceContext.State(new MapPos(33, 25)));
             place.OpenMenu();
@@ -500,6 +499,38 @@ namespace Game.Tests.Jobs
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.City.MapPos.X == 33; });
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void ListsTheAlliancesTowersAndWhoReturnsTheirTroops() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            AllianceInfo(OpenEmbassy(session)).OnEmittersOpen();
+            session.Frames(3);
+            var towers = LoggedIn.Opened<MilitaryAllianceEmittersForm>(f => f.IsOpened).Context;
+            session.Until(() => towers.Emitters.Count == 2);
+            // Sorted by level: the level 2 tower first, read whole from the server.
+            var first = (MilitaryEmittersListItemContext)towers.Emitters[0];
+            session.Until(() => first.Name.Value == "North ridge tower" && first.ShowHiddenInfo);
+            Assert.Equal(1, ((MilitaryEmittersListItemContext)towers.Emitters[1]).Level.Value);
+            Assert.Empty(faults);
+
+            // The tower's garrison tab chooses who may return the attackers' troops.
+            first.OnClick();
+            session.Frames(3);
+            var tower = LoggedIn.Opened<MilitaryEmitterInfoForm>(f => f.IsOpened).Context;
+            tower.EmitterGarrison.OnOpenReturnBackRights();
+            session.Frames(3);
+            var rights = LoggedIn.Opened<TowerTroopsPermissionsForm>(f => f.IsOpened).Context;
+            Assert.Equal(3, rights.Members.Count);
+            var recruit = rights.Members.Cast<MemberPermissionListItemContext>().First(m => m.MemberId == 1003);
+            recruit.OnCheckClick();
+            rights.OnSaveChanges();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Towers.MembersPermittedToReturnTowerTroops.Contains(1003); });
+            Assert.Contains("[1002,1003]", session.Server.Requests.Single(r => r.Method == "SetMembersPermittedToReturnTowerTroops").Body);
+            Assert.Empty(session.Errors);
+            // The tower's own tabs (its antigen tab) are another screen's.
+            Assert.Empty(faults.Where(f => !f.Contains("SendAntigenContext")));
         }));
 
         /// <summary>

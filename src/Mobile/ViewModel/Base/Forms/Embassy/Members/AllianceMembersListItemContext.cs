@@ -211,6 +211,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
         public void OnRemoveMember()
         {
             IsMenuOpened.Set(false);
+            // The row may show another member by the time the answer comes.
+            var member = Member;
             AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popups-allianceMembers-removeMemberConfirm"),
                 DialogResult.Yes | DialogResult.No, callback: result =>
                 {
@@ -218,7 +220,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
                         return;
 
                     // The list is asked to refresh only after removal succeeds.
-                    new RemoveFromAllianceCmd(Member).IfOk(cmd =>
+                    new RemoveFromAllianceCmd(member).IfOk(cmd =>
                     {
                         if (OnChange != null)
                             OnChange.Enqueue();
