@@ -112,6 +112,31 @@ namespace GameServer.Areas
                     var towers = data["alliances"].AsArray().SelectMany(a => a["towers"]?.AsArray() ?? new JsonArray())
                         .Where(t => wanted.Contains((long)t["i"])).Select(t => t.DeepClone()).ToArray();
                     return towers.Length == 0 ? null : new JsonObject { ["l"] = new JsonArray(towers), ["u"] = new JsonArray() };
+                case "GetLocationNotes":
+                    var known = CityNotes(request["i"] as JsonArray);
+                    return known.Count == 0 ? null : known;
+                case "AllianceTactics.GetNextPageAlliancesInTournamentRating":
+                    // The tournament's one league of alliances, ordered by points; a later page is empty.
+                    var page = (int)request["l"] == 1 && request["a"] == null ? data["tacticsRating"].AsArray().Select(r => r.DeepClone()).ToArray() : new JsonNode[0];
+                    return new JsonObject
+                    {
+                        ["t"] = new JsonArray(page),
+                        ["a"] = Notes(new JsonArray(page.Select(r => r["u"].DeepClone()).ToArray())),
+                        ["o"] = new JsonArray()
+                    };
+                case "AllianceTactics.ApplyEffects":
+                    // The effects go to the alliance's note for the tournament's bonus days.
+                    var target = Find((long)request["a"]);
+                    var effects = target["note"]["te"] as JsonArray ?? new JsonArray();
+                    foreach (var effect in request["e"].AsArray())
+                        effects.Add(new JsonObject
+                        {
+                            ["e"] = effect.DeepClone(), ["t"] = request["t"].DeepClone(), ["a"] = state.GameData["aa"]["i"].DeepClone(),
+                            ["f"] = Reply.Time(DateTime.UtcNow), ["d"] = target["note"]["tb"][0]["e"].DeepClone()
+                        });
+                    target["note"]["te"] = effects;
+                    Changed(target);
+                    return new JsonObject();
                 case "GetAllianceCity":
                     return Found((long)request["c"], (alliance, id) => alliance["city"]?.DeepClone());
             }

@@ -17,6 +17,8 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using Assets.Mobile.ViewModel.Base.Forms.ClanBonusesForm;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy.Members;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
 using Assets.Mobile.ViewModel.Base.Forms.GlobalEvents;
@@ -531,6 +533,44 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
             // The tower's own tabs (its antigen tab) are another screen's.
             Assert.Empty(faults.Where(f => !f.Contains("SendAntigenContext")));
+        }));
+
+        [Fact]
+        public void AppliesATacticsEffectToARivalFromTheBonuses() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            // The alliance header's effects: two buffs can be given, one is active.
+            var effects = AllianceInfo(OpenEmbassy(session)).AllianceInfoHeader.Effects;
+            session.Until(() => effects.AvailableBuffCount.Value == 2);
+            Assert.Equal(1, effects.BuffCount.Value);
+            // Its popup lists the active buff.
+            effects.OpenEffectsPopup();
+            session.Frames(3);
+            var active = LoggedIn.Opened<AllianceEffectsPopup>(p => p.IsOpened).Context;
+            Assert.True(active.IsOwnAllliance);
+            Assert.Equal(1, active.BuffList.Count);
+            active.ClosePopup();
+            session.Frames(3);
+            effects.OpenClanBonuses();
+            session.Frames(3);
+            var bonuses = LoggedIn.Opened<ClanBonusesForm>(f => f.IsOpened).Context.Bonuses;
+            session.Until(() => bonuses.Items.Count == 3);
+
+            // A rival's row opens its effects; one debuff is chosen and applied.
+            bonuses.Items.Cast<ClanBonusItemContext>().First(i => i.AllianceName.Value == "Red Dawn").OpenEffectsForm();
+            session.Frames(3);
+            var form = LoggedIn.Opened<AllianceEffectsForm>(f => f.IsOpened).Context;
+            Assert.False(form.IsPositiveEffects);
+            Assert.Equal(2, form.Effects.Count);
+            form.Effects.Cast<EffectItemExtendedContext>().First(e => e.Id == 3).OnIncreaseClick();
+            Assert.True(form.HasSelectedItems);
+            form.OnApplyClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "AllianceTactics.ApplyEffects"));
+            Answer(session, 0);
+            Assert.Contains("\"e\":[3]", session.Server.Requests.Single(r => r.Method == "AllianceTactics.ApplyEffects").Body);
+            Assert.Single(AppModel.AllianceNotes[502].ActiveTacticsEffects, e => e.TypeId == 3);
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
         }));
 
         /// <summary>
