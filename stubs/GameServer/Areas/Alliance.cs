@@ -100,7 +100,8 @@ namespace GameServer.Areas
                         ["n"] = new JsonArray(found.Select(a => a["note"].DeepClone()).ToArray())
                     };
                 case "GetAllianceNotes":
-                    return Notes(request as JsonArray);
+                    var notes = Notes(request as JsonArray);
+                    return notes.Count == 0 ? null : notes;
                 case "UserNoteManager.GetNotes":
                     var users = UserNotes(request["u"] as JsonArray);
                     var alliances = Notes(request["a"] as JsonArray);
@@ -127,14 +128,14 @@ namespace GameServer.Areas
                 case "AllianceTactics.ApplyEffects":
                     // The effects go to the alliance's note for the tournament's bonus days.
                     var target = Find((long)request["a"]);
-                    var effects = target["note"]["te"] as JsonArray ?? new JsonArray();
+                    if (!(target["note"]["te"] is JsonArray effects))
+                        target["note"]["te"] = effects = new JsonArray();
                     foreach (var effect in request["e"].AsArray())
                         effects.Add(new JsonObject
                         {
                             ["e"] = effect.DeepClone(), ["t"] = request["t"].DeepClone(), ["a"] = state.GameData["aa"]["i"].DeepClone(),
                             ["f"] = Reply.Time(DateTime.UtcNow), ["d"] = target["note"]["tb"][0]["e"].DeepClone()
                         });
-                    target["note"]["te"] = effects;
                     Changed(target);
                     return new JsonObject();
                 case "GetAllianceCity":
