@@ -311,6 +311,16 @@ namespace Game.Tests.Jobs
             var list = (EnterImmediatelyTabContext)alliances.Tabs[(int)AlliancesTabContext.Tab.EnterToAlliance];
             session.Until(() => list.Alliances.Count == 3);
 
+            // The server refuses the first request: its button comes back and nothing is kept.
+            session.Server.Rewrite = (method, reply) => method == "Alliance.AddRequest" ? global::GameServer.Reply.Fault("Alliance is full") : reply;
+            var dawn = list.Alliances.Cast<AllianceListItemContext>().First(a => a.AllianceId == 502);
+            dawn.AllianceNote.OnSendRequest();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Alliance.AddRequest"));
+            session.Until(() => dawn.AllianceNote.ShowSendRequestButton);
+            using (var user = AppModel.ReadUser())
+                Assert.Empty(user.Alliance.UserAllianceRequests);
+            session.Server.Rewrite = null;
+
             var steel = list.Alliances.Cast<AllianceListItemContext>().First(a => a.AllianceId == 503);
             steel.AllianceNote.OnSendRequest();
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.UserAllianceRequests.Count == 1; });
@@ -323,8 +333,8 @@ namespace Game.Tests.Jobs
             session.Until(() => description.CanCancelRequest);
             description.OnCancelRequest();
             session.Until(() => !description.CanCancelRequest);
-            Assert.Empty(session.Server.State.GameData["aa"]["a"].AsArray());
-            Assert.Empty(session.Errors);
+            Assert.DoesNotContain(session.Server.State.GameData["aa"]["a"].AsArray(), r => (long)r["i"] == 503);
+            Assert.All(session.Errors, e => Assert.Contains("Alliance is full", e));
             Assert.Empty(faults);
         }, WithoutAlliance));
 
