@@ -174,7 +174,7 @@ namespace GameServer.Areas
                     var now = Reply.Time(DateTime.UtcNow);
                     var note = new JsonObject
                     {
-                        ["i"] = id, ["g"] = 0, ["v"] = 1, ["o"] = state.UserId, ["a"] = input["n"].DeepClone(), ["f"] = input["f"].DeepClone(),
+                        ["i"] = id, ["g"] = 0, ["v"] = 1L, ["o"] = state.UserId, ["a"] = input["n"].DeepClone(), ["f"] = input["f"].DeepClone(),
                         ["m"] = 1, ["l"] = 20, ["n"] = 1, ["u"] = 1, ["s"] = input["s"].DeepClone(), ["y"] = new JsonObject { ["e"] = false, ["u"] = 0 }, ["b"] = now
                     };
                     _data["alliances"].AsArray().Add(new JsonObject
@@ -182,7 +182,7 @@ namespace GameServer.Areas
                         ["note"] = note.DeepClone(), ["p"] = 0, ["v"] = 0,
                         ["d"] = new JsonObject
                         {
-                            ["r"] = 1, ["d"] = false, ["c"] = false, ["b"] = now,
+                            ["r"] = 1L, ["d"] = false, ["c"] = false, ["b"] = now,
                             ["a"] = new JsonObject { ["s"] = input["s"].DeepClone(), ["d"] = "", ["e"] = "", ["f"] = input["f"].DeepClone() },
                             ["m"] = new JsonObject
                             {
@@ -199,6 +199,21 @@ namespace GameServer.Areas
                     created["i"] = id;
                     created["r"] = Leader;
                     return new JsonObject { ["i"] = id, ["n"] = note };
+                case "Alliance.DeclineInvitation":
+                    Remove(state.GameData["aa"]["n"].AsArray(), i => (long)i["i"] == (long)input);
+                    Remove(Find((long)input)["d"]["m"]["i"].AsArray(), i => (long)i["u"] == state.UserId);
+                    break;
+                case "Alliance.AcceptInvitation":
+                    // The user joins the inviting alliance as a recruit; its other invitations stay.
+                    var inviting = Find((long)input);
+                    Remove(state.GameData["aa"]["n"].AsArray(), i => (long)i["i"] == (long)input);
+                    Remove(inviting["d"]["m"]["i"].AsArray(), i => (long)i["u"] == state.UserId);
+                    inviting["d"]["m"]["m"].AsArray().Add(new JsonObject { ["u"] = state.UserId, ["r"] = Recruit, ["s"] = new JsonObject { ["d"] = Reply.Time(DateTime.UtcNow), ["s"] = 0 }, ["j"] = Reply.Time(DateTime.UtcNow) });
+                    var joined = state.GameData["aa"].AsObject();
+                    joined["i"] = inviting["note"]["i"].DeepClone();
+                    joined["r"] = Recruit;
+                    Changed(inviting);
+                    break;
                 case "Alliance.CancelRequest":
                     Remove(state.GameData["aa"]["a"].AsArray(), r => (long)r["i"] == (long)input);
                     Remove(Find((long)input)["d"]["m"]["c"].AsArray(), r => (long)r["i"] == state.UserId);

@@ -581,6 +581,36 @@ namespace Game.Tests.Jobs
             Assert.Empty(faults);
         }));
 
+        [Fact]
+        public void DeclinesOneInvitationAndAcceptsAnother() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var embassy = OpenEmbassy(session, false);
+            embassy.Tabs.TabIndex.Set((int)EmbassyContext.Tab.Alliances);
+            session.Frames(2);
+            var alliances = (AlliancesTabContext)embassy.Tabs[(int)EmbassyContext.Tab.Alliances];
+            alliances.Tabs.TabIndex.Set((int)AlliancesTabContext.Tab.EnterToAlliance);
+            var list = (EnterImmediatelyTabContext)alliances.Tabs[(int)AlliancesTabContext.Tab.EnterToAlliance];
+            session.Until(() => list.Alliances.Cast<AllianceListItemContext>().Count(a => a.IsInvitation) == 2);
+            var invitations = list.Alliances.Cast<AllianceListItemContext>().Where(a => a.IsInvitation).ToList();
+
+            invitations.Single(i => i.AllianceId == 503).OnRemoveInvite();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.UserAllianceInvitations.Count == 1; });
+            invitations.Single(i => i.AllianceId == 502).OnAcceptInvite();
+            session.Until(() => session.Server.State.GameData["aa"]["i"] != null);
+            // The server makes the user a recruit of the inviting alliance, and has no invitation left.
+            Assert.Equal(502, (long)session.Server.State.GameData["aa"]["i"]);
+            Assert.Empty(session.Server.State.GameData["aa"]["n"].AsArray());
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }, state =>
+        {
+            WithoutAlliance(state);
+            state.GameData["aa"]["n"] = new JsonArray(
+                new JsonObject { ["i"] = 502L, ["u"] = 2001L, ["d"] = "2026-12-10T00:00:00.000Z" },
+                new JsonObject { ["i"] = 503L, ["u"] = 3001L, ["d"] = "2026-12-11T00:00:00.000Z" });
+        }));
+
         /// <summary>
         /// The user of the data files without the alliance.
         /// </summary>
