@@ -250,6 +250,16 @@ namespace GameServer.Areas
                     named["cityNote"]["a"] = input["n"].DeepClone();
                     City(named);
                     return new JsonObject { ["p"] = StaticCity(state)["p"].DeepClone() };
+                case "BuyTechPoints":
+                    // The city gets the points the technology's next level costs, paid in the user's gold.
+                    var city = Find((long)state.GameData["aa"]["i"]);
+                    var technology = StaticCity(state)["t"].AsArray().First(t => (int)t["i"] == (int)input["t"]);
+                    var researched = city["city"]["g"]["cd"]["td"]["t"].AsArray().Where(t => (int)t["i"] == (int)input["t"]).Select(t => (int)t["c"]["l"]).FirstOrDefault();
+                    var points = city["d"]["i"]["s"].AsObject();
+                    var bought = (double)technology["c"][researched]["t"] - (double)points["p"];
+                    points["p"] = (double)technology["c"][researched]["t"];
+                    Changed(city);
+                    return new JsonObject { ["g"] = bought * (double)StaticCity(state)["h"] };
                 case "TeleportCity":
                     // The city moves; the teleport the user had is spent.
                     var moved = Find((long)state.GameData["aa"]["i"]);

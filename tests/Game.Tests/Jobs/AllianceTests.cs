@@ -17,6 +17,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceCity;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceStatistics;
@@ -456,6 +457,25 @@ namespace Game.Tests.Jobs
             city = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityInfoTabContext;
             session.Until(() => city.IsUpgradeCityInProgress);
 
+            // A technology short of points offers them for gold.
+            LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.Tabs.TabIndex.Set((int)AllianceCityInfoContext.Tab.Technologies);
+            session.Frames(2);
+            var technologies = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityTechnologiesTabContext;
+            session.Until(() => technologies.Technologies.Count == 2);
+            technologies.Technologies.Cast<AllianceCityTechnologyItemContext>().First(t => t.TechTypeId.Value == 32).OnUpgrade();
+            session.Until(() => LoggedIn.Opened<PurchaseAllianceTechnologyPointsPopup>(p => p.IsOpened) != null);
+            var points = LoggedIn.Opened<PurchaseAllianceTechnologyPointsPopup>(p => p.IsOpened).Context;
+            Assert.Equal(20, points.RequiredTechnologyPoints.Value);
+            points.OnPurchase();
+            Confirm(session);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Resources.Raw.GoldMoney == 40; });
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BuyTechPoints"));
+            session.Frames(3);
+            new AllianceRefreshCmd().Execute();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.City.Resources.TechPoints == 60; });
+            LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.Tabs.TabIndex.Set((int)AllianceCityInfoContext.Tab.Info);
+            session.Frames(2);
+
             city.OnChangeName();
             session.Frames(3);
             var rename = LoggedIn.Opened<ChangeAllianceCityNamePopup>(p => p.IsOpened).Context;
@@ -465,7 +485,7 @@ namespace Game.Tests.Jobs
             Confirm(session);
             session.Until(() => city.Name.Value == "Wolf Keep");
             using (var user = AppModel.ReadUser())
-                Assert.Equal(20, user.Resources.Raw.GoldMoney);
+                Assert.Equal(10, user.Resources.Raw.GoldMoney);
             Assert.Equal("Wolf Keep", (string)session.Server.Requests.Where(r => r.Method == "RenameCity").Select(r => JsonNode.Parse(r.Body)["o"]["n"]).Single());
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
