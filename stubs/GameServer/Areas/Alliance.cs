@@ -100,12 +100,44 @@ namespace GameServer.Areas
                         ["n"] = new JsonArray(found.Select(a => a["note"].DeepClone()).ToArray())
                     };
                 case "GetAllianceNotes":
-                    return Notes(request as JsonArray);
+                    var notes = Notes(request as JsonArray);
+                    return notes.Count == 0 ? null : notes;
                 case "UserNoteManager.GetNotes":
                     var users = UserNotes(request["u"] as JsonArray);
                     var alliances = Notes(request["a"] as JsonArray);
                     var cities = CityNotes(request["l"] as JsonArray);
                     return users.Count + alliances.Count + cities.Count == 0 ? null : new JsonObject { ["u"] = users, ["a"] = alliances, ["l"] = cities };
+                case "GetOwnLocations":
+                    // The alliance's towers the client asks for; the other locations are not this area's.
+                    var wanted = request["l"].AsArray().Select(i => (long)i).ToList();
+                    var towers = data["alliances"].AsArray().SelectMany(a => a["towers"]?.AsArray() ?? new JsonArray())
+                        .Where(t => wanted.Contains((long)t["i"])).Select(t => t.DeepClone()).ToArray();
+                    return towers.Length == 0 ? null : new JsonObject { ["l"] = new JsonArray(towers), ["u"] = new JsonArray() };
+                case "GetLocationNotes":
+                    var known = CityNotes(request["i"] as JsonArray);
+                    return known.Count == 0 ? null : known;
+                case "AllianceTactics.GetNextPageAlliancesInTournamentRating":
+                    // The tournament's one league of alliances, ordered by points; a later page is empty.
+                    var page = (int)request["l"] == 1 && request["a"] == null ? data["tacticsRating"].AsArray().Select(r => r.DeepClone()).ToArray() : new JsonNode[0];
+                    return new JsonObject
+                    {
+                        ["t"] = new JsonArray(page),
+                        ["a"] = Notes(new JsonArray(page.Select(r => r["u"].DeepClone()).ToArray())),
+                        ["o"] = new JsonArray()
+                    };
+                case "AllianceTactics.ApplyEffects":
+                    // The effects go to the alliance's note for the tournament's bonus days.
+                    var target = Find((long)request["a"]);
+                    if (!(target["note"]["te"] is JsonArray effects))
+                        target["note"]["te"] = effects = new JsonArray();
+                    foreach (var effect in request["e"].AsArray())
+                        effects.Add(new JsonObject
+                        {
+                            ["e"] = effect.DeepClone(), ["t"] = request["t"].DeepClone(), ["a"] = state.GameData["aa"]["i"].DeepClone(),
+                            ["f"] = Reply.Time(DateTime.UtcNow), ["d"] = target["note"]["tb"][0]["e"].DeepClone()
+                        });
+                    Changed(target);
+                    return new JsonObject();
                 case "GetAllianceCity":
                     return Found((long)request["c"], (alliance, id) => alliance["city"]?.DeepClone());
             }
@@ -142,7 +174,7 @@ namespace GameServer.Areas
                     var now = Reply.Time(DateTime.UtcNow);
                     var note = new JsonObject
                     {
-                        ["i"] = id, ["g"] = 0, ["v"] = 1, ["o"] = state.UserId, ["a"] = input["n"].DeepClone(), ["f"] = input["f"].DeepClone(),
+                        ["i"] = id, ["g"] = 0, ["v"] = 1L, ["o"] = state.UserId, ["a"] = input["n"].DeepClone(), ["f"] = input["f"].DeepClone(),
                         ["m"] = 1, ["l"] = 20, ["n"] = 1, ["u"] = 1, ["s"] = input["s"].DeepClone(), ["y"] = new JsonObject { ["e"] = false, ["u"] = 0 }, ["b"] = now
                     };
                     _data["alliances"].AsArray().Add(new JsonObject
@@ -150,7 +182,7 @@ namespace GameServer.Areas
                         ["note"] = note.DeepClone(), ["p"] = 0, ["v"] = 0,
                         ["d"] = new JsonObject
                         {
-                            ["r"] = 1, ["d"] = false, ["c"] = false, ["b"] = now,
+                            ["r"] = 1L, ["d"] = false, ["c"] = false, ["b"] = now,
                             ["a"] = new JsonObject { ["s"] = input["s"].DeepClone(), ["d"] = "", ["e"] = "", ["f"] = input["f"].DeepClone() },
                             ["m"] = new JsonObject
                             {
@@ -167,6 +199,21 @@ namespace GameServer.Areas
                     created["i"] = id;
                     created["r"] = Leader;
                     return new JsonObject { ["i"] = id, ["n"] = note };
+                case "Alliance.DeclineInvitation":
+                    Remove(state.GameData["aa"]["n"].AsArray(), i => (long)i["i"] == (long)input);
+                    Remove(Find((long)input)["d"]["m"]["i"].AsArray(), i => (long)i["u"] == state.UserId);
+                    break;
+                case "Alliance.AcceptInvitation":
+                    // The user joins the inviting alliance as a recruit; its other invitations stay.
+                    var inviting = Find((long)input);
+                    Remove(state.GameData["aa"]["n"].AsArray(), i => (long)i["i"] == (long)input);
+                    Remove(inviting["d"]["m"]["i"].AsArray(), i => (long)i["u"] == state.UserId);
+                    inviting["d"]["m"]["m"].AsArray().Add(new JsonObject { ["u"] = state.UserId, ["r"] = Recruit, ["s"] = new JsonObject { ["d"] = Reply.Time(DateTime.UtcNow), ["s"] = 0 }, ["j"] = Reply.Time(DateTime.UtcNow) });
+                    var joined = state.GameData["aa"].AsObject();
+                    joined["i"] = inviting["note"]["i"].DeepClone();
+                    joined["r"] = Recruit;
+                    Changed(inviting);
+                    break;
                 case "Alliance.CancelRequest":
                     Remove(state.GameData["aa"]["a"].AsArray(), r => (long)r["i"] == (long)input);
                     Remove(Find((long)input)["d"]["m"]["c"].AsArray(), r => (long)r["i"] == state.UserId);
@@ -199,13 +246,34 @@ namespace GameServer.Areas
                     break;
                 case "RenameCity":
                     var named = Find((long)state.GameData["aa"]["i"]);
-                    named["city"]["g"]["n"] = named["cityNote"]["a"] = input["n"].DeepClone();
+                    named["city"]["g"]["n"] = input["n"].DeepClone();
+                    named["cityNote"]["a"] = input["n"].DeepClone();
                     City(named);
                     return new JsonObject { ["p"] = StaticCity(state)["p"].DeepClone() };
+                case "BuyTechPoints":
+                    // The city gets the points the technology's next level costs, paid in the user's gold.
+                    var city = Find((long)state.GameData["aa"]["i"]);
+                    var technology = StaticCity(state)["t"].AsArray().First(t => (int)t["i"] == (int)input["t"]);
+                    var researched = city["city"]["g"]["cd"]["td"]["t"].AsArray().Where(t => (int)t["i"] == (int)input["t"]).Select(t => (int)t["c"]["l"]).FirstOrDefault();
+                    var points = city["d"]["i"]["s"].AsObject();
+                    var bought = (double)technology["c"][researched]["t"] - (double)points["p"];
+                    points["p"] = (double)technology["c"][researched]["t"];
+                    Changed(city);
+                    return new JsonObject { ["g"] = bought * (double)StaticCity(state)["h"] };
+                case "TeleportCity":
+                    // The city moves; the teleport the user had is spent.
+                    var moved = Find((long)state.GameData["aa"]["i"]);
+                    moved["city"]["g"]["m"] = input["p"].DeepClone();
+                    moved["cityNote"]["m"] = input["p"].DeepClone();
+                    moved["city"]["g"]["cd"]["m"] = Reply.Time(DateTime.UtcNow);
+                    City(moved);
+                    state.GameData["bm"]["bmi"].AsObject().Remove("13000");
+                    return new JsonObject { ["i"] = 13000 };
                 case "Alliance.Rename":
                     var alliance = Find((long)input["i"]);
                     alliance["note"]["a"] = input["n"].DeepClone();
-                    alliance["note"]["s"] = alliance["d"]["a"]["s"] = input["s"].DeepClone();
+                    alliance["note"]["s"] = input["s"].DeepClone();
+                    alliance["d"]["a"]["s"] = input["s"].DeepClone();
                     Changed(alliance);
                     break;
                 case "Alliance.Extend":
@@ -258,7 +326,10 @@ namespace GameServer.Areas
                         member["r"] = input["r"].DeepClone();
                     if ((int)input["r"] == Leader)
                         foreach (var member in members.Where(m => (long)m["u"] == state.UserId))
-                            member["r"] = state.GameData["aa"]["r"] = Deputy;
+                        {
+                            member["r"] = Deputy;
+                            state.GameData["aa"]["r"] = Deputy;
+                        }
                     break;
                 case "Alliance.SavePermissions":
                     gameData["p"] = new JsonObject { ["p"] = input["p"].DeepClone() };
@@ -391,10 +462,14 @@ namespace GameServer.Areas
                 .Where(a => wanted.Contains((long)a["note"]["i"])).Select(a => a["note"].DeepClone()).ToArray());
         }
 
+        /// <summary>
+        /// The notes of the alliances' cities and towers.
+        /// </summary>
         private JsonArray CityNotes(JsonArray ids)
         {
             var wanted = ids == null ? new long[0] : ids.Select(i => (long)i).ToArray();
-            return new JsonArray(_data["alliances"].AsArray().Select(a => a["cityNote"])
+            return new JsonArray(_data["alliances"].AsArray()
+                .SelectMany(a => new[] { a["cityNote"] }.Concat(a["towerNotes"]?.AsArray() ?? new JsonArray()))
                 .Where(c => c != null && wanted.Contains((long)c["i"])).Select(c => c.DeepClone()).ToArray());
         }
 

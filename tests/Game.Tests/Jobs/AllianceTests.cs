@@ -1,33 +1,42 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using Assets.Core.Dependencies.Logging;
-using System.Reflection;
-using Assets.Core.Model;
-using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Achievements;
-using Assets.Core.Model.Gameplay.Alliances.Data;
-using Assets.Core.Model.Gameplay.Common.SceneObjects;
-using Assets.Core.ViewModel;
-using Assets.Core.ViewModel.Common.Navigation;
-using Assets.Core.ViewModel.Common.Contextes.Core;
-using Assets.Mobile.ViewModel.Base;
-using Assets.Mobile.ViewModel.Base.Forms.Embassy;
-using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
-using Assets.Mobile.ViewModel.Base.Forms.GlobalEvents;
-using Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests;
-using Assets.Core.Model.Gameplay.Alliances.Help.Data;
-using Assets.Mobile.Views.Base.Popups.AllianceHelp;
-using Assets.Mobile.ViewModel.Base.Forms.Embassy.EmbassyItems;
-using Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage;
-using Assets.Mobile.ViewModel.Base.Forms.AllianceStatistics;
-using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
 using Assets.Core.Model.Gameplay.Alliances.Commands;
-using Assets.Mobile.Views.Base.Forms;
+using Assets.Core.Model.Gameplay.Alliances.Data;
+using Assets.Core.Model.Gameplay.Alliances.Help.Data;
+using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.Model.Gameplay.Map;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
+using Assets.Core.Model.Gameplay;
+using Assets.Core.Model;
+using Assets.Core.ViewModel.Common.Contextes.Core;
+using Assets.Core.ViewModel.Common.Navigation;
+using Assets.Core.ViewModel;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceCity;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceMissionForm;
+using Assets.Mobile.ViewModel.Base.Forms.AllianceStatistics;
+using Assets.Mobile.ViewModel.Base.Forms.ClanBonusesForm;
+using Assets.Mobile.ViewModel.Base.Forms.Embassy.ClanRequests;
+using Assets.Mobile.ViewModel.Base.Forms.Embassy.EmbassyItems;
+using Assets.Mobile.ViewModel.Base.Forms.Embassy.Members;
+using Assets.Mobile.ViewModel.Base.Forms.Embassy;
+using Assets.Mobile.ViewModel.Base.Forms.GlobalEvents;
+using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
+using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
+using Assets.Mobile.ViewModel.Base;
 using Assets.Mobile.ViewModel.Military.Controls.Embassy;
 using Assets.Mobile.ViewModel.Military.Forms.AllianceMembers;
 using Assets.Mobile.ViewModel.Military.Forms.Embassy;
+using Assets.Mobile.ViewModel.Military.Forms.Emitters;
+using Assets.Mobile.Views.Base.Forms;
+using Assets.Mobile.Views.Base.Popups.AllianceHelp;
 using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.Views.Military.Forms;
 using Assets.Mobile.Views.Military.Popups;
@@ -132,6 +141,14 @@ namespace Game.Tests.Jobs
             session.Until(() => session.Server.Requests.Any(r => r.Method == "Alliance.Extend"));
             using (var user = AppModel.ReadUser())
                 Assert.Equal(30, user.Resources.Raw.GoldMoney);
+
+            // Renaming costs more gold than is left: the missing gold is offered, nothing goes out.
+            settings.AllianceName.Set("Grey Wolves");
+            settings.OnRename();
+            session.Until(() => LoggedIn.Opened<MissingResourcesSimplePopup>(p => p.IsOpened) != null);
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "Alliance.Rename");
+            LoggedIn.Opened<MissingResourcesSimplePopup>(p => p.IsOpened).Context.ClosePopup();
+            session.Frames(3);
 
             settings.Description.Set("Hold the line.");
             settings.OnSave();
@@ -295,6 +312,16 @@ namespace Game.Tests.Jobs
             var list = (EnterImmediatelyTabContext)alliances.Tabs[(int)AlliancesTabContext.Tab.EnterToAlliance];
             session.Until(() => list.Alliances.Count == 3);
 
+            // The server refuses the first request: its button comes back and nothing is kept.
+            session.Server.Rewrite = (method, reply) => method == "Alliance.AddRequest" ? global::GameServer.Reply.Fault("Alliance is full") : reply;
+            var dawn = list.Alliances.Cast<AllianceListItemContext>().First(a => a.AllianceId == 502);
+            dawn.AllianceNote.OnSendRequest();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Alliance.AddRequest"));
+            session.Until(() => dawn.AllianceNote.ShowSendRequestButton);
+            using (var user = AppModel.ReadUser())
+                Assert.Empty(user.Alliance.UserAllianceRequests);
+            session.Server.Rewrite = null;
+
             var steel = list.Alliances.Cast<AllianceListItemContext>().First(a => a.AllianceId == 503);
             steel.AllianceNote.OnSendRequest();
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.UserAllianceRequests.Count == 1; });
@@ -307,8 +334,8 @@ namespace Game.Tests.Jobs
             session.Until(() => description.CanCancelRequest);
             description.OnCancelRequest();
             session.Until(() => !description.CanCancelRequest);
-            Assert.Empty(session.Server.State.GameData["aa"]["a"].AsArray());
-            Assert.Empty(session.Errors);
+            Assert.DoesNotContain(session.Server.State.GameData["aa"]["a"].AsArray(), r => (long)r["i"] == 503);
+            Assert.All(session.Errors, e => Assert.Contains("Alliance is full", e));
             Assert.Empty(faults);
         }, WithoutAlliance));
 
@@ -430,6 +457,25 @@ namespace Game.Tests.Jobs
             city = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityInfoTabContext;
             session.Until(() => city.IsUpgradeCityInProgress);
 
+            // A technology short of points offers them for gold.
+            LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.Tabs.TabIndex.Set((int)AllianceCityInfoContext.Tab.Technologies);
+            session.Frames(2);
+            var technologies = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityTechnologiesTabContext;
+            session.Until(() => technologies.Technologies.Count == 2);
+            technologies.Technologies.Cast<AllianceCityTechnologyItemContext>().First(t => t.TechTypeId.Value == 32).OnUpgrade();
+            session.Until(() => LoggedIn.Opened<PurchaseAllianceTechnologyPointsPopup>(p => p.IsOpened) != null);
+            var points = LoggedIn.Opened<PurchaseAllianceTechnologyPointsPopup>(p => p.IsOpened).Context;
+            Assert.Equal(20, points.RequiredTechnologyPoints.Value);
+            points.OnPurchase();
+            Confirm(session);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Resources.Raw.GoldMoney == 40; });
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "BuyTechPoints"));
+            session.Frames(3);
+            new AllianceRefreshCmd().Execute();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.City.Resources.TechPoints == 60; });
+            LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.Tabs.TabIndex.Set((int)AllianceCityInfoContext.Tab.Info);
+            session.Frames(2);
+
             city.OnChangeName();
             session.Frames(3);
             var rename = LoggedIn.Opened<ChangeAllianceCityNamePopup>(p => p.IsOpened).Context;
@@ -439,10 +485,150 @@ namespace Game.Tests.Jobs
             Confirm(session);
             session.Until(() => city.Name.Value == "Wolf Keep");
             using (var user = AppModel.ReadUser())
-                Assert.Equal(20, user.Resources.Raw.GoldMoney);
+                Assert.Equal(10, user.Resources.Raw.GoldMoney);
             Assert.Equal("Wolf Keep", (string)session.Server.Requests.Where(r => r.Method == "RenameCity").Select(r => JsonNode.Parse(r.Body)["o"]["n"]).Single());
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void MovesTheAllianceCityOnTheMap() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var cityInfo = AllianceInfo(OpenEmbassy(session)).AllianceCityInfo;
+            session.Until(() => cityInfo.IsOwnCity);
+            cityInfo.OnClick();
+            session.Frames(3);
+            var city = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityInfoTabContext;
+            session.Until(() => city.Name.Value == "Wolfden");
+
+            // The city's move button opens the map with the places a city may take; a place (the
+            // map makes one for each empty slot in its view: the map's own answers) opens its menu,
+            // which moves the city there.
+            city.OnMoveCity();
+            var map = AppViewModel<MainSceneManager>.Impl.Context.GlobalMap;
+            session.Until(() => map.ShowAllianceCityPlaces && map.Enabled);
+            var place = new GlobalMapAllianceCityPlaceContext();
+            place.Set(new GlobalMapAllianceCityPlaceContext.State(new MapPos(33, 25)));
+            place.OpenMenu();
+            session.Until(() => LoggedIn.Opened<GlobalMapAllianceCityPlacePopup>(p => p.IsOpened) != null);
+            var menu = LoggedIn.Opened<GlobalMapAllianceCityPlacePopup>(p => p.IsOpened).Context;
+            Assert.False(menu.IsBuildMode);
+            menu.OnClick();
+            session.Until(() => LoggedIn.Opened<AllianceCityTeleportPopup>(p => p.IsOpened) != null);
+            var teleport = LoggedIn.Opened<AllianceCityTeleportPopup>(p => p.IsOpened).Context;
+            Assert.Equal(new MapPos(30, 22), teleport.CurrentMapPos.GetPos());
+            teleport.OnMove();
+            session.Until(() => LoggedIn.Opened<AllianceCityTeleportationAlertPopup>(p => p.IsOpened) != null);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(0, user.BlackMarket.GetItemsCount((int)BlackMarketItemId.AllianceCityTeleport));
+            Assert.Empty(session.Server.State.GameData["bm"]["bmi"].AsObject());
+
+            // The city's info reads the city at its new place.
+            AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.City.MapPos.X == 33; });
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void ListsTheAlliancesTowersAndWhoReturnsTheirTroops() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            AllianceInfo(OpenEmbassy(session)).OnEmittersOpen();
+            session.Frames(3);
+            var towers = LoggedIn.Opened<MilitaryAllianceEmittersForm>(f => f.IsOpened).Context;
+            session.Until(() => towers.Emitters.Count == 2);
+            // Sorted by level: the level 2 tower first, read whole from the server.
+            var first = (MilitaryEmittersListItemContext)towers.Emitters[0];
+            session.Until(() => first.Name.Value == "North ridge tower" && first.ShowHiddenInfo);
+            Assert.Equal(1, ((MilitaryEmittersListItemContext)towers.Emitters[1]).Level.Value);
+            Assert.Empty(faults);
+
+            // The tower's garrison tab chooses who may return the attackers' troops.
+            first.OnClick();
+            session.Frames(3);
+            var tower = LoggedIn.Opened<MilitaryEmitterInfoForm>(f => f.IsOpened).Context;
+            tower.EmitterGarrison.OnOpenReturnBackRights();
+            session.Frames(3);
+            var rights = LoggedIn.Opened<TowerTroopsPermissionsForm>(f => f.IsOpened).Context;
+            Assert.Equal(3, rights.Members.Count);
+            var recruit = rights.Members.Cast<MemberPermissionListItemContext>().First(m => m.MemberId == 1003);
+            recruit.OnCheckClick();
+            rights.OnSaveChanges();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Towers.MembersPermittedToReturnTowerTroops.Contains(1003); });
+            Assert.Contains("[1002,1003]", session.Server.Requests.Single(r => r.Method == "SetMembersPermittedToReturnTowerTroops").Body);
+            Assert.Empty(session.Errors);
+            // The tower's own tabs (its antigen tab) are another screen's.
+            Assert.Empty(faults.Where(f => !f.Contains("SendAntigenContext")));
+        }));
+
+        [Fact]
+        public void AppliesATacticsEffectToARivalFromTheBonuses() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            // The alliance header's effects: two buffs can be given, one is active.
+            var effects = AllianceInfo(OpenEmbassy(session)).AllianceInfoHeader.Effects;
+            session.Until(() => effects.AvailableBuffCount.Value == 2);
+            Assert.Equal(1, effects.BuffCount.Value);
+            // Its popup lists the active buff.
+            effects.OpenEffectsPopup();
+            session.Frames(3);
+            var active = LoggedIn.Opened<AllianceEffectsPopup>(p => p.IsOpened).Context;
+            Assert.True(active.IsOwnAllliance);
+            Assert.Equal(1, active.BuffList.Count);
+            active.ClosePopup();
+            session.Frames(3);
+            effects.OpenClanBonuses();
+            session.Frames(3);
+            var bonuses = LoggedIn.Opened<ClanBonusesForm>(f => f.IsOpened).Context.Bonuses;
+            session.Until(() => bonuses.Items.Count == 3);
+
+            // A rival's row opens its effects; one debuff is chosen and applied.
+            bonuses.Items.Cast<ClanBonusItemContext>().First(i => i.AllianceName.Value == "Red Dawn").OpenEffectsForm();
+            session.Frames(3);
+            var form = LoggedIn.Opened<AllianceEffectsForm>(f => f.IsOpened).Context;
+            Assert.False(form.IsPositiveEffects);
+            Assert.Equal(2, form.Effects.Count);
+            form.Effects.Cast<EffectItemExtendedContext>().First(e => e.Id == 3).OnIncreaseClick();
+            Assert.True(form.HasSelectedItems);
+            form.OnApplyClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "AllianceTactics.ApplyEffects"));
+            Answer(session, 0);
+            Assert.Contains("\"e\":[3]", session.Server.Requests.Single(r => r.Method == "AllianceTactics.ApplyEffects").Body);
+            Assert.Single(AppModel.AllianceNotes[502].ActiveTacticsEffects, e => e.TypeId == 3);
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
+        public void DeclinesOneInvitationAndAcceptsAnother() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var faults = Faults();
+            var embassy = OpenEmbassy(session, false);
+            embassy.Tabs.TabIndex.Set((int)EmbassyContext.Tab.Alliances);
+            session.Frames(2);
+            var alliances = (AlliancesTabContext)embassy.Tabs[(int)EmbassyContext.Tab.Alliances];
+            alliances.Tabs.TabIndex.Set((int)AlliancesTabContext.Tab.EnterToAlliance);
+            var list = (EnterImmediatelyTabContext)alliances.Tabs[(int)AlliancesTabContext.Tab.EnterToAlliance];
+            session.Until(() => list.Alliances.Cast<AllianceListItemContext>().Count(a => a.IsInvitation) == 2);
+            var invitations = list.Alliances.Cast<AllianceListItemContext>().Where(a => a.IsInvitation).ToList();
+
+            invitations.Single(i => i.AllianceId == 503).OnRemoveInvite();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.UserAllianceInvitations.Count == 1; });
+            invitations.Single(i => i.AllianceId == 502).OnAcceptInvite();
+            session.Until(() => session.Server.State.GameData["aa"]["i"] != null);
+            // The server makes the user a recruit of the inviting alliance, and has no invitation left.
+            Assert.Equal(502, (long)session.Server.State.GameData["aa"]["i"]);
+            Assert.Empty(session.Server.State.GameData["aa"]["n"].AsArray());
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }, state =>
+        {
+            WithoutAlliance(state);
+            state.GameData["aa"]["n"] = new JsonArray(
+                new JsonObject { ["i"] = 502L, ["u"] = 2001L, ["d"] = "2026-12-10T00:00:00.000Z" },
+                new JsonObject { ["i"] = 503L, ["u"] = 3001L, ["d"] = "2026-12-11T00:00:00.000Z" });
         }));
 
         /// <summary>
