@@ -28,6 +28,8 @@ namespace GameServer.Areas
                     return CancelBuy(input, state);
                 case "RepairBuilding":
                     return Repair(input, state);
+                case "SendUnit":
+                    return SendUnit(input, state);
                 default:
                     return null;
             }
@@ -102,6 +104,32 @@ namespace GameServer.Areas
             var seconds = (double?)Type(state, (int)so["t"])["bi"]["lc"][level - 1]["t"] ?? 0;
             so["bi"]["b"] = false;
             return new JsonObject { ["s"] = Reply.Time(now), ["f"] = Reply.Time(now.AddSeconds(seconds)) };
+        }
+
+        /// <summary>
+        /// UnitSendCmd's Unit: the troops the client sent, leaving now and arriving after the
+        /// static data's bunker unit time ("bu"), the one travel time the stand-in knows; kept
+        /// with the user's units.
+        /// </summary>
+        private static JsonObject SendUnit(JsonObject input, State state)
+        {
+            var world = state.GameData["wd"].AsObject();
+            var id = ((long?)world["i"] ?? 0) + 1;
+            world["i"] = id;
+            var now = DateTime.UtcNow;
+            var travel = TimeSpan.Parse((string)JsonNode.Parse(state.StaticDataJson)["bu"] ?? "00:01:00");
+            var unit = new JsonObject
+            {
+                ["i"] = id,
+                ["o"] = input["o"]?.DeepClone(),
+                ["t"] = input["t"]?.DeepClone(),
+                ["u"] = input["u"]?.DeepClone(),
+                ["sf"] = new JsonObject { ["d"] = Reply.Time(now), ["a"] = Reply.Time(now + travel), ["o"] = travel.ToString() },
+                ["pt"] = input["ti"]?.DeepClone(),
+                ["pd"] = input["di"]?.DeepClone()
+            };
+            world["u"].AsArray().Add(unit.DeepClone());
+            return unit;
         }
 
         /// <summary>

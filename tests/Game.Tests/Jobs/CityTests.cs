@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Map;
+using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
@@ -13,6 +16,12 @@ using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
+using Assets.Mobile.ViewModel.Base.Forms.Bunker;
+using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
+using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
+using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
+using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo;
+using Assets.Mobile.ViewModel.Military.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Military.Forms.ScientificCenter;
 using Assets.Mobile.ViewModel.Military.Forms.UnitShop;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
@@ -30,7 +39,7 @@ namespace Game.Tests.Jobs
     public class CityTests
     {
         [Fact]
-        public void TapABuilding_UpgradesIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TapABuilding_UpgradesIt() => Isolated.Run(() => Run(session =>
         {
             var info = Upgrade(session, 2); // the uranium mine
 
@@ -44,7 +53,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void TapABrokenBuilding_RepairsIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TapABrokenBuilding_RepairsIt() => Isolated.Run(() => Run(session =>
         {
             var tower = Tap<BuildingInfoContext>(session, 10); // the broken guard tower
             Assert.True(tower.BuildingInfo.IsBroken.Value);
@@ -62,7 +71,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void BuildingInfo_OpensItsLevelsTable() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void BuildingInfo_OpensItsLevelsTable() => Isolated.Run(() => Run(session =>
         {
             var mine = Tap<BuildingInfoContext>(session, 2);
 
@@ -75,7 +84,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void TapAnEmptySlot_BuildsANewBuildingFromTheShop() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TapAnEmptySlot_BuildsANewBuildingFromTheShop() => Isolated.Run(() => Run(session =>
         {
             Build(session, 5, 108); // a warehouse
             Answered(session, "Buy");
@@ -85,7 +94,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void AnUpgradeWhileTheWorkerIsBusy_OffersToSpeedUpTheBusyOne() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void AnUpgradeWhileTheWorkerIsBusy_OffersToSpeedUpTheBusyOne() => Isolated.Run(() => Run(session =>
         {
             Build(session, 5, 127); // a research center takes the one worker
             Answered(session, "Buy");
@@ -103,7 +112,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void BoostForm_SpeedsUpAnUpgradeWithAnOwnedItem() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void BoostForm_SpeedsUpAnUpgradeWithAnOwnedItem() => Isolated.Run(() => Run(session =>
         {
             var headquarters = Upgrade(session, 1); // 10 minutes
 
@@ -122,7 +131,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void ResearchCenter_ShowsItsTechnologyTree() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void ResearchCenter_ShowsItsTechnologyTree() => Isolated.Run(() => Run(session =>
         {
             var center = Tap<MilitaryScientificCenterContext>(session, 6);
 
@@ -133,7 +142,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void TechnologyInfo_StartsAResearch_AndCancelsIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TechnologyInfo_StartsAResearch_AndCancelsIt() => Isolated.Run(() => Run(session =>
         {
             Technologies(Tap<MilitaryScientificCenterContext>(session, 6))[1].OnOpenCallback();
             session.Frames(3);
@@ -158,7 +167,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void Barracks_TrainTroopsInTheUnitShop() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void Barracks_TrainTroopsInTheUnitShop() => Isolated.Run(() => Run(session =>
         {
             Command(Sector[4].Context.Value, "OnBarraksClick"); // the barracks' clicker
             session.Frames(4);
@@ -167,8 +176,9 @@ namespace Game.Tests.Jobs
             Assert.Equal(new[] { 1, 3 }, tab.Collection.List.Select(i => i.Type.Value.Id).OrderBy(id => id)); // the infantry types
             var infantry = (MilitaryUnitShopItemContext)tab.Collection.List.First(i => i.Type.Value.Id == 1);
             infantry.OnSelectCallback();
-            shop.BuyContext.InputSelectorValue.Set(10);
             session.Frames(2);
+            shop.BuyContext.SliderSelectorValue.Set(10); // as the slider sets it
+            session.Frames(1);
             shop.BuyContext.OnBuy();
             Answered(session, "Buy");
 
@@ -181,7 +191,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void TechnologyInfo_OpensTheUnitItUnlocks() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TechnologyInfo_OpensTheUnitItUnlocks() => Isolated.Run(() => Run(session =>
         {
             Technologies(Tap<MilitaryScientificCenterContext>(session, 6))[0].OnOpenCallback();
             session.Frames(3);
@@ -196,12 +206,71 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
+        [Fact]
+        public void CommandCenter_ShowsTheTroops_AndOpensThoseInTheSector() => Isolated.Run(() => Run(session =>
+        {
+            var center = Tap<MilitaryCommandCenterContext>(session, 7);
+            Assert.Equal("Command center", center.TitleText.Value);
+            Assert.Equal("25", center.CastleGarrisonCount.Value); // 20 infantry and 5 armoured
+
+            center.Tabs.Index = (int)CommandCenterContext.Tab.TroopsInSector;
+            session.Frames(3);
+            var inSector = (TroopsInSectorContext)center.Tabs[center.Tabs.Index];
+            Assert.Equal(3, inSector.TroopsInSectorList.Count); // own, allied and bunkered troops
+            inSector.TroopsInSectorList.List.First().OnOpenCallback();
+            session.Frames(4);
+
+            var troops = Shown<TroopsInfoContext>(FormType.TroopsInfo);
+            Assert.Equal(25, troops.TroopsInfo.TotalTroopsAmount);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void Bunker_HidesTheSectorsTroops() => Isolated.Run(() => Run(session =>
+        {
+            var bunker = Tap<BunkerContext>(session, 12);
+            Assert.True(bunker.TroopsInSectorExistance.Value);
+
+            bunker.OnClickSendToBunker();
+            session.Frames(4);
+            var sending = Shown<MilitaryTroopsSendingContext>(FormType.TroopsSendingForm);
+            session.Frames(30);
+            sending.Selection.ClickSelectSectorTroops();
+            session.Frames(2);
+            sending.OnClickSendTroops();
+            Answered(session, "SendUnit");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(0, user.Troops.Get().Capacity()); // all 25 on their way to the bunker
+                Assert.Single(user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.All));
+            }
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The technologies in the research center's first tree, in their rows' order.
         /// </summary>
         private static System.Collections.Generic.List<MilitaryTechTreeElementContext> Technologies(MilitaryScientificCenterContext center)
         {
             return center.TechTree1.TechTreeRows.List.SelectMany(row => row.Elements.List).Where(e => e.Name.Value != null).ToList();
+        }
+
+        /// <summary>
+        /// The program logged in (LoggedIn.Run), with the contexts' failed refreshes, which the
+        /// refresh queue logs and skips, counted among its errors.
+        /// </summary>
+        private static void Run(Action<LoggedIn> test)
+        {
+            LoggedIn.Run(session =>
+            {
+                UnityLogger.LogAdded += line =>
+                {
+                    if (line.Contains("\nTryRefresh: "))
+                        session.Errors.Add(line);
+                };
+                test(session);
+            });
         }
 
         /// <summary>
@@ -288,5 +357,9 @@ namespace Game.Tests.Jobs
         }
     }
 }
+
+
+
+
 
 

@@ -95,6 +95,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
             Dictionary<SceneObjectType, TroopsCount> troops, 
             Dictionary<int, long> presentSupportGroupTroops, TroopType requiredType)
         {
+            // An empty troop set arrives as null (TroopsFilterHelper.ConvertTroopsList).
+            if (troops == null)
+                yield break;
+
             foreach (var kvp in troops)
             {
                 var sot = kvp.Key;
