@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -125,6 +126,9 @@ namespace GameServer
             foreach (var list in new[] { "z", "lm", "l", "y", "q", "asd", "usd", "up", "j", "ctl", "trp", "uge" })
                 result[list] = new JsonArray();
             result["rp"] = new JsonObject();
+            // The areas' own sign-in lists (signin.<area>.json: the quests' definitions...) are merged in.
+            foreach (var file in Directory.GetFiles(_state.Directory, "signin.*.json").OrderBy(f => f, StringComparer.Ordinal))
+                State.Merge(result, JsonNode.Parse(File.ReadAllText(file)).AsObject());
             return new JsonObject { ["l"] = result, ["s"] = staticKnown ? null : JsonNode.Parse(_state.StaticDataJson) }.ToJsonString();
         }
 

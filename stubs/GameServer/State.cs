@@ -105,7 +105,7 @@ namespace GameServer
             return data;
         }
 
-        private static void Merge(JsonObject target, JsonObject part)
+        public static void Merge(JsonObject target, JsonObject part)
         {
             foreach (var member in part.ToList())
             {

@@ -30,6 +30,8 @@ namespace GameServer.Areas
                     return Repair(input, state);
                 case "SendUnit":
                     return SendUnit(input, state);
+                case "StartHealing":
+                    return StartHealing(input, state);
                 default:
                     return null;
             }
@@ -130,6 +132,29 @@ namespace GameServer.Areas
             };
             world["u"].AsArray().Add(unit.DeepClone());
             return unit;
+        }
+
+        /// <summary>
+        /// StartHealingCmd.Output: the healing started now, for the troops' training time in the
+        /// static data, kept with the user's healings (unless it is instant).
+        /// </summary>
+        private static JsonObject StartHealing(JsonObject input, State state)
+        {
+            if ((bool?)input["i"] == true)
+                return new JsonObject();
+            var troops = state.GameData["td"].AsObject();
+            var id = (long?)troops["i"] ?? 1;
+            troops["i"] = id + 1;
+            var seconds = input["t"]["t"].AsObject().Sum(t => (double)Type(state, int.Parse(t.Key))["si"]["lc"][0]["c"] * (long)t.Value);
+            var now = DateTime.UtcNow;
+            var healing = new JsonObject
+            {
+                ["i"] = id,
+                ["t"] = input["t"].DeepClone(),
+                ["c"] = new JsonObject { ["l"] = 0, ["s"] = Reply.Time(now), ["f"] = Reply.Time(now.AddSeconds(seconds)) }
+            };
+            (troops["h"] as JsonArray ?? (JsonArray)(troops["h"] = new JsonArray())).Add(healing.DeepClone());
+            return new JsonObject { ["t"] = healing };
         }
 
         /// <summary>

@@ -22,6 +22,7 @@ using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo;
 using Assets.Mobile.ViewModel.Military.Forms.CommandCenter;
+using Assets.Mobile.ViewModel.Military.Forms.Hospital;
 using Assets.Mobile.ViewModel.Military.Forms.ScientificCenter;
 using Assets.Mobile.ViewModel.Military.Forms.UnitShop;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
@@ -248,6 +249,26 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
+        [Fact]
+        public void Hospital_HealsTheWoundedTroops() => Isolated.Run(() => Run(session =>
+        {
+            var hospital = Tap<MilitaryHospitalContext>(session, 8).MilitaryHospital;
+            Assert.Equal(new[] { 1, 5 }, hospital.MilitaryHospitalItems.List.Select(i => i.CurrentId.Value).OrderBy(id => id)); // 8 infantry and 2 armoured
+
+            Command(hospital, "OnSelectAllClick");
+            session.Frames(2);
+            Command(hospital.BottomControl, "OnButtonHealingClick");
+            Answered(session, "StartHealing");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(10, user.Troops.Healing.Single().Troops.Capacity());
+                Assert.True(user.Troops.Healing.Single().ConstructionInfo.IsInProgress);
+            }
+            Assert.True(hospital.BottomControl.HealingInProgress.Value);
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The technologies in the research center's first tree, in their rows' order.
         /// </summary>
@@ -357,6 +378,7 @@ namespace Game.Tests.Jobs
         }
     }
 }
+
 
 
 

@@ -229,6 +229,7 @@ namespace Assets.Mobile.ViewModel.Base.Login
 			AppModel.Start(signIn.User, signIn.UserFriendIds, user =>
 			{
 				user.Messages.SetGlobalMessages(signIn.LastGlobalMessages);
+				user.Shop.SetRessurectionPrices(signIn.ResurrectionPrices);
 				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			});
 			next(null);
