@@ -32,6 +32,8 @@ namespace GameServer.Areas
                     return SendUnit(input, state);
                 case "StartHealing":
                     return StartHealing(input, state);
+                case "StartConversionJob":
+                    return StartConversion(input, state);
                 default:
                     return null;
             }
@@ -155,6 +157,32 @@ namespace GameServer.Areas
             };
             (troops["h"] as JsonArray ?? (JsonArray)(troops["h"] = new JsonArray())).Add(healing.DeepClone());
             return new JsonObject { ["t"] = healing };
+        }
+
+        /// <summary>
+        /// StartResourceConversionJobCmd.Output: the job type's price in the static data, times the
+        /// scale the client asked; a job with a duration starts now and ends after it.
+        /// </summary>
+        private static JsonObject StartConversion(JsonObject input, State state)
+        {
+            var type = JsonNode.Parse(state.StaticDataJson)["rc"]["t"].AsArray().First(t => (int)t["i"] == (int)input["i"]);
+            var scale = (int?)input["f"] ?? 1;
+            var price = type["c"].DeepClone().AsObject();
+            foreach (var resource in price.ToList())
+                price[resource.Key] = (double)resource.Value * scale;
+            var now = DateTime.UtcNow;
+            var hours = (double?)type["d"] ?? 0;
+            var job = new JsonObject
+            {
+                ["i"] = 1,
+                ["t"] = type["i"].DeepClone(),
+                ["s"] = Reply.Time(now),
+                ["f"] = Reply.Time(now.AddHours(hours)),
+                ["c"] = price.DeepClone(),
+                ["o"] = type["o"].DeepClone(),
+                ["r"] = type["t"].DeepClone()
+            };
+            return new JsonObject { ["j"] = hours > 0 ? job : null, ["p"] = price };
         }
 
         /// <summary>

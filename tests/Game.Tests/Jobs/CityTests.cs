@@ -17,6 +17,7 @@ using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
 using Assets.Mobile.ViewModel.Base.Forms.Bunker;
+using Assets.Mobile.ViewModel.Base.Forms.Bioreactor;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
@@ -266,6 +267,25 @@ namespace Game.Tests.Jobs
                 Assert.True(user.Troops.Healing.Single().ConstructionInfo.IsInProgress);
             }
             Assert.True(hospital.BottomControl.HealingInProgress.Value);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void Bioreactor_ConvertsResources() => Isolated.Run(() => Run(session =>
+        {
+            var bioreactor = Tap<BioreactorContext>(session, 9);
+            Assert.Equal(2, bioreactor.Jobs.Count); // to uranium at once, to titanite in 2 hours
+
+            bioreactor.Jobs.List[0].OnStart();
+            session.Frames(3);
+            Popup<MiniBankPurchaseConfirmationContext>(PopupType.BioreactorConversionConfirmationPopup).OnOkClick();
+            Answered(session, "StartConversionJob");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(5000 - 1000, user.Resources.Raw.Money, 0);
+                Assert.Equal(1000 + 300, user.Resources.Raw.Uranium, 0);
+            }
             Assert.Empty(session.Errors);
         }));
 
