@@ -289,6 +289,41 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
+        [Fact]
+        public void AnUpgradeTheServerRefuses_IsUndone() => Isolated.Run(() => Run(session =>
+        {
+            session.Server.Rewrite = (method, reply) => method == "Buy" ? global::GameServer.Reply.Fault("Not enough resources") : reply;
+
+            Upgrade(session, 2);
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.False(user.Sector.GetBuilding(2).ConstructionInfo.IsInProgress);
+                Assert.Equal(5000, user.Resources.Raw.Money, 3);
+            }
+            Assert.Contains(session.Errors, e => e.Contains("Not enough resources")); // the command's fault, logged
+        }));
+
+        [Fact]
+        public void TrainingMoreTroopsThanTheMoneyPays_OffersTheMissingResources() => Isolated.Run(() => Run(session =>
+        {
+            Command(Sector[4].Context.Value, "OnBarraksClick");
+            session.Frames(4);
+            var shop = Shown<MilitaryUnitShopContext>(FormType.UnitShopForm);
+            var tab = (MilitaryUnitShopTabContext)shop.RootTabs.Tabs[shop.RootTabs.Tabs.Index];
+            ((MilitaryUnitShopItemContext)tab.Collection.List.First(i => i.Type.Value.Id == 3)).OnSelectCallback();
+            session.Frames(2);
+            shop.BuyContext.SliderSelectorValue.Set(80); // 80 grenadiers cost 6400
+            session.Frames(1);
+            shop.BuyContext.OnBuy();
+            session.Frames(3);
+
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.MissingResourcesAdvancedPopup && p.IsOpened));
+            Assert.Null(Sent(session, "Buy"));
+            Assert.Equal(5000, Read(user => user.Resources.Raw.Money), 3);
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The technologies in the research center's first tree, in their rows' order.
         /// </summary>
