@@ -34,6 +34,8 @@ namespace GameServer.Areas
                     return StartHealing(input, state);
                 case "StartConversionJob":
                     return StartConversion(input, state);
+                case "UpgradeExternalBuilding":
+                    return UpgradeExternal(input, state);
                 default:
                     return null;
             }
@@ -183,6 +185,21 @@ namespace GameServer.Areas
                 ["r"] = type["t"].DeepClone()
             };
             return new JsonObject { ["j"] = hours > 0 ? job : null, ["p"] = price };
+        }
+
+        /// <summary>
+        /// UpgradeExternalBuildingCmd.Output: the price of the building's next level in the static
+        /// data; its construction starts now and takes that level's minutes. The building is kept.
+        /// </summary>
+        private static JsonObject UpgradeExternal(JsonObject input, State state)
+        {
+            var building = state.GameData["es"]["b"]["b"].AsArray().First(b => (int)b["i"] == (int)input["i"]);
+            var level = (int?)building["c"]?["l"] ?? 0;
+            var type = JsonNode.Parse(state.StaticDataJson)["es"]["b"].AsArray().First(t => (int)t["t"] == (int)building["t"]);
+            var next = type["l"][level];
+            var now = DateTime.UtcNow;
+            building["c"] = new JsonObject { ["l"] = level, ["s"] = Reply.Time(now), ["f"] = Reply.Time(now.AddMinutes((double)next["c"])) };
+            return new JsonObject { ["p"] = next["p"].DeepClone(), ["b"] = building.DeepClone() };
         }
 
         /// <summary>

@@ -24,6 +24,8 @@ using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo;
 using Assets.Mobile.ViewModel.Military.Forms.CommandCenter;
 using Assets.Mobile.ViewModel.Military.Forms.Hospital;
+using Assets.Mobile.ViewModel.Military.Forms.BuildingShop;
+using Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings;
 using Assets.Mobile.ViewModel.Military.Forms.ScientificCenter;
 using Assets.Mobile.ViewModel.Military.Forms.UnitShop;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
@@ -324,6 +326,30 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
+        [Fact]
+        public void BuildingShop_OutsideBuildings_UpgradesAnExternalBuilding() => Isolated.Run(() => Run(session =>
+        {
+            var shop = (MilitaryBuildingShopContext)Tap<BuildingShopContext>(session, 5);
+            shop.TabIndex.Set((int)BuildingShopContext.Tabs.OutsideBuildings); // the shop's tab button
+            session.Frames(3);
+            Assert.Equal(2, shop.OutsideBuildings.Count); // titanite and uranium works
+
+            Command(shop.OutsideBuildings.List.Single(b => b.BuildingTypeId.Value == 1), "OnOpenCallback");
+            session.Frames(4);
+            var works = Shown<MilitaryExternalBuildingFormContext>(FormType.ExternalBuildingForm);
+            Command(works.Tabs[(int)MilitaryExternalBuildingFormContext.Tab.Info], "OnActionClick");
+            session.Frames(3);
+            Answered(session, "UpgradeExternalBuilding");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.True(user.ExternalBuildings.IsConstructionInProgress());
+                Assert.Equal(100 - 20, user.ExternalBuildings.GetScrews(), 3); // level 2 costs 20 screws and 200 money
+                Assert.Equal(5000 - 200, user.Resources.Raw.Money, 3);
+            }
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The technologies in the research center's first tree, in their rows' order.
         /// </summary>
@@ -433,6 +459,7 @@ namespace Game.Tests.Jobs
         }
     }
 }
+
 
 
 

@@ -101,6 +101,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 			_buildingMaxLevel = _buildingType.LevelInfos.Count;
 			Description.Set(_buildingType.ExtendedDescription);
 			ImageIndex.Set((int)_buildingTypeId);
+			MarkAsDirty();
 		}
 
 		protected override void Subscribe(UserReadGuard user)
@@ -112,6 +113,10 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 
 		protected override void Refresh(UserReadGuard user)
 		{
+			// The tab is enabled with the form, before the form's refresh hands it its building (Set).
+			if (_buildingType == null)
+				return;
+
 			// Stays false unless the building is deployed and not under attack.
 			var canMoveToStorage = false;
 			var isNeedSubscribeOnNormalized = false;
