@@ -329,14 +329,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void BuildingShop_OutsideBuildings_UpgradesAnExternalBuilding() => Isolated.Run(() => Run(session =>
         {
-            var shop = (MilitaryBuildingShopContext)Tap<BuildingShopContext>(session, 5);
-            shop.TabIndex.Set((int)BuildingShopContext.Tabs.OutsideBuildings); // the shop's tab button
-            session.Frames(3);
-            Assert.Equal(2, shop.OutsideBuildings.Count); // titanite and uranium works
-
-            Command(shop.OutsideBuildings.List.Single(b => b.BuildingTypeId.Value == 1), "OnOpenCallback");
-            session.Frames(4);
-            var works = Shown<MilitaryExternalBuildingFormContext>(FormType.ExternalBuildingForm);
+            var works = UraniumWorks(session);
             Command(works.Tabs[(int)MilitaryExternalBuildingFormContext.Tab.Info], "OnActionClick");
             session.Frames(3);
             Answered(session, "UpgradeExternalBuilding");
@@ -349,6 +342,46 @@ namespace Game.Tests.Jobs
             }
             Assert.Empty(session.Errors);
         }));
+
+        [Fact]
+        public void ExternalBuildingGarrison_SendsTroopsToReinforceIt() => Isolated.Run(() => Run(session =>
+        {
+            var works = UraniumWorks(session);
+            works.Tabs.Index = (int)MilitaryExternalBuildingFormContext.Tab.Garrison; // its garrison tab
+            session.Frames(3);
+            Command(works.Tabs[works.Tabs.Index], "OnSendTroops");
+            session.Frames(4);
+
+            var sending = Shown<MilitaryTroopsSendingContext>(FormType.TroopsSendingForm);
+            sending.Selection.ClickSelectSectorTroops();
+            session.Frames(2);
+            sending.OnClickSendTroops();
+            Answered(session, "SendUnit");
+
+            using (var user = AppModel.ReadUser())
+            {
+                var march = user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.All).Single();
+                Assert.Equal(TroopsOrderId.Reinforcement, march.TroopsPayload.Order);
+                Assert.Equal(25, march.TroopsPayload.Troops.Capacity());
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The uranium works' form, opened from the building shop's outside tab, which lists the
+        /// two external buildings.
+        /// </summary>
+        private static MilitaryExternalBuildingFormContext UraniumWorks(LoggedIn session)
+        {
+            var shop = (MilitaryBuildingShopContext)Tap<BuildingShopContext>(session, 5);
+            shop.TabIndex.Set((int)BuildingShopContext.Tabs.OutsideBuildings); // the shop's tab button
+            session.Frames(3);
+            Assert.Equal(2, shop.OutsideBuildings.Count);
+
+            Command(shop.OutsideBuildings.List.Single(b => b.BuildingTypeId.Value == 1), "OnOpenCallback");
+            session.Frames(4);
+            return Shown<MilitaryExternalBuildingFormContext>(FormType.ExternalBuildingForm);
+        }
 
         /// <summary>
         /// The technologies in the research center's first tree, in their rows' order.
@@ -459,6 +492,7 @@ namespace Game.Tests.Jobs
         }
     }
 }
+
 
 
 
