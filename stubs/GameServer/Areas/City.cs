@@ -36,6 +36,10 @@ namespace GameServer.Areas
                     return StartConversion(input, state);
                 case "UpgradeExternalBuilding":
                     return UpgradeExternal(input, state);
+                case "SceneManager.ResetBuildingCompleted":
+                    // The building's completion mark, seen: kept cleared.
+                    state.GameData["sd"]["s"]["o"].AsArray().First(o => (long)o["i"] == (long)input["i"])["gi"]["b"] = false;
+                    return null;
                 default:
                     return null;
             }

@@ -30,6 +30,7 @@ using Assets.Mobile.ViewModel.Military.Forms.ScientificCenter;
 using Assets.Mobile.ViewModel.Military.Forms.UnitShop;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Game.Tests.Start;
 using Xunit;
@@ -84,6 +85,27 @@ namespace Game.Tests.Jobs
 
             var levels = Shown<BuildingLevelsInfoContext>(FormType.BuildingLevelsInfoForm);
             Assert.Equal(2, levels.LevelsInfo.Count); // 100 and 200 uranium an hour
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void SectorClickers_FinishAnUpgradeFree_AndAcknowledgeABuiltOne() => Isolated.Run(() => Run(session =>
+        {
+            Upgrade(session, 2); // the mine's 5 minutes are within the free boost
+            AppViewModel.Forms.Close();
+            session.Frames(3);
+            var mine = Clicker(2);
+            Assert.True(mine.FreeBoost.Value);
+
+            mine.OnFreeBoostClick();
+            Answered(session, "BuyBoost");
+            session.Until(() => Read(user => user.Sector.GetBuilding(2).Level) == 2);
+
+            var commandCenter = Clicker(7); // built while the player was away
+            Assert.True(commandCenter.BuildDone.Value);
+            commandCenter.OnFreeBoostClick();
+            Answered(session, "SceneManager.ResetBuildingCompleted");
+            Assert.False(Read(user => user.Sector.GetBuilding(6).GraphicsInfo.ShowCompleted));
             Assert.Empty(session.Errors);
         }));
 
@@ -444,6 +466,15 @@ namespace Game.Tests.Jobs
         private static MilitarySectorContext Sector
         {
             get { return (MilitarySectorContext)((MilitaryMainSceneContext)AppViewModel<MainSceneManager>.Impl.Context).Sector; }
+        }
+
+        /// <summary>
+        /// The clicker over the sector's building: its free boost, or its completion mark.
+        /// </summary>
+        private static MilitaryBuildingFreeBoostClickerContext Clicker(int slotId)
+        {
+            var building = Sector[slotId].Context.Value;
+            return (MilitaryBuildingFreeBoostClickerContext)building.GetType().GetField("FreeBoostClicker").GetValue(building);
         }
 
         private static T Shown<T>(FormType type) where T : class
