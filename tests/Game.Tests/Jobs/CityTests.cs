@@ -120,6 +120,21 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void ANewBuildingCancelled_LeavesItsSlotEmpty() => Isolated.Run(() => Run(session =>
+        {
+            Build(session, 5, 108); // a warehouse, 500 money
+            Answered(session, "Buy");
+            Assert.Equal(5000 - 500, Read(user => user.Resources.Raw.Money), 3);
+
+            Shown<BuildingInfoContext>(FormType.BuildingInfoForm).BuildingInfo.UpgradeObject.OnCancelClick();
+            Answered(session, "CancelBuy");
+
+            Assert.Null(Read(user => user.Sector.GetBuildingOnSlot(5)));
+            Assert.Equal(5000, Read(user => user.Resources.Raw.Money), 3); // the stand-in gives back what was paid
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
         public void AnUpgradeWhileTheWorkerIsBusy_OffersToSpeedUpTheBusyOne() => Isolated.Run(() => Run(session =>
         {
             Build(session, 5, 127); // a research center takes the one worker
