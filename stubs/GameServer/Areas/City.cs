@@ -1,7 +1,9 @@
-// Stand-in of the game's server: the city area (the sector's buildings, technologies and troops
-// bought, boosted, cancelled, repaired). It keeps the objects the client sends in the user's game
-// data and answers with the ids, prices (the static data's price of the level bought) and times
-// the client reads. It computes no game rules: the times are the ones the client sent.
+// Stand-in of the game's server: the city and troops area (the sector's buildings, technologies
+// and troops bought, boosted, cancelled, repaired; troops sent and healed; resources converted;
+// external buildings upgraded). It keeps what the client sends in the user's game data and answers
+// with the ids, prices and times the client reads: prices and durations are looked up in the static
+// data (the level bought, the job type), times are the ones the client sent where it sends them.
+// It computes no game rules.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
