@@ -1,7 +1,9 @@
-// Stand-in of the game's server: the city area (the sector's buildings, technologies and troops
-// bought, boosted, cancelled, repaired). It keeps the objects the client sends in the user's game
-// data and answers with the ids, prices (the static data's price of the level bought) and times
-// the client reads. It computes no game rules: the times are the ones the client sent.
+// Stand-in of the game's server: the city and troops area (the sector's buildings, technologies
+// and troops bought, boosted, cancelled, repaired; troops sent and healed; resources converted;
+// external buildings upgraded). It keeps what the client sends in the user's game data and answers
+// with the ids, prices and times the client reads: prices and durations are looked up in the static
+// data (the level bought, the job type), times are the ones the client sent where it sends them.
+// It computes no game rules.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -28,6 +30,18 @@ namespace GameServer.Areas
                     return CancelBuy(input, state);
                 case "RepairBuilding":
                     return Repair(input, state);
+                case "SendUnit":
+                    return SendUnit(input, state);
+                case "StartHealing":
+                    return StartHealing(input, state);
+                case "StartConversionJob":
+                    return StartConversion(input, state);
+                case "UpgradeExternalBuilding":
+                    return UpgradeExternal(input, state);
+                case "SceneManager.ResetBuildingCompleted":
+                    // The building's completion mark, seen: kept cleared.
+                    state.GameData["sd"]["s"]["o"].AsArray().First(o => (long)o["i"] == (long)input["i"])["gi"]["b"] = false;
+                    return null;
                 default:
                     return null;
             }
@@ -102,6 +116,96 @@ namespace GameServer.Areas
             var seconds = (double?)Type(state, (int)so["t"])["bi"]["lc"][level - 1]["t"] ?? 0;
             so["bi"]["b"] = false;
             return new JsonObject { ["s"] = Reply.Time(now), ["f"] = Reply.Time(now.AddSeconds(seconds)) };
+        }
+
+        /// <summary>
+        /// UnitSendCmd's Unit: the troops the client sent, leaving now and arriving after the
+        /// static data's bunker unit time ("bu"), the one travel time the stand-in knows; kept
+        /// with the user's units.
+        /// </summary>
+        private static JsonObject SendUnit(JsonObject input, State state)
+        {
+            var world = state.GameData["wd"].AsObject();
+            var id = ((long?)world["i"] ?? 0) + 1;
+            world["i"] = id;
+            var now = DateTime.UtcNow;
+            var travel = TimeSpan.Parse((string)JsonNode.Parse(state.StaticDataJson)["bu"] ?? "00:01:00");
+            var unit = new JsonObject
+            {
+                ["i"] = id,
+                ["o"] = input["o"]?.DeepClone(),
+                ["t"] = input["t"]?.DeepClone(),
+                ["u"] = input["u"]?.DeepClone(),
+                ["sf"] = new JsonObject { ["d"] = Reply.Time(now), ["a"] = Reply.Time(now + travel), ["o"] = travel.ToString() },
+                ["pt"] = input["ti"]?.DeepClone(),
+                ["pd"] = input["di"]?.DeepClone()
+            };
+            world["u"].AsArray().Add(unit.DeepClone());
+            return unit;
+        }
+
+        /// <summary>
+        /// StartHealingCmd.Output: the healing started now, for the troops' training time in the
+        /// static data, kept with the user's healings (unless it is instant).
+        /// </summary>
+        private static JsonObject StartHealing(JsonObject input, State state)
+        {
+            if ((bool?)input["i"] == true)
+                return new JsonObject();
+            var troops = state.GameData["td"].AsObject();
+            var id = (long?)troops["i"] ?? 1;
+            troops["i"] = id + 1;
+            var seconds = input["t"]["t"].AsObject().Sum(t => (double)Type(state, int.Parse(t.Key))["si"]["lc"][0]["c"] * (long)t.Value);
+            var now = DateTime.UtcNow;
+            var healing = new JsonObject
+            {
+                ["i"] = id,
+                ["t"] = input["t"].DeepClone(),
+                ["c"] = new JsonObject { ["l"] = 0, ["s"] = Reply.Time(now), ["f"] = Reply.Time(now.AddSeconds(seconds)) }
+            };
+            (troops["h"] as JsonArray ?? (JsonArray)(troops["h"] = new JsonArray())).Add(healing.DeepClone());
+            return new JsonObject { ["t"] = healing };
+        }
+
+        /// <summary>
+        /// StartResourceConversionJobCmd.Output: the job type's price in the static data, times the
+        /// scale the client asked; a job with a duration starts now and ends after it.
+        /// </summary>
+        private static JsonObject StartConversion(JsonObject input, State state)
+        {
+            var type = JsonNode.Parse(state.StaticDataJson)["rc"]["t"].AsArray().First(t => (int)t["i"] == (int)input["i"]);
+            var scale = (int?)input["f"] ?? 1;
+            var price = type["c"].DeepClone().AsObject();
+            foreach (var resource in price.ToList())
+                price[resource.Key] = (double)resource.Value * scale;
+            var now = DateTime.UtcNow;
+            var hours = (double?)type["d"] ?? 0;
+            var job = new JsonObject
+            {
+                ["i"] = 1,
+                ["t"] = type["i"].DeepClone(),
+                ["s"] = Reply.Time(now),
+                ["f"] = Reply.Time(now.AddHours(hours)),
+                ["c"] = price.DeepClone(),
+                ["o"] = type["o"].DeepClone(),
+                ["r"] = type["t"].DeepClone()
+            };
+            return new JsonObject { ["j"] = hours > 0 ? job : null, ["p"] = price };
+        }
+
+        /// <summary>
+        /// UpgradeExternalBuildingCmd.Output: the price of the building's next level in the static
+        /// data; its construction starts now and takes that level's minutes. The building is kept.
+        /// </summary>
+        private static JsonObject UpgradeExternal(JsonObject input, State state)
+        {
+            var building = state.GameData["es"]["b"]["b"].AsArray().First(b => (int)b["i"] == (int)input["i"]);
+            var level = (int?)building["c"]?["l"] ?? 0;
+            var type = JsonNode.Parse(state.StaticDataJson)["es"]["b"].AsArray().First(t => (int)t["t"] == (int)building["t"]);
+            var next = type["l"][level];
+            var now = DateTime.UtcNow;
+            building["c"] = new JsonObject { ["l"] = level, ["s"] = Reply.Time(now), ["f"] = Reply.Time(now.AddMinutes((double)next["c"])) };
+            return new JsonObject { ["p"] = next["p"].DeepClone(), ["b"] = building.DeepClone() };
         }
 
         /// <summary>

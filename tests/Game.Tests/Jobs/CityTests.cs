@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Map;
+using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
@@ -13,10 +16,21 @@ using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Forms.UnitInfo;
+using Assets.Mobile.ViewModel.Base.Forms.Bunker;
+using Assets.Mobile.ViewModel.Base.Forms.Bioreactor;
+using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
+using Assets.Mobile.ViewModel.Base.Forms.CommandCenter;
+using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector;
+using Assets.Mobile.ViewModel.Base.Forms.TroopsInfo;
+using Assets.Mobile.ViewModel.Military.Forms.CommandCenter;
+using Assets.Mobile.ViewModel.Military.Forms.Hospital;
+using Assets.Mobile.ViewModel.Military.Forms.BuildingShop;
+using Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings;
 using Assets.Mobile.ViewModel.Military.Forms.ScientificCenter;
 using Assets.Mobile.ViewModel.Military.Forms.UnitShop;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Game.Tests.Start;
 using Xunit;
@@ -30,7 +44,7 @@ namespace Game.Tests.Jobs
     public class CityTests
     {
         [Fact]
-        public void TapABuilding_UpgradesIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TapABuilding_UpgradesIt() => Isolated.Run(() => Run(session =>
         {
             var info = Upgrade(session, 2); // the uranium mine
 
@@ -44,7 +58,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void TapABrokenBuilding_RepairsIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TapABrokenBuilding_RepairsIt() => Isolated.Run(() => Run(session =>
         {
             var tower = Tap<BuildingInfoContext>(session, 10); // the broken guard tower
             Assert.True(tower.BuildingInfo.IsBroken.Value);
@@ -62,7 +76,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void BuildingInfo_OpensItsLevelsTable() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void BuildingInfo_OpensItsLevelsTable() => Isolated.Run(() => Run(session =>
         {
             var mine = Tap<BuildingInfoContext>(session, 2);
 
@@ -75,7 +89,28 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void TapAnEmptySlot_BuildsANewBuildingFromTheShop() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void SectorClickers_FinishAnUpgradeFree_AndAcknowledgeABuiltOne() => Isolated.Run(() => Run(session =>
+        {
+            Upgrade(session, 2); // the mine's 5 minutes are within the free boost
+            AppViewModel.Forms.Close();
+            session.Frames(3);
+            var mine = Clicker(2);
+            Assert.True(mine.FreeBoost.Value);
+
+            mine.OnFreeBoostClick();
+            Answered(session, "BuyBoost");
+            session.Until(() => Read(user => user.Sector.GetBuilding(2).Level) == 2);
+
+            var commandCenter = Clicker(7); // built while the player was away
+            Assert.True(commandCenter.BuildDone.Value);
+            commandCenter.OnFreeBoostClick();
+            Answered(session, "SceneManager.ResetBuildingCompleted");
+            Assert.False(Read(user => user.Sector.GetBuilding(6).GraphicsInfo.ShowCompleted));
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TapAnEmptySlot_BuildsANewBuildingFromTheShop() => Isolated.Run(() => Run(session =>
         {
             Build(session, 5, 108); // a warehouse
             Answered(session, "Buy");
@@ -85,7 +120,22 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void AnUpgradeWhileTheWorkerIsBusy_OffersToSpeedUpTheBusyOne() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void ANewBuildingCancelled_LeavesItsSlotEmpty() => Isolated.Run(() => Run(session =>
+        {
+            Build(session, 5, 108); // a warehouse, 500 money
+            Answered(session, "Buy");
+            Assert.Equal(5000 - 500, Read(user => user.Resources.Raw.Money), 3);
+
+            Shown<BuildingInfoContext>(FormType.BuildingInfoForm).BuildingInfo.UpgradeObject.OnCancelClick();
+            Answered(session, "CancelBuy");
+
+            Assert.Null(Read(user => user.Sector.GetBuildingOnSlot(5)));
+            Assert.Equal(5000, Read(user => user.Resources.Raw.Money), 3); // the stand-in gives back what was paid
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void AnUpgradeWhileTheWorkerIsBusy_OffersToSpeedUpTheBusyOne() => Isolated.Run(() => Run(session =>
         {
             Build(session, 5, 127); // a research center takes the one worker
             Answered(session, "Buy");
@@ -103,7 +153,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void BoostForm_SpeedsUpAnUpgradeWithAnOwnedItem() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void BoostForm_SpeedsUpAnUpgradeWithAnOwnedItem() => Isolated.Run(() => Run(session =>
         {
             var headquarters = Upgrade(session, 1); // 10 minutes
 
@@ -122,7 +172,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void ResearchCenter_ShowsItsTechnologyTree() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void ResearchCenter_ShowsItsTechnologyTree() => Isolated.Run(() => Run(session =>
         {
             var center = Tap<MilitaryScientificCenterContext>(session, 6);
 
@@ -133,7 +183,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void TechnologyInfo_StartsAResearch_AndCancelsIt() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TechnologyInfo_StartsAResearch_AndCancelsIt() => Isolated.Run(() => Run(session =>
         {
             Technologies(Tap<MilitaryScientificCenterContext>(session, 6))[1].OnOpenCallback();
             session.Frames(3);
@@ -158,7 +208,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void Barracks_TrainTroopsInTheUnitShop() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void Barracks_TrainTroopsInTheUnitShop() => Isolated.Run(() => Run(session =>
         {
             Command(Sector[4].Context.Value, "OnBarraksClick"); // the barracks' clicker
             session.Frames(4);
@@ -167,8 +217,9 @@ namespace Game.Tests.Jobs
             Assert.Equal(new[] { 1, 3 }, tab.Collection.List.Select(i => i.Type.Value.Id).OrderBy(id => id)); // the infantry types
             var infantry = (MilitaryUnitShopItemContext)tab.Collection.List.First(i => i.Type.Value.Id == 1);
             infantry.OnSelectCallback();
-            shop.BuyContext.InputSelectorValue.Set(10);
             session.Frames(2);
+            shop.BuyContext.SliderSelectorValue.Set(10); // as the slider sets it
+            session.Frames(1);
             shop.BuyContext.OnBuy();
             Answered(session, "Buy");
 
@@ -181,7 +232,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void TechnologyInfo_OpensTheUnitItUnlocks() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void TechnologyInfo_OpensTheUnitItUnlocks() => Isolated.Run(() => Run(session =>
         {
             Technologies(Tap<MilitaryScientificCenterContext>(session, 6))[0].OnOpenCallback();
             session.Frames(3);
@@ -196,12 +247,202 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
+        [Fact]
+        public void CommandCenter_ShowsTheTroops_AndOpensThoseInTheSector() => Isolated.Run(() => Run(session =>
+        {
+            var center = Tap<MilitaryCommandCenterContext>(session, 7);
+            Assert.Equal("Command center", center.TitleText.Value);
+            Assert.Equal("25", center.CastleGarrisonCount.Value); // 20 infantry and 5 armoured
+
+            center.Tabs.Index = (int)CommandCenterContext.Tab.TroopsInSector;
+            session.Frames(3);
+            var inSector = (TroopsInSectorContext)center.Tabs[center.Tabs.Index];
+            Assert.Equal(3, inSector.TroopsInSectorList.Count); // own, allied and bunkered troops
+            inSector.TroopsInSectorList.List.First().OnOpenCallback();
+            session.Frames(4);
+
+            var troops = Shown<TroopsInfoContext>(FormType.TroopsInfo);
+            Assert.Equal(25, troops.TroopsInfo.TotalTroopsAmount);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void Bunker_HidesTheSectorsTroops() => Isolated.Run(() => Run(session =>
+        {
+            var bunker = Tap<BunkerContext>(session, 12);
+            Assert.True(bunker.TroopsInSectorExistance.Value);
+
+            bunker.OnClickSendToBunker();
+            session.Frames(4);
+            var sending = Shown<MilitaryTroopsSendingContext>(FormType.TroopsSendingForm);
+            session.Frames(30);
+            sending.Selection.ClickSelectSectorTroops();
+            session.Frames(2);
+            sending.OnClickSendTroops();
+            Answered(session, "SendUnit");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(0, user.Troops.Get().Capacity()); // all 25 on their way to the bunker
+                Assert.Single(user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.All));
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void Hospital_HealsTheWoundedTroops() => Isolated.Run(() => Run(session =>
+        {
+            var hospital = Tap<MilitaryHospitalContext>(session, 8).MilitaryHospital;
+            Assert.Equal(new[] { 1, 5 }, hospital.MilitaryHospitalItems.List.Select(i => i.CurrentId.Value).OrderBy(id => id)); // 8 infantry and 2 armoured
+
+            Command(hospital, "OnSelectAllClick");
+            session.Frames(2);
+            Command(hospital.BottomControl, "OnButtonHealingClick");
+            Answered(session, "StartHealing");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(10, user.Troops.Healing.Single().Troops.Capacity());
+                Assert.True(user.Troops.Healing.Single().ConstructionInfo.IsInProgress);
+            }
+            Assert.True(hospital.BottomControl.HealingInProgress.Value);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void Bioreactor_ConvertsResources() => Isolated.Run(() => Run(session =>
+        {
+            var bioreactor = Tap<BioreactorContext>(session, 9);
+            Assert.Equal(2, bioreactor.Jobs.Count); // to uranium at once, to titanite in 2 hours
+
+            bioreactor.Jobs.List[0].OnStart();
+            session.Frames(3);
+            Popup<MiniBankPurchaseConfirmationContext>(PopupType.BioreactorConversionConfirmationPopup).OnOkClick();
+            Answered(session, "StartConversionJob");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(5000 - 1000, user.Resources.Raw.Money, 0);
+                Assert.Equal(1000 + 300, user.Resources.Raw.Uranium, 0);
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void AnUpgradeTheServerRefuses_IsUndone() => Isolated.Run(() => Run(session =>
+        {
+            session.Server.Rewrite = (method, reply) => method == "Buy" ? global::GameServer.Reply.Fault("Not enough resources") : reply;
+
+            Upgrade(session, 2);
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.False(user.Sector.GetBuilding(2).ConstructionInfo.IsInProgress);
+                Assert.Equal(5000, user.Resources.Raw.Money, 3);
+            }
+            Assert.Contains(session.Errors, e => e.Contains("Not enough resources")); // the command's fault, logged
+        }));
+
+        [Fact]
+        public void TrainingMoreTroopsThanTheMoneyPays_OffersTheMissingResources() => Isolated.Run(() => Run(session =>
+        {
+            Command(Sector[4].Context.Value, "OnBarraksClick");
+            session.Frames(4);
+            var shop = Shown<MilitaryUnitShopContext>(FormType.UnitShopForm);
+            var tab = (MilitaryUnitShopTabContext)shop.RootTabs.Tabs[shop.RootTabs.Tabs.Index];
+            ((MilitaryUnitShopItemContext)tab.Collection.List.First(i => i.Type.Value.Id == 3)).OnSelectCallback();
+            session.Frames(2);
+            shop.BuyContext.SliderSelectorValue.Set(80); // 80 grenadiers cost 6400
+            session.Frames(1);
+            shop.BuyContext.OnBuy();
+            session.Frames(3);
+
+            Assert.NotNull(LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.MissingResourcesAdvancedPopup && p.IsOpened));
+            Assert.Null(Sent(session, "Buy"));
+            Assert.Equal(5000, Read(user => user.Resources.Raw.Money), 3);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void BuildingShop_OutsideBuildings_UpgradesAnExternalBuilding() => Isolated.Run(() => Run(session =>
+        {
+            var works = UraniumWorks(session);
+            Command(works.Tabs[(int)MilitaryExternalBuildingFormContext.Tab.Info], "OnActionClick");
+            session.Frames(3);
+            Answered(session, "UpgradeExternalBuilding");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.True(user.ExternalBuildings.IsConstructionInProgress());
+                Assert.Equal(100 - 20, user.ExternalBuildings.GetScrews(), 3); // level 2 costs 20 screws and 200 money
+                Assert.Equal(5000 - 200, user.Resources.Raw.Money, 3);
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ExternalBuildingGarrison_SendsTroopsToReinforceIt() => Isolated.Run(() => Run(session =>
+        {
+            var works = UraniumWorks(session);
+            works.Tabs.Index = (int)MilitaryExternalBuildingFormContext.Tab.Garrison; // its garrison tab
+            session.Frames(3);
+            Command(works.Tabs[works.Tabs.Index], "OnSendTroops");
+            session.Frames(4);
+
+            var sending = Shown<MilitaryTroopsSendingContext>(FormType.TroopsSendingForm);
+            sending.Selection.ClickSelectSectorTroops();
+            session.Frames(2);
+            sending.OnClickSendTroops();
+            Answered(session, "SendUnit");
+
+            using (var user = AppModel.ReadUser())
+            {
+                var march = user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.All).Single();
+                Assert.Equal(TroopsOrderId.Reinforcement, march.TroopsPayload.Order);
+                Assert.Equal(25, march.TroopsPayload.Troops.Capacity());
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The uranium works' form, opened from the building shop's outside tab, which lists the
+        /// two external buildings.
+        /// </summary>
+        private static MilitaryExternalBuildingFormContext UraniumWorks(LoggedIn session)
+        {
+            var shop = (MilitaryBuildingShopContext)Tap<BuildingShopContext>(session, 5);
+            shop.TabIndex.Set((int)BuildingShopContext.Tabs.OutsideBuildings); // the shop's tab button
+            session.Frames(3);
+            Assert.Equal(2, shop.OutsideBuildings.Count);
+
+            Command(shop.OutsideBuildings.List.Single(b => b.BuildingTypeId.Value == 1), "OnOpenCallback");
+            session.Frames(4);
+            return Shown<MilitaryExternalBuildingFormContext>(FormType.ExternalBuildingForm);
+        }
+
         /// <summary>
         /// The technologies in the research center's first tree, in their rows' order.
         /// </summary>
         private static System.Collections.Generic.List<MilitaryTechTreeElementContext> Technologies(MilitaryScientificCenterContext center)
         {
             return center.TechTree1.TechTreeRows.List.SelectMany(row => row.Elements.List).Where(e => e.Name.Value != null).ToList();
+        }
+
+        /// <summary>
+        /// The program logged in (LoggedIn.Run), with the contexts' failed refreshes, which the
+        /// refresh queue logs and skips, counted among its errors.
+        /// </summary>
+        private static void Run(Action<LoggedIn> test)
+        {
+            LoggedIn.Run(session =>
+            {
+                UnityLogger.LogAdded += line =>
+                {
+                    if (line.Contains("\nTryRefresh: "))
+                        session.Errors.Add(line);
+                };
+                test(session);
+            });
         }
 
         /// <summary>
@@ -240,6 +481,15 @@ namespace Game.Tests.Jobs
         private static MilitarySectorContext Sector
         {
             get { return (MilitarySectorContext)((MilitaryMainSceneContext)AppViewModel<MainSceneManager>.Impl.Context).Sector; }
+        }
+
+        /// <summary>
+        /// The clicker over the sector's building: its free boost, or its completion mark.
+        /// </summary>
+        private static MilitaryBuildingFreeBoostClickerContext Clicker(int slotId)
+        {
+            var building = Sector[slotId].Context.Value;
+            return (MilitaryBuildingFreeBoostClickerContext)building.GetType().GetField("FreeBoostClicker").GetValue(building);
         }
 
         private static T Shown<T>(FormType type) where T : class
@@ -288,5 +538,12 @@ namespace Game.Tests.Jobs
         }
     }
 }
+
+
+
+
+
+
+
 
 

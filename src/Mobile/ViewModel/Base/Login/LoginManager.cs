@@ -235,9 +235,9 @@ namespace Assets.Mobile.ViewModel.Base.Login
 				user.Quests.Update(signIn.Quests);
 				user.Quests.CacheStates();
 				user.Vip.LevelUpOnSignIn = signIn.VipLevelUp == true;
+				user.Shop.SetRessurectionPrices(signIn.ResurrectionPrices);
 				AppModel.Chat.Init(signIn.ChatUsersPerRadioRoom, signIn.ChatUsersPerRegionalRoom, signIn.ChatMaxMessagesPerRoom);
 			});
-			AppModel.UserNotes.Update(signIn.UserNotes);
 			next(null);
 		}
 
