@@ -45,7 +45,7 @@ namespace Game.Tests.Jobs
                 yield return Form(PopupType.AllianceMessageRecipientsPopup, () => new AllianceMessageRecipientsContext.State(3));
                 yield return Form(FormType.AllianceBroadcastMessageForm, () => new AllianceBroadcastMessageContext.State { MessagesAmount = 3, RankIds = new List<int> { (int)AllianceMemberRankId.Deputy } });
                 // A member row's rank button.
-                yield return Form(PopupType.ChangeRankPopup, () => new ChangeRankContext.State { UserId = 1003, Rank = AllianceMemberRankId.Recruit });
+                yield return Form(PopupType.ChangeRankPopup, () => new ChangeRankContext.State { UserId = 3003, Rank = AllianceMemberRankId.Recruit });
                 // An achievement of the alliance info.
                 yield return Form(PopupType.AllianceAchievementPopup, () => new AllianceAchievementPopupContext.State
                 {

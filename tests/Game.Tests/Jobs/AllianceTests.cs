@@ -48,7 +48,7 @@ namespace Game.Tests.Jobs
     /// <summary>
     /// The alliance's screens, reached as the Military program reaches them after the login, with
     /// the user leading the alliance of stubs/GameServer/alliance-alliances.json (members 1001,
-    /// 1002 the deputy, 1003 a recruit; requests of 1004 and 1005; invitations of 1006 and 1007).
+    /// 3002 the deputy, 3003 a recruit; requests of 3004 and 3005; invitations of 3006 and 3007).
     /// </summary>
     public class AllianceTests
     {
@@ -73,26 +73,26 @@ namespace Game.Tests.Jobs
             Assert.Equal(3, form.Members.Members.Count);
 
             // A member's rank (the row's set-rank button, then the popup's save).
-            Row(form, 1003).OnSetRank();
+            Row(form, 3003).OnSetRank();
             session.Frames(3);
             var changeRank = LoggedIn.Opened<ChangeRankPopup>(p => p.IsOpened).Context;
             changeRank.Ranks.Cast<RankListItemContext>().First(r => r.Rank == AllianceMemberRankId.Elite).OnSelect();
             changeRank.OnSaveClick();
-            session.Until(() => Member(1003).RankId == AllianceMemberRankId.Elite);
-            Assert.Equal(AllianceMemberRankId.Elite, AppModel.UserNotes[1003].AllianceRankId);
-            session.Until(() => Row(form, 1003).RankId.Value == (int)AllianceMemberRankId.Elite);
+            session.Until(() => Member(3003).RankId == AllianceMemberRankId.Elite);
+            Assert.Equal(AllianceMemberRankId.Elite, AppModel.UserNotes[3003].AllianceRankId);
+            session.Until(() => Row(form, 3003).RankId.Value == (int)AllianceMemberRankId.Elite);
 
             // Removing a member, confirmed in the alert.
-            Row(form, 1003).OnRemove();
+            Row(form, 3003).OnRemove();
             Answer(session, 0);
-            session.Until(() => Member(1003) == null);
+            session.Until(() => Member(3003) == null);
             session.Until(() => form.Members.Members.Count == 2);
 
             // Join requests: one accepted, the rest declined.
             Tab(session, form, MilitaryClanMembersFormContext.Tabs.Requests);
             Assert.Equal(2, form.PlayersRequests.Requests.Count);
             ((Assets.Mobile.ViewModel.Base.Forms.Embassy.Members.AllianceRequestsListItemContext)form.PlayersRequests.Requests[0]).OnAccept();
-            session.Until(() => Member(1004) != null);
+            session.Until(() => Member(3004) != null);
             form.PlayersRequests.OnDeclineAllClick();
             session.Until(() => form.PlayersRequests.IsEmptyList);
 
@@ -112,7 +112,7 @@ namespace Game.Tests.Jobs
         {
             var faults = Faults();
             // A member row's ranks button; each switch saves at once.
-            Row(OpenMembers(session), 1002).OnOpenRanksSetting();
+            Row(OpenMembers(session), 3002).OnOpenRanksSetting();
             session.Frames(3);
             var form = LoggedIn.Opened<MilitaryRankPermissionsListForm>(f => f.IsOpened).Context;
             var deputy = form.PermissionsItems.Cast<RankPermissionsItemContext>().First(r => r.RankId.Value == (int)AllianceMemberRankId.Deputy);
@@ -397,7 +397,7 @@ namespace Game.Tests.Jobs
         {
             var faults = Faults();
             // Without the transport service the row's button offers the technology instead.
-            Row(OpenMembers(session), 1002).OnSendResources();
+            Row(OpenMembers(session), 3002).OnSendResources();
             session.Frames(3);
             Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
             Answer(session, 1);
@@ -553,11 +553,11 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             var rights = LoggedIn.Opened<TowerTroopsPermissionsForm>(f => f.IsOpened).Context;
             Assert.Equal(3, rights.Members.Count);
-            var recruit = rights.Members.Cast<MemberPermissionListItemContext>().First(m => m.MemberId == 1003);
+            var recruit = rights.Members.Cast<MemberPermissionListItemContext>().First(m => m.MemberId == 3003);
             recruit.OnCheckClick();
             rights.OnSaveChanges();
-            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Towers.MembersPermittedToReturnTowerTroops.Contains(1003); });
-            Assert.Contains("[1002,1003]", session.Server.Requests.Single(r => r.Method == "SetMembersPermittedToReturnTowerTroops").Body);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Towers.MembersPermittedToReturnTowerTroops.Contains(3003); });
+            Assert.Contains("[3002,3003]", session.Server.Requests.Single(r => r.Method == "SetMembersPermittedToReturnTowerTroops").Body);
             Assert.Empty(session.Errors);
             // The tower's own tabs (its antigen tab) are another screen's.
             Assert.Empty(faults.Where(f => !f.Contains("SendAntigenContext")));
@@ -627,7 +627,7 @@ namespace Game.Tests.Jobs
         {
             WithoutAlliance(state);
             state.GameData["aa"]["n"] = new JsonArray(
-                new JsonObject { ["i"] = 502L, ["u"] = 2001L, ["d"] = "2026-12-10T00:00:00.000Z" },
+                new JsonObject { ["i"] = 502L, ["u"] = 3101L, ["d"] = "2026-12-10T00:00:00.000Z" },
                 new JsonObject { ["i"] = 503L, ["u"] = 3001L, ["d"] = "2026-12-11T00:00:00.000Z" });
         }));
 

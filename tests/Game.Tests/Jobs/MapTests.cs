@@ -112,7 +112,7 @@ namespace Game.Tests.Jobs
             OpenMap(session).TowerLocations.Contexts.Single().OpenMenu();
             session.Frames(3);
             var menu = Popup<MilitaryGlobalMapTowerMenuContext>(PopupType.GlobalMapTowerMenuPopup);
-            session.Until(() => menu.OwnerName.Value == "Iron Wolves");
+            session.Until(() => menu.OwnerName.Value == "Grey Hawks");
             Assert.Equal(2, menu.Level.Value);
             Assert.Equal((int)GlobalMapAllianceSectorMenuContext.ButtonStates.Foreigh, menu.ButtonsState.Value);
 

@@ -46,7 +46,7 @@ namespace Game.Tests.Jobs
             alliances.SearchText.Set("Salt");
             alliances.OnAllianceSearch();
             session.Until(() => alliances.RatingItems.Count == 1);
-            Assert.Equal(502, alliances.RatingItems.List[0].AllianceId);
+            Assert.Equal(512, alliances.RatingItems.List[0].AllianceId);
             Assert.Contains("\"n\":\"salt\"", session.Server.Requests.Single(r => r.Method == "Rating.FindAlliances").Body);
             Assert.Empty(session.Errors);
         }));
