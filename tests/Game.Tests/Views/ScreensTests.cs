@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Core.ViewModel;
+using Assets.Core.ViewModel.Common.Navigation;
+using Game.Tests.Start;
+using Xunit;
+
+namespace Game.Tests.Views
+{
+    /// <summary>
+    /// Each form and popup that a view serves opens after the login, as its opener opens it (the
+    /// state and manager of IScreenStates, else none), with its view's context made and nothing
+    /// logged as an error. SCREEN=part-of-path limits it to some screens and prints whole errors.
+    /// </summary>
+    public class ScreensTests
+    {
+        [Fact]
+        public void EachScreenOpensAfterTheLogin() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var openings = typeof(ScreensTests).Assembly.GetTypes()
+                .Where(t => typeof(IScreenStates).IsAssignableFrom(t) && !t.IsInterface)
+                .SelectMany(t => ((IScreenStates)Activator.CreateInstance(t)).Openings)
+                .ToDictionary(o => o.Screen.GetType().Name + "." + o.Screen);
+            var only = Environment.GetEnvironmentVariable("SCREEN");
+            var failed = new List<string>();
+            foreach (var pair in Program.Views.Value.Where(p => only == null || p.Key.Contains(only)).OrderBy(p => p.Key))
+            {
+                session.Errors.Clear();
+                var name = pair.Key.Substring(pair.Key.IndexOf('/', "Prefabs/".Length) + 1).Replace("/", "_");
+                var isForm = pair.Key.StartsWith("Prefabs/Forms/");
+                Enum screen = isForm ? (Enum)Enum.Parse(typeof(FormType), name) : (PopupType)Enum.Parse(typeof(PopupType), name);
+                ScreenOpening opening;
+                openings.TryGetValue(screen.GetType().Name + "." + screen, out opening);
+                try
+                {
+                    var state = opening?.State?.Invoke();
+                    if (isForm)
+                        session.OpenForm<object>((FormType)screen, state);
+                    else
+                        session.OpenPopup<object>((PopupType)screen, state, opening?.Manager?.Invoke() ?? AppViewModel.Popups);
+                    CloseAll(session);
+                }
+                catch (Exception e)
+                {
+                    session.Errors.Add(e.GetType().Name + ": " + e.Message + (only != null ? e.StackTrace : ""));
+                }
+                if (session.Errors.Count > 0)
+                    failed.Add(pair.Key + " (" + pair.Value.Name + "): " + string.Join(" | ", session.Errors.Select(l => only != null ? l : string.Join(" ", l.Split('\n').Skip(1).Take(3)))));
+            }
+            Assert.True(failed.Count == 0, string.Join(Environment.NewLine, failed));
+        }));
+
+        /// <summary>
+        /// Closes what the screen opened, the popups it opened in turn too, as the user would.
+        /// </summary>
+        private static void CloseAll(LoggedIn session)
+        {
+            for (var i = 0; i < 10; i++)
+            {
+                var open = AppViewModel.PopupManagers.FirstOrDefault(m => m.OpenedPopupType != null);
+                if (open == null && AppViewModel.Forms.CurrentForm == null)
+                    return;
+                if (open != null)
+                    open.CloseSync(open.OpenedPopupType.Value);
+                else
+                    AppViewModel.Forms.CloseSync();
+                session.Frames(1);
+            }
+        }
+    }
+}
