@@ -68,7 +68,8 @@ namespace GameServer.Areas
             switch (method)
             {
                 case "Gift.ApplyCode":
-                    // This stand-in knows no gift codes: a wrong code blocks codes for a minute.
+                    // A wrong code blocks codes for a minute; the shop area's answer to a code of
+                    // its gifts comes after and leaves codes open.
                     return new JsonObject { ["b"] = Reply.Time(System.DateTime.UtcNow.AddMinutes(1)) };
                 case "SetSectorNameForItem":
                     // The client shows a placeholder until the renamed sector comes back in the

@@ -4,7 +4,7 @@
 // gold, and the purchase is counted in the user's black market data, as the client counts it.
 // Bought experience takes the user to the level the client asks for, at that level's first points.
 // A gift code of shop-gifts.json gives its gift quest, which joins the user's quests; another code
-// gives nothing. A bluelight bonus the client takes leaves the bluelight's obtained bonuses; an item
+// is the account area's answer. A bluelight bonus the client takes leaves the bluelight's obtained bonuses; an item
 // the client activates leaves the user's items. A promotion the client has shown is marked read.
 // The session chest's rewards are the prizes of shop-chests.json in turn, one a chest, and a
 // claimed chest starts the next one after that file's minutes. It computes no game rules.
@@ -86,7 +86,7 @@ namespace GameServer.Areas
         {
             var gift = state.Data("shop-gifts")[code ?? string.Empty];
             if (gift == null)
-                return new JsonObject { ["b"] = null };
+                return null;
             state.GameData["qd"]["q"].AsArray().Add(gift["s"].DeepClone());
             return new JsonObject { ["q"] = gift["q"].DeepClone(), ["s"] = gift["s"].DeepClone(), ["b"] = null };
         }

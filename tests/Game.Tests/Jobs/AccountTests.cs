@@ -132,11 +132,19 @@ namespace Game.Tests.Jobs
             Assert.Equal(2, levelUp.Level.Value);
             Assert.Equal(100, levelUp.Experience.Value);
             Assert.Equal(2, levelUp.Gifts.Count);
-            Assert.Equal(2, levelUp.OpenedFeatures.Count);
+            // Among the features that level 2 unlocks: the warehouse's and the barracks' second levels.
+            Assert.Contains(levelUp.OpenedFeatures.List, f => f.SceneObjectTypId.Value == 108);
+            Assert.Contains(levelUp.OpenedFeatures.List, f => f.SceneObjectTypId.Value == 112);
 
+            // Level 2 also unlocks the embassy's second level: closing introduces the alliances
+            // instead of the opened-feature popup.
+            Assert.Contains(levelUp.OpenedFeatures.List, f => f.SceneObjectTypId.Value == 101);
             levelUp.ClosePopup();
-            session.Until(() => Popup<OpenedFeaturePopupContext>(PopupType.OpenedFeaturePopup) != null);
-            Assert.Equal(108, Popup<OpenedFeaturePopupContext>(PopupType.OpenedFeaturePopup).UnlockedFeature.SceneObjectTypId);
+            session.Until(() => Popup<MilitaryIntroductionClanContext>(PopupType.IntroductionClanPopup) != null);
+            Assert.Null(Popup<OpenedFeaturePopupContext>(PopupType.OpenedFeaturePopup));
+            // For a level without the embassy, the popup that it opens shows the level's first unlock.
+            var opened = session.OpenPopup<OpenedFeaturePopupContext>(PopupType.OpenedFeaturePopup, new OpenedFeaturePopupContext.State { PlayerLevel = 2 });
+            Assert.Contains(levelUp.OpenedFeatures.List, f => f.SceneObjectTypId.Value == opened.UnlockedFeature.SceneObjectTypId.Value);
 
             // The header's level control opens what each level unlocks.
             new UserLevelControlContext().OnOpenLevelsInfo();
@@ -377,6 +385,13 @@ namespace Game.Tests.Jobs
             options.SoundOn.IsOn.Set(false);
             session.Until(() => !mainScene.IsMusicEnabled && !mainScene.IsSoundEnabled);
             session.Until(() => session.Server.State.GameData["s"]["m"].GetValue<bool>() == false && session.Server.State.GameData["s"]["s"].GetValue<bool>() == false);
+
+            // The map switch opens the map at the user's own place; the sector switch goes back.
+            AppViewModel<MainSceneManager>.Impl.OpenMap();
+            session.Until(() => !mainScene.SectorActive && mainScene.GlobalMap.Enabled && !mainScene.Sector.Enabled);
+            Assert.Equal(new Assets.Core.Model.Gameplay.Map.MapPosStruct(100, 100), mainScene.GlobalMap.CurrentPosition.Value);
+            AppViewModel<MainSceneManager>.Impl.OpenSector();
+            session.Until(() => mainScene.SectorActive && mainScene.Sector.Enabled && !mainScene.GlobalMap.Enabled);
             Assert.Empty(session.Errors);
         }));
 
