@@ -44,7 +44,7 @@ namespace Game.Tests.Jobs
             var dialog = LoggedIn.Opened<MailDialogForm>(f => f.IsOpened).Context;
             Assert.Equal(2, dialog.DialogMessages.Count);
             Assert.Equal("Ironclad", dialog.User.SectorName.Value);
-            session.Until(() => (bool)session.Server.State.GameData["md"]["m"][0]["h"]["r"]);
+            session.Until(() => (bool)session.Server.State.GameData["md"]["m"].AsArray().Single(m => (long)m["h"]["i"] == 1)["h"]["r"]);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(1, user.Messages.Repository.GetUnreadDialogsCount());
             Assert.Empty(session.Errors);

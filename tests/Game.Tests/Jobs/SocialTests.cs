@@ -20,8 +20,8 @@ namespace Game.Tests.Jobs
     public class SocialTests
     {
         /// <summary>
-        /// A chat author's profile shows their note; going to them on the map opens the global map
-        /// at their position.
+        /// A chat author's profile shows their character and their note; going to them on the map
+        /// opens the global map at their position.
         /// </summary>
         [Fact]
         public void AnotherPlayersProfileOpensFromTheChatAndGoesToTheMap() => Isolated.Run(() => LoggedIn.Run(session =>
@@ -41,17 +41,18 @@ namespace Game.Tests.Jobs
 
             var profile = LoggedIn.Opened<AnotherUserInfoForm>(f => f.IsOpened).Context;
             Assert.Equal(2002, profile.CurrentState.UserId);
+            // With the inventory on, it opens on their character, read from the server.
+            session.Until(() => profile.CharacterInventory.Name.Value == "Falcon");
+            Assert.Equal("5", profile.CharacterInventory.Level.Value);
+            profile.Tabs.TabIndex.Set(0);
             session.Until(() => profile.Profile.Name.Value == "Falcon");
             Assert.Contains("40", profile.Profile.MapPos.Value);
             session.Until(() => profile.Profile.OweRaitingContext.OwnRatingItems.Count == 4);
 
-            // The map opens only for a user who is on it; else the code's refusal says so.
-            bool onMap;
-            using (var user = AppModel.ReadUser())
-                onMap = user.MapPos != null;
+            // The user is on the map, so the map opens.
             profile.Profile.OnGoToOnMap();
             var mainScene = AppViewModel<MainSceneManager>.Impl.Context;
-            session.Until(() => onMap ? !mainScene.SectorActive.Value : LoggedIn.Opened<AlertPopup>(p => p.IsOpened) != null);
+            session.Until(() => !mainScene.SectorActive.Value);
             Assert.Empty(session.Errors);
         }));
 
