@@ -41,7 +41,7 @@ namespace Game.Tests.Jobs
                 // A building tapped in the sector (FormManagerExtensions.OpenBuildingSync): the mine.
                 yield return new ScreenOpening { Screen = FormType.BuildingInfoForm, State = () => new BuildingInfoContext.State(Building(2), 2) };
                 // An empty slot tapped in the sector.
-                yield return new ScreenOpening { Screen = FormType.BuildingShopForm, State = () => new BuildingShopContext.State { SlotId = 5 } };
+                yield return new ScreenOpening { Screen = FormType.BuildingShopForm, State = () => new BuildingShopContext.State { SlotId = 14 } };
                 // The building info's "more information".
                 yield return new ScreenOpening
                 {

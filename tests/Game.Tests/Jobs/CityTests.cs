@@ -112,24 +112,24 @@ namespace Game.Tests.Jobs
         [Fact]
         public void TapAnEmptySlot_BuildsANewBuildingFromTheShop() => Isolated.Run(() => Run(session =>
         {
-            Build(session, 5, 108); // a warehouse
+            Build(session, 14, 108); // a warehouse
             Answered(session, "Buy");
 
-            Assert.Equal(108, Read(user => user.Sector.GetBuildingOnSlot(5).TypeId));
+            Assert.Equal(108, Read(user => user.Sector.GetBuildingOnSlot(14).TypeId));
             Assert.Empty(session.Errors);
         }));
 
         [Fact]
         public void ANewBuildingCancelled_LeavesItsSlotEmpty() => Isolated.Run(() => Run(session =>
         {
-            Build(session, 5, 108); // a warehouse, 500 money
+            Build(session, 14, 108); // a warehouse, 500 money
             Answered(session, "Buy");
             Assert.Equal(5000 - 500, Read(user => user.Resources.Raw.Money), 3);
 
             Shown<BuildingInfoContext>(FormType.BuildingInfoForm).BuildingInfo.UpgradeObject.OnCancelClick();
             Answered(session, "CancelBuy");
 
-            Assert.Null(Read(user => user.Sector.GetBuildingOnSlot(5)));
+            Assert.Null(Read(user => user.Sector.GetBuildingOnSlot(14)));
             Assert.Equal(5000, Read(user => user.Resources.Raw.Money), 3); // the stand-in gives back what was paid
             Assert.Empty(session.Errors);
         }));
@@ -137,7 +137,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void AnUpgradeWhileTheWorkerIsBusy_OffersToSpeedUpTheBusyOne() => Isolated.Run(() => Run(session =>
         {
-            Build(session, 5, 127); // a research center takes the one worker
+            Build(session, 14, 127); // a research center takes the one worker
             Answered(session, "Buy");
             Build(session, 11, 127);
             var busy = Popup<MilitaryConstructionAvailabilityContext>(PopupType.ConstructionAvailabilityPopup);
@@ -147,7 +147,7 @@ namespace Game.Tests.Jobs
             busy.OnBoostClick();
             Answered(session, "BuyBoost");
 
-            session.Until(() => Read(user => user.Sector.GetBuildingOnSlot(5).Level) == 1); // its last 5 minutes are free
+            session.Until(() => Read(user => user.Sector.GetBuildingOnSlot(14).Level) == 1); // its last 5 minutes are free
             Assert.Single(session.Server.Requests, r => r.Method == "Buy");
             Assert.Empty(session.Errors);
         }));
@@ -174,7 +174,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void ResearchCenter_ShowsItsTechnologyTree() => Isolated.Run(() => Run(session =>
         {
-            var center = Tap<MilitaryScientificCenterContext>(session, 6);
+            var center = Tap<MilitaryScientificCenterContext>(session, 13);
 
             var technologies = Technologies(center);
             Assert.Equal(new[] { "Ballistics", "Armour plating" }, technologies.Select(e => e.Name.Value));
@@ -185,7 +185,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void TechnologyInfo_StartsAResearch_AndCancelsIt() => Isolated.Run(() => Run(session =>
         {
-            Technologies(Tap<MilitaryScientificCenterContext>(session, 6))[1].OnOpenCallback();
+            Technologies(Tap<MilitaryScientificCenterContext>(session, 13))[1].OnOpenCallback();
             session.Frames(3);
             var armour = Shown<TechInfoContext>(FormType.TechInfoForm);
 
@@ -234,7 +234,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void TechnologyInfo_OpensTheUnitItUnlocks() => Isolated.Run(() => Run(session =>
         {
-            Technologies(Tap<MilitaryScientificCenterContext>(session, 6))[0].OnOpenCallback();
+            Technologies(Tap<MilitaryScientificCenterContext>(session, 13))[0].OnOpenCallback();
             session.Frames(3);
             var ballistics = Shown<TechInfoContext>(FormType.TechInfoForm);
             Assert.True(ballistics.ShowDepended.Value);
@@ -284,7 +284,7 @@ namespace Game.Tests.Jobs
             using (var user = AppModel.ReadUser())
             {
                 Assert.Equal(0, user.Troops.Get().Capacity()); // all 25 on their way to the bunker
-                Assert.Single(user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.All));
+                Assert.Single(user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.Bunker));
             }
             Assert.Empty(session.Errors);
         }));
@@ -397,8 +397,7 @@ namespace Game.Tests.Jobs
 
             using (var user = AppModel.ReadUser())
             {
-                var march = user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.All).Single();
-                Assert.Equal(TroopsOrderId.Reinforcement, march.TroopsPayload.Order);
+                var march = user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.Reinforcement).Single();
                 Assert.Equal(25, march.TroopsPayload.Troops.Capacity());
             }
             Assert.Empty(session.Errors);
@@ -410,7 +409,7 @@ namespace Game.Tests.Jobs
         /// </summary>
         private static MilitaryExternalBuildingFormContext UraniumWorks(LoggedIn session)
         {
-            var shop = (MilitaryBuildingShopContext)Tap<BuildingShopContext>(session, 5);
+            var shop = (MilitaryBuildingShopContext)Tap<BuildingShopContext>(session, 14);
             shop.TabIndex.Set((int)BuildingShopContext.Tabs.OutsideBuildings); // the shop's tab button
             session.Frames(3);
             Assert.Equal(2, shop.OutsideBuildings.Count);
