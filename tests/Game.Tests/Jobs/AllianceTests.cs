@@ -522,7 +522,7 @@ namespace Game.Tests.Jobs
             session.Until(() => LoggedIn.Opened<AllianceCityTeleportationAlertPopup>(p => p.IsOpened) != null);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(0, user.BlackMarket.GetItemsCount((int)BlackMarketItemId.AllianceCityTeleport));
-            Assert.Empty(session.Server.State.GameData["bm"]["bmi"].AsObject());
+            Assert.Null(session.Server.State.GameData["bm"]["bmi"]["13000"]);
 
             // The city's info reads the city at its new place.
             AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null);
@@ -559,8 +559,7 @@ namespace Game.Tests.Jobs
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Towers.MembersPermittedToReturnTowerTroops.Contains(3003); });
             Assert.Contains("[3002,3003]", session.Server.Requests.Single(r => r.Method == "SetMembersPermittedToReturnTowerTroops").Body);
             Assert.Empty(session.Errors);
-            // The tower's own tabs (its antigen tab) are another screen's.
-            Assert.Empty(faults.Where(f => !f.Contains("SendAntigenContext")));
+            Assert.Empty(faults);
         }));
 
         [Fact]

@@ -53,10 +53,6 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             EmitterInfo.Set(CurrentState.LocationRef);
             EmitterGarrison.Set(CurrentState.LocationRef);
             EmitterConversion.Set(CurrentState.LocationRef);
-            SendAntigen.CurrentState = new SendAntigenContext.State()
-            {
-                LocationRef = CurrentState.LocationRef
-            };
             EmitterHistory.Set(CurrentState.LocationRef, EmitterHistoryTabContext.Tab.ResourcesTransfering);
         }
         /// <summary>
@@ -66,6 +62,11 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
         protected override void OnEnabled()
         {
             EmitterInfo.OnEmmiterInfoChanged += OnUpdateEmmiterInfo;
+            // The antigen tab is enabled and refreshed ahead of Initialize: it gets its tower here.
+            SendAntigen.CurrentState = new SendAntigenContext.State()
+            {
+                LocationRef = CurrentState.LocationRef
+            };
         }
         protected override void OnDisabled()
         {

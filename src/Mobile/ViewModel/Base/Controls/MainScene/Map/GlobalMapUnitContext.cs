@@ -222,6 +222,13 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
                     TargetId = RaidLocation.Id;
                     break;
                 case MapTargetType.OtherUser:
+                    // The target's note is not available, so the target stays empty and _isInit
+                    // requests a rebuild on the next refresh.
+                    if (OtherUserNote == null) {
+                        _isInit = true;
+                        return;
+                    }
+
                     staticState.ToMapPos = GetOtherUserMapPos(OtherUserNote);
                     staticState.ToName = OtherUserNote.SectorName;
                     TargetId = OtherUserNote.Id;
