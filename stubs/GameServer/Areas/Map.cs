@@ -1,7 +1,9 @@
 // Stand-in of the game's server: the world map area (the map's blocks and size, other players'
 // sector notes, locations and towers, the radar's locations) answered from map-world.json; the
-// battle reports the client reads are kept read, a teleport keeps the place the client chose.
-// It computes no game rules.
+// battle reports the client reads are kept read, a teleport keeps the place the client chose; an
+// alliance tower takes the resources and antigen the client sends it (the towers themselves are
+// the alliance area's data). It computes no game rules.
+using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -38,6 +40,15 @@ namespace GameServer.Areas
                 case "GetMapSize":
                 case "GetTowersMapSize":
                     return new JsonObject { ["m"] = world["size"].DeepClone() };
+                case "SendAntigen":
+                    return new JsonObject
+                    {
+                        ["t"] = new JsonObject
+                        {
+                            ["u"] = state.UserId, ["d"] = Reply.Time(DateTime.UtcNow),
+                            ["a"] = request["a"].DeepClone(), ["s"] = request["s"].DeepClone(), ["t"] = request["d"].DeepClone()
+                        }
+                    };
                 default:
                     return null;
             }
@@ -51,6 +62,9 @@ namespace GameServer.Areas
         {
             if (method == "TeleportV2")
                 return Teleport(request["o"], state.GameData);
+            // A tower or its fortification takes all the resources the client sends.
+            if (method == "ContributeResources" || method == "ContributeFortificationResources")
+                return request["o"]["r"].DeepClone();
             var read = request["m"] as JsonArray;
             var messages = state.GameData["md"]?["m"] as JsonArray;
             if (read != null && messages != null)

@@ -7,10 +7,12 @@ using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
+using Assets.Mobile.ViewModel.Base.Forms.Emitters;
 using Assets.Mobile.ViewModel.Base.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Forms.TroopsSending;
 using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Map;
+using Assets.Mobile.ViewModel.Military.Forms.Emitters;
 using Assets.Mobile.ViewModel.Military.Forms.MailForm;
 using Assets.Mobile.ViewModel.Military.Forms.Radar;
 using Assets.Mobile.ViewModel.Base.Managers;
@@ -18,6 +20,7 @@ using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
+using Assets.Mobile.Views.Military.Forms;
 using Game.Tests.Start;
 using Xunit;
 
@@ -247,6 +250,65 @@ namespace Game.Tests.Jobs
             Assert.False(ServerReportRead(session, 902));
             Assert.Empty(session.Errors);
         }));
+
+        [Fact]
+        public void TheOwnAlliancesTowerTakesTheResourcesSentForItsUpgrade() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var tower = OpenOwnTower(session);
+            var info = tower.EmitterInfo;
+            session.Until(() => info.CurrentLevel.Value == 2);
+            // 900 of the level's 3000 are in: 30 of its 100 sendings.
+            Assert.Equal(30, info.ResourcesSendings.Value);
+            Assert.StartsWith("North ridge tower", tower.TitleText.Value);
+
+            // One sending costs a hundredth of the price, confirmed first.
+            info.OnSendResources();
+            session.Frames(3);
+            Popup<MiniBankPurchaseConfirmationContext>(PopupType.PurchaseConfirmationPopup).OnOkClick();
+            session.Until(() => info.ResourcesSendings.Value == 31);
+            Assert.Contains("\"t\":7001,\"r\":{\"g\":0.0,\"m\":30.0", session.Server.Requests.Single(r => r.Method == "ContributeResources").Body);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(Money - 30, user.Resources.Raw.Money, 3);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void TheOwnAlliancesTowerSendsItsAntigenToTheOtherTower() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var tower = OpenOwnTower(session);
+            // The antigen tab lists the alliance's other tower as the receiver.
+            tower.Tabs.TabIndex.Set((int)MilitaryEmitterInfoContext.Tab.Elixir);
+            var antigen = tower.SendAntigen;
+            session.Until(() => antigen.Emitters.Count == 1 && antigen.TargetName.Value != null);
+            Assert.Equal("River tower", antigen.Emitters.Cast<SmallEmittersListItemContext>().First().EmitterName.Value);
+            Assert.Equal(120, antigen.MaxQuantity.Value);
+
+            antigen.InputSelectorValue.Set(50);
+            antigen.OnSend();
+            session.Until(() => antigen.MaxQuantity.Value == 70);
+            Assert.Contains("\"d\":7002", session.Server.Requests.Single(r => r.Method == "SendAntigen").Body);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// The user's money in the data files.
+        /// </summary>
+        private const double Money = 5000;
+
+        /// <summary>
+        /// The alliance's first tower, opened from the alliance's towers list (the embassy's
+        /// alliance info), once the list has read it whole.
+        /// </summary>
+        private static MilitaryEmitterInfoContext OpenOwnTower(LoggedIn session)
+        {
+            AllianceTests.AllianceInfo(AllianceTests.OpenEmbassy(session)).OnEmittersOpen();
+            session.Frames(3);
+            var towers = LoggedIn.Opened<MilitaryAllianceEmittersForm>(f => f.IsOpened).Context;
+            session.Until(() => towers.Emitters.Count == 2 && ((MilitaryEmittersListItemContext)towers.Emitters[0]).ShowHiddenInfo);
+            ((MilitaryEmittersListItemContext)towers.Emitters[0]).OnClick();
+            session.Frames(3);
+            return Form<MilitaryEmitterInfoContext>(FormType.EmitterInfoForm);
+        }
 
         private static bool ServerReportRead(LoggedIn session, long id)
         {

@@ -59,6 +59,15 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             };
             EmitterHistory.Set(CurrentState.LocationRef, EmitterHistoryTabContext.Tab.ResourcesTransfering);
         }
+
+        /// <summary>
+        /// The antigen tab refreshes as soon as the form enables it, ahead of Initialize, so it
+        /// takes the tower with the form's state.
+        /// </summary>
+        protected override void OnStateChanged()
+        {
+            SendAntigen.CurrentState = CurrentState == null ? null : new SendAntigenContext.State { LocationRef = CurrentState.LocationRef };
+        }
         /// <summary>
         /// Subscribed on enable and removed on disable, so the handler is attached once while the
         /// form is active.
