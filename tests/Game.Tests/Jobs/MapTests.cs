@@ -290,6 +290,31 @@ namespace Game.Tests.Jobs
             Assert.Empty(session.Errors);
         }));
 
+        [Fact]
+        public void TheOwnAlliancesTowerFortificationTakesTheResourcesSentForItsNextLevel() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The tower's info tab lists its fortifications; the infantry's opens its form.
+            var info = OpenOwnTower(session).EmitterInfo;
+            session.Until(() => info.Fortifications.Count == 2);
+            info.Fortifications.List[0].OnClick();
+            session.Frames(3);
+            var fortification = Form<FortificationInfoContext>(FormType.FortificationInfoForm);
+            session.Until(() => fortification.CurrentLevel.Value == 1);
+            Assert.Equal(2, fortification.MaxLevel.Value);
+            Assert.Equal(10, fortification.NextDefBonus.Value);
+
+            // One sending costs a twentieth of the next level's price, confirmed first.
+            var sendings = fortification.CurrentResourcesSendings.Value;
+            fortification.OnSendResources();
+            session.Frames(3);
+            Popup<MiniBankPurchaseConfirmationContext>(PopupType.PurchaseConfirmationPopup).OnOkClick();
+            session.Until(() => fortification.CurrentResourcesSendings.Value == sendings + 1);
+            Assert.Contains("\"f\":0", session.Server.Requests.Single(r => r.Method == "ContributeFortificationResources").Body);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(Money - 40, user.Resources.Raw.Money, 3);
+            Assert.Empty(session.Errors);
+        }));
+
         /// <summary>
         /// The user's money in the data files.
         /// </summary>
