@@ -1,8 +1,8 @@
 // Stand-in of the game's server: the world map area (the map's blocks and size, other players'
 // sector notes, locations and towers, the radar's locations) answered from map-world.json; the
-// battle reports the client reads are kept read, a teleport keeps the place the client chose; an
-// alliance tower takes the resources and antigen the client sends it (the towers themselves are
-// the alliance area's data). It computes no game rules.
+// battle reports the client reads are kept read, a teleport keeps the place the client chose; the
+// resources and antigen the client sends an alliance tower are answered as taken (the towers are
+// the alliance area's data, which a later read gives as they were). It computes no game rules.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
