@@ -57,14 +57,6 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
         }
 
         /// <summary>
-        /// The antigen tab refreshes as soon as the form enables it, ahead of Initialize, so it
-        /// takes the tower with the form's state.
-        /// </summary>
-        protected override void OnStateChanged()
-        {
-            SendAntigen.CurrentState = CurrentState == null ? null : new SendAntigenContext.State { LocationRef = CurrentState.LocationRef };
-        }
-        /// <summary>
         /// Subscribed on enable and removed on disable, so the handler is attached once while the
         /// form is active.
         /// </summary>
