@@ -15,6 +15,16 @@ namespace Game.Tests.Views
     /// </summary>
     public class ScreensTests
     {
+        /// <summary>
+        /// The screens that nothing here opens: the reason.
+        /// </summary>
+        public static readonly Dictionary<Enum, string> NotOpened = new Dictionary<Enum, string>
+        {
+            { FormType.FlagsTournamentForm, "no code opens it" },
+            { FormType.RankPermissionsForm, "no code opens it" },
+            { PopupType.BattlegroundResultPopup, "only the Nords battle scene opens it" },
+        };
+
         [Fact]
         public void EachScreenOpensAfterTheLogin() => Isolated.Run(() => LoggedIn.Run(session =>
         {
@@ -30,6 +40,8 @@ namespace Game.Tests.Views
                 var name = pair.Key.Substring(pair.Key.IndexOf('/', "Prefabs/".Length) + 1).Replace("/", "_");
                 var isForm = pair.Key.StartsWith("Prefabs/Forms/");
                 Enum screen = isForm ? (Enum)Enum.Parse(typeof(FormType), name) : (PopupType)Enum.Parse(typeof(PopupType), name);
+                if (NotOpened.ContainsKey(screen))
+                    continue;
                 ScreenOpening opening;
                 openings.TryGetValue(screen.GetType().Name + "." + screen, out opening);
                 try

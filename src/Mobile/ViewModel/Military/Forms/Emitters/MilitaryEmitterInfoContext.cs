@@ -53,19 +53,20 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             EmitterInfo.Set(CurrentState.LocationRef);
             EmitterGarrison.Set(CurrentState.LocationRef);
             EmitterConversion.Set(CurrentState.LocationRef);
-            SendAntigen.CurrentState = new SendAntigenContext.State()
-            {
-                LocationRef = CurrentState.LocationRef
-            };
             EmitterHistory.Set(CurrentState.LocationRef, EmitterHistoryTabContext.Tab.ResourcesTransfering);
         }
         /// <summary>
         /// Subscribed on enable and removed on disable, so the handler is attached once while the
-        /// form is active.
+        /// form is active. The send antigen tab gets its state here, before it is enabled and
+        /// refreshed.
         /// </summary>
         protected override void OnEnabled()
         {
             EmitterInfo.OnEmmiterInfoChanged += OnUpdateEmmiterInfo;
+            SendAntigen.CurrentState = new SendAntigenContext.State()
+            {
+                LocationRef = CurrentState.LocationRef
+            };
         }
         protected override void OnDisabled()
         {
