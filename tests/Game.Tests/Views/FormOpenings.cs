@@ -62,12 +62,8 @@ namespace Game.Tests.Views
                     return support.Client.Ticket.CreateTicket(support.Department, "Gold pack", "Paid but got nothing.", support.User,
                         1, null, null, "en", new Dictionary<string, string>(), "");
                 });
-                // A temporary skin of the user's (TemporarySectorSkinHelper.OpenTemporarySkinInfoForm).
-                yield return Open(FormType.TemporarySkinInfoForm, () =>
-                {
-                    using (var user = AppModel.ReadUser())
-                        return new TemporarySkinInfoFormContext.State { Skin = user.Sector.TempSkinData.SkinBoxes.Values.First().Skin };
-                });
+                // A sector's "skin info" on the map, for a player whose temporary skin is on (MilitaryGlobalMapSectorMenuContext.OpenSkinInfo).
+                yield return Open(FormType.TemporarySkinInfoForm, () => new TemporarySkinInfoFormContext.State { Note = AppModel.UserNotes[2004], IsBuyable = true });
                 // A tournament's row of the events (GlobalEventTournamentItemContext).
                 yield return Open(FormType.TournamentForm, () =>
                 {
