@@ -10,6 +10,7 @@ using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.States;
+using Assets.Mobile.ViewModel.Base.Forms.AggressivePackItems;
 using Assets.Mobile.ViewModel.Base.Forms.AnotherClanFlags;
 using Assets.Mobile.ViewModel.Base.Forms.Boost;
 using Assets.Mobile.ViewModel.Base.Forms.Emitters;
@@ -32,6 +33,8 @@ namespace Game.Tests.Views
         {
             get
             {
+                // The main scene's pack button, for a single first-deposit pack (AggressivePackButtonContext).
+                yield return Open(FormType.AggressivePackItemsForm, () => new AggressivePackFormContext.State { ShowBackButton = true });
                 // An alliance city's "flags" (AllianceCityShortInfoContext.OnFlagClick), for another alliance.
                 yield return Open(FormType.AnotherClanFlagsForm, () => new AnotherClanFlagsContext.State { AllianceId = 502 });
                 // An upgrading fortification's "boost" (FortificationInfoContext.OnBoostClick).
@@ -51,8 +54,7 @@ namespace Game.Tests.Views
                 yield return Open(FormType.SendResourcesForm, () =>
                 {
                     var state = Activator.CreateInstance(typeof(FormType).Assembly.GetType("Assets.Mobile.ViewModel.Base.Forms.SendResources.SendResourcesContext+State"));
-                    using (var user = AppModel.ReadUser())
-                        state.GetType().GetField("TargetUserId").SetValue(state, user.Messages.Repository.Dialogs.First().UserId);
+                    state.GetType().GetField("TargetUserId").SetValue(state, AppModel.UserNotes[2001].Id);
                     return state;
                 });
                 // A ticket of the support list (SupportTicketListItem.OnClick), one that the user sent.
