@@ -300,7 +300,7 @@ public static class Program
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)
                         || type.IsAbstract || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(component) != null)
                     continue;
-                field.SetValue(component, Activator.CreateInstance(type));
+                field.SetValue(component, Activator.CreateInstance(type, true));
                 Print("host", t.Name + "." + field.Name + " = a blank " + type.Name);
             }
         }

@@ -79,6 +79,8 @@ public class Material : Object
     private readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
 
     public Material(Shader shader) { this.shader = shader; }
+    // A blank one, as a serialized field of a scene or prefab names it (the host's filling).
+    private Material() { }
     public Material(Material source) { shader = source.shader; CopyPropertiesFromMaterial(source); }
 
     public Shader shader { get; set; }

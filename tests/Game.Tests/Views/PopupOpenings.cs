@@ -6,6 +6,8 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Effects;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Quests.Data;
+using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.Model.Common.Localization;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Contextes.States;
 using Assets.Core.Model.Gameplay.Map;
@@ -96,6 +98,20 @@ namespace Game.Tests.Views
                         };
                     }
                 });
+                // DrawingContext.OnBuy, for a part of a technology's drawing.
+                yield return Popup(PopupType.ResourceSpecifiedPurchaseConfirmationPopup, () => new ResourceSpecifiedPurchaseConfirmationContext.State
+                {
+                    Text = Localizer.Instance.Localize("popup-techInfo-buyDrawingDescription"),
+                    Resources = StaticData.Current.SceneObjectTypes.First(t => t.DrawingInfo != null).DrawingInfo.PricePerPart,
+                    OnClick = () => { }
+                });
+                // GlobalMapSectorContext.OpenMenu, for a free sector.
+                yield return Popup(PopupType.GlobalMapTeleportPopup, () => new GlobalMapTeleportPopupContext.State
+                {
+                    Note = OnTheMap(map => AppModel.UserNotes.Get().First(n => n.MapStateId == MapStateId.InactiveFree || n.MapStateId == MapStateId.InactiveLocked))
+                });
+                // GlobalMapExternalBuildingContext.OpenMenu, for another player's external building.
+                yield return Popup(PopupType.GlobalMapExternalBuildingMenuPopup, () => OnTheMap(map => AppModel.UserNotes.Get().Where(n => n.Id != AppModel.UserId && n.ExternalSlots != null).SelectMany(n => n.ExternalSlots).First()));
                 // AllianceCityInfoTabContext, when the alliance lacks cash.
                 yield return Popup(PopupType.PurchaseAllianceCashPopup, () => new PurchaseAllianceCashPopupContext.State { CanUpgrade = false });
             }

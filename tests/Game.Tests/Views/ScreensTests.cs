@@ -15,6 +15,23 @@ namespace Game.Tests.Views
     /// </summary>
     public class ScreensTests
     {
+        /// <summary>
+        /// The screens that no code of the program opens, or only an opener that can't run here.
+        /// </summary>
+        public static readonly Dictionary<string, string> NotOpened = new Dictionary<string, string>
+        {
+            { "Prefabs/Popups/ErrorIntroPopup", "no opener" },
+            { "Prefabs/Popups/IncorrectUsageGiftCodePopup", "no opener (its TryOpen is never called)" },
+            { "Prefabs/Popups/ReplacementAlertPopup", "no opener" },
+            { "Prefabs/Popups/WizardPopup2", "opened by the Nords wizard's scene-set steps only" },
+            { "Prefabs/Popups/ViberInvitationAlertPopup", "its opener, the Viber friends list, is opened by nothing" },
+            { "Prefabs/Popups/BluelightChestRewardPopup", "tooltip: opened by a description binding set in a prefab only" },
+            { "Prefabs/Popups/ChestRewardPopup", "tooltip: opened by a description binding set in a prefab only" },
+            { "Prefabs/Popups/FlagItemsPopup", "tooltip: opened by a description binding set in a prefab only" },
+            { "Prefabs/Popups/GiftRewardToolTipPopup", "tooltip: opened by a description binding set in a prefab only" },
+            { "Prefabs/Popups/ItemDescriptionPopup", "tooltip: opened by a description binding set in a prefab only" },
+        };
+
         [Fact]
         public void EachScreenOpensAfterTheLogin() => Isolated.Run(() => LoggedIn.Run(session =>
         {
@@ -24,7 +41,7 @@ namespace Game.Tests.Views
                 .ToDictionary(o => o.Screen.GetType().Name + "." + o.Screen);
             var only = Environment.GetEnvironmentVariable("SCREEN");
             var failed = new List<string>();
-            foreach (var pair in Program.Views.Value.Where(p => only == null || p.Key.Contains(only)).OrderBy(p => p.Key))
+            foreach (var pair in Program.Views.Value.Where(p => (only == null || p.Key.Contains(only)) && !NotOpened.ContainsKey(p.Key)).OrderBy(p => p.Key))
             {
                 session.Errors.Clear();
                 var name = pair.Key.Substring(pair.Key.IndexOf('/', "Prefabs/".Length) + 1).Replace("/", "_");
