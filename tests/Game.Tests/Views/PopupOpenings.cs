@@ -4,6 +4,7 @@ using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Effects;
+using Assets.Core.Model.Gameplay.Gifts;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Static;
@@ -61,11 +62,13 @@ namespace Game.Tests.Views
                 };
                 // TournamentHelper.ValidateAllianceCityActions, for an alliance city in its cooloff.
                 yield return Popup(PopupType.CooloffAlertPopup, () => AppModel.LocationNotes[9001]);
-                // GiftQuestButtonContext.OnClick, for the last opened dynamic gift quest.
+                // GiftCodeContext.OnApplyClick, once the server took the gift code: the last opened dynamic gift quest.
                 yield return Popup(PopupType.GiftRewardPopup, () =>
                 {
-                    using (var user = AppModel.ReadUser())
-                        return new GiftRewardPopupContext.State { QuestStateRef = new UserRef<QuestState>(user, user.Quests.OpenedStates.Last(s => user.Quests.IsDynamicGift(s))) };
+                    new GiftApplyCodeCmd("MILITARY-GIFT").Execute();
+                    for (var frame = 0; frame < 300 && Gift() == null; frame++)
+                        Program.RunFrames(1, null, 30);
+                    return new GiftRewardPopupContext.State { QuestState = Gift() };
                 });
                 // The map's items' OpenMenu.
                 yield return Popup(PopupType.GlobalMapLocationMenuPopup, () => OnTheMap(map => AppModel.LocationNotes.Get(n => n.IsMine && !n.IsDynamicMine).First()));
@@ -105,15 +108,29 @@ namespace Game.Tests.Views
                     Resources = StaticData.Current.SceneObjectTypes.First(t => t.DrawingInfo != null).DrawingInfo.PricePerPart,
                     OnClick = () => { }
                 });
-                // GlobalMapSectorContext.OpenMenu, for a free sector.
+                // GlobalMapSectorContext.OpenMenu, for a free sector where the user moved the map.
                 yield return Popup(PopupType.GlobalMapTeleportPopup, () => new GlobalMapTeleportPopupContext.State
                 {
-                    Note = OnTheMap(map => AppModel.UserNotes.Get().First(n => n.MapStateId == MapStateId.InactiveFree || n.MapStateId == MapStateId.InactiveLocked))
+                    Note = OnTheMap(map =>
+                    {
+                        map.SetRect(new MapRectStruct(new MapPosStruct(160, 160), 30));
+                        for (var frame = 0; frame < 300 && !map.Sectors.Contexts.Any(s => s.User.UserId == 1004); frame++)
+                            Program.RunFrames(1, null, 30);
+                        return AppModel.UserNotes[1004];
+                    })
                 });
                 // GlobalMapExternalBuildingContext.OpenMenu, for another player's external building.
                 yield return Popup(PopupType.GlobalMapExternalBuildingMenuPopup, () => OnTheMap(map => AppModel.UserNotes.Get().Where(n => n.Id != AppModel.UserId && n.ExternalSlots != null).SelectMany(n => n.ExternalSlots).First()));
                 // AllianceCityInfoTabContext, when the alliance lacks cash.
-                yield return Popup(PopupType.PurchaseAllianceCashPopup, () => new PurchaseAllianceCashPopupContext.State { CanUpgrade = false });
+                yield return Popup(PopupType.PurchaseAllianceCashPopup, () =>
+                {
+                    // The city's form loads the city as it opens.
+                    using (var user = AppModel.EditUser())
+                        user.Alliance.City.LoadCity();
+                    for (var frame = 0; frame < 300 && CityLevel() == 0; frame++)
+                        Program.RunFrames(1, null, 30);
+                    return new PurchaseAllianceCashPopupContext.State { CanUpgrade = false };
+                });
             }
         }
 
@@ -129,6 +146,18 @@ namespace Game.Tests.Views
             for (var frame = 0; frame < 300 && (map.Locations.Count < 2 || map.TowerLocations.Count < 1 || map.Units.Count < 1); frame++)
                 Program.RunFrames(1, null, 30);
             return item(map);
+        }
+
+        private static QuestState Gift()
+        {
+            using (var user = AppModel.ReadUser())
+                return user.Quests.OpenedStates.LastOrDefault(s => user.Quests.IsDynamicGift(s));
+        }
+
+        private static int CityLevel()
+        {
+            using (var user = AppModel.ReadUser())
+                return user.Alliance.City.Level;
         }
 
         private static ScreenOpening Popup(PopupType screen, System.Func<object> state)

@@ -24,6 +24,7 @@ namespace Game.Tests.Views
             { "Prefabs/Popups/IncorrectUsageGiftCodePopup", "no opener (its TryOpen is never called)" },
             { "Prefabs/Popups/ReplacementAlertPopup", "no opener" },
             { "Prefabs/Popups/WizardPopup2", "opened by the Nords wizard's scene-set steps only" },
+            { "Prefabs/Popups/WisdomPopup", "its opener, the masteries' list (UserWisdomContext), is held by no form" },
             { "Prefabs/Popups/ViberInvitationAlertPopup", "its opener, the Viber friends list, is opened by nothing" },
             { "Prefabs/Popups/BluelightChestRewardPopup", "tooltip: opened by a description binding set in a prefab only" },
             { "Prefabs/Popups/ChestRewardPopup", "tooltip: opened by a description binding set in a prefab only" },
