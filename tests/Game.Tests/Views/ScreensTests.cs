@@ -16,13 +16,25 @@ namespace Game.Tests.Views
     public class ScreensTests
     {
         /// <summary>
-        /// The screens that nothing here opens: the reason.
+        /// The screens that no code of the program opens, or only an opener that can't run here:
+        /// the reason.
         /// </summary>
         public static readonly Dictionary<Enum, string> NotOpened = new Dictionary<Enum, string>
         {
             { FormType.FlagsTournamentForm, "no code opens it" },
             { FormType.RankPermissionsForm, "no code opens it" },
             { PopupType.BattlegroundResultPopup, "only the Nords battle scene opens it" },
+            { PopupType.ErrorIntroPopup, "no opener" },
+            { PopupType.IncorrectUsageGiftCodePopup, "no opener (its TryOpen is never called)" },
+            { PopupType.ReplacementAlertPopup, "no opener" },
+            { PopupType.WizardPopup2, "opened by the Nords wizard's scene-set steps only" },
+            { PopupType.WisdomPopup, "its opener, the masteries' list (UserWisdomContext), is held by no form" },
+            { PopupType.ViberInvitationAlertPopup, "its opener, the Viber friends list, is opened by nothing" },
+            { PopupType.BluelightChestRewardPopup, "tooltip: opened by a description binding set in a prefab only" },
+            { PopupType.ChestRewardPopup, "tooltip: opened by a description binding set in a prefab only" },
+            { PopupType.FlagItemsPopup, "tooltip: opened by a description binding set in a prefab only" },
+            { PopupType.GiftRewardToolTipPopup, "tooltip: opened by a description binding set in a prefab only" },
+            { PopupType.ItemDescriptionPopup, "tooltip: opened by a description binding set in a prefab only" },
         };
 
         [Fact]
@@ -34,7 +46,7 @@ namespace Game.Tests.Views
                 .ToDictionary(o => o.Screen.GetType().Name + "." + o.Screen);
             var only = Environment.GetEnvironmentVariable("SCREEN");
             var failed = new List<string>();
-            foreach (var pair in Program.Views.Value.Where(p => only == null || p.Key.Contains(only)).OrderBy(p => p.Key))
+            foreach (var pair in Program.Views.Value.Where(p => (only == null || p.Key.Contains(only))).OrderBy(p => p.Key))
             {
                 session.Errors.Clear();
                 var name = pair.Key.Substring(pair.Key.IndexOf('/', "Prefabs/".Length) + 1).Replace("/", "_");
