@@ -38,7 +38,7 @@ namespace Game.Tests.Views
                 // An alliance city's "flags" (AllianceCityShortInfoContext.OnFlagClick), for another alliance.
                 yield return Open(FormType.AnotherClanFlagsForm, () => new AnotherClanFlagsContext.State { AllianceId = 502 });
                 // An upgrading fortification's "boost" (FortificationInfoContext.OnBoostClick).
-                yield return Open(FormType.BoostForm, () => new BoostContext.State(Tower(), TowerFortificationTypeId.Artillery));
+                yield return Open(FormType.BoostForm, () => new BoostContext.State(Tower(1), TowerFortificationTypeId.Artillery));
                 // A tower's "in tower" on the map (MilitaryGlobalMapTowerMenuContext.OpenEmitterInfoForm).
                 yield return Open(FormType.EmitterInfoForm, () => new MilitaryEmitterInfoContext.State { LocationRef = Tower() });
                 // The emitter's "send antigen" (EmitterInfoTabContext).
@@ -98,13 +98,14 @@ namespace Game.Tests.Views
         }
 
         /// <summary>
-        /// The alliance's first tower, loaded as the tower's menu loads it (GetOwnLocationsCmd).
+        /// The alliance's first tower (or the one at that index), loaded as the tower's menu loads
+        /// it (GetOwnLocationsCmd).
         /// </summary>
-        private static UserRef<Location> Tower()
+        private static UserRef<Location> Tower(int index = 0)
         {
             long id;
             using (var user = AppModel.ReadUser())
-                id = user.Alliance.Towers.OccupiedTowerIds.First();
+                id = user.Alliance.Towers.OccupiedTowerIds.ElementAt(index);
             var done = false;
             new GetOwnLocationsCmd(new List<long> { id }).IfFinished(c => done = true).Execute();
             for (var frame = 0; frame < 300 && !done; frame++)

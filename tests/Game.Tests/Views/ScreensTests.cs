@@ -16,8 +16,8 @@ namespace Game.Tests.Views
     public class ScreensTests
     {
         /// <summary>
-        /// The screens that no code of the program opens, or only an opener that can't run here:
-        /// the reason.
+        /// The screens that no code of the program opens, only an opener that can't run here, or
+        /// that close themselves without what the stand-in's data doesn't give the user: the reason.
         /// </summary>
         public static readonly Dictionary<Enum, string> NotOpened = new Dictionary<Enum, string>
         {
@@ -35,6 +35,15 @@ namespace Game.Tests.Views
             { PopupType.FlagItemsPopup, "tooltip: opened by a description binding set in a prefab only" },
             { PopupType.GiftRewardToolTipPopup, "tooltip: opened by a description binding set in a prefab only" },
             { PopupType.ItemDescriptionPopup, "tooltip: opened by a description binding set in a prefab only" },
+            { FormType.AggressivePacksForm, "closes itself without an opened first-deposit pack" },
+            { FormType.AggressivePackItemsForm, "closes itself without an opened first-deposit pack (ShopTests gives one)" },
+            { PopupType.ConstructionWorkerPopup, "closes itself without an opened first-deposit pack" },
+            { FormType.TreasureBoxForm, "closes itself without a treasure event (ShopTests gives one)" },
+            { FormType.PromotionPackForm, "its state is a promotion the user doesn't have (ShopTests gives one)" },
+            { PopupType.OfferPopup, "closes itself without a trigger promotion; the triggers are off in the data" },
+            { PopupType.CooloffAlertPopup, "needs a flags tournament with a rival city in cooloff, not in the data" },
+            { PopupType.PurchaseAllianceCashPopup, "closes itself when the city's cash covers its next level, as it does" },
+            { PopupType.ResourceSpecifiedPurchaseConfirmationPopup, "needs a drawing resource, which the static data has none of" },
         };
 
         [Fact]

@@ -55,7 +55,6 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
             EmitterConversion.Set(CurrentState.LocationRef);
             EmitterHistory.Set(CurrentState.LocationRef, EmitterHistoryTabContext.Tab.ResourcesTransfering);
         }
-
         /// <summary>
         /// Subscribed on enable and removed on disable, so the handler is attached once while the
         /// form is active.
