@@ -385,6 +385,12 @@ namespace GameServer.Areas
                     City(alliance);
                     Changed(alliance);
                     return cash.DeepClone();
+                case "AllianceManager.SetChatRoom":
+                    ChatRooms(gameData)[input["r"].ToString()] = input["s"].DeepClone();
+                    break;
+                case "AllianceManager.RemoveChatRoom":
+                    ChatRooms(gameData).Remove(input["r"].ToString());
+                    break;
                 case "SetMembersPermittedToReturnTowerTroops":
                     gameData["t"]["p"] = input.DeepClone();
                     break;
@@ -430,6 +436,18 @@ namespace GameServer.Areas
             if (!(alliance["messages"] is JsonArray messages))
                 alliance["messages"] = messages = new JsonArray();
             return messages;
+        }
+
+        /// <summary>
+        /// The alliance's chat rooms (its game data's "q"), by room id, as the client sent them.
+        /// </summary>
+        private static JsonObject ChatRooms(JsonObject gameData)
+        {
+            if (!(gameData["q"] is JsonObject chat))
+                gameData["q"] = chat = new JsonObject();
+            if (!(chat["r"] is JsonObject rooms))
+                chat["r"] = rooms = new JsonObject();
+            return rooms;
         }
 
         private static void Remove(JsonArray list, Func<JsonNode, bool> which)

@@ -6,7 +6,11 @@ using Assets.Mobile.ViewModel.Base.Forms.Chat;
 using Assets.Mobile.ViewModel.Base.Forms.CommandCenter.Contacts;
 using Assets.Mobile.ViewModel.Base.Forms.MailForm;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
+using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Core.Model.Common.Settings;
+using Assets.Core.Model.Gameplay.Alliances.Commands;
+using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Misc;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Forms.MailForm;
@@ -183,6 +187,49 @@ namespace Game.Tests.Jobs
             Assert.NotNull(LoggedIn.Opened<ViralityForm>(f => f.IsOpened));
             Assert.Empty(session.Errors);
         }));
+
+        /// <summary>
+        /// The alliance's leader edits its chat rooms from the chat: a room the alliance lacks is
+        /// created with its name and ranks, renamed and re-permissioned from its own tab (the
+        /// stand-in keeps it, so the alliance's next refresh gives it back), then deleted.
+        /// </summary>
+        [Fact]
+        public void TheLeaderCreatesRenamesAndDeletesAnAllianceChatRoom() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var chat = session.OpenForm<ChatContext>(FormType.ChatForm);
+            Assert.True(chat.CanEditRooms.Value);
+            var settings = OpenRoomSettings(session, chat);
+            Assert.True(settings.IsNewChat.Value);
+            settings.ChatName.Set("War room");
+            settings.OnCreateClick();
+            session.Until(() => chat.AllianceMainTabName.Value == "War room");
+            Assert.Contains(session.Server.Requests, r => r.Method == "AllianceManager.SetChatRoom" && r.Body.Contains("War room"));
+
+            AppViewModel<MainSceneManager>.Impl.Context.Chat.CurrentTab.Set(ChatTab.AllianceMain);
+            settings = OpenRoomSettings(session, chat);
+            Assert.False(settings.IsNewChat.Value);
+            settings.ChatName.Set("Council");
+            settings.Ranks.List.First(r => r.Rank == AllianceMemberRankId.Recruit).Uncheck();
+            settings.OnSaveClick();
+            session.Until(() => chat.AllianceMainTabName.Value == "Council");
+            new AllianceRefreshCmd().Execute();
+            session.Frames(5);
+            using (var user = AppModel.ReadUser())
+                Assert.DoesNotContain((int)AllianceMemberRankId.Recruit, user.Alliance.Chat.Rooms[(int)AllianceChatRoomId.Main].AllowedRanks);
+            Assert.Equal("Council", chat.AllianceMainTabName.Value);
+
+            OpenRoomSettings(session, chat).OnDeleteClick();
+            session.Until(() => chat.AllianceMainTabName.Value == string.Empty);
+            Assert.Contains(session.Server.Requests, r => r.Method == "AllianceManager.RemoveChatRoom");
+            Assert.Empty(session.Errors);
+        }));
+
+        private static AllianceChatSettingsContext OpenRoomSettings(LoggedIn session, ChatContext chat)
+        {
+            chat.OnRoomSettingsClick();
+            session.Frames(3);
+            return LoggedIn.Opened<AllianceChatSettingsPopup>(p => p.IsOpened).Context;
+        }
 
         /// <summary>
         /// A blank line is not sent; a line the chat server refuses for a ban records the ban,

@@ -8,6 +8,8 @@ using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
+using Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo;
+using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
 using Assets.Mobile.Views.Base.Controls;
 using Assets.Mobile.Views.Base.Forms;
 using Assets.Mobile.Views.Base.Popups;
@@ -248,6 +250,29 @@ namespace Game.Tests.Jobs
                 Assert.Equal(5000 + 3000, user.Resources.Raw.Money, 0);
                 Assert.Equal(0, user.BlackMarket.GetItemsCount(12001));
             }
+        }));
+
+        /// <summary>
+        /// A map sector whose temporary skin is on shows it in its menu, whose skin info opens
+        /// the skin's form with the note's bonuses; the user's own skin is off, but no offer has
+        /// this skin, so it is not for sale (the form has no activation of its own).
+        /// </summary>
+        [Fact]
+        public void ASectorsTemporarySkinShowsItsInfo() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            MapTests.OpenMap(session).Sectors.Contexts.Single(s => s.User.UserId == 1003).OpenMenu();
+            session.Frames(3);
+            var menu = MapTests.Popup<MilitaryGlobalMapSectorMenuContext>(PopupType.GlobalMapSectorMenuPopup);
+            Assert.True(menu.HasActiveSkin.Value);
+            Assert.Equal("Winter city", menu.SkinName.Value);
+
+            menu.OpenSkinInfo();
+            session.Frames(3);
+            var form = MapTests.Form<TemporarySkinInfoFormContext>(FormType.TemporarySkinInfoForm);
+            Assert.Equal("Winter city", form.TitleText.Value);
+            Assert.Equal(2, form.SkinInfo.Bonuses.Count);
+            Assert.False(form.IsBuyable.Value);
+            Assert.Empty(session.Errors);
         }));
 
         /// <summary>
