@@ -21,6 +21,8 @@ using Assets.Mobile.ViewModel.Base.Popups.GlobalMap;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
 using Assets.Mobile.Views.Military.Forms;
+using Assets.Mobile.Views.Military.Map;
+using UnityEngine;
 using Game.Tests.Start;
 using Xunit;
 
@@ -147,12 +149,21 @@ namespace Game.Tests.Jobs
         public void TheSectorTeleportsToTheChosenPlaceAndItsItemIsSpent() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var map = (MilitaryGlobalMapContext)OpenMap(session);
-            // The map's teleport button shows the placing panel while the user has a teleport.
+            // The map's teleport button shows the placing panel while the user has a teleport; the
+            // panel follows the map as it is dragged to a free place.
             map.OnSectorTeleportClick();
             Assert.True(map.ShowSectorTeleport.Value);
+            // The panel is the map's scene object that this shows; its view makes its context.
+            var panel = new GameObject("SectorsTransferController").AddComponent<SectorsTransferController>();
+            session.Frames(2);
+            map.CurrentPosition.Set(new MapPosStruct(110, 90));
+            Assert.Equal(new MapPosStruct(110, 90), panel.Context.CurrentPosition.Value);
+            Assert.True(panel.Context.CanBuild.Value);
 
-            // The panel's apply button asks to confirm the chosen place.
-            Teleport(session, map, true);
+            // Its apply button asks to confirm the chosen place.
+            panel.Context.OnApplyClick();
+            session.Frames(3);
+            Popup<MilitaryTeleportActionPopupContext>(PopupType.TeleportActionPopup).OnMove();
             session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.TeleportationUnavailablePopup && p.IsOpened) != null);
             Assert.Contains("\"p\":{\"x\":110,\"y\":90}", session.Server.Requests.Single(r => r.Method == "TeleportV2").Body);
             using (var user = AppModel.ReadUser())
@@ -163,6 +174,26 @@ namespace Game.Tests.Jobs
             }
             Assert.False(map.ShowSectorTeleport.Value);
             Assert.Equal(1, (int)session.Server.State.GameData["ms"]);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void AFreePortalsJumpTeleportsTheSectorThere() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // A free sector on the map opens the portal popup; its jump asks to confirm that place.
+            var map = OpenMap(session);
+            map.SetRect(new MapRectStruct(new MapPosStruct(160, 160), 30));
+            session.Until(() => map.Sectors.Contexts.Any(s => s.User.UserId == 1004));
+            map.Sectors.Contexts.Single(s => s.User.UserId == 1004).OpenMenu();
+            session.Frames(3);
+            Popup<GlobalMapTeleportPopupContext>(PopupType.GlobalMapTeleportPopup).Click();
+            session.Frames(3);
+            var jump = Popup<MilitaryTeleportActionPopupContext>(PopupType.TeleportActionPopup);
+            Assert.Equal(LocationsHelper.GetMapPosString(new MapPos(160, 160)), jump.NewMapPos.Value);
+
+            jump.OnMove();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "TeleportV2"));
+            Assert.Contains("\"p\":{\"x\":160,\"y\":160}", session.Server.Requests.Single(r => r.Method == "TeleportV2").Body);
             Assert.Empty(session.Errors);
         }));
 

@@ -93,6 +93,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
                 AppViewModel.Popups.Open(PopupType.TeleportActionPopup, new BaseTeleportActionPopupContext.State
                 {
                     Note = CurrentState.Note,
+                    Position = CurrentState.Note.MapPos,
                     IsDirectTeleport = true
                 });
             }
