@@ -262,10 +262,15 @@ namespace Game.Tests.Jobs
         [Fact]
         public void ABattleReportShowsTheFightAndRepeatsTheAttack() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            // The opponent's note is known from the map; a report's row in the mail's military
-            // tab opens the report by its id.
+            // The opponents' notes are known from the map; the mail's military tab lists the
+            // user's attack and the robbery of the user's sector, and a row opens its report.
             OpenMap(session);
-            var report = session.OpenForm<MilitaryBattleResultContext>(FormType.BattleResultForm, new BattleResultContext.State { MessageId = 901 });
+            var mail = session.OpenForm<MilitaryMailFormContext>(FormType.MailForm, new MailBaseContext.State(MailBaseContext.Tab.MilitaryReports));
+            var reports = (MilitaryMailContext)mail.Tabs[(int)MailBaseContext.Tab.MilitaryReports];
+            session.Until(() => reports.Reports.Count == 2);
+            reports.Reports.List.Single(r => r.MessageId.Value == 901).ShowDetails();
+            session.Frames(3);
+            var report = Form<MilitaryBattleResultContext>(FormType.BattleResultForm);
             session.Until(() => report.ShowContent.Value);
             // The user attacked and won: the defender's side lost.
             Assert.False(report.SecondWin.Value);
