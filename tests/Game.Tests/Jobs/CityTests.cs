@@ -78,13 +78,18 @@ namespace Game.Tests.Jobs
         [Fact]
         public void BuildingInfo_OpensItsLevelsTable() => Isolated.Run(() => Run(session =>
         {
-            var mine = Tap<BuildingInfoContext>(session, 2);
+            foreach (var slotId in new[] { 2, 4 }) // the uranium mine (100 and 200 uranium an hour), the barracks
+            {
+                var info = Tap<BuildingInfoContext>(session, slotId).BuildingInfo;
+                Assert.True(info.IsCanShowInformation.Value); // the "more information" button shows
 
-            mine.BuildingInfo.OnMoreInformationClick();
-            session.Frames(3);
+                info.OnMoreInformationClick();
+                session.Frames(3);
 
-            var levels = Shown<BuildingLevelsInfoContext>(FormType.BuildingLevelsInfoForm);
-            Assert.Equal(2, levels.LevelsInfo.Count); // 100 and 200 uranium an hour
+                Assert.Equal(2, Shown<BuildingLevelsInfoContext>(FormType.BuildingLevelsInfoForm).LevelsInfo.Count);
+                AppViewModel.Forms.Close();
+                session.Frames(3);
+            }
             Assert.Empty(session.Errors);
         }));
 
