@@ -121,11 +121,15 @@ namespace GameServer.Areas
         /// <summary>
         /// UnitSendCmd's Unit: the troops the client sent, leaving now and arriving after the
         /// static data's bunker unit time ("bu"), the one travel time the stand-in knows; kept
-        /// with the user's units.
+        /// with the user's units. A bunker order (7) whose troops the user's bunker unit holds
+        /// takes them out of the bunker: the unit moves back to the sector.
         /// </summary>
         private static JsonObject SendUnit(JsonObject input, State state)
         {
             var world = state.GameData["wd"].AsObject();
+            var bunker = world["u"].AsArray().FirstOrDefault(u => u["ss"] != null && (int?)u["pt"]?["o"] == 7 && (long)u["o"] == state.UserId && (long)u["t"] == state.UserId);
+            var back = bunker != null && (int?)input["ti"]?["o"] == 7 &&
+                       input["ti"]["t"]["t"].AsObject().All(t => ((long?)bunker["pt"]["t"]["t"][t.Key] ?? 0) >= (long)t.Value);
             var id = ((long?)world["i"] ?? 0) + 1;
             world["i"] = id;
             var now = DateTime.UtcNow;
@@ -136,7 +140,7 @@ namespace GameServer.Areas
                 ["o"] = input["o"]?.DeepClone(),
                 ["t"] = input["t"]?.DeepClone(),
                 ["u"] = input["u"]?.DeepClone(),
-                ["sf"] = new JsonObject { ["d"] = Reply.Time(now), ["a"] = Reply.Time(now + travel), ["o"] = travel.ToString() },
+                [back ? "sb" : "sf"] = new JsonObject { ["d"] = Reply.Time(now), ["a"] = Reply.Time(now + travel), ["o"] = travel.ToString() },
                 ["pt"] = input["ti"]?.DeepClone(),
                 ["pd"] = input["di"]?.DeepClone()
             };

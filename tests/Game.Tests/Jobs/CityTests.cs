@@ -257,7 +257,7 @@ namespace Game.Tests.Jobs
         {
             var center = Tap<MilitaryCommandCenterContext>(session, 7);
             Assert.Equal("Command center", center.TitleText.Value);
-            Assert.Equal("25", center.CastleGarrisonCount.Value); // 20 infantry and 5 armoured
+            Assert.Equal("55", center.CastleGarrisonCount.Value); // 20 infantry and 5 armoured, 30 infantry in the bunker
 
             center.Tabs.Index = (int)CommandCenterContext.Tab.TroopsInSector;
             session.Frames(3);
@@ -290,6 +290,27 @@ namespace Game.Tests.Jobs
             {
                 Assert.Equal(0, user.Troops.Get().Capacity()); // all 25 on their way to the bunker
                 Assert.Single(user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.Bunker));
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void Bunker_ReturnsItsTroopsToTheSector() => Isolated.Run(() => Run(session =>
+        {
+            Tap<BunkerContext>(session, 12).OnClickReturnFromBunker(); // 30 infantry in the bunker
+            session.Frames(4);
+            var sending = Shown<MilitaryTroopsSendingContext>(FormType.TroopsSendingForm);
+            sending.Selection.ClickSelectSectorTroops(); // the form's one list is the bunker's
+            session.Frames(2);
+            sending.OnClickSendTroops();
+            Answered(session, "SendUnit");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Null(user.Units.FindInBunkerUnit());
+                var back = user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Incoming, UnitFilterOwnerId.ThisUser, TroopsOrderId.Bunker).Single();
+                Assert.Equal(30, back.TroopsPayload.Troops.Capacity()); // on their way back to the sector
+                Assert.Equal(25, user.Troops.Get().Capacity()); // whose own troops stay
             }
             Assert.Empty(session.Errors);
         }));
