@@ -13,8 +13,8 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 	public class MilitaryActionPanelContext : ActionPanelContext
 	{
 		/// <summary>
-		/// readonly: Army can be set only in a field initializer or a constructor of this class.
+		/// The army section, made with the panel and enabled with it as its child.
 		/// </summary>
-		public readonly MilitaryActionPanelArmyContext Army;
+		public readonly MilitaryActionPanelArmyContext Army = new MilitaryActionPanelArmyContext();
 	}
 }
