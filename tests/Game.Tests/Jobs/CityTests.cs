@@ -32,6 +32,10 @@ using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings;
 using Assets.Mobile.ViewModel.Military.Popups;
+using Assets.Mobile.ViewModel.Base.Controls.ActionPanel;
+using Assets.Mobile.ViewModel.Base.Popups.BuyAndUseItemPopup;
+using Assets.Mobile.ViewModel.Military.Controls.ActionPanel;
+using Assets.Mobile.Views.Military.Controls;
 using Game.Tests.Start;
 using Xunit;
 
@@ -311,6 +315,27 @@ namespace Game.Tests.Jobs
                 var back = user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Incoming, UnitFilterOwnerId.ThisUser, TroopsOrderId.Bunker).Single();
                 Assert.Equal(30, back.TroopsPayload.Troops.Capacity()); // on their way back to the sector
                 Assert.Equal(25, user.Troops.Get().Capacity()); // whose own troops stay
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ActionPanel_CancelsAMarchWithAnItem() => Isolated.Run(() => Run(session =>
+        {
+            var panel = LoggedIn.Opened<MilitaryActionPanel>(v => true).Context; // the map navigation's, as the host places it
+            Assert.Equal(10, panel.Army.Items.List.Single(i => i.StateId.Value == (int)MilitaryActionPanelArmyItemContext.UnitState.InTransit).TroopsCount);
+            var march = ((ActionPanelTrackingContext)panel.Tracking).Items.List.Single(i => i.State.Value == (int)ActionPanelTrackingItemContext.States.FromSector);
+            Assert.Equal(4, march.ActionType.Value); // the recall, past the free cancel's minute
+
+            march.OnBackButtonClick();
+            session.Frames(3);
+            Popup<BuyAndUseItemContext>(PopupType.BuyAndUseItemPopup).Items.List.Single().Use(); // the user's one recall
+            Answered(session, "CancelUnit");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.True(user.Units.GetUnit(7).StateMovingForward.Canceling);
+                Assert.Equal(0, user.BlackMarket.GetItemsCount(10000));
             }
             Assert.Empty(session.Errors);
         }));
