@@ -157,7 +157,8 @@ namespace Game.Tests.Jobs
             Answered(session, "BuyBoost");
 
             session.Until(() => Read(user => user.Sector.GetBuildingOnSlot(14).Level) == 1); // its last 5 minutes are free
-            Assert.Single(session.Server.Requests, r => r.Method == "Buy");
+            lock (session.Server.Requests) // the stand-in adds requests as they come
+                Assert.Single(session.Server.Requests, r => r.Method == "Buy");
             Assert.Empty(session.Errors);
         }));
 
