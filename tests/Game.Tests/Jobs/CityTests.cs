@@ -32,6 +32,10 @@ using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings;
 using Assets.Mobile.ViewModel.Military.Popups;
+using Assets.Mobile.ViewModel.Base.Controls.ActionPanel;
+using Assets.Mobile.ViewModel.Base.Popups.BuyAndUseItemPopup;
+using Assets.Mobile.ViewModel.Military.Controls.ActionPanel;
+using Assets.Mobile.Views.Military.Controls;
 using Game.Tests.Start;
 using Xunit;
 
@@ -78,13 +82,18 @@ namespace Game.Tests.Jobs
         [Fact]
         public void BuildingInfo_OpensItsLevelsTable() => Isolated.Run(() => Run(session =>
         {
-            var mine = Tap<BuildingInfoContext>(session, 2);
+            foreach (var slotId in new[] { 2, 4 }) // the uranium mine (100 and 200 uranium an hour), the barracks
+            {
+                var info = Tap<BuildingInfoContext>(session, slotId).BuildingInfo;
+                Assert.True(info.IsCanShowInformation.Value); // the "more information" button shows
 
-            mine.BuildingInfo.OnMoreInformationClick();
-            session.Frames(3);
+                info.OnMoreInformationClick();
+                session.Frames(3);
 
-            var levels = Shown<BuildingLevelsInfoContext>(FormType.BuildingLevelsInfoForm);
-            Assert.Equal(2, levels.LevelsInfo.Count); // 100 and 200 uranium an hour
+                Assert.Equal(2, Shown<BuildingLevelsInfoContext>(FormType.BuildingLevelsInfoForm).LevelsInfo.Count);
+                AppViewModel.Forms.Close();
+                session.Frames(3);
+            }
             Assert.Empty(session.Errors);
         }));
 
@@ -148,7 +157,8 @@ namespace Game.Tests.Jobs
             Answered(session, "BuyBoost");
 
             session.Until(() => Read(user => user.Sector.GetBuildingOnSlot(14).Level) == 1); // its last 5 minutes are free
-            Assert.Single(session.Server.Requests, r => r.Method == "Buy");
+            lock (session.Server.Requests) // the stand-in adds requests as they come
+                Assert.Single(session.Server.Requests, r => r.Method == "Buy");
             Assert.Empty(session.Errors);
         }));
 
@@ -252,7 +262,7 @@ namespace Game.Tests.Jobs
         {
             var center = Tap<MilitaryCommandCenterContext>(session, 7);
             Assert.Equal("Command center", center.TitleText.Value);
-            Assert.Equal("25", center.CastleGarrisonCount.Value); // 20 infantry and 5 armoured
+            Assert.Equal("55", center.CastleGarrisonCount.Value); // 20 infantry and 5 armoured, 30 infantry in the bunker
 
             center.Tabs.Index = (int)CommandCenterContext.Tab.TroopsInSector;
             session.Frames(3);
@@ -285,6 +295,48 @@ namespace Game.Tests.Jobs
             {
                 Assert.Equal(0, user.Troops.Get().Capacity()); // all 25 on their way to the bunker
                 Assert.Single(user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.Bunker));
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void Bunker_ReturnsItsTroopsToTheSector() => Isolated.Run(() => Run(session =>
+        {
+            Tap<BunkerContext>(session, 12).OnClickReturnFromBunker(); // 30 infantry in the bunker
+            session.Frames(4);
+            var sending = Shown<MilitaryTroopsSendingContext>(FormType.TroopsSendingForm);
+            sending.Selection.ClickSelectSectorTroops(); // the form's one list is the bunker's
+            session.Frames(2);
+            sending.OnClickSendTroops();
+            Answered(session, "SendUnit");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Null(user.Units.FindInBunkerUnit());
+                var back = user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Incoming, UnitFilterOwnerId.ThisUser, TroopsOrderId.Bunker).Single();
+                Assert.Equal(30, back.TroopsPayload.Troops.Capacity()); // on their way back to the sector
+                Assert.Equal(25, user.Troops.Get().Capacity()); // whose own troops stay
+            }
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void ActionPanel_CancelsAMarchWithAnItem() => Isolated.Run(() => Run(session =>
+        {
+            var panel = LoggedIn.Opened<MilitaryActionPanel>(v => true).Context; // the map navigation's, as the host places it
+            Assert.Equal(10, panel.Army.Items.List.Single(i => i.StateId.Value == (int)MilitaryActionPanelArmyItemContext.UnitState.InTransit).TroopsCount);
+            var march = ((ActionPanelTrackingContext)panel.Tracking).Items.List.Single(i => i.State.Value == (int)ActionPanelTrackingItemContext.States.FromSector);
+            Assert.Equal(4, march.ActionType.Value); // the recall, past the free cancel's minute
+
+            march.OnBackButtonClick();
+            session.Frames(3);
+            Popup<BuyAndUseItemContext>(PopupType.BuyAndUseItemPopup).Items.List.Single().Use(); // the user's one recall
+            Answered(session, "CancelUnit");
+
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.True(user.Units.GetUnit(7).StateMovingForward.Canceling);
+                Assert.Equal(0, user.BlackMarket.GetItemsCount(10000));
             }
             Assert.Empty(session.Errors);
         }));
