@@ -157,8 +157,7 @@ namespace Game.Tests.Jobs
             Answered(session, "BuyBoost");
 
             session.Until(() => Read(user => user.Sector.GetBuildingOnSlot(14).Level) == 1); // its last 5 minutes are free
-            lock (session.Server.Requests) // the stand-in adds requests as they come
-                Assert.Single(session.Server.Requests, r => r.Method == "Buy");
+            Assert.Single(session.Server.Requests, r => r.Method == "Buy");
             Assert.Empty(session.Errors);
         }));
 
@@ -584,8 +583,7 @@ namespace Game.Tests.Jobs
 
         private static Network.StandInServer.Request Sent(LoggedIn session, string method)
         {
-            lock (session.Server.Requests)
-                return session.Server.Requests.LastOrDefault(r => r.Method == method);
+            return session.Server.Requests.LastOrDefault(r => r.Method == method);
         }
     }
 }

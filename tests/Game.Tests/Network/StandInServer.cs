@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -21,8 +22,16 @@ namespace Game.Tests.Network
     {
         public readonly global::GameServer.State State;
         public readonly string Address;
-        public readonly List<Request> Requests = new List<Request>();
+        private readonly List<Request> _requests = new List<Request>();
         public Func<string, string, string> Rewrite;
+
+        /// <summary>
+        /// The requests kept so far, in order (a copy: the server's thread goes on adding).
+        /// </summary>
+        public List<Request> Requests
+        {
+            get { lock (_requests) return _requests.ToList(); }
+        }
 
         private readonly HttpListener _listener = new HttpListener();
         private readonly global::GameServer.AuthHandler _auth;
@@ -101,8 +110,8 @@ namespace Game.Tests.Network
                 body = reader.ReadToEnd();
             var headers = context.Request.Headers;
             var method = headers["server-method"] ?? string.Empty;
-            lock (Requests)
-                Requests.Add(new Request { Method = method, Headers = headers, Body = body });
+            lock (_requests)
+                _requests.Add(new Request { Method = method, Headers = headers, Body = body });
 
             var reply = context.Request.Url.AbsolutePath == "/segment.ashx"
                 ? _game.Handle(method, headers, body)
