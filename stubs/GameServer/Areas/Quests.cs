@@ -1,8 +1,9 @@
 // Stand-in of the game's server: the quests area. The quests' definitions come with the sign-in
 // (signin.quests.json), the user's quest states with the user (user.quests.json). What the client
-// sends is kept in those states: a closed quest leaves them, a started one is in progress, a quest
-// the client completes (or skips) by its code is completed, an opened treasure box is closed; each
-// such answer carries the whole user back. It computes no game rules: no prize is paid out here.
+// sends is kept in those states: a closed quest leaves them (one or several), a started one is in
+// progress (a daily one until its duration's deadline), a quest the client completes (or skips) by
+// its code is completed, an opened treasure box is closed; each such answer carries the whole user
+// back. It computes no game rules: no prize is paid out here.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -28,10 +29,17 @@ namespace GameServer.Areas
                 case "CloseQuest":
                     states.Remove(ById(states, (int)input["i"]));
                     break;
+                case "CloseQuests":
+                    foreach (var quest in input["q"].AsArray())
+                        states.Remove(ById(states, (int)quest["i"]));
+                    break;
                 case "StartQuest":
                     var started = ById(states, (int)input["i"]);
                     started["s"] = InProgress;
                     started["t"] = Reply.Time(DateTime.UtcNow);
+                    var daily = started["c"].AsArray().FirstOrDefault()?["l"];
+                    if (daily != null)
+                        started["d"] = Reply.Time(DateTime.UtcNow.AddMinutes((double)daily["d"]));
                     break;
                 case "TryCompleteQuest":
                     var byClient = states.FirstOrDefault(s => (int)s["s"] == InProgress && s["c"].AsArray()

@@ -1,7 +1,9 @@
 using System.Linq;
 using System.Text.Json.Nodes;
 using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.AutoRefresh;
 using Assets.Core.Model.Gameplay.Quests.Data;
+using Assets.Core.Model.Network.GameServer.Managers;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene;
 using Assets.Mobile.Views.Base.Controls.MainScene.Sector;
 using Assets.Mobile.Views.Base.Forms;
@@ -22,7 +24,7 @@ namespace Game.Tests.Jobs
     {
         /// <summary>
         /// The quest list, its details (a skippable quest skipped) and the reward of a completed
-        /// quest claimed from the button's badge.
+        /// quest claimed from the button's badge, then the skipped one's from the list.
         /// </summary>
         [Fact]
         public void QuestListDetailsAndReward() => Isolated.Run(() => LoggedIn.Run(session =>
@@ -51,12 +53,22 @@ namespace Game.Tests.Jobs
             Assert.Equal(3, reward.QuestReward.Count);
             reward.OnGetRewardClick();
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(2) == null; });
+
+            // The skipped quest's reward, claimed from its row, stays claimed after a full refresh.
+            quests.QuestsCollection.List.Single(q => q.QuestPrototypeId.Value == 1003).OnClaimReward();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "CloseQuests"));
+            UserRequestResponseManager.RequestFullRefresh();
+            new AutoRefreshCmd().Execute();
+            session.Until(() => session.Server.Requests.Last().Method == "AutoRefresh");
+            session.Frames(3);
+            using (var user = AppModel.ReadUser())
+                Assert.Null(user.Quests.GetStateByQuestId(3));
             Assert.Empty(session.Errors);
         }));
 
         /// <summary>
         /// The daily quests, opened from the main scene's sector quests, list the user's two and
-        /// start one.
+        /// start one, whose boost form shows its price.
         /// </summary>
         [Fact]
         public void DailyQuestsStart() => Isolated.Run(() => LoggedIn.Run(session =>
@@ -69,6 +81,11 @@ namespace Game.Tests.Jobs
 
             daily.Items.List[0].OnStartQuest();
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(4).StateId == QuestStateId.InProgress; });
+
+            session.Frames(3);
+            daily.Items.List[0].OnBoostQuestProgress();
+            session.Frames(3);
+            Assert.Equal("20", LoggedIn.Opened<BoostForm>(f => f.IsOpened).Context.BoostCost.Value); // in gold, for its hour
             Assert.Empty(session.Errors);
         }));
 

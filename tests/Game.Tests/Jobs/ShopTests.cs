@@ -15,6 +15,7 @@ using Assets.Mobile.Views.Base.Forms;
 using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.Views.Military.Controls.MainScene;
 using Assets.Mobile.Views.Military.Forms;
+using Assets.Mobile.Views.Military.Popups;
 using Game.Tests.Start;
 using UnityEngine;
 using Xunit;
@@ -188,8 +189,8 @@ namespace Game.Tests.Jobs
 
         /// <summary>
         /// A gift code entered in the settings' options gives its gift, whose reward popup lists
-        /// its prizes and takes them by closing the gift's quest; an empty code shows the alert and
-        /// sends nothing.
+        /// its prizes and takes them by closing the gift's quest, while the HUD quest button
+        /// follows the quests; an empty code shows the alert and sends nothing.
         /// </summary>
         [Fact]
         public void GiftCodeGivesItsGift() => Isolated.Run(() => LoggedIn.Run(session =>
@@ -201,6 +202,7 @@ namespace Game.Tests.Jobs
             giftCode.OnApplyClick();
             Assert.True(giftCode.ShowAlert.Value);
 
+            var button = new GameObject("QuestButton", typeof(MilitaryQuestButtonView)).GetComponent<MilitaryQuestButtonView>().Context;
             giftCode.GiftCode.Set("MILITARY-GIFT");
             giftCode.OnApplyClick();
             session.Until(() => LoggedIn.Opened<GiftRewardPopup>(p => p.IsOpened) != null);
@@ -208,9 +210,19 @@ namespace Game.Tests.Jobs
             session.Frames(2);
             Assert.Equal("Welcome gift", gift.Name.Value);
             Assert.Equal(3, gift.Reward.Count);
+            Assert.Equal(2, button.Amount.Value); // the HUD quest button counts the held gift
+            button.OnBadgeClick(); // the other completed quest's reward claimed meanwhile
+            session.Frames(3);
+            LoggedIn.Opened<MilitaryQuestRewardPopup>(p => p.IsOpened).Context.OnGetRewardClick();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(2) == null; });
+            session.Frames(2);
+            Assert.Equal(1, button.Amount.Value);
             gift.OnGetRewardClick();
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(20) == null; });
+            session.Frames(2);
+            Assert.Equal(0, button.Amount.Value);
             Assert.Single(session.Server.Requests, r => r.Method == "Gift.ApplyCode");
+            Assert.Empty(session.Errors);
         }));
 
         /// <summary>
