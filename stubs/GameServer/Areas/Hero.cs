@@ -102,6 +102,8 @@ namespace GameServer
                     return new JsonObject { ["s"] = dragon["o"].DeepClone(), ["m"] = (int)dragon["w"], ["j"] = null };
                 case "Dragon.ImproveAbility":
                     return new JsonObject { ["s"] = ImproveAbility(state, dragon, (int)input["i"]) };
+                case "Dragon.CancelImproveAbility":
+                    return CancelImproveAbility(state, dragon, (int)input["a"]);
                 case "SetRaceAndGender":
                 case "SetRaceAndGenderEx":
                     gameData["ap"]["r"] = (int)(input is JsonObject ex ? ex["c"] : input);
@@ -165,6 +167,25 @@ namespace GameServer
             ability["c"]["s"] = Reply.Time(now);
             ability["c"]["f"] = Reply.Time(now.AddSeconds(Number(levelInfo["s"])));
             return ability.DeepClone();
+        }
+
+        /// <summary>
+        /// The research stops (an ability researched for the first time leaves) and the price it
+        /// took comes back as the compensation.
+        /// </summary>
+        private static JsonNode CancelImproveAbility(State state, JsonObject dragon, int typeId)
+        {
+            var ability = dragon["a"].AsArray().First(a => (int)a["t"] == typeId);
+            var level = (int)ability["c"]["l"];
+            var price = StaticData(state)["da"]["s"].AsArray().First(a => (int)a["i"] == typeId)["l"][level]["i"];
+            if (level == 0)
+                dragon["a"].AsArray().Remove(ability);
+            ability["c"].AsObject().Remove("s");
+            ability["c"].AsObject().Remove("f");
+            dragon["p"] = Number(dragon["p"]) + Number(price["p"]);
+            foreach (var pair in price["d"].AsObject())
+                dragon["d"][pair.Key] = Number(dragon["d"][pair.Key]) + Number(pair.Value);
+            return new JsonObject { ["c"] = 0, ["o"] = price.DeepClone() };
         }
 
         private static JsonObject TakeGem(JsonObject gems, string list, long id)

@@ -20,6 +20,9 @@ using Assets.Mobile.ViewModel.Military.Forms.ChooseHeroForm;
 using Assets.Mobile.ViewModel.Stormfall.Popups;
 using Assets.Mobile.ViewModel.Military.Forms.Gems;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
+using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene;
+using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Game.Tests.Start;
 using Xunit;
 
@@ -297,8 +300,8 @@ namespace Game.Tests.Jobs
         [Fact]
         public void DragonShowsItsAbilitiesActivatesThemAndFights() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            // A quest's step opens the robot's form (MilitaryQuestTransferContext.DoDragonInfoAction).
-            var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm);
+            // A tap on the robot in the sector opens its form.
+            var dragon = Robot(session);
             var info = (DragonInfoTabContext)dragon.Tabs[(int)DragonInfoContext.Tab.Info];
             Assert.Equal("100", info.UserDragonResources.Jade.Value.Value);
             Assert.False(info.HasSelectedAbility);
@@ -339,13 +342,16 @@ namespace Game.Tests.Jobs
             Assert.False(battle.IsKilled);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(2, user.Dragon.MonsterId);
+            Assert.Empty(session.Errors);
         }));
 
         [Fact]
-        public void DragonAbilityDetailsResearchTheNextLevel() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void DragonAbilityDetailsResearchTheNextLevelAndCancelIt() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // The abilities tree's cell opens the ability's details (DragonAbilityInfoForm).
-            var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm, new DragonInfoContext.State(DragonInfoContext.Tab.AbilitiesTree));
+            var dragon = Robot(session);
+            dragon.Tabs.Index = (int)DragonInfoContext.Tab.AbilitiesTree;
+            session.Frames(3);
             var tree = (DragonAbilitiesTreeContext)dragon.Tabs[(int)DragonInfoContext.Tab.AbilitiesTree];
             var cells = new System.Collections.Generic.List<DragonAbilitiesTreeItemContext>();
             foreach (var row in tree.AbilitiesTreeRows)
@@ -362,12 +368,21 @@ namespace Game.Tests.Jobs
             Assert.True(details.InProgress);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(40, user.Dragon.Points);
+
+            // Cancelled within its minute, the research gives its price back.
+            details.OnCancelClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Dragon.CancelImproveAbility"));
+            session.Frames(3);
+            Assert.False(details.InProgress);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(50, user.Dragon.Points);
+            Assert.Empty(session.Errors);
         }));
 
         [Fact]
         public void RenamesTheDragonAndRefusesAnEmptyName() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            var dragon = session.OpenForm<DragonInfoContext>(FormType.DragonInfoForm);
+            var dragon = Robot(session);
             var info = (DragonInfoTabContext)dragon.Tabs[(int)DragonInfoContext.Tab.Info];
             info.OnChangeName();
             session.Frames(3);
@@ -433,6 +448,16 @@ namespace Game.Tests.Jobs
 
             Assert.DoesNotContain(session.Server.Requests, r => r.Method == "SetRaceAndGender" || r.Method == "SetRaceAndGenderEx" || r.Method.StartsWith("Dragon."));
         }));
+
+        /// <summary>
+        /// The robot's form, opened by a tap on the robot's slot in the sector.
+        /// </summary>
+        private static DragonInfoContext Robot(LoggedIn session)
+        {
+            ((MilitarySectorContext)((MilitaryMainSceneContext)AppViewModel<MainSceneManager>.Impl.Context).Sector)[53].Context.Value.Click();
+            session.Frames(4);
+            return (DragonInfoContext)ContextOf(LoggedIn.Opened<IFormState>(f => f.Type == FormType.DragonInfoForm && f.IsOpened));
+        }
 
         /// <summary>
         /// A command as its button's binding calls it, on the context of the view.
