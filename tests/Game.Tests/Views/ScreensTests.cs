@@ -28,6 +28,7 @@ namespace Game.Tests.Views
             { PopupType.IncorrectUsageGiftCodePopup, "no opener (its TryOpen is never called)" },
             { PopupType.ReplacementAlertPopup, "no opener" },
             { PopupType.WizardPopup2, "opened by the Nords wizard's scene-set steps only" },
+            { PopupType.DiscardSkillPointsPopup, "opened by the Nords skills tab only" },
             { PopupType.WisdomPopup, "its opener, the masteries' list (UserWisdomContext), is held by no form" },
             { PopupType.ViberInvitationAlertPopup, "its opener, the Viber friends list, is opened by nothing" },
             { PopupType.BluelightChestRewardPopup, "tooltip: opened by a description binding set in a prefab only" },

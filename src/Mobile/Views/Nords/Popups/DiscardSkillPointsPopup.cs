@@ -17,17 +17,6 @@ namespace Assets.Mobile.Views.Nords.Popups
         }
     }
 
-    /// <summary>
-    /// Nords popup registered under the shared construction availability popup type.
-    /// </summary>
-    internal class NordsConstructionAvailabilityPopup : Popup<NordsConstructionAvailabilityContext>
-    {
-        public override PopupType Type
-        {
-            get { return PopupType.ConstructionAvailabilityPopup; }
-        }
-    }
-
 
     /// <summary>
     /// Item description popup that uses the base layout for top and bottom alignment and lays
