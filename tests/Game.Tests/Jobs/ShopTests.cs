@@ -202,7 +202,7 @@ namespace Game.Tests.Jobs
             giftCode.OnApplyClick();
             Assert.True(giftCode.ShowAlert.Value);
 
-            var button = new GameObject("QuestButton", typeof(MilitaryQuestButtonView)).GetComponent<MilitaryQuestButtonView>().Context;
+            var button = LoggedIn.Opened<MilitaryQuestButtonView>(v => true).Context;
             giftCode.GiftCode.Set("MILITARY-GIFT");
             giftCode.OnApplyClick();
             session.Until(() => LoggedIn.Opened<GiftRewardPopup>(p => p.IsOpened) != null);
