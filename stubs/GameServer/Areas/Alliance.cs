@@ -126,16 +126,22 @@ namespace GameServer.Areas
                         ["o"] = new JsonArray()
                     };
                 case "AllianceTactics.ApplyEffects":
-                    // The effects go to the alliance's note for the tournament's bonus days.
+                    // The effects go to the alliance's note for the tournament's bonus days, and
+                    // to the own alliance's tactics data, which its members read.
                     var target = Find((long)request["a"]);
                     if (!(target["note"]["te"] is JsonArray effects))
                         target["note"]["te"] = effects = new JsonArray();
+                    var ownEffects = (long)request["a"] == (long?)state.GameData["aa"]["i"] ? target["d"]["td"]["e"].AsArray() : null;
                     foreach (var effect in request["e"].AsArray())
-                        effects.Add(new JsonObject
+                    {
+                        var applied = new JsonObject
                         {
                             ["e"] = effect.DeepClone(), ["t"] = request["t"].DeepClone(), ["a"] = state.GameData["aa"]["i"].DeepClone(),
                             ["f"] = Reply.Time(DateTime.UtcNow), ["d"] = target["note"]["tb"][0]["e"].DeepClone()
-                        });
+                        };
+                        effects.Add(applied);
+                        ownEffects?.Add(applied.DeepClone());
+                    }
                     Changed(target);
                     return new JsonObject();
                 case "GetAllianceCity":

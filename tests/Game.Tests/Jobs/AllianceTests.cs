@@ -8,6 +8,7 @@ using Assets.Core.Model.Gameplay.Alliances.Commands;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay;
@@ -202,6 +203,11 @@ namespace Game.Tests.Jobs
             statistics.SortType.OnSelectItem((int)AllianceStatisticsContext.SortTypes.Power);
             session.Frames(2);
             Assert.Equal(new double[] { 1300, 500 }, statistics.StatisticsItems.Cast<MemberStatisticsItemContext>().Select(i => i.CurrentValue.Value));
+            // The Defensive tab, against last week's defence.
+            statistics.TabIndex.Set((int)TroopsKindId.Defensive);
+            session.Frames(2);
+            Assert.Equal(new double[] { 300, 100 }, statistics.StatisticsItems.Cast<MemberStatisticsItemContext>().Select(i => i.CurrentValue.Value));
+            Assert.Equal(new double[] { 100, 40 }, statistics.StatisticsItems.Cast<MemberStatisticsItemContext>().Select(i => i.ChangesValue.Value));
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
@@ -430,6 +436,12 @@ namespace Game.Tests.Jobs
             mission.Tabs.TabIndex.Set((int)AllianceMissionContext.Tab.Ratings);
             session.Frames(2);
             Assert.Equal(3, ((AllianceMissionRatings)mission.Tabs[(int)AllianceMissionContext.Tab.Ratings]).Members.Count);
+            // The info tab: a chest a step, each with the static bonus pack's prizes.
+            mission.Tabs.TabIndex.Set((int)AllianceMissionContext.Tab.MissionInfo);
+            session.Frames(2);
+            var steps = ((AllianceMissionInfoContext)mission.Tabs[(int)AllianceMissionContext.Tab.MissionInfo]).StepBonusesList;
+            Assert.Equal(3, steps.Count);
+            Assert.All(steps.Cast<AllianceMissionBonusItemContext>(), s => Assert.NotEmpty(s.Chest.Items));
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
@@ -563,7 +575,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void AppliesATacticsEffectToARivalFromTheBonuses() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void AppliesTacticsEffectsToTheOwnAllianceAndARival() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var faults = Faults();
             // The alliance header's effects: two buffs can be given, one is active.
@@ -576,7 +588,17 @@ namespace Game.Tests.Jobs
             var active = LoggedIn.Opened<AllianceEffectsPopup>(p => p.IsOpened).Context;
             Assert.True(active.IsOwnAllliance);
             Assert.Equal(1, active.BuffList.Count);
-            active.ClosePopup();
+            // Its change button opens the own alliance's buffs; one is applied.
+            active.OnChangeEffectsClick();
+            session.Frames(3);
+            var own = LoggedIn.Opened<AllianceEffectsForm>(f => f.IsOpened).Context;
+            Assert.True(own.IsPositiveEffects);
+            own.Effects.Cast<EffectItemExtendedContext>().First(e => e.Id == 2).OnIncreaseClick();
+            own.OnApplyClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "AllianceTactics.ApplyEffects"));
+            Answer(session, 0);
+            new AllianceRefreshCmd().Execute();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Tactics.GetActiveEffects(501).Any(e => e.TypeId == 2); });
             session.Frames(3);
             effects.OpenClanBonuses();
             session.Frames(3);
@@ -594,7 +616,7 @@ namespace Game.Tests.Jobs
             form.OnApplyClick();
             session.Until(() => session.Server.Requests.Any(r => r.Method == "AllianceTactics.ApplyEffects"));
             Answer(session, 0);
-            Assert.Contains("\"e\":[3]", session.Server.Requests.Single(r => r.Method == "AllianceTactics.ApplyEffects").Body);
+            Assert.Contains("\"e\":[3]", session.Server.Requests.Last(r => r.Method == "AllianceTactics.ApplyEffects").Body);
             Assert.Single(AppModel.AllianceNotes[502].ActiveTacticsEffects, e => e.TypeId == 3);
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
