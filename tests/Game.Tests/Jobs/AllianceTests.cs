@@ -16,6 +16,7 @@ using Assets.Core.Model;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.ViewModel;
+using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceCity;
@@ -36,6 +37,7 @@ using Assets.Mobile.ViewModel.Military.Controls.Embassy;
 using Assets.Mobile.ViewModel.Military.Forms.AllianceMembers;
 using Assets.Mobile.ViewModel.Military.Forms.Embassy;
 using Assets.Mobile.ViewModel.Military.Forms.Emitters;
+using Assets.Mobile.ViewModel.Military.Popups;
 using Assets.Mobile.Views.Base.Forms;
 using Assets.Mobile.Views.Base.Popups.AllianceHelp;
 using Assets.Mobile.Views.Base.Popups;
@@ -474,6 +476,12 @@ namespace Game.Tests.Jobs
             session.Frames(2);
             var technologies = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityTechnologiesTabContext;
             session.Until(() => technologies.Technologies.Count == 2);
+            // Assault drills' level 2 needs Bastions at level 1 first.
+            technologies.Technologies.Cast<AllianceCityTechnologyItemContext>().First(t => t.TechTypeId.Value == 31).OnUpgrade();
+            session.Until(() => LoggedIn.Opened<AllianceCityRequiredTechnologiesPopup>(p => p.IsOpened) != null);
+            var required = LoggedIn.Opened<AllianceCityRequiredTechnologiesPopup>(p => p.IsOpened).Context;
+            Assert.Equal(32, required.Technologies.Cast<AllianceCityRequiredTechnologyContext>().Single().TechTypeId.Value);
+            required.ClosePopup();
             technologies.Technologies.Cast<AllianceCityTechnologyItemContext>().First(t => t.TechTypeId.Value == 32).OnUpgrade();
             session.Until(() => LoggedIn.Opened<PurchaseAllianceTechnologyPointsPopup>(p => p.IsOpened) != null);
             var points = LoggedIn.Opened<PurchaseAllianceTechnologyPointsPopup>(p => p.IsOpened).Context;
@@ -539,6 +547,23 @@ namespace Game.Tests.Jobs
             // The city's info reads the city at its new place.
             AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null);
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.City.MapPos.X == 33; });
+
+            // A second move, with no teleport left, offers one for gold; the one bought waits
+            // out the moves' period (12 hours).
+            place.Set(new GlobalMapAllianceCityPlaceContext.State(new MapPos(35, 27)));
+            place.OpenMenu();
+            session.Until(() => LoggedIn.Opened<GlobalMapAllianceCityPlacePopup>(p => p.IsOpened) != null);
+            LoggedIn.Opened<GlobalMapAllianceCityPlacePopup>(p => p.IsOpened).Context.OnClick();
+            session.Until(() => LoggedIn.Opened<AllianceCityTeleportPopup>(p => p.IsOpened) != null);
+            LoggedIn.Opened<AllianceCityTeleportPopup>(p => p.IsOpened).Context.OnMove();
+            session.Until(() => LoggedIn.Opened<Popup<MilitaryTeleportationUnavailablePopupContext>>(p => p.IsOpened) != null);
+            var offer = LoggedIn.Opened<Popup<MilitaryTeleportationUnavailablePopupContext>>(p => p.IsOpened).Context;
+            Assert.Equal("Alliance city teleport", offer.Name.Value);
+            offer.BuyAndUse();
+            Confirm(session);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.BlackMarket.GetItemsCount((int)BlackMarketItemId.AllianceCityTeleport) == 1; });
+            session.Frames(10);
+            Assert.Single(session.Server.Requests, r => r.Method == "TeleportCity");
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));

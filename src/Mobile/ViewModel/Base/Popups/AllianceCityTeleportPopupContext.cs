@@ -9,6 +9,7 @@ using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Managers;
+using Assets.Mobile.ViewModel.Military.Popups;
 
 namespace Assets.Mobile.ViewModel.Base.Popups
 {
@@ -41,7 +42,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
 		public void OnMove()
 		{
-			var result = AllianceCityHelper.UseCityTeleport<TeleportationUnavailablePopupContext.State>(UseTeleport);
+			var result = AllianceCityHelper.UseCityTeleport<MilitaryTeleportationUnavailablePopupContext.State>(UseTeleport);
 			// A false result from the helper closes the popup. UseTeleport is the action the
 			// helper is given to run.
 			if (!result)

@@ -340,7 +340,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceCity
                 }
 
                 var techLvl = tech?.Level ?? 0;
-                var levelInfo = techType.GetLevelInfo(techLvl - 1);
+                var levelInfo = techType.GetLevelInfo(techLvl);
                 if (levelInfo == null)
                     return;
 
