@@ -226,18 +226,20 @@ namespace GameServer.Areas
                     break;
                 case "AllianceHelp.AddRequest":
                     // The request goes to the alliance's list; the user's own keeps its personal id.
+                    // Requested resources are kept as requested, nothing sent or arrived yet.
                     var help = Find((long)state.GameData["aa"]["i"]);
                     var requestId = help["d"]["f"]["r"].AsArray().Select(r => (long)r["i"]).DefaultIfEmpty(0).Max() + 1;
+                    var asked = input["r"] == null ? null : new JsonObject { ["r"] = input["r"].DeepClone(), ["u"] = new JsonObject(), ["c"] = new JsonObject() };
                     help["d"]["f"]["r"].AsArray().Add(new JsonObject
                     {
                         ["i"] = requestId, ["u"] = state.UserId, ["t"] = input["t"].DeepClone(), ["s"] = input["s"].DeepClone(),
-                        ["c"] = Reply.Time(DateTime.UtcNow), ["n"] = 0, ["r"] = new JsonArray(), ["o"] = input["r"]?.DeepClone()
+                        ["c"] = Reply.Time(DateTime.UtcNow), ["n"] = 0, ["r"] = new JsonArray(), ["o"] = asked
                     });
                     var own = state.GameData["aa"]["ah"].AsObject();
                     own["r"].AsArray().Add(new JsonObject
                     {
                         ["i"] = requestId, ["p"] = input["p"].DeepClone(), ["t"] = input["t"].DeepClone(), ["st"] = 1, ["im"] = input["i"].DeepClone(),
-                        ["s"] = input["s"].DeepClone(), ["c"] = Reply.Time(DateTime.UtcNow), ["r"] = new JsonArray()
+                        ["s"] = input["s"].DeepClone(), ["c"] = Reply.Time(DateTime.UtcNow), ["r"] = new JsonArray(), ["o"] = asked?.DeepClone()
                     });
                     own["n"] = (long)input["p"] + 1;
                     Changed(help);

@@ -370,7 +370,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void AsksTheAllianceForReinforcementOnceAtATime() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void AsksTheAllianceForReinforcementOnceAtATimeAndForResources() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var faults = Faults();
             var embassy = OpenEmbassy(session);
@@ -396,6 +396,18 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
             Assert.Single(session.Server.Requests, r => r.Method == "AllianceHelp.AddRequest");
+            LoggedIn.Opened<AlertPopup>(p => p.IsOpened).Context.FirstButtonClickCallback();
+
+            // Resources, read back whole by the alliance's next refresh.
+            var resources = ((AllianceHelpRequestsContext)embassy.Tabs[(int)EmbassyContext.Tab.Requests]).Resources;
+            resources.OpenPopup();
+            session.Until(() => LoggedIn.Opened<ResourcesAllianceHelpPopup>(p => p.IsOpened) != null);
+            var askResources = LoggedIn.Opened<ResourcesAllianceHelpPopup>(p => p.IsOpened).Context;
+            askResources.Money.InputSelectorValue.Set(100);
+            askResources.OnCreateClick();
+            session.Until(() => session.Server.Requests.Count(r => r.Method == "AllianceHelp.AddRequest") == 2);
+            new AllianceRefreshCmd().Execute();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Revision == 3; });
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
