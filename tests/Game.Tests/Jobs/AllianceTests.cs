@@ -30,6 +30,7 @@ using Assets.Mobile.ViewModel.Base.Forms.Embassy.Members;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 using Assets.Mobile.ViewModel.Base.Forms.GlobalEvents;
 using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
+using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base;
@@ -413,17 +414,30 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void SendingResourcesNeedsTheTransportService() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void SendsResourcesOnceTheTransportServiceIsResearched() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var faults = Faults();
-            // Without the transport service the row's button offers the technology instead.
-            Row(OpenMembers(session), 3002).OnSendResources();
+            // Without the transport service the row's button offers the technology, whose
+            // research (a minute, boosted for free) runs.
+            var members = OpenMembers(session);
+            Row(members, 3002).OnSendResources();
+            Answer(session, 0);
             session.Frames(3);
-            Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
-            Answer(session, 1);
+            var transport = (TechInfoContext)FormContext(FormType.TechInfoForm);
+            Assert.Equal(1053, transport.TechId.Value);
+            transport.OnBuyClick();
+            session.Until(() => transport.FreeBoost.Value);
+            transport.OnBoostClick();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Technologies.HasActiveTechnology(1053); });
+
+            // Then the button opens the sending form: a caravan of money goes to the ally.
+            Row(members, 3002).OnSendResources();
             session.Frames(3);
-            Assert.Null(LoggedIn.Opened<IFormState>(f => f.Type == FormType.SendResourcesForm && f.IsOpened));
-            Assert.DoesNotContain(session.Server.Requests, r => r.Method.StartsWith("Unit"));
+            var send = FormContext(FormType.SendResourcesForm);
+            ((IntProperty)send.GetType().GetField("InputSelectorValue").GetValue(send)).Set(500);
+            send.GetType().GetMethod("OnSendResources").Invoke(send, null);
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "SendUnit"));
+            Assert.Contains("\"m\":500.0", session.Server.Requests.Single(r => r.Method == "SendUnit").Body);
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
@@ -734,6 +748,15 @@ namespace Game.Tests.Jobs
             var embassy = LoggedIn.Opened<MilitaryEmbassyForm>(f => f.IsOpened).Context;
             session.Until(() => !hasAlliance || AllianceInfo(embassy).MembersQuantity.Value != null);
             return embassy;
+        }
+
+        /// <summary>
+        /// The open form's context (SendResourcesContext is internal to the game).
+        /// </summary>
+        internal static object FormContext(FormType type)
+        {
+            var form = LoggedIn.Opened<IFormState>(f => f.Type == type && f.IsOpened);
+            return form.GetType().GetProperties().Where(p => p.Name == "Context").Select(p => p.GetValue(form)).First(c => c != null);
         }
 
         internal static MilitaryAllianceInfoControl AllianceInfo(EmbassyContext embassy)
