@@ -21,6 +21,7 @@ namespace GameServer.Areas
         private const int BonusApplied = 3;
 
         private JsonObject _data;
+        private bool _userChanged;
 
         public JsonNode Answer(string method, JsonNode request, State state)
         {
@@ -51,6 +52,10 @@ namespace GameServer.Areas
                     membership["r"] = Trainee;
                     membership["t"] = true;
                     Changed(academy);
+                    // The user changed outside a user edit: its revision moves on, and its next
+                    // request gets the whole game data, the one way the client learns it.
+                    state.Revision++;
+                    _userChanged = true;
                     return new JsonObject();
                 case "AllianceMission.SetUserAllianceMissionState":
                     foreach (var mission in state.GameData["aa"]["ms"].AsArray().Where(m => (long)m["a"] == (long)request["a"] && (long)m["m"] == (long)request["m"]))
@@ -171,6 +176,11 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            if (_userChanged)
+            {
+                request["j"] = true;
+                _userChanged = false;
+            }
             var input = request["o"];
             _data = _data ?? state.Data("alliance-alliances").AsObject();
             switch (method)

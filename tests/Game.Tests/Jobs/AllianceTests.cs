@@ -275,6 +275,10 @@ namespace Game.Tests.Jobs
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.LastJoinAcademyAskTime != null; });
             Assert.Equal(new[] { "Alliance.JoinAcademy", "Alliance.RespondJoinAcademy" }, session.Server.Requests.Select(r => r.Method).Where(m => m.Contains("Academy")));
             Assert.Equal(501, (long)session.Server.State.GameData["aa"]["i"]);
+            // The user's next refresh brings the alliance to the model, a trainee of it.
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance && user.Alliance.Name == "Iron Wolves"; });
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(AllianceMemberRankId.Trainee, user.Alliance.UserRankId);
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }, WithoutAlliance));
