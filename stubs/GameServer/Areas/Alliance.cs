@@ -367,6 +367,12 @@ namespace GameServer.Areas
                 case "Alliance.CancelInvitation":
                     Remove(membership["i"].AsArray(), i => (long)i["u"] == (long)input);
                     break;
+                case "Alliance.InviteUser":
+                    // The invitation is kept with the alliance's; the answer gives it back.
+                    var invitation = new JsonObject { ["u"] = input.DeepClone(), ["i"] = state.UserId, ["d"] = Reply.Time(DateTime.UtcNow) };
+                    membership["i"].AsArray().Add(invitation);
+                    Changed(alliance);
+                    return new JsonObject { ["i"] = invitation.DeepClone() };
                 case "Alliance.UpdateSettings":
                     var appearance = gameData["a"].AsObject();
                     if (input["d"] != null)

@@ -89,7 +89,7 @@ namespace Game.Tests.Jobs
 
         /// <summary>
         /// The profile's invite button opens the virality building on its info tab, which counts
-        /// the friends the user invited; the friends tab lists them, and one is written to. The
+        /// the friends the user invited; the friends tab lists them, and one is invited into the alliance and written to. The
         /// Facebook button tries to sign in, which the sign-in service cancels.
         /// </summary>
         [Fact]
@@ -110,6 +110,9 @@ namespace Game.Tests.Jobs
             virality.Tabs.TabIndex.Set((int)ViralityContext.Tab.InvitedFriends);
             var friends = (InvitedFriendsTabContext)virality.Tabs[(int)ViralityContext.Tab.InvitedFriends];
             session.Until(() => friends.Friends.List.Select(f => f.UserNote.SectorName.Value).SequenceEqual(new[] { "Falcon", "Ironclad" }));
+            // One is invited into the alliance, the invitation kept with the alliance's.
+            friends.Friends.List[1].OnInviteToAlliance();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Membership.Invitations.Any(i => i.UserId == 2001); });
             friends.Friends.List[1].OnSendMessage();
             session.Frames(3);
             Assert.Equal(2001, LoggedIn.Opened<MailDialogForm>(f => f.IsOpened).Context.CurrentState.UserId);
