@@ -57,7 +57,7 @@ namespace Game.Tests.Jobs
         /// <summary>
         /// Writing a letter opens the contacts (the favourite first); a note on a contact is kept
         /// in the known users and goes to the server with the next request. The black list shows
-        /// the blocked players, and one taken off it leaves it.
+        /// the blocked players, whose profiles open, and one taken off it leaves it.
         /// </summary>
         [Fact]
         public void ContactsTakeANoteAndTheBlackListLetsOneGo() => Isolated.Run(() => LoggedIn.Run(session =>
@@ -94,6 +94,15 @@ namespace Game.Tests.Jobs
             Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
             Assert.Null(LoggedIn.Opened<MilitaryContactsNotePopup>(p => p.IsOpened));
             AppViewModel.Alerts.CloseAllPopups();
+
+            // The blocked player's avatar opens their profile, their character read from the server.
+            raider.User.OnAvatarClick();
+            session.Frames(3);
+            var profile = LoggedIn.Opened<AnotherUserInfoForm>(f => f.IsOpened).Context;
+            session.Until(() => profile.CharacterInventory.Name.Value == "Raider");
+            Assert.Equal("9", profile.CharacterInventory.Level.Value);
+            profile.OnBackClick();
+            session.Frames(3);
 
             raider.OnRemoveClick();
             session.Until(() => dialogs.BlackList.Count == 1);
