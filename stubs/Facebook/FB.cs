@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK's entry point (Facebook.Unity.FB): a sign-in service that is never
 // logged in. Init completes; every call that would reach Facebook answers through its callback as
-// cancelled, with no access token.
+// cancelled, with no access token; a Graph API call, which needs a logged-in user, with an error.
+// The answers come on the engine's next frame, as the SDK's do.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -9,6 +10,8 @@ namespace Facebook.Unity
 {
     public static class FB
     {
+        private const string NotLoggedIn = "The user is not logged in";
+
         public static bool IsInitialized { get; private set; }
 
         public static bool IsLoggedIn
@@ -50,12 +53,12 @@ namespace Facebook.Unity
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData = null)
         {
-            Cancel(callback);
+            Cancel(callback, NotLoggedIn);
         }
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, WWWForm formData)
         {
-            Cancel(callback);
+            Cancel(callback, NotLoggedIn);
         }
 
         public static void AppRequest(string message, IEnumerable<string> to, IEnumerable<object> filters, IEnumerable<string> excludeIds,
@@ -76,11 +79,37 @@ namespace Facebook.Unity
             Cancel(callback);
         }
 
-        private static void Cancel<T>(FacebookDelegate<T> callback) where T : IResult
+        private static void Cancel<T>(FacebookDelegate<T> callback, string error = null) where T : IResult
         {
-            if (callback != null)
+            if (callback == null)
             {
-                callback((T) (IResult) new CancelledResult());
+                return;
+            }
+            if (_answers == null)
+            {
+                var sdk = new GameObject("UnityFacebookSDKPlugin");
+                UnityEngine.Object.DontDestroyOnLoad(sdk);
+                _answers = sdk.AddComponent<Answers>();
+            }
+            _answers.Pending.Enqueue(() => callback((T) (IResult) new CancelledResult(error)));
+        }
+
+        private static Answers _answers;
+
+        /// <summary>
+        /// As the SDK's own object does, answers the calls on the engine's next frame, after the
+        /// call has returned.
+        /// </summary>
+        private class Answers : MonoBehaviour
+        {
+            public readonly Queue<Action> Pending = new Queue<Action>();
+
+            private void Update()
+            {
+                while (Pending.Count > 0)
+                {
+                    Pending.Dequeue()();
+                }
             }
         }
 

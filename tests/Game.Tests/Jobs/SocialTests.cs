@@ -89,8 +89,9 @@ namespace Game.Tests.Jobs
 
         /// <summary>
         /// The profile's invite button opens the virality building on its info tab, which counts
-        /// the friends the user invited; the friends tab lists them, and one is invited into the alliance and written to. The
-        /// Facebook button tries to sign in, which the sign-in service cancels.
+        /// the friends the user invited; the friends tab lists them, and one is invited into the
+        /// alliance and written to. The Facebook button tries to sign in and the gifts tab asks
+        /// for a permission, which the sign-in service refuses.
         /// </summary>
         [Fact]
         public void ViralityListsInvitedFriendsAndWritesToOne() => Isolated.Run(() => LoggedIn.Run(session =>
@@ -106,6 +107,9 @@ namespace Game.Tests.Jobs
             info.ConnectControl.OnFBCLick();
             session.Frames(3);
             Assert.False(info.ConnectControl.FacebookIsAuthenticated.Value);
+            // The gifts tab asks Facebook for the friends permission; refused, it returns.
+            virality.Tabs.TabIndex.Set((int)ViralityContext.Tab.Gifts);
+            session.Until(() => virality.Tabs.Index == (int)ViralityContext.Tab.ViralityInfo);
 
             virality.Tabs.TabIndex.Set((int)ViralityContext.Tab.InvitedFriends);
             var friends = (InvitedFriendsTabContext)virality.Tabs[(int)ViralityContext.Tab.InvitedFriends];
