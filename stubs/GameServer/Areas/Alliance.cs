@@ -21,6 +21,7 @@ namespace GameServer.Areas
         private const int BonusApplied = 3;
 
         private JsonObject _data;
+        private bool _userChanged;
 
         public JsonNode Answer(string method, JsonNode request, State state)
         {
@@ -51,6 +52,10 @@ namespace GameServer.Areas
                     membership["r"] = Trainee;
                     membership["t"] = true;
                     Changed(academy);
+                    // The user changed outside a user edit: its revision moves on, and its next
+                    // request gets the whole game data, the one way the client learns it.
+                    state.Revision++;
+                    _userChanged = true;
                     return new JsonObject();
                 case "AllianceMission.SetUserAllianceMissionState":
                     foreach (var mission in state.GameData["aa"]["ms"].AsArray().Where(m => (long)m["a"] == (long)request["a"] && (long)m["m"] == (long)request["m"]))
@@ -126,16 +131,22 @@ namespace GameServer.Areas
                         ["o"] = new JsonArray()
                     };
                 case "AllianceTactics.ApplyEffects":
-                    // The effects go to the alliance's note for the tournament's bonus days.
+                    // The effects go to the alliance's note for the tournament's bonus days, and
+                    // to the own alliance's tactics data, which its members read.
                     var target = Find((long)request["a"]);
                     if (!(target["note"]["te"] is JsonArray effects))
                         target["note"]["te"] = effects = new JsonArray();
+                    var ownEffects = (long)request["a"] == (long?)state.GameData["aa"]["i"] ? target["d"]["td"]["e"].AsArray() : null;
                     foreach (var effect in request["e"].AsArray())
-                        effects.Add(new JsonObject
+                    {
+                        var applied = new JsonObject
                         {
                             ["e"] = effect.DeepClone(), ["t"] = request["t"].DeepClone(), ["a"] = state.GameData["aa"]["i"].DeepClone(),
                             ["f"] = Reply.Time(DateTime.UtcNow), ["d"] = target["note"]["tb"][0]["e"].DeepClone()
-                        });
+                        };
+                        effects.Add(applied);
+                        ownEffects?.Add(applied.DeepClone());
+                    }
                     Changed(target);
                     return new JsonObject();
                 case "GetAllianceCity":
@@ -165,6 +176,11 @@ namespace GameServer.Areas
 
         public JsonNode Edit(string method, JsonObject request, State state)
         {
+            if (_userChanged)
+            {
+                request["j"] = true;
+                _userChanged = false;
+            }
             var input = request["o"];
             _data = _data ?? state.Data("alliance-alliances").AsObject();
             switch (method)
@@ -220,18 +236,20 @@ namespace GameServer.Areas
                     break;
                 case "AllianceHelp.AddRequest":
                     // The request goes to the alliance's list; the user's own keeps its personal id.
+                    // Requested resources are kept as requested, nothing sent or arrived yet.
                     var help = Find((long)state.GameData["aa"]["i"]);
                     var requestId = help["d"]["f"]["r"].AsArray().Select(r => (long)r["i"]).DefaultIfEmpty(0).Max() + 1;
+                    var asked = input["r"] == null ? null : new JsonObject { ["r"] = input["r"].DeepClone(), ["u"] = new JsonObject(), ["c"] = new JsonObject() };
                     help["d"]["f"]["r"].AsArray().Add(new JsonObject
                     {
                         ["i"] = requestId, ["u"] = state.UserId, ["t"] = input["t"].DeepClone(), ["s"] = input["s"].DeepClone(),
-                        ["c"] = Reply.Time(DateTime.UtcNow), ["n"] = 0, ["r"] = new JsonArray(), ["o"] = input["r"]?.DeepClone()
+                        ["c"] = Reply.Time(DateTime.UtcNow), ["n"] = 0, ["r"] = new JsonArray(), ["o"] = asked
                     });
                     var own = state.GameData["aa"]["ah"].AsObject();
                     own["r"].AsArray().Add(new JsonObject
                     {
                         ["i"] = requestId, ["p"] = input["p"].DeepClone(), ["t"] = input["t"].DeepClone(), ["st"] = 1, ["im"] = input["i"].DeepClone(),
-                        ["s"] = input["s"].DeepClone(), ["c"] = Reply.Time(DateTime.UtcNow), ["r"] = new JsonArray()
+                        ["s"] = input["s"].DeepClone(), ["c"] = Reply.Time(DateTime.UtcNow), ["r"] = new JsonArray(), ["o"] = asked?.DeepClone()
                     });
                     own["n"] = (long)input["p"] + 1;
                     Changed(help);
@@ -349,6 +367,12 @@ namespace GameServer.Areas
                 case "Alliance.CancelInvitation":
                     Remove(membership["i"].AsArray(), i => (long)i["u"] == (long)input);
                     break;
+                case "Alliance.InviteUser":
+                    // The invitation is kept with the alliance's; the answer gives it back.
+                    var invitation = new JsonObject { ["u"] = input.DeepClone(), ["i"] = state.UserId, ["d"] = Reply.Time(DateTime.UtcNow) };
+                    membership["i"].AsArray().Add(invitation);
+                    Changed(alliance);
+                    return new JsonObject { ["i"] = invitation.DeepClone() };
                 case "Alliance.UpdateSettings":
                     var appearance = gameData["a"].AsObject();
                     if (input["d"] != null)

@@ -8,6 +8,7 @@ using Assets.Core.Model.Gameplay.Alliances.Commands;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay;
@@ -15,6 +16,7 @@ using Assets.Core.Model;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.ViewModel;
+using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Map;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceBroadcastMessage;
 using Assets.Mobile.ViewModel.Base.Forms.AllianceCity;
@@ -28,6 +30,7 @@ using Assets.Mobile.ViewModel.Base.Forms.Embassy.Members;
 using Assets.Mobile.ViewModel.Base.Forms.Embassy;
 using Assets.Mobile.ViewModel.Base.Forms.GlobalEvents;
 using Assets.Mobile.ViewModel.Base.Forms.RanksPermissions;
+using Assets.Mobile.ViewModel.Base.Forms.TechInfo;
 using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Base;
@@ -35,6 +38,7 @@ using Assets.Mobile.ViewModel.Military.Controls.Embassy;
 using Assets.Mobile.ViewModel.Military.Forms.AllianceMembers;
 using Assets.Mobile.ViewModel.Military.Forms.Embassy;
 using Assets.Mobile.ViewModel.Military.Forms.Emitters;
+using Assets.Mobile.ViewModel.Military.Popups;
 using Assets.Mobile.Views.Base.Forms;
 using Assets.Mobile.Views.Base.Popups.AllianceHelp;
 using Assets.Mobile.Views.Base.Popups;
@@ -202,6 +206,11 @@ namespace Game.Tests.Jobs
             statistics.SortType.OnSelectItem((int)AllianceStatisticsContext.SortTypes.Power);
             session.Frames(2);
             Assert.Equal(new double[] { 1300, 500 }, statistics.StatisticsItems.Cast<MemberStatisticsItemContext>().Select(i => i.CurrentValue.Value));
+            // The Defensive tab, against last week's defence.
+            statistics.TabIndex.Set((int)TroopsKindId.Defensive);
+            session.Frames(2);
+            Assert.Equal(new double[] { 300, 100 }, statistics.StatisticsItems.Cast<MemberStatisticsItemContext>().Select(i => i.CurrentValue.Value));
+            Assert.Equal(new double[] { 100, 40 }, statistics.StatisticsItems.Cast<MemberStatisticsItemContext>().Select(i => i.ChangesValue.Value));
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
@@ -266,6 +275,10 @@ namespace Game.Tests.Jobs
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.LastJoinAcademyAskTime != null; });
             Assert.Equal(new[] { "Alliance.JoinAcademy", "Alliance.RespondJoinAcademy" }, session.Server.Requests.Select(r => r.Method).Where(m => m.Contains("Academy")));
             Assert.Equal(501, (long)session.Server.State.GameData["aa"]["i"]);
+            // The user's next refresh brings the alliance to the model, a trainee of it.
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.HasAlliance && user.Alliance.Name == "Iron Wolves"; });
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(AllianceMemberRankId.Trainee, user.Alliance.UserRankId);
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }, WithoutAlliance));
@@ -362,7 +375,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void AsksTheAllianceForReinforcementOnceAtATime() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void AsksTheAllianceForReinforcementOnceAtATimeAndForResources() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var faults = Faults();
             var embassy = OpenEmbassy(session);
@@ -388,22 +401,47 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
             Assert.Single(session.Server.Requests, r => r.Method == "AllianceHelp.AddRequest");
+            LoggedIn.Opened<AlertPopup>(p => p.IsOpened).Context.FirstButtonClickCallback();
+
+            // Resources, read back whole by the alliance's next refresh.
+            var resources = ((AllianceHelpRequestsContext)embassy.Tabs[(int)EmbassyContext.Tab.Requests]).Resources;
+            resources.OpenPopup();
+            session.Until(() => LoggedIn.Opened<ResourcesAllianceHelpPopup>(p => p.IsOpened) != null);
+            var askResources = LoggedIn.Opened<ResourcesAllianceHelpPopup>(p => p.IsOpened).Context;
+            askResources.Money.InputSelectorValue.Set(100);
+            askResources.OnCreateClick();
+            session.Until(() => session.Server.Requests.Count(r => r.Method == "AllianceHelp.AddRequest") == 2);
+            new AllianceRefreshCmd().Execute();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Revision == 3; });
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
 
         [Fact]
-        public void SendingResourcesNeedsTheTransportService() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void SendsResourcesOnceTheTransportServiceIsResearched() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var faults = Faults();
-            // Without the transport service the row's button offers the technology instead.
-            Row(OpenMembers(session), 3002).OnSendResources();
+            // Without the transport service the row's button offers the technology, whose
+            // research (a minute, boosted for free) runs.
+            var members = OpenMembers(session);
+            Row(members, 3002).OnSendResources();
+            Answer(session, 0);
             session.Frames(3);
-            Assert.NotNull(LoggedIn.Opened<AlertPopup>(p => p.IsOpened));
-            Answer(session, 1);
+            var transport = (TechInfoContext)FormContext(FormType.TechInfoForm);
+            Assert.Equal(1053, transport.TechId.Value);
+            transport.OnBuyClick();
+            session.Until(() => transport.FreeBoost.Value);
+            transport.OnBoostClick();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Technologies.HasActiveTechnology(1053); });
+
+            // Then the button opens the sending form: a caravan of money goes to the ally.
+            Row(members, 3002).OnSendResources();
             session.Frames(3);
-            Assert.Null(LoggedIn.Opened<IFormState>(f => f.Type == FormType.SendResourcesForm && f.IsOpened));
-            Assert.DoesNotContain(session.Server.Requests, r => r.Method.StartsWith("Unit"));
+            var send = FormContext(FormType.SendResourcesForm);
+            ((IntProperty)send.GetType().GetField("InputSelectorValue").GetValue(send)).Set(500);
+            send.GetType().GetMethod("OnSendResources").Invoke(send, null);
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "SendUnit"));
+            Assert.Contains("\"m\":500.0", session.Server.Requests.Single(r => r.Method == "SendUnit").Body);
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
@@ -430,6 +468,12 @@ namespace Game.Tests.Jobs
             mission.Tabs.TabIndex.Set((int)AllianceMissionContext.Tab.Ratings);
             session.Frames(2);
             Assert.Equal(3, ((AllianceMissionRatings)mission.Tabs[(int)AllianceMissionContext.Tab.Ratings]).Members.Count);
+            // The info tab: a chest a step, each with the static bonus pack's prizes.
+            mission.Tabs.TabIndex.Set((int)AllianceMissionContext.Tab.MissionInfo);
+            session.Frames(2);
+            var steps = ((AllianceMissionInfoContext)mission.Tabs[(int)AllianceMissionContext.Tab.MissionInfo]).StepBonusesList;
+            Assert.Equal(3, steps.Count);
+            Assert.All(steps.Cast<AllianceMissionBonusItemContext>(), s => Assert.NotEmpty(s.Chest.Items));
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
@@ -462,6 +506,12 @@ namespace Game.Tests.Jobs
             session.Frames(2);
             var technologies = LoggedIn.Opened<AllianceCityInfoForm>(f => f.IsOpened).Context.AllianceCityTechnologiesTabContext;
             session.Until(() => technologies.Technologies.Count == 2);
+            // Assault drills' level 2 needs Bastions at level 1 first.
+            technologies.Technologies.Cast<AllianceCityTechnologyItemContext>().First(t => t.TechTypeId.Value == 31).OnUpgrade();
+            session.Until(() => LoggedIn.Opened<AllianceCityRequiredTechnologiesPopup>(p => p.IsOpened) != null);
+            var required = LoggedIn.Opened<AllianceCityRequiredTechnologiesPopup>(p => p.IsOpened).Context;
+            Assert.Equal(32, required.Technologies.Cast<AllianceCityRequiredTechnologyContext>().Single().TechTypeId.Value);
+            required.ClosePopup();
             technologies.Technologies.Cast<AllianceCityTechnologyItemContext>().First(t => t.TechTypeId.Value == 32).OnUpgrade();
             session.Until(() => LoggedIn.Opened<PurchaseAllianceTechnologyPointsPopup>(p => p.IsOpened) != null);
             var points = LoggedIn.Opened<PurchaseAllianceTechnologyPointsPopup>(p => p.IsOpened).Context;
@@ -527,6 +577,23 @@ namespace Game.Tests.Jobs
             // The city's info reads the city at its new place.
             AppViewModel.Forms.Open(FormType.AllianceCityInfoForm, null);
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.City.MapPos.X == 33; });
+
+            // A second move, with no teleport left, offers one for gold; the one bought waits
+            // out the moves' period (12 hours).
+            place.Set(new GlobalMapAllianceCityPlaceContext.State(new MapPos(35, 27)));
+            place.OpenMenu();
+            session.Until(() => LoggedIn.Opened<GlobalMapAllianceCityPlacePopup>(p => p.IsOpened) != null);
+            LoggedIn.Opened<GlobalMapAllianceCityPlacePopup>(p => p.IsOpened).Context.OnClick();
+            session.Until(() => LoggedIn.Opened<AllianceCityTeleportPopup>(p => p.IsOpened) != null);
+            LoggedIn.Opened<AllianceCityTeleportPopup>(p => p.IsOpened).Context.OnMove();
+            session.Until(() => LoggedIn.Opened<Popup<MilitaryTeleportationUnavailablePopupContext>>(p => p.IsOpened) != null);
+            var offer = LoggedIn.Opened<Popup<MilitaryTeleportationUnavailablePopupContext>>(p => p.IsOpened).Context;
+            Assert.Equal("Alliance city teleport", offer.Name.Value);
+            offer.BuyAndUse();
+            Confirm(session);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.BlackMarket.GetItemsCount((int)BlackMarketItemId.AllianceCityTeleport) == 1; });
+            session.Frames(10);
+            Assert.Single(session.Server.Requests, r => r.Method == "TeleportCity");
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));
@@ -563,7 +630,7 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
-        public void AppliesATacticsEffectToARivalFromTheBonuses() => Isolated.Run(() => LoggedIn.Run(session =>
+        public void AppliesTacticsEffectsToTheOwnAllianceAndARival() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var faults = Faults();
             // The alliance header's effects: two buffs can be given, one is active.
@@ -576,7 +643,17 @@ namespace Game.Tests.Jobs
             var active = LoggedIn.Opened<AllianceEffectsPopup>(p => p.IsOpened).Context;
             Assert.True(active.IsOwnAllliance);
             Assert.Equal(1, active.BuffList.Count);
-            active.ClosePopup();
+            // Its change button opens the own alliance's buffs; one is applied.
+            active.OnChangeEffectsClick();
+            session.Frames(3);
+            var own = LoggedIn.Opened<AllianceEffectsForm>(f => f.IsOpened).Context;
+            Assert.True(own.IsPositiveEffects);
+            own.Effects.Cast<EffectItemExtendedContext>().First(e => e.Id == 2).OnIncreaseClick();
+            own.OnApplyClick();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "AllianceTactics.ApplyEffects"));
+            Answer(session, 0);
+            new AllianceRefreshCmd().Execute();
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.Tactics.GetActiveEffects(501).Any(e => e.TypeId == 2); });
             session.Frames(3);
             effects.OpenClanBonuses();
             session.Frames(3);
@@ -594,7 +671,7 @@ namespace Game.Tests.Jobs
             form.OnApplyClick();
             session.Until(() => session.Server.Requests.Any(r => r.Method == "AllianceTactics.ApplyEffects"));
             Answer(session, 0);
-            Assert.Contains("\"e\":[3]", session.Server.Requests.Single(r => r.Method == "AllianceTactics.ApplyEffects").Body);
+            Assert.Contains("\"e\":[3]", session.Server.Requests.Last(r => r.Method == "AllianceTactics.ApplyEffects").Body);
             Assert.Single(AppModel.AllianceNotes[502].ActiveTacticsEffects, e => e.TypeId == 3);
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
@@ -675,6 +752,15 @@ namespace Game.Tests.Jobs
             var embassy = LoggedIn.Opened<MilitaryEmbassyForm>(f => f.IsOpened).Context;
             session.Until(() => !hasAlliance || AllianceInfo(embassy).MembersQuantity.Value != null);
             return embassy;
+        }
+
+        /// <summary>
+        /// The open form's context (SendResourcesContext is internal to the game).
+        /// </summary>
+        internal static object FormContext(FormType type)
+        {
+            var form = LoggedIn.Opened<IFormState>(f => f.Type == type && f.IsOpened);
+            return form.GetType().GetProperties().Where(p => p.Name == "Context").Select(p => p.GetValue(form)).First(c => c != null);
         }
 
         internal static MilitaryAllianceInfoControl AllianceInfo(EmbassyContext embassy)
