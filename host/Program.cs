@@ -1,8 +1,8 @@
 // The start: plays the engine's part for the game client, and no more. It builds the startup scene
 // (the `_AppView` object with AppView and the managers its serialized fields name) and, when the
-// program loads it, the main scene's root view; sets the scene list, runs the engine stand-in's frame
-// loop and prints what happens: the engine's log, the loading stages the program raises and the
-// scenes it switches to. It runs until the program quits, or for the frames or seconds given.
+// program loads it, the main scene's root view and HUD views; sets the scene list, runs the engine
+// stand-in's frame loop and prints what happens: the engine's log, the loading stages the program
+// raises and the scenes it switches to. It runs until the program quits, or for the frames or seconds given.
 //
 // Usage: Host [--port N] [--frames N] [--seconds S] [--fps N]
 //   --port N     the auth server's port on 127.0.0.1 (also GAME_AUTH_PORT); by default the address
@@ -158,13 +158,28 @@ public static class Program
     }
 
     /// <summary>
+    /// The main scene's HUD: the views that sit in the scene beside its root view and make their
+    /// own contexts as they wake (the quest button, the navigation, the notifications, the map's
+    /// navigation with the action panel it holds, the header's level and resources).
+    /// </summary>
+    private static readonly string[] Hud =
+    {
+        "Assets.Mobile.Views.Military.Controls.MainScene.MilitaryQuestButtonView",
+        "Assets.Mobile.Views.Military.Controls.MainScene.MilitaryMainNavigationView",
+        "Assets.Mobile.Views.Military.Controls.MainScene.MilitaryNotificationView",
+        "Assets.Mobile.Views.Military.Controls.MainScene.MilitaryGlobalMapNavigationView",
+        "Assets.Mobile.Views.Base.Controls.UserLevelControl",
+        "Assets.Mobile.Views.Base.Controls.HeaderResourcesView"
+    };
+
+    /// <summary>
     /// The scene that the program loads, built before the program hears of the load (the engine
     /// wakes a scene's objects first). The main scene's root object holds the flavour's main scene
     /// view; the intro scene, where a login that waits for the user's choice stays, holds the
     /// flavour's intro view (its context's commands continue the login); the loading scene, where
     /// the login's popups open, holds the flavour's loading view (the login's stages and
     /// progress). Each holds the layer manager's root (LayerManagerRoot), blank, which the forms
-    /// and popups hang under.
+    /// and popups hang under; the main scene then its HUD views, each on a root object of its own.
     /// </summary>
     private static void BuildMainScene(Scene scene, LoadSceneMode mode)
     {
@@ -175,6 +190,9 @@ public static class Program
         var layersRoot = GameType("Assets.Core.Views.UnityUI.Extensions.Navigation.LayerManagerRoot");
         if (layersRoot != null)
             new GameObject(layersRoot.Name, layersRoot);
+        if (scene.name == "Main")
+            foreach (var hud in Hud.Select(GameType).Where(t => t != null))
+                BuildRoot(hud.Name, hud, true);
     }
 
     /// <summary>
@@ -243,13 +261,14 @@ public static class Program
 
     /// <summary>
     /// A root object holding the view; each component its serialized fields name sits on a child
-    /// object, and the fields are filled, as the scene file would, before the objects wake.
+    /// object (with objects, each game object they name too), and the fields are filled, as the
+    /// scene file would, before the objects wake.
     /// </summary>
-    private static Component BuildRoot(string name, Type viewType)
+    private static Component BuildRoot(string name, Type viewType, bool objects = false)
     {
         var root = new GameObject(name);
         root.SetActive(false);
-        var view = Fill(root, viewType);
+        var view = Fill(root, viewType, objects);
         root.SetActive(true);
         Print("host", "built " + name + " (" + viewType.FullName + ")");
         return view;
@@ -257,9 +276,9 @@ public static class Program
 
     /// <summary>
     /// Adds the view to the inactive object and a blank child component for each component its
-    /// serialized fields name.
+    /// serialized fields name (with objects, a blank child object for each game object they name).
     /// </summary>
-    private static Component Fill(GameObject root, Type viewType)
+    private static Component Fill(GameObject root, Type viewType, bool objects = false)
     {
         var view = root.AddComponent(viewType);
 
@@ -267,6 +286,13 @@ public static class Program
         {
             foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
+                if (objects && field.FieldType == typeof(GameObject) && (field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                {
+                    var blank = new GameObject(field.Name);
+                    blank.transform.SetParent(root.transform);
+                    field.SetValue(view, blank);
+                    continue;
+                }
                 if (!typeof(Component).IsAssignableFrom(field.FieldType) || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
                     continue;
                 var type = Concrete(field.FieldType);

@@ -15,6 +15,8 @@ using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Military.Forms.Authorization;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Popups;
+using Assets.Mobile.Views.Base.Controls;
+using Assets.Mobile.Views.Military.Controls.MainScene;
 using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.Views.Military.Controls.LoadingScene;
 using Game.Tests.Start;
@@ -147,7 +149,7 @@ namespace Game.Tests.Jobs
             Assert.Contains(levelUp.OpenedFeatures.List, f => f.SceneObjectTypId.Value == opened.UnlockedFeature.SceneObjectTypId.Value);
 
             // The header's level control opens what each level unlocks.
-            new UserLevelControlContext().OnOpenLevelsInfo();
+            LoggedIn.Opened<UserLevelControl>(v => true).Context.OnOpenLevelsInfo();
             session.Until(() => Form<PlayerLevelsInfoContext>(FormType.PlayerLevelsInfoForm) != null);
             var levels = Form<PlayerLevelsInfoContext>(FormType.PlayerLevelsInfoForm);
             Assert.Equal(2, levels.Level.Value);
@@ -392,6 +394,17 @@ namespace Game.Tests.Jobs
             Assert.Equal(new Assets.Core.Model.Gameplay.Map.MapPosStruct(100, 100), mainScene.GlobalMap.CurrentPosition.Value);
             AppViewModel<MainSceneManager>.Impl.OpenSector();
             session.Until(() => mainScene.SectorActive && mainScene.Sector.Enabled && !mainScene.GlobalMap.Enabled);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void MainScene_TheHudViewsMakeTheirContexts() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The header, the level control and the notifications, as the host places them in the scene.
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(user.Resources.Raw.GoldMoney.ToString(), LoggedIn.Opened<HeaderResourcesView>(v => true).Context.Resources.GoldMoney.Value.Value);
+            Assert.Equal("0/100", LoggedIn.Opened<UserLevelControl>(v => true).Context.Experience.Value);
+            Assert.Same(AppViewModel<MainSceneManager>.Impl.Context.Notifications, LoggedIn.Opened<MilitaryNotificationView>(v => true).Context);
             Assert.Empty(session.Errors);
         }));
 

@@ -27,7 +27,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void QuestListDetailsAndReward() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            var button = new GameObject("QuestButton", typeof(MilitaryQuestButtonView)).GetComponent<MilitaryQuestButtonView>().Context;
+            var button = LoggedIn.Opened<MilitaryQuestButtonView>(v => true).Context;
             session.Frames(2);
             Assert.Equal(1, button.Amount.Value);
 
@@ -79,7 +79,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void SideMissionFromTheQuestList() => Isolated.Run(() => LoggedIn.Run(WithStoryQuest, session =>
         {
-            var button = new GameObject("QuestButton", typeof(MilitaryQuestButtonView)).GetComponent<MilitaryQuestButtonView>().Context;
+            var button = LoggedIn.Opened<MilitaryQuestButtonView>(v => true).Context;
             session.Frames(2);
             button.OnClick();
             session.Frames(3);

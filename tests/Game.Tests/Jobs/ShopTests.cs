@@ -35,7 +35,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void BankPurchaseEndsUnpaid() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            var header = new GameObject("Header", typeof(HeaderResourcesView)).GetComponent<HeaderResourcesView>().Context;
+            var header = LoggedIn.Opened<HeaderResourcesView>(v => true).Context;
             header.OnBank();
             session.Until(() => LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened) != null);
             var bank = LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened).Context;
@@ -76,7 +76,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void ExperienceBoughtForTheNextLevel() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            new GameObject("Level", typeof(UserLevelControl)).GetComponent<UserLevelControl>().Context.OnBuyLevelUp();
+            LoggedIn.Opened<UserLevelControl>(v => true).Context.OnBuyLevelUp();
             session.Frames(3);
             var popup = LoggedIn.Opened<PurchaseLevelUpPopup>(p => p.IsOpened).Context;
             Assert.Equal(100, popup.RequiredExperience.Value);
@@ -151,7 +151,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void TreasureBoxShowsTheDiscountPack() => Isolated.Run(() => LoggedIn.Run(WithTreasureAndDiscount, session =>
         {
-            new GameObject("Header", typeof(HeaderResourcesView)).GetComponent<HeaderResourcesView>().Context.OnBank();
+            LoggedIn.Opened<HeaderResourcesView>(v => true).Context.OnBank();
             session.Until(() => LoggedIn.Opened<MilitaryTreasureBoxForm>(f => f.IsOpened) != null);
             var box = LoggedIn.Opened<MilitaryTreasureBoxForm>(f => f.IsOpened).Context;
             session.Until(() => session.Server.Requests.Any(r => r.Method == "MarkOfferRead"));
@@ -171,7 +171,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void FirstDepositPackFromTheBank() => Isolated.Run(() => LoggedIn.Run(WithFirstDepositPacks, session =>
         {
-            new GameObject("Header", typeof(HeaderResourcesView)).GetComponent<HeaderResourcesView>().Context.OnBank();
+            LoggedIn.Opened<HeaderResourcesView>(v => true).Context.OnBank();
             session.Until(() => LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened) != null);
             var bank = LoggedIn.Opened<MilitaryBankForm>(f => f.IsOpened).Context;
             session.Frames(3);
@@ -327,7 +327,7 @@ namespace Game.Tests.Jobs
         /// </summary>
         private static object OpenBlackMarket(LoggedIn session, int tab)
         {
-            new GameObject("Navigation", typeof(MilitaryMainNavigationView)).GetComponent<MilitaryMainNavigationView>().Context.OnShowBlackMarketClick();
+            LoggedIn.Opened<MilitaryMainNavigationView>(v => true).Context.OnShowBlackMarketClick();
             session.Until(() => LoggedIn.Opened<MilitaryBlackMarketForm>(f => f.IsOpened) != null);
             return Tab<object>(session, tab);
         }
