@@ -172,7 +172,7 @@ namespace Game.Tests.Jobs
 
             Assert.Contains("\"n\":true", session.Server.Requests.Single(r => r.Method == "ConnectToGlobalId").Body);
             Assert.Equal("commander@example.com", AppModel.Auth.GetCurrent().GlobalCredentials.Email);
-            Assert.False(AppModel.Settings.SocialUser.Data.IsApproved);
+            Assert.False(profile.IsApproved);
 
             // The unconfirmed account's profile sends the confirmation again and links to a new password.
             Alert().FirstButtonClickCallback();

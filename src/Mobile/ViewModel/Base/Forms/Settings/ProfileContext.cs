@@ -79,7 +79,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
             IsAuthorized.Set(isAauthorized);
             // An unauthorized user counts as approved, so IsApproved is false only for an
             // authorized account whose social data is not approved.
-            IsApproved.Set(!isAauthorized || user.RawSocialData.IsApproved);
+            IsApproved.Set(!isAauthorized || AppModel.Settings.SocialUser.Data.IsApproved);
 
             FacebookInited.Set(AppModel.Social.Facebook.IsInited);
             // This reads IsAuthorized after it is set above, so these lines must keep their order.
