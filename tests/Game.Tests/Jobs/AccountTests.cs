@@ -13,10 +13,12 @@ using Assets.Mobile.ViewModel.Base.Managers;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Military.Forms.Authorization;
+using Assets.Mobile.ViewModel.Military.Forms.Quests;
 using Assets.Mobile.ViewModel.Military.Forms.UserInfo;
 using Assets.Mobile.ViewModel.Military.Popups;
 using Assets.Mobile.Views.Base.Controls;
 using Assets.Mobile.Views.Military.Controls.MainScene;
+using Assets.Mobile.Views.Military.Forms;
 using Assets.Mobile.Views.Base.Popups;
 using Assets.Mobile.Views.Military.Controls.LoadingScene;
 using Game.Tests.Start;
@@ -65,6 +67,19 @@ namespace Game.Tests.Jobs
             options.GiftCode.OnApplyClick();
             session.Until(() => !options.GiftCode.IsAvailable);
             Assert.Equal("\"NOSUCHCODE\"", System.Text.Json.Nodes.JsonNode.Parse(session.Server.Requests.Single(r => r.Method == "Gift.ApplyCode").Body)["o"].ToJsonString());
+        }));
+
+        [Fact]
+        public void Settings_OpenFromTheGuestsAccountQuest() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The quest list's "create a global account" quest goes to the settings' profile.
+            LoggedIn.Opened<MilitaryQuestButtonView>(v => true).Context.OnClick();
+            session.Until(() => LoggedIn.Opened<MilitaryQuestsForm>(f => f.IsOpened) != null);
+            var quests = LoggedIn.Opened<MilitaryQuestsForm>(f => f.IsOpened).Context.QuestsCollection.List;
+            ((MilitaryQuestItemContext)quests.Single(q => q.QuestPrototypeId.Value == 215000)).QuestTransfer.Value.ClickTransfer();
+            session.Until(() => Form<SettingsContext>(FormType.SettingsForm) != null);
+            Assert.Equal((int)SettingsContext.Tab.Profile, Form<SettingsContext>(FormType.SettingsForm).Tabs.Index);
+            Assert.Empty(session.Errors);
         }));
 
         [Fact]

@@ -35,7 +35,7 @@ namespace Game.Tests.Jobs
             session.Frames(3);
             var quests = LoggedIn.Opened<MilitaryQuestsForm>(f => f.IsOpened).Context;
             Assert.Equal(1001, quests.RecommendedQuest.Value.QuestPrototypeId.Value);
-            Assert.Equal(new[] { 1002, 1003 }, quests.QuestsCollection.List.Select(q => q.QuestPrototypeId.Value));
+            Assert.Equal(new[] { 1002, 1003, 215000 }, quests.QuestsCollection.List.Select(q => q.QuestPrototypeId.Value));
 
             quests.QuestsCollection.List.First(q => q.QuestPrototypeId.Value == 1003).OnOpenQuestInfo();
             session.Frames(3);
