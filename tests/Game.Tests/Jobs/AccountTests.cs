@@ -372,14 +372,14 @@ namespace Game.Tests.Jobs
         [Fact]
         public void Alerts_ShowTheServersFaultAndACountdown() => Isolated.Run(() => LoggedIn.Run(session =>
         {
-            // A command that the server refuses: its fault comes up in the error popup, the
-            // rename is undone and the popup's context shows the refusal.
+            // A command that the server refuses with a fault of no known code: the error popup
+            // says that it went wrong, the rename is undone and the popup's context shows the refusal.
             session.Server.Rewrite = (method, reply) => method == "SetSectorNameForItem" ? GameServer.Reply.Fault("Name refused") : reply;
             var changeName = session.OpenPopup<MilitaryChangeNamePopupContext>(PopupType.ChangeNamePopup).ChangeName;
             changeName.NewName.Set("Ironside");
             changeName.OnUseItem();
             session.Until(() => Popup<ErrorPopupContext>(PopupType.ErrorPopup) != null);
-            Assert.Equal("Name refused", Popup<ErrorPopupContext>(PopupType.ErrorPopup).Message.Value);
+            Assert.Equal("Something went wrong. Please try again.", Popup<ErrorPopupContext>(PopupType.ErrorPopup).Message.Value);
             Assert.True(changeName.IsAlreadyUsed);
             using (var user = AppModel.ReadUser())
                 Assert.Equal("Outpost", user.Sector.Name);

@@ -91,6 +91,32 @@ namespace Game.Tests.Jobs
         }));
 
         /// <summary>
+        /// The ticket list, filtered on all categories, shows a ticket of the desk's second
+        /// category.
+        /// </summary>
+        [Fact]
+        public void SupportListsATicketOfAnotherCategory() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            Help(session).OnAsk();
+            session.Frames(3);
+            var support = LoggedIn.Opened<SupportForm>(f => f.IsOpened).Context;
+            session.Until(() => support.Inited.Value);
+            support.CreateTicket();
+            session.Frames(3);
+            var manager = Current<SupportTicketsManagerContext>(FormType.SupportTicketsManagerForm);
+            manager.TicketCategories.List[1].OnClick();
+            session.Frames(3);
+            manager = Current<SupportTicketsManagerContext>(FormType.SupportTicketsManagerForm);
+            manager.Theme.Set("Map does not scroll");
+            manager.Description.Set("The map stops at the border.");
+            manager.OnSend();
+            session.Until(() => AppViewModel.KayakoSupport.Tickets.Count == 1);
+            session.Frames(3);
+            Assert.Equal("Map does not scroll", Assert.Single(support.Items.List).Title.Value);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
         /// The settings form on its help page, as the settings' tabs show it.
         /// </summary>
         private static HelpContext Help(LoggedIn session)
