@@ -430,7 +430,8 @@ namespace Game.Tests.Jobs
             var transport = (TechInfoContext)FormContext(FormType.TechInfoForm);
             Assert.Equal(1053, transport.TechId.Value);
             transport.OnBuyClick();
-            session.Until(() => transport.FreeBoost.Value);
+            // Boosted once the research runs on the server (its answer gives the research's id and times).
+            session.Until(() => { using (var user = AppModel.ReadUser()) return transport.FreeBoost.Value && user.Technologies[1053].Id > 0; });
             transport.OnBoostClick();
             session.Until(() => { using (var user = AppModel.ReadUser()) return user.Technologies.HasActiveTechnology(1053); });
 
