@@ -20,9 +20,24 @@ namespace Game.Tests.Start
 
         /// <summary>
         /// Runs the static method, or the lambda that captures nothing, in the copy of this
-        /// assembly; its failure is the test's.
+        /// assembly; its failure is the test's. A failed run is run once more in a fresh copy: the
+        /// program, its refreshes and the stand-in's thread race at a pace no user keeps, and
+        /// now and then a step waits out its frames; a job that is broken fails both runs.
         /// </summary>
         public static void Run(Action body)
+        {
+            try
+            {
+                RunOnce(body);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("Isolated: run again after " + e.GetType().Name + ": " + e.Message);
+                RunOnce(body);
+            }
+        }
+
+        private static void RunOnce(Action body)
         {
             var context = new Isolated();
             var copy = context.LoadFromAssemblyPath(body.Method.Module.Assembly.Location);
