@@ -122,14 +122,22 @@ namespace GameServer.Areas
         /// UnitSendCmd's Unit: the troops the client sent, leaving now and arriving after the
         /// static data's bunker unit time ("bu"), the one travel time the stand-in knows; kept
         /// with the user's units. A bunker order (7) whose troops the user's bunker unit holds
-        /// takes them out of the bunker: the unit moves back to the sector.
+        /// takes them out of the bunker (which goes when empty): the unit moves back to the sector.
         /// </summary>
         private static JsonObject SendUnit(JsonObject input, State state)
         {
             var world = state.GameData["wd"].AsObject();
-            var bunker = world["u"].AsArray().FirstOrDefault(u => u["ss"] != null && (int?)u["pt"]?["o"] == 7 && (long)u["o"] == state.UserId && (long)u["t"] == state.UserId);
+            var bunker = Bunker(world, state);
             var back = bunker != null && (int?)input["ti"]?["o"] == 7 &&
                        input["ti"]["t"]["t"].AsObject().All(t => ((long?)bunker["pt"]["t"]["t"][t.Key] ?? 0) >= (long)t.Value);
+            if (back)
+            {
+                var troops = bunker["pt"]["t"]["t"].AsObject();
+                foreach (var sent in input["ti"]["t"]["t"].AsObject())
+                    troops[sent.Key] = (long)troops[sent.Key] - (long)sent.Value;
+                if (troops.All(t => (long)t.Value == 0))
+                    world["u"].AsArray().Remove(bunker);
+            }
             var id = ((long?)world["i"] ?? 0) + 1;
             world["i"] = id;
             var now = DateTime.UtcNow;
@@ -146,6 +154,33 @@ namespace GameServer.Areas
             };
             world["u"].AsArray().Add(unit.DeepClone());
             return unit;
+        }
+
+        /// <summary>
+        /// The user's unit stationed in the bunker, once the user's bunker marches that have
+        /// arrived are in it, as the client merges them (the first arrived stays as the bunker
+        /// unit when there is none).
+        /// </summary>
+        private static JsonObject Bunker(JsonObject world, State state)
+        {
+            var units = world["u"].AsArray();
+            Func<JsonNode, bool> own = u => (int?)u["pt"]?["o"] == 7 && (long)u["o"] == state.UserId && (long)u["t"] == state.UserId;
+            var bunker = units.FirstOrDefault(u => u["ss"] != null && own(u)) as JsonObject;
+            foreach (var march in units.Where(u => u["sf"] != null && own(u) && (DateTime)u["sf"]["a"] <= DateTime.UtcNow).ToList())
+            {
+                if (bunker == null)
+                {
+                    bunker = march.AsObject();
+                    bunker.Remove("sf");
+                    bunker["ss"] = new JsonObject();
+                    continue;
+                }
+                var troops = bunker["pt"]["t"]["t"].AsObject();
+                foreach (var arrived in march["pt"]["t"]["t"].AsObject())
+                    troops[arrived.Key] = ((long?)troops[arrived.Key] ?? 0) + (long)arrived.Value;
+                units.Remove(march);
+            }
+            return bunker;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
@@ -301,7 +302,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void Bunker_ReturnsItsTroopsToTheSector() => Isolated.Run(() => Run(session =>
         {
-            Tap<BunkerContext>(session, 12).OnClickReturnFromBunker(); // 30 infantry in the bunker
+            Tap<BunkerContext>(session, 12).OnClickReturnFromBunker(); // 30 infantry, and the 3 armoured hidden since
             session.Frames(4);
             var sending = Shown<MilitaryTroopsSendingContext>(FormType.TroopsSendingForm);
             sending.Selection.ClickSelectSectorTroops(); // the form's one list is the bunker's
@@ -313,11 +314,16 @@ namespace Game.Tests.Jobs
             {
                 Assert.Null(user.Units.FindInBunkerUnit());
                 var back = user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Incoming, UnitFilterOwnerId.ThisUser, TroopsOrderId.Bunker).Single();
-                Assert.Equal(30, back.TroopsPayload.Troops.Capacity()); // on their way back to the sector
+                Assert.Equal(33, back.TroopsPayload.Troops.Capacity()); // on their way back to the sector
                 Assert.Equal(25, user.Troops.Get().Capacity()); // whose own troops stay
             }
+            // The server's bunker is empty too: its one bunker-order unit is the one moving back.
+            lock (session.Server.State.Sync)
+                Assert.NotNull(session.Server.State.GameData["wd"]["u"].AsArray().Single(u => (int?)u["pt"]?["o"] == 7)["sb"]);
             Assert.Empty(session.Errors);
-        }));
+        }, state => state.GameData["wd"]["u"].AsArray().Add(JsonNode.Parse(
+            // A march to the bunker that has arrived: the client merges it into its bunker unit.
+            "{\"i\": 9, \"o\": 1001, \"t\": 1001, \"u\": 0, \"sf\": {\"d\": \"2026-01-01T00:00:00.000Z\", \"a\": \"2026-01-01T00:01:00.000Z\", \"o\": \"00:01:00\"}, \"pt\": {\"o\": 7, \"t\": {\"t\": {\"5\": 3}}}}"))));
 
         [Fact]
         public void ActionPanel_CancelsAMarchWithAnItem() => Isolated.Run(() => Run(session =>
@@ -482,7 +488,7 @@ namespace Game.Tests.Jobs
         /// The program logged in (LoggedIn.Run), with the contexts' failed refreshes, which the
         /// refresh queue logs and skips, counted among its errors.
         /// </summary>
-        private static void Run(Action<LoggedIn> test)
+        private static void Run(Action<LoggedIn> test, Action<global::GameServer.State> prepare = null)
         {
             LoggedIn.Run(session =>
             {
@@ -492,7 +498,7 @@ namespace Game.Tests.Jobs
                         session.Errors.Add(line);
                 };
                 test(session);
-            });
+            }, prepare);
         }
 
         /// <summary>
