@@ -38,6 +38,7 @@ namespace Game.Tests.Views
             { PopupType.ItemDescriptionPopup, "tooltip: opened by a description binding set in a prefab only" },
             { FormType.AggressivePacksForm, "closes itself without an opened first-deposit pack" },
             { FormType.AggressivePackItemsForm, "closes itself without an opened first-deposit pack (ShopTests gives one)" },
+            { PopupType.ConstructionAvailabilityPopup, "closes itself at the next normalized tick when nothing is in progress (CityTests opens it for a busy worker)" },
             { PopupType.ConstructionWorkerPopup, "closes itself without an opened first-deposit pack" },
             { FormType.TreasureBoxForm, "closes itself without a treasure event (ShopTests gives one)" },
             { FormType.PromotionPackForm, "its state is a promotion the user doesn't have (ShopTests gives one)" },
