@@ -38,5 +38,13 @@ namespace GameServer
         {
             return utc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture);
         }
+
+        /// <summary>
+        /// A time the stand-in keeps as a string (written by Time, or read from the user's data), as UTC.
+        /// </summary>
+        public static DateTime ReadTime(JsonNode time)
+        {
+            return DateTime.Parse((string)time, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
+        }
     }
 }

@@ -166,7 +166,7 @@ namespace GameServer.Areas
             var units = world["u"].AsArray();
             Func<JsonNode, bool> own = u => (int?)u["pt"]?["o"] == 7 && (long)u["o"] == state.UserId && (long)u["t"] == state.UserId;
             var bunker = units.FirstOrDefault(u => u["ss"] != null && own(u)) as JsonObject;
-            foreach (var march in units.Where(u => u["sf"] != null && own(u) && (DateTime)u["sf"]["a"] <= DateTime.UtcNow).ToList())
+            foreach (var march in units.Where(u => u["sf"] != null && own(u) && Reply.ReadTime(u["sf"]["a"]) <= DateTime.UtcNow).ToList())
             {
                 if (bunker == null)
                 {

@@ -296,6 +296,18 @@ namespace Game.Tests.Jobs
                 Assert.Equal(0, user.Troops.Get().Capacity()); // all 25 on their way to the bunker
                 Assert.Single(user.Units.GetUnits(UnitFilterTypeId.Troops, UnitFilterStateId.Moving, UnitFilterOwnerId.ThisUser, TroopsOrderId.Bunker));
             }
+
+            // Troops sent once more, with the stand-in's own march to the bunker among its units.
+            Tap<BunkerContext>(session, 12).OnClickReturnFromBunker();
+            session.Frames(4);
+            sending = Shown<MilitaryTroopsSendingContext>(FormType.TroopsSendingForm);
+            sending.Selection.ClickSelectSectorTroops();
+            session.Frames(2);
+            sending.OnClickSendTroops();
+            session.Until(() => session.Server.Requests.Count(r => r.Method == "SendUnit") == 2);
+            session.Frames(10);
+            lock (session.Server.State.Sync) // answered: the bunker's 30 move back
+                Assert.Equal(30, (int)session.Server.State.GameData["wd"]["u"].AsArray().Single(u => u["sb"] != null)["pt"]["t"]["t"]["1"]);
             Assert.Empty(session.Errors);
         }));
 
