@@ -1,8 +1,9 @@
 // Stand-in of the game's server: the city and troops area (the sector's buildings, technologies
 // and troops bought, boosted, cancelled, repaired; troops sent and healed; resources converted;
-// external buildings upgraded). It keeps what the client sends in the user's game data and answers
-// with the ids, prices and times the client reads: prices and durations are looked up in the static
-// data (the level bought, the job type), times are the ones the client sent where it sends them.
+// external buildings upgraded; marches recalled or brought home at once). It keeps what the client
+// sends in the user's game data and answers with the ids, prices and times the client reads: prices
+// and durations are looked up in the static data (the level bought, the job type; an instant return
+// priced by the hour as the client prices it), times are the ones the client sent where it sends them.
 // It computes no game rules.
 using System;
 using System.Linq;
@@ -32,6 +33,11 @@ namespace GameServer.Areas
                     return Repair(input, state);
                 case "SendUnit":
                     return SendUnit(input, state);
+                case "CancelUnit":
+                    CancelUnit(request, state);
+                    return null;
+                case "UnitReturnInstantly":
+                    return ReturnInstantly(input, state);
                 case "StartHealing":
                     return StartHealing(input, state);
                 case "StartConversionJob":
@@ -154,6 +160,45 @@ namespace GameServer.Areas
             };
             world["u"].AsArray().Add(unit.DeepClone());
             return unit;
+        }
+
+        /// <summary>
+        /// UnitCancelCmd: the march turns back now and comes back in as long as it had marched,
+        /// the item given for the recall is spent; the client takes both from the whole user.
+        /// </summary>
+        private static void CancelUnit(JsonObject request, State state)
+        {
+            var input = request["o"];
+            var unit = state.GameData["wd"]["u"].AsArray().First(u => (long)u["i"] == (long)input["i"]).AsObject();
+            var now = DateTime.UtcNow;
+            var marched = now - Reply.ReadTime(unit["sf"]["d"]);
+            unit.Remove("sf");
+            unit["sb"] = new JsonObject { ["d"] = Reply.Time(now), ["a"] = Reply.Time(now + marched), ["o"] = marched.ToString() };
+            var item = state.GameData["bm"]["bmi"]?[((int?)input["b"])?.ToString() ?? string.Empty];
+            if (item != null)
+                item["c"] = (int)item["c"] - 1;
+            request["j"] = true;
+        }
+
+        /// <summary>
+        /// UnitReturnInstantlyCmd.Output: the price the client works out (the static data's price
+        /// per hour, "ur", times the hours left, rounded up), taken from the user's resources, and
+        /// the arrival now, when the unit coming back arrives.
+        /// </summary>
+        private static JsonObject ReturnInstantly(JsonObject input, State state)
+        {
+            var unit = state.GameData["wd"]["u"].AsArray().First(u => (long)u["i"] == (long)input["i"]);
+            var now = DateTime.UtcNow;
+            var hours = Math.Ceiling((Reply.ReadTime(unit["sb"]["a"]) - now).TotalHours);
+            var price = new JsonObject();
+            var resources = state.GameData["a"]["r"].AsObject();
+            foreach (var pair in JsonNode.Parse(state.StaticDataJson)["ur"].AsObject())
+            {
+                price[pair.Key] = (double)pair.Value * hours;
+                resources[pair.Key] = (double)resources[pair.Key] - (double)price[pair.Key];
+            }
+            unit["sb"]["a"] = Reply.Time(now);
+            return new JsonObject { ["p"] = price, ["a"] = Reply.Time(now) };
         }
 
         /// <summary>

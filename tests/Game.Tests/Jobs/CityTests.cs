@@ -37,6 +37,7 @@ using Assets.Mobile.ViewModel.Base.Controls.ActionPanel;
 using Assets.Mobile.ViewModel.Base.Popups.BuyAndUseItemPopup;
 using Assets.Mobile.ViewModel.Military.Controls.ActionPanel;
 using Assets.Mobile.Views.Military.Controls;
+using Assets.Mobile.Views.Base.Popups;
 using Game.Tests.Start;
 using Xunit;
 
@@ -224,7 +225,7 @@ namespace Game.Tests.Jobs
             session.Frames(4);
             var shop = Shown<MilitaryUnitShopContext>(FormType.UnitShopForm);
             var tab = (MilitaryUnitShopTabContext)shop.RootTabs.Tabs[shop.RootTabs.Tabs.Index];
-            Assert.Equal(new[] { 1, 3 }, tab.Collection.List.Select(i => i.Type.Value.Id).OrderBy(id => id)); // the infantry types
+            Assert.Equal(new[] { 1, 3, 13 }, tab.Collection.List.Select(i => i.Type.Value.Id).OrderBy(id => id)); // the infantry types, the second infantry group's among them
             var infantry = (MilitaryUnitShopItemContext)tab.Collection.List.First(i => i.Type.Value.Id == 1);
             infantry.OnSelectCallback();
             session.Frames(2);
@@ -350,12 +351,27 @@ namespace Game.Tests.Jobs
             Popup<BuyAndUseItemContext>(PopupType.BuyAndUseItemPopup).Items.List.Single().Use(); // the user's one recall
             Answered(session, "CancelUnit");
 
-            using (var user = AppModel.ReadUser())
+            using (var user = AppModel.ReadUser()) // turned back by the server, for the 5 minutes it had marched
             {
-                Assert.True(user.Units.GetUnit(7).StateMovingForward.Canceling);
+                Assert.Null(user.Units.GetUnit(7).StateMovingForward);
                 Assert.Equal(0, user.BlackMarket.GetItemsCount(10000));
             }
+            var back = ((ActionPanelTrackingContext)panel.Tracking).Items.List.Single(i => i.State.Value == (int)ActionPanelTrackingItemContext.States.ToSector);
+            Assert.Equal(3, back.ActionType.Value); // brought home at once for gold
+            Assert.Equal(5, back.BoostCost.Value);
+            back.OnBoostButtonClick();
+            session.Frames(3);
+            LoggedIn.Opened<AlertPopup>(p => p.IsOpened).Context.FirstButtonClickCallback();
+            Answered(session, "UnitReturnInstantly");
+
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(45, user.Resources.Raw.GoldMoney); // the stand-in's price, 5 gold for the hour begun
+            Assert.Equal(2, ((ActionPanelResearchContext)panel.Research).Items.Count); // the user's researcher, and one for hire
             Assert.Empty(session.Errors);
+        }, state =>
+        {
+            state.GameData["wd"]["u"].AsArray().Single(u => (long)u["i"] == 7)["sf"]["d"] = global::GameServer.Reply.Time(DateTime.UtcNow.AddMinutes(-5));
+            state.GameData["bm"]["bmi"].AsObject().Remove("1102"); // no speed-up item: the boost is paid in gold
         }));
 
         [Fact]

@@ -16,5 +16,13 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 		/// The army section, made with the panel and enabled with it as its child.
 		/// </summary>
 		public readonly MilitaryActionPanelArmyContext Army = new MilitaryActionPanelArmyContext();
+
+		/// <summary>
+		/// The Military build, hero, research and training tabs; tracking stays the base's.
+		/// </summary>
+		public MilitaryActionPanelContext()
+			: base(new MilitaryActionPanelBuildContext(), new MilitaryActionPanelHeroContext(), new MilitaryActionPanelResearchContext(), new MilitaryActionPanelTrainingContext())
+		{
+		}
 	}
 }
