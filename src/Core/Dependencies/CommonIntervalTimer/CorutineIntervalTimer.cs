@@ -14,6 +14,7 @@ namespace Assets.Core.Dependencies.CommonIntervalTimer
 
         private bool _isStarted;
         private int _intervalInSeconds;
+        private Coroutine _coroutine;
 
         #endregion
 
@@ -41,7 +42,7 @@ namespace Assets.Core.Dependencies.CommonIntervalTimer
             }
 
             _isStarted = true;
-            StartCoroutine(IntervalAction());
+            _coroutine = StartCoroutine(IntervalAction());
         }
 
         public void StopTimer()
@@ -52,7 +53,7 @@ namespace Assets.Core.Dependencies.CommonIntervalTimer
             }
 
             _isStarted = false;
-            StopCoroutine(IntervalAction());
+            if (_coroutine != null) StopCoroutine(_coroutine);
         }
 
         /// <summary>
