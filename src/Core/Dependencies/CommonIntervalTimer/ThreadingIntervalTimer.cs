@@ -22,6 +22,12 @@ namespace Assets.Core.Dependencies.CommonIntervalTimer
 
         public void StartTimer()
         {
+            var oldThread = _thread;
+            if (oldThread != null && oldThread != Thread.CurrentThread)
+            {
+                _eventStop.Set();
+                oldThread.Join();
+            }
             _eventStop.Reset();
             _thread = new Thread(ThreadProc)
             {
