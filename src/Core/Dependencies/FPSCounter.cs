@@ -91,7 +91,7 @@ namespace Assets.Core.Dependencies
 			GUI.color = updateColor ? color : Color.white;
 			
 			// The window below uses id 0; another GUI.Window with id 0 would share its state.
-			Rect rect = FromRightTopCorner ? new Rect (Screen.width - startRect.x, startRect.y, startRect.width, startRect.height) : startRect;
+			Rect rect = startRect;
 			// Draw the window
 			startRect = GUI.Window( 0, rect, DoMyWindow, string.Empty );
 		}
