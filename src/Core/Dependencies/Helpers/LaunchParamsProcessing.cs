@@ -29,7 +29,7 @@ namespace Assets.Core.Dependencies.Helpers
 
             foreach (string vp in s.Split('&'))
             {
-                string[] singlePair = vp.Split('=');
+                string[] singlePair = vp.Split(new[] { '=' }, 2);
                 nvc.Add(singlePair[0], singlePair.Length == 2 ? singlePair[1] : string.Empty);
             }
 
