@@ -338,7 +338,7 @@ namespace Assets.Core.Dependencies.Logging
 				sb.Append(", f.").Append( Time.frameCount );
 			sb.Append(") - [").Append(Name).AppendLine("]");
 
-			sb.AppendLine( message.ToString() );
+			sb.AppendLine( message == null ? string.Empty : message.ToString() );
 
 			if (ex != null)
 				sb.AppendLine().AppendLine(ex.ToString());
