@@ -127,9 +127,9 @@ namespace Assets.Core.Dependencies.Threads
 
         private static bool RunSubscribersAndGetResult(TimeSpan timeLimit)
         {
-            // Select is lazy, so Any stops at the first subscriber that returns true and later
-            // subscribers are skipped this round.
-            return Subscribers.Select(s => s.Dispatch(timeLimit)).Any(dr => dr);
+            // Every subscriber is dispatched before the results are combined, so none is skipped
+            // this round.
+            return Subscribers.Select(s => s.Dispatch(timeLimit)).ToList().Any(dr => dr);
         }
 
         public static void AddSubscriber(IPostponeEvents subscriber)
