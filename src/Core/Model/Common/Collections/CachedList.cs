@@ -213,6 +213,11 @@ namespace Assets.Core.Model.Common.Collections {
             set {
                 var oldValue = _values[index];
                 var key = oldValue.Key;
+                if (!_cache.Comparer.Equals(key, value.Key)) {
+                    _cache.Add(value.Key, value);
+                    _cache.Remove(key);
+                    key = value.Key;
+                }
                 _values[index] = value;
                 _cache[key] = value;
             }
