@@ -293,7 +293,7 @@ namespace Assets.Core.Model.Common.Events
 
         // Same event instance and an equal argument. Different arguments to one event each stay
         // queued.
-        return ReferenceEquals (_event, item._event) && _arg1.Equals (item._arg1);
+        return ReferenceEquals (_event, item._event) && EqualityComparer<TArg1>.Default.Equals (_arg1, item._arg1);
       }
 
       public override int GetHashCode()
@@ -302,7 +302,7 @@ namespace Assets.Core.Model.Common.Events
         {
           // 397 is a prime multiplier used to mix the argument hash with the event hash. Overflow
           // wraps.
-          return (_arg1.GetHashCode() * 397) ^ (_event == null ? 0 : _event.GetHashCode ());
+          return (EqualityComparer<TArg1>.Default.GetHashCode (_arg1) * 397) ^ (_event == null ? 0 : _event.GetHashCode ());
         }
       }
 
