@@ -43,7 +43,7 @@ namespace Assets.Core.Model.Common.Logging.NetworkErrors
 			AddTestCommands();
 			AddGetStateCommand();
 
-			foreach (var cmd in _testCommands) {
+			foreach (var cmd in _testCommands.ToArray()) {
 				cmd.Execute();
 			}
 		}
