@@ -24,7 +24,7 @@ namespace Assets.Core.Model.Common.Settings
 		public int SlotsCountLimit
 		{
 			// One unlock level per slot, so three levels allow three slots.
-			get { return SlotUnlockLevels.Length; }
+			get { return SlotUnlockLevels == null ? 0 : SlotUnlockLevels.Length; }
 		}
 
 		public bool BuildingsEnabled
