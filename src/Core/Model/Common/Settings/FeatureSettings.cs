@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using Assets.Core.Model.Gameplay.Login;
 using Assets.Core.Model.Gameplay.PromotionOffers;
@@ -162,7 +163,7 @@ namespace Assets.Core.Model.Common.Settings
             // The last argument is the fallback. It is used when the key is absent or the text
             // fails to parse, and a parse failure also logs an error. Example:
             // "unit_speed_coefficient:1.5" gives 1.5, and no entry gives 1.0.
-            UnitSpeedCoefficient = GetValue(dto, "unit_speed_coefficient", (string input, out double output) => Double.TryParse(input, out output), 1.0);
+            UnitSpeedCoefficient = GetValue(dto, "unit_speed_coefficient", (string input, out double output) => Double.TryParse(input, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out output), 1.0);
             GlobalEventsRangeLevel = GetValue(dto, "global_events_range_level", (string input, out int output) => Int32.TryParse(input, out output), 5);
             // Null when absent or unparsable, so "no limit sent" stays distinct from a limit of 0.
             SendTroopsAndGoTomapLevelLimit = GetNullableValue(dto, "open_map_after_send_troops_level_limit", (string input, out int output) => Int32.TryParse(input, out output));
