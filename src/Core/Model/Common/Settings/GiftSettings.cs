@@ -7,7 +7,7 @@ namespace Assets.Core.Model.Common.Settings
 {
     /// <summary>
     /// The keys end in ':', so prefix matching only hits the exact key. Missing or unparsable
-    /// numbers fall back to GetValue's default(T).
+    /// numbers keep their field defaults.
     /// </summary>
     public class GiftSettings
     {
@@ -17,8 +17,8 @@ namespace Assets.Core.Model.Common.Settings
         {
             // Null when absent or malformed, which disables gifts on Android and iOS.
             _enabledOnPlatforms = FeatureSettings.GetValueJson<List<int>>(dto, "gift_platforms:");
-            MaxWrongAttempts = FeatureSettings.GetValue(dto, "gift_attempts:", (string input, out int output) => { return int.TryParse(input, out output); });
-            BlockMinutes = FeatureSettings.GetValue(dto, "gift_blockMinutes:", (string input, out double output) => double.TryParse(input, out output));
+            MaxWrongAttempts = FeatureSettings.GetNullableValue(dto, "gift_attempts:", (string input, out int output) => { return int.TryParse(input, out output); }) ?? MaxWrongAttempts;
+            BlockMinutes = FeatureSettings.GetNullableValue(dto, "gift_blockMinutes:", (string input, out double output) => double.TryParse(input, out output)) ?? BlockMinutes;
             DailyLimit = FeatureSettings.GetNullableValue(dto, "gift_dailyLimit:", (string input, out int output) => int.TryParse(input, out output));
         }
 
