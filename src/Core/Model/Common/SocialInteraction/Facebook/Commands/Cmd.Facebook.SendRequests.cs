@@ -46,7 +46,7 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
             string requestType;
             // A missing request type becomes an empty string, which drops the suffix from
             // actionData below.
-            if (!AppModel.Social.Facebook.RequestTypesData.TryGetValue((int) FacebookManager.RequestType.ShareResult, out requestType))
+            if (!AppModel.Social.Facebook.RequestTypesData.TryGetValue((int) FacebookManager.RequestType.SendInvite, out requestType))
             {
                 requestType = string.Empty;
             }
