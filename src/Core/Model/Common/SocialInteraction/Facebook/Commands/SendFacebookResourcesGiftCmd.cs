@@ -47,8 +47,8 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
         }
 
         /// <summary>
-        /// Callback for the pack that reaches the end of the list. It is the only path that reports
-        /// OK and finishes the notifier.
+        /// Callback for the pack that reaches the end of the list, or for an earlier pack that stops
+        /// the rest. It is the only path that reports OK and finishes the notifier.
         /// </summary>
         private void OnLastRequestsDone(FacebookRequestResult result)
         {
@@ -88,6 +88,11 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
                                                                                                         if (result != null && !result.IsCancelled)
                                                                                                         {
                                                                                                             SendPackOfGifts(startIndex + count, fbRecipients, callback, doneCallback);
+                                                                                                        }
+                                                                                                        else
+                                                                                                        {
+                                                                                                            doneCallback(result);
+                                                                                                            return;
                                                                                                         }
                                                                                                         if (callback != null)
                                                                                                         {
