@@ -79,6 +79,11 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
                                  .IfFinished(Notifier.OnFinished)
                                  .Execute();
                          }
+                         else
+                         {
+                             Notifier.OnOk();
+                             Notifier.OnFinished();
+                         }
                      })
                 .IfError(() =>
                          {
