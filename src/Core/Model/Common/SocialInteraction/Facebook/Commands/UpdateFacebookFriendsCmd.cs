@@ -226,6 +226,7 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
                                                            FromSocialId = fbUser.SocialId
                                                        };
                                             })
+                                    .Where(gift => gift != null)
                                     .ToList();
             // No command is issued when no gift matched.
             if (gifts.Count > 0)
