@@ -48,7 +48,7 @@ namespace Assets.Core.Model.Gameplay.Achievements
         /// </summary>
         public void ApplyReadAchievements()
         {
-            foreach (ReadAchievementDto ach in ReadAchievements)
+            foreach (ReadAchievementDto ach in ReadAchievements.ToList())
             {
                 MarkAchievementAsRead(
                     GameData.StatsData.Achievements.First(x => x.TypeId == ach.TypeId && x.Level == ach.Level));
