@@ -246,6 +246,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities
 			Alliance.AllianceCityData
 				.AddResources(upgradeResources)
 				.LogCityCancelUpgrade(Level + 1);
+			OnChanged.Enqueue();
 		}
 
 		public void Downgraded(int level, DateTime downgradeTime, AllianceResources downgradeResources)
@@ -326,6 +327,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities
 			if (!HasAllianceCity)
 				return;
 
+			CityUserTroopsStats = new Dictionary<long, AllianceUserTroopsStats>();
 			var cityWorldData = AllianceCity.GameData.WorldData;
 			if (cityWorldData == null || cityWorldData.Units == null || cityWorldData.Units.Count == 0)
 				return;
@@ -336,9 +338,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities
 			if (occupyingUnits.Count == 0)
 				return;
 
-			// Stats are replaced only when occupying units exist; otherwise the previous
-			// CityUserTroopsStats stays.
-			CityUserTroopsStats = new Dictionary<long, AllianceUserTroopsStats>();
+			// Stats were reset above, so a city without occupying units reports none.
 			// Each owner must appear once, because ToDictionary throws on a duplicate OwnerUserId.
 			var usersTroops = occupyingUnits.ToDictionary(u => u.OwnerUserId, u => u.TroopsPayload.Troops);
 			foreach (var userTroops in usersTroops)
