@@ -83,7 +83,8 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities.Commands
             // back.
             if (output.Price.NotEquals(_price))
             {
-                user.Resources.Add(_price.Substract(output.Price));
+                user.Resources.Add(_price);
+                user.Resources.Substract(output.Price);
             }
         }
 
