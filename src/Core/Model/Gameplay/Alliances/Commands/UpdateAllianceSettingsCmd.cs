@@ -62,7 +62,8 @@ namespace Assets.Core.Model.Gameplay.Alliances.Commands
         }
 
         /// <summary>
-        /// Only non-null fields overwrite local state. NewMembersEnabled is a plain bool and is
+        /// Only non-null fields that are not the constructor defaults (level -1, Language.None)
+        /// overwrite local state. NewMembersEnabled is a plain bool and is
         /// always written.
         /// </summary>
         protected override void OnOkPartial()
@@ -74,10 +75,10 @@ namespace Assets.Core.Model.Gameplay.Alliances.Commands
                 if (_input.ExtendedDescription != null)
                     user.Alliance.Appearance.ExtendedDescription = _input.ExtendedDescription;
 
-                if (_input.RequiredMemberLevel != null)
+                if (_input.RequiredMemberLevel != null && _input.RequiredMemberLevel != -1)
                     user.Alliance.Membership.RequiredMemberLevel = _input.RequiredMemberLevel;
 
-                if (_input.Language != null)
+                if (_input.Language != null && _input.Language != Language.None)
                     user.Alliance.Membership.Language = _input.Language.Value;
 
                 if (_input.AcademyData != null)
