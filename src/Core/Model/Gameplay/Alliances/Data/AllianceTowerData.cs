@@ -35,6 +35,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Data
             MemberPermittedToReturnTroopsFromSlots = other.MemberPermittedToReturnTroopsFromSlots;
             OccupiedTeritory = other.OccupiedTeritory;
             OccupiedTeritoryPure = other.OccupiedTeritoryPure;
+            InfluencePoints = other.InfluencePoints;
             // Runs after OccupiedTowerIds is replaced, so location notes are tagged with the new
             // list and this alliance's id.
             AppModel.LocationNotes.UpdateAllianceOwner(OccupiedTowerIds, user.Alliance.Id);
