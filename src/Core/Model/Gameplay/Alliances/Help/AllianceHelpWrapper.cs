@@ -107,7 +107,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
 		public int RemoveUserRequests(Predicate<UserAllianceHelpRequest> match)
 		{
 			if (UserHelpData != null)
-				UserHelpData.Requests.RemoveAll(match);
+				return UserHelpData.Requests.RemoveAll(match);
 
 			return 0;
 		}
@@ -172,9 +172,9 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
 		{
 			var data = GetOrInitUserHelpData();
 
-			// The counter restarts at 1 whenever the stored ActualDate differs from this server
-			// time; only an equal value adds to the existing count.
-			var actualDate = AppModel.ServerTime.UtcNow;
+			// The counter restarts at 1 whenever the stored ActualDate differs from the current
+			// server day; only an equal value adds to the existing count.
+			var actualDate = AppModel.ServerTime.UtcNow.Date;
 			var typeInfo = data.RequestsCountByTypeByDate.Find(i => i.TypeId == typeId);
 			if (typeInfo == null)
 			{
@@ -204,7 +204,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
 		{
 			var data = GetOrInitUserHelpData();
 
-			var actualDate = AppModel.ServerTime.UtcNow;
+			var actualDate = AppModel.ServerTime.UtcNow.Date;
 			var typeInfo = data.RequestsCountByTypeByDate.Find(i => i.TypeId == typeId);
 			if (typeInfo == null) return;
 
@@ -290,7 +290,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
 				return;
 
 			// если нет запросов - то и удалять ничего не нужно
-			if (UserHelpData.Requests.IsNullOrEmpty()) return;
+			if (UserHelpData == null || UserHelpData.Requests.IsNullOrEmpty()) return;
 
 			// Matches are gathered by PersonalRequestId and removed after the loop, because the
 			// list cannot change during foreach.
