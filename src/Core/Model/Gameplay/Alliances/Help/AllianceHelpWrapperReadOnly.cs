@@ -255,7 +255,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
         {
             if (UserHelpData == null) return 0;
 
-            var actualDate = AppModel.ServerTime.UtcNow;
+            var actualDate = AppModel.ServerTime.UtcNow.Date;
             var requestsCount = UserHelpData.RequestsCountByTypeByDate.FirstOrDefault(i => i.TypeId == typeId);
             if (requestsCount == null) return 0;
 
