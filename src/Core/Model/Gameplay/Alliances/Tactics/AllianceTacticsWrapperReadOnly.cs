@@ -605,7 +605,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Tactics
             // a 4-point debuff of the same bonus type sum to 6.
             return GetNormalizedEffects(effects).Select(b => StaticTacticsData.GetEffectType(b.TypeId))
                 .Where(
-                    t => t.BonusType == bonusType)
+                    t => t != null && t.BonusType == bonusType)
                 .Sum(t =>
                      !t.ApplyingType.Equals(AllianceEffectsStaticData.AllianceEffectApplyingType.Buff)
                     ? -t.Value : t.Value);
