@@ -203,7 +203,7 @@ namespace Assets.Core.Model.Gameplay.BuildingBonuses
 
             // When this bonus has no values, any values on the other side are accepted; Resources
             // must match exactly or both be null.
-            return ( Values.IsNullOrEmpty() || Values.SequenceEqual(bonus.Values) ) 
+            return ( Values.IsNullOrEmpty() || bonus.Values != null && Values.SequenceEqual(bonus.Values) ) 
                 && ( Resources != null && Resources.Equals(bonus.Resources) || Resources == null && bonus.Resources == null );
         }
     }
