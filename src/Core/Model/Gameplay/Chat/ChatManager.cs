@@ -177,6 +177,9 @@ namespace Assets.Core.Model.Gameplay.Chat {
                         AllianceNotificationRoomId = AllianceNotificationRoomPrefix + id;
                         roomIds.Add(AllianceRoomId);
                     }
+                } else {
+                    AllianceRoomId = null;
+                    AllianceNotificationRoomId = null;
                 }
             }
 
@@ -796,6 +799,8 @@ namespace Assets.Core.Model.Gameplay.Chat {
                 alliance1Name = message.AllianceNameA;
             } else if (message.AllianceA != null) {
                 AllianceNote alliance1Note = AppModel.AllianceNotes[message.AllianceA.Value];
+                if (alliance1Note == null)
+                    return null;
                 alliance1Name = alliance1Note.Name;
             }
 
@@ -803,6 +808,8 @@ namespace Assets.Core.Model.Gameplay.Chat {
                 alliance2Name = message.AllianceNameB;
             } else if (message.AllianceB != null) {
                 AllianceNote alliance2Note = AppModel.AllianceNotes[message.AllianceB.Value];
+                if (alliance2Note == null)
+                    return null;
                 alliance2Name = alliance2Note.Name;
             }
 
