@@ -34,7 +34,7 @@ namespace Assets.Core.Model.Gameplay.Chat {
 
             var clearRoomMessage = Messages.FindLast(m => m.ClearRoom);
             if (clearRoomMessage != null) {
-                Messages.RemoveAll(m => m.Id <= clearRoomMessage.Id && clearRoomMessage.AdministrativeMessage == null);
+                Messages.RemoveAll(m => m.Id <= clearRoomMessage.Id && m.AdministrativeMessage == null);
             }    
 
             // For example, with a cap of 100, 95 held messages plus 10 added gives 5, so the five
