@@ -26,7 +26,7 @@ namespace Assets.Core.Model.Gameplay.Clan
         public List<ClanMember> GetAllies()
         {
             // Only members in the Normal state count as allies; other states are excluded.
-            return ClanData.Members.Where(m => m.State == ClanMemberState.Normal).ToList();
+            return (ClanData.Members ?? Enumerable.Empty<ClanMember>()).Where(m => m.State == ClanMemberState.Normal).ToList();
         }
 
         public List<long> GetAlliesIds()
@@ -36,7 +36,7 @@ namespace Assets.Core.Model.Gameplay.Clan
 
         public ClanMember GetMember(long userId)
         {
-            return ClanData.Members.FirstOrDefault(m => m.UserId == userId);
+            return (ClanData.Members ?? Enumerable.Empty<ClanMember>()).FirstOrDefault(m => m.UserId == userId);
         }
 
     }
