@@ -131,8 +131,8 @@ namespace Assets.Core.Model.Gameplay {
             // Needs a stored push token and notifications turned on for the device. With no token,
             // the device is not asked.
             NotificationTurnedOn = !string.IsNullOrEmpty(AppModel.Settings.Device.PushNotificationsToken) && DeviceManager.NotificationTurnedOn();
-            ScreenPixelsX = DeviceManager.GetScreenHeight();
-            ScreenPixelsY = DeviceManager.GetScreenWidth();
+            ScreenPixelsX = DeviceManager.GetScreenWidth();
+            ScreenPixelsY = DeviceManager.GetScreenHeight();
             DPIX = DeviceManager.GetXDPI();
             DPIY = DeviceManager.GetYDPI();
 
