@@ -686,13 +686,13 @@ namespace Assets.Core.Model.Gameplay.Common
         {
             string extraBonus = string.Empty;
 
-            if (sceneObjectType == null)
+            if (sceneObjectType == null || sceneObjectType.BuildingInfo == null)
             {
                 return extraBonus;
             }
 
-            // Unlike the methods above, this does not check BuildingInfo for null or the level for
-            // range; it relies on GetLevelInfo to return null for a level that does not exist.
+            // Unlike the methods above, this does not check the level for range; it relies on
+            // GetLevelInfo to return null for a level that does not exist.
             var levelInfo = sceneObjectType.BuildingInfo.GetLevelInfo<BuildingLevelInfo>(level);
             if (levelInfo == null)
             {
