@@ -147,6 +147,11 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjects.Info
 
                 var totalAmount = (ConstructionFinishTime.Value - ConstructionStartTime.Value).TotalSeconds;
 
+                if (totalAmount == 0)
+                {
+                    return 100;
+                }
+
                 return (int)(100 * (1 - remainingTime / totalAmount));
             }
         }
