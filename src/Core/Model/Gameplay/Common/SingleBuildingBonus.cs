@@ -279,9 +279,9 @@ namespace Assets.Core.Model.Gameplay.Common
                 return false;
             }
 
-            return this.Values == bonus.Values
-                   && (this.Values.IsNullOrEmpty() || this.Values.Equals(bonus.Values))
-                   && this.Resources.Equals(bonus.Resources);
+            return (this.Values == bonus.Values
+                    || (this.Values != null && bonus.Values != null && this.Values.SequenceEqual(bonus.Values)))
+                   && object.Equals(this.Resources, bonus.Resources);
         }
     }
 }
