@@ -485,5 +485,24 @@ namespace Game.Tests.Jobs
         {
             return Popup<AlertPopupContext>(PopupType.AlertPopup);
         }
+
+        [Fact]
+        public void LevelUp_GrantsTheLevelsExperienceOnce() => Isolated.Run(() => LoggedIn.Run(server => server.Rewrite = (method, reply) =>
+        {
+            // The level 2 prize (static ul) brings 40 experience beside its resources.
+            if (method != "SignIn2")
+                return reply;
+            var result = System.Text.Json.Nodes.JsonNode.Parse(reply.Substring(reply.IndexOf('\n') + 1));
+            result["s"]["ul"]["a"]["2"]["e"] = 40;
+            return global::GameServer.Reply.Sign(result.ToJsonString(), method + server.State.SocialId + server.State.GameAuthKey);
+        }, session =>
+        {
+            using (var user = AppModel.EditUser())
+                user.Experience.AddPoints(150, true);
+            session.Until(() => Popup<MilitaryLevelUpContext>(PopupType.LevelUpPopup) != null);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(190, user.Experience.Experience);
+            Assert.Empty(session.Errors);
+        }));
     }
 }

@@ -94,30 +94,6 @@ namespace Assets.Core.Model.Gameplay.Common
 			{
 				return userPrize;
 			}
-			if (prize.ArtifactTypes != null && prize.ArtifactTypes.Count > 0)
-			{
-				if (userPrize.ArtifactTypes == null)
-				{
-					userPrize.ArtifactTypes = new List<int>();
-				}
-				userPrize.ArtifactTypes.AddRange(prize.ArtifactTypes);
-			}
-			if (prize.SectorSkinTypes != null && prize.SectorSkinTypes.Count != 0)
-			{
-				if (userPrize.SectorSkinTypes == null)
-				{
-					userPrize.SectorSkinTypes = new List<int>();
-				}
-				userPrize.SectorSkinTypes.AddRange(prize.SectorSkinTypes);
-			}
-			if (prize.DrawingParts != null && prize.DrawingParts.Count > 0)
-			{
-				if (userPrize.DrawingParts == null)
-				{
-					userPrize.DrawingParts = new List<DrawingPart>();
-				}
-				userPrize.DrawingParts.AddRange(prize.DrawingParts);
-			}
 			// Only positive scalar amounts are added, so a zero or negative value in the argument
 			// never lowers the total.
 			if (prize.Experience > 0L)
@@ -156,10 +132,6 @@ namespace Assets.Core.Model.Gameplay.Common
 					userPrize.Troops = new Troops.Troops();
 				}
 				userPrize.Troops.AddTroops(prize.Troops);
-			}
-			if (prize.Experience > 0L)
-			{
-				userPrize.Experience += prize.Experience;
 			}
 			if (prize.SkillPoints > 0)
 			{
