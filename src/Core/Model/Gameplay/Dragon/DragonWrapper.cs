@@ -151,7 +151,7 @@ namespace Assets.Core.Model.Gameplay.Dragon
                 return false;
             }
 
-            var inLabAbilities = DragonData.Abilities;
+            var inLabAbilities = HasData ? DragonData.Abilities : new List<Ability>();
 
             foreach (var abilityType in StaticData.Current.DragonAbilitiesData.AbilityTypes)
             {
@@ -865,7 +865,7 @@ namespace Assets.Core.Model.Gameplay.Dragon
                 if (matchingAbility != null)
                 {
                     DragonData.SelectedAbilitiesLevelById.Remove(kvp.Key);
-                    DragonData.SelectedAbilitiesLevelById.Add(matchingAbility.TypeId, matchingAbility.ConstructionInfo.Level);
+                    DragonData.SelectedAbilitiesLevelById[matchingAbility.TypeId] = matchingAbility.ConstructionInfo.Level;
                 }
             }
         }
