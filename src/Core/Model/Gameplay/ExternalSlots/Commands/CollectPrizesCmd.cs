@@ -64,7 +64,7 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.Commands
 			if(_building.UserPrizeFactory != null)
 			{
 				_resultPrize = new UserPrize();
-				_producedPrizes = _building.UserPrizeFactory.ProducedPrizes;
+				_producedPrizes = new List<UserPrize>(_building.UserPrizeFactory.ProducedPrizes);
 				// Folds every produced prize into one, seeded with an empty prize, so the shop
 				// grants them in a single call.
 				_resultPrize = _building.UserPrizeFactory.ProducedPrizes.Aggregate(_resultPrize, (current,prize) => current.Merge(prize));
@@ -107,6 +107,7 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.Commands
 
 			if (_building.ScrewsFactory != null)
 			{
+				user.ExternalBuildings.AddScrews(-_producedScrews);
 				_building.ScrewsFactory.ProducedScrews = _producedScrews;
 			}
 
