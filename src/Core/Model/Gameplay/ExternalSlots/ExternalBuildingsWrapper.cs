@@ -45,8 +45,8 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots
 
 		/// <summary>
 		/// Steps run in priority order and each one returns: reset when hidden, pause when broken
-		/// and running, stop at the production limit, resume a paused run, keep a running one, else
-		/// start a new run. A new run needs Level &gt;= 1.
+		/// and running, stop at the production limit, resume a paused run unless still broken, keep a
+		/// running one, else start a new run. A new run needs Level &gt;= 1.
 		/// </summary>
 		public void UpdateBonusFactory(ExternalBuilding building)
 		{
@@ -85,6 +85,11 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots
 			// paused => start
 			if (bonusInfo.LeftTime != null)
 			{
+				if (building.IsBroken)
+				{
+					return; // factory stays paused while the building is broken
+				}
+
 				// Resumes from normalization time, so 30 minutes left at T gives a new finish of T
 				// + 30 min, normalized.
 				bonusInfo.FinishTime = Normalizer.NormalizeTime(GameData.NormalizationTime.AddTicks(bonusInfo.LeftTime.Value.Ticks));
