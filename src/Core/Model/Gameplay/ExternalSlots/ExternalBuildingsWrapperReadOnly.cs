@@ -328,7 +328,7 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots
         private ExternalBuildingTroopsBonus GetTroopsBonus(ExternalBuilding building)
         {
             // если постройка еще не создана, ее бонусы не учитываются
-            if (building.ConstructionInfo.Level == 0) {
+            if (!building.IsActive || building.ConstructionInfo.Level == 0) {
                 return null;
             }
             return building.Type.LevelInfos[building.ConstructionInfo.Level - 1].TroopsBonus;
