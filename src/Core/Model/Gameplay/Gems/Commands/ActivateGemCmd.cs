@@ -34,8 +34,8 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 		}
 
 		/// <summary>
-		/// Gems are skipped when the list is null, so _gemToActivate is only set when there is a
-		/// list to look in.
+		/// A null gem list is reported as gem not found, so _gemToActivate is always set after
+		/// this check.
 		/// </summary>
 		protected override void Validate(UserReadGuard user, Input input)
 		{
@@ -45,6 +45,8 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 				if (_gemToActivate == null)
 					throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Gem is not found");
 			}
+			else
+				throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Gem is not found");
 
 			if (user.Gem.ActiveGems != null)
 			{
