@@ -34,6 +34,8 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 		{
 			if (!user.Gem.HasData || user.Gem.Gems == null || user.Gem.Gems.Count == 0)
 				throw new ClientLogicException(ErrorCode.Gem_UserDoesntHaveGems, "User doesn't have gems");
+			if (user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab) == null)
+				throw new ClientLogicException(ErrorCode.Gem_GemLabIsNotAppropriateLevel, "Gem lab not found. Built it.");
 		}
 
 		protected override void PreEdit(UserEditGuard user)
