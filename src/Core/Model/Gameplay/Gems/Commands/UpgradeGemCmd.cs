@@ -67,6 +67,10 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 
             for (int i = 1; i < input.GemIds.Length; i++) 
 			{
+				if (input.GemIds.Take(i).Contains(input.GemIds[i]))
+				    throw new ClientLogicException(ErrorCode.Gem_IncorrectGemsCountForUpgrade,
+				        "Gems count to upgrade is incorrect");
+
 				SceneObject gem2 = user.Gem.Get(input.GemIds[i]);
 				if (gem2 == null)
                     throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Can't find gem");
