@@ -49,7 +49,7 @@ namespace Assets.Core.Model.Gameplay.Gems.Data
 				hash = (hash*397) ^ UpdatableUtils.CalcHash(ActiveGems, g => g.CalcHash());
 				// A null field adds 0, so a missing value still yields a stable hash.
 				hash = (hash*397) ^ (ActiveGemsCount == null ? 0 : ActiveGemsCount.GetHashCode());
-				hash = (hash*397) ^ (ActivatedSlots == null ? 0 : ActivatedSlots.GetHashCode());
+				hash = (hash*397) ^ UpdatableUtils.CalcHash(ActivatedSlots);
 				return hash;
 			}
 		}
