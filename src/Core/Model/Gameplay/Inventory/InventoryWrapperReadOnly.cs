@@ -581,6 +581,9 @@ namespace Assets.Core.Model.Gameplay.Inventory
 					}
 				}
 				var type = item.Type;
+				if (type.InventoryItemInfo.AffectedTroopsTypeIds == null) {
+					continue;
+				}
 				foreach (var troopsTypeId in type.InventoryItemInfo.AffectedTroopsTypeIds) {
 					var troopsType = StaticData.GetObjectType(troopsTypeId);
 					if (troopsType == null || troopsType.TroopsInfo.GroupId != troopsGroupId) {
