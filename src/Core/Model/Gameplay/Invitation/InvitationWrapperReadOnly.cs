@@ -24,7 +24,10 @@ namespace Assets.Core.Model.Gameplay.Invitation
         {
             get
             {
-                return GameData.InvitationData.AcceptedInvitations.AsReadOnly();
+                var acceptedInvitations = GameData.InvitationData.AcceptedInvitations;
+                return acceptedInvitations != null
+                    ? acceptedInvitations.AsReadOnly()
+                    : new ReadOnlyCollection<SocialInvitation>(new SocialInvitation[0]);
             }
         }
 
@@ -32,7 +35,10 @@ namespace Assets.Core.Model.Gameplay.Invitation
         {
             get
             {
-                return GameData.InvitationData.ReachedLevelInvitations.AsReadOnly();
+                var reachedLevelInvitations = GameData.InvitationData.ReachedLevelInvitations;
+                return reachedLevelInvitations != null
+                    ? reachedLevelInvitations.AsReadOnly()
+                    : new ReadOnlyCollection<SocialInvitation>(new SocialInvitation[0]);
             }
         }
 
