@@ -73,7 +73,7 @@ namespace Assets.Core.Model.Gameplay.Locations.Towers.Commands {
     protected override void Edit(UserEditGuard user, Input input, Resources resources) {
       // Example: 100 of each resource requested and 60 taken by the server returns 40 of each.
       if (input.Resources.NotEquals(resources)) {
-        user.Resources.Add(input.Resources.Substract(resources));
+        user.Resources.Add(input.Resources.Clone().Substract(resources));
       }
       UpdateLocation(user, input, resources);
       user.Buying.UpdateCityBuyables();
