@@ -543,7 +543,7 @@ namespace Assets.Core.Model.Gameplay.Login
             lock (_syncObject)
             {
                 var block = GetClusterBlock();
-                if (block != null)
+                if (block != null && block.Cluster != null)
                 {
                     serverAddress = block.Cluster.SegmentAddresses.First();
                 }
