@@ -23,7 +23,7 @@ namespace Assets.Core.Model.Gameplay.Login
         public override string ToString()
         {
             return string.Format("(Sid='{0}', Email='{1}', Pass='{2}', SecKey='{3}' Cluster='{4}')",
-                                 SocialId, Email, Password, AuthSecurityKey, ClusterId);
+                                 SocialId, Email, "***", "***", ClusterId);
         }
     }
 }
