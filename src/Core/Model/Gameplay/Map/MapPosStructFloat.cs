@@ -56,7 +56,7 @@ namespace Assets.Core.Model.Gameplay.Map
 
         public static MapPosStructFloat operator *(MapPosStructFloat first, float val)
         {
-            return new MapPosStructFloat((int)(first.X * val), (int)(first.Y * val));
+            return new MapPosStructFloat(first.X * val, first.Y * val);
         }
 
         public static MapPosStructFloat operator /(MapPosStructFloat first, float val)
