@@ -33,5 +33,17 @@ namespace Game.Tests.Model
             Assert.Equal(5, new MapPos(1, 2).GetDistance(new MapPos(4, 6)));
             Assert.Equal(0, new MapPos(3, 3).GetDistance(new MapPos(3, 3)));
         }
+
+        [Fact]
+        public void MapRects_OverlapWhenOneEnclosesTheOther_OrTheyCross()
+        {
+            // A 3-cell sector inside a city's wider footprint, and a cross of two bars.
+            var sector = new MapRectStruct(new MapPosStruct(10, 10), 3);
+            var city = new MapRectStruct(6, 14, 6, 14);
+
+            Assert.True(sector.Intersects(city));
+            Assert.True(city.Intersects(sector));
+            Assert.True(new MapRectStruct(8, 12, 10, 10).Intersects(new MapRectStruct(10, 10, 8, 12)));
+        }
     }
 }

@@ -100,10 +100,8 @@ namespace Assets.Core.Model.Gameplay.Map
 
         public bool Intersects(MapRectStruct rect)
         {
-            bool result = Contains(new MapPosStruct(rect.X1, rect.Y1)) ||
-                          Contains(new MapPosStruct(rect.X2, rect.Y2)) ||
-                          Contains(new MapPosStruct(rect.X1, rect.Y2)) ||
-                          Contains(new MapPosStruct(rect.X2, rect.Y1));
+            bool result = X1 <= rect.X2 && rect.X1 <= X2 &&
+                          Y1 <= rect.Y2 && rect.Y1 <= Y2;
 
             return result;
         }
