@@ -631,9 +631,9 @@ public class NotificationsWrapper : NotificationsWrapperReadOnly {
 		switch (typeId) {
 			case AllianceHelpRequestTypeId.Buildings: {
 				if (isCompleted) {
-					EnqueueNotification(UiNotificationTypeId.AllianceBuildingHelpRequestCreated, "ui-notification-clanHelp-constructionHelpRequestClosed");
+					EnqueueNotification(UiNotificationTypeId.AllianceBuildingHelpRequestClosed, "ui-notification-clanHelp-constructionHelpRequestClosed");
 				} else {
-					EnqueueNotification(UiNotificationTypeId.AllianceBuildingHelpRequestClosed, "ui-notification-clanHelp-constructionHelpRequestCreated");
+					EnqueueNotification(UiNotificationTypeId.AllianceBuildingHelpRequestCreated, "ui-notification-clanHelp-constructionHelpRequestCreated");
 				}
 				break;
 			}
