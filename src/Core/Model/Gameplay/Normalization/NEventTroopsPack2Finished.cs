@@ -89,7 +89,10 @@ namespace Assets.Core.Model.Gameplay.Normalization
                 user.ConstructionData.SetConstructionPeriod(_order, Time);
             }
 
-            AppModel.LocalNotifications.CancelTroops((int)_order.Id);
+            if (_order.PendingCount == 0)
+            {
+                AppModel.LocalNotifications.CancelTroops((int)_order.Id);
+            }
 
 
             user.Troops.Factory.OnTroopsOrderChanged.Enqueue(_order);
