@@ -77,7 +77,8 @@ namespace Assets.Core.Model.Gameplay.Occupation.Commands
             // The estimate is replaced by the server's amount only when the two differ.
             if (_collectedResources.NotEquals(output.Resources))
             {
-                user.Resources.Substract(_collectedResources.Add(output.Resources));
+                user.Resources.Substract(_collectedResources);
+                user.Resources.Add(output.Resources);
             }
 
             var occupationInfo = user.Occupation.GetUserOccupationInfoById(input.UserId);
