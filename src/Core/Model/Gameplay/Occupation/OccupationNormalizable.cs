@@ -62,6 +62,7 @@ namespace Assets.Core.Model.Gameplay.Occupation
                 LastCollectionTime = occupationInfo.LastCollectionTime,
                 ResourceTypeId = occupationInfo.ResourceTypeId,
                 State = occupationInfo.State,
+                ResourcesCollected = occupationInfo.ResourcesCollected,
             };
 
             // Outside collecting, nothing can be collected and any shown amount is reset.
