@@ -30,7 +30,7 @@ namespace Assets.Core.Model.Gameplay.Quests.Completions
 				// Skipped without counting when the building just changed is below the required
 				// level.
 				if (byExternalBuilding == null
-					|| byExternalBuilding.TypeId != typeId
+					|| (byExternalBuilding.TypeId >= 0 && byExternalBuilding.TypeId != typeId)
 					|| byExternalBuilding.Level > level)
 				{
 					return false;
