@@ -21,19 +21,21 @@ namespace Assets.Core.Model.Gameplay.Quests.Completions {
             ) {
             return false;
           }
-          // A negative CountBuilt uses the current troop count instead of a tally. countBuilt is
-          // the captured parameter, so a value set here carries into later completions in this
+          // A negative CountBuilt uses the current troop count instead of a tally. The count is
+          // held in a local, so countBuilt stays the same for later completions in this
           // call.
+          long count;
           if (restrict.CountBuilt < 0) {
             var troops = user.Troops.Get();
-            countBuilt = restrict.StrictTypeMatch
-              ? (troops.Get(type.ToRegular()) + troops.Get(type.ToGold()))
-              : troops.Get(type);
+            count = restrict.StrictTypeMatch
+              ? troops.Get(type)
+              : (troops.Get(type.ToRegular()) + troops.Get(type.ToGold()));
           } else {
             // Otherwise the stored tally grows by the built amount.
             restrict.CountBuilt += countBuilt;
+            count = restrict.CountBuilt;
           }
-          return countBuilt >= restrict.CountRequired;
+          return count >= restrict.CountRequired;
         });
     }
 
