@@ -64,7 +64,7 @@ namespace Assets.Core.Model.Gameplay.Quests
         public void SortTournamentQuests()
         {
             Tournaments.Sort(new Comparison<QuestState>((t1, t2) => !t1.TimeDeadline.HasValue
-                ? 1
+                ? (!t2.TimeDeadline.HasValue ? 0 : 1)
                 : !t2.TimeDeadline.HasValue ? -1 : t1.TimeDeadline.Value.CompareTo(t2.TimeDeadline.Value)));
         }
 
@@ -90,6 +90,8 @@ namespace Assets.Core.Model.Gameplay.Quests
                         continue;
 
                     var questCompletion = state.Completions.Find(c => (c.Tournament != null));
+                    if (questCompletion == null)
+                        continue;
                     var questTournamentStats = questCompletion.Tournament.GatheredUserPoints.Find(i => i.StatsType == statisticsItem.StatsType);
                     if (questTournamentStats != null)
                     {
@@ -184,7 +186,7 @@ namespace Assets.Core.Model.Gameplay.Quests
                 if (weight == null)
                     continue;
 
-                var questCompletion = state.Completions.Find(c => (c.Tournament != null));
+                var questCompletion = state.Completions == null ? null : state.Completions.Find(c => (c.Tournament != null));
                 if (questCompletion == null)
                     continue;
 
