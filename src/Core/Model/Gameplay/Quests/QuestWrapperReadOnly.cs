@@ -114,7 +114,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 
 		public bool HasOpenStateByPrototype(int prototypeId)
 		{
-			return GetByPrototype(prototypeId) != null;
+			return GetStateByPrototype(prototypeId) != null;
 		}
 
 		public bool HasOpenState(int questId)
@@ -840,10 +840,9 @@ namespace Assets.Core.Model.Gameplay.Quests
 				{
 					continue;
 				}
-				// Every open state's quest must be in Quests here, because the indexer's result is
-				// dereferenced.
+				// Open states whose quest is not in Quests are skipped.
 				Quest quest = this[openedState.QuestId];
-				if (quest.CategoryId == QuestCategoryId.FirstDeposit)
+				if (quest != null && quest.CategoryId == QuestCategoryId.FirstDeposit)
 				{
 					list.Add(openedState);
 				}
