@@ -71,6 +71,8 @@ namespace Assets.Core.Model.Gameplay.Quests
 
         public void Set(List<GlobalEvent> active, List<GlobalEvent> upcoming)
         {
+            _allDiscounts.Clear();
+            _discounts.Clear();
             var allEvents = new List<GlobalEvent>();
             if (active != null) allEvents.AddRange(active);
             if (upcoming != null) allEvents.AddRange(upcoming);
