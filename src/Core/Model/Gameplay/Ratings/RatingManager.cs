@@ -192,7 +192,7 @@ namespace Assets.Core.Model.Gameplay.Ratings
             // UserLeague is 1-based.
             var league = completion.UserLeague - 1;
 
-            if (quest.TournamentUserRatingToBonuses == null || league >= quest.TournamentUserRatingToBonuses.Count)
+            if (quest.TournamentUserRatingToBonuses == null || league < 0 || league >= quest.TournamentUserRatingToBonuses.Count)
                 return null;
 
             // The rating position is 0-based and GetNext takes a 1-based rank, so position 0
