@@ -173,7 +173,7 @@ namespace Assets.Core.Model.Gameplay.ResourcesConversion
 			double newCoef = (100 + newAcceleration) / 100.0;
 			double koef = newCoef / oldCoef;
 			
-			foreach ( ResourcesConversionJob currentJob in this.GameData.ResourcesConversionData.CurrentJobs )
+			foreach ( ResourcesConversionJob currentJob in this.GameData.ResourcesConversionData.CurrentJobs ?? new List< ResourcesConversionJob >() )
 			{
 				if ( !currentJob.ConversionFinishTime.HasValue )
 				{
