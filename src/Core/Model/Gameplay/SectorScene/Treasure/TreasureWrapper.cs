@@ -41,7 +41,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene.Treasure
 
         public void UpdateBoxesByUsers()
         {
-            if (BoxesByUsers == null)
+            if (TreasureData == null || BoxesByUsers == null)
                 return;
 
             BoxesByUsersInfo = BoxesByUsers.ToDictionary(entry => entry.Key, entry => entry.Value);
