@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Users.Data;
@@ -6,6 +7,8 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Appliers
 {
     public class ConstructionPointsApplier : ItemApplier
     {
+        private readonly HashSet<ItemUndoState> _appliedStates = new HashSet<ItemUndoState>();
+
         public ConstructionPointsApplier(UserWrapper wrapper, UserGameData gameData)
             : base(wrapper, gameData)
         {
@@ -27,6 +30,7 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Appliers
             }
 
             User.Invitation.ConstructionBlocks += points;
+            _appliedStates.Add(state);
             // Only signals a change when points were actually added.
             User.BlackMarket.ItemsChanged.Enqueue();
         }
@@ -36,7 +40,7 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Appliers
             // The amount is recomputed from the stored item, so Undo must get the same count as
             // Apply.
             int points = state.Item.ConstructionPointsData.ConstructionPoints * count;
-            if (User.Invitation.ConstructionBlocks <= StaticData.Current.MaxConstructionBlocks)
+            if (_appliedStates.Remove(state) && User.Invitation.ConstructionBlocks <= StaticData.Current.MaxConstructionBlocks)
             {
                 User.Invitation.ConstructionBlocks -= points;
             }
