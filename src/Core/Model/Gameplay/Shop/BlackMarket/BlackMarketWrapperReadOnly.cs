@@ -61,7 +61,7 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket
         /// Counts list entries, so a kit id bought several times counts once per purchase.
         /// </summary>
         public int BoughtResourceItemsCount { get { return CommonData.BoughtResourceKitIds == null ? 0 : CommonData.BoughtResourceKitIds.Count; } }
-        public Dictionary<int, BmiBox> BoughtItems { get { return GameData.BlackMarketData.BoxesItems; } }
+        public Dictionary<int, BmiBox> BoughtItems { get { return GameData.BlackMarketData != null ? GameData.BlackMarketData.BoxesItems : null; } }
         /// <summary>
         /// Counts the bought kits whose static type grants no construction items. Ids that are
         /// missing from static data are not counted.
