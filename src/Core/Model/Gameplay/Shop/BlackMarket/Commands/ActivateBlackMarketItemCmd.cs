@@ -172,7 +172,7 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands
                 return false;
             }
 
-            user.BlackMarket.UndoActivate(_activationState, 1);
+            user.BlackMarket.UndoActivate(_activationState, _countToActivate);
 
             // The result is true only when the undone activation had caused a level-up.
             return _activationState.RewardState != null && _activationState.RewardState.LevelUp;
