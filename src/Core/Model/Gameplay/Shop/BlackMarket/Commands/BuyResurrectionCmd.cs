@@ -120,11 +120,11 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands
 		protected override void PreEdit(UserEditGuard user, Input input)
 		{
 			var prevLosses = GetLosses(user);
+			_prevLosses = Copy(prevLosses);
 
 			RemoveLosses(user, prevLosses, input.Troops);
 			user.Troops.AddTroops(input.Troops, AppModel.Settings.Features.HideTroopsToBunker);
 
-			_prevLosses = Copy(GetLosses(user));
 			SetLosses(user, prevLosses);
 
 			// Queued after the losses are set, so listeners see the final list.
