@@ -36,6 +36,10 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands
 
         protected override void PreEdit(UserEditGuard user, int skinTypeId)
         {
+            // Without skin data there is no skin to clear.
+            if (user.Sector.SkinData == null)
+                return;
+
             // The previous id is kept for Undo.
             _sectorSkinType = user.Sector.SkinData.CurrentSkinTypeId;
             // Any negative input is stored as -1.
@@ -46,6 +50,8 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands
 
         protected override bool Undo(UserEditGuard user, int input)
         {
+            if (user.Sector.SkinData == null)
+                return false;
             user.Sector.SkinData.CurrentSkinTypeId = _sectorSkinType;
 
             user.Sector.OnSkinChanged.Enqueue();
