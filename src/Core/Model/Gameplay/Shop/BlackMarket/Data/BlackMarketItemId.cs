@@ -470,10 +470,10 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Data
         [BlackMarketKind(ResurrectByI=true, NumberOfUnits = 100)]
         ResourceI100 = 2252,
 
-        [BlackMarketKind(ResurrectByI = true, NumberOfUnits = 50)]
+        [BlackMarketKind(ResurrectByI = true, NumberOfUnits = 500)]
         ResourceI500 = 2253,
 
-        [BlackMarketKind(ResurrectByI = true, NumberOfUnits = 100)]
+        [BlackMarketKind(ResurrectByI = true, NumberOfUnits = 1000)]
         ResourceI1000 = 2254,
 
         #endregion Resource
