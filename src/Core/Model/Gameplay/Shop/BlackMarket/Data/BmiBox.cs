@@ -56,7 +56,7 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Data
         public int CalcHash()
         {
             var result = Count;
-            result = (result * 397) ^ (ExpiryDates == null ? 0 : ExpiryDates.GetHashCode());
+            result = (result * 397) ^ (ExpiryDates == null ? 0 : ExpiryDates.CalcHash());
             return result;
         }
     }
