@@ -103,8 +103,8 @@ namespace Assets.Core.Model.Gameplay.Shop.Commands
                 }
             }
 
-            // Set on every path, including a partial item boost.
-            obj.ConstructionInfo.InstantFinish = true;
+            // Set only when the item completes now, not for a partial item boost.
+            obj.ConstructionInfo.InstantFinish = obj.ConstructionInfo.ConstructionFinishTime <= user.Normalization.Time;
             base.PreEdit(user, input);
         }
 
