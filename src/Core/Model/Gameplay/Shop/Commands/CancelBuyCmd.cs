@@ -157,7 +157,7 @@ namespace Assets.Core.Model.Gameplay.Shop.Commands
 
       if (_constructionBlockCompensation != output.ConstructionBlocks)
       {
-        user.Invitation.ConstructionBlocks += _constructionBlockCompensation - output.ConstructionBlocks;
+        user.Invitation.ConstructionBlocks += output.ConstructionBlocks - _constructionBlockCompensation;
       }
 
       var sceneObject = _sceneObjectRef.Get(user);
