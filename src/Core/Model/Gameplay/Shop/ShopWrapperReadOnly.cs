@@ -135,9 +135,13 @@ namespace Assets.Core.Model.Gameplay.Shop
 
             if (!levelInfo.IsAdditionalLevel)
             {
-                // Regular levels use the capped curve, then BoostMaxLimit. Additional levels keep
-                // the uncapped result from the line above.
-                boostPrice = Math.Min(CalcBoostPrice(lastHours), StaticData.Current.BoostMaxLimit);
+                // Regular levels use the capped curve, then BoostMaxLimit when it is positive.
+                // Additional levels keep the uncapped result from the line above.
+                boostPrice = CalcBoostPrice(lastHours);
+                if (StaticData.Current.BoostMaxLimit > 0)
+                {
+                    boostPrice = Math.Min(boostPrice, StaticData.Current.BoostMaxLimit);
+                }
             }
 
             var resourcePrice = (levelPrice.Uranium + levelPrice.Titanite + levelPrice.Money) *
@@ -1106,7 +1110,7 @@ namespace Assets.Core.Model.Gameplay.Shop
             {
                 // The gold share shrinks in proportion to collected capacity. Gold 10000, non-gold
                 // capacity 100000 and 50000 collected give 5000. The result is never below 5000.
-                price = levelPrice.GoldMoney - td.Resources.Capacity() / (levelPrice.Capacity() - levelPrice.GoldMoney) * levelPrice.GoldMoney;
+                price = levelPrice.GoldMoney - (td.Resources?.Capacity() ?? 0d) / (levelPrice.Capacity() - levelPrice.GoldMoney) * levelPrice.GoldMoney;
                 if (price < 5000)
                 {
                     price = 5000;
