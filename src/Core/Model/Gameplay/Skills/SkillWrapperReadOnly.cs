@@ -91,7 +91,7 @@ namespace Assets.Core.Model.Gameplay.Skills {
             // example, rows 1, 4 and 6 give 4.
             var a = Get().Where(s => s.ConstructionInfo.Level >= 1).Select(s => StaticData.Current.SkillTreeData.Find(ss => ss.TypeId == s.TypeId));
 
-            int maxY = int.MinValue;
+            int maxY = 0;
             foreach (var skill in a) {
                 maxY = Math.Max(maxY, skill.Y);
             }
