@@ -124,12 +124,11 @@ namespace Assets.Core.Model.Gameplay.Stats
         }
 
         /// <summary>
-        /// Takes off the summed unit counts, not Capacity(), so it may not exactly undo
-        /// ReinforcementSent.
+        /// Takes off Capacity(), the same amount that ReinforcementSent adds.
         /// </summary>
         public void ReinforcementCanceled(Troops.Troops troops)
         {
-            StatsData.ReinforcementTroopsSent -= troops.CountByType.Sum(pair => pair.Value);
+            StatsData.ReinforcementTroopsSent -= troops.Capacity();
         }
 
         public void TroopsBuilt(Troops.Troops troops)
