@@ -179,7 +179,7 @@ namespace Assets.Core.Model.Gameplay.Technologies
 
                 if (result.EmitterLimits == null)
                 {
-                    result.EmitterLimits = bonus.EmitterLimits;
+                    result.EmitterLimits = bonus.EmitterLimits != null ? bonus.EmitterLimits.ToArray() : null;
                 }
                 else
                 {
@@ -290,6 +290,8 @@ namespace Assets.Core.Model.Gameplay.Technologies
             var requiredList = !sceneObjectType.SaleableInfo.LevelInfos.All(li => li.RequiredObjects == null)
                 ? sceneObjectType.SaleableInfo.LevelInfos[0].RequiredObjects
                 : sceneObjectType.SaleableInfo.RequiredObjects;
+            if (requiredList == null)
+                return res;
             foreach (var required in requiredList)
             {
                 var requiredObjType = StaticData.GetObjectType(required.TypeId);
@@ -325,7 +327,7 @@ namespace Assets.Core.Model.Gameplay.Technologies
                 .Select(t => StaticData.Current.TechnologyTreeData.Find(tt => tt.TypeId == t.TypeId));
             // Y of the deepest unlocked row minus two, floored at 0: a max Y of 7 gives 5, and a
             // max Y of 1 gives 0.
-            int maxY = int.MinValue;
+            int maxY = 0;
             foreach (var element in maxAvailableTechs)
             {
                 maxY = Math.Max(maxY, element.Y);
