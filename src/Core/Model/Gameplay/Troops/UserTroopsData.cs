@@ -112,9 +112,26 @@ namespace Assets.Core.Model.Gameplay.Troops
             result = result*397 ^ (Troops == null ? 0 : Troops.GetHashCode());
             result = result*397 ^ (MissileStorage == null ? 0 : MissileStorage.GetHashCode());
 			result = result*397 ^ (RecentLosses == null ? 0 : RecentLosses.CalcHash(o => o.GetHashCode()));
-			result = result * 397 ^ (TroopsLosses == null ? 0 : TroopsLosses.GetHashCode());
-			result = result * 397 ^ (FreeTroopsLosses == null ? 0 : FreeTroopsLosses.GetHashCode());
+			result = result * 397 ^ (TroopsLosses == null ? 0 : TroopsLosses.CalcHash(CalcLossesHash));
+			result = result * 397 ^ (FreeTroopsLosses == null ? 0 : FreeTroopsLosses.CalcHash(CalcLossesHash));
+			result = result * 397 ^ (MassacreTroopsLosses == null ? 0 : MassacreTroopsLosses.CalcHash(CalcLossesHash));
 			result = result*397 ^ (HealingTroops == null ? 0 : HealingTroops.CalcHash(o => o.CalcHash()));
+            return result;
+        }
+
+        /// <summary>
+        /// Hashes the dates and the counts, so equal losses in separately built lists hash alike.
+        /// The order of the counts in the map does not change the result.
+        /// </summary>
+        private static int CalcLossesHash(TroopsLosses losses)
+        {
+            var result = losses.LossesDate.GetHashCode();
+            result = result*397 ^ losses.ExpirationDate.GetHashCode();
+            if (losses.Losses != null)
+            {
+                foreach (var pair in losses.Losses.CountByType)
+                    result ^= pair.Key*397 ^ pair.Value.GetHashCode();
+            }
             return result;
         }
     }
