@@ -273,7 +273,9 @@ namespace Assets.Core.Model.Gameplay.Units.Notes
                 && _deleted == other._deleted
                 && From == other.From
                 && To == other.To
-                && Departure == other.Departure;
+                && Departure == other.Departure
+                && Arrival == other.Arrival
+                && Kind == other.Kind;
         }
 
         public override bool Equals(object obj)
