@@ -129,17 +129,27 @@ namespace Assets.Core.Model.Gameplay.Units
 
 		public void RemoveTroops(Troops.Troops troops, bool bunkerAllowed = true)
 		{
-			ChangeTroops(troops, (changed, removed) => changed.RemoveTroops(removed), bunkerAllowed);
+			_removing = true;
+			try
+			{
+				ChangeTroops(troops, (changed, removed) => changed.RemoveTroops(removed), bunkerAllowed);
+			}
+			finally
+			{
+				_removing = false;
+			}
 			// FindOrCreate may create a bunker unit only so it can be dropped here as empty.
 			var inBunkerUnit = User.Units.FindOrCreateInBunkerUnit();
 			if (inBunkerUnit.TroopsPayload.Troops.IsEmpty)
 				User.Units.Remove(inBunkerUnit);
 		}
 
+		private bool _removing;
+
 		/// <summary>
 		/// Routes the change into the bunker unit when a bunker is active and allowed. Without a
 		/// MaxHideTroopsPower limit everything goes in; with a limit the troops are split by power.
-		/// Removal uses the same split.
+		/// Removal takes troops held in the bunker first.
 		/// </summary>
 		public void ChangeTroops(Troops.Troops troops, Action<Troops.Troops, Troops.Troops> changeFunc, bool bunkerAllowed)
 		{
@@ -186,6 +196,14 @@ namespace Assets.Core.Model.Gameplay.Units
 						var typeId = kvp.Key;
 						var count = kvp.Value;
 						var unitPower = GetPureTroopPower(typeId);
+						if (_removing)
+						{
+							var held = inBunkerUnit == null ? 0 : inBunkerUnit.TroopsPayload.Troops.CountByType.Where(t => t.Key == typeId).Sum(t => t.Value);
+							var fromBunker = Math.Min(count, held);
+							partition.AddTroops(typeId, fromBunker);
+							remaining.AddTroops(typeId, count - fromBunker);
+							continue;
+						}
 						// An exact fit fails this strict test but still goes fully into the bunker
 						// through the else branch. For example, 100 left, power 10 and count 10
 						// gives 10 hidden and 0 left.
