@@ -342,10 +342,10 @@ namespace Assets.Core.Model.Gameplay.Units
 
 				var now = AppModel.ServerTime.UtcNow;
 				if (now > ArrivalTime.Value)
-					return 100;
+					return 1;
 				var leftTimeSeconds = (ArrivalTime.Value - now).TotalSeconds;
 				if ((int)leftTimeSeconds == 0)
-					return 100;
+					return 1;
 				var travelTimeSeconds = TravelTime.Value.TotalSeconds;
 				return (float)(1 - leftTimeSeconds / travelTimeSeconds);
 			}
