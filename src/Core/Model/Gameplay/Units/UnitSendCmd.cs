@@ -158,8 +158,11 @@ namespace Assets.Core.Model.Gameplay.Units
             }
             
             // Local state changes at once, and Edit later overwrites it with the server's unit.
-            _unit.WaitArrival();
-            user.Units.OnUnitStateChanged.Enqueue(_unit);
+            if (_unit != null)
+            {
+                _unit.WaitArrival();
+                user.Units.OnUnitStateChanged.Enqueue(_unit);
+            }
         }
 
         protected override void Edit(UserEditGuard user, Input input, Unit unit)
@@ -173,7 +176,8 @@ namespace Assets.Core.Model.Gameplay.Units
                 return;
             }
 
-            _unit.Update(user, unit);
+            if (_unit != null)
+                _unit.Update(user, unit);
 
             if (user.Id == unit.OwnerUserId)
             {
@@ -268,7 +272,7 @@ namespace Assets.Core.Model.Gameplay.Units
             user.Units.Sent(unit);
             user.Effect.Sent(unit);
             
-            AppModel.LocalNotifications.ScheduleUnit(_unit);
+            AppModel.LocalNotifications.ScheduleUnit(_unit ?? unit);
         }
 
         protected override bool Undo(UserEditGuard user, Input input)
@@ -280,7 +284,7 @@ namespace Assets.Core.Model.Gameplay.Units
                 user.Units.DecrementLastUnitId();
                 user.Units.Remove(_unit);
             }
-            else if (input.TargetUserId == user.Id && input.TargetTypeId == MapObjectTypeId.UserOrLocation)
+            else if (_unit != null && input.TargetUserId == user.Id && input.TargetTypeId == MapObjectTypeId.UserOrLocation)
             {
                 _unit.StayInSector();
                 user.Units.OnUnitStateChanged.Enqueue(_unit);
