@@ -261,7 +261,7 @@ namespace Assets.Core.Model.Gameplay.Units {
             if (unit.TradingPayload != null && unit.TradingOfferPayload == null && unit.StateMovingForward != null) {
                 var flow = this.GetOrAddResourcesFlow(userId);
 
-                if (isSend && unit.TradingPayload.DrawingPart != null) {
+                if (isSend && unit.TradingPayload.DrawingPart != null && unit.TradingPayload.Resources == null) {
                     this.UpdateCaravansCounter(flow, unit.TradingPayload);
                 }
 
