@@ -413,5 +413,22 @@ namespace Game.Tests.Jobs
             return view.GetType().GetProperties().Where(p => p.Name == "Context")
                 .Select(p => p.GetValue(view)).OfType<TContext>().First();
         }
+
+        /// <summary>
+        /// An own caravan standing in the sector it went to has no troops: the radar still lists
+        /// the mines (the occupied ones it reads from the own units).
+        /// </summary>
+        [Fact]
+        public void TheRadarListsTheMinesWhileACaravanStandsInItsTargetSector() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            OpenMap(session).OnRadarButtonClick();
+            session.Frames(3);
+            var radar = Form<MilitaryRadarContext>(FormType.RadarForm);
+            var mines = (RadarLocationsContext)radar.Tabs[(int)RadarContext.Tab.Locations];
+            radar.Tabs.TabIndex.Set((int)RadarContext.Tab.Locations);
+            session.Until(() => radar.LocationsCount.Value == 1 && mines.Collection.Count == 1);
+            Assert.Empty(session.Errors);
+        }, state => state.GameData["wd"]["u"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse(
+            "{\"i\": 9, \"o\": 1001, \"t\": 1002, \"u\": 0, \"ss\": {}, \"pd\": {\"c\": 1, \"r\": {\"m\": 100}}}"))));
     }
 }

@@ -131,7 +131,7 @@ namespace Assets.Core.Model.Gameplay.Units
 		    foreach (var unit in WorldData.Units)
 		    {
 			    if (unit.OwnerUserId == AppModel.UserId && unit.StateInTargetSector != null
-			                                            && unit.TroopsPayload.Order == TroopsOrderId.Occupation
+			                                            && unit.TroopsPayload != null && unit.TroopsPayload.Order == TroopsOrderId.Occupation
 			                                            && unit.TargetIsLocation)
 				    ids.Add(Math.Abs(unit.TargetUserId));
 		    }
@@ -144,7 +144,7 @@ namespace Assets.Core.Model.Gameplay.Units
 		    foreach (var unit in WorldData.Units)
 		    {
 			    if (unit.OwnerUserId == AppModel.UserId && unit.StateInTargetSector != null
-			                                            && unit.TroopsPayload.Order == TroopsOrderId.Occupation
+			                                            && unit.TroopsPayload != null && unit.TroopsPayload.Order == TroopsOrderId.Occupation
 			                                            && unit.TargetIsLocation)
 				   dict[unit.TargetLocationId] = unit;
 		    }
