@@ -190,6 +190,8 @@ namespace Assets.Core.Model.Gameplay
         protected UserSocialData SocialData;
 
         private Stopwatch _swWaiting;
+        private bool _locked;
+        private UserReadGuard _previous;
         private static Stopwatch _swProcessing;
 
         public static UserReadGuard Current { get { return _current; } }
@@ -244,7 +246,9 @@ namespace Assets.Core.Model.Gameplay
                 }
                 // Only the guard that actually took the lock becomes current. Dispose releases the
                 // monitor only for that guard.
+                _previous = _current;
                 _current = this;
+                _locked = true;
             }
             Wrapper = wrapper;
             // User may be null here. GameData and SocialData are then null, and the accessors that
@@ -265,9 +269,11 @@ namespace Assets.Core.Model.Gameplay
             GameData = null;
             // Nested guards stop here after clearing their own fields. Only the locking guard logs
             // timing and exits the monitor.
-            if (_current == this)
+            if (_locked)
             {
-                _current = null;
+                _locked = false;
+                _current = _previous;
+                _previous = null;
                 long waiting = _swWaiting.ElapsedMilliseconds;
                 long processing = _swProcessing.ElapsedMilliseconds;
                 _swProcessing.Reset();
@@ -275,7 +281,7 @@ namespace Assets.Core.Model.Gameplay
                 {
                     Log.WarnFormat("{0} (too slow): {1} ms + waiting {2} ms", this is UserEditGuard ? "User Editing" : "User Reading", processing, waiting);
                 }
-                // Exits last, after _current is cleared and timing is logged, so another thread
+                // Exits last, after _current is restored and timing is logged, so another thread
                 // cannot enter while this guard still counts as current.
                 Monitor.Exit(user);
             }
