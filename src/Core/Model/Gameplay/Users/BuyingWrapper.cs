@@ -187,7 +187,7 @@ namespace Assets.Core.Model.Gameplay.Users
             }
 
             var registrationTimeSpent = DateTime.UtcNow - _user.Stats.RegistratinTime;
-            if (soInfo.GetLevelInfo(level).AvailableAfterRegistrationHours > registrationTimeSpent.Hours)
+            if (soInfo.GetLevelInfo(level).AvailableAfterRegistrationHours > registrationTimeSpent.TotalHours)
             {
                 return BuyableStatus.CannotBeBought;
             }
