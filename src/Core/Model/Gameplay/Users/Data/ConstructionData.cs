@@ -244,15 +244,24 @@ namespace Assets.Core.Model.Gameplay.Users.Data
 			ResourceMiningBoosts = other.ResourceMiningBoosts;
 			ResourceConsumptionBonusBoosts = other.ResourceConsumptionBonusBoosts;
 			ResourceMiningBoostAutoRenewal = other.ResourceMiningBoostAutoRenewal;
+			ResourceMiningBoostAutoRenewalMoney = other.ResourceMiningBoostAutoRenewalMoney;
+			ResourceMiningBoostAutoRenewalTitanite = other.ResourceMiningBoostAutoRenewalTitanite;
+			ResourceMiningBoostAutoRenewalUranium = other.ResourceMiningBoostAutoRenewalUranium;
 			ResourceConsumptionBonusBoostAutoRenewal = other.ResourceConsumptionBonusBoostAutoRenewal;
 			BuildTrooperFaster = other.BuildTrooperFaster;
 			BuildDogFaster = other.BuildDogFaster;
 			BuildReconFaster = other.BuildReconFaster;
+			BuildRobotWithDiscount = other.BuildRobotWithDiscount;
 			ActiveRepairingRobotsCount = other.ActiveRepairingRobotsCount;
 			ConsumptionBonusPercent = other.ConsumptionBonusPercent;
 			FreeTechnologiesResearched = other.FreeTechnologiesResearched;
 			ConstructionWorkersCount = other.ConstructionWorkersCount;
+			RegularResearchersCount = other.RegularResearchersCount;
+			InventoryDestroyersCount = other.InventoryDestroyersCount;
 			AdditionalWorkersExpireDateTimes = other.AdditionalWorkersExpireDateTimes;
+			AdditionalResearchersExpireDateTimes = other.AdditionalResearchersExpireDateTimes;
+			AdditionalInvenoryDestroyerExpireDateTimes = other.AdditionalInvenoryDestroyerExpireDateTimes;
+			TroopsConsumptionBonuses = other.TroopsConsumptionBonuses;
 			BonusResources = other.BonusResources;
 			DailyQuestsBonusCoef = other.DailyQuestsBonusCoef;
 			DailyQuestsGemDropRateBonus = other.DailyQuestsGemDropRateBonus;
@@ -287,11 +296,11 @@ namespace Assets.Core.Model.Gameplay.Users.Data
 			hash = (hash*397) ^ FreeTechnologiesResearched.GetHashCode();
 			hash = (hash*397) ^ DailyQuestsBonusCoef.GetHashCode();
 			hash = (hash*397) ^ DailyQuestsGemDropRateBonus.GetHashCode();
-			hash = (hash*397) ^ (InventoryPowderAcceleration == null ? 0 : InventoryPowderAcceleration.GetHashCode());
+			hash = (hash*397) ^ (InventoryPowderAcceleration == null ? 0 : InventoryPowderAcceleration.CalcHash(kvp => kvp.Value.GetHashCode()));
 			hash = (hash*397) ^ (BonusResources == null ? 0 : BonusResources.GetHashCode());
 			hash = (hash*397) ^ (ResourceMiningBoosts == null ? 0 : ResourceMiningBoosts.CalcHash(null));
 			hash = (hash*397) ^ (ResourceConsumptionBonusBoosts == null ? 0 : ResourceConsumptionBonusBoosts.CalcHash(null));
-			hash = (hash*397) ^ (AdditionalWorkersExpireDateTimes == null ? 0 : AdditionalWorkersExpireDateTimes.GetHashCode());
+			hash = (hash*397) ^ (AdditionalWorkersExpireDateTimes == null ? 0 : AdditionalWorkersExpireDateTimes.CalcHash());
 			hash = (hash*397) ^ (TroopsAcceleration == null ? 0 : TroopsAcceleration.CalcHash(kvp => kvp.Value.GetHashCode()));
 			hash = (hash*397) ^ (TroopsQueueHoursLimit == null ? 0 : TroopsQueueHoursLimit.CalcHash(kvp => kvp.Value.GetHashCode()));
 			hash = (hash*397) ^ (TroopsQueueCountLimit == null ? 0 : TroopsQueueCountLimit.CalcHash(kvp => kvp.Value.GetHashCode()));
@@ -725,8 +734,9 @@ namespace Assets.Core.Model.Gameplay.Users.Data
 			var ordersInProgress = user.Troops.Factory.GetOrdersInProgress();
 			foreach (var kvp in troopsAcc)
 			{
-				double oldValue;
-				oldTroopsAcc.TryGetValue(kvp.Key, out oldValue);
+				double oldValue = 0;
+				if (oldTroopsAcc != null)
+					oldTroopsAcc.TryGetValue(kvp.Key, out oldValue);
 				var coeff = (100 + kvp.Value) / (100 + oldValue);
 				var troopsOrders = GetOrdersByTypeId(ordersInProgress, kvp.Key);
 				foreach (var order in troopsOrders)
