@@ -259,6 +259,7 @@ namespace Assets.Core.Model.Gameplay.Users.Data
             LastActivityTime = other.LastActivityTime;
             LastLevelUpTime = other.LastLevelUpTime;
             InviterSocialId = other.InviterSocialId;
+            SocialInvitationNetworkId = other.SocialInvitationNetworkId;
             RecievedEntryBonuses = other.RecievedEntryBonuses;
             LoyaltyProgramDaysLeft = other.LoyaltyProgramDaysLeft;
             BoughtTroopKitIds = other.BoughtTroopKitIds;
@@ -278,6 +279,8 @@ namespace Assets.Core.Model.Gameplay.Users.Data
             NppNextPresentationTime = other.NppNextPresentationTime;
             IsVip = other.IsVip;
             BanCurseId = other.BanCurseId;
+            LastJoinAcademyAskTime = other.LastJoinAcademyAskTime;
+            JoinAcademyCompleted = other.JoinAcademyCompleted;
             SpecialOffers = other.SpecialOffers;
             LastUserSessions = other.LastUserSessions;
         }
