@@ -153,6 +153,8 @@ namespace Assets.Core.Model.Gameplay.Users
         public long GetNeededExperience()
         {
             var data = StaticData.Current.UserLevelData;
+            if (Level >= data.PointsForLevel.Length)
+                return 0;
             var exp = data.PointsForLevel[Level] - Experience;
             return exp;
         }
