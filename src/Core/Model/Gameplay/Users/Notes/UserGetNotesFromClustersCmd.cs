@@ -118,6 +118,12 @@ namespace Assets.Core.Model.Gameplay.Users.Notes
 				_commands.Add(command);
 			}
 
+			if (_commands.Count == 0)
+			{
+				FinishCommand(output);
+				return;
+			}
+
 			// Every command is queued before any of them runs. A command that finishes at once
 			// therefore cannot empty the list and finish the wrapper early.
 			foreach (var command in _commands)
