@@ -16,9 +16,9 @@ namespace Assets.Core.Model.Gameplay.Users
 		protected ResearcherWrapperReadOnly([NotNull] User user, [NotNull] UserWrapper userWrapper) : base(userWrapper)
 		{
 			ConstructionData = user.GameData.ConstructionData.MustBeUpdatable();
-			// One slot per regular researcher plus the static maximum of additional workers. For
+			// One slot per regular researcher plus the static maximum of additional researchers. For
 			// example, 2 regular + 3 gives 5 slots. The array does not grow afterwards.
-			var workersCount = ConstructionData.RegularResearchersCount + StaticData.Current.ConstructionData.MaxAdditionalWorkersCount;
+			var workersCount = ConstructionData.RegularResearchersCount + StaticData.Current.ConstructionData.MaxAdditionalResearchersCount;
 			Workers = new WorkerInfo[workersCount];
 			for (var i = 0; i < workersCount; i++)
 			{
