@@ -267,6 +267,7 @@ namespace Assets.Core.Model.Gameplay.Vip
                 if (GameData.VipData.ActiveState.EndTime < AppModel.ServerTime.UtcNow)
                 {
                     GameData.VipData.ActiveState = null;
+                    GameData.ConstructionData.UpdateAcceleration(UserEditGuard.Current, User.Normalization.Time);
                 }
             }
         }
