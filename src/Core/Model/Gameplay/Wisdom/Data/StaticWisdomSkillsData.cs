@@ -174,9 +174,15 @@ namespace Assets.Core.Model.Gameplay.Wisdom.Data
             var result = CurrentWisdomLevel;
             result = (result * 397) ^ WisdomPoints.GetHashCode();
 
-            // Hashes the list reference, not its contents, so equal skill lists in different
-            // instances hash differently.
-            result = (result * 397) ^ (ActiveWisdomSkills == null ? 0 : ActiveWisdomSkills.GetHashCode());
+            // Hashes the skill ids in list order, so equal skill lists in different instances
+            // hash the same.
+            if (ActiveWisdomSkills != null)
+            {
+                foreach (var skill in ActiveWisdomSkills)
+                {
+                    result = (result * 397) ^ (skill == null ? 0 : skill.Id);
+                }
+            }
 
             return result;
         }
