@@ -446,18 +446,12 @@ namespace Assets.Core.Model.Network.HttpServer.HttpCmdStrategy.Strategy
 
         private void StopTimer()
         {
-            if (_timer != null)
+            // Taking the timer out of the field atomically keeps two threads (timeout and completion)
+            // from disposing the same timer twice.
+            var timer = Interlocked.Exchange(ref _timer, null);
+            if (timer != null)
             {
-                // The second null check inside the lock keeps two threads (timeout and completion)
-                // from disposing the same timer twice.
-                lock (_timer)
-                {
-                    if (_timer != null)
-                    {
-                        _timer.Dispose();
-                        _timer = null;
-                    }
-                }
+                timer.Dispose();
             }
         }
     }
