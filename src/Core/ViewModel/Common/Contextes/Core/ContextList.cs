@@ -203,6 +203,7 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
             AddToList(ref _removing, _list);
             _list.Clear();
             PurgeRemoving();
+            CountProperty.Set(_list.Count);
         }
 
         private TContext UpdateContext<TData>(TContext cx, TData data, UpdaterDelegate<TContext, TData> updater)
