@@ -60,7 +60,7 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
             _changing = true;
 
             var v = _values[index];
-            if (v.Equals(value))
+            if (object.Equals(v, value))
             {
                 // The guard must be reset on this path too, or every later Set would return false.
                 _changing = false;
