@@ -84,6 +84,11 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
                 foreach (var value in _missingValues)
                 {
                     IContext mcx;
+                    if (_contexts.TryGetValue(_valAdapter(value), out mcx))
+                    {
+                        ((ISettableContext<TValue>) mcx).Set(value);
+                        continue;
+                    }
                     if (_contextsToDelete.Count > 0)
                     {
                         var mIndex = _contextsToDelete.Count - 1;
