@@ -276,6 +276,11 @@ namespace Assets.Core.ViewModel.Common.Navigation
             // lets the same type appear twice in the chain.
             var form = FetchForm(type);
 
+            if (null == form)
+            {
+                return;
+            }
+
             form.State = state;
 
             // With an empty chain the form opens with Clean and nothing needs to be disabled.
@@ -498,14 +503,20 @@ namespace Assets.Core.ViewModel.Common.Navigation
                     if (!_secondaryForms.TryGetValue((int)type, out form))
                     {
                         form = Create(type);
-                        _secondaryForms[(int)type] = form;
+                        if (null != form)
+                        {
+                            _secondaryForms[(int)type] = form;
+                        }
                     }
                 }
             }
             else
             {
                 form = Create(type);
-                _forms[(int)type] = form;
+                if (null != form)
+                {
+                    _forms[(int)type] = form;
+                }
             }
 
             return form;
@@ -605,9 +616,10 @@ namespace Assets.Core.ViewModel.Common.Navigation
             // into the dictionary being enumerated.
             _formsAddingDisabled = false;
 
-            // The primary cache starts empty in the new scene, so the first open of each type
-            // creates a new instance.
+            // Both caches start empty in the new scene, so the first open of each type creates a
+            // new instance.
             _forms.Clear();
+            _secondaryForms.Clear();
 
             OpenFromQueue();
 
@@ -664,9 +676,10 @@ namespace Assets.Core.ViewModel.Common.Navigation
             foreach (var pair in _forms.Where(kvp => 
                 !kvp.Value.Form.IsOpened 
                 && _openedForms.All(state => state.Form.Type != (FormType)kvp.Key)
-                && kvp.Value.Instance != null))
+                && kvp.Value.Instance != null).ToList())
             {
                 DestroyForm(pair.Value);
+                _forms.Remove(pair.Key);
             }
         }
 
