@@ -155,6 +155,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
 
         public GameObject GetLayerRoot(LayerId layerId)
         {
+            InitIfNeeded();
             LayerState state = _layerRoots[(int) layerId];
             return state.Layer;
         }
