@@ -100,6 +100,10 @@ namespace Assets.Core.ViewModel.Common.Navigation
             if (!_popups.TryGetValue((int)type, out pState))
             {
                 pState = Create(type);
+                if (pState == null)
+                {
+                    return;
+                }
                 _popups[(int)type] = pState;
             }
 
@@ -108,10 +112,14 @@ namespace Assets.Core.ViewModel.Common.Navigation
             {
                 _modalMode = true;
             }      
+            bool wasOpened = pState.Popup.IsOpened;
             pState.Popup.Open(state, CloseCallback);
-            // Each open adds one element to the layer, even when reopening a type that is already
-            // open.
-            AppViewModel.Layers.AttachElementToLayer(_targetLayer);
+            // Only the first open adds an element to the layer; reopening a type that is already
+            // open does not.
+            if (!wasOpened)
+            {
+                AppViewModel.Layers.AttachElementToLayer(_targetLayer);
+            }
 
             RaisePopupChanged(pState.Popup);
         }
