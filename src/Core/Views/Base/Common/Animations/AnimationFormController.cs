@@ -21,6 +21,7 @@ namespace Assets.Core.Views.Base.Common.Animations
         private Vector2 _currentPosition = Vector2.zero;
         private bool _isMoving;
         private Action _onFinished;
+        private Coroutine _moveCoroutine;
 
         public enum Methods
         {
@@ -73,6 +74,11 @@ namespace Assets.Core.Views.Base.Common.Animations
             if (_isMoving)
             {
                 CameraAnimation.ForceStop();
+                if (_moveCoroutine != null)
+                {
+                    StopCoroutine(_moveCoroutine);
+                    _moveCoroutine = null;
+                }
                 gameObject.transform.localPosition = EndPosition;
             }
             _onFinished += () =>
@@ -160,7 +166,7 @@ namespace Assets.Core.Views.Base.Common.Animations
             if (direction == Methods.MoveLeft || direction == Methods.MoveRight)
             {
                 _onFinished += CameraAnimation.UpdatePosition;
-                StartCoroutine(Animation());
+                _moveCoroutine = StartCoroutine(Animation());
             }
             else
             {
