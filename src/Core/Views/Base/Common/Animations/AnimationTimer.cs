@@ -32,6 +32,11 @@ namespace Assets.Core.Views.Base.Common.Animations
                 StartCoroutine(AnimTimer());
         }
 
+        protected void OnDisable()
+        {
+            StopAllCoroutines();
+        }
+
         private IEnumerator AnimTimer()
         {
             if (_animator.parameterCount == 0)
@@ -69,6 +74,7 @@ namespace Assets.Core.Views.Base.Common.Animations
                             break;
                     }
                 }
+                yield return null;
             }
         }
 
