@@ -157,9 +157,9 @@ namespace Assets.Core.Views.Base.Common.Animations
             var z = slave.localScale.z * (Math.Abs(OldScale.z) < Tolerance ? 1 : Master.localScale.z/OldScale.z);
 
             var newScale = new Vector3(x, y, z);
-            if ((Scale & PositionMode.X) == 0 && Math.Abs(x) > Tolerance) newScale.x = slave.localScale.x;
-            if ((Scale & PositionMode.Y) == 0 && Math.Abs(y) > Tolerance) newScale.y = slave.localScale.y;
-            if ((Scale & PositionMode.Z) == 0 && Math.Abs(z) > Tolerance) newScale.z = slave.localScale.z;
+            if ((Scale & PositionMode.X) == 0) newScale.x = slave.localScale.x;
+            if ((Scale & PositionMode.Y) == 0) newScale.y = slave.localScale.y;
+            if ((Scale & PositionMode.Z) == 0) newScale.z = slave.localScale.z;
 
             slave.localScale = newScale;
         }
