@@ -58,19 +58,21 @@ namespace Assets.Core.Views.Base.Common.Animations
             var vertices = dstMesh.vertices;
             var srcUVs = srcMesh.uv;
             var uVs = dstMesh.uv;
+            var morphUVs = MorphUVs && srcUVs.Length >= meshData.Vertices.Length &&
+                           uVs.Length >= meshData.Vertices.Length && meshData.UVs.Length >= meshData.Vertices.Length;
 
             // Both source arrays are indexed by the scratch length, relying on CheckSetup's equal
             // vertex counts. With t 0.25, (0,0,0) toward (4,0,0) gives (1,0,0).
             for (var i = 0; i < meshData.Vertices.Length; i++)
             {
                 meshData.Vertices[i] = Vector3.Lerp(srcVertices[i], vertices[i], t);
-                if (MorphUVs)
+                if (morphUVs)
                     meshData.UVs[i] = Vector2.Lerp(srcUVs[i], uVs[i], t);
             }
 
             // Writes go to CurrentMesh, not srcMesh, whatever meshes are passed.
             CurrentMesh.vertices = meshData.Vertices;
-            if (MorphUVs)
+            if (morphUVs)
             {
                 CurrentMesh.uv = meshData.UVs;
             }
