@@ -76,7 +76,7 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
         /// </summary>
         private void LoadNextObject()
         {
-            while (true)
+            while (ObjectsToLoad.Count > 0)
             {
                 var objToLoad = PopNextObject();
                 if (objToLoad != null)
