@@ -160,9 +160,9 @@ namespace Assets.Core.Views.Base.Common.Bindings
 
 		private void ListOnRemoved(SmartIEnumerable<IContext> removed)
 		{
-			// Ignores which items were removed and trims views from the end until the counts
-			// match. Views that remain keep their contexts until an Updated event rebinds them.
-			while (_views.Count != _list.Count)
+			// Ignores which items were removed and trims views from the end until there are no
+			// more views than items. Views that remain keep their contexts until an Updated event rebinds them.
+			while (_views.Count > _list.Count)
 			{
 				RemoveLastView();
 			}
@@ -241,7 +241,7 @@ namespace Assets.Core.Views.Base.Common.Bindings
 			List<IContext> items = updated.ToList();
 			// Compares by reference. For example, list [A,B,C] with views on [A,X,Y] and updated
 			// [B,C] rebinds views 1 and 2 to B and C. If the counts differ, nothing is rebound.
-			for (int i = 0; i < _list.Count; i++)
+			for (int i = 0; i < _list.Count && i < _views.Count; i++)
 			{
 				if (_views[i].Context != _list[i])
 				{
