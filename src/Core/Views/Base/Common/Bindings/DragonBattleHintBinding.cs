@@ -15,7 +15,7 @@ namespace Assets.Core.Views.Base.Common.Bindings
         /// <summary>
         /// With Target unset, this object is used.
         /// </summary>
-        protected GameObject ActivityTarget { get { return Target ?? gameObject; } }
+        protected GameObject ActivityTarget { get { return Target != null ? Target : gameObject; } }
 
         protected override void OnEnabled()
         {
