@@ -45,7 +45,7 @@ namespace Assets.Core.Views.Base.Common.Bundles
 
         #region private fields
 
-        private readonly Dictionary<string, BundleObjectItem> _bundleObjectItems = new Dictionary<string, BundleObjectItem>();
+        private readonly Dictionary<string, BundleObjectItem> _bundleObjectItems = new Dictionary<string, BundleObjectItem>(StringComparer.OrdinalIgnoreCase);
 
         private readonly List<BundleProcessingItem> _loadingBundles = new List<BundleProcessingItem>();
         private readonly List<BundleProcessingItem> _loadedBundles = new List<BundleProcessingItem>();
@@ -268,8 +268,8 @@ namespace Assets.Core.Views.Base.Common.Bundles
                         continue;
                     }
 
-                    // Keys are the manifest names as given, while lookups lower-case the requested
-                    // name, so only names stored in lower case can be found by name.
+                    // Keys are the manifest names as given, and the dictionary compares them
+                    // ignoring case, so lookups with a lower-cased name still find them.
                     _bundleObjectItems.Add(asset.Name, BundleObjectItem.CreateBundleObjectItem(bundle, asset));
                 }
             }
