@@ -66,7 +66,7 @@ namespace Assets.Core.Views.Base.Common.Cameras
 			ArcHorizontalMover.StopSpring();
 			ArcVerticalMover.StopSpring();
 
-			var prevX = _transform.localPosition.x;
+			var prevX = _transform.localPosition.x - Center.x;
 
 			var newPos1 = ArcHorizontalMover.CalculateMove(Vector3.zero, delta.x / DragDivideCoff);
 			// The vertical move starts from the horizontal result so the two arcs combine.
@@ -125,7 +125,7 @@ namespace Assets.Core.Views.Base.Common.Cameras
 
 		private void UpdateMomentumAndSpring()
 		{
-			var prevX = _transform.localPosition.x;
+			var prevX = _transform.localPosition.x - Center.x;
 
 			var newPos1 = ArcHorizontalMover.UpdateMomentumAndSpring(Vector3.zero, Time.deltaTime);
 			var newPos2 = ArcVerticalMover.UpdateMomentumAndSpring(newPos1, Time.deltaTime);
