@@ -37,7 +37,7 @@ public class FPSCounter : MonoBehaviour
         ShowMemory = false;
 
 		if (FromRightTopCorner) {
-			startRect.x = Screen.width - startRect.x - startRect.width;
+			startRect.x = startRect.x + startRect.width;
 		}
     }
 
@@ -89,6 +89,9 @@ public class FPSCounter : MonoBehaviour
 		}
 
 		startRect = GUI.Window (0, rect, DoMyWindow, "");
+		if (FromRightTopCorner) {
+			startRect.x = Screen.width - startRect.x;
+		}
 	}
 
 	private void DoMyWindow(int windowID) {
