@@ -44,9 +44,9 @@ namespace Assets.Core.Views.Base.Common.Managing
             _targetProperty = FindProperty(Path);
             if (_targetProperty == null) return;
 
-            // Throws if the property's raw value is null, because ToString is called on it without
-            // a check.
-            _targetName = _targetProperty.GetRawValue().ToString();
+            // A null raw value is formatted as an empty string; with the default Format,
+            // ApplyNewValue then ignores it.
+            _targetName = System.Convert.ToString(_targetProperty.GetRawValue());
             string newValue = string.Format(Format, _targetName);
             ApplyNewValue(newValue);
 
@@ -59,7 +59,7 @@ namespace Assets.Core.Views.Base.Common.Managing
         {
             if (_targetProperty == null) return;
 
-            _targetName = _targetProperty.GetRawValue().ToString();
+            _targetName = System.Convert.ToString(_targetProperty.GetRawValue());
             string newValue = string.Format(Format, _targetName);
             ApplyNewValue(newValue);
             
