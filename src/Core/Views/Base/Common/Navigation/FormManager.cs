@@ -395,11 +395,12 @@ namespace Assets.Core.Views.Base.Common.Navigation
             {
                 return;
             }
-            // Only cached forms that are closed and not in the chain are destroyed, and _forms
-            // still keeps them; DestroyForm skips destroyed instances through its bool check.
-            foreach (var pair in _forms.Where(kvp => !kvp.Value.Form.IsOpened && _openedForms.All(state => (int)state.Form.Type != kvp.Key) && kvp.Value.Instance != null))
+            // Only cached forms that are closed and not in the chain are destroyed, and they are
+            // removed from _forms; DestroyForm skips destroyed instances through its bool check.
+            foreach (var pair in _forms.Where(kvp => !kvp.Value.Form.IsOpened && _openedForms.All(state => (int)state.Form.Type != kvp.Key) && kvp.Value.Instance != null).ToList())
             {
                 DestroyForm(pair.Value);
+                _forms.Remove(pair.Key);
             }
         }
 
