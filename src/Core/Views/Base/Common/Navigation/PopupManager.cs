@@ -68,20 +68,23 @@ namespace Assets.Core.Views.Base.Common.Navigation
             PopupState pState;
             if (!m_Popups.TryGetValue(type, out pState))
             {
-                // Create can return null when a service is missing, which then fails at
-                // pState.Popup below.
+                // Create can return null when a service is missing; the open is then skipped.
                 pState = Create(type);
+                if (pState == null)
+                    return;
                 m_Popups[type] = pState;
             }
 
             if (pState.Popup.IsModal)
                 m_ModalMode = true;
 
+            var wasOpened = pState.Popup.IsOpened;
             pState.Popup.Open(state, CloseCallback);
 
-            // Each open adds one element to the layer, and each close of a known type takes one
-            // away.
-            AppView.Layers.AttachElementToLayer(m_TargetLayer);
+            // Each open of a closed popup adds one element to the layer, and each close of a known
+            // type takes one away.
+            if (!wasOpened)
+                AppView.Layers.AttachElementToLayer(m_TargetLayer);
             RaisePopupChanged(pState.Popup);
         }
 
@@ -233,8 +236,9 @@ namespace Assets.Core.Views.Base.Common.Navigation
                 if (!fit)
                     continue;
 
-                // This path does not detach the popups from the layer, so the layer's element
-                // count is left as it was.
+                // Open popups are detached from the layer before closing.
+                if (pState.Popup.IsOpened)
+                    AppView.Layers.DetachElementFromLayer(m_TargetLayer);
                 pState.Popup.Close();
                 RaisePopupChanged(pState.Popup);
 
@@ -245,6 +249,9 @@ namespace Assets.Core.Views.Base.Common.Navigation
 
             // A modal popup that stays open keeps the queue; otherwise the pending requests are
             // dropped.
+            // Destroying only closed popups leaves the queue and its mode as they are.
+            if (mode == PopupCloseMode.Closed)
+                return;
             m_ModalMode = m_Popups.Values.Any(p => p.Popup.IsOpened && p.Popup.IsModal);
             if (!m_ModalMode)
                 m_ModalQueue.Clear();
