@@ -53,7 +53,7 @@ namespace Assets.Core.Views.Base.Common.Swipe
 
             if (_isTouched)
             {
-                if (Input.GetTouch(0).phase == TouchPhase.Ended)
+                if (Input.touchCount == 0 || Input.GetTouch(0).phase == TouchPhase.Ended || Input.GetTouch(0).phase == TouchPhase.Canceled)
                 {
                     OnPress(false);
                 }
