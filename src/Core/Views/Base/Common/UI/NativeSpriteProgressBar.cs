@@ -69,7 +69,7 @@ namespace Assets.Core.Views.Base.Common.UI
                 return;
             }
 
-            SetPercentColor(Progress);
+            SetPercentColor(progress);
 
             if (Application.isPlaying)
             {
