@@ -16,6 +16,10 @@ namespace Assets.Core.Views.Base.Common.VirtualInput
         private static StyleType _style;
         private AndroidInputManager()
         {
+        }
+
+        private void Awake()
+        {
             InitDefault();
         }
 
