@@ -134,7 +134,7 @@ namespace Assets.Core.Views.Base.Sound
                 }
                 else
                 {
-                    var index = UnityEngine.Random.Range(0, RandomStartPoints.Count - 1);
+                    var index = UnityEngine.Random.Range(0, RandomStartPoints.Count);
                     var time = RandomStartPoints[index];
                     // A start point at or beyond the clip length falls back to 0.
                     _currentSoundAsset.Instance.Source.time = time < _currentSoundAsset.Instance.Clip.length ? RandomStartPoints[index] : 0;
@@ -146,6 +146,7 @@ namespace Assets.Core.Views.Base.Sound
             else if (RememberMuteTime)
             {
                 _currentSoundAsset.Instance.Source.time = _savedTime;
+                _savedTime = 0;
             }
             else
             {
