@@ -145,9 +145,13 @@ namespace Assets.Core.Views.Base.Sound
 
             if (groups.Length > 1)
             {
-                // Several matches are narrowed to groups whose name equals the clip exactly. If
-                // more than one remains, the first is used and a warning is logged.
-                groups = groups.Where(group => group.name == clip).ToArray();
+                // Several matches are narrowed to groups whose name equals the clip exactly, when
+                // any exist. If more than one remains, the first is used and a warning is logged.
+                AudioMixerGroup[] exactGroups = groups.Where(group => group.name == clip).ToArray();
+                if (exactGroups.Length > 0)
+                {
+                    groups = exactGroups;
+                }
             }
             if (groups.Length > 1)
             {
