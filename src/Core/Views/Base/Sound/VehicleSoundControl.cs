@@ -73,7 +73,7 @@ public class VehicleSoundControl : MonoBehaviour {
                 _currentVolume += IncreaseVolumeSpeed;
             }
             if (volume <= _currentVolume) {
-                _currentVolume -= DecreaseVolumeSpeed;
+                _currentVolume = Mathf.Max(_currentVolume - DecreaseVolumeSpeed, MinVolume);
             }
             // Within one step of MinVolume the output snaps to MinVolume.
             if (_currentVolume < MinVolume + IncreaseVolumeSpeed || _currentVolume < MinVolume + DecreaseVolumeSpeed) {
@@ -89,7 +89,7 @@ public class VehicleSoundControl : MonoBehaviour {
                 _currentPitch += IncreasePitchSpeed;
             }
             if (pitch <= _currentPitch) {
-                _currentPitch -= DecreasePitchSpeed;
+                _currentPitch = Mathf.Max(_currentPitch - DecreasePitchSpeed, MinPitch);
             }
             AudioSrc.pitch = _currentPitch;
         }
