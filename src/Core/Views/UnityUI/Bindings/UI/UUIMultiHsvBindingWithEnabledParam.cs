@@ -48,7 +48,7 @@ namespace Assets.Core.Views.UnityUI.Bindings.UI
         protected override void OnChange()
         {
             // Called for changes of either the preset value or the enabled flag.
-            if (!_enabled.Value)
+            if (_enabled != null && !_enabled.Value)
             {
                 ImageWithHSL renderer = GetComponent<ImageWithHSL>();
                 if (renderer != null)
