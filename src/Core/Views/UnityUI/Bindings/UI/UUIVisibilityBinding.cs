@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Assets.Core.Views.Base.Common.Bindings;
 using JetBrains.Annotations;
 using UnityEngine;
@@ -17,6 +18,7 @@ namespace Assets.Core.Views.UnityUI.Bindings.UI
         public bool Recursive;
 
         private float _alpha;
+        private readonly Dictionary<Graphic, float> _alphas = new Dictionary<Graphic, float>();
 
         protected override void ApplyNewValue(bool value)
         {
@@ -53,7 +55,7 @@ namespace Assets.Core.Views.UnityUI.Bindings.UI
         }
 
         /// <summary>
-        /// Hiding stores the current alpha in _alpha and showing restores it, or 1 if nothing was
+        /// Hiding stores each graphic's current alpha and showing restores it, or 1 if nothing was
         /// stored. Showing a graphic that is already visible leaves it alone.
         /// </summary>
         private void SetAlpha(Graphic target, bool value)
@@ -66,13 +68,13 @@ namespace Assets.Core.Views.UnityUI.Bindings.UI
                     return;
                 }
             }
-            if (_alpha < float.Epsilon)
+            if (!_alphas.TryGetValue(target, out _alpha) || _alpha < float.Epsilon)
             {
                 _alpha = 1;
             }
-            if (!value)
+            if (!value && color.a > float.Epsilon)
             {
-                _alpha = color.a;
+                _alphas[target] = color.a;
             }
             color.a = !value ? 0 : _alpha;
             target.color = color;
