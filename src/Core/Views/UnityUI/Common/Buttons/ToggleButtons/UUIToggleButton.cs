@@ -115,6 +115,8 @@ namespace Assets.Core.Views.UnityUI.Common.Buttons.ToggleButtons
         }
         public void OnPointerUp (PointerEventData eventData)
         {
+            if (IsSelected)
+                DoStateTransition (SelectionState.Toggled);
         }
         public virtual void OnPointerClick (PointerEventData eventData)
         {
