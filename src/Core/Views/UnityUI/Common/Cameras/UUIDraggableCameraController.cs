@@ -89,7 +89,7 @@ namespace Assets.Core.Views.UnityUI.Common.Cameras
 			}
 		}
 
-		protected void OnDisabled()
+		protected void OnDisable()
 		{
 			if (Notifier)
 			{
