@@ -98,7 +98,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts.Extensions
             }
             var parentTransform = transform.parent.GetComponent<RectTransform>();
             var parentSize = parentTransform.sizeDelta;
-            return parentSize.x*(1 - transform.anchorMin.x) - transform.anchoredPosition.x - transform.pivot.x*transform.sizeDelta.x;
+            return parentSize.x*(1 - transform.anchorMin.x) - transform.anchoredPosition.x - (1 - transform.pivot.x)*transform.sizeDelta.x;
         }
 
         public static float GetTopOffset(this RectTransform transform)
@@ -110,7 +110,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts.Extensions
             }
             var parentTransform = transform.parent.GetComponent<RectTransform>();
             var parentSize = parentTransform.sizeDelta;
-            return parentSize.y*(1 - transform.anchorMin.y) - transform.anchoredPosition.y - transform.pivot.y*transform.sizeDelta.y;
+            return parentSize.y*(1 - transform.anchorMin.y) - transform.anchoredPosition.y - (1 - transform.pivot.y)*transform.sizeDelta.y;
         }
 
         public static float GetBottomOffset(this RectTransform transform)
