@@ -263,6 +263,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
             float position = _itemPositionStart;
             _childrenCount = 0;
             
+            _moveToPoolList.Clear();
             foreach (RectTransform rt in GetChildren())
             {
                 ItemData data;
@@ -1335,7 +1336,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
 
         public void AddItemBelow()
         {
-            if (_itemIndexEnd == _itemIndexMax)
+            if (_itemIndexEnd > _itemIndexMax)
             {
                 throw new InvalidOperationException("Index already top = " + _itemIndexEnd);
             }
