@@ -25,7 +25,18 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
 
             // Initialise the background component to disabled so the camera shows only the scene.
             _img.enabled = false;
-            StartCoroutine(takescreenshot());
+        }
+
+        /// <summary>
+        /// Takes a new screenshot each time the component is enabled, as OnDisable releases the
+        /// last one.
+        /// </summary>
+        public void OnEnable()
+        {
+            if (_img != null)
+            {
+                StartCoroutine(takescreenshot());
+            }
         }
 
         private IEnumerator takescreenshot()
@@ -64,9 +75,14 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
         /// </summary>
         public void OnDisable()
         {
-            // Only the texture is destroyed here; the RawImage stays enabled and keeps its
-            // reference.
+            // The texture is destroyed here and the RawImage is hidden so the scene shows again.
+            if (_img != null)
+            {
+                _img.enabled = false;
+                _img.texture = null;
+            }
             Destroy(_tex);
+            _tex = null;
         }
     }
 }
