@@ -80,8 +80,8 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
             {
                 pointerDownHandler.OnPointerDown(eventData);
             }
-            // Kept even when null; OnPointerUp calls it in addition to the handler found under the
-            // press position.
+            // Kept even when null; OnPointerUp calls it as well as the handler found under the
+            // press position, unless the two are the same.
             _lastPointerUpHandler = hitCollider.GetComponentCached<IPointerUpHandler>();
         }
 
@@ -101,7 +101,7 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
                 pointerUpHandler.OnPointerUp(eventData);
             }
 
-            if (_lastPointerUpHandler != null)
+            if (_lastPointerUpHandler != null && _lastPointerUpHandler != pointerUpHandler)
             {
                 _lastPointerUpHandler.OnPointerUp(eventData);
                 
