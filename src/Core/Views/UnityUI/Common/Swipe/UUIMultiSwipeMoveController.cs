@@ -89,7 +89,10 @@ namespace Assets.Core.Views.UnityUI.Common.Swipe
         {
             // The threshold scales with the selected item's width. For example, 800 wide × 0.25 =
             // 200 units.
-            return _items[_selectedItem].rect.width*SwipeDistanceCoefficient;
+            if (_items.Count == 0)
+                return float.MaxValue;
+
+            return _items[SelectedItem].rect.width*SwipeDistanceCoefficient;
         }
 
         /// <summary>
