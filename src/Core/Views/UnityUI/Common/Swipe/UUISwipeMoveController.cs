@@ -33,13 +33,13 @@ namespace Assets.Core.Views.UnityUI.Common.Swipe
             if (Container == null)
                 return;
 
-            // Only the Movement axis follows the pointer delta. z is copied from the world
-            // position, not the local one.
+            // Only the Movement axis follows the pointer delta. z is kept from the local
+            // position.
             Vector3 position = new Vector3
             {
                 x = Container.localPosition.x + (Movement == Movements.Horizontal ? eventData.delta.x : 0),
                 y = Container.localPosition.y + (Movement == Movements.Vertical ? eventData.delta.y : 0),
-                z = Container.position.z
+                z = Container.localPosition.z
             };
 
             Container.localPosition = position;
