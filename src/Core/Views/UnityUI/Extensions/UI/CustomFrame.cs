@@ -16,6 +16,9 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI
 
         public override void ModifyMesh(VertexHelper vh)
         {
+            if (!IsActive())
+                return;
+
             SetRectCorners();
             
             // Ring vertices are appended after the existing ones and indexed from start, so the
