@@ -58,7 +58,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.Effects
 
                     // Without OverrideAllColor only vertices still in the graphic's own colour are
                     // tinted.
-                    if (!OverrideAllColor && vertex.color != graphic.color)
+                    if (!OverrideAllColor && !CompareCarefully(vertex.color, graphic.color))
                         continue;
 
                     // t is 0 at the last stream vertex (Vertex2) and 1 at the first (Vertex1).
