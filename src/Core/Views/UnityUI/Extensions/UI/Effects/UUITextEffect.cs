@@ -314,7 +314,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.Effects
                                 int code;
                                 // If the colour isn't valid hex, or the effect letter is unknown,
                                 // nothing is pushed and the '<' stays as an ordinary character.
-                                if (int.TryParse(key, NumberStyles.AllowLeadingWhite | 
+                                if (end > 0 && int.TryParse(key, NumberStyles.AllowLeadingWhite | 
                                     NumberStyles.AllowTrailingWhite | 
                                     NumberStyles.AllowHexSpecifier, NumberFormatInfo.InvariantInfo, out code))
                                 {
@@ -353,13 +353,13 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.Effects
                                 continue;
                             }
 
-                            // "<c>" also lowers opened, as a closing tag does.
+                            // "<c>" raises opened, as an opening tag does, so "</c>" is read later.
                             if (opened > 0 && i + cancelLength < length && value[i + cancelLength] == Great
                                 && value[i + 1] == c)
                             {
                                 i += cancelLength;
                                 isCancel = true;
-                                opened--;
+                                opened++;
                                 continue;
                             }
                         }
