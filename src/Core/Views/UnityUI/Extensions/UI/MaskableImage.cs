@@ -12,6 +12,8 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI
     {
         private Vector2[] _maskUVs;
 
+        private Material _maskMaterial;
+
         [SerializeField]
         protected Sprite _defaultMask;
 
@@ -29,6 +31,21 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI
             mat = new Material(material) {name = "TemporaryMaskableMaterial", hideFlags = HideFlags.DontSave | HideFlags.NotEditable};
             mat.CopyPropertiesFromMaterial(material);
             material = mat;
+            _maskMaterial = mat;
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+
+            if (_maskMaterial == null)
+                return;
+
+            if (Application.isPlaying)
+                Destroy(_maskMaterial);
+            else
+                DestroyImmediate(_maskMaterial);
+            _maskMaterial = null;
         }
 
         protected override void OnEnable()
