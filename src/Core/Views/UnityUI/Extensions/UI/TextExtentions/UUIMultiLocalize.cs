@@ -53,6 +53,8 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
 
             if (_localizedValues == null)
                 _localizedValues = new string[Values.Count];
+            else if (_localizedValues.Length != Values.Count)
+                System.Array.Resize(ref _localizedValues, Values.Count);
 
             for (var i = 0; i < Values.Count; i++)
             {
