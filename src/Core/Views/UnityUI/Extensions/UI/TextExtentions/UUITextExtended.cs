@@ -11,9 +11,17 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
         {
             get
             {
-                // MaxSizeRect must be assigned, since both getters dereference it and Awake only
+                // MaxSizeRect must be assigned, since the getters dereference it and Awake only
                 // logs when it is missing.
                 return Mathf.Min(base.preferredWidth, MaxSizeRect.rect.width);
+            }
+        }
+
+        public override float preferredHeight
+        {
+            get
+            {
+                return Mathf.Min(base.preferredHeight, MaxSizeRect.rect.height);
             }
         }
 
@@ -21,8 +29,8 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
         {
             get
             {
-                // flexibleHeight is capped by the MaxSizeRect height, and preferredWidth by its
-                // width.
+                // flexibleHeight and preferredHeight are capped by the MaxSizeRect height, and
+                // preferredWidth by its width.
                 return Mathf.Min(base.flexibleHeight, MaxSizeRect.rect.height);
             }
         }
