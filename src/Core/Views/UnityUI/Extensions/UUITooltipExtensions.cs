@@ -30,9 +30,9 @@ namespace Assets.Core.Views.UnityUI.Extensions
 			// The point goes through the target canvas's camera to the screen, then back through
 			// the tooltip canvas's camera. This keeps it correct when the two sit on different
 			// canvases.
-			var screenPoint = targetCamera.WorldToScreenPoint(tooltip.TargetTransform.position);
+			var screenPoint = targetCamera != null ? targetCamera.WorldToScreenPoint(tooltip.TargetTransform.position) : tooltip.TargetTransform.position;
 			var tooltipCamera = GetCamera(tooltip.MainContainerTransform);
-			var worldPoint = tooltipCamera.ScreenToWorldPoint(screenPoint);
+			var worldPoint = tooltipCamera != null ? tooltipCamera.ScreenToWorldPoint(screenPoint) : screenPoint;
 
 			tooltip.TooltipTransform.position = worldPoint;
 			tooltip.ArrowTransform.position = worldPoint;
