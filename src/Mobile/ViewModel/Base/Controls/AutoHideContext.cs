@@ -94,6 +94,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 				// Ticks stop once time runs out. Effect changes can start them again through
 				// Refresh.
 				Subscriber.DisableOnNormalized();
+				_isActiveAutoHide = false;
 			}
 		}
 
