@@ -65,8 +65,12 @@ namespace Assets.Mobile.ViewModel.Base.Controls.DropDown
             _useIndexAsDefault = useIndexAsDefault;
             DropDownList.Set(GetItems(dropDownItems, useLocalization));
             // Falls back to the first item when the requested index was filtered out. Item
-            // Selected flags are not refreshed here.
+            // Selected flags are then refreshed to match the applied index.
             SetIndexImpl(_defaultIndex, true);
+            foreach (var dropDownItemContext in DropDownList)
+            {
+                dropDownItemContext.Selected.Set(dropDownItemContext.Index == _index);
+            }
         }
         
         public void Set(SortedDictionary<int, string> dropDownItems, int index = 0, bool useLocalization = true, bool useIndexAsDefault = true)
@@ -78,6 +82,10 @@ namespace Assets.Mobile.ViewModel.Base.Controls.DropDown
             _useIndexAsDefault = useIndexAsDefault;
             DropDownList.Set(GetItems(dropDownItems, useLocalization));
             SetIndexImpl(_defaultIndex, true);
+            foreach (var dropDownItemContext in DropDownList)
+            {
+                dropDownItemContext.Selected.Set(dropDownItemContext.Index == _index);
+            }
         }
 
         /// <summary>
