@@ -491,7 +491,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map {
 
 		void FillOtherUnits(IEnumerable<UnitNote> notes) {
 			//games back api sends back self notes too
-			OtherUnits.Set(notes.Where(note => note.OwnerUserId != AppModel.UserId && note.TargetUserId != AppModel.UserId && note.Arrival > AppModel.ServerTime.UtcNow));
+			OtherUnits.Set(notes?.Where(note => note.OwnerUserId != AppModel.UserId && note.TargetUserId != AppModel.UserId && note.Arrival > AppModel.ServerTime.UtcNow));
 		}
 
 		void StartHandler(WrapperCmd<MapRect, MapOutput> c) {
