@@ -224,10 +224,10 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
             {
                 isValid = ValidateOnPossibilityMap(curPos, OccupiedCoordinate);
                 ValidateOnUsers(curPos, OccupiedCoordinate);
-                var cityPos = curPos.GetMinSectorPos();
+                var cityPos = GetMinPos(curPos);
 
-                // Positions are turned local by subtracting the sector corner, while the square
-                // was built from GetMinCityPos; the local index assumes both corners agree.
+                // Positions are turned local by subtracting the same corner the square was built
+                // from, so the local index matches the tile grid.
                 for (int i = 0; i < OccupiedCoordinate.Count; i++)
                     GetInsideTile(OccupiedCoordinate[i] - cityPos).Set(false);
             }
