@@ -76,6 +76,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
             // Cleared first, so the emblem is empty when there is no occupant or the occupant is
             // missing from AllianceNotes.
             AllianceEmblem.Clear();
+            AvatarAbr.Set(string.Empty);
             // Compares against the owning alliance in CityInfo, not the occupant that supplies the
             // emblem.
             IsCurrentUser.Set(user.Alliance.HasAlliance && user.Alliance.Id == Note.CityInfo.AllianceId);
