@@ -72,6 +72,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
                    Note.SectorSkinId == value.SectorSkinId &&
                    Note.MapPos.Equals(value.MapPos) &&
                    Note.LastSectorRobberyDate == value.LastSectorRobberyDate &&
+                   Note.MapStateId == value.MapStateId &&
+                   Note.ActiveVipLevel == value.ActiveVipLevel &&
                    Note.AllianceId == value.AllianceId &&
                    Note.AllianceRankId == value.AllianceRankId &&
                    Note.SectorName == value.SectorName &&
@@ -227,7 +229,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
         {
             TimeSpan? fireAge =
                 AppModel.ServerTime.UtcNow - Note.LastSectorRobberyDate;
-            if (fireAge.Value.TotalMinutes > AppModel.Settings.Features.MapFireTimeMinutes)
+            if (!fireAge.HasValue || fireAge.Value.TotalMinutes > AppModel.Settings.Features.MapFireTimeMinutes)
             {
                 FireEnabled.Set(false);
                 Subscriber.DisableOnNormalized();
