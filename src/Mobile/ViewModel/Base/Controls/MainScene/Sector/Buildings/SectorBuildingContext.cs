@@ -168,7 +168,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 				case SectorBuildingContextType.Leveled:
 					return this.GetLeveledContext();
 				case SectorBuildingContextType.Custom:
-					return new SectorBuildingInfoContext();
+					return this.GetCustomContext();
 				default:
 					return new SectorBuildingInfoContext();
 			}
