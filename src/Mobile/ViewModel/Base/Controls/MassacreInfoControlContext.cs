@@ -101,7 +101,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
                 return;
             }
 
-            var isTournamentInProgress = user.Quests.IsCompletedByDeadline(_questStateRef.Get(user));
+            var isTournamentInProgress = !user.Quests.IsCompletedByDeadline(_questStateRef.Get(user));
             if (!isTournamentInProgress && user.Troops.IsMassacreLoosesEmpty && OnTimerFinished != null)
             {
                 OnTimerFinished();
@@ -109,7 +109,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
             // The first time the quest counts as completed by deadline, a full resubscribe and
             // refresh runs once; the flag stops this from repeating every tick.
-            if (isTournamentInProgress && !_isResubscribed)
+            if (!isTournamentInProgress && !_isResubscribed)
             {
                 _isResubscribed = true;
                 
