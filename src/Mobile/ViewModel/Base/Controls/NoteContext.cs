@@ -82,6 +82,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
                 Name.Set(note.Type.Name);
 
+                _noteMapPos = note.MapPos;
+
                 SetMapPos();
 
                 AvatarContext.Set(note);
