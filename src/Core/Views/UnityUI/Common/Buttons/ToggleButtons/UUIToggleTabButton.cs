@@ -6,7 +6,7 @@ namespace Assets.Core.Views.UnityUI.Common.Buttons.ToggleButtons
     using UnityEngine.UI;
     using UnityEngine.EventSystems;
 
-    public class UUIToggleTabButton : BaseToggleButton, IPointerClickHandler, IPointerDownHandler, IPointerEnterHandler, IPointerExitHandler
+    public class UUIToggleTabButton : BaseToggleButton, IPointerClickHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
     {
         [SerializeField, FormerlySerializedAs("spriteState")] protected ToggleSpriteState m_SpriteState;
         [SerializeField, FormerlySerializedAs("highlightGraphic"), FormerlySerializedAs("m_HighlightGraphic")] protected Graphic m_TargetGraphic;
@@ -83,6 +83,11 @@ namespace Assets.Core.Views.UnityUI.Common.Buttons.ToggleButtons
         public void OnPointerDown(PointerEventData eventData)
         {
             DoStateTransition(SelectionState.Pressed);
+        }
+
+        public void OnPointerUp(PointerEventData eventData)
+        {
+            if (IsSelected) DoStateTransition(SelectionState.Toggled);
         }
 
         public void OnPointerClick(PointerEventData eventData)
