@@ -56,12 +56,12 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
         isIntersect = ValidateOnPossibilityMap(curPos, OccupiedCoordinate);
         ValidateOnUsers(curPos, OccupiedCoordinate);
 
-        // Recorded positions are absolute; subtracting the sector origin turns them into grid
-        // coordinates.
-        var minSectorPos = curPos.GetMinSectorPos();
+        // Recorded positions are absolute; subtracting the corner the square was built from
+        // turns them into grid coordinates.
+        var minCityPos = GetMinPos(curPos);
         for (int i = 0; i < OccupiedCoordinate.Count; i++)
         {
-          GetInsideTile(OccupiedCoordinate[i] - minSectorPos).Set(false);
+          GetInsideTile(OccupiedCoordinate[i] - minCityPos).Set(false);
         }
       }
 
