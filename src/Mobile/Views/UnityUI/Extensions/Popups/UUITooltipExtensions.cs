@@ -31,9 +31,9 @@ namespace Assets.Mobile.Views.UnityUI.Extensions.Popups
             // Target and tooltip may be on canvases with different cameras, so the point is taken
             // through screen space.
             var cameraTarget = GetCamera(tooltip.TargetTransform);
-            var screenPoint = cameraTarget.WorldToScreenPoint(tooltip.TargetTransform.position);
+            var screenPoint = cameraTarget != null ? cameraTarget.WorldToScreenPoint(tooltip.TargetTransform.position) : tooltip.TargetTransform.position;
             var cameraTooltip = GetCamera(tooltip.MainContainerTransform);
-            var posTooltip = cameraTooltip.ScreenToWorldPoint(screenPoint);
+            var posTooltip = cameraTooltip != null ? cameraTooltip.ScreenToWorldPoint(screenPoint) : screenPoint;
             tooltip.TooltipTransform.position = posTooltip;
             tooltip.ArrowTransform.position = posTooltip;
 
@@ -64,8 +64,8 @@ namespace Assets.Mobile.Views.UnityUI.Extensions.Popups
             }
 
             var c = t.GetComponent<Canvas>();
-            // Walks up the parents to the nearest Canvas; with none, returns null and the caller
-            // throws.
+            // Walks up the parents to the nearest Canvas; with none, or an overlay canvas, returns
+            // null and the caller keeps the point as it is.
             return c != null ? c.worldCamera : GetCamera(t.parent);
         }
 
