@@ -271,7 +271,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
         }
 
         /// <summary>
-        /// Unlike CloseSync, this neither detaches elements from the layer nor replays the queue.
+        /// Unlike CloseSync, this does not replay the queue.
         /// </summary>
         private void ClosePopups(PopupCloseMode mode)
         {
@@ -286,12 +286,21 @@ namespace Assets.Core.ViewModel.Common.Navigation
                 {
                     continue;
                 }
+                if (pState.Popup.IsOpened)
+                {
+                    AppViewModel.Layers.DetachElementFromLayer(_targetLayer);
+                }
                 pState.Popup.Close();
                 RaisePopupChanged(pState.Popup);
                 DestroyPopup(pState);
             }
 
             DestroyClosedPopups();
+            // Destroying only closed popups leaves the queue and its mode as they are.
+            if (mode == PopupCloseMode.Closed)
+            {
+                return;
+            }
             // Modal mode stays on only while an open modal popup remains. Otherwise the queue is
             // discarded, not replayed.
             _modalMode = _popups.Values.Any(p => p.Popup.IsOpened && p.Popup.IsModal);
