@@ -137,9 +137,9 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
 
         protected virtual void ListOnRemoved(SmartIEnumerable<IContext> removed)
         {
-            // The removed contexts are not consulted; views are dropped from the end until the
-            // view count equals the list count.
-            while (_views.Count != _list.Count)
+            // The removed contexts are not consulted; views are dropped from the end until there
+            // are no more views than items.
+            while (_views.Count > _list.Count)
             {
                 RemoveLastView();
             }
