@@ -83,9 +83,8 @@ namespace Assets.Mobile.Views.UnityUI.Bindings
 
         private void LoadNextObject()
         {
-            // Skips null entries until a non-null context is found; when the queue is empty
-            // PopNextObject keeps returning null, so this loop never ends.
-            while (true)
+            // Skips null entries until a non-null context is found or the queue is empty.
+            while (ObjectsToLoad.Count > 0)
             {
                 var objToLoad = PopNextObject();
 
