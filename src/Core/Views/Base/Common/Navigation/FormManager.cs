@@ -148,6 +148,10 @@ namespace Assets.Core.Views.Base.Common.Navigation
             }
 
             var form = FetchForm(type);
+            if (form == null)
+            {
+                return;
+            }
             form.State = state;
 
             if (_openedForms.Count == 0)
@@ -286,7 +290,10 @@ namespace Assets.Core.Views.Base.Common.Navigation
             if (!_forms.TryGetValue((int) type, out result))
             {
                 result = Create(type);
-                _forms[(int) type] = result;
+                if (result != null)
+                {
+                    _forms[(int) type] = result;
+                }
                 return result;
             }
             // When the cached instance is already open, as when the same type is stacked twice, a
@@ -295,7 +302,10 @@ namespace Assets.Core.Views.Base.Common.Navigation
             if (result.Form.IsOpened && !_secondaryForms.TryGetValue((int) type, out result))
             {
                 result = Create(type);
-                _secondaryForms[(int) type] = result;
+                if (result != null)
+                {
+                    _secondaryForms[(int) type] = result;
+                }
                 return result;
             }
             return result;
@@ -307,7 +317,7 @@ namespace Assets.Core.Views.Base.Common.Navigation
             if (pathFactory == null)
             {
                 Log.Error("Path builder factory is not created!");
-                // A null result here makes OpenSync throw on the next line.
+                // A null result is not cached, and OpenSync then skips the open.
                 return null;
             }
             var pathBuilder = AppView.PathBuilderFactory.GetbPathBuilder();
