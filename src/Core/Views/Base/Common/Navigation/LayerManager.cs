@@ -145,8 +145,7 @@ namespace Assets.Core.Views.Base.Common.Navigation
 
         public GameObject GetLayerRoot(LayerId layerId)
         {
-            // Does not call InitIfNeeded, so this throws a null reference if no other call has
-            // built the layer roots yet.
+            InitIfNeeded();
             var root = m_LayerRoots[(int)layerId];
             return root.Layer;
         }
@@ -238,7 +237,7 @@ namespace Assets.Core.Views.Base.Common.Navigation
         /// </summary>
         private void InitIfNeeded()
         {
-            // Every public path except GetLayerRoot goes through here, which enforces main-thread
+            // Every public path goes through here, which enforces main-thread
             // access and the presence of a view.
             if (!MainThread.IsCurrent)
                 throw new ThreadStateException("Attempt of executing code from another thread!");
