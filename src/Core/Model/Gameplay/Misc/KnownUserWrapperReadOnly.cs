@@ -271,8 +271,10 @@ namespace Assets.Core.Model.Gameplay.Misc
 
 			if (GameData.InvitationData != null)
 			{
-				AddIds(result, GameData.InvitationData.AcceptedInvitations.Where(i => i.UserId.HasValue).Select(i => i.UserId.Value));
-				AddIds(result, GameData.InvitationData.ReachedLevelInvitations.Where(i => i.UserId.HasValue).Select(i => i.UserId.Value));
+				if (GameData.InvitationData.AcceptedInvitations != null)
+					AddIds(result, GameData.InvitationData.AcceptedInvitations.Where(i => i.UserId.HasValue).Select(i => i.UserId.Value));
+				if (GameData.InvitationData.ReachedLevelInvitations != null)
+					AddIds(result, GameData.InvitationData.ReachedLevelInvitations.Where(i => i.UserId.HasValue).Select(i => i.UserId.Value));
 			}
 
 			// The player's own id is never returned, even when messages or units name it.
