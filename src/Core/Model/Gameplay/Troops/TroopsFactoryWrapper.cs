@@ -82,19 +82,19 @@ namespace Assets.Core.Model.Gameplay.Troops
 
         public void AddTroops(SceneObjectType sot, long builtCount)
         {
-            ChangeTroops(sot, builtCount, (changed, troops) => changed.AddTroops(troops));
+            ChangeTroops(sot, builtCount, (changed, troops) => changed.AddTroops(troops), troops => User.Troops.AddTroops(troops));
         }
 
         public void RemoveTroops(SceneObjectType sot, long count)
         {
-            ChangeTroops(sot, count, (changed, troops) => changed.RemoveTroops(troops));
+            ChangeTroops(sot, count, (changed, troops) => changed.RemoveTroops(troops), troops => User.Troops.RemoveTroops(troops));
         }
 
         /// <summary>
         /// The same split is used for adding and removing troops. changeFunc is applied to the base
-        /// troops or, through User.Troops, to the bunker side.
+        /// troops, and bunkerFunc, through User.Troops, to the bunker side.
         /// </summary>
-        private void ChangeTroops(SceneObjectType sot, long builtCount, Action<Troops, Troops> changeFunc)
+        private void ChangeTroops(SceneObjectType sot, long builtCount, Action<Troops, Troops> changeFunc, Action<Troops> bunkerFunc)
         {
             //stupid, but its in the old logic
             if (!User.Sector.HasActiveBunker())
@@ -108,7 +108,7 @@ namespace Assets.Core.Model.Gameplay.Troops
             if (AppModel.Settings.Features.Shop.IsAutohideTroopsEnabled(AppModel.UserId, User.Stats.RegistratinTime) || User.Effect.IsActiveEffectForCurrentUser( Effects.EffectTypeId.UserAutoMoveTroopsBunker))
             {
                 var troops = new Troops(sot.Id, builtCount);
-                User.Troops.ChangeTroops(troops, changeFunc, true);
+                bunkerFunc(troops);
                 return;
             }
             var groupId = (int)sot.TroopsInfo.GroupId;
@@ -122,7 +122,7 @@ namespace Assets.Core.Model.Gameplay.Troops
             if (count > 0)
             {
                 var troops = new Troops(sot.Id, count);
-                User.Troops.ChangeTroops(troops, changeFunc, true);
+                bunkerFunc(troops);
             }
             if (notMoveCount > 0)
             {
