@@ -260,7 +260,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.NotificationPopup {
             var index = (int)notificationObjectType;
             _objectTypeIdTemp = index;
             if (notificationObjectType == NotificationObjectType.Troops) {
-                Index.Set((int)TroopsItemHelper.GetTroopType(index));
+                Index.Set((int)TroopsItemHelper.GetTroopType(sceneObjectType.Id));
             }
         }
 
