@@ -118,7 +118,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
             Biochips.SetValue(resources.Biochips, postValue, missingResources.Biochips <= 0);
             ProtoCrystals.SetValue(resources.BlackCrystals, postValue, missingResources.BlackCrystals <= 0);
             ConstructionItems.SetValue(resources.ConstructionItems, postValue, missingResources.ConstructionItems <= 0);
-            SkillPoints.SetValue(isMissingResourcesUndefined ? 0 : skillPoints, postValue, !isMissingResourcesUndefined);
+            SkillPoints.SetValue(skillPoints, postValue, true);
         }
 
         private void SetAdditionalResources(Core.Model.Gameplay.UserReadGuard user,
