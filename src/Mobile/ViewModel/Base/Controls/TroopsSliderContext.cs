@@ -67,12 +67,13 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 
 			// Troops already chosen return their antigen to the budget, so the cap covers the
 			// current selection.
+			var maxAntigen = _maxAntigen.Value;
 			if (this.Value > 0)
 			{
-				_maxAntigen = _maxAntigen + UnityEngine.Mathf.Abs((float)TroopsParametersHelper.GetSingleTroopAntigen(user, _sotId.Value, this.Value));
+				maxAntigen = maxAntigen + UnityEngine.Mathf.Abs((float)TroopsParametersHelper.GetSingleTroopAntigen(user, _sotId.Value, this.Value));
 			}
 
-			var maxTroops = TroopsFilterHelper.GetAvailableForMutationTroopsAmount(absTroopsAntigen, _maxAntigen.Value, this.MaxValue);
+			var maxTroops = TroopsFilterHelper.GetAvailableForMutationTroopsAmount(absTroopsAntigen, maxAntigen, this.MaxValue);
 			
 			// A null result from the helper is treated as zero troops available.
 			return maxTroops != null ? (int)maxTroops.Value : 0;
