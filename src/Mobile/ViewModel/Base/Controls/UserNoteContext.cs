@@ -180,6 +180,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 				var allianceNote = AppModel.AllianceNotes[note.AllianceId.Value];
 				SetAllianceInfo(allianceNote);
 				AvatarContext.Set(note, allianceNote);
+				return;
 			}
 			else if (!_allianceNotesCmdStarted)
 			{
@@ -249,6 +250,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 					if (IsFavoriteUser.Value)
 						FavUserTypeId.Set(favoriteUserTypeId);
 				}
+				else
+					IsFavoriteUser.Set(false);
 			}
 			else
 				IsCurrentUser.Set(false);
