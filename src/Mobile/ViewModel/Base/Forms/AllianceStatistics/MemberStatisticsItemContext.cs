@@ -74,13 +74,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceStatistics
                     AllianceCityDefence.Set(Math.Round(GetCityDefence(user, state)));
                     break;
                 case TroopsKindId.Recon:
-                    // Recon power adds current intelligence power and last week's attacking
-                    // intelligence power. The second entry is null when there are no last-week
-                    // stats, and GetTroopsInfo skips it.
+                    // Recon power adds current intelligence power and current attacking
+                    // intelligence power. GetTroopsInfo skips an entry that is null or empty.
                     powersByGroup = new[]
                         {
                             current.IntelligencePowerByGroup,
-                            lastWeek == null ? null : lastWeek.AttackingIntelligencePowerByGroup
+                            current.AttackingIntelligencePowerByGroup
                         };
                     if (lastWeek != null)
                         oldPower = GetTroopPower(lastWeek.IntelligencePowerByGroup, state.GroupId);
