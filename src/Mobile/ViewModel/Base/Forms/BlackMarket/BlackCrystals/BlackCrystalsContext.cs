@@ -56,7 +56,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.BlackCrystals {
         /// currency.
         /// </summary>
         protected virtual ResourceTypeId ResourceType {
-            get { return ResourceTypeId.GoldMoney; }
+            get { return ResourceTypeId.BlackCrystals; }
         }
         
         protected override void OnEnabled() {
