@@ -107,6 +107,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket
 				OriginalPrice = BaseItem.OriginalPrice;
 				origPrice = BaseItemPrice;
 			}
+			else
+			{
+				ItemPrice.HasDiscount.Set(false);
+				return;
+			}
 			ItemPrice.Set(origPrice, IsOwnItem, OriginalPrice);
 			if (!ItemPrice.HasDiscount)
 			{
