@@ -73,9 +73,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket {
         }
 
         protected override void RefreshOnNormalized(UserReadGuard user) {
-            // When the countdown reaches exactly zero, ticking stops and the remaining-kits text
+            // When the countdown reaches or passes zero, ticking stops and the remaining-kits text
             // comes back.
-            if (GetLeftTimeToUnlockBuying(user).Equals(TimeSpan.Zero)) {
+            if (GetLeftTimeToUnlockBuying(user) <= TimeSpan.Zero) {
                 Subscriber.DisableOnNormalized();
                 ShowResKitBuyingLimit(user, GetLimit(user));
             } else {
