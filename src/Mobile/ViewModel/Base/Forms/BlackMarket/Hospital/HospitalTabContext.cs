@@ -256,7 +256,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
             }
             double resurrectionPayedMoney = 0;
             // A discount of 20 gives 0.2, so the payable factor is 0.8.
-            double standardPrice = !(_regularResurrectionDiscount > 0) ? 1 : _regularResurrectionDiscount / 100.0;
+            double standardPrice = !(_regularResurrectionDiscount > 0) ? 0 : _regularResurrectionDiscount / 100.0;
 		    double totalSapphires = 0;
 		    // With ceiling rounding, each unit price is rounded up before multiplying and the full
 		    // price is derived back from the paid sum. Example, discount 20, price 7, count 3:
