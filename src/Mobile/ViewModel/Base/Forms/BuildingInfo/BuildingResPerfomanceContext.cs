@@ -69,7 +69,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
 			// skip a full storage, so the shown values stop at full.
 			RefreshProperties(sceneObject, true);
 			
-			if (_buildingLevelInfo == null || _buildingLevelInfo.LocalStorageLimit == null || _buildingLevelInfo.Resources == null)
+			if (sceneObject == null || _buildingLevelInfo == null || _buildingLevelInfo.LocalStorageLimit == null || _buildingLevelInfo.Resources == null)
 				return;
 			
 			IsSteelResource.Set(_buildingLevelInfo.LocalStorageLimit.Titanite > 0);
