@@ -75,6 +75,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.MovingUnits
 
 		private Action _onLoadLocations;
 
+		private Action _stateAction;
+
 		public event Action OnLoadLocations
 		{
 			// Synchronized accessors lock on this instance while the handler list changes.
@@ -99,6 +101,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.MovingUnits
 			this._unitId = state.Unit.UnitId;
 
 			this._unitOrderId = Assets.Mobile.ViewModel.Base.Helpers.UnitHelper.GetUnitOrderIdIndex(state.Unit);
+			this.OnLoadLocations -= this._stateAction;
+			this._stateAction = state.Action;
 			this.OnLoadLocations += state.Action;
 			// True only when a trading partner's note is missing. The direction, progress, owner
 			// and target flag then keep their previous values.
