@@ -219,7 +219,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter.TroopsInSector
             {
                 TroopsData = new TroopsFilterHelper.FilterSettings
                 {
-                    UnitId = data.TargetId,
+                    UnitId = null,
                     TargetId = !UnitHelper.IsAllyTroopsCategory(data.Filter) ? TargetId : OwnerId,
                     OwnerId = OwnerId,
                     MapObjTypeId = MapObjectTypeId.UserOrLocation
