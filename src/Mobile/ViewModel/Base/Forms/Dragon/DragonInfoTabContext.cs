@@ -204,17 +204,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
                         {
                             if (result == DialogResult.Yes)
                             {
-                                // Only one resource kind is acknowledged per Yes, checked in the
-                                // order Money, Uranium, Titanite.
+                                // Every resource kind lost in this entry is acknowledged per Yes:
+                                // Money, Uranium, Titanite.
                                 if (overflow.Res.Money > 0)
                                 {
                                     _ignoreMoneyOverflow = true;
                                 }
-                                else if (overflow.Res.Uranium > 0)
+                                if (overflow.Res.Uranium > 0)
                                 {
                                     _ignoreUraniumOverflow = true;
                                 }
-                                else if (overflow.Res.Titanite > 0)
+                                if (overflow.Res.Titanite > 0)
                                 {
                                     _ignoreTitaniteOverflow = true;
                                 }
