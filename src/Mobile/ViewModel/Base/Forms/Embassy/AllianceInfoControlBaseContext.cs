@@ -116,7 +116,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
                         AllianceCityInfo.Set(allianceNote?.AllianceCityId, _currentAllainceId);                        
                     }
                     MembersQuantity.Set(visitCmd.ResultDto.GameData.MembershipData.Members.Count);
-                    EmittersCount.SetLocalizedValue("forms-embassy-allianceInfo-emitters", visitCmd.ResultDto.GameData.TowerData.OccupiedTowerIds.Count);
+                    EmittersCount.SetLocalizedValue("forms-embassy-allianceInfo-emitters", visitCmd.ResultDto.GameData.TowerData?.OccupiedTowerIds?.Count ?? 0);
                 }).Execute();
         }
 
