@@ -168,8 +168,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
                 .IfCancelledOrError(cmd =>
                 {
                     ResetFlags();
-                    LoadAlliancesImpl();
+                    Alliances.Set(null);
                     LoadInvites();
+                    LoadAlliancesImpl();
                 })
                 .IfStarting(cmd =>
                 {
