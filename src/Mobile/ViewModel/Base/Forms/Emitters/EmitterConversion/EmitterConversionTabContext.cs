@@ -139,7 +139,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterConversion
             System.Text.StringBuilder builder =
                 new System.Text.StringBuilder(
                     Localizer.Instance.Localize(TroopsLocalizationHelper.GetTroopsGroupIdTitle(availableTroops[0])));
-            for (int i = 2; i < availableTroops.Count; i += 2)
+            for (int i = 1; i < availableTroops.Count; i++)
             {
                 builder.Append(", ")
                     .Append(Localizer.Instance.Localize(TroopsLocalizationHelper.GetTroopsGroupIdTitle(availableTroops[i])));
