@@ -450,7 +450,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms
             const Common.Navigation.ButtonColor dialogPopupButtonColor = Common.Navigation.ButtonColor.Red;
             // Cancel comes from the "go to requests" button and opens the embassy filtered to this
             // request type. OK only closes the box.
-            AppViewModel.Dialogs.OpenMessageBox("popup-allianceHelpRequst-validation-unavailable", Common.Misc.DialogResult.Ok | Common.Misc.DialogResult.Cancel, true,
+            AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance.Localize("popup-allianceHelpRequst-validation-unavailable"), Common.Misc.DialogResult.Ok | Common.Misc.DialogResult.Cancel, true,
                 (result) =>
                 {
                     if (result == Common.Misc.DialogResult.Cancel)
@@ -458,7 +458,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms
                         AppViewModel.Forms.Open(FormType.EmbassyForm, new Embassy.EmbassyContext.State(helpRequestType));
                     }
                 },
-                "popup-allianceHelpRequst-validation-button-goToRequests", null, false, dialogPopupButtonColor);
+                Localizer.Instance.Localize("popup-allianceHelpRequst-validation-button-goToRequests"), null, false, dialogPopupButtonColor);
         }
     }
 }
