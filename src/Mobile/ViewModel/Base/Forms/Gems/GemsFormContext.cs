@@ -209,6 +209,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
                 return;
             }
 
+            var previousTab = _currentTab;
             switch (tab)
             {
                 case Tab.Info:
@@ -235,6 +236,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
                 // TabIndex holds the enum as an int, so any value outside 0..2 ends up here.
                 default:
                     throw new InvalidOperationException("Tab doesn't exists");
+            }
+
+            if (previousTab != null && previousTab != _currentTab)
+            {
+                previousTab.Disable();
             }
 
             _currentTab.Enable();
