@@ -102,6 +102,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.GlobalEvents
 			using (UserReadGuard userReadGuard = AppModel.ReadUser())
 			{
 				AllianceMission allianceMission = userReadGuard.Alliance.Missions.GetAllianceMission(base.EventId);
+				if (allianceMission == null)
+				{
+					return;
+				}
 				new SetUserAllianceMissionStateCmd(userReadGuard.Alliance.Id, allianceMission.Id).Execute();
 			}
 		}
