@@ -1257,7 +1257,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                 throw new NullReferenceException("Empty localization key string");
             }
 
-            return isAlly ? Localizer.Instance.Localize(localizationKey, GetAttackerName(message), GetSectorPrefix(message), GetSectorOwnerName(message)) :
+            return isAlly && order != TroopsOrderId.Attack ? Localizer.Instance.Localize(localizationKey, GetAttackerName(message), GetSectorPrefix(message), GetSectorOwnerName(message)) :
                             Localizer.Instance.Localize(localizationKey, GetSectorPrefix(message), GetSectorOwnerName(message));
         }
 
