@@ -262,7 +262,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                         if (message.Body.UserIdFrom.Value < 0)
                         {
                             LocationNote note = AppModel.LocationNotes[-message.Body.UserIdFrom.Value];
-                            reportText = Localizer.Instance.Localize(note.MineInfo == null ? "tools-adviserReports-MessageInfo23" : "tools-adviserReports-MessageInfo6");
+                            reportText = Localizer.Instance.Localize(note == null || note.MineInfo == null ? "tools-adviserReports-MessageInfo23" : "tools-adviserReports-MessageInfo6");
                         }
                         else reportText = Localizer.Instance.Localize("tools-adviserReports-MessageInfo7", GetUserName(message));
                     }
@@ -1204,7 +1204,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                 throw new NullReferenceException("Empty localization key string");
 
             // Ally texts take the attacker's name as an extra first argument.
-            return !isAlly
+            return !isAlly || order == TroopsOrderId.Attack
                        ? Localizer.Instance.Localize(key, GetSectorPrefix(message), GetSectorOwnerName(message))
                        : Localizer.Instance.Localize(key, GetAttackerName(message), GetSectorPrefix(message),
                                                      GetSectorOwnerName(message));
