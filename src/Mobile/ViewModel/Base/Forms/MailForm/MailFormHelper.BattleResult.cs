@@ -331,7 +331,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
 
             BattleCaBeShow.Set(CheckIfBattleCanBeShown(br));
 
-            FirstWin.Set(message.Body.BattleResult.AttackerUserId == -AppModel.UserId);
+            FirstWin.Set((br.AttackerUserId == userId && !attackerNotes.IsMorgana) == br.AttackerWon);
 
             Troops ftroops, ltroops;
             // The viewer's side is listed first. Friendly troop data is preferred, and this user's
@@ -734,7 +734,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
             else if (br.SectorTypeId == MapObjectTypeId.RaidLocation)
             {
                 bool ownerIsAttacker = br.AttackerUserId == AppModel.UserId;
-                bool ownerIsWinner = ownerIsAttacker ^ br.AttackerWon;
+                bool ownerIsWinner = ownerIsAttacker == br.AttackerWon;
                 if (ownerIsWinner)
                 {
                     //USER WIN BATTLE - check if RAID is still available
