@@ -41,9 +41,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MyItems
             // Must run first: the counters below read the lists and EffectsItem.Count that this
             // call fills.
             FillData(user);
-            // Active effects are counted from the model, not from the four lists, so effects of
-            // types no category shows are counted here too.
-            ActiveItemsCount.Set(EffectsItem.Count + user.Effect.GetAllActiveEffects(false).Count());
+            // Active effects are counted from the four lists, so only effects the lists show are
+            // counted here.
+            ActiveItemsCount.Set(EffectsItem.Count + UnitsItems
+                .Union<ActiveEffectItemContext>(SectorItems)
+                .Union(ResourcesItems)
+                .Union(MiscItems).Count(context => !context.IsExpired));
             // Union drops elements equal under the element type's default equality, so an item in
             // two lists is counted as expired once.
             ExpiredItemsCount.Set(UnitsItems
