@@ -419,7 +419,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
                     int cnt;
                     using (var user = AppModel.ReadUserOrUseCurrent())
                         cnt = user.GlobalEvents.Tournaments.Count;
-                    if (cnt > 0)
+                    if (cnt > 1)
                         AppViewModel.Forms.Open(FormType.TournamentSelectorForm);
                     else
                         AppViewModel.Forms.Open(FormType.TournamentForm, new TournamentContext.State() { TournamentUserRef = _tournamentRef});
