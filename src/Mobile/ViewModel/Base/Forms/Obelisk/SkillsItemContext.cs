@@ -89,6 +89,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Obelisk
             // When the skill changes, this skill's marks are dropped and the points text is
             // recomputed.
             _obelisk.ClearDiscardPoints(Type.Id);
+            SetActualData(user, 0);
             _obelisk.RefreshSkillPoints(user);
         }
 
