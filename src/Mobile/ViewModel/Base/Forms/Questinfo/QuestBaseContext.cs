@@ -257,11 +257,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
         }
 
         /// <summary>
-        /// Before the first Refresh, _prototypeId is 0, so this closes the form.
+        /// Returns to the previous form when this quest is the last one started since its Refresh
+        /// reset the marker; otherwise it closes the form.
         /// </summary>
         public void OnInitQuest()
         {
-            if (!QuestStateRef.IsNull && _prototypeId == -1)
+            if (!QuestStateRef.IsNull && QuestsUtils.LastInitedQuestPrototype == _prototypeId)
                 Core.ViewModel.AppViewModel.Forms.OpenPrevious();
             else
                 Core.ViewModel.AppViewModel.Forms.Close();
