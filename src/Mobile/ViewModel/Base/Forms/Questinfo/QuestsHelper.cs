@@ -137,7 +137,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo {
 		/// otherwise.
 		/// </summary>
 		public static int GetAchievementQuestTexture(QuestState questState) {
-			if (questState.Completions == null || questState.Completions[0].ByStats == null) {
+			if (questState.Completions == null || questState.Completions.Count == 0 || questState.Completions[0].ByStats == null) {
 				return questState.PrototypeId;
 			}
 
@@ -161,7 +161,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo {
 			QuestCompletion questCompletion = questState.Completions[0];
 
 			QuestCompletionByBuilding questByBuilding = questCompletion.ByBuilding;
-			if (questByBuilding != null) {
+			if (questByBuilding != null && requiredType != null) {
 				int level = questByBuilding.Level;
 				int countRequired = questByBuilding.CountRequired;
 
@@ -348,7 +348,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo {
 		/// </summary>
 		public static Int32 GetQuestIconId(QuestState questState) {
 			var completions = questState.Completions;
-			if (completions == null) {
+			if (completions == null || completions.Count == 0) {
 				return questState.PrototypeId;
 			}
 
