@@ -216,15 +216,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
         }
 
         /// <summary>
-        /// losses comes back positive either way. Over the limit it is the overflow: limit 1000,
-        /// raw 900, reward 300 gives 200. When the reward fits it is the room left: limit 1000, raw
-        /// 500, reward 200 gives 300.
+        /// losses is never negative. Over the limit it is the overflow: limit 1000,
+        /// raw 900, reward 300 gives 200. When the reward fits it is 0.
         /// </summary>
         private static SceneObject CalculateLosses(UserReadGuard user, out double losses, double limit, double rawValue, double rewardValue, out bool resourceCapacityEnough)
         {
             SceneObject warehouse = null;
 
-            losses = limit - rawValue - rewardValue;
+            losses = Math.Max(0, rawValue + rewardValue - limit);
 
             if (losses < 0)
             {
