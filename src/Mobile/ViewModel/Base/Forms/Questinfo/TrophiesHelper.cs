@@ -818,7 +818,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                             context.SelectableId = b.Id;
                         }
                         return context;
-                    });
+                    }).Where(c => c != null);
 
                     foreach (var cx in result)
                     {
