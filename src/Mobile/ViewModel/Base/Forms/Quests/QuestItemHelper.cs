@@ -209,7 +209,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Quests
 
 				if(quest.CategoryId == QuestCategoryId.DynamicMine || primaryCompletion.DynamicMine != null)
 				{
-					return primaryCompletion.DynamicMine.ActionType == DynamicMineQuestActionType.FightOff
+					return primaryCompletion.DynamicMine != null && primaryCompletion.DynamicMine.ActionType == DynamicMineQuestActionType.FightOff
 						? QuestCategoryIconType.DynamicMineFightOff
 						: QuestCategoryIconType.DynamicMineCapture;
 				}
