@@ -197,7 +197,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Quests
 			// sector's buildings of that type at the required level.
 			doneAmount = byBuilding.CountBuilt < 0 && so != null
 				? user.Sector.GetBuildings(so.TypeId, byBuilding.Level).Count()
-				: ++byBuilding.CountBuilt;
+				: byBuilding.CountBuilt;
 		}
       
 		private static void GetTroopsProgressInfo(QuestCompletionByTroops completionByTroops, out int requiredAmount, out int doneAmount)
