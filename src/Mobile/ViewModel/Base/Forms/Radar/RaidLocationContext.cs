@@ -119,6 +119,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 			IsSideMission.Set(raidLocation.StoryInfo != null);
 			if (IsSideMission)
 			{
+				_storyStep = null;
 				var story = StaticData.Current.RaidLocationStoryTypes.FirstOrDefault(type => type.StoryId == raidLocation.StoryInfo.StoryId);
 				if (story == null)
 					return;
@@ -265,7 +266,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
 		/// </summary>
 		public void OpenSideMission()
 		{
-			if (!AppModel.Settings.Features.StoryRaidsEnabled || !IsSideMission)
+			if (!AppModel.Settings.Features.StoryRaidsEnabled || !IsSideMission || _storyStep == null)
 				return;
 
 			using (var user = AppModel.ReadUserOrUseCurrent())
