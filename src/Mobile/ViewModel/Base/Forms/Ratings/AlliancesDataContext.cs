@@ -158,13 +158,13 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
                         var mark = 0L;
                         if (additional != null)
                         {
-                            var r = additional.FirstOrDefault(x => x.EntityId == items[i].EntityId);
+                            var r = additional.FirstOrDefault(x => x.EntityId == allianceNotes[i].EntityId);
                             mark = r != null ? r.Points : 0;
                         }
                         RatingItemParameters parameters = new RatingItemParameters
                         {
                             Territory = mark,
-                            Item = items[i],
+                            Item = allianceNotes[i],
                             Place = _place + i,
                             Callback = delegate
                             {
@@ -185,7 +185,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
 
 	                // Places of the next page continue after the rows already shown. With 50 rows,
 	                // the next page starts at 51.
-	                _place = RatingItems.Count + 1;
+	                _place = RatingItems.List.Count(a => !a.Alliance.IsInvitation) + 1;
 			        // The list header is set only when invitations were listed first. It goes on
 			        // the first non-invitation row.
 			        if (_showItemsHeader && RatingItems.List.Count(a => !a.Alliance.IsInvitation) > 0)
@@ -398,6 +398,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
                       Territory = mark,
                       Item = items[i],
                       Place = rating.ItemPositions[i] + 1,
+                      Callback = delegate
+                      {
+                          if (OnJoinInited != null)
+                          {
+                              OnJoinInited();
+                          }
+                          DisableListItemButtons();
+                      }
                   };
                   _items.Add(parameters);
               }
