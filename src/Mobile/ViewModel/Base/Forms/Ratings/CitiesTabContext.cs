@@ -182,7 +182,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
 			}
 
 			_indexCityLevel = Filtering.Index;
+			LastScrollPosition.OnChange -= LoadCitiesImpl;
 			Reset();
+			LastScrollPosition.OnChange += LoadCitiesImpl;
 			LoadCities();
 		}
 
@@ -194,7 +196,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
 			}
 
 			_sortingType = (OrderTypeId)Sorting.Index;
+			LastScrollPosition.OnChange -= LoadCitiesImpl;
 			Reset();
+			LastScrollPosition.OnChange += LoadCitiesImpl;
 			LoadCities();
 		}
 	}
