@@ -136,6 +136,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
 
             if (prize.BlackMarketItems != null)
             {
+                var hasGemChest = false;
                 foreach (var item in prize.BlackMarketItems)
                 {
                     // Keys 405 through 411 are gem chests. GemChestIndex is the key minus 405, so
@@ -145,8 +146,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
                         AwardState.Set(AwardState.Value | (int)ShowFlags.GemChest);
                         GemChestCount.Set(item.Value);
                         GemChestIndex.Set(item.Key - 405);
+                        hasGemChest = true;
                     }
-                    else
+                    else if (!hasGemChest)
                     {
                         AwardState.Set(AwardState.Value & ~(int)ShowFlags.GemChest);
                     }
