@@ -93,6 +93,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
                 .IfStarting(() =>
                 {
                     IsInLoading.Set(true);
+                    IsLoadingFailed.Set(false);
                 })
                 .IfFinished(() =>
                 {
