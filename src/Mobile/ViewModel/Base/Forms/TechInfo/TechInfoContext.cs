@@ -709,10 +709,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
         {
             // The drawings block is hidden once any level is researched or research has started.
             if(so.Level != 0 || so.ConstructionInfo.ConstructionStartTime.HasValue ||
-               so.RequiredObjects.Any(o =>
+               !so.RequiredObjects.Any(o =>
                {
                    var type = StaticData.GetObjectType(o.TypeId);
-                   return type != null && DrawingInfo != null;
+                   return type != null && type.DrawingInfo != null;
                }))
             {
                 IsDrawingsBlockAvailable.Set(false);
