@@ -87,13 +87,13 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                     }
                     if (ShowNextBonus && next != null)
                     {
-                        // Unlike the current level, this lookup has no null guard on the
-                        // dictionary; nextKvp is a default pair when nothing matches, and its zero
+                        // As for the current level, a missing dictionary leaves nextKvp null;
+                        // nextKvp is a default pair when nothing matches, and its zero
                         // value is then skipped.
-                        var nextKvp = next.InventoryPowderSpeedBonus.FirstOrDefault(kv => Math.Abs(kv.Value) > 0.0);
-                        if (Math.Abs(nextKvp.Value) > 0.0)
+                        var nextKvp = next.InventoryPowderSpeedBonus?.FirstOrDefault(kv => Math.Abs(kv.Value) > 0.0);
+                        if (nextKvp != null && Math.Abs(nextKvp.Value.Value) > 0.0)
                         {
-                            nextBonus = nextKvp.Value;
+                            nextBonus = nextKvp.Value.Value;
                         }
                     }
                     // Shown with a leading minus, for example 10 becomes "- 10%".
@@ -112,10 +112,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                     }
                     if (ShowNextBonus && next != null)
                     {
-                        var nextKvp = next.InventoryDustBonus.FirstOrDefault(kv => Math.Abs(kv.Value) > 0.0);
-                        if (Math.Abs(nextKvp.Value) > 0.0)
+                        var nextKvp = next.InventoryDustBonus?.FirstOrDefault(kv => Math.Abs(kv.Value) > 0.0);
+                        if (nextKvp != null && Math.Abs(nextKvp.Value.Value) > 0.0)
                         {
-                            nextBonus = nextKvp.Value;
+                            nextBonus = nextKvp.Value.Value;
                         }
                     }
                     format = "{0}%";
