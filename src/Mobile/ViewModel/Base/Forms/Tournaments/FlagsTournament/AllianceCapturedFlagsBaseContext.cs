@@ -135,11 +135,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 
         private System.Collections.Generic.IEnumerable<Core.Model.Gameplay.Alliances.Cities.Data.Tournaments.AllianceCityFlag> GetLocationNoteFlagsList(int prototypeId)
         {
-            // Returns null when no city id is set, no note is cached, or the note is not a city.
+            // Returns null when no city id is set, no note is cached, the note is not a city, or
+            // the city has no flags.
             if (!AllianceCityId.HasValue)
                 return null;
             var locationNote = AppModel.LocationNotes[Math.Abs(AllianceCityId.Value)];
-            if (locationNote == null || !locationNote.IsCity)
+            if (locationNote == null || !locationNote.IsCity || locationNote.CityInfo.TournamentFlags == null)
                 return null;
             return locationNote.CityInfo.TournamentFlags.Where(f => f.TournamentId == prototypeId);
         }
@@ -147,7 +148,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
         private System.Collections.Generic.IEnumerable<Core.Model.Gameplay.Alliances.Cities.Data.Tournaments.AllianceCityFlagLocation> GetFlagsLocationsList(UserReadGuard user, int prototypeId)
         {
             // Only the user's own alliance has flag location data here; null otherwise.
-            if (!_isOwnAlliance || !user.Alliance.HasAlliance || user.Alliance.City == null || user.Alliance.City.TournamentFlags == null)
+            if (!_isOwnAlliance || !user.Alliance.HasAlliance || user.Alliance.City == null || user.Alliance.City.TournamentFlagsLocations == null)
                 return null;
             return user.Alliance.City.TournamentFlagsLocations.Where(f => f.TournamentId == prototypeId);
         }
