@@ -464,7 +464,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 		/// </summary>
 		private void LoadRatings()
 		{
-			if (this.LastScrollPosition.Value < this.AllianceRatingItems.Count - 1 && this.LastScrollPosition.Value != 0 && !this._allLeaguesLoaded)
+			if (this.AllianceRatingItems == null || (this.LastScrollPosition.Value < this.AllianceRatingItems.Count - 1 && this.LastScrollPosition.Value != 0 && !this._allLeaguesLoaded))
 			{
 				return;
 			}
