@@ -55,7 +55,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 			}
 
 			// Only note changes for this alliance city trigger a refresh.
-			this.Subscriber.Enable(AppModel.LocationNotes.NoteChanged, id => this.AllianceCityId.Value == id);
+			this.Subscriber.Enable(AppModel.LocationNotes.NoteChanged, id => Math.Abs(this.AllianceCityId.Value) == id);
 		}
 
 		protected override IEnumerable<AllianceFlagsItemContext.Params> GetAllianceFlagsItemParams(UserReadGuard user, int prototypeId)
