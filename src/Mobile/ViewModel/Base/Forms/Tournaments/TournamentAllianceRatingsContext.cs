@@ -164,6 +164,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 				{
 					_prizeLoadingInProgress = true;
 				})
+				.IfFinished(cmd =>
+				{
+					_prizeLoadingInProgress = false;
+				})
 				.IfOk(cmd => 
 				{
 					_leagueBonuses = AppModel.Ratings.GetTournamentAlliancePrize(prototypeId, leagueId, TournamentHelper.IsAllianceFlagTournament(quest));
