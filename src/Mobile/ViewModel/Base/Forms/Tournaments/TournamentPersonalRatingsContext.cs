@@ -141,7 +141,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 
             // Ratings and prizes are requested together. A second prize request is skipped while
             // one is in flight, because _loadingInProgress is set when a request starts and
-            // cleared only on success.
+            // cleared when it finishes.
             if (!_ratingsLoaded && !IsLoading)
             {
                 UpdateRatingsTop(quest, completion);
@@ -198,6 +198,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
         {
             new GetTournamentRatingBonusesCmd(questPrototypeId)
                 .IfStarting(cmd => { _loadingInProgress = true; })
+                .IfFinished(cmd => { _loadingInProgress = false; })
                 .IfOk(cmd =>
                 {
                     // In the old mode the zero-based dropdown index is turned into the league
