@@ -166,6 +166,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
 		/// </summary>
 		private void UpdateRewardsInfo(UserReadGuard user, Tab tab)
 		{
+			if (_questStateRef.IsNull)
+			{
+				return;
+			}
 			var state = _questStateRef.Get(user);
 			var quest = user.Quests[state.QuestId];
 			if (quest == null || state.Completions == null)
