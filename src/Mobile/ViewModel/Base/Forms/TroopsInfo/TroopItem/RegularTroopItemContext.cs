@@ -165,12 +165,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopItem
         {
             double newValue = SliderSelectorValue.Value;
             // Nothing to decrease when no troops are available.
-            if (_maxCount == 0)
+            if (_maxCount == 0 || newValue <= 0)
 	        {
 	            return;
 	        }
 
-            SliderSelectorValue.Set(--newValue);
+            SliderSelectorValue.Set(Math.Max(0, --newValue));
         }
 	}
 }
