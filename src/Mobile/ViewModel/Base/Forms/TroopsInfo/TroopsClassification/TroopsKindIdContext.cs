@@ -109,7 +109,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopsClassification
                 var troopType = GetTroopType(sot, presentSupportGroupTroops);
                 if (troopType != requiredType) continue;
                 var parameters = CreateTroopItem(sot, troopsCount, troopType,
-                    null, presentSupportGroupTroops);
+                    RefreshStrategiesInfo, presentSupportGroupTroops);
                 yield return parameters;
             }            
         }
