@@ -234,10 +234,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
             var bTypeId = GetBuildingTypeId();
             var building = user.Sector.Buildings.FirstOrDefault(b => b.TypeId == bTypeId);
 
-            if (building != null)
-            {
-                this._targetBuildingType = building.Type;
-            }
+            this._targetBuildingType = building != null ? building.Type : null;
         }
 
         /// <summary>
