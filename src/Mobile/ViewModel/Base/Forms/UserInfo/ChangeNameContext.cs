@@ -112,6 +112,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo {
 					ChangingInProgress.Set(false);
 					if (tCmd.ResultDto.InvalidName) {
 						ShowWrongNamePopup();
+						return;
 					}
 					else if (tCmd.ResultDto.Taken) {
 						IsAlreadyUsed.Set(true);
