@@ -267,7 +267,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo.Wisdom
             var result = wisdomData.WisdomSkillTree.Any(pair =>
                     pair.Value.Skills != null && // Level has skills only
                     pair.Key <= user.Wisdom.Level && // Every skill from lower level is active
-                    user.Wisdom.ActiveSkills.All(skill => wisdomData.GetSkillLevel(skill.Id) != pair.Key)); // Such skill tree level is not developed yet
+                    (user.Wisdom.ActiveSkills == null || user.Wisdom.ActiveSkills.All(skill => wisdomData.GetSkillLevel(skill.Id) != pair.Key))); // Such skill tree level is not developed yet
 
             return result;
         }
