@@ -85,19 +85,22 @@ namespace Assets.Mobile.ViewModel.Base.Forms.VipStatus
 
         private void FillData(UserReadGuard user)
         {
-            if (VipStatusActive.Value)
-                Subscriber.EnableOnNormalized();
-
-            VipStatusLevels.Set(GetVipLevelItemList());
-
             user.Vip.VipLevelChanged.Subscribe(OnVipLevelChagedHandler);
             _currentLevel = user.Vip.VipLevel;
             _points = user.Vip.VipPoints;
+
+            VipStatusLevels.Set(GetVipLevelItemList());
+
             MinLevel.Set(_currentLevel == 0);
             // The last index of the static level table is the top level. With 10 levels (0..9),
             // level 9 or higher counts as max.
             VipMaxLevel.Set(_currentLevel >= StaticData.Current.VipData.VipLevels.Count - 1);
             VipStatusActive.Set(user.Vip.ActiveState != null);
+
+            if (VipStatusActive.Value)
+                Subscriber.EnableOnNormalized();
+            else
+                Subscriber.DisableOnNormalized();
 
             // The scroll index is level - 1, so level 3 scrolls to index 2 and level 0 gives -1,
             // the same value OnDisabled uses.
