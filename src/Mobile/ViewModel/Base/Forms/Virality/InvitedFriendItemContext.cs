@@ -72,10 +72,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Virality
 				// players who have no pending invitation from this alliance.
 				ShowInvitationButton.Set(
 					user.Alliance.HasAlliance && user.Alliance.UserRankId.HasValue && (user.Alliance.UserRankId == AllianceMemberRankId.Leader || user.Alliance.UserRankId == AllianceMemberRankId.Deputy) &&
-					  UserNote.OldNote.Level >= minUserLevelToInvite &&
+					  UserNote.OldNote != null && UserNote.OldNote.Level >= minUserLevelToInvite &&
 					  user.Alliance.Membership.Invitations.All(i => i.UserId != UserNote.UserId));
 				// Resources can only be sent to members of the user's own alliance.
-				ShowSendResourcesButton.Set(user.Alliance.HasAlliance && UserNote.OldNote.AllianceId.HasValue && user.Alliance.Id == UserNote.OldNote.AllianceId.Value);
+				ShowSendResourcesButton.Set(user.Alliance.HasAlliance && UserNote.OldNote != null && UserNote.OldNote.AllianceId.HasValue && user.Alliance.Id == UserNote.OldNote.AllianceId.Value);
 			}
 			if (value.InvitedDate.HasValue)
 			{
