@@ -539,7 +539,9 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.Gems
             var typesString = string.Empty;
             foreach (var item in affectedGroups)
             {
-                typesString = Localizer.Instance.Localize(TroopsLocalizationHelper.GetTroopsGroupIdTitle((TroopsGroupId) item));
+                if (!string.IsNullOrEmpty(typesString))
+                    typesString += ", ";
+                typesString += Localizer.Instance.Localize(TroopsLocalizationHelper.GetTroopsGroupIdTitle((TroopsGroupId) item));
             }
             return typesString;
         }
