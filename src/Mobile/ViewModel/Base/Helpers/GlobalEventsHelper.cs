@@ -183,8 +183,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                 return value;
 
             float fillValue = 1f / rangesCount;
-            // This inserts 0 into the caller's list, so the passed list grows by one on every
-            // call.
+            // 0 is inserted into a copy, so the caller's list is not modified.
+            values = new List<long>(values);
             values.Insert(0, 0);
 
             for (int i = 0; i < values.Count; i++)
