@@ -384,14 +384,16 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                     return TournamentMultiplierDisplayState.TrialPeriod;
                 }
 
-                if (IsUserBeforeTournamentMiddle(user, completion))
+                if (!IsUserBeforeTournamentMiddle(user, completion))
+                {
+                    if (coeffExistence && multiplierExistence)
+                    {
+                        return TournamentMultiplierDisplayState.NoRewardAndMultiplier;
+                    }
+
                     return coeffExistence
                                ? TournamentMultiplierDisplayState.NoReward
                                : TournamentMultiplierDisplayState.NoMultiplier;
-
-                if (coeffExistence && multiplierExistence)
-                {
-                    return TournamentMultiplierDisplayState.NoRewardAndMultiplier;
                 }
 
                 // Past the earlier checks, a quest without alliance points bonuses shows as an
