@@ -405,7 +405,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
                 _orderId = orderId;
             }
             /// <summary>
-            /// Higher battle parameter sorts first, and the difference is floored to an int. Ties
+            /// Higher battle parameter sorts first. Ties
             /// fall back to higher group id first, then higher sot id first.
             /// </summary>
             public int Compare(int firstSotId, int secondSotId)
@@ -416,7 +416,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
                 double c = GetBattleParameter(_user, _orderId, sot, _troops);
                 double d = GetBattleParameter(_user, _orderId, sot2, _troops);
 
-                var battleResult = (int)Math.Floor(d - c);
+                var battleResult = d.CompareTo(c);
                 if (battleResult != 0)
                     return battleResult;
 
