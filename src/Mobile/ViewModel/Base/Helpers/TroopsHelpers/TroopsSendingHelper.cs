@@ -377,7 +377,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
 			{
 				if (troops.CountByType.ContainsKey(item.Key))
 					troops.CountByType[item.Key] = item.Value;
-				troops.AddTroops(item.Key, item.Value);
+				else
+					troops.AddTroops(item.Key, item.Value);
 			}
 
 			// Keeps only positive counts, so zeroed or negative entries never reach the caller.
