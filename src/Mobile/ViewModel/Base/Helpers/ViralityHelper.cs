@@ -71,6 +71,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             var prizeResource = levelInfo.Resources ?? new Core.Model.Gameplay.Common.Resources();
             prizeResource.GoldMoney += levelInfo.GoldMoneyPrize;
             var result = TrophiesHelper.GetTrophiesContexts(prizeResource).ToList();
+            prizeResource.GoldMoney -= levelInfo.GoldMoneyPrize;
             if (levelInfo.SkillPoints > 0)
                 result.Add(new Parameters { Trophy = Types.SkillPoints, DoubleValue = levelInfo.SkillPoints });
             if (levelInfo.ConstructionBlockPrize > 0)
