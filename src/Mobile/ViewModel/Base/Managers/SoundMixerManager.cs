@@ -121,6 +121,7 @@ namespace Assets.Mobile.ViewModel.Base.Managers
 			MainSceneContext context = TryGetContext();
 			if (context != null)
 			{
+				Unsubscribe();
 				Subscribe(context);
 			}
 			else
