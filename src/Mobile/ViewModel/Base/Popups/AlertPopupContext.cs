@@ -69,9 +69,8 @@ namespace Assets.Mobile.ViewModel.Base.Popups
             CurrentButtons = DialogHelper.FetchButtons(buttons);
             
             SetButtonText(FirstButtonText, 0, CurrentState.FirstButtonText);
-            // The second label is only written while it is still null, so a label already present
-            // is kept.
-            if(SecondButtonText.Value == null) SetButtonText(SecondButtonText, 1, CurrentState.SecondButtonText);
+            // The second label is written on every setup, so it always matches the current state.
+            SetButtonText(SecondButtonText, 1, CurrentState.SecondButtonText);
             // The third label never takes custom text. It always comes from its DialogResult.
             SetButtonText(ThirdButtonText, 2);
         }
