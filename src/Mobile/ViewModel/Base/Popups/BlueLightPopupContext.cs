@@ -127,11 +127,13 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
         public void OnOpenBlackmarket()
         {
+            var callback = CurrentState != null ? CurrentState.CloseCallback : null;
+            if (CurrentState != null) CurrentState.CloseCallback = null;
             Close(true);
-            // True tells the caller the player moved on to the item inventory. OnClosed reports
-            // false.
-            if (CurrentState != null && CurrentState.CloseCallback != null)
-                CurrentState.CloseCallback(true);
+            // True tells the caller the player moved on to the item inventory. The callback was
+            // cleared before Close, so OnClosed does not also report false.
+            if (callback != null)
+                callback(true);
 
             AppViewModel.Forms.Open(FormType.MyItemsForm, new MyItemsBaseContext.State
             {
