@@ -280,6 +280,11 @@ namespace Assets.Mobile.ViewModel.Base.Popups
           ClosePopup();
           return;
         }
+        _soInProgressRef = new UserRef<SceneObject>(user, soInProgress);
+        var newBoostCost = user.Shop.GetInstantObjectBoostPrice(soInProgress);
+        if (newBoostCost != null)
+          _boostCost = newBoostCost;
+        SetBoostButtonInfo(user, soInProgress);
         constructionInfo = soInProgress.ConstructionInfo;
       }
       else if (!_abililityInProgressRef.IsNull)
@@ -295,6 +300,8 @@ namespace Assets.Mobile.ViewModel.Base.Popups
       }
       else
       {
+        if (CurrentState.AllianceCityTechnologyType == null)
+          return;
         var tech = user.Alliance.City.Technology.ResearchingTechnologies
                        .FirstOrDefault(technology => technology.TypeId == CurrentState.AllianceCityTechnologyType.Id);
 
