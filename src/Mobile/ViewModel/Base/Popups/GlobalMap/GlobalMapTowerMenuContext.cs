@@ -60,7 +60,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups.GlobalMap
 
         protected override bool IsViewChanged()
         {
-            return View.Value == null || View.Value.TowerId == Note.Id;
+            return View.Value == null || View.Value.TowerId != Note.Id;
 
         }
 
