@@ -26,6 +26,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
 		{
 			if (context == null) return;
 
+			if (UnitData.Value != null) Hide();
 			UnitData.SetValue(context);
 			// The panel closes itself if the unit changes id or its context is disabled. Hide
 			// removes these handlers again.
