@@ -194,7 +194,11 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings
                 var cmd = new BuyBuildingBoostCmd(_sceneObjectRef);
                 // On cancel or error the context is marked dirty so the markers are re-read from
                 // the model.
-                cmd.IfCancelledOrError(cmd1 => MarkAsDirty())
+                cmd.IfCancelledOrError(cmd1 =>
+                    {
+                        _isBoostProcessInProgress = false;
+                        MarkAsDirty();
+                    })
                     .IfStarting(obj => _isBoostProcessInProgress = true)
                     .IfFinished(cmd1 =>
                     {
