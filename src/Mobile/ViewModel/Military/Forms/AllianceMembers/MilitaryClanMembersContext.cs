@@ -134,7 +134,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AllianceMembers
                 && user.Alliance.DeletionTime != null)
             {
                 var deletionTime = user.Alliance.DeletionTime.Value - user.Normalization.Time;
-                if (deletionTime.Milliseconds > 0)
+                if (deletionTime.TotalMilliseconds > 0)
                 {
                     this.Countdown.Set(deletionTime.GetDateTimeString(
                         DateFormatModes.Full, false, false, false, false));
@@ -265,6 +265,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AllianceMembers
                 this._dropDownData.Add(4);
             }
 
+            this.DropDownIndex = 0;
             this.DropDown.Set((SmartIEnumerable<string>)data, 0, true, true);
         }
 
@@ -364,8 +365,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.AllianceMembers
                     .ToList();
             }
 
-            // DropDownIndex is not reset when UpgradeDropDown rebuilds a shorter list, so a stale
-            // index can land outside the mapping.
+            // DropDownIndex is reset when UpgradeDropDown rebuilds the list, so an index outside
+            // the mapping means an inconsistent state.
             if (this.DropDownIndex < 0 
                 || this.DropDownIndex >= this._dropDownData.Count)
             {
