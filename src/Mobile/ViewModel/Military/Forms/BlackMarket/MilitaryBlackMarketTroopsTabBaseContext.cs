@@ -86,7 +86,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BlackMarket
 		{
 			var now = user.Normalization.Time;
 			var collection = StaticData.Current.BlackMarketData.TroopTypes
-				.Where(type => !type.SaleToDateTime.HasValue || type.SaleToDateTime.Value < now)
+				.Where(type => !type.SaleToDateTime.HasValue || type.SaleToDateTime.Value > now)
 				.Select(type => StaticData.GetObjectType((int) type.TroopsTypeId))
 				.Where(type =>
 				       {
