@@ -64,6 +64,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 			IsLocked.Set(user.Experience.Level < _buildingType.UserLevelRequired);
 			LevelRequired.Set(_buildingType.UserLevelRequired);
 
+			Subscriber.DisableOnNormalized();
 			_building = value.Building;
 			if (_building != null)
 			{
