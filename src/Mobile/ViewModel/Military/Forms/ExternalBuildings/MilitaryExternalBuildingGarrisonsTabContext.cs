@@ -34,6 +34,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 		public void Set(MilitaryExternalBuildingFormContext.Data data)
 		{
 			_building = data.Building;
+			_buildingSlotRef.Reset();
 			// This only marks the tab; the list is rebuilt in the next Refresh.
 			MarkAsDirty();
 		}
@@ -49,6 +50,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 			// Troops are looked up by slot id, so a building without one is skipped.
 			if (_building == null || _building.SlotId == null)
 			{
+				_buildingSlotRef.Reset();
 				return;
 			}
 
@@ -64,8 +66,12 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 			if (slot != null)
 			{
 				// Stored as a reference so Send can resolve the slot later under its own read
-				// guard. If the slot is not found, the previous reference is kept.
+				// guard. If the slot is not found, the reference is cleared.
 				_buildingSlotRef = UserRef.Make(user, slot);
+			}
+			else
+			{
+				_buildingSlotRef.Reset();
 			}
 
 			// Calling troops back is offered only while at least one unit is inside.
@@ -75,6 +81,11 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 
 		private void Send(TroopsOrderId orderId, TroopsHelpers.TroopsFilterCategories category)
 		{
+			if (_buildingSlotRef.IsNull)
+			{
+				return;
+			}
+
 			// The read guard is disposed before the form is opened.
 			ExternalSlot externalSlotId;
 			using (var user = AppModel.ReadUser())
