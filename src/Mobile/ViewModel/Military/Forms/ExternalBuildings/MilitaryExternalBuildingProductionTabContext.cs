@@ -399,6 +399,11 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 
 		private bool SetUzerPrizeUpdatableInfo(UserReadGuard user)
 		{
+			if (_prize == null)
+			{
+				return true;
+			}
+
 			var isReached = false;
 
 			var producedItems = new List<int>();
