@@ -199,6 +199,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ScientificCenter
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
                 var sceneObject = user.Technologies[context.Type.Id];
+                if (sceneObject == null) return false;
                 return sceneObject.Buyable.MissingObjects == null || sceneObject.Buyable.MissingObjects.All(o => o.TypeId != requiredId);
             }
         }
