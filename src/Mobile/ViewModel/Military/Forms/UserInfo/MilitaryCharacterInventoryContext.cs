@@ -65,7 +65,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UserInfo
 
       allSlotsWithItems.Sort((a, b) =>
       {
-        if (a == null || b == null) return -1;
+        if (a == null) return b == null ? 0 : 1;
+        if (b == null) return -1;
         return a.InventoryItem.Value.CompareTo(b.InventoryItem.Value);
       });
 
