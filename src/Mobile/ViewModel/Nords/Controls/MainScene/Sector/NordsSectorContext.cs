@@ -99,7 +99,7 @@ namespace Assets.Mobile.ViewModel.Nords.Controls.MainScene.Sector
         protected override SectorBuildingContext GetTargetBuildingBySceneObject(long soId)
         {
             // SingleOrDefault throws if two slots hold the same building.
-            return _contexts.Values.SingleOrDefault(sbc => sbc.Context != null && sbc.Context.Value.Building.Value != null && sbc.Context.Value.Building.Value.BuildingId == soId);
+            return _contexts.Values.SingleOrDefault(sbc => sbc.Context != null && sbc.Context.Value != null && sbc.Context.Value.Building.Value != null && sbc.Context.Value.Building.Value.BuildingId == soId);
         }
 
         protected override SectorBuildingContext GetTargetBuildingBySlot(int slotId)
