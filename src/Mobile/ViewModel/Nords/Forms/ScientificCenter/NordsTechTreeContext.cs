@@ -324,7 +324,8 @@ namespace Assets.Mobile.ViewModel.Nords.Forms.ScientificCenter
             }
             if (nextRouteItem.LeftData != null && !route.Contains(Direction.Right))
             {
-                var newRoute = nextRouteItem.TopData != null ? route.Select(direction => direction).ToList() : route;
+                var newRoute = (nextRouteItem.TopData != null || nextRouteItem.RightData != null)
+                                   ? route.Select(direction => direction).ToList() : route;
                 newRoute.Add(Direction.Left);
                 CreateRoute(source, nextRouteItem.LeftData, newRoute);
             }
