@@ -144,13 +144,13 @@ namespace Assets.Mobile.ViewModel.Stormfall.Controls.MainScene.Sector
             // SingleOrDefault throws if two contexts hold the same building id.
             return
                 Buildings.Union(_presetBuildingsTypeIds.Values).SingleOrDefault(
-                    b => b.Context.Value.Building.Value != null && b.Context.Value.Building.Value.BuildingId == soId);
+                    b => b.Context.Value != null && b.Context.Value.Building.Value != null && b.Context.Value.Building.Value.BuildingId == soId);
         }
 
         [CanBeNull]
         protected override SectorBuildingContext GetTargetBuildingBySlot(int slotId)
         {
-            return Buildings.Union(_presetBuildingsTypeIds.Values).SingleOrDefault(b => b.Context.Value.Slot.Value.SlotId == slotId);
+            return Buildings.Union(_presetBuildingsTypeIds.Values).SingleOrDefault(b => b.Context.Value != null && b.Context.Value.Slot.Value.SlotId == slotId);
         }
 
         protected override IEnumerable<SectorBuildingContext> GetBuildings() { return Buildings.Union(_presetBuildingsTypeIds.Values).Cast<SectorBuildingContext>(); }
