@@ -20,7 +20,7 @@ namespace Assets.Mobile.ViewModel.Stormfall.Controls.MainScene
         protected override void Initialize(Assets.Core.Model.Gameplay.UserReadGuard user)
         {
             // One item context per worker, keyed by its index.
-            Items.GetSetter(user.Workers.Workers.Select((item, index) => index)).Set<StormfallActionPanelResearchItemContext>();
+            Items.GetSetter(user.Researchers.Workers.Select((item, index) => index)).Set<StormfallActionPanelResearchItemContext>();
         }
 
         protected override void Subscribe(Assets.Core.Model.Gameplay.UserReadGuard user)
