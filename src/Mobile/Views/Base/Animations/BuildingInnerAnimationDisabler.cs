@@ -48,6 +48,11 @@ namespace Assets.Mobile.Views.Base.Animations
 
         private void OnStateStateChanged(SectorBuildingInfoContext.BuildingState state)
         {
+            if (!enabled)
+            {
+                return;
+            }
+
             // BuildingAnimators must be assigned; null entries are skipped.
             foreach (var animator in BuildingAnimators)
             {
@@ -77,8 +82,8 @@ namespace Assets.Mobile.Views.Base.Animations
             }
             set
             {
-                // This only flips this component's enabled flag. The handler stays subscribed and
-                // still runs while the component is disabled.
+                // This only flips this component's enabled flag. The handler stays subscribed but
+                // ignores state changes while the component is disabled.
                 enabled = value;
             }
         }
