@@ -563,6 +563,9 @@ namespace Assets.Mobile.Views.Base.Bindings
 					return Localizer.Instance.Localize("trophyItems-description-consumptionReduce_2", context.Duration.Value, context.Value.Value);
 
 				case Types.Experience:
+				case Types.AllianceBuffItem:
+				case Types.AllianceDebuffItem:
+				case Types.AllianceFlagItem:
 				case Types.TimeBoost:
 				case Types.SkillPoints:
 				case Types.Antigen:
