@@ -31,6 +31,12 @@ namespace Assets.Mobile.Views.Base.Bindings
 
 		private void OnSectorActiveChange()
 		{
+			if (this == null)
+			{
+				AppViewModel<MainSceneManager>.Impl.Context.SectorActive.OnChange -= OnSectorActiveChange;
+				return;
+			}
+
 			// Jumps to the last frame of the takeoff clip, so a quest already running shows in
 			// flight without replaying the takeoff.
 			if (_inProgress != null && _inProgress.Value)
