@@ -122,6 +122,11 @@ namespace Assets.Mobile.Views.Base.Controls
             {
                 MainSceneView.Modules.OnMapChanged += OnSectorActiveChange;
             }
+            else
+            {
+                SubscribeCamera(MainSceneView.Modules.Map.SimpleViewController.View);
+                SubscribeCamera(MainSceneView.Modules.Map.TowersViewController.View);
+            }
             // Set last; IsOpened writes before this point only store the flag.
             _isInited = true;
         }
