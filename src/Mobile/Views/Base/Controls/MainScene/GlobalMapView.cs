@@ -214,7 +214,6 @@ private void ControllerOnMapRectChanged()
         return;
     }
     Context.CurrentRect.Set(SimpleViewController.CurrentRect);
-    Context.CurrentTowersRect.Set(SimpleViewController.CurrentRect);
 }
 
 private void ControllerTowersOnMapRectChanged()
