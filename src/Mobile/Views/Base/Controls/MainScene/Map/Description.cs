@@ -26,7 +26,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Map
             /// <summary>
             /// These are rotations about the Y axis, used for the 90, 180 and 270 degree cases.
             /// </summary>
-            public static readonly Quaternion Digrees0 = new Quaternion(0f, 0f, 0f, 0f);
+            public static readonly Quaternion Digrees0 = new Quaternion(0f, 0f, 0f, 1f);
             public static readonly Quaternion Digrees90 = new Quaternion(0f, 0.70710677f, 0f, 0.70710677f);
             public static readonly Quaternion Digrees180 = new Quaternion(0f, 1f, 0f, 0f);
             public static readonly Quaternion Digrees270 = new Quaternion(0f, 0.70710677f, 0f, -0.70710677f);
