@@ -191,9 +191,9 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Map
 						// vertex count.
 						_mesh.Clear();
 
-						_mesh.vertices = _verts.buffer;
-						_mesh.uv = _uvs.buffer;
-						_mesh.colors = _cols.buffer;
+						_mesh.vertices = _verts.ToArray();
+						_mesh.uv = _uvs.ToArray();
+						_mesh.colors = _cols.ToArray();
 						_mesh.triangles = _indices.ToArray();
 
 						_mesh.RecalculateBounds();
