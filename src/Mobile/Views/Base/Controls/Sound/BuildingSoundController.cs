@@ -121,7 +121,7 @@ namespace Assets.Mobile.Views.Base.Controls.Sound
             foreach (var buildingPlayer in BuildingPlayers)
             {
                 //player did not produce sound
-                if (!buildingPlayer.enabled)
+                if (buildingPlayer == null || !buildingPlayer.enabled)
                 {
                     continue;
                 }
