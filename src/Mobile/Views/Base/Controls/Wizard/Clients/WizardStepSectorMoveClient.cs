@@ -181,7 +181,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients
 
 			// Maps the target's world position into the camera parent's local space, then keeps
 			// the camera's own z so only x and y change.
-			var translatedPosition = SectorDragCamera.GetTransform().parent.worldToLocalMatrix * target.transform.position;
+			var translatedPosition = SectorDragCamera.GetTransform().parent.worldToLocalMatrix.MultiplyPoint3x4(target.transform.position);
 			translatedPosition.z = SectorDragCamera.GetTransform().localPosition.z;
 
 			SectorDragCamera.MoveCameraWithTweener(translatedPosition, () =>
