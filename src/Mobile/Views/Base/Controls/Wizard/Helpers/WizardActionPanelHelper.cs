@@ -29,6 +29,8 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Helpers
             if (_panel == null)
                 throw new NullReferenceException("ActionPanelWizardHelper. Required action panel missing.");
             _panel.OnStateChanged += CheckWizard;
+            if (_coroutine != null)
+                _coroutine = StartCoroutine(CallWithDelay());
         }
 
         protected override void OnDisabled()
@@ -36,6 +38,8 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Helpers
             if (_panel == null)
                 return;
             _panel.OnStateChanged -= CheckWizard;
+            if (_coroutine != null)
+                StopCoroutine(_coroutine);
         }
 
         /// <summary>
