@@ -76,9 +76,9 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Helpers
 					WizardManager.Instance.Popup.Open(state);
 					break;
 				case ViewTypes.SimpleType:
-					// An empty main key uses "{1}", so only the extra text shows. Otherwise the
-					// result is "main \n\n extra".
-					AppViewModel.Popups.Open(PopupType.FormWizardHelperSimplePopup, string.Format(_key.Value.Length != 0 ? "{0} \n\n {1}" : "{1}", Localizer.Instance.Localize(_key.Value), Localizer.Instance.Localize(_extraKey.Value)));
+					// A null or empty main key is not localized and uses "{1}", so only the extra text
+					// shows. Otherwise the result is "main \n\n extra".
+					AppViewModel.Popups.Open(PopupType.FormWizardHelperSimplePopup, string.Format(!string.IsNullOrEmpty(_key.Value) ? "{0} \n\n {1}" : "{1}", !string.IsNullOrEmpty(_key.Value) ? Localizer.Instance.Localize(_key.Value) : string.Empty, Localizer.Instance.Localize(_extraKey.Value)));
 					break;
 			}
 		}
