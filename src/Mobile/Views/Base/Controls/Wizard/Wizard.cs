@@ -95,9 +95,10 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
         {
             if (convertToSimpleId)
             {
-                // Turns a unique id back into a list index: 3007 in wizard 3 gives 7. Steps is
-                // indexed by position here, but CheckSteps looks steps up by Id.
-                stepId -= UniqueIdShift * Id;
+                // Turns a unique id back into a step Id (3007 in wizard 3 gives 7), then finds
+                // that step's list position, as CheckSteps looks steps up by Id.
+                var simpleId = stepId - UniqueIdShift * Id;
+                stepId = Steps.FindIndex(ws => ws.Id == simpleId);
             }
 
             // Requires a current step.
