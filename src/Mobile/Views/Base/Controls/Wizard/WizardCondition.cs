@@ -128,7 +128,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
 		/// </summary>
 		private bool Check(IEnumerable<int> checkingState)
 		{
-			if (checkingState == null || _parts.Count == 0)
+			if (checkingState == null || _parts == null || _parts.Count == 0)
 				return false;
 
 			IEnumerator<int> enumerator = checkingState.GetEnumerator();
@@ -279,7 +279,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
 
 				_conditions.Add(n);
 
-				if (n._innerConditions != null)
+				if (n._innerConditions != null && n._childrenCount > 0)
 				{
 					foreach (var c in n._innerConditions)
 					{
