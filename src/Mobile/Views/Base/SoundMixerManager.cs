@@ -93,6 +93,7 @@ namespace Assets.Mobile.Views.Base
             {
                 // Without a context no events are hooked; TryGetContext registers Init as the
                 // callback that retries later.
+                Unsubscribe();
                 Subscribe(cx);
             }
             else
