@@ -27,11 +27,12 @@ namespace Assets.Mobile.Views.Military.Controls.AllianceAchievements
             _typeIdProperty = FindProperty<int>(Path);
             _achievementLevel = FindProperty<int>(Level);
 
-            // Nothing is subscribed unless both paths resolve. Only a type id change triggers a
-            // refresh; a change to Level alone leaves the sprite as it is.
+            // Nothing is subscribed unless both paths resolve. A change to either the type id or
+            // Level triggers a refresh.
             if (_typeIdProperty == null || _achievementLevel == null)
                 return;
             _typeIdProperty.OnChange += OnChange;
+            _achievementLevel.OnChange += OnChange;
         }
 
         protected override void Unbind()
