@@ -206,7 +206,7 @@ namespace Assets.Mobile.Views.Military.Controls.Map
       back += _cellSize * 0.25F;
       var c = HitTestCell(new Vector2(perp, perp1));
       var c1 = HitTestCell(new Vector2(back, back1));
-      if (c1 == null || c == null)
+      if (c1 == null || c == null || (c.Value.X == c1.Value.X && c.Value.Y == c1.Value.Y))
       {
         return null;
       }
