@@ -56,6 +56,7 @@ namespace Assets.Mobile.Views.Military.Controls.Map
         grid.DropCell(id);
         if (grid.IsEmpty)
         {
+          _gridsDictionary.Remove(to);
           _pool.Release(grid);
         }
       }
@@ -71,6 +72,7 @@ namespace Assets.Mobile.Views.Military.Controls.Map
       if (_gridsDictionary.TryGetValue(to, out grid))
       {
         grid.Clear();
+        _gridsDictionary.Remove(to);
         _pool.Release(grid);
       }
       else
