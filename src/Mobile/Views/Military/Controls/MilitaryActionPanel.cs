@@ -80,7 +80,7 @@ namespace Assets.Mobile.Views.Military.Controls
 
         protected override void RunTweeners(bool isOpen, bool isImmediate)
         {
-            if (_contentTweens != null)
+            if (_contentTweens != null && _contentTweens.Length > 0)
             {
                 var added = false;
                 var onBeforeStateAdded = false;
