@@ -159,6 +159,8 @@ namespace Assets.Mobile.Views.Military.Controls.Sector
             var childCollider = target.GetComponentInChildren<BoxCollider>();
             if (childCollider != null)
             {
+                if (_pointerInstance != null)
+                    DestroyImmediate(_pointerInstance);
                 _pointerInstance = Instantiate(BuildingPointerTemplate);
                 _pointerInstance.transform.SetParent(childCollider.transform, false);
                 _pointerInstance.transform.localPosition = childCollider.center;
