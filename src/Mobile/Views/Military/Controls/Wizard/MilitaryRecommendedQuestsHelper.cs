@@ -82,9 +82,13 @@ namespace Assets.Mobile.Views.Military.Controls.Wizard
       }
       // The pair is removed, so later taps skip the tutorial. The click binding is turned back on,
       // and the command runs once for this tap.
+      var wasEnabled = _clickBindingComponent.enabled;
       Items.Remove(data);
       OnChange();
-      _clickBindingComponent.InvokeCommand();
+      if (!wasEnabled)
+      {
+        _clickBindingComponent.InvokeCommand();
+      }
     }
   }
 }
