@@ -87,10 +87,11 @@ namespace Assets.Mobile.Views.Military.Sound {
         }
 
         protected override void ExecuteSettingsChanged() {
-            // Only the sound and music master parameters change here; environment and per-place
-            // parameters keep their levels.
+            // The sound and music master parameters change here, and per-place groups are retuned
+            // for the current place; the environment parameter keeps its level.
             AppView.SoundController.TweenParam(SoundVolumeParam, SoundEnabled ? DefaultSoundVolume : VolumeMinValue, TransitionTime);
             AppView.SoundController.TweenParam(MusicVolumeParam, MusicEnabled ? DefaultMusicVolume : VolumeMinValue, TransitionTime);
+            ExecutePlaceChanged();
         }
 
         protected override void OnFormStateChanged() {
@@ -132,8 +133,8 @@ namespace Assets.Mobile.Views.Military.Sound {
 
         protected override void ExecutePlaceChanged() {
             var place = GetPlace();
-            // CurrentPlace is updated even when sound or music is off, so the groups skipped below
-            // are not revisited until the place changes again.
+            // CurrentPlace is updated even when sound or music is off; the groups skipped below
+            // are revisited when the settings change again.
             CurrentPlace = place;
             
             if (SoundEnabled) {
