@@ -369,7 +369,7 @@ namespace Assets.Mobile.Views.NGUI.Controls
             Vector3 position;
             // An unsaved offset, or one at or above the top, snaps to minus half the camera
             // height; smaller values are clamped to the lower bound.
-            if (page.Position == null || page.Position <= -DownSlider.Slider.CameraHeight / 2f)
+            if (page.Position == null || page.Position >= -DownSlider.Slider.CameraHeight / 2f)
             {
                 page.Position = -DownSlider.Slider.CameraHeight / 2f;
             }
