@@ -143,7 +143,10 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls
             {
                 StartAnimatedShow();
             }
-            ImageClickHandler.enabled = true;
+            if (ImageClickHandler != null)
+            {
+                ImageClickHandler.enabled = true;
+            }
             SetCollidersActivity(true);
         }
 
@@ -162,7 +165,10 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Controls
             _runningShowAnimation = null;
             Alpha = 0f;
             TitleAlpha = 0f;
-            ImageClickHandler.enabled = false;
+            if (ImageClickHandler != null)
+            {
+                ImageClickHandler.enabled = false;
+            }
             SetCollidersActivity(false);
             UnbindInternal();
         }
