@@ -186,8 +186,9 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             ViewCamera.OnCameraDragFinished -= ScrollViewOnDragFinished;
             ViewCamera.OnEnabled -= OnViewEnaOnViewEnabled;
 
-            // Virtual offsets are cleared here so that re-enabling starts from plain local
-            // coordinates.
+            // Virtual offsets are folded into the local position and then cleared, so that
+            // re-enabling starts from plain local coordinates at the same absolute place.
+            _currentPos = CurrentPosition;
             VirtualCoordX = 0;
             VirtualCoordY = 0;
         }
@@ -317,7 +318,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             IsViewDragMove = false;
 
             MapRectStruct mapRectStruct = new MapRectStruct();
-            FillRect(ref mapRectStruct, GetViewRect(), new Vector2(CellSize, CellSize));
+            FillRectVirtual(ref mapRectStruct, GetViewRect(), new Vector2(CellSize, CellSize));
 
             float zoomAdditionalRectSpace = ZoomAdditionalRectSpace;
             var additionalSpace = AdditionalRectSpace + new Vector2(zoomAdditionalRectSpace, zoomAdditionalRectSpace);
@@ -339,7 +340,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
 
             // The rect at drag finish is the baseline that ScrollViewOnMoveFinished measures later
             // movement against.
-            _lastOnDragFinishPos = _currentRect;
+            _lastOnDragFinishPos = _visibleRect;
 
             if (DragFinished != null)
             {
