@@ -440,9 +440,9 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Units
         public Vector3 GetMiddlePosition(MapPosStruct pos1, MapPosStruct pos2, bool forwardDirection, float angle)
         {
             var mid = (pos1 + pos2) / 2f;
-            // Math.Sin and Math.Cos expect radians, but the angle passed in is in degrees.
-            return new Vector3(mid.X - (!forwardDirection ? (float)(Line.height * Math.Sin(angle)) : 0), 
-                                mid.Y - (!forwardDirection ? (float)(Line.height * Math.Cos(angle)) : 0));
+            // The angle passed in is in degrees; Math.Sin and Math.Cos take it in radians.
+            return new Vector3(mid.X - (!forwardDirection ? (float)(Line.height * Math.Sin(angle * Math.PI / 180.0)) : 0), 
+                                mid.Y - (!forwardDirection ? (float)(Line.height * Math.Cos(angle * Math.PI / 180.0)) : 0));
         }
 
         /// <summary>
