@@ -55,9 +55,9 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Animations.Sprites
                 }
                 else if (_material == null)
                 {
-                    // The first assignment marks the material as not premultiplied without
-                    // checking its shader.
-                    _pma = 0;
+                    // The first assignment leaves the premultiplied flag to be computed from
+                    // its shader.
+                    _pma = -1;
                     _material = value;
                 }
                 else
