@@ -219,15 +219,24 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Animations.Sprites
         }
 
         /// <summary>
-        /// Only true when all four region edges differ from the full region 0,0,1,1.
+        /// True when any region edge differs from the full region 0,0,1,1.
         /// </summary>
         private bool NeedUseDrawRegion()
         {
             return UseDrawRegion
-                && !MathHelper.IsZero(mDrawRegion.x)
-                && !MathHelper.IsZero(mDrawRegion.y)
-                && Math.Abs(mDrawRegion.z - 1) > 0.001f
-                && Math.Abs(mDrawRegion.w - 1) > 0.001f;
+                && (!MathHelper.IsZero(mDrawRegion.x)
+                || !MathHelper.IsZero(mDrawRegion.y)
+                || Math.Abs(mDrawRegion.z - 1) > 0.001f
+                || Math.Abs(mDrawRegion.w - 1) > 0.001f);
+        }
+
+        private void EnsureFrameBuffers()
+        {
+            if (_lastFrames != null && _frameRects != null)
+                return;
+            var count = AnimationsNames == null ? 0 : AnimationsNames.Count;
+            _lastFrames = new SpriteFrame[count];
+            _frameRects = new Rect[count];
         }
 
         public void ApplyRandomSet()
@@ -313,6 +322,8 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Animations.Sprites
             if (!force && index == _currentFrameIndex)
                 return;
 
+            EnsureFrameBuffers();
+
 			// Out-of-range indices wrap back to frame 0.
 			if (index < 0 || index > _framesCount)
 			{
@@ -355,8 +366,8 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Animations.Sprites
 
             if (!_running && AutoStart && CanPlay)
 			{
-			    // The per-layer buffers are sized here; UpdateFrame and OnFill need OnStart to
-			    // have run with AutoStart on.
+			    // The per-layer buffers are sized here; UpdateFrame and OnFill size them on
+			    // demand otherwise.
 			    _lastFrames = new SpriteFrame[AnimationsNames.Count];
 			    _frameRects = new Rect[AnimationsNames.Count];
 
@@ -397,8 +408,8 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Animations.Sprites
                 // frames instead of slowing down.
                 int nextFrame = _currentFrameIndex + (currentFrame - _lastFrame);
 
-                // Wraps at _framesCount - 1, so the last counted frame is never shown.
-                if (nextFrame >= _framesCount - 1)
+                // Wraps at _framesCount, after the last counted frame has been shown.
+                if (nextFrame >= _framesCount)
                 {
                     if (!Loop)
                     {
@@ -435,6 +446,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Animations.Sprites
 			if (tex == null)
 				return;
 
+	        EnsureFrameBuffers();
 	        var backupPivotOffset = pivotOffset;
             var color = drawingColor;
 	        var useDrawRnj = NeedUseDrawRegion();
