@@ -35,8 +35,8 @@ namespace Assets.Mobile.Views.NGUI.Extensions.BindingListeners {
 
 
         protected void Start() {
-            // With nothing assigned, only the first enabled source kind is looked up on this
-            // object; later kinds are skipped once one has been tried, even if it was not found.
+            // With nothing assigned, enabled source kinds are looked up on this object in
+            // order; later kinds are skipped once one has been found.
             var symbolFound = true;
             if (EnableBindingProcessing) {
                 if (!Binding && !Layout && !Localizer && !Widget) {
@@ -53,7 +53,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.BindingListeners {
                 if (!Binding && !Layout && !Localizer && !Widget) {
                     if (symbolFound) {
                         Localizer = GetComponent<UILocalize>();
-                        symbolFound = false;
+                        symbolFound = !Localizer;
                     }
                 }
 
@@ -66,7 +66,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.BindingListeners {
                 if (!Binding && !Layout && !Localizer && !Widget) {
                     if (symbolFound) {
                         Layout = GetComponent<BaseLayout>();
-                        symbolFound = false;
+                        symbolFound = !Layout;
                     }
                 }
 
