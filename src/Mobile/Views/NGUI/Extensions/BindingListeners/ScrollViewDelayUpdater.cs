@@ -30,6 +30,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.BindingListeners {
         }
 
         protected void OnDisable() {
+            _coroutineInited = false;
             if (Container != null && EmptyWidget != null && SubscibeOnContainerChanges) {
                 Container.OnSizeChanged -= InitCoroutine;
             }
