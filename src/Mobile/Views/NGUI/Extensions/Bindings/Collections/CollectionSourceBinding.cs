@@ -154,6 +154,9 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Bindings.Collections
                     if (result >= position)
                     {
                         itemGameObject.name = string.Format("{0}", result + 1);
+                        var dataContext = itemGameObject.GetComponent<ItemDataContext>();
+                        if (dataContext != null)
+                            dataContext.Index = result + 1;
                     }
                 }
             }
@@ -203,6 +206,9 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Bindings.Collections
                     if (result > position)
                     {
                         itemGameObject.name = string.Format("{0}", result - 1);
+                        var dataContext = itemGameObject.GetComponent<ItemDataContext>();
+                        if (dataContext != null)
+                            dataContext.Index = result - 1;
                     }
                 }
             }
@@ -220,7 +226,12 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Bindings.Collections
                     continue;
 
                 if (result >= position)
+                {
                     item.name = string.Format("{0}", result + 1);
+                    var dataContext = item.GetComponent<ItemDataContext>();
+                    if (dataContext != null)
+                        dataContext.Index = result + 1;
+                }
             }
 
             // New items get consecutive names starting at position.
