@@ -49,9 +49,9 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Bindings.UI.Text
             if (mainValueHolder == null)
                 return;
 
-            // Has one slot per FormatsList entry after the first, so FormatsList must hold at
-            // least one entry.
-            var subNodeValues = new object[FormatsList.Count - 1];
+            // Has one slot per value after the first; FormatsList must still hold at least one
+            // entry.
+            var subNodeValues = new object[Values.Length - 1];
             var mainFormat = FormatsList[0].Formats[0];
             for (int i = 1; i < Values.Length; i++)
             {
