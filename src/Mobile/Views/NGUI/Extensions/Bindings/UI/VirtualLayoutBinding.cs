@@ -194,8 +194,8 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Bindings.UI
             {
                 return;
             }
-            // LastIndex is written only when a scroll-position property is bound as well.
-            if (_selectedIndexProperty != null)
+            // LastIndex is written only when its property is bound.
+            if (_lastIndexProperty != null)
             {
                 _lastIndexProperty.Set(_collection.Count);
             }
