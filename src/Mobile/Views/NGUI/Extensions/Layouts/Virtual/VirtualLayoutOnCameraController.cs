@@ -252,6 +252,8 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
 
                 if (_сollectionContexts == null || _сollectionContexts.Count == 0)
                 {
+                    _collectionContextsCount = 0;
+                    _itemIndexMax = -1;
                     Reset();
                     return;
                 }
@@ -657,7 +659,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
             if (hiddenListCount > 0 || ChildrenCount == 0 || ExtraItems <= 0)
                 return;
             var validateCount = ExtraItems;
-            var countItemView = ListPivotIsTop ? _itemIndexStart : _itemIndexMax - _itemIndexEnd;
+            var countItemView = ListPivotIsTop ? _itemIndexMax - _itemIndexEnd + 1 : _itemIndexMax - _itemIndexEnd;
             if (countItemView < ExtraItems)
             {
                 validateCount = countItemView;
