@@ -168,7 +168,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Navigation
             var mask = LayerMask.GetMask(name);
 
             // Returns null when the layer is unknown or the prefab failed to load.
-            if (layer == -1)
+            if (layer == -1 || camPrefab == null)
                 return null;
 
             var newCameraObject = UnityEngine.Object.Instantiate(camPrefab);
