@@ -108,7 +108,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Popups
             // The arrow is shifted back inside ±maxWidth/2. For example, with maxWidth 400 a left
             // edge at -230 moves the arrow right by 30.
             if (minLeftHorizontalPivotPosition.x < -maxWidth / 2)
-                tempPivotPosition.x += minLeftHorizontalPivotPosition.x + maxWidth / 2;
+                tempPivotPosition.x -= minLeftHorizontalPivotPosition.x + maxWidth / 2;
 
             if (maxRightHorizontalPivotPosition.x > maxWidth / 2)
                 tempPivotPosition.x -= maxRightHorizontalPivotPosition.x - maxWidth / 2;
@@ -126,7 +126,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Popups
             // The container is clamped the same way as the arrow, so a popup near a screen edge
             // still fits inside maxWidth.
             if (containerMinLeftHorizontalPivotPosition.x < -maxWidth / 2)
-                containerTempPivotPosition.x += containerMinLeftHorizontalPivotPosition.x + maxWidth / 2;
+                containerTempPivotPosition.x -= containerMinLeftHorizontalPivotPosition.x + maxWidth / 2;
 
             if (containerMaxRightHorizontalPivotPosition.x > maxWidth / 2)
                 containerTempPivotPosition.x -= containerMaxRightHorizontalPivotPosition.x - maxWidth / 2;
