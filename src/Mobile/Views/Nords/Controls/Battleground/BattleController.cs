@@ -176,10 +176,9 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
                     continue;
                 }
 
-                // The Resources path is formatted with the original unit id, but the bundle name
-                // uses the base id. So a mutant can have its own resource and still fall back to
+                // The Resources path and the bundle name both use the base id, so a mutant loads
                 // the shared base model.
-                prefab = Resources.Load(string.Format(UnitsPrefabsDirectoryPath, unitId)) as GameObject;
+                prefab = Resources.Load(string.Format(UnitsPrefabsDirectoryPath, baseUnitId)) as GameObject;
                 if (!prefab)
                 {
                     prefab = AppView.Bundles.GetOrWaitGameObject(prefabName, onLoaded: OnResourcesLoaded, onError: OnError);
@@ -787,7 +786,7 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
 
                 for (var halfRoundIndex = 0; halfRoundIndex < config.HalfRounds; halfRoundIndex++)
                 {
-                    // Half rounds alternate: attackers strike on even ones and defenders on odd
+                    // Half rounds alternate: defenders strike on even ones and attackers on odd
                     // ones. On its enemy's half round a unit waits to take losses.
                     if (halfRoundIndex % 2 == (isDefender ? 1 : 0))
                     {
@@ -901,9 +900,10 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
 
         private void FadeInStartingUi(Action callback)
         {
-            // Without a shade the callback never runs, so closing does not reach the main scene.
+            // Without a shade the callback runs at once, with no fade.
             if (!UiConfig.Shade)
             {
+                callback();
                 return;
             }
 
