@@ -119,8 +119,12 @@ namespace Assets.Mobile.Views.Nords.Controls.MainScene.Map.Units
                 SetupAndPlayAnim();
             }
 
-            // Hides the stub on every change, including when no model is loaded yet.
-            StubAlpha = 0f;
+            // Hides the stub only when a model is loaded and the unit is not a caravan.
+            if (_currentItem != null && _currentItem.Object &&
+                Context.CurrentStaticState.Value.UnitType != BaseGlobalMapUnitContext.UnitType.Caravan)
+            {
+                StubAlpha = 0f;
+            }
         }
 
         protected override void OnDynamicStateChange()
