@@ -94,8 +94,7 @@ namespace Assets.Mobile.Views.Nords.Controls.MainScene.Sector.Buildings
 			_parentSectorView = ParentView as NordsSectorView;
 			if (_parentSectorView != null)
 			{
-				// Race handlers are only added here and never removed in Unbind, so each call to
-				// Bind adds one more.
+				// Race handlers added here are removed again in Unbind.
 				_parentSectorView.Context.Race.OnChange += BuildingChanged;
 			}
 
@@ -104,6 +103,11 @@ namespace Assets.Mobile.Views.Nords.Controls.MainScene.Sector.Buildings
 
 		protected void Unbind()
 		{
+			if (_parentSectorView != null)
+			{
+				_parentSectorView.Context.Race.OnChange -= BuildingChanged;
+			}
+
 			if (Context == null) return;
 			
 			Context.Building.OnChange -= UpdateBuilding;
@@ -252,7 +256,7 @@ namespace Assets.Mobile.Views.Nords.Controls.MainScene.Sector.Buildings
 		{
 			// _parentSectorView must be set by Bind before this runs, or the race lookup below
 			// fails.
-			if (Context.Building.Value == null)
+			if (!_building || Context.Building.Value == null)
 				return;
 
 			_building.Set(Context.Building.Value.Level, Context.Building.Value.InitState, (Race)_parentSectorView.Context.Race.Value);
