@@ -110,7 +110,7 @@ namespace Assets.Mobile.Views.Nords.Controls.MainScene.Sector
 
 				// Converts the slot's world position into the camera parent's local space, keeping
 				// the camera's own z so only x and y change.
-				Vector4 temp = DragCamera.transform.parent.worldToLocalMatrix * target.transform.position;
+				Vector4 temp = DragCamera.transform.parent.worldToLocalMatrix.MultiplyPoint3x4(target.transform.position);
 				temp.z = DragCamera.transform.localPosition.z;
 				// OnMovingFinished gets the building object, so the target slot must already have
 				// a loaded building.
