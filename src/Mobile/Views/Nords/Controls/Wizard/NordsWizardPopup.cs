@@ -34,10 +34,14 @@ namespace Assets.Mobile.Views.Nords.Controls.Wizard
 		private static GameObject _target;
 		private Vector3 _position;
 		private float _scale;
+		private static Vector3 _pendingPosition;
+		private static float _pendingScale = 1f;
 
 		public static void SetTarget(GameObject target, Vector3 position, float scale = 1f)
 		{
 			_target = target;
+			_pendingPosition = position;
+			_pendingScale = scale;
 
 			if (_instance != null)
 			{
@@ -50,6 +54,8 @@ namespace Assets.Mobile.Views.Nords.Controls.Wizard
 		protected override void OnOpened()
 		{
 			_instance = this;
+			_position = _pendingPosition;
+			_scale = _pendingScale;
 
 			HandleTarget();
 
