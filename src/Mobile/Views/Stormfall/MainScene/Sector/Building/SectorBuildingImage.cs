@@ -186,13 +186,28 @@ namespace Assets.Mobile.Views.Stormfall.MainScene.Sector.Building
             }
             _loadingTargetName = contentName;
             Log.InfoFormat("SectorBuildingImage: Starting load content = {0}", _loadingTargetName);
-            var go = AppView.Bundles.GetOrWaitGameObject(contentName, false, OnObjectLoaded);
+            var go = AppView.Bundles.GetOrWaitGameObject(contentName, false, obj => OnBundleObjectLoaded(obj, contentName));
             // GetOrWaitGameObject may already hold the object. In that case the callback is
             // invoked here directly.
             if (go)
             {
                 OnObjectLoaded(go);
             }
+        }
+
+        private void OnBundleObjectLoaded(GameObject obj, string contentName)
+        {
+            // Only the load that is still pending for the current target is applied.
+            if (_loadingTargetName != contentName)
+            {
+                return;
+            }
+            if (contentName != _targetName)
+            {
+                _loadingTargetName = null;
+                return;
+            }
+            OnObjectLoaded(obj);
         }
 
         private void OnObjectLoaded(GameObject obj)
