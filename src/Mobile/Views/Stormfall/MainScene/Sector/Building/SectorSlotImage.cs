@@ -50,10 +50,10 @@ namespace Assets.Mobile.Views.Stormfall.MainScene.Sector.Building
         }
 
 		/// <summary>
-		/// Zero duration with an empty curve, jumping from the sprite's current HSV to the new
+		/// Zero duration with a linear curve, jumping from the sprite's current HSV to the new
 		/// value.
 		/// </summary>
-		void IHsvChangeable.SetHsv(Vector3 value) { this.SetHsv(StaticSprite.Hsv, value, 0f, new AnimationCurve()); }
+		void IHsvChangeable.SetHsv(Vector3 value) { this.SetHsv(StaticSprite.Hsv, value, 0f, new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1))); }
         public UIWidget ControlArea { get { return ClickHandler.Widget; } }
 
         public bool MakePixelPerfect;
