@@ -77,11 +77,15 @@ namespace Assets.Mobile.Views.Stormfall.MainScene.Sector
 
 		protected override void OnEnabled()
 		{
-			// A gentle disable made before the object was deactivated survives re-enabling; only
-			// an undisabled view restores itself.
+			// A gentle disable made before the object was deactivated survives re-enabling and is
+			// applied again; an undisabled view restores itself.
 			if (!GentlyDisabled)
 			{
 				EnableGently();
+			}
+			else
+			{
+				DisableGently();
 			}
 		}
 
