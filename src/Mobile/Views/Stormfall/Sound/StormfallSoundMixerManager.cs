@@ -122,12 +122,13 @@ namespace Assets.Mobile.Views.Stormfall.Sound
         {
             SoundMixerController.TweenParam(SoundVolumeParam, !SoundEnabled ? VolumeMinValue : VolumeMaxValue, TransitionTime);
             SoundMixerController.TweenParam(MusicVolumeParam, !MusicEnabled ? VolumeMinValue : VolumeMaxValue, TransitionTime);
+            ExecutePlaceChanged();
         }
 
         protected override void ExecutePlaceChanged()
         {
             // Stored before the checks below, so a place change while sound is off is still
-            // recorded and not replayed later.
+            // recorded; settings changes reapply the place groups.
             CurrentPlace = GetPlace();
 
             if (SoundEnabled)
