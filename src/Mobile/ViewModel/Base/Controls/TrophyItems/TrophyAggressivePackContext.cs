@@ -114,7 +114,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems
 					this.ResourceBoostType.Set(Params.ResourceBoostIndex);
 					Value.Set(GetFormatedValue(Params.Count));
 					Info.SetLocalizedValue("controls-trophyItem-resourceBoosterInfo", Params.StringValue);
-					Description.SetLocalizedValue("controls-trophyItem-resourceBoosterInfo", Params.Count);
+					Description.SetLocalizedValue("controls-trophyItem-resourceBoosterInfo", Params.StringValue);
 					break;
 				case Types.TroopsBoost:
 					Info.SetLocalizedValue("controls-trophyItem-troopBoosterInfo", Params.StringValue);
