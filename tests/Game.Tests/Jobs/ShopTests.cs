@@ -8,6 +8,7 @@ using Assets.Core.Views.Base.Common;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
 using Assets.Mobile.ViewModel.Base.Popups;
 using Assets.Mobile.ViewModel.Military.Forms.BlackMarket;
+using Assets.Mobile.ViewModel.Military.Forms.Hospital;
 using Assets.Mobile.ViewModel.Military.Forms.TemporarySkinInfo;
 using Assets.Mobile.ViewModel.Military.Popups.GlobalMap;
 using Assets.Mobile.Views.Base.Controls;
@@ -126,6 +127,21 @@ namespace Game.Tests.Jobs
             session.Until(() => LoggedIn.Opened<IPopupState>(p => p.Type == PopupType.ErrorPopup && p.IsOpened) != null);
             using (var user = AppModel.ReadUser())
                 Assert.Equal(50, user.Resources.Raw.GoldMoney);
+        }));
+
+        /// <summary>
+        /// The black market's hospital tab lists the wounded that gold brings back; all of them
+        /// selected cost the stand-in's 2 gold each, as no resurrection discount is on.
+        /// </summary>
+        [Fact]
+        public void BlackMarketHospitalPricesThePaidWounded() => Isolated.Run(() => LoggedIn.Run(WithPaidLosses, session =>
+        {
+            var hospital = OpenBlackMarket(session, 2) as MilitaryHospitalTabContext;
+            var wounded = hospital.MilitaryHospitalItems.List.Single();
+            wounded.SelectTroops(wounded.MaxUnitQuantity.Value);
+            session.Frames(2);
+            Assert.Equal(10 * 2, hospital.SapphireAmount.Value);
+            Assert.Empty(session.Errors);
         }));
 
         /// <summary>
@@ -296,6 +312,14 @@ namespace Game.Tests.Jobs
             gameData["bl"] = JsonNode.Parse("{\"l\": 1, \"d\": {\"1\": {\"i\": 1, \"si\": 1, \"sp\": [100, 300], \"pc\": 150, \"pr\": 300, \"bs\": 1, \"bi\": 12001, \"ob\": [12001], "
                 + "\"st\": \"2026-01-01T00:00:00.000Z\", \"et\": \"2099-01-01T00:00:00.000Z\"}}}");
             gameData["bm"]["bmi"] = JsonNode.Parse("{\"12001\": {\"c\": 1}}");
+        }
+
+        /// <summary>
+        /// The user has 10 infantry wounded that only gold brings back.
+        /// </summary>
+        private static void WithPaidLosses(Network.StandInServer server)
+        {
+            server.State.GameData["td"]["o"] = JsonNode.Parse("[{\"d\": \"2026-01-01T00:00:00.000Z\", \"e\": \"2099-01-01T00:00:00.000Z\", \"l\": {\"t\": {\"1\": 10}}}]");
         }
 
         /// <summary>
