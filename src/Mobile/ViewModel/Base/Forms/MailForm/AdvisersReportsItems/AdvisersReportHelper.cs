@@ -241,10 +241,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm.AdvisersReportsItems
                         // locations use text 6 and other locations use text 23.
                         if (message.Body.UserIdFrom.HasValue && message.Body.UserIdFrom.Value < 0)
                         {
-                            // This assumes a note exists for the location, because MineInfo is
-                            // read without a null check.
+                            // A location without a cached note counts as one that is no mine.
                             var note = AppModel.LocationNotes[-message.Body.UserIdFrom.Value];
-                            messageText = Localizer.Instance.Localize(note.MineInfo == null ?
+                            messageText = Localizer.Instance.Localize(note == null || note.MineInfo == null ?
                                                                       "tools-adviserReports-MessageInfo23" :
                                                                       "tools-adviserReports-MessageInfo6"
                                                                      );
