@@ -288,6 +288,23 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void ABattleReportShowsTheViewersSideAsTheWinnerOfAWonAttack() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The user's won attack lists the user's side first, as the winner.
+            OpenMap(session);
+            var mail = session.OpenForm<MilitaryMailFormContext>(FormType.MailForm, new MailBaseContext.State(MailBaseContext.Tab.MilitaryReports));
+            var reports = (MilitaryMailContext)mail.Tabs[(int)MailBaseContext.Tab.MilitaryReports];
+            session.Until(() => reports.Reports.Count == 2);
+            reports.Reports.List.Single(r => r.MessageId.Value == 901).ShowDetails();
+            session.Frames(3);
+            var report = Form<MilitaryBattleResultContext>(FormType.BattleResultForm);
+            session.Until(() => report.ShowContent.Value);
+            Assert.True(report.FirstWin.Value);
+            Assert.False(report.SecondWin.Value);
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
         public void TheOwnAlliancesTowerTakesTheResourcesSentForItsUpgrade() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var tower = OpenOwnTower(session);
