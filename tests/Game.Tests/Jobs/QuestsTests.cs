@@ -67,6 +67,25 @@ namespace Game.Tests.Jobs
         }));
 
         /// <summary>
+        /// The quest list shows the recommended building quest's progress and leaves its count
+        /// of buildings built as the server sent it.
+        /// </summary>
+        [Fact]
+        public void QuestListLeavesABuildingQuestsCountAlone() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var button = LoggedIn.Opened<MilitaryQuestButtonView>(v => true).Context;
+            session.Frames(2);
+            button.OnClick();
+            session.Frames(3);
+            var quests = LoggedIn.Opened<MilitaryQuestsForm>(f => f.IsOpened).Context;
+            Assert.Equal(1001, quests.RecommendedQuest.Value.QuestPrototypeId.Value);
+            session.Frames(5);
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(0, user.Quests.GetStateByQuestId(1).Completions[0].ByBuilding.CountBuilt);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
         /// The daily quests, opened from the main scene's sector quests, list the user's two and
         /// start one, whose boost form shows its price.
         /// </summary>
