@@ -4,6 +4,7 @@ using Assets.Core.Model.Gameplay.Ratings;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Forms.Ratings;
 using Assets.Mobile.ViewModel.Base.Forms.Tournaments;
+using Assets.Mobile.ViewModel.Base.Helpers;
 using Assets.Mobile.ViewModel.Military.Forms.Tournaments;
 using Assets.Mobile.Views.Base.Forms;
 using Game.Tests.Start;
@@ -69,6 +70,29 @@ namespace Game.Tests.Jobs
             var personal = (TournamentPersonalRatingsContext)tournament.Tabs[(int)TournamentContext.Tab.PersonalRating];
             session.Until(() => personal.RatingList.Count == 3);
             Assert.Contains(session.Server.Requests, r => r.Method == "Rating.GetUsersTournamentRating" && r.Body.Contains("\"i\":7001"));
+            Assert.Empty(session.Errors);
+        }));
+
+        [Fact]
+        public void AnAllianceTournamentCountsAMemberWhoWasNoTraineeAtItsMiddle() => Isolated.Run(() => LoggedIn.Run(server => ShopTests.SignInWith(server, signIn => signIn["q"].AsArray().First(q => (int)q["i"] == 7001)["at"] = true), session =>
+        {
+            // The user leads an alliance and never was a trainee: the week of battles, made an
+            // alliance tournament, counts the user with its reward and warns of nothing.
+            var events = session.OpenForm<MilitaryTournamentSelectorContext>(FormType.TournamentSelectorForm);
+            session.Until(() => events.Tournaments.Count == 2);
+            events.Tournaments.List[0].Click();
+            session.Frames(3);
+            var tournament = MapTests.Form<MilitaryTournamentContext>(FormType.TournamentForm);
+            session.Until(() => tournament.TitleText.Value == "Week of battles");
+
+            // The description tab reads its quest once it is shown again.
+            tournament.Tabs.Index = (int)TournamentContext.Tab.PersonalRating;
+            tournament.Tabs.Index = (int)TournamentContext.Tab.Description;
+            var info = (TournamentInfoContext)tournament.Tabs[(int)TournamentContext.Tab.Description];
+            session.Until(() => info.InProgressInfo.Value != null);
+            var progress = info.InProgressInfo.Value.Progress;
+            Assert.Equal((int)TournamentMultiplierDisplayState.IsActiveAllianceMemberWithReward, progress.StateId.Value);
+            Assert.Equal(string.Empty, progress.AdditionalWarning.Value);
             Assert.Empty(session.Errors);
         }));
     }
