@@ -139,6 +139,32 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void ChangeName_KeepsThePopupOpenForANameTheServerCallsInvalid() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            // The server's check finds words it refuses in the name: the popup stays open with
+            // its warning and nothing is renamed.
+            session.Server.Rewrite = (method, reply) =>
+            {
+                if (method != "CheckUserNameNotTaken")
+                    return reply;
+                var result = System.Text.Json.Nodes.JsonNode.Parse(reply.Substring(reply.IndexOf('\n') + 1));
+                result["i"] = true;
+                return global::GameServer.Reply.Sign(result.ToJsonString(), method + session.Server.State.SocialId + session.Server.State.GameAuthKey);
+            };
+            var changeName = session.OpenPopup<MilitaryChangeNamePopupContext>(PopupType.ChangeNamePopup).ChangeName;
+            changeName.NewName.Set("Ironside");
+            changeName.OnUseItem();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "CheckUserNameNotTaken") && !changeName.ChangingInProgress);
+            session.Frames(3);
+
+            Assert.NotNull(Popup<MilitaryChangeNamePopupContext>(PopupType.ChangeNamePopup));
+            Assert.NotEmpty(changeName.AlertText.Value);
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "SetSectorNameForItem");
+            using (var user = AppModel.ReadUser())
+                Assert.Equal("Outpost", user.Sector.Name);
+        }));
+
+        [Fact]
         public void LevelUp_ShowsTheGiftsAndThenTheUnlockedFeature() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // Experience that a finished building brings (static ul: level 2 at 100 points).
