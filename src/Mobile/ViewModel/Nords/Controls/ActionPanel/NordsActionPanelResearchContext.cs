@@ -12,7 +12,7 @@ namespace Assets.Mobile.ViewModel.Nords.Controls.ActionPanel
         /// </summary>
         protected override void Initialize(UserReadGuard user)
         {
-            Items.GetSetter(user.Workers.Workers.Select((item, index) => index)).Set<NordsActionPanelResearchItemContext>();
+            Items.GetSetter(user.Researchers.Workers.Select((item, index) => index)).Set<NordsActionPanelResearchItemContext>();
         }
     }
 }
