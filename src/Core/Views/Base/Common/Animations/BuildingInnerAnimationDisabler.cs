@@ -34,6 +34,9 @@ namespace Assets.Core.Views.Base.Common.Animations
 
         private void OnStateStateChanged(Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings.SectorBuildingInfoContext.BuildingState state)
         {
+            if (!enabled)
+                return;
+
             // Any state other than Normal turns each animator off, and Normal turns it back on.
             // Null entries in the list are skipped. Animators keep their current setting until the
             // first state change arrives.
