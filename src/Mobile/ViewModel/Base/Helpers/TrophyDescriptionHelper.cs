@@ -252,6 +252,9 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 					break;
 
 				case Types.Experience:
+				case Types.AllianceBuffItem:
+				case Types.AllianceDebuffItem:
+				case Types.AllianceFlagItem:
 				case Types.TimeBoost:
 				case Types.SkillPoints:
 				case Types.Antigen:
