@@ -259,9 +259,9 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Map
         {
             _mesh.Clear();
 
-            _mesh.vertices = geometry.Verts.buffer;
-            _mesh.uv = geometry.Uvs.buffer;
-            _mesh.colors = geometry.Colors.buffer;
+            _mesh.vertices = geometry.Verts.ToArray();
+            _mesh.uv = geometry.Uvs.ToArray();
+            _mesh.colors = geometry.Colors.ToArray();
             _mesh.triangles = geometry.Indices.ToArray();
             _mesh.RecalculateBounds();
 
