@@ -129,7 +129,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.Navigation
             var layer = LayerMask.NameToLayer(name);
             // The culling mask limits the camera to objects on its own layer.
             var mask = LayerMask.GetMask(name);
-            if (layer == -1)
+            if (layer == -1 || camPrefab == null)
             {
                 return null;
             }
