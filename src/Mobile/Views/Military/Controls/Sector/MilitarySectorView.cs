@@ -75,6 +75,9 @@ namespace Assets.Mobile.Views.Military.Controls.Sector
         protected override void OnEnabled()
         {
             base.OnEnabled();
+            // A gentle disable made while the object was inactive is applied now.
+            if (GentlyDisabled)
+                DisableGently();
             if (SectorCamera != null)
                 SectorCamera.OnCameraDrag += ProcessCameraDrag;
         }
