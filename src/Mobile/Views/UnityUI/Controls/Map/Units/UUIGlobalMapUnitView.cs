@@ -176,7 +176,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map.Units
 				u.SetActive(false);
 			}
 
-			int max = Units.Length - 1;
+			int max = Units.Length;
 
 			uint owner = RandomHelper.GetSimplePseudoRandom((uint)ownerId, max);
 			uint unit = RandomHelper.GetSimplePseudoRandom((uint)unitId, max);
