@@ -23,6 +23,8 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Wizard.Helpers
 
         private float _totalOffset;
 
+        private float _lastVerticalPosition;
+
         protected void Awake()
         {
             if (ScrollRect == null && Camera == null)
@@ -37,7 +39,8 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Wizard.Helpers
         {
             if (ScrollRect != null)
             {
-                ScrollRect.onValueChanged.AddListener(HandleDrag);
+                _lastVerticalPosition = ScrollRect.verticalNormalizedPosition;
+                ScrollRect.onValueChanged.AddListener(HandleScroll);
             }
 
             if (Camera != null)
@@ -50,7 +53,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Wizard.Helpers
         {
             if (ScrollRect != null)
             {
-                ScrollRect.onValueChanged.RemoveListener(HandleDrag);
+                ScrollRect.onValueChanged.RemoveListener(HandleScroll);
             }
 
             if (Camera != null)
@@ -67,6 +70,14 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Wizard.Helpers
         private void HandleDrag(Vector3 offset)
         {
             ProcessOffset(offset);
+        }
+
+        private void HandleScroll(Vector2 normalizedPosition)
+        {
+            var delta = normalizedPosition.y - _lastVerticalPosition;
+            _lastVerticalPosition = normalizedPosition.y;
+            var viewport = ScrollRect.viewport != null ? ScrollRect.viewport : (RectTransform)ScrollRect.transform;
+            ProcessOffset(new Vector2(0, delta * (ScrollRect.content.rect.height - viewport.rect.height)));
         }
 
         private void ProcessOffset(Vector2 offset)
