@@ -63,7 +63,7 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes
 
 		public const int BuildingIdTradeGate = 124;
 
-		public const int BuildingIdСhamberOfCommerce = 125;
+		public const int BuildingIdChamberOfCommerce = 125;
 
 		public const int BuildingIdTransportService = 126;
 

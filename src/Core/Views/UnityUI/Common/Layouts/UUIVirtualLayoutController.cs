@@ -36,7 +36,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
         private RectOnChangeNotifier _cameraRectNotifier;
         private readonly List<GameObject> _pool = new List<GameObject>();
         private readonly ObjectsMap _instancesMap = new ObjectsMap();
-        private IContextCollection _сollectionContexts;
+        private IContextCollection _collectionContexts;
         private int _collectionContextsCount;
         private int _childrenCount;
         /// <summary>
@@ -73,14 +73,14 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
         {
             set
             {
-                _сollectionContexts = value;
+                _collectionContexts = value;
                 // A null or empty collection resets the list instead of laying anything out.
-                if (_сollectionContexts == null || _сollectionContexts.Count == 0)
+                if (_collectionContexts == null || _collectionContexts.Count == 0)
                 {
                     ResetList();
                     return;
                 }
-                _collectionContextsCount = _сollectionContexts.Count;
+                _collectionContextsCount = _collectionContexts.Count;
                 _itemIndexMax = _collectionContextsCount - 1;
 
                 // A bottom-pivot list starts at its last index at position 0, with every shown row
@@ -241,7 +241,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
         {
             // With a zero-height camera rect, the view bands would be empty, so nothing is laid
             // out.
-            if (_сollectionContexts == null || Math.Abs(CameraRect.rect.height) < 0.0001f)
+            if (_collectionContexts == null || Math.Abs(CameraRect.rect.height) < 0.0001f)
             {
                 return;
             }
@@ -277,7 +277,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
                 // For a top pivot, once the view has been passed and ExtraItems more rows are
                 // laid, every further row is pooled, unless the whole collection is shown. Pooling
                 // is collected here and applied after the loop.
-                if (_сollectionContexts[itemId] == null || (GetChildrenCount() != _collectionContextsCount && ListPivotIsTop && cameraRectReached == true && topCount == 0))
+                if (_collectionContexts[itemId] == null || (GetChildrenCount() != _collectionContextsCount && ListPivotIsTop && cameraRectReached == true && topCount == 0))
                 {
                     _moveToPoolList.Add(rt.gameObject);
                     continue;
@@ -451,7 +451,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
             }
             // On a context mismatch the row is rebound and false returned, so the caller
             // re-measures before trusting Height.
-            if (itemData.Idc.Context != _сollectionContexts[index])
+            if (itemData.Idc.Context != _collectionContexts[index])
             {
                 SetItemContext(item.gameObject, index);
                 return false;
@@ -795,7 +795,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
                 // indices fall going up. Example: start 20 with 3 children gives end 17, and
                 // adding above uses 17 and then 16.
                 var id = ListPivotIsTop ? (top ? --ind : ind++) : (top ? ind-- : ++ind);
-                if (_сollectionContexts[id] == null)
+                if (_collectionContexts[id] == null)
                 {
                     return false;
                 }
@@ -806,7 +806,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
                     // A row already shown with the same context is skipped without using up count,
                     // but ind still advances past it. The index map can hold a stale entry for a
                     // pooled or rebound object, so Index, visibility and context are all checked.
-                    if (itemData.Index > -1 && isActive && _сollectionContexts != null && itemData.Idc.Context == _сollectionContexts[id])
+                    if (itemData.Index > -1 && isActive && _collectionContexts != null && itemData.Idc.Context == _collectionContexts[id])
                     {
                         continue;
                     }
@@ -836,7 +836,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
             while (count > 0)
             {
                 var id = ListPivotIsTop ? (top ? --ind : ind++) : (top ? ind-- : ++ind);
-                if (_сollectionContexts != null && _сollectionContexts[id] == null)
+                if (_collectionContexts != null && _collectionContexts[id] == null)
                 {
                     return false;
                 }
@@ -844,7 +844,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
                 if (_instancesMap.TryGetValue(id, out itemData))
                 {
                     var isActive = _useAlpha ? itemData.CanvasGroup.alpha > 0f : itemData.RectTransform.gameObject.activeSelf;
-                    if (itemData.Index > -1 && isActive && _сollectionContexts != null && itemData.Idc.Context == _сollectionContexts[id])
+                    if (itemData.Index > -1 && isActive && _collectionContexts != null && itemData.Idc.Context == _collectionContexts[id])
                     {
                         continue;
                     }
@@ -906,7 +906,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
 
         private ItemData SetItemContext(GameObject go, int index)
         {
-            var context = _сollectionContexts[index];
+            var context = _collectionContexts[index];
             if (context == null)
             {
                 throw new InvalidOperationException("There are no context data to item index = " + index);
@@ -1178,7 +1178,7 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
                     RepositionChildren();
                     return;
                 }
-                if (ListPivotIsTop && _itemIndexStart > 0 && _сollectionContexts[(_itemIndexStart - 1)]!= null)
+                if (ListPivotIsTop && _itemIndexStart > 0 && _collectionContexts[(_itemIndexStart - 1)]!= null)
                 {
                     AddOneItemAbove();
                     return;

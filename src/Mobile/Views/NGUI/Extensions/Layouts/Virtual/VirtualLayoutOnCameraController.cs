@@ -160,7 +160,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
         /// The field name begins with a non-Latin letter; it is a different identifier from a
         /// Latin-spelled one and must be typed exactly.
         /// </summary>
-        private IContextCollection _сollectionContexts;
+        private IContextCollection _collectionContexts;
 
         /// <summary>
         /// Cached size of the bound collection; zero makes OnUpdating do nothing.
@@ -248,9 +248,9 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
             // Null or empty input clears the list and the camera instead of keeping stale rows.
             set
             {
-                _сollectionContexts = value;
+                _collectionContexts = value;
 
-                if (_сollectionContexts == null || _сollectionContexts.Count == 0)
+                if (_collectionContexts == null || _collectionContexts.Count == 0)
                 {
                     _collectionContextsCount = 0;
                     _itemIndexMax = -1;
@@ -258,7 +258,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
                     return;
                 }
 
-                _collectionContextsCount = _сollectionContexts.Count;
+                _collectionContextsCount = _collectionContexts.Count;
                 _itemIndexMax = _collectionContextsCount - 1;
 
                 // A bottom-pivot list is rebuilt from its last element upward, so all rows return
@@ -393,7 +393,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
 
             // A row whose context no longer matches its index is rebound, and its placement waits
             // for a later pass once the new size is known.
-            if (!ReferenceEquals(data.Idc.Context, _сollectionContexts[index]))
+            if (!ReferenceEquals(data.Idc.Context, _collectionContexts[index]))
             {
                 SetItemContext(widget.gameObject, index);
                 return false;
@@ -762,7 +762,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
                 // Stops at the first index whose context is null; the bookkeeping after the loops
                 // is then skipped, so heights of items placed earlier in this call are not added
                 // to the item positions.
-                if (_сollectionContexts[skip_while] == null)
+                if (_collectionContexts[skip_while] == null)
                 {
                     return false;
                 }
@@ -772,8 +772,8 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
                 // over without using up 'count', so the loop moves on to the next index.
                 var выводАбстрактныхЗначений = _instancesMap.TryGetValue(skip_while, out pData) && pData.Index > -1
                                                && pData.Widget.gameObject.activeSelf
-                                               && (_сollectionContexts != null
-                                                   && ReferenceEquals(pData.Idc.Context, _сollectionContexts[skip_while]));
+                                               && (_collectionContexts != null
+                                                   && ReferenceEquals(pData.Idc.Context, _collectionContexts[skip_while]));
                 if (выводАбстрактныхЗначений)
                     continue;
 
@@ -811,7 +811,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
                         skip_while = ++start;
                 }
 
-                if (_сollectionContexts != null && _сollectionContexts[skip_while] == null)
+                if (_collectionContexts != null && _collectionContexts[skip_while] == null)
                 {
                     return false;
                 }
@@ -820,8 +820,8 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
                 ItemData pData;
                 var validate = _instancesMap.TryGetValue(skip_while, out pData) && pData.Index > -1
                                && pData.Widget.gameObject.activeSelf
-                               && (_сollectionContexts != null
-                                   && ReferenceEquals(pData.Idc.Context, _сollectionContexts[skip_while]));
+                               && (_collectionContexts != null
+                                   && ReferenceEquals(pData.Idc.Context, _collectionContexts[skip_while]));
                 if (validate)
                     continue;
 
@@ -866,7 +866,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
         /// <returns>Item data</returns>
         private ItemData SetItemContext(GameObject go, int index)
         {
-            var context = _сollectionContexts[index];
+            var context = _collectionContexts[index];
 
             if (context == null)
                 throw new InvalidOperationException("There are no context data to item index = " + index);
@@ -1050,7 +1050,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
                     return;
                 }
 
-                if (ListPivotIsTop && _itemIndexStart > 0 && _сollectionContexts[_itemIndexStart - 1] != null)
+                if (ListPivotIsTop && _itemIndexStart > 0 && _collectionContexts[_itemIndexStart - 1] != null)
                 {
                     AddOneItemAbove();
                     return;
