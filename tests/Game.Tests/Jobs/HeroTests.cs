@@ -29,7 +29,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The hero's jobs (JOBS.md 11) as the Military program runs them after the login, against the
+    /// The hero's jobs as the Military program runs them after the login, against the
     /// game server stand-in (stubs/GameServer/Areas/Hero.cs and its hero data files).
     /// </summary>
     public class HeroTests
