@@ -157,8 +157,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
         public bool UseAdditionInfoBlock;
 
         /// <summary>
-        /// The field name begins with a non-Latin letter; it is a different identifier from a
-        /// Latin-spelled one and must be typed exactly.
+        /// The bound contexts, one per row.
         /// </summary>
         private IContextCollection _collectionContexts;
 
@@ -658,19 +657,19 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
 
             if (hiddenListCount > 0 || ChildrenCount == 0 || ExtraItems <= 0)
                 return;
-            var validateCount = ExtraItems;
+            var indexCount = ExtraItems;
             var countItemView = ListPivotIsTop ? _itemIndexMax - _itemIndexEnd + 1 : _itemIndexMax - _itemIndexEnd;
             if (countItemView < ExtraItems)
             {
-                validateCount = countItemView;
+                indexCount = countItemView;
             }
 
             if (ListPivotIsTop)
-                ReuseOrAdd(validateCount, ref _itemIndexEnd, false);
+                ReuseOrAdd(indexCount, ref _itemIndexEnd, false);
             else
-                ReuseOrAdd(validateCount, ref _itemIndexStart, false);
+                ReuseOrAdd(indexCount, ref _itemIndexStart, false);
 
-            counter += validateCount;
+            counter += indexCount;
         }
 
         /// <summary>
@@ -743,26 +742,26 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
             // cover.
             while (count > 0 && _pool.Count > 0)
             {
-                int skip_while;
+                int itemIndex;
                 if (ListPivotIsTop)
                 {
                     if (top)
-                        skip_while = --start;
+                        itemIndex = --start;
                     else
-                        skip_while = start++;
+                        itemIndex = start++;
                 }
                 else
                 {
                     if (top)
-                        skip_while = start--;
+                        itemIndex = start--;
                     else
-                        skip_while = ++start;
+                        itemIndex = ++start;
                 }
 
                 // Stops at the first index whose context is null; the bookkeeping after the loops
                 // is then skipped, so heights of items placed earlier in this call are not added
                 // to the item positions.
-                if (_collectionContexts[skip_while] == null)
+                if (_collectionContexts[itemIndex] == null)
                 {
                     return false;
                 }
@@ -770,11 +769,11 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
                 ItemData pData;
                 // An index that already shows an active item bound to the same context is passed
                 // over without using up 'count', so the loop moves on to the next index.
-                var выводАбстрактныхЗначений = _instancesMap.TryGetValue(skip_while, out pData) && pData.Index > -1
-                                               && pData.Widget.gameObject.activeSelf
-                                               && (_collectionContexts != null
-                                                   && ReferenceEquals(pData.Idc.Context, _collectionContexts[skip_while]));
-                if (выводАбстрактныхЗначений)
+                var isAlreadyShown = _instancesMap.TryGetValue(itemIndex, out pData) && pData.Index > -1
+                                     && pData.Widget.gameObject.activeSelf
+                                     && (_collectionContexts != null
+                                         && ReferenceEquals(pData.Idc.Context, _collectionContexts[itemIndex]));
+                if (isAlreadyShown)
                     continue;
 
 
@@ -789,44 +788,44 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
                     instance.GetComponent<UIWidget>().alpha = 1;
 
                 index = start;
-                gap += SetItemContext(instance, skip_while).Height;
+                gap += SetItemContext(instance, itemIndex).Height;
                 count--;
             }
 
             while (count > 0)
             {
-                int skip_while;
+                int itemIndex;
                 if (ListPivotIsTop)
                 {
                     if (top)
-                        skip_while = --start;
+                        itemIndex = --start;
                     else
-                        skip_while = start++;
+                        itemIndex = start++;
                 }
                 else
                 {
                     if (top)
-                        skip_while = start--;
+                        itemIndex = start--;
                     else
-                        skip_while = ++start;
+                        itemIndex = ++start;
                 }
 
-                if (_collectionContexts != null && _collectionContexts[skip_while] == null)
+                if (_collectionContexts != null && _collectionContexts[itemIndex] == null)
                 {
                     return false;
                 }
 
 
                 ItemData pData;
-                var validate = _instancesMap.TryGetValue(skip_while, out pData) && pData.Index > -1
-                               && pData.Widget.gameObject.activeSelf
-                               && (_collectionContexts != null
-                                   && ReferenceEquals(pData.Idc.Context, _collectionContexts[skip_while]));
-                if (validate)
+                var isAlreadyShown = _instancesMap.TryGetValue(itemIndex, out pData) && pData.Index > -1
+                                     && pData.Widget.gameObject.activeSelf
+                                     && (_collectionContexts != null
+                                         && ReferenceEquals(pData.Idc.Context, _collectionContexts[itemIndex]));
+                if (isAlreadyShown)
                     continue;
 
                 index = start;
-                gap += AddItem(skip_while).Height;
+                gap += AddItem(itemIndex).Height;
                 count--;
             }
 
@@ -958,7 +957,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
             else
                 newPosition -= CameraRect.height / 2f;
 
-            var newPosition2 = newPosition - CameraRect.height;            
+            var newEndPosition = newPosition - CameraRect.height;            
 
             if (CameraDragContainer != null)
                 CameraDragContainer.transform.localPosition = new Vector3(0f, newPosition);
@@ -966,7 +965,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
             if (ListPivotIsTop)
             {
                 _viewPositionStart = newPosition;
-                _viewPositionEnd = newPosition2;
+                _viewPositionEnd = newEndPosition;
             }
             else
             {
