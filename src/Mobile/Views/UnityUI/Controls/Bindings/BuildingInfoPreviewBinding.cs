@@ -70,7 +70,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Bindings
         return;
       this._buildingControl = this.Loader.Instance.GetComponent<SectorBuildingControl>();
       // The building's Details object is hidden in this preview.
-      if ((bool) (UnityEngine.Object) this._buildingControl.Details)
+      if (this._buildingControl.Details)
         this._buildingControl.Details.gameObject.SetActive(false);
       this.SetupBuildingControl();
     }
@@ -78,7 +78,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Bindings
     private void SetupBuildingControl()
     {
       // There is nothing to apply until the model has loaded and both properties have been found.
-      if ((UnityEngine.Object) this._buildingControl == (UnityEngine.Object) null || this._level == null || this._state == null)
+      if (this._buildingControl == null || this._level == null || this._state == null)
         return;
       // States listed in DisabledStates are shown as Normal, so the building control never receives
       // those states.

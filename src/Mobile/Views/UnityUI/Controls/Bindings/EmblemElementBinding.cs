@@ -18,14 +18,14 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Bindings
     protected override void Bind()
     {
       base.Bind();
-      if ((UnityEngine.Object) this.DiscreteScroll != (UnityEngine.Object) null)
+      if (this.DiscreteScroll != null)
         this.DiscreteScroll.OnDragFinished += new Action<int>(this.ApplyValue);
     }
 
     protected override void Unbind()
     {
       base.Unbind();
-      if ((UnityEngine.Object) this.DiscreteScroll != (UnityEngine.Object) null)
+      if (this.DiscreteScroll != null)
         this.DiscreteScroll.OnDragFinished -= new Action<int>(this.ApplyValue);
     }
 
@@ -34,7 +34,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Bindings
       // Values are not pushed to the scroll until a layout pass has set _ready.
       if (!this._ready)
         return;
-      if ((UnityEngine.Object) this.DiscreteScroll != (UnityEngine.Object) null)
+      if (this.DiscreteScroll != null)
         this.DiscreteScroll.SetIndex(new int?((int) val - 1));
     }
 
@@ -48,12 +48,12 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Bindings
     private void ApplyValue(int value)
     {
       // Turns the 0-based index that the drag finished on back into the 1-based value.
-      this.SetValue((double) (value + 1));
+      this.SetValue(value + 1);
     }
 
     public void SetLayoutHorizontal()
     {
-      if ((UnityEngine.Object) this.DiscreteScroll == (UnityEngine.Object) null)
+      if (this.DiscreteScroll == null)
         return;
       // The first layout pass marks the scroll ready and pushes the current value, including one
       // that was set while it was not yet ready.
@@ -63,7 +63,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Bindings
 
     public void SetLayoutVertical()
     {
-      if ((UnityEngine.Object) this.DiscreteScroll == (UnityEngine.Object) null)
+      if (this.DiscreteScroll == null)
         return;
       this._ready = true;
       this.ApplyNewIndex(this.GetValue());

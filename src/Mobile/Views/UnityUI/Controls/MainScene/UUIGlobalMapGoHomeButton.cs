@@ -16,7 +16,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.MainScene
     protected override void PlayTweener(bool reverse)
     {
       // Without both the tween and the trigger, neither the fade nor the input state changes.
-      if ((UnityEngine.Object) this.Tween == (UnityEngine.Object) null || (UnityEngine.Object) this.EventTrigger == (UnityEngine.Object) null)
+      if (this.Tween == null || this.EventTrigger == null)
         return;
       if (reverse)
       {

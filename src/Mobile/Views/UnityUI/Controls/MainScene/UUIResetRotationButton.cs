@@ -42,7 +42,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.MainScene
       // Unsubscribes first so this handler runs only once per wait.
       MainSceneView.Modules.OnMapChanged -= new Action(this.Subscribe);
       UUIGlobalMapView uuiGlobalMapView = MainSceneView.Modules.Map as UUIGlobalMapView;
-      if (!((UnityEngine.Object) uuiGlobalMapView != (UnityEngine.Object) null))
+      if (!(uuiGlobalMapView != null))
         return;
       uuiGlobalMapView.Controller.View.OnCameraRotate += new Action(this.OnChange);
       float y = uuiGlobalMapView.SimpleViewController.View.GetTransform().localRotation.eulerAngles.y;
@@ -52,7 +52,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.MainScene
 
     private void OnChange()
     {
-      if ((UnityEngine.Object) this.RotationTarget == (UnityEngine.Object) null)
+      if (this.RotationTarget == null)
         return;
       Vector3 eulerAngles = this.RotationTarget.localRotation.eulerAngles;
       // The target turns opposite to the camera yaw, less the start angle.
@@ -67,7 +67,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.MainScene
 
     private void PlayTweener(bool reverse)
     {
-      if ((UnityEngine.Object) this.Tween == (UnityEngine.Object) null)
+      if (this.Tween == null)
         return;
       if (reverse)
         this.Tween.PlayReverse();
@@ -79,18 +79,18 @@ namespace Assets.Mobile.Views.UnityUI.Controls.MainScene
     {
       this.RotationTarget.localRotation = Quaternion.Euler(Vector3.zero);
       UniversalCamera3D camera = MainSceneView.Modules.Map.SimpleViewController.View as UniversalCamera3D;
-      if ((UnityEngine.Object) camera == (UnityEngine.Object) null)
+      if (camera == null)
         return;
       Vector3 eulerAngles = camera.GetTransform().localRotation.eulerAngles;
       // Chooses between two equal headings based on the current yaw, which decides the tween's
       // direction. With _initAngle 10, a yaw of 200 goes to 350 and a yaw of 90 goes to -10.
       eulerAngles.y = (double) eulerAngles.y > 180.0 - (double) this._initAngle ? 360f - this._initAngle : -this._initAngle;
       // The button hides and the flag clears only when the camera tween ends.
-      camera.RotateCameraWithTweener(eulerAngles, (Action) (() =>
+      camera.RotateCameraWithTweener(eulerAngles, () =>
       {
         this.PlayTweener(true);
         this._isRotated = false;
-      }));
+      });
     }
   }
 }
