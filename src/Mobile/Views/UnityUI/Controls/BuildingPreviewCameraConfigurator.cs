@@ -18,16 +18,16 @@ namespace Assets.Mobile.Views.UnityUI.Controls
     {
       // Nothing happens while this object is inactive in the hierarchy. OnEnable repeats the pass
       // over this object's own children.
-      if (go == (UnityEngine.Object) null || !this.gameObject.activeInHierarchy)
+      if (go == null || !this.gameObject.activeInHierarchy)
         return;
-      foreach (Transform transform in go.transform)
+      foreach (Transform child in go.transform)
       {
-        if (transform.gameObject.activeSelf)
+        if (child.gameObject.activeSelf)
         {
-          BoxCollider componentInChildren = transform.GetComponentInChildren<BoxCollider>();
-          if (componentInChildren != (UnityEngine.Object) null && this.CameraHolder != (UnityEngine.Object) null)
+          BoxCollider boxCollider = child.GetComponentInChildren<BoxCollider>();
+          if (boxCollider != null && this.CameraHolder != null)
           {
-            this.CameraHolder.transform.position = componentInChildren.bounds.center;
+            this.CameraHolder.transform.position = boxCollider.bounds.center;
             // Only the first matching child is used.
             break;
           }
