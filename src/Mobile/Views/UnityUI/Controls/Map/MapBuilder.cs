@@ -110,13 +110,13 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map
     private void RemoveInvisible(MapRectStruct bbox, Tetragon trapezium)
     {
       // RemoveWhere lets each chunk clear its tiles in the same pass that drops it from the set.
-      this.ShowingRects.RemoveWhere((Predicate<MapRectStruct>) (chunk =>
+      this.ShowingRects.RemoveWhere(chunk =>
       {
-        bool flag = this.ValidateRemoving(bbox, chunk, trapezium);
-        if (flag)
+        bool shouldRemove = this.ValidateRemoving(bbox, chunk, trapezium);
+        if (shouldRemove)
           this.CleanOutChunk(chunk);
-        return flag;
-      }));
+        return shouldRemove;
+      });
     }
 
     private void FillViewRegion(MapRectStruct bbox, Tetragon trapezium)
@@ -187,11 +187,11 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map
     protected void AddTile(MapPosStruct offset, MapPosStruct mapPos, bool isReserved)
     {
       MapObject mapTile = this.MapTypes.GetMapTile(mapPos.X, mapPos.Y, isReserved);
-      if (mapTile == (UnityEngine.Object) null)
+      if (mapTile == null)
         return;
       // Centre of the tile. With X 3, offset 0, TileSize 4 and Scale 2, this gives 3*4*2 + 4/2*2 =
       // 28. An odd TileSize rounds the half down.
-      mapTile.CachedTransform.position = new Vector3((float) ((mapPos.X + offset.X) * this.TileSize * this.Scale + this.TileSize / 2 * this.Scale), 0.0f, (float) ((mapPos.Y + offset.Y) * this.TileSize * this.Scale + this.TileSize / 2 * this.Scale));
+      mapTile.CachedTransform.position = new Vector3((mapPos.X + offset.X) * this.TileSize * this.Scale + this.TileSize / 2 * this.Scale, 0.0f, (mapPos.Y + offset.Y) * this.TileSize * this.Scale + this.TileSize / 2 * this.Scale);
       // Dictionary.Add throws if the position is already shown.
       this.ShowingObjects.Add(mapPos, mapTile);
     }
