@@ -49,7 +49,7 @@ namespace Assets.Mobile.Views.Base.Forms
             {
                 _currentQuestTypeId = currentQuestType;
 
-                if (QuestInfoPrefabs.Length <= (int) currentQuestType)
+                if (QuestInfoPrefabs.Length <= currentQuestType)
                     throw new System.InvalidOperationException("QuestInfoForm: Quest info types were not set!");
 
                 var prefabToLoad = QuestInfoPrefabs[currentQuestType];

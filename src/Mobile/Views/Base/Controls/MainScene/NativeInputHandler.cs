@@ -42,7 +42,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene
 
 			// Back presses are handled in priority order: a waiting view or a popup closed by this
 			// press ends handling. The popup is closed only when no waiting view is active.
-			if ((bool)(Assets.Core.ViewModel.Common.Contextes.Core.ReadProperty<bool>)AppViewModel.WaitingView.Active || AppViewModel.CloseOpenedPopupOnBackClick(MainView.GetDoNotClosePopups()))
+			if ((bool)AppViewModel.WaitingView.Active || AppViewModel.CloseOpenedPopupOnBackClick(MainView.GetDoNotClosePopups()))
 			{
 				return;
 			}
@@ -53,7 +53,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene
 				return;
 			}
 
-		    if ((bool)(Assets.Core.ViewModel.Common.Contextes.Core.ReadProperty<bool>)AppViewModel<MainSceneManager>.Impl.Context.SectorActive)
+		    if ((bool)AppViewModel<MainSceneManager>.Impl.Context.SectorActive)
 			{
 				// In a sector, back asks before quitting.
 				AppViewModel.Dialogs.OpenMessageBox(

@@ -311,7 +311,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Notifications
 			// Nothing is shown before the scene context exists and the first-opening conditions
 			// are met, or while another notification is in any state but None.
 			if (appViewModel.Context == null
-                || (!(bool)(Assets.Core.ViewModel.Common.Contextes.Core.ReadProperty<bool>)appViewModel.Context.AutoFirstOpening.ConditionsSatisfied))
+                || (!(bool)appViewModel.Context.AutoFirstOpening.ConditionsSatisfied))
 			{
 				return false;
 			}
