@@ -15,7 +15,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map
 
     public override void Init()
     {
-      this.Width = (int) Math.Sqrt((double) this.Map.Length);
+      this.Width = (int) Math.Sqrt(this.Map.Length);
       base.Init();
     }
 
@@ -30,7 +30,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map
     {
       // Reduces the position to a 3x3 cell, so Map needs at least 9 entries.
       CloudMapTypes.InterpretPosition(ref x, ref y, this._mapRect);
-      return (int) this.Map[x * this.Width + y];
+      return this.Map[x * this.Width + y];
     }
 
     private static void InterpretPosition(ref int pointX, ref int pointY, MapRectStruct rect)

@@ -57,7 +57,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map
       MapPosStruct restrictedPos = GlobalMapHelper.RestrictOnMap(mapPos, this.Width);
       // X and Z come from the unrestricted position times Scale. Depth comes from the restricted
       // position.
-      return new Vector3((float) (mapPos.X * this.Scale), this.MapTypes.GetDepth(restrictedPos.X, restrictedPos.Y), (float) (mapPos.Y * this.Scale));
+      return new Vector3(mapPos.X * this.Scale, this.MapTypes.GetDepth(restrictedPos.X, restrictedPos.Y), mapPos.Y * this.Scale);
     }
 
     public void RemoveReserved(MapPosStruct mapPos)
