@@ -95,60 +95,60 @@ namespace Assets.Mobile.Views.Military.Controls.Map
       {
         return cell;
       }
-      var get = back - forward;
-      var cur = forward.X;
-      var cur1 = forward.Y;
-      while (!(cur < 0 || cur >= _width || cur1 < 0 || cur1 >= _height))
+      var step = back - forward;
+      var lineX = forward.X;
+      var lineY = forward.Y;
+      while (!(lineX < 0 || lineX >= _width || lineY < 0 || lineY >= _height))
       {
-        cell = GoLine(new MapPosStruct(cur, cur1), left.X, left.Y);
+        cell = GoLine(new MapPosStruct(lineX, lineY), left.X, left.Y);
         if (cell != null)
         {
           return cell;
         }
 
-        cell = GoLine(new MapPosStruct(cur, cur1), right.X, right.Y);
+        cell = GoLine(new MapPosStruct(lineX, lineY), right.X, right.Y);
         if (cell != null)
         {
           return cell;
         }
-        cur = cur + get.X;
-        cur1 = cur1 + get.Y;
+        lineX = lineX + step.X;
+        lineY = lineY + step.Y;
       }
-      var back_cur = forward.X;
-      var back_cur1 = forward.Y;
-      while (!(back_cur < 0 || back_cur >= _width || back_cur1 < 0 || back_cur1 >= _height))
+      var backLineX = forward.X;
+      var backLineY = forward.Y;
+      while (!(backLineX < 0 || backLineX >= _width || backLineY < 0 || backLineY >= _height))
       {
-        cell = GoLine(new MapPosStruct(back_cur, back_cur1), left.X, left.Y);
+        cell = GoLine(new MapPosStruct(backLineX, backLineY), left.X, left.Y);
         if (cell != null)
         {
           return cell;
         }
 
-        cell = GoLine(new MapPosStruct(back_cur, back_cur1), right.X, right.Y);
+        cell = GoLine(new MapPosStruct(backLineX, backLineY), right.X, right.Y);
         if (cell != null)
         {
           return cell;
         }
-        back_cur = back_cur - get.X;
-        back_cur1 = back_cur1 - get.Y;
+        backLineX = backLineX - step.X;
+        backLineY = backLineY - step.Y;
       }
       return null;
     }
 
     /// <summary>
-    /// Takes p1 if it is free; otherwise walks in the given step until the walk leaves the grid.
+    /// Takes start if it is free; otherwise walks in the given step until the walk leaves the grid.
     /// Vector2.zero only marks a cell as taken.
     /// </summary>
-    private MapPosStruct? GoLine(MapPosStruct p1, int difX, int difY)
+    private MapPosStruct? GoLine(MapPosStruct start, int difX, int difY)
     {
-      if (p1.X >= 0 && p1.X < _width && p1.Y >= 0 && p1.Y < _height
-        && _cellmap[p1.X * _height + p1.Y] == null)
+      if (start.X >= 0 && start.X < _width && start.Y >= 0 && start.Y < _height
+        && _cellmap[start.X * _height + start.Y] == null)
       {
-        _cellmap[p1.X * _height + p1.Y] = Vector2.zero;
-        return p1;
+        _cellmap[start.X * _height + start.Y] = Vector2.zero;
+        return start;
       }
-      int x = p1.X + difX;
-      int y = p1.Y + difY;
+      int x = start.X + difX;
+      int y = start.Y + difY;
       if (x < 0 || x >= _width || y < 0 || y >= _height)
       {
         return null;
@@ -174,46 +174,46 @@ namespace Assets.Mobile.Views.Military.Controls.Map
       {
         return null;
       }
-      float i1 = (x / _cellSize);
-      float i2 = (y / _cellSize);
-      if (i1 >= _width || i2 >= _height)
+      float column = (x / _cellSize);
+      float row = (y / _cellSize);
+      if (column >= _width || row >= _height)
       {
         return null;
       }
-      return new MapPosStruct((int) i1, (int) i2);
+      return new MapPosStruct((int) column, (int) row);
     }
 
     /// <summary>
     /// Probes half a cell ahead of the centre and half a cell behind it along the direction, both
-    /// moved a quarter cell on X. l2 is the forward cell plus the back-to-forward step turned 90
-    /// degrees: forward (2,2) and back (1,2) give (2,3).
+    /// moved a quarter cell on X. sideCell is the forward cell plus the back-to-forward step turned
+    /// 90 degrees: forward (2,2) and back (1,2) give (2,3).
     /// </summary>
     private MapPosStruct? Grab(MapPosStruct dir, MapPosStruct cur)
     {
       var v = dir - cur;
-      float x1;
-      float y1;
-      GetNormal(v.X, v.Y, out x1, out y1);
-      var perp = x1;
-      var perp1 = y1;
-      var back = -x1;
-      var back1 = -y1;
-      perp = perp * (_cellSize * 0.50F);
-      perp1 = perp1 * (_cellSize * 0.50F);
-      perp += _cellSize * 0.25F;
-      back = back * (_cellSize * 0.50F);
-      back1 = back1 * (_cellSize * 0.50F);
-      back += _cellSize * 0.25F;
-      var c = HitTestCell(new Vector2(perp, perp1));
-      var c1 = HitTestCell(new Vector2(back, back1));
-      if (c1 == null || c == null || (c.Value.X == c1.Value.X && c.Value.Y == c1.Value.Y))
+      float dirX;
+      float dirY;
+      GetNormal(v.X, v.Y, out dirX, out dirY);
+      var aheadX = dirX;
+      var aheadY = dirY;
+      var backX = -dirX;
+      var backY = -dirY;
+      aheadX = aheadX * (_cellSize * 0.50F);
+      aheadY = aheadY * (_cellSize * 0.50F);
+      aheadX += _cellSize * 0.25F;
+      backX = backX * (_cellSize * 0.50F);
+      backY = backY * (_cellSize * 0.50F);
+      backX += _cellSize * 0.25F;
+      var forwardCell = HitTestCell(new Vector2(aheadX, aheadY));
+      var backCell = HitTestCell(new Vector2(backX, backY));
+      if (backCell == null || forwardCell == null || (forwardCell.Value.X == backCell.Value.X && forwardCell.Value.Y == backCell.Value.Y))
       {
         return null;
       }
-      var a = c.Value.X - c1.Value.X;
-      var b = c.Value.Y - c1.Value.Y;
-      var l2 = new MapPosStruct(c.Value.X - b, c.Value.Y + a);
-      return GrabCellByDirection(l2, c.Value, c1.Value);
+      var a = forwardCell.Value.X - backCell.Value.X;
+      var b = forwardCell.Value.Y - backCell.Value.Y;
+      var sideCell = new MapPosStruct(forwardCell.Value.X - b, forwardCell.Value.Y + a);
+      return GrabCellByDirection(sideCell, forwardCell.Value, backCell.Value);
     }
 
     private static void GetNormal(int x, int y, out float x1, out float y1)
