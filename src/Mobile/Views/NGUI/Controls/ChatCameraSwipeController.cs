@@ -469,7 +469,7 @@ namespace Assets.Mobile.Views.NGUI.Controls
             }
         }
 
-        private void SetVerticalMode(bool flag)
+        private void SetVerticalMode(bool isVertical)
         {
             if (!DraggableCamera)
             {
@@ -477,8 +477,8 @@ namespace Assets.Mobile.Views.NGUI.Controls
             }
             // The camera takes input only in vertical mode; for horizontal swipes it is locked to
             // vertical spring movement.
-            DraggableCamera.enabled = flag;
-            if (flag)
+            DraggableCamera.enabled = isVertical;
+            if (isVertical)
             {
                 return;
             }

@@ -258,12 +258,12 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Swipe
 			return true;
 		}
 
-		private void SetVerticalMode(bool flag)
+		private void SetVerticalMode(bool isVertical)
 		{
 			if (!DraggableCamera)
 				return;
 
-			DraggableCamera.enabled = flag;
+			DraggableCamera.enabled = isVertical;
 		}
 		
 		private void SetCurrentIndex(int index)
