@@ -51,16 +51,16 @@ namespace Assets.Mobile.Views.NGUI.Controls
 			{
 				return;
 			}
-			var num = 0;
+			var minY = 0;
 			if (TreeType == "TechTree")
 			{
-				foreach (TreeElement value in StaticData.Current.TechnologyTreeData)
+				foreach (TreeElement element in StaticData.Current.TechnologyTreeData)
 				{
-					// num stays 0, so the last element with Y above 0 wins; ElementCount holds the
+					// minY stays 0, so the last element with Y above 0 wins; ElementCount holds the
 					// last such Y in iteration order, not necessarily the largest.
-					if (value.Y > num)
+					if (element.Y > minY)
 					{
-						ElementCount = value.Y;
+						ElementCount = element.Y;
 					}
 				}
 				return;
@@ -69,11 +69,11 @@ namespace Assets.Mobile.Views.NGUI.Controls
 			{
 				return;
 			}
-			foreach (TreeElement value2 in StaticData.Current.SkillTreeData)
+			foreach (TreeElement element in StaticData.Current.SkillTreeData)
 			{
-				if (value2.Y > num)
+				if (element.Y > minY)
 				{
-					ElementCount = value2.Y;
+					ElementCount = element.Y;
 				}
 			}
 		}
