@@ -47,13 +47,13 @@ namespace Assets.Mobile.Views.Stormfall.Popups
 
             var partSize = widget.width / 3;
             var bottomLeft = widget.width * pivotOffset.x + targetPosition.x;
-            var num = bottomLeft/partSize;
+            var thirds = bottomLeft/partSize;
 
-            if (num <= 1f)
+            if (thirds <= 1f)
             {
                 return UIWidget.Pivot.BottomLeft;
             }
-            if (num > 1f && num <= 2f)
+            if (thirds > 1f && thirds <= 2f)
             {
                 return UIWidget.Pivot.Bottom;
             }

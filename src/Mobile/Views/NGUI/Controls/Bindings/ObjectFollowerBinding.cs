@@ -35,9 +35,9 @@ namespace Assets.Mobile.Views.NGUI.Controls.Bindings
             }
 
             var followToIndex = PropertiesHelper.TryGetProperty(property, out FollowToIndex);
-            var flag = PropertiesHelper.TryGetProperty(property, out FollowToFlag);
+            var followToFlag = PropertiesHelper.TryGetProperty(property, out FollowToFlag);
 
-            if (!followToIndex && !flag)
+            if (!followToIndex && !followToFlag)
             {
                 return;
             }
