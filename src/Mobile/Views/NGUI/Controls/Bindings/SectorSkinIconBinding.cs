@@ -150,15 +150,15 @@ namespace Assets.Mobile.Views.NGUI.Controls.Bindings
                 return;
             }
 
-            var list = GlobalSpriteNamesList.GetIconsNames(GlobalSpriteNamesList.IconsListType.SectorSkins);
+            var skinNames = GlobalSpriteNamesList.GetIconsNames(GlobalSpriteNamesList.IconsListType.SectorSkins);
             // contentId indexes the sector-skin names list. Values outside it leave the current
             // sprite untouched.
-            if (contentId < 0 || contentId >= list.Count)
+            if (contentId < 0 || contentId >= skinNames.Count)
             {
                 return;
             }
 
-            var spriteName = list[contentId];
+            var spriteName = skinNames[contentId];
             if (Preview)
             {
                 spriteName += "_preview";
