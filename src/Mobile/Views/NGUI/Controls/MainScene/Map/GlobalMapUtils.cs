@@ -193,9 +193,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
                 return Vector2.zero;
             }
 
-            var size = new Vector2(spriteData.width, spriteData.height);
-
-            return size;
+            return new Vector2(spriteData.width, spriteData.height);
         }
 
         /// <summary>
@@ -219,8 +217,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             if (holder == null)
                 return null;
 
-            var atlas = holder.GetAtlas(spriteName);
-            return atlas;
+            return holder.GetAtlas(spriteName);
         }
 
         public static UISpriteData GetSpriteDataForSprite(string spriteName)
@@ -229,8 +226,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             if (holder == null)
                 return null;
 
-            var atlas = holder.GetSpriteData(spriteName);
-            return atlas;
+            return holder.GetSpriteData(spriteName);
         }
 
         /// <summary>
@@ -243,20 +239,17 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
         {
             var diff = CellSize - dim;
             var rnd = (int)RandomHelper.GetSimplePseudoRandom((uint)pos, diff);
-            var offset = diff / 2 - rnd;
-            return offset;
+            return diff / 2 - rnd;
         }
 
         public static Vector2 GetOffset(MapPosStruct mapPos, Vector2 size)
         {
-            var result = new Vector2(GetOffset(mapPos.X, (int)size.x), GetOffset(mapPos.Y, (int)size.y));
-            return result;
+            return new Vector2(GetOffset(mapPos.X, (int)size.x), GetOffset(mapPos.Y, (int)size.y));
         }
 
         public static Vector2 GetSectorOffset(MapPosStruct mapPos)
         {
-            var result = new Vector2(GetOffset(mapPos.X, DefaultSectorSize), GetOffset(mapPos.Y, DefaultSectorSize));
-            return result;
+            return new Vector2(GetOffset(mapPos.X, DefaultSectorSize), GetOffset(mapPos.Y, DefaultSectorSize));
         }
 
         /// <summary>
@@ -264,8 +257,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
         /// </summary>
         public static Vector2 GetRaidLocationOffset(MapPosStruct mapPos , bool isDestroyed, int typeId, bool isStory = false, bool isAttacking = false)
         {
-            var offset = new Vector2(GetOffset(mapPos.X, DefaultSectorSize), GetOffset(mapPos.Y, DefaultSectorSize));
-            return offset;
+            return new Vector2(GetOffset(mapPos.X, DefaultSectorSize), GetOffset(mapPos.Y, DefaultSectorSize));
         }
 
         /// <summary>
@@ -280,8 +272,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
                 return default(Vector2);
             }
             var size = GetSpriteSize(spriteName);
-            var offset = new Vector2(GetOffset(mapPos.X, (int)size.x), GetOffset(mapPos.Y, (int)size.y));
-            return offset;
+            return new Vector2(GetOffset(mapPos.X, (int)size.x), GetOffset(mapPos.Y, (int)size.y));
         }
 
         public static Vector2 GetTowerOffset(MapPosStruct mapPost, int level)
