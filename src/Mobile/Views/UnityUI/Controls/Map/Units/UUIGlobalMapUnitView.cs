@@ -235,14 +235,12 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map.Units
 
 		private Vector3 GetRealPosition(MapPosStruct pos)
 		{
-			Vector3 realPos = GlobalMapHelper.MapPosToRealPos(pos, MapBuilder.Scale);
-			return realPos;
+			return GlobalMapHelper.MapPosToRealPos(pos, MapBuilder.Scale);
 		}
 
 		private Vector3 GetRealPositionWithOffset(MapPosStruct pos, int additionalSeed)
 		{
-			Vector3 realPos = GetRealPosition(pos) + GetOffset(pos, additionalSeed);
-			return realPos;
+			return GetRealPosition(pos) + GetOffset(pos, additionalSeed);
 		}
 
 		/// <summary>
@@ -253,9 +251,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map.Units
 		{
 			// Example with max 3: if rand is 0, 1 or 2, offset is 1, 0 or -1.
 			int rand = (int)RandomHelper.GetSimplePseudoRandom((uint)(pos + additionalSeed), max);
-			int offset = max / 2 - rand;
-
-			return offset;
+			return max / 2 - rand;
 		}
 
 		private Vector3 GetOffset(MapPosStruct pos, int additionalSeed)
@@ -270,9 +266,7 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Map.Units
 			// Atan2(x, z) measures from +Z toward +X, like Unity's yaw, so a direction of (1, 0,
 			// 0) gives 90 degrees.
 			float angleRad = (float)Math.Atan2(direction.x, direction.z);
-			float angle = angleRad * Mathf.Rad2Deg;
-
-			return angle;
+			return angleRad * Mathf.Rad2Deg;
 		}
 
 		private int GetColorIndex(bool forwardDirection)

@@ -320,8 +320,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Units
                 offset.y = -offset.y;
             var newPos = GlobalMapUtils.Instance.ConvertToRealPositionVirtual(pos, cellSize, halfCellSize + offset);
             // Real coordinates are truncated to ints, so the positions lose their fraction.
-            var result = new MapPosStruct((int)newPos.x, (int)newPos.y);
-            return result;
+            return new MapPosStruct((int)newPos.x, (int)newPos.y);
         }
 
         /// <summary>
