@@ -47,8 +47,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene
         {
             get
             {
-                var controller = IsTowersMode ? TowersViewController : SimpleViewController;
-                return controller;
+                return IsTowersMode ? TowersViewController : SimpleViewController;
             }
         }
 

@@ -66,8 +66,7 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Notifications
             // This needs a parent transform. It searches the parent and its active children, so it
             // may return a camera outside this object.
             var parent = gameObject.transform.parent.gameObject;
-            var camera = parent.GetComponentInChildren<Camera>();
-            return camera;
+            return parent.GetComponentInChildren<Camera>();
         }
 	}
 }

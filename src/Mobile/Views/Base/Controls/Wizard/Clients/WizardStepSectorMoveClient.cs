@@ -145,8 +145,7 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard.Clients
 		protected virtual Vector3 GetPosition()
 		{
 			Vector3 cameraPos = SectorDragCamera.GetCamera().transform.position;
-			Vector3 pos = TargetObject.transform.position - cameraPos;
-			return pos;
+			return TargetObject.transform.position - cameraPos;
 		}
 
 		private IEnumerator RemoveArrowWithDelay()
