@@ -171,7 +171,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             ViewCamera.OnCameraDrag += ScrollViewOnDrag;
             ViewCamera.OnCameraMoveFinished += ScrollViewOnMoveFinished;
             ViewCamera.OnCameraDragFinished += ScrollViewOnDragFinished;
-            ViewCamera.OnEnabled += OnViewEnaOnViewEnabled;
+            ViewCamera.OnEnabled += OnViewEnabled;
 
             // The map rect is left unchanged on the first pass; the delayed call redoes everything
             // once layout has settled.
@@ -184,7 +184,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             ViewCamera.OnCameraDrag -= ScrollViewOnDrag;
             ViewCamera.OnCameraMoveFinished -= ScrollViewOnMoveFinished;
             ViewCamera.OnCameraDragFinished -= ScrollViewOnDragFinished;
-            ViewCamera.OnEnabled -= OnViewEnaOnViewEnabled;
+            ViewCamera.OnEnabled -= OnViewEnabled;
 
             // Virtual offsets are folded into the local position and then cleared, so that
             // re-enabling starts from plain local coordinates at the same absolute place.
@@ -243,7 +243,7 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             RefreshMapRect(false);
         }
 
-        private void OnViewEnaOnViewEnabled()
+        private void OnViewEnabled()
         {
             if (_waitViewEnabled)
             {
@@ -506,17 +506,17 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             // item into slot i.
             for (int i = 0; i < _showingObjects.Count;)
             {
-                var obj = _showingObjects[i];
+                var tile = _showingObjects[i];
 
-                var objPos = obj.CurrentMapPos;
+                var tilePos = tile.CurrentMapPos;
                 // Covers a single cell, so a tile is kept only while its cell lies inside the
                 // rect.
-                var testRect = new MapRectStruct { X1 = objPos.X, Y1 = objPos.Y, X2 = objPos.X + 1, Y2 = objPos.Y + 1 };
+                var testRect = new MapRectStruct { X1 = tilePos.X, Y1 = tilePos.Y, X2 = tilePos.X + 1, Y2 = tilePos.Y + 1 };
 
                 if (!rect.Contains(testRect))
                 {
-                    _cache.Add(obj);
-                    obj.gameObject.SetActive(false);
+                    _cache.Add(tile);
+                    tile.gameObject.SetActive(false);
                     _showingObjects.RemoveAt(i);
                 }
                 else
@@ -613,8 +613,8 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
 
             if (cacheIndex == -1)
             {
-                var obj = NGUITools.AddChild(Container.gameObject, EmptinessTemplate);
-                emptiness = obj.GetComponent<GlobalMapEmptySpaceView>();
+                var go = NGUITools.AddChild(Container.gameObject, EmptinessTemplate);
+                emptiness = go.GetComponent<GlobalMapEmptySpaceView>();
                 emptiness.Init(id);
             }
             else
@@ -637,21 +637,21 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
 
             for (int i = 0; i < _showingEmpties.Count;)
             {
-                var obj = _showingEmpties[i];
+                var emptiness = _showingEmpties[i];
 
-                var objPos = obj.CurrentPosition;
+                var emptinessPos = emptiness.CurrentPosition;
                 var testRect = new MapRectStruct();
-                testRect.X1 = objPos.X - left;
-                testRect.X2 = objPos.X + right;
-                testRect.Y1 = objPos.Y - left;
-                testRect.Y2 = objPos.Y + right;
+                testRect.X1 = emptinessPos.X - left;
+                testRect.X2 = emptinessPos.X + right;
+                testRect.Y1 = emptinessPos.Y - left;
+                testRect.Y2 = emptinessPos.Y + right;
 
                 // Decorations are kept while any part of them touches the rect, unlike tiles,
                 // which need to be fully inside.
                 if (!rect.Intersects(testRect))
                 {
-                    _emptiesCache.Add(obj);
-                    obj.gameObject.SetActive(false);
+                    _emptiesCache.Add(emptiness);
+                    emptiness.gameObject.SetActive(false);
                     _showingEmpties.RemoveAt(i);
                 }
                 else
@@ -685,11 +685,11 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
 
         private void PositionObj(MapPosStruct pos)
         {
-            var obj = GetFreeeGameObject(GetTileIndex(pos));
-            obj.Set(pos);
+            var tile = GetFreeTile(GetTileIndex(pos));
+            tile.Set(pos);
         }
 
-        private GlobalMapTileView GetFreeeGameObject(int tileIndex)
+        private GlobalMapTileView GetFreeTile(int tileIndex)
         {
             if (tileIndex < 0 || tileIndex >= TileSprites.Count)
             {
@@ -699,13 +699,13 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map
             GlobalMapTileView tile = GetFreeFromCache(tileIndex);
             if (tile == null)
             {
-                GameObject obj = (GameObject)Instantiate(Template);
-                if (obj == null)
+                GameObject go = Instantiate(Template);
+                if (go == null)
                 {
                     return null;
                 }
 
-                tile = obj.GetComponent<GlobalMapTileView>();
+                tile = go.GetComponent<GlobalMapTileView>();
                 if (tile == null)
                 {
                     return null;
