@@ -7,15 +7,15 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Wizard.Clients
 	public class WizardComponentActivityClient : WizardStepClient
 	{
 		public Component Target;
-		private Behaviour _b;
+		private Behaviour _behaviour;
 
 		protected void Awake()
 		{
 			if(Target != null)
 			{
-				// Only a Behaviour has an enabled flag. For any other component _b stays null, and
-				// every state change is a no-op. Target is read only here.
-				_b = Target as Behaviour;
+				// Only a Behaviour has an enabled flag. For any other component _behaviour stays null,
+				// and every state change is a no-op. Target is read only here.
+				_behaviour = Target as Behaviour;
 			}
 		}
 
@@ -45,9 +45,9 @@ namespace Assets.Mobile.Views.UnityUI.Controls.Wizard.Clients
 
 		private void SetComponentsState(bool isEnabled)
 		{
-			if(_b != null && _b.enabled != isEnabled)
+			if(_behaviour != null && _behaviour.enabled != isEnabled)
 			{
-				_b.enabled = isEnabled;
+				_behaviour.enabled = isEnabled;
 			}
 		}
 	}
