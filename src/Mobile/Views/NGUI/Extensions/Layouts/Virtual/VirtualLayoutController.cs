@@ -219,14 +219,14 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
             }
 
             _container.OnSizeChanged += ProcessPivotPosition;
-            _scrollView.OnRelativeMove += ScrollViewOnOnRelativeMove;
+            _scrollView.OnRelativeMove += ScrollViewOnRelativeMove;
         }
 
         protected virtual void OnDestroy()
         {
             if (_scrollView != null)
             {
-                _scrollView.OnRelativeMove -= ScrollViewOnOnRelativeMove;
+                _scrollView.OnRelativeMove -= ScrollViewOnRelativeMove;
             }
 
             if (_container != null)
@@ -438,7 +438,7 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Layouts.Virtual
         }
         #endregion
 
-        private void ScrollViewOnOnRelativeMove(Vector3 offset)
+        private void ScrollViewOnRelativeMove(Vector3 offset)
         {
             if (!enabled || gameObject == null || !gameObject.activeSelf || !gameObject.activeInHierarchy)
             {
