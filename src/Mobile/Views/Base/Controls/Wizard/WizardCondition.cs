@@ -139,24 +139,24 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
 					return false;
 				}
 
-				var v = _parts[i];
-				var o = 0;
+				var part = _parts[i];
+				var option = 0;
 				if (_options != null && i < _options.Count)
 				{
-					o = _options[i];
+					option = _options[i];
 				}
 
-				switch (o)
+				switch (option)
 				{
 					case 0:
-						if (v != enumerator.Current)
+						if (part != enumerator.Current)
 						{
 							return false;
 						}
 
 						break;
 					case 1:
-						if (v == enumerator.Current)
+						if (part == enumerator.Current)
 						{
 							return false;
 						}
