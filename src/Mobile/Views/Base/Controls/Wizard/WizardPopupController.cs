@@ -83,10 +83,10 @@ namespace Assets.Mobile.Views.Base.Controls.Wizard
         {
             if (_formCamera != null)
             {
-                var r =
+                var position =
                     (bool)AppViewModel.Forms.FormsChainOpened ? _formCamera.transform.position : Vector3.zero;
 
-                transform.position = r;
+                transform.position = position;
             }
         }
 
