@@ -362,10 +362,10 @@ namespace Assets.Mobile.Views.NGUI.Controls
                 return;
             } 
 
-            var temp = page.Widget.worldCorners;
+            var corners = page.Widget.worldCorners;
             // Lowest allowed offset: the top of the page sits a page height below the camera's
             // half height.
-            var height = -(temp[1].y - temp[0].y) + DownSlider.Slider.CameraHeight / 2f;
+            var height = -(corners[1].y - corners[0].y) + DownSlider.Slider.CameraHeight / 2f;
             Vector3 position;
             // An unsaved offset, or one at or above the top, snaps to minus half the camera
             // height; smaller values are clamped to the lower bound.
