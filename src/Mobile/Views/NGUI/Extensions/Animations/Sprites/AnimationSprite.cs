@@ -334,11 +334,11 @@ namespace Assets.Mobile.Views.NGUI.Extensions.Animations.Sprites
 
             for (var i = 0; i < AnimationsNames.Count; i++)
             {
-                var a = AnimationsNames[i];
-                if (a.CurrentlyDisabled)
+                var animationWithGroup = AnimationsNames[i];
+                if (animationWithGroup.CurrentlyDisabled)
                     continue;
 
-                var anim = a.ReferencedAnimation;
+                var anim = animationWithGroup.ReferencedAnimation;
 
                 if (anim == null || anim.FrameCount == 0)
                     continue;
