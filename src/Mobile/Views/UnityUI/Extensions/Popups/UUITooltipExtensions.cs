@@ -63,10 +63,10 @@ namespace Assets.Mobile.Views.UnityUI.Extensions.Popups
                 return null;
             }
 
-            var c = t.GetComponent<Canvas>();
+            var canvas = t.GetComponent<Canvas>();
             // Walks up the parents to the nearest Canvas; with none, or an overlay canvas, returns
             // null and the caller keeps the point as it is.
-            return c != null ? c.worldCamera : GetCamera(t.parent);
+            return canvas != null ? canvas.worldCamera : GetCamera(t.parent);
         }
 
         private static Vector3 GetPivotOffset(RectTransform rectTransform)

@@ -140,10 +140,10 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Sector
 
       // Tints the sun from SunColor toward RainColor by Rain. Example: Rain 0.5 gives the
       // midpoint.
-      Color a = Color.Lerp(this.SunColor, this.RainColor, this.Rain);
+      Color sunTint = Color.Lerp(this.SunColor, this.RainColor, this.Rain);
       if (this.Sun)
       {
-        this.Sun.color = a;
+        this.Sun.color = sunTint;
       }
     }
 
