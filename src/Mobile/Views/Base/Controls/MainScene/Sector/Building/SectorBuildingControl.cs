@@ -138,8 +138,8 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Sector.Building
     /// </summary>
     private GameObject GetGameObject(int level, SectorBuildingInfoContext.BuildingState state, Race race)
     {
-      int currentLevel = -1;
-      int id = -1;
+      int bestLevel = -1;
+      int bestIndex = -1;
       for (int i = 0; i < this.GameObjects.Count; ++i)
       {
         if (level < this.LevelStates[i] || (int) state != this.BrokenStates[i] || ((int) race != this.RaceStates[i] && !this.AnyRaceStates[i]))
@@ -148,16 +148,16 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Sector.Building
         }
 
         // Because of ">=", the earliest entry wins when levels are equal.
-        if (currentLevel >= this.LevelStates[i])
+        if (bestLevel >= this.LevelStates[i])
         {
           continue;
         }
 
-        currentLevel = this.LevelStates[i];
-        id = i;
+        bestLevel = this.LevelStates[i];
+        bestIndex = i;
       }
 
-      return id == -1 ? null : this.GameObjects[id];
+      return bestIndex == -1 ? null : this.GameObjects[bestIndex];
     }
 
     /// <summary>
