@@ -230,11 +230,11 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Units
                 return;
             }
 
-            var dictionary = Context.CurrentStaticState.Value.Troops.CountByType;
+            var countByType = Context.CurrentStaticState.Value.Troops.CountByType;
             // Reduces the troop dictionary pairwise to the strongest type; an empty dictionary
             // leaves the index unchanged.
             KeyValuePair<int, long>? maxPowerTroops = null;
-            foreach (var item in dictionary)
+            foreach (var item in countByType)
             {
                 if (maxPowerTroops == null)
                     maxPowerTroops = item;
@@ -269,8 +269,8 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Units
             var secondType = StaticData.GetObjectType(second.Key);
             // Power is compared with level 1 stats of each type, whatever the troops' real level
             // is.
-            var troopsLevelInfo = firstType.TroopsInfo.GetLevelInfo<TroopsLevelInfo>(1);
-            var troopsLevelInfo1 = secondType.TroopsInfo.GetLevelInfo<TroopsLevelInfo>(1);
+            var firstLevelInfo = firstType.TroopsInfo.GetLevelInfo<TroopsLevelInfo>(1);
+            var secondLevelInfo = secondType.TroopsInfo.GetLevelInfo<TroopsLevelInfo>(1);
             var firstValue = oneSoldier ? 1 : first.Value;
             var secondValue = oneSoldier ? 1 : second.Value;
             switch (order)
@@ -281,10 +281,10 @@ namespace Assets.Mobile.Views.NGUI.Controls.MainScene.Map.Units
                     // Offensive orders compare total attack, e.g. 10 units at attack 5 (50) beat 3
                     // units at attack 12 (36). Ties go to the second argument, which is the
                     // running maximum.
-                    return troopsLevelInfo.BattleParameters.Attack * firstValue > troopsLevelInfo1.BattleParameters.Attack * secondValue ? first : second;
+                    return firstLevelInfo.BattleParameters.Attack * firstValue > secondLevelInfo.BattleParameters.Attack * secondValue ? first : second;
                 case TroopsOrderId.Reinforcement:
                 case TroopsOrderId.Return:
-                    return GetAverage(troopsLevelInfo) * firstValue > GetAverage(troopsLevelInfo1) * secondValue ? first : second;
+                    return GetAverage(firstLevelInfo) * firstValue > GetAverage(secondLevelInfo) * secondValue ? first : second;
                 default:
                     // Other orders keep the newer candidate without comparing.
                     return first;
