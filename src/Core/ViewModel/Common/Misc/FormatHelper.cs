@@ -20,61 +20,61 @@ namespace Assets.Core.ViewModel.Common.Misc
 		}
 
 		/// <summary>
-		/// num2 starts at 1 and a unit is added only while num2 != maxCount, so at most maxCount-1
+		/// unitNumber starts at 1 and a unit is added only while unitNumber != maxCount, so at most maxCount-1
 		/// units appear. For example, 2d 3h 5m with maxCount 3 gives "2d 3h".
 		/// </summary>
 		private static string GetTime(int maxCount, TimeSpan time, bool colonFormat = false, bool isLongLocalizationStr = false, bool ignoreWeeks = false, bool showEmptyValues = false)
 		{
-			int num = ignoreWeeks ? 0 : time.Days / 7;
-			int num1 = time.Days - num * 7;
-			int num2 = 1;
+			int weeks = ignoreWeeks ? 0 : time.Days / 7;
+			int days = time.Days - weeks * 7;
+			int unitNumber = 1;
 			string format = !isLongLocalizationStr ? "{0}{1} " : "{0} {1} ";
 			// The colon form applies only under one day. It shows up to three parts, such as 1h 5m
 			// 9s giving "1 : 05 : 09".
-			colonFormat = colonFormat && num == 0 && num1 == 0;
-			string format1 = !colonFormat ? format : "{0:00}{1} ";
-			// Outside colon or showEmptyValues mode num2 never exceeds 6, so zero units are always
+			colonFormat = colonFormat && weeks == 0 && days == 0;
+			string unitFormat = !colonFormat ? format : "{0:00}{1} ";
+			// Outside colon or showEmptyValues mode unitNumber never exceeds 6, so zero units are always
 			// skipped. In colon mode, zeros after the first shown unit are kept.
-			int num3 = !showEmptyValues && !colonFormat ? 6 : 1;
-			string str1 = Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_weeks" : "command_timeString_weeks_long");
-			string str2 = Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_days" : "command_timeString_days_long");
-			string str3 = !colonFormat ? Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_hours" : "command_timeString_hours_long") : " :";
-			string str4 = !colonFormat ? Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_minutes" : "command_timeString_minutes_long") : " :";
-			string str5 = Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_seconds" : "command_timeString_seconds_long");
+			int zeroThreshold = !showEmptyValues && !colonFormat ? 6 : 1;
+			string weeksLabel = Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_weeks" : "command_timeString_weeks_long");
+			string daysLabel = Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_days" : "command_timeString_days_long");
+			string hoursLabel = !colonFormat ? Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_hours" : "command_timeString_hours_long") : " :";
+			string minutesLabel = !colonFormat ? Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_minutes" : "command_timeString_minutes_long") : " :";
+			string secondsLabel = Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_seconds" : "command_timeString_seconds_long");
 			if (colonFormat)
 			{
 				maxCount = 4;
 			}
 			var stringBuilder = new StringBuilder();
-			if (num != 0)
+			if (weeks != 0)
 			{
-				stringBuilder.Append(string.Format(format1, num, str1));
-				++num2;
+				stringBuilder.Append(string.Format(unitFormat, weeks, weeksLabel));
+				++unitNumber;
 			}
-			if ((num1 != 0 || num2 > num3) && num2 != maxCount)
+			if ((days != 0 || unitNumber > zeroThreshold) && unitNumber != maxCount)
 			{
-				stringBuilder.Append(string.Format(format1, num1, str2));
-				++num2;
+				stringBuilder.Append(string.Format(unitFormat, days, daysLabel));
+				++unitNumber;
 			}
-			if ((time.Hours != 0 || num2 > num3) && num2 != maxCount)
+			if ((time.Hours != 0 || unitNumber > zeroThreshold) && unitNumber != maxCount)
 			{
-				stringBuilder.Append(string.Format(format1, time.Hours, str3));
-				++num2;
+				stringBuilder.Append(string.Format(unitFormat, time.Hours, hoursLabel));
+				++unitNumber;
 			}
-			if ((time.Minutes != 0 || num2 > num3) && num2 != maxCount)
+			if ((time.Minutes != 0 || unitNumber > zeroThreshold) && unitNumber != maxCount)
 			{
-				stringBuilder.Append(string.Format(format1, time.Minutes, str4));
-				++num2;
+				stringBuilder.Append(string.Format(unitFormat, time.Minutes, minutesLabel));
+				++unitNumber;
 			}
 			// Nothing above seconds was written, so seconds are shown alone and unpadded; a zero
 			// span gives "0" plus the seconds label.
-			if (num2 == 1)
+			if (unitNumber == 1)
 			{
-				return string.Format(format, time.Seconds, str5).TrimEnd();
+				return string.Format(format, time.Seconds, secondsLabel).TrimEnd();
 			}
-			if ((time.Seconds != 0 || num2 >= num3) && num2 < maxCount)
+			if ((time.Seconds != 0 || unitNumber >= zeroThreshold) && unitNumber < maxCount)
 			{
-				stringBuilder.Append(string.Format(format1, time.Seconds, !colonFormat ? str5 : string.Empty));
+				stringBuilder.Append(string.Format(unitFormat, time.Seconds, !colonFormat ? secondsLabel : string.Empty));
 			}
 			// TrimStart removes the zero padding of the leading colon unit.
 			return stringBuilder.ToString().TrimStart('0').TrimEnd();
