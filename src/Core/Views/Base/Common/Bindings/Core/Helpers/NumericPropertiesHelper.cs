@@ -32,16 +32,16 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core.Helpers
             // Types are tried in order and only an exact nested-type match wins, so the order only
             // decides which branch builds the getter.
             if (TryCreateGetter(p, out _getter)) return true;
-            Func<float> res;
-            if (TryCreateGetter(p, out res))
+            Func<float> floatGetter;
+            if (TryCreateGetter(p, out floatGetter))
             {
-                _getter = () => res();
+                _getter = () => floatGetter();
                 return true;
             }
-            Func<int> res1;
-            if (TryCreateGetter(p, out res1))
+            Func<int> intGetter;
+            if (TryCreateGetter(p, out intGetter))
             {
-                _getter = () => res1();
+                _getter = () => intGetter();
                 return true;
             }
 
@@ -53,61 +53,61 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core.Helpers
                 return true;
             }
 
-            Func<bool> res2;
-            if (TryCreateGetter(p, out res2))
+            Func<bool> boolGetter;
+            if (TryCreateGetter(p, out boolGetter))
             {
                 // true reads as 1, false as 0.
-                _getter = () => res2() ? 1 : 0;
+                _getter = () => boolGetter() ? 1 : 0;
                 return true;
             }
 
-            Func<long> res3;
-            if (TryCreateGetter(p, out res3))
+            Func<long> longGetter;
+            if (TryCreateGetter(p, out longGetter))
             {
-                _getter = () => res3();
+                _getter = () => longGetter();
                 return true;
             }
 
-            Func<ulong> res4;
-            if (TryCreateGetter(p, out res4))
+            Func<ulong> ulongGetter;
+            if (TryCreateGetter(p, out ulongGetter))
             {
                 // ulong values above 2^53 lose precision in a double.
-                _getter = () => (double) res4();
+                _getter = () => (double) ulongGetter();
                 return true;
             }
 
-            Func<uint> res5;
-            if (TryCreateGetter(p, out res5))
+            Func<uint> uintGetter;
+            if (TryCreateGetter(p, out uintGetter))
             {
-                _getter = () => res5();
+                _getter = () => uintGetter();
                 return true;
             }
 
-            Func<short> res6;
-            if (TryCreateGetter(p, out res6))
+            Func<short> shortGetter;
+            if (TryCreateGetter(p, out shortGetter))
             {
-                _getter = () => res6();
+                _getter = () => shortGetter();
                 return true;
             }
 
-            Func<ushort> res7;
-            if (TryCreateGetter(p, out res7))
+            Func<ushort> ushortGetter;
+            if (TryCreateGetter(p, out ushortGetter))
             {
-                _getter = () => res7();
+                _getter = () => ushortGetter();
                 return true;
             }
 
-            Func<sbyte> res8;
-            if (TryCreateGetter(p, out res8))
+            Func<sbyte> sbyteGetter;
+            if (TryCreateGetter(p, out sbyteGetter))
             {
-                _getter = () => res8();
+                _getter = () => sbyteGetter();
                 return true;
             }
 
-            Func<byte> res9;
-            if (TryCreateGetter(p, out res9))
+            Func<byte> byteGetter;
+            if (TryCreateGetter(p, out byteGetter))
             {
-                _getter = () => res9();
+                _getter = () => byteGetter();
                 return true;
             }
 
@@ -126,18 +126,18 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core.Helpers
             // null and returns false.
             if (TryCreateSetter(p, out _setter)) return true;
 
-            Action<int> res;
-            if (TryCreateSetter(p, out res))
+            Action<int> intSetter;
+            if (TryCreateSetter(p, out intSetter))
             {
                 // The cast truncates toward zero: 2.9 writes 2 and -2.9 writes -2.
-                _setter = d => res((int) d);
+                _setter = d => intSetter((int) d);
                 return true;
             }
 
-            Action<float> res1;
-            if (TryCreateSetter(p, out res1))
+            Action<float> floatSetter;
+            if (TryCreateSetter(p, out floatSetter))
             {
-                _setter = d => res1((float) d);
+                _setter = d => floatSetter((float) d);
                 return true;
             }
 
