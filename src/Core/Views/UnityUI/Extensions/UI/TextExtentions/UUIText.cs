@@ -168,25 +168,25 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
 
             Rect rect = rectTransform.rect;
             Vector2 pivot = GetTextAnchorPivot(alignment);
-            Vector2 zero = Vector2.zero;
-            zero.x = pivot.x.IsEquals(1f) ? rect.xMax : rect.xMin;
-            zero.y = pivot.y.IsZero() ? rect.yMin : rect.yMax;
+            Vector2 refPoint = Vector2.zero;
+            refPoint.x = pivot.x.IsEquals(1f) ? rect.xMax : rect.xMin;
+            refPoint.y = pivot.y.IsZero() ? rect.yMin : rect.yMax;
 
-            Vector2 snappedPt = PixelAdjustPoint(zero) - zero;
+            Vector2 snappedPt = PixelAdjustPoint(refPoint) - refPoint;
 
 
             var verts = cachedTextGenerator.verts;
 
-            float num1 = 1f / pixelsPerUnit;
+            float unitsPerPixel = 1f / pixelsPerUnit;
 
             // The generator's last quad is left out of the mesh.
             int vertCount = verts.Count - VrtPerChr;
 
             // Fewer quads than characters means the generator cut text off. Example: 10 characters
             // need 40 vertices; a vertCount of 28 triggers the ellipsis.
-            bool isReady = Ellipsis && text.Length * VrtPerChr > vertCount;
+            bool needsEllipsis = Ellipsis && text.Length * VrtPerChr > vertCount;
 
-            if (isReady)
+            if (needsEllipsis)
             {
                 vertCount -= GetLastIndex(vertCount);
             }
@@ -202,7 +202,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
                     int idx = i & 3;
 
                     _tempVerts[idx] = verts[i];
-                    _tempVerts[idx].position *= num1;
+                    _tempVerts[idx].position *= unitsPerPixel;
 
                     _tempVerts[idx].position.x += snappedPt.x;
                     _tempVerts[idx].position.y += snappedPt.y;
@@ -218,7 +218,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
                     int idx = i & 3;
 
                     _tempVerts[idx] = verts[i];
-                    _tempVerts[idx].position *= num1;
+                    _tempVerts[idx].position *= unitsPerPixel;
 
                     if (idx == 3)
                         toFill.AddUIVertexQuad(_tempVerts);
@@ -226,21 +226,21 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI.TextExtentions
             }
 
             // No ellipsis is drawn when one character or fewer would remain.
-            if(isReady && vertCount > VrtPerChr)
+            if(needsEllipsis && vertCount > VrtPerChr)
             {
-                AttachEllipsis(toFill, num1, vertCount);
+                AttachEllipsis(toFill, unitsPerPixel, vertCount);
             }
 
             m_DisableFontTextureRebuiltCallback = false;
         }
 
-        private void AttachEllipsis(VertexHelper toFill, float num1, int index)
+        private void AttachEllipsis(VertexHelper toFill, float unitsPerPixel, int index)
         {
             var chInfo = GetEllipsisCharInfo();
 
             // Dividing by four turns the vertex index into a character index. The ellipsis starts
             // at the cursor of the first character removed.
-            var pos = (Vector3)cachedTextGenerator.characters[index / VrtPerChr].cursorPos*num1;
+            var pos = (Vector3)cachedTextGenerator.characters[index / VrtPerChr].cursorPos*unitsPerPixel;
             pos.y -= this.fontSize*LineShift;
 
             _tempVerts[0].position = pos + new Vector3(chInfo.minX, chInfo.maxY, 0f);
