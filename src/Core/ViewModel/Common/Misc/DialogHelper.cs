@@ -44,73 +44,73 @@ namespace Assets.Core.ViewModel.Common.Misc
 
 		private static void AddButtonText(DialogResult target, string key)
 		{
-			var str = Localizer.SafeLocalize(key);
+			var text = Localizer.SafeLocalize(key);
 			// A missing or empty localization falls back to the enum name.
-			if (string.IsNullOrEmpty(str))
+			if (string.IsNullOrEmpty(text))
 			{
-				str = target.ToString();
+				text = target.ToString();
 			}
 
-			DialogHelper.DialogButtonsText[(int)target] = str;
+			DialogHelper.DialogButtonsText[(int)target] = text;
 		}
 
 		private static void AddButtonText(ErrorDialogResult target, string key)
 		{
-			var str = Localizer.SafeLocalize(key);
-			if (string.IsNullOrEmpty(str))
+			var text = Localizer.SafeLocalize(key);
+			if (string.IsNullOrEmpty(text))
 			{
-				str = target.ToString();
+				text = target.ToString();
 			}
-			DialogHelper.ErrorDialogButtonsText[(int)target] = str;
+			DialogHelper.ErrorDialogButtonsText[(int)target] = text;
 		}
 
 		public static string FetchButtonTextByResult(DialogResult result)
 		{
 			// Before any FetchButtons call the dictionaries are empty, so the enum name is
 			// returned.
-			return !DialogHelper.DialogButtonsText.TryGetValue((int)result, out string str) ? result.ToString() : str;
+			return !DialogHelper.DialogButtonsText.TryGetValue((int)result, out string text) ? result.ToString() : text;
 		}
 
 		public static string FetchButtonTextByResult(ErrorDialogResult result)
 		{
-			return !DialogHelper.ErrorDialogButtonsText.TryGetValue((int)result, out string str) ? result.ToString() : str;
+			return !DialogHelper.ErrorDialogButtonsText.TryGetValue((int)result, out string text) ? result.ToString() : text;
 		}
 
 		public static DialogResult[] FetchButtons(DialogResult filter)
 		{
 			DialogHelper.FillButtonsTextDictionary();
-			List<int> filter1 = DialogHelper.Filter(Enum.GetValues(typeof(DialogResult)), (int)filter);
-			var dialogResultArray = new DialogResult[filter1.Count];
-			for (int index = 0; index < dialogResultArray.Length; ++index)
-				dialogResultArray[index] = (DialogResult)filter1[index];
-			return dialogResultArray;
+			List<int> values = DialogHelper.Filter(Enum.GetValues(typeof(DialogResult)), (int)filter);
+			var results = new DialogResult[values.Count];
+			for (int index = 0; index < results.Length; ++index)
+				results[index] = (DialogResult)values[index];
+			return results;
 		}
 
 		public static ErrorDialogResult[] FetchButtons(ErrorDialogResult filter)
 		{
 			DialogHelper.FillErrorButtonsTextDictionary();
-			List<int> filter1 = DialogHelper.Filter(Enum.GetValues(typeof(ErrorDialogResult)), (int)filter);
-			var dialogResultArray = new ErrorDialogResult[filter1.Count];
-			for (int index = 0; index < dialogResultArray.Length; ++index)
-				dialogResultArray[index] = (ErrorDialogResult)filter1[index];
-			return dialogResultArray;
+			List<int> values = DialogHelper.Filter(Enum.GetValues(typeof(ErrorDialogResult)), (int)filter);
+			var results = new ErrorDialogResult[values.Count];
+			for (int index = 0; index < results.Length; ++index)
+				results[index] = (ErrorDialogResult)values[index];
+			return results;
 		}
 
 		/// <summary>
 		/// Treats filter as a bit mask. Every enum value sharing a bit with it is kept, in
 		/// Enum.GetValues order; a zero-valued member is never included.
 		/// </summary>
-		private static List<int> Filter(Array arr, int filter)
+		private static List<int> Filter(Array values, int filter)
 		{
-			var intList = new List<int>(arr.Length);
-			foreach (var item in arr)
+			var matches = new List<int>(values.Length);
+			foreach (var item in values)
 			{
 				if ((filter & (int)item) > 0)
 				{
-					intList.Add((int)item);
+					matches.Add((int)item);
 				}
 			}
-			return intList;
+			return matches;
 		}
 
 		public static DialogResult FetchDialogResultByButtonText(string buttonText)
@@ -128,20 +128,20 @@ namespace Assets.Core.ViewModel.Common.Misc
 
 		public static string[] FetchButtonsName(DialogResult buttons)
 		{
-			DialogResult[] dialogResultArray = DialogHelper.FetchButtons(buttons);
-			var strArray = new string[dialogResultArray.Length];
-			for (int index = 0; index < strArray.Length; ++index)
-				strArray[index] = DialogHelper.FetchButtonTextByResult(dialogResultArray[index]);
-			return strArray;
+			DialogResult[] results = DialogHelper.FetchButtons(buttons);
+			var names = new string[results.Length];
+			for (int index = 0; index < names.Length; ++index)
+				names[index] = DialogHelper.FetchButtonTextByResult(results[index]);
+			return names;
 		}
 
 		public static string[] FetchButtonsName(ErrorDialogResult buttons)
 		{
-			ErrorDialogResult[] errorDialogResultArray = DialogHelper.FetchButtons(buttons);
-			var strArray = new string[errorDialogResultArray.Length];
-			for (int index = 0; index < strArray.Length; ++index)
-				strArray[index] = DialogHelper.FetchButtonTextByResult(errorDialogResultArray[index]);
-			return strArray;
+			ErrorDialogResult[] results = DialogHelper.FetchButtons(buttons);
+			var names = new string[results.Length];
+			for (int index = 0; index < names.Length; ++index)
+				names[index] = DialogHelper.FetchButtonTextByResult(results[index]);
+			return names;
 		}
 	}
 }
