@@ -421,8 +421,8 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
         {
             float minSize = LayoutUtility.GetMinSize(rect, 1);
             float prefSize = LayoutUtility.GetPreferredSize(rect, 1);
-            float num = Math.Max(minSize, prefSize);
-            SetChildAlongAxis(rect, 1, pos, num);
+            float size = Math.Max(minSize, prefSize);
+            SetChildAlongAxis(rect, 1, pos, size);
         }
 
         private bool SetItemPosition(RectTransform item, float position, int index, Vector2 size)
