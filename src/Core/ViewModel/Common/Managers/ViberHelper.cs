@@ -201,12 +201,12 @@ namespace Assets.Core.ViewModel.Common.Managers
 		/// </summary>
 		public void TryInviteFriend(ViberNote note, Action callback)
 		{
-			bool flag;
+			bool canInvite;
 			using (var userReadGuard = AppModel.ReadUser())
 			{
-				flag = !note.NextInvitationAvaliable.HasValue || note.NextInvitationAvaliable.Value < userReadGuard.Normalization.Time;
+				canInvite = !note.NextInvitationAvaliable.HasValue || note.NextInvitationAvaliable.Value < userReadGuard.Normalization.Time;
 			}
-			if (!flag)
+			if (!canInvite)
 			{
 				AppViewModel.Alerts.Open(PopupType.ViberInvitationAlertPopup, note);
 				return;
