@@ -60,15 +60,15 @@ namespace Assets.Core.ViewModel.Common.Contextes
             _customState = UserEditState.Unblocked;
         }
 
-        private void OnCustomStateChanged(UserEditState obj)
+        private void OnCustomStateChanged(UserEditState state)
         {
-            _customState = obj;
+            _customState = state;
             OnStateChanged();
         }
 
-        private void OnUserEditCmdQueueStateChanged(UserEditState obj)
+        private void OnUserEditCmdQueueStateChanged(UserEditState state)
         {
-            _queueState = obj;
+            _queueState = state;
             OnStateChanged();
         }
 
