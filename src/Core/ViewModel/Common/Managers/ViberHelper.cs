@@ -160,19 +160,19 @@ namespace Assets.Core.ViewModel.Common.Managers
 			{
 				if (success)
 				{
-					string str = null;
+					string boundViberId = null;
 					var currentUser = AppModel.Auth.GetCurrent();
 					if (currentUser != null && currentUser.ViberCredentials != null)
 					{
-						str = currentUser.ViberCredentials.UserId;
+						boundViberId = currentUser.ViberCredentials.UserId;
 					}
 					// No Viber id bound yet means the account is bound through the server. A
 					// different bound id is refused. The same id counts as success.
-					if (string.IsNullOrEmpty(str))
+					if (string.IsNullOrEmpty(boundViberId))
 					{
 						this.Connect();
 					}
-					else if (!AppModel.Social.Viber.AccountInfo.Id.Equals(str))
+					else if (!AppModel.Social.Viber.AccountInfo.Id.Equals(boundViberId))
 					{
 						LoginCallback(false, Localizer.Instance.Localize("forms-settings-profile-accountBoundToOtherViber"));
 					}
