@@ -101,8 +101,8 @@ namespace Assets.Core.Views.Base.Common
         {
             try
             {
-                var str = Localize(key);
-                return string.IsNullOrEmpty(str) ? _policy.OnKeyNotFoundHandler(key) : string.Format(str, args);
+                var format = Localize(key);
+                return string.IsNullOrEmpty(format) ? _policy.OnKeyNotFoundHandler(key) : string.Format(format, args);
             }
             catch (FormatException)
             {
