@@ -106,9 +106,9 @@ namespace Assets.Core.Views.Base.Common.Animations
                 return;
 
             // Null or destroyed slaves are skipped.
-            foreach (var transform1 in Slaves.Where(transform1 => transform1))
+            foreach (var slave in Slaves.Where(slave => slave))
             {
-                SetTransformAction(transform1);
+                SetTransformAction(slave);
             }
 
             // The Master is recorded after all slaves move, so the next frame applies only new
