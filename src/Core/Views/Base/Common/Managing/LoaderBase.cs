@@ -175,8 +175,7 @@ namespace Assets.Core.Views.Base.Common.Managing
 
         protected virtual GameObject InstantiateModule(GameObject go)
         {
-            var instance = Object.Instantiate(go);
-            return instance;
+            return Object.Instantiate(go);
         }
 
         protected virtual void ProcessLoaded(GameObject go)

@@ -110,8 +110,7 @@ namespace Assets.Core.Views.UnityUI.Bindings.UI
         {
             // The template is localised before formatting. With "icon_{0}" and id 42, the name is
             // "icon_42".
-            string formatted = string.Format(TextBinding.LocalizeFormat(Template), value);
-            return formatted;
+            return string.Format(TextBinding.LocalizeFormat(Template), value);
         }
 
         protected virtual void SetContentSprite(string contentId)

@@ -37,8 +37,7 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
                 return null;
             }
 
-            var hitCollider = hit.collider;
-            return hitCollider;
+            return hit.collider;
         }
 
         public void OnPointerClick(PointerEventData eventData)

@@ -40,8 +40,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI
             get
             {
                 // Example: base 300 with max 200 gives 200, and max -1 returns base unchanged.
-                var res = m_MaxWidth != -1 ? Math.Min(base.preferredWidth, m_MaxWidth) : base.preferredWidth;
-                return res;
+                return m_MaxWidth != -1 ? Math.Min(base.preferredWidth, m_MaxWidth) : base.preferredWidth;
             }
         }
 
@@ -49,8 +48,7 @@ namespace Assets.Core.Views.UnityUI.Extensions.UI
         {
             get
             {
-                var res = m_MaxHeight != -1 ? Math.Min(base.preferredHeight, m_MaxHeight) : base.preferredHeight;
-                return res;
+                return m_MaxHeight != -1 ? Math.Min(base.preferredHeight, m_MaxHeight) : base.preferredHeight;
             }
         }
 
