@@ -86,7 +86,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
             // A fault with code 99 is handled before the shared path. It skips the message
             // fallback, the log and ErrorOccured. The dialog's only handler opens
             // BuildSettings.UpdateUrl, whatever result it receives.
-            if (null != fa && fa.Code == 99)
+            if (null != fa && fa.ErrorCode == ErrorCode.Generic_InvalidClientVersion)
             {
                 AppViewModel.ErrorAlerts.OpenSync(
                     PopupType.ErrorPopup,
