@@ -35,32 +35,32 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core.Helpers
                 return true;
             }
 
-            Func<Vector2> res;
-            if (TryCreateGetter(p, out res))
+            Func<Vector2> vector2Getter;
+            if (TryCreateGetter(p, out vector2Getter))
             {
                 // A Vector2 widens with z = 0.
-                _getter = () => res();
+                _getter = () => vector2Getter();
                 return true;
             }
 
-            Func<Transform> res2;
-            if (TryCreateGetter(p, out res2))
+            Func<Transform> transformGetter;
+            if (TryCreateGetter(p, out transformGetter))
             {
                 _getter = () =>
                 {
-                    Transform val = res2();
+                    Transform val = transformGetter();
                     // A missing or destroyed transform reads as zero through Unity's null check.
                     return val != null ? val.position : Vector3.zero;
                 };
                 return true;
             }
 
-            Func<Texture2D> res3;
-            if (TryCreateGetter(p, out res3))
+            Func<Texture2D> textureGetter;
+            if (TryCreateGetter(p, out textureGetter))
             {
                 _getter = () =>
                 {
-                    Texture2D val = res3();
+                    Texture2D val = textureGetter();
                     // Texture size goes into x and y with z = 0, e.g. a 512x256 texture gives
                     // (512, 256, 0).
                     return val != null ? new Vector3(val.width, val.height) : Vector3.zero;
@@ -68,14 +68,14 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core.Helpers
                 return true;
             }
 
-            Func<Component> res1;
+            Func<Component> componentGetter;
             // Matching is by exact type, so this branch only takes properties declared as
             // Component.
-            if (TryCreateGetter(p, out res1))
+            if (TryCreateGetter(p, out componentGetter))
             {
                 _getter = () =>
                 {
-                    Component val = res1();
+                    Component val = componentGetter();
                     return val != null ? val.transform.position : Vector3.zero;
                 };
                 return true;
@@ -99,22 +99,22 @@ namespace Assets.Core.Views.Base.Common.Bindings.Core.Helpers
         {
             if (TryCreateSetter(p, out _setter)) return true;
 
-            Action<Vector2> res;
-            if (TryCreateSetter(p, out res))
+            Action<Vector2> vector2Setter;
+            if (TryCreateSetter(p, out vector2Setter))
             {
                 // Writing into a Vector2 drops z.
-                _setter = v => res(v);
+                _setter = v => vector2Setter(v);
                 return true;
             }
 
-            Func<Transform> res3;
+            Func<Transform> transformGetter;
             // Transform, Component and GameObject properties are only read; writing moves the
             // referenced object's world position. Texture2D properties get no setter.
-            if (TryCreateGetter(p, out res3))
+            if (TryCreateGetter(p, out transformGetter))
             {
                 _setter = v =>
                 {
-                    Transform val = res3();
+                    Transform val = transformGetter();
                     // Writes to a missing object are dropped.
                     if (val != null) val.position = v;
                 };
