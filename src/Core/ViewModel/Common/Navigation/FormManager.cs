@@ -541,9 +541,9 @@ namespace Assets.Core.ViewModel.Common.Navigation
                 return null;
             }
             
-            var builder0 = AppView.PathBuilderFactory.GetbPathBuilder();
+            var builder = AppView.PathBuilderFactory.GetbPathBuilder();
             
-            var path = builder0.GetFormPath(type);
+            var path = builder.GetFormPath(type);
 
             var resourceManager = AppView.ResourceManager;
             if (null == resourceManager)
