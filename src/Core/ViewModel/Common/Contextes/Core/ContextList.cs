@@ -465,16 +465,16 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
             {
                 // A context of another type is replaced by a new TDContext. The old one is
                 // disabled and the new one enabled.
-                var cx2 = cx as TDContext ?? new TDContext();
+                var typedCx = cx as TDContext ?? new TDContext();
 
-                if (cx2 != cx)
+                if (typedCx != cx)
                 {
                     cx.Disable();
-                    cx2.Enable();
+                    typedCx.Enable();
                 }
                 
-                cx2.Set(data);
-                return cx2;
+                typedCx.Set(data);
+                return typedCx;
             }
 
             private class UpdaterStub<TDContext> where TDContext : class, ISettableContext<TData>, TContext, new()
@@ -493,15 +493,15 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
                 /// </summary>
                 public TContext Stub(TContext cx, TData data)
                 {
-                    var cx2 = cx as TDContext ?? new TDContext();
+                    var typedCx = cx as TDContext ?? new TDContext();
 
-                    if (cx2 != cx)
+                    if (typedCx != cx)
                     {
                         cx.Disable();
-                        cx2.Enable();
+                        typedCx.Enable();
                     }
                     
-                    return _updater(cx2, data);
+                    return _updater(typedCx, data);
                 }
             }
 
@@ -522,15 +522,15 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
                 /// </summary>
                 public TContext Stub(TContext cx, TData data)
                 {
-                    var cx2 = cx as TDContext ?? new TDContext();
+                    var typedCx = cx as TDContext ?? new TDContext();
 
-                    if (cx2 != cx)
+                    if (typedCx != cx)
                     {
                         cx.Disable();
-                        cx2.Enable();
+                        typedCx.Enable();
                     }
                     
-                    return _updater(cx2, _user, data);
+                    return _updater(typedCx, _user, data);
                 }
             }
 
