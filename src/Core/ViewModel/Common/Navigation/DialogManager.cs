@@ -36,7 +36,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
 		{
 			// The native box reports the pressed caption, which is mapped back to a result. Each
 			// result therefore needs a distinct caption for the round trip to work.
-			Action<string> onCloseCallback1 = t =>
+			Action<string> captionCallback = t =>
 			{
 				var handler = onCloseCallback;
 				if (handler == null)
@@ -47,12 +47,12 @@ namespace Assets.Core.ViewModel.Common.Navigation
 			};
 			// FetchButtonsName fills the caption dictionaries that the callback's reverse lookup
 			// relies on.
-			this.OpenNativeMessageBox(caption, message, DialogHelper.FetchButtonsName(buttons), onCloseCallback1);
+			this.OpenNativeMessageBox(caption, message, DialogHelper.FetchButtonsName(buttons), captionCallback);
 		}
 
 		public void OpenNativeMessageBox(string caption, string message, ErrorDialogResult buttons = ErrorDialogResult.Yes, Action<ErrorDialogResult> onCloseCallback = null)
 		{
-			Action<string> onCloseCallback1 = t =>
+			Action<string> captionCallback = t =>
 			{
 				var handler = onCloseCallback;
 				if (handler == null)
@@ -61,7 +61,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
 				}
 				handler(DialogHelper.FetchErrorDialogResultByButtonText(t));
 			};
-			this.OpenNativeMessageBox(caption, message, DialogHelper.FetchButtonsName(buttons), onCloseCallback1);
+			this.OpenNativeMessageBox(caption, message, DialogHelper.FetchButtonsName(buttons), captionCallback);
 		}
 
 		private void OpenNativeMessageBox(string caption, string message, string[] buttons, Action<string> onCloseCallback)
