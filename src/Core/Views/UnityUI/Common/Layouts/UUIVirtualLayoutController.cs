@@ -816,10 +816,10 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
                 _pool.RemoveAt(lastPoolIndex);
                 if (_useAlpha)
                 {
-                    ItemData itemData1;
-                    if (_instancesMap.TryGetValue(go, out itemData1))
+                    ItemData pooledData;
+                    if (_instancesMap.TryGetValue(go, out pooledData))
                     {
-                        itemData1.CanvasGroup.alpha = 1f;
+                        pooledData.CanvasGroup.alpha = 1f;
                     }
                 }
                 else
