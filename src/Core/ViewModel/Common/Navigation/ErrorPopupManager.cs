@@ -82,11 +82,11 @@ namespace Assets.Core.ViewModel.Common.Navigation
         /// </param>
         private static void OnGameCommandError(GlobalEventGameCmdError e)
         {
-            var fa = e.FaultDto;
+            var faultDto = e.FaultDto;
             // A fault with code 99 is handled before the shared path. It skips the message
             // fallback, the log and ErrorOccured. The dialog's only handler opens
             // BuildSettings.UpdateUrl, whatever result it receives.
-            if (null != fa && fa.ErrorCode == ErrorCode.Generic_InvalidClientVersion)
+            if (null != faultDto && faultDto.ErrorCode == ErrorCode.Generic_InvalidClientVersion)
             {
                 AppViewModel.ErrorAlerts.OpenSync(
                     PopupType.ErrorPopup,
@@ -103,7 +103,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
                 return;
             }
 
-            OnCommandError(e.Tag, fa, e);
+            OnCommandError(e.Tag, faultDto, e);
         }
 
         /// <summary>
