@@ -300,11 +300,10 @@ namespace Assets.Core.ViewModel.Common.Managers
 					}
 				}
 			};
-			AskQuestionParams questionParams = askQuestionParams;
 			AppViewModel.Popups.Open(PopupType.AccountSelectionPopup, new AccountSelectionContextState
 			{
 				ClusterId = currentClusterId.Value,
-				QuestionParams = questionParams,
+				QuestionParams = askQuestionParams,
 				OnOptionSelected = delegate(QuestionOption o, bool b)
 				{
 					// Ids are read from the captured user and error when an option is picked, not
