@@ -117,13 +117,13 @@ namespace Assets.Core.ViewModel.Common.Misc
 		{
 			DialogHelper.FillButtonsTextDictionary();
 			// Text not found among the captions maps to the value 1.
-			return (DialogResult)(!DialogHelper.DialogButtonsText.ContainsValue(buttonText) ? 1 : DialogHelper.DialogButtonsText.First<KeyValuePair<int, string>>(x => string.Compare(x.Value, buttonText, StringComparison.OrdinalIgnoreCase) == 0).Key);
+			return (DialogResult)(!DialogHelper.DialogButtonsText.ContainsValue(buttonText) ? 1 : DialogHelper.DialogButtonsText.First(x => string.Compare(x.Value, buttonText, StringComparison.OrdinalIgnoreCase) == 0).Key);
 		}
 
 		public static ErrorDialogResult FetchErrorDialogResultByButtonText(string buttonText)
 		{
 			DialogHelper.FillErrorButtonsTextDictionary();
-			return (ErrorDialogResult)(!DialogHelper.ErrorDialogButtonsText.ContainsValue(buttonText) ? 1 : DialogHelper.ErrorDialogButtonsText.First<KeyValuePair<int, string>>(x => string.Compare(x.Value, buttonText, StringComparison.OrdinalIgnoreCase) == 0).Key);
+			return (ErrorDialogResult)(!DialogHelper.ErrorDialogButtonsText.ContainsValue(buttonText) ? 1 : DialogHelper.ErrorDialogButtonsText.First(x => string.Compare(x.Value, buttonText, StringComparison.OrdinalIgnoreCase) == 0).Key);
 		}
 
 		public static string[] FetchButtonsName(DialogResult buttons)
