@@ -172,13 +172,13 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
                 ++i;
             }
 
-            int e;
+            int count;
             // Removing from the end keeps the remaining indexes valid and avoids shifting
             // elements.
-            while ((e = _list.Count) > i)
+            while ((count = _list.Count) > i)
             {
-                AddToList(ref _removing, _list[e - 1]);
-                _list.RemoveAt(e - 1);
+                AddToList(ref _removing, _list[count - 1]);
+                _list.RemoveAt(count - 1);
             }
 
             // After sorting, the next Set matches item i with the context at sorted position i,
