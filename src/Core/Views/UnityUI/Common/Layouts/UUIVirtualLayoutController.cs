@@ -491,14 +491,14 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
             }
 
             var listCount = list.Count - 1;
-            var ei = ExtraItems;
+            var extraItems = ExtraItems;
             // list[0] is the topmost row, so walking backwards skips the rows nearest the view
             // first.
             for (var i = listCount; i >= 0; --i)
             {
-                if (ei > 0)
+                if (extraItems > 0)
                 {
-                    --ei;
+                    --extraItems;
                     continue;
                 }
 
@@ -695,42 +695,42 @@ namespace Assets.Core.Views.UnityUI.Common.Layouts
             }
             
             ItemData existed;
-            var first = (ListPivotIsTop ? _itemIndexEnd - 1 : _itemIndexStart);
-            var second = (ListPivotIsTop ? _itemPositionEnd : _itemPositionStart);
-            var p = 0;
+            var index = (ListPivotIsTop ? _itemIndexEnd - 1 : _itemIndexStart);
+            var position = (ListPivotIsTop ? _itemPositionEnd : _itemPositionStart);
+            var rowCount = 0;
             // Counts rows already laid past the view end; if there is any, no extra rows are added
             // below.
-            while (_instancesMap.TryGetValue(first, out existed))
+            while (_instancesMap.TryGetValue(index, out existed))
             {
-                var temp = existed.Height;
+                var height = existed.Height;
                 if (ListPivotIsTop)
                 {
-                    if (second + temp >= _viewPositionEnd)
+                    if (position + height >= _viewPositionEnd)
                     {
                         break;
                     }
                 }
                 else
                 {
-                    if (second <= _viewPositionEnd)
+                    if (position <= _viewPositionEnd)
                     {
                         break;
                     }
                 }
 
-                p++;
+                rowCount++;
                 if (ListPivotIsTop)
                 {
-                    second += temp;
+                    position += height;
                 }
                 else
                 {
-                    second -= temp;
+                    position -= height;
                 }
-                --first;
+                --index;
             }
 
-            if (p != 0 || GetChildrenCount() == 0 || ExtraItems <= 0)
+            if (rowCount != 0 || GetChildrenCount() == 0 || ExtraItems <= 0)
             {
                 return;
             }
