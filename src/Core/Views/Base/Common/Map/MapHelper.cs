@@ -156,11 +156,11 @@ namespace Assets.Core.Views.Base.Common.Map
             var d3 = Sign(target, v3, v1);
             // A point on an edge gives a zero sign; float.Epsilon makes it count as negative. The
             // triangle may have either winding.
-            var hn = d1 < float.Epsilon;
-            var hp = d2 < float.Epsilon;
-            var q = d3 < float.Epsilon;
+            var side1 = d1 < float.Epsilon;
+            var side2 = d2 < float.Epsilon;
+            var side3 = d3 < float.Epsilon;
 
-            return hn == hp && hp == q;
+            return side1 == side2 && side2 == side3;
         }
 
         public Vector2 ResizeLine(Vector2 start, Vector2 end, float length)
