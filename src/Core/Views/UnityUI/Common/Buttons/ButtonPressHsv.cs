@@ -37,8 +37,8 @@ namespace Assets.Core.Views.UnityUI.Common.Buttons
         {
             foreach (Transform child in tr)
             {
-                var f = child.GetComponentCached<StateController>();
-                if (f) f.SetStateAndForceTweenState(state);
+                var stateController = child.GetComponentCached<StateController>();
+                if (stateController) stateController.SetStateAndForceTweenState(state);
                 SetRecursively(child, state);
             }
         }
