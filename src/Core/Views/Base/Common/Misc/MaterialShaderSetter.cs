@@ -38,10 +38,10 @@ namespace Assets.Core.Views.Base.Common.Misc
 				if (!string.IsNullOrEmpty(ShaderName))
 				{
 					// An empty or unknown shader name keeps the current shader.
-					var sh = Shader.Find(ShaderName);
-					if (sh)
+					var shader = Shader.Find(ShaderName);
+					if (shader)
 					{
-						Material.shader = sh;
+						Material.shader = shader;
 					}
 				}
 				foreach (var prop in DefaultPropertiesValues)
