@@ -136,23 +136,23 @@ namespace Assets.Core.Views.Base.Common.UI
             if (SpriteFrom)
             {
                 var meshRenderer = this.gameObject.GetOrAddComponent<MeshRenderer>();
-                var mr_material = meshRenderer.material;
+                var rendererMaterial = meshRenderer.material;
 
-                if (!mr_material)
+                if (!rendererMaterial)
                 {
                     // With no material, a Sprites/Default material with pixel snapping is created
                     // and shared.
                     var material = new Material(Shader.Find("Sprites/Default"));
                     material.SetFloat("PixelSnap", 1);
                     meshRenderer.sharedMaterial = material;
-                    mr_material = material;
+                    rendererMaterial = material;
                 }
-                else if (mr_material.HasProperty("PixelSnap"))
+                else if (rendererMaterial.HasProperty("PixelSnap"))
                 {
-                    mr_material.SetFloat("PixelSnap", 1);
+                    rendererMaterial.SetFloat("PixelSnap", 1);
                 }
                 // Only SpriteFrom's texture is assigned, so SpriteTo's UVs are read against it.
-                mr_material.mainTexture = SpriteFrom.texture;
+                rendererMaterial.mainTexture = SpriteFrom.texture;
             }
         }
     }
