@@ -19,7 +19,7 @@ namespace Assets.Core.Views.UnityUI.Common.Cameras
                 return Vector3.zero;
             }
             // Only x is bounded here; y and z come from the base calculation.
-            var fOffset = base.CalculateConstrainOffset();
+            var offset = base.CalculateConstrainOffset();
 
             var worldCorners = new Vector3[4];
             RectForBounds.GetWorldCorners(worldCorners);
@@ -30,15 +30,15 @@ namespace Assets.Core.Views.UnityUI.Common.Cameras
             // left edge and index 2 the right edge of the bounds.
             if (cameraCorners[0].x < worldCorners[0].x)
             {
-                fOffset.x = cameraCorners[0].x - worldCorners[0].x;
+                offset.x = cameraCorners[0].x - worldCorners[0].x;
             }
             // If the camera is wider than the bounds on both sides, this right-edge check wins.
             if (cameraCorners[1].x > worldCorners[2].x)
             {
-                fOffset.x = cameraCorners[1].x - worldCorners[2].x;
+                offset.x = cameraCorners[1].x - worldCorners[2].x;
             }
 
-            return fOffset;
+            return offset;
         }
     }
 }
