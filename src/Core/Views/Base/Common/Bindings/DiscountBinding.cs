@@ -19,18 +19,18 @@ namespace Assets.Core.Views.Base.Common.Bindings
         [SerializeField] public List<StaticDiscountTypeId> DiscountType;
 
         public TabManager TabManager;
-        private Property<int> _indext;
+        private Property<int> _discountTypeProperty;
 
         protected override void Bind()
         {
-            _indext = FindProperty<int>(Path);
+            _discountTypeProperty = FindProperty<int>(Path);
             if (TabManager != null)
                 TabManager.OnSelectedIndexChanged += OnChange;
         }
 
         protected override void Unbind()
         {
-            _indext = null;
+            _discountTypeProperty = null;
             if (TabManager != null)
                 TabManager.OnSelectedIndexChanged -= OnChange;
         }
@@ -38,16 +38,16 @@ namespace Assets.Core.Views.Base.Common.Bindings
         protected override void OnChange()
         {
             // With no tab selected (negative index), the value stays unchanged.
-            if(_indext == null || TabManager.SelectedIndex < 0)
+            if(_discountTypeProperty == null || TabManager.SelectedIndex < 0)
                 return;
 
             // Tabs beyond the list write -1, e.g. three types with tab 3 selected.
             if (TabManager.SelectedIndex >= DiscountType.Count)
             {
-                _indext.Set(-1);
+                _discountTypeProperty.Set(-1);
                 return;
             }
-            _indext.Set((int)DiscountType[TabManager.SelectedIndex]);
+            _discountTypeProperty.Set((int)DiscountType[TabManager.SelectedIndex]);
         }
 
     }
