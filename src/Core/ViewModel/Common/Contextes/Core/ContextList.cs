@@ -227,10 +227,10 @@ namespace Assets.Core.ViewModel.Common.Contextes.Core
             RaiseT(_removed, removed);
         }
 
-        private static void RaiseT(ChangedDelegateT e, SmartIEnumerable<TContext> updated)
+        private static void RaiseT(ChangedDelegateT e, SmartIEnumerable<TContext> contexts)
         {
             if (e != null)
-                e(updated);
+                e(contexts);
         }
 
 
