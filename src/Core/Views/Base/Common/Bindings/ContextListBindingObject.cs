@@ -276,12 +276,12 @@ namespace Assets.Core.Views.Base.Common.Bindings
 			{
 				// The index of the view just added; the third view is named "2" and placed at
 				// sibling index 2.
-				int name = _views.Count - 1;
+				int index = _views.Count - 1;
 
-				item.gameObject.name = name.ToString(CultureInfo.InvariantCulture);
+				item.gameObject.name = index.ToString(CultureInfo.InvariantCulture);
 				if (_setOrderByNames)
 				{
-					item.transform.SetSiblingIndex(name);
+					item.transform.SetSiblingIndex(index);
 				}
 			}
 		}
