@@ -42,7 +42,7 @@ namespace Assets.Core.Views.Base.Sound
                     {
                         // The clone's own Awake points its _instance at itself. Place runs after
                         // _instance is set, so its Instance call does not clone again.
-                        var newSourceObject = (GameObject)Instantiate(gameObject);
+                        var newSourceObject = Instantiate(gameObject);
                         _instance = newSourceObject.GetComponent<SoundAsset>();
 
                         Place();
