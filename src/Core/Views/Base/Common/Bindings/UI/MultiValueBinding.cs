@@ -39,17 +39,17 @@ namespace Assets.Core.Views.Base.Common.Bindings.UI
                 return;
             }
 
-            var valueObj = (int) value;
+            var index = (int) value;
 
             // Out-of-range indices are logged and ignored so nothing is applied.
-            if (valueObj < 0 || valueObj >= Values.Count)
+            if (index < 0 || index >= Values.Count)
             {
                 Debug.LogError("Attempt to get invalid value for " + Path + " in " + this);
 
                 return;
             }
 
-            var newValue = Values[valueObj];
+            var newValue = Values[index];
             SetNewValue(newValue);
 
             base.OnChange();
