@@ -72,7 +72,7 @@ namespace Assets.Core.Views.Base.Common.Animations
 
         float angleUpdate(float current_percent_angle, float one_per, float cur_angle, bool isMinus)
         {
-            float newPercent = (float)(current_percent_angle * one_per);
+            float newPercent = current_percent_angle * one_per;
             if (isMinus)
             {
                 newPercent *= -1;
