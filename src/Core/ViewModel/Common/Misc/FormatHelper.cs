@@ -43,7 +43,7 @@ namespace Assets.Core.ViewModel.Common.Misc
 			string secondsLabel = Localizer.SafeLocalize(!isLongLocalizationStr ? "command_timeString_seconds" : "command_timeString_seconds_long");
 			if (colonFormat)
 			{
-				maxCount = 4;
+				maxCount = (int)DateFormatModes.ThreeValues;
 			}
 			var stringBuilder = new StringBuilder();
 			if (weeks != 0)
