@@ -37,7 +37,7 @@ namespace Assets.Core.Views.Base.Sound
         {
             // PlayOn uses the same LifecycleSteps indexes as PlaySound: 1 awake, 2 enable, 4
             // start.
-            if (PlayOn == 2)
+            if (PlayOn == (int) LifecycleSteps.Enabled)
             {
                 Play();
             }
@@ -46,7 +46,7 @@ namespace Assets.Core.Views.Base.Sound
         protected void Start()
         {
             // Awake is empty, so the awake setting (1) is deferred to Start and behaves like 4.
-            if (PlayOn == 4 || PlayOn == 1)
+            if (PlayOn == (int) LifecycleSteps.BeforeFirstFrame || PlayOn == (int) LifecycleSteps.Awake)
             {
                 Play();
             }
