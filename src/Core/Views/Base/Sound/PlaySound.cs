@@ -24,12 +24,12 @@ namespace Assets.Core.Views.Base.Sound
         {
             // Press maps to event 3, release to 4 and click to 0. Sound plays only when Trigger
             // equals that index.
-            OnEvent(isPressed ? 3 : 4);
+            OnEvent(isPressed ? (int) ExecuteEvents.Press : (int) ExecuteEvents.Release);
         }
 
         protected void OnClick()
         {
-            OnEvent(0);
+            OnEvent((int) ExecuteEvents.Click);
         }
 
         protected void OnEvent(int eventIndex)
@@ -46,15 +46,15 @@ namespace Assets.Core.Views.Base.Sound
         {
             // Each lifecycle method plays only when PlayOn equals its own index: 1 in Awake, 2 in
             // OnEnable, 4 in Start.
-            int enableIndex = 4;
+            int startIndex = (int) LifecycleSteps.BeforeFirstFrame;
 
-            if (PlayOn == enableIndex)
+            if (PlayOn == startIndex)
             {
                 Play();
             }
             else
             {
-                OnLifecycleStep(enableIndex);
+                OnLifecycleStep(startIndex);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Assets.Core.Views.Base.Sound
         /// </summary>
         protected virtual void OnAwake()
         {
-            int awakeIndex = 1;
+            int awakeIndex = (int) LifecycleSteps.Awake;
 
             if (PlayOn == awakeIndex)
             {
@@ -83,7 +83,7 @@ namespace Assets.Core.Views.Base.Sound
 
         protected virtual void OnEnable()
         {
-            int enableIndex = 2;
+            int enableIndex = (int) LifecycleSteps.Enabled;
 
             if (PlayOn == enableIndex)
             {
