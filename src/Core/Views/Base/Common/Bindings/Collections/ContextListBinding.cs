@@ -236,12 +236,12 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
             {
                 // The name is the view's index. SetOrderByNames keeps sibling order equal to list
                 // order, and InvertOrderByNames, used only without it, puts each new view first.
-                int k = _views.Count - 1;
-                item.gameObject.name = k.ToString(CultureInfo.InvariantCulture);
+                int index = _views.Count - 1;
+                item.gameObject.name = index.ToString(CultureInfo.InvariantCulture);
 
                 if (SetOrderByNames)
                 {
-                    item.transform.SetSiblingIndex(k);
+                    item.transform.SetSiblingIndex(index);
                 }
                 else if (InvertOrderByNames)
                 {
