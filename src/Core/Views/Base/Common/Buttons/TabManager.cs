@@ -71,8 +71,8 @@ namespace Assets.Core.Views.Base.Common.Buttons
             for (var i = 0; i < Buttons.Count; ++i)
             {
                 var button = Buttons[i];
-                var bc = button.GetComponent<BoxCollider>();
-                if (bc == null)
+                var boxCollider = button.GetComponent<BoxCollider>();
+                if (boxCollider == null)
                 {
                     throw new ArgumentException("GameObjects in TabManager::Buttons must contain BoxColider");
                 }
@@ -80,8 +80,8 @@ namespace Assets.Core.Views.Base.Common.Buttons
                 var tabButtonBehaviour = button.AddComponent<TabButtonBehaviour>();
                 // A copy, so each callback keeps its own index instead of the shared loop
                 // variable.
-                int i1 = i;
-                tabButtonBehaviour.SetClickCallback(() => SelectTabWithIndex(i1));
+                int tabIndex = i;
+                tabButtonBehaviour.SetClickCallback(() => SelectTabWithIndex(tabIndex));
             }
 
             foreach (var tab in Tabs)
