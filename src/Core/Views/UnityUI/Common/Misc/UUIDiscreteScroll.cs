@@ -109,9 +109,9 @@ namespace Assets.Core.Views.UnityUI.Common.Misc
             {
                 return;
             }
-            var posY = Container.localPosition;
-            posY.y += eventData.delta.y;
-            Container.localPosition = posY;
+            var position = Container.localPosition;
+            position.y += eventData.delta.y;
+            Container.localPosition = position;
         }
         #endregion
 
