@@ -110,16 +110,16 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 			}
 			// Building type 151 also supplies GemCraftLevelLimit in GemItemsFiltering. Without
 			// that building the list keeps its previous content.
-			SceneObject buildingByType = user.Sector.GetBuildingByType(151, 0);
-			if (buildingByType == null)
+			SceneObject gemLab = user.Sector.GetBuildingByType(151, 0);
+			if (gemLab == null)
 			{
 				return;
 			}
-			this._gemLabLevel = buildingByType.Level;
+			this._gemLabLevel = gemLab.Level;
 			IList<SceneObject> gems;
-			Dictionary<int, BmiBox> dictionary;
-			this.GetGemsItems(user, out gems, out dictionary);
-			this.GemItemsFiltering(user, gems, dictionary);
+			Dictionary<int, BmiBox> chests;
+			this.GetGemsItems(user, out gems, out chests);
+			this.GemItemsFiltering(user, gems, chests);
 			// The pair count uses the unfiltered gems, so the dropdown filters never change
 			// whether Craft All is enabled.
 			if (this.StorageSate.Value == 2 && gems != null)
@@ -186,10 +186,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 		{
 			// Stays null when the user has no gems. A filter that matches nothing yields an empty
 			// list instead.
-			List<SceneObject> list = null;
+			List<SceneObject> filteredGems = null;
 			if (gems != null && gems.Count > 0)
 			{
-				list = (from gem in gems
+				filteredGems = (from gem in gems
 				where this.SendGemsToFiltering(gem)
 				select gem).ToList<SceneObject>();
 			}
@@ -203,36 +203,36 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 			// Crafting lowers the limit by one, matching the level + 1 check. A limit of 5 gives 5
 			// for Activation and 4 for Crafting.
 			int gemLevelHighest = (this.StorageSate.Value != 1) ? (gemCraftLevelLimit.Value - 1) : gemCraftLevelLimit.Value;
-			if (list != null)
+			if (filteredGems != null)
 			{
-				list.Sort((SceneObject gem1, SceneObject gem2) => GemsHelper.SortGemsByInfluenceType(gem1, gem2, gemLevelHighest));
+				filteredGems.Sort((SceneObject gem1, SceneObject gem2) => GemsHelper.SortGemsByInfluenceType(gem1, gem2, gemLevelHighest));
 			}
 			// The dictionary is rebuilt from the sorted keys because a freshly filled Dictionary
 			// enumerates in insertion order, which keeps the chests in sorted order.
-			List<int> list2 = chests.Keys.ToList<int>();
-			list2.Sort(new Comparison<int>(GemsHelper.SortGemChestsRemovalsByTypeId));
-			Dictionary<int, BmiBox> chests2 = list2.ToDictionary((int key) => key, (int key) => chests[key]);
-			this.FillCollectionGemItems(user, list, chests2);
+			List<int> chestIds = chests.Keys.ToList<int>();
+			chestIds.Sort(new Comparison<int>(GemsHelper.SortGemChestsRemovalsByTypeId));
+			Dictionary<int, BmiBox> sortedChests = chestIds.ToDictionary((int key) => key, (int key) => chests[key]);
+			this.FillCollectionGemItems(user, filteredGems, sortedChests);
 		}
 
 		private bool SendGemsToFiltering(SceneObject gem)
 		{
-			bool flag = false;
-			bool flag2 = true;
+			bool typeMatches = false;
+			bool groupMatches = true;
 			// A gem counts as attack when its first level has an AttackBonus above zero; every
 			// other gem counts as defence.
-			bool flag3 = gem.Type.GemInfo.LevelInfos.First<GemLevelInfo>().Bonus.AttackBonus > 0.0;
+			bool isAttackGem = gem.Type.GemInfo.LevelInfos.First<GemLevelInfo>().Bonus.AttackBonus > 0.0;
 			if (this._filterGemByTroopsType == GemsHelper.FilterGemTroopsType.All)
 			{
-				flag = true;
+				typeMatches = true;
 			}
-			else if (this._filterGemByTroopsType == GemsHelper.FilterGemTroopsType.Attack && flag3)
+			else if (this._filterGemByTroopsType == GemsHelper.FilterGemTroopsType.Attack && isAttackGem)
 			{
-				flag = true;
+				typeMatches = true;
 			}
-			else if (this._filterGemByTroopsType == GemsHelper.FilterGemTroopsType.Deffence && !flag3)
+			else if (this._filterGemByTroopsType == GemsHelper.FilterGemTroopsType.Deffence && !isAttackGem)
 			{
-				flag = true;
+				typeMatches = true;
 			}
 			if (this._filterGemByTroopsGroup != -1)
 			{
@@ -240,9 +240,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 				int typeId = gem.Type.GemInfo.AffectedTypes.First<int>();
 				SceneObjectType objectType = StaticData.GetObjectType(typeId);
 				TroopsGroupId groupId = objectType.TroopsInfo.GroupId;
-				flag2 = (this._filterGemByTroopsGroup == (int)groupId);
+				groupMatches = (this._filterGemByTroopsGroup == (int)groupId);
 			}
-			return flag && flag2;
+			return typeMatches && groupMatches;
 		}
 
 		private void OnGemsTypeSelected()
