@@ -118,18 +118,18 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
     {
       int usedEffectsCount = GetUsedEffectsCount();
       AvailableCount.Set(_effectsCount - usedEffectsCount);
-      int num;
+      int totalLimit;
       // The total limit depends on the target. With a per-alliance debuff cap, the limit is
       // applied + cap. For example, 3 applied and a cap of 2 give 5.
       if (IsPositiveEffects)
-        num = StaticData.Current.AllianceData.TacticsData.AllianceBuffsTotal;
+        totalLimit = StaticData.Current.AllianceData.TacticsData.AllianceBuffsTotal;
       else if (_maxDebuffsNumber.HasValue)
-        num = _appliedCount + _maxDebuffsNumber.Value;
+        totalLimit = _appliedCount + _maxDebuffsNumber.Value;
       else
-        num = StaticData.Current.AllianceData.TacticsData.AllianceDebuffsTotal;
+        totalLimit = StaticData.Current.AllianceData.TacticsData.AllianceDebuffsTotal;
       // Adding needs room under the total and at least one available effect. With 3 applied, 2
       // pending and a total of 5, 5 < 5 is false and every plus button turns off.
-      bool canAdd = _appliedCount + usedEffectsCount < num && AvailableCount > 0;
+      bool canAdd = _appliedCount + usedEffectsCount < totalLimit && AvailableCount > 0;
       foreach (EffectItemExtendedContext effect in Effects)
       {
         int ownCount;
@@ -139,7 +139,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
           effect.ItemChange += new Action<long, int>(OnItemChange);
       }
       // Shows used/total. With 3 applied and 1 pending out of 5, it shows "4/5".
-      AssigningStr.SetFormat("{0}/{1}", _appliedCount + usedEffectsCount, num);
+      AssigningStr.SetFormat("{0}/{1}", _appliedCount + usedEffectsCount, totalLimit);
       HasSelectedItems.Set(usedEffectsCount > 0);
     }
 
@@ -217,10 +217,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
 
     private int GetUsedEffectsCount()
     {
-      int num = 0;
+      int usedCount = 0;
       foreach (KeyValuePair<long, int> keyValuePair in _effectsReadyToApply)
-        num += keyValuePair.Value;
-      return num;
+        usedCount += keyValuePair.Value;
+      return usedCount;
     }
 
     /// <summary>

@@ -57,9 +57,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
 
     private string GetPowerString()
     {
-      int num = _effectType.Value * (_ownCount + AppliedCount);
-      if (num != 0)
-        return GetStringValue(num, _effectType.BonusType);
+      int power = _effectType.Value * (_ownCount + AppliedCount);
+      if (power != 0)
+        return GetStringValue(power, _effectType.BonusType);
       // Shown when nothing of this type is applied or pending.
       return "--";
     }
