@@ -75,15 +75,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.CommandCenter
         protected override void Initialize(UserReadGuard user)
         {
             CheckEmptyState();
-            SceneObject obj = user.Sector.GetBuildingByType(SceneObjectTypeId.CommandCenter);
+            SceneObject commandCenter = user.Sector.GetBuildingByType(SceneObjectTypeId.CommandCenter);
 
             // The form depends on the command center building in the sector, so it fails at once
             // without it.
-            if (obj == null)
+            if (commandCenter == null)
                 throw new NullReferenceException("commandCenter SceneObject not found");
 
-            TitleText.Set(obj.Type.Name);
-            _objectRef = new UserRef<SceneObject>(user, obj);
+            TitleText.Set(commandCenter.Type.Name);
+            _objectRef = new UserRef<SceneObject>(user, commandCenter);
         }
 
         protected override void Subscribe(UserReadGuard user)

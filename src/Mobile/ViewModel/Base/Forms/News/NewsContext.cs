@@ -103,7 +103,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
             // Deferred to the next frame and run under its own edit guard, outside the read guard
             // passed to Refresh. The lambda reads CurrentState when it runs, not when it is
             // queued.
-            AppViewModel.CallOnNextFrame(() => { using (var user0 = AppModel.EditUser()) user0.Messages.MarkGlobalMessageAsRead(CurrentState.Message.Id); });
+            AppViewModel.CallOnNextFrame(() => { using (var editUser = AppModel.EditUser()) editUser.Messages.MarkGlobalMessageAsRead(CurrentState.Message.Id); });
         }
 
         private void SetGotoButtonData()
@@ -435,11 +435,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
         {
             if (action.ArgInt == null)
                 return;
-            SceneObject obj;
+            SceneObject building;
             using (var user = AppModel.ReadUser())
             {
-                obj = user.Sector.GetBuildingByType(action.ArgInt.Value);
-                if (obj == null)
+                building = user.Sector.GetBuildingByType(action.ArgInt.Value);
+                if (building == null)
                     return;
             }
 
@@ -462,7 +462,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
             }
 
             using (var user = AppModel.ReadUser())
-                AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, obj));
+                AppViewModel.Forms.OpenBuilding(new UserRef<SceneObject>(user, building));
         }
 
         private static void OnGoto_OpenQuest(ClientAction action)
