@@ -68,7 +68,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Emblem
                     throw new ArgumentException("Invalid emblem data");
 
                 int index = 0;
-                int num = -1;
+                int numberStart = -1;
                 int length = 0;
                 // Scanning starts after the first colon, or at 0 if there is none. It runs one
                 // step past the end so a trailing number is still stored. Labels are ignored and
@@ -77,17 +77,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Emblem
                 {
                     if (i < value.Length && char.IsDigit(value[i]))
                     {
-                        if (num == -1)
-                            num = i;
+                        if (numberStart == -1)
+                            numberStart = i;
                         length++;
                     }
-                    else if (num != -1)
+                    else if (numberStart != -1)
                     {
                         int result;
-                        if (!int.TryParse(value.Substring(num, length), out result))
+                        if (!int.TryParse(value.Substring(numberStart, length), out result))
         continue;
 
-                        num = -1;
+                        numberStart = -1;
                         length = 0;
 
                         switch (index)
