@@ -341,9 +341,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms
                         int? targetId = null;
                         // The callback runs after the alert closes, when the caller's guard may no
                         // longer be usable, so it takes its own read.
-                        using (var user1 = AppModel.ReadUser())
+                        using (var readUser = AppModel.ReadUser())
                         {
-                            targetId = user1.Sector.GetTargetSlot(SceneObjectTypeId.RadarStation);
+                            targetId = readUser.Sector.GetTargetSlot(SceneObjectTypeId.RadarStation);
                         }
                         AppViewModel.Forms.Open(FormType.BuildingShopForm, new BuildingShop.BuildingShopContext.State()
                         {
