@@ -41,7 +41,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
         /// </summary>
         protected override void Initialize(UserReadGuard user)
         {
-            var so = user.Sector.GetBuildingByType(151, 0);
+            var so = user.Sector.GetBuildingByType(SceneObjectTypeId.GemActivator, 0);
             if (so == null)
             {
                 throw new Exception("SceneObject not found");
@@ -165,7 +165,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 
                     using (var userReadGuard = AppModel.ReadUser())
                     {
-                        var so = userReadGuard.Sector.Buildings.FirstOrDefault(p => p.TypeId == 151);
+                        var so = userReadGuard.Sector.Buildings.FirstOrDefault(p => p.TypeId == SceneObjectTypeId.GemActivator);
                         labLevel = so.Level;
                     }
 

@@ -110,7 +110,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 			}
 			// Building type 151 also supplies GemCraftLevelLimit in GemItemsFiltering. Without
 			// that building the list keeps its previous content.
-			SceneObject gemLab = user.Sector.GetBuildingByType(151, 0);
+			SceneObject gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab, 0);
 			if (gemLab == null)
 			{
 				return;
@@ -193,7 +193,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
 				where this.SendGemsToFiltering(gem)
 				select gem).ToList<SceneObject>();
 			}
-			SceneObjectType objectType = StaticData.GetObjectType(151);
+			SceneObjectType objectType = StaticData.GetObjectType(BuildingTypeId.BuildingIdGemsLab);
 			int? gemCraftLevelLimit = objectType.BuildingInfo.GetLevelInfo(this._gemLabLevel).GemCraftLevelLimit;
 			// Missing level info is treated as broken static data and stops the refresh.
 			if (gemCraftLevelLimit == null)
