@@ -208,7 +208,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
 			List<GameCluster> clusters = AppModel.Auth.GetClusters();
 			// Shown only for this type and only with more than one cluster. A null cluster list
 			// keeps it hidden.
-			ShowServerInfo.Set(sceneObject.TypeId == 850 && clusters != null && clusters.Count > 1);
+			ShowServerInfo.Set(sceneObject.TypeId == BuildingTypeId.BuildingIdLogisticsCenter && clusters != null && clusters.Count > 1);
 			if (ShowServerInfo.Value)
 				ServerInfo.Set();
 
@@ -250,7 +250,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
 
 			IsCanShowInformation.Set(sceneObject.IsBuilding && sceneObject.MaxLevel > 1 &&
 			                         (buildingInfo.IsFunctional || buildingInfo.IsDefensive) && AppModel.Settings.Features.ShowBuildingLevelDetails &&
-			                         sceneObject.TypeId != 110
+			                         sceneObject.TypeId != BuildingTypeId.BuildingIdCommandCenter
 									 );
 
 			

@@ -87,7 +87,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Dragon
 
         protected override void Initialize(UserReadGuard user)
         {
-            TitleText.Set((string) StaticData.GetObjectType(1000).Name);
+            TitleText.Set((string) StaticData.GetObjectType(SceneObjectTypeId.Dragon).Name);
 
             CheckEmptyState();
         }

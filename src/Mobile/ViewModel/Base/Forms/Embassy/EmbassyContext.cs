@@ -112,7 +112,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 			HelpText.Set("helperWizard-descriptions-embassyForm");
 
 			// Throws when no building of type 101 exists in the sector.
-			var so = user.Sector.GetBuildingByType(101, 0);
+			var so = user.Sector.GetBuildingByType(SceneObjectTypeId.Embassy, 0);
 			if (so == null)
 				throw new Exception("SceneObject not found");
 			SoUserRef = new UserRef<SceneObject>(user, so);

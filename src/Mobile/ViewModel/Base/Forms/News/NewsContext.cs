@@ -445,7 +445,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
 
             // For building types 151 and 138, ArgInt2 picks the tab of a dedicated form instead of
             // opening the building. Without ArgInt2 nothing opens.
-            if (action.ArgInt == 151)
+            if (action.ArgInt == SceneObjectTypeId.GemActivator)
             {
                 if (action.ArgInt2 != null)
                     AppViewModel.Forms.Open(FormType.GemsForm,
@@ -453,7 +453,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
                 return;
             }
 
-            if (action.ArgInt == 138)
+            if (action.ArgInt == SceneObjectTypeId.RadarStation)
             {
                 if (action.ArgInt2 != null)
                     AppViewModel.Forms.Open(FormType.RadarForm,

@@ -141,7 +141,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
                 {
                     // If no such building exists, forms are already closed and the method still
                     // returns, so nothing else opens.
-                    building = user.Sector.GetBuildingByType(127, 0);
+                    building = user.Sector.GetBuildingByType(SceneObjectTypeId.ResearchCenter, 0);
                 }
                 if (building != null)
                 {

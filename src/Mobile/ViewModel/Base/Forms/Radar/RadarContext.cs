@@ -85,7 +85,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
             
             // The form cannot open without this building, so a missing one throws. GetCurrentTab
             // checks the same type id.
-            var radarBuilding = user.Sector.GetBuildingByType(138);
+            var radarBuilding = user.Sector.GetBuildingByType(SceneObjectTypeId.RadarStation);
             if (radarBuilding == null)
             {
                 throw new NullReferenceException("Radar building os not present on the sector. Cannot open radar form.");
@@ -167,7 +167,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Radar
         {
             // When the quest targets the radar building type, the form opens on BuildingInfo
             // (index 0). Otherwise it opens on the saved tab.
-            return QuestsUtils.CheckTargetBuilding(138)
+            return QuestsUtils.CheckTargetBuilding(SceneObjectTypeId.RadarStation)
                 ? 0
                 : (int)CurrentState.TabToOpen;
         }

@@ -66,7 +66,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.ScientificCenter
         /// </summary>
         protected override void Initialize(UserReadGuard user)
         {
-            var scObject = user.Sector.GetBuildingByType(127);
+            var scObject = user.Sector.GetBuildingByType(SceneObjectTypeId.ResearchCenter);
             if (scObject == null)
                 throw new NullReferenceException("ScientificCenter SceneObject not found");
 

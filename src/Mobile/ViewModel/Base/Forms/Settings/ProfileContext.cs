@@ -126,15 +126,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Settings
             // after the guard is released.
             using (var user = AppModel.ReadUser())
             {
-                var target = user.Sector.GetBuildingByType(850, 0);
+                var target = user.Sector.GetBuildingByType(SceneObjectTypeId.ViralityGenerator, 0);
                 hasBuilding = target != null;
                 if (!hasBuilding)
                 {
-                    target = user.Buying.GetBuyingObject(StaticData.GetObjectType(850));
+                    target = user.Buying.GetBuyingObject(StaticData.GetObjectType(SceneObjectTypeId.ViralityGenerator));
                 }
 
                 building = UserRef.Make(user, target);
-                id = user.Sector.GetTargetSlot(850);
+                id = user.Sector.GetTargetSlot(SceneObjectTypeId.ViralityGenerator);
             }
 
             if (hasBuilding)
