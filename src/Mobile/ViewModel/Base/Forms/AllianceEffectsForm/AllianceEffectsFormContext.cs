@@ -68,7 +68,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
     {
       // A null deadline means no active effects bonus, so the form neither closes nor shows a
       // timer.
-      TimeSpan? timeSpan = _deadline.HasValue ? (TimeSpan?) (_deadline.Value - AppModel.ServerTime.UtcNow) : new TimeSpan?();
+      TimeSpan? timeSpan = _deadline.HasValue ? _deadline.Value - AppModel.ServerTime.UtcNow : new TimeSpan?();
       if (timeSpan.HasValue)
       {
         // Once the bonus period has passed, the form closes itself, because nothing can be applied

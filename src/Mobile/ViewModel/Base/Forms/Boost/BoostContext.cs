@@ -233,7 +233,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 						var trainingTime = user.Troops.Factory.GetOrderTotalTimeLeft(OrderRef.Get(user), false);
 						// The finish time is the normalized now plus the time left. A null time
 						// left gives a null finish.
-						ConstructionInfo.Set(start, trainingTime != null ? (DateTime?)(user.Normalization.Time + trainingTime) : null);
+						ConstructionInfo.Set(start, trainingTime != null ? user.Normalization.Time + trainingTime : null);
 						break;
 					case BoostActionType.TroopsQueue:
 						ConstructionInfo.Set(user, TroopsGroupId);

@@ -71,7 +71,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.MailForm
 				return;
 			}
 
-			ScientificReportItemContext wizardReport = Reports.List.FirstOrDefault((Func<ScientificReportItemContext, bool>) (r => (bool) r.WizardTarget));
+			ScientificReportItemContext wizardReport = Reports.List.FirstOrDefault(r => (bool) r.WizardTarget);
 			if (wizardReport != null)
 				ScrollIndex.Set(Reports.List.IndexOf(wizardReport));
 		}

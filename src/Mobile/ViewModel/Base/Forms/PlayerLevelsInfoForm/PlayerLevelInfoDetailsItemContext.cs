@@ -34,7 +34,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.PlayerLevelsInfoForm
 			int type = 0; // Functional
 			if (value.Kind == OpenedFeatureKindId.SceneObject)
 			{
-				type = !StaticData.GetObjectType((int) value.TypeId).IsTechnology ? 1 : 2;
+				type = !StaticData.GetObjectType(value.TypeId).IsTechnology ? 1 : 2;
 			}
 			FeatureType.Set(type);
 			SceneObjectTypId.Set(value.TypeId);

@@ -70,7 +70,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
             if (value.Item.Points > 0)
             {
                 ShowBonus.Set(true);
-                Bonus.Set(FormatHelper.FormatNumber((long) value.Item.Points, 1000));
+                Bonus.Set(FormatHelper.FormatNumber(value.Item.Points, 1000));
             }
             // Leaderboard rows always show the reward as available.
             AwardState.Set((int) ShowFlags.Bonus);

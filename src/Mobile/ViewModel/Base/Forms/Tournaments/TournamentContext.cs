@@ -128,7 +128,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments
         {
             // TournamentStatsType values sit one above the tournament type values. For example, a
             // type with value 0 maps to the stats type with value 1.
-            TournamentStatsType type = (TournamentStatsType)(((int)TournamentHelper.GetTournamentType(quest)) + 1);
+            TournamentStatsType type = (TournamentStatsType)(TournamentHelper.GetTournamentType(quest) + 1);
             bool multiplierTournament = quest.TournamentAlliancePointsToBonusCoeff != null || quest.TournamentPointsToBonusCoeff != null;
             bool tournamentForAliances = quest.TournamentForAlliances;
             string titleText;

@@ -173,7 +173,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmitterConversion
             TotalAntigen.Set(emitterAntigen);
 
             // Overflow is flagged when cost exceeds stock, e.g. 120 against a stock of 100.
-            AntigenOverflow.Set((int)emitterAntigen < troopsAntigen);
+            AntigenOverflow.Set(emitterAntigen < troopsAntigen);
         }
 
         /// <summary>
