@@ -22,12 +22,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.EmbassyItems
         /// </summary>
         public static string GetAllianceOccupiedTerritoryString(double val)
         {
-            double val2 = Math.Ceiling(Math.Round(val, 2));
-            double val3 = Math.Round(val2/1000, 1);
-            string res = val3 > 1
-                ? string.Format("{0} {1}", val3, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaOverThousandSquare"))
-                : string.Format("{0} {1}", val2, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaLessThousandSquare"));
-            return res;
+            double roundedArea = Math.Ceiling(Math.Round(val, 2));
+            double thousands = Math.Round(roundedArea/1000, 1);
+            return thousands > 1
+                ? string.Format("{0} {1}", thousands, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaOverThousandSquare"))
+                : string.Format("{0} {1}", roundedArea, Localizer.Instance.Localize("controls-allianceRatingItem-towersAreaLessThousandSquare"));
         }
 
         public static string GetUserPointsForTerrytoryString(UserReadGuard user)
@@ -63,8 +62,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.EmbassyItems
         {
             var influenceBonus = user.Alliance.Tactics.GetActiveBonusesValueByType(allianceId, AllianceEffectBonusType.InfluencePoints);
             // Same percentage rule: influence 300 with a 10 bonus gives 30.
-            double res = Math.Round(influence * influenceBonus / 100);
-            return res;
+            return Math.Round(influence * influenceBonus / 100);
         }
 
         public static long ConvertAchievementInfluencePoints(double val)
