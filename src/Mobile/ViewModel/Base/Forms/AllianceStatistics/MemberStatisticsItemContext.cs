@@ -125,11 +125,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceStatistics
             var userStates = new List<AllianceUserTroopsStats>();
             foreach (var item in towers.Where(i => i.Value.ContainsKey(userId)))
             {
-                AllianceUserTroopsStats state2;
-                if (!item.Value.TryGetValue(userId, out state2))
+                AllianceUserTroopsStats towerStats;
+                if (!item.Value.TryGetValue(userId, out towerStats))
                     continue;
 
-                userStates.Add(state2);
+                userStates.Add(towerStats);
                 
             }
             return userStates.Sum(tower => GetTroopPower(tower.DefensivePowerByGroup, state.GroupId));

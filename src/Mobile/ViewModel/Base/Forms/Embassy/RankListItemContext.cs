@@ -23,14 +23,14 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
         public void Set(Params data)
         {
             Rank = data.Rank;
-            var tempString = data.Rank.ToString();
+            var rankName = data.Rank.ToString();
             // The icon key comes from list position, not from the rank.
             RankIcon.Set(data.Index);
             RankIndex.Set(data.Index);
             RankId.Set((int) data.Rank);
             // The key is built from the lowercase enum name, for example Deputy gives
             // "ranks-deputy".
-            RankText.Set(Localizer.Instance.Localize($"ranks-{tempString.ToLower()}"));
+            RankText.Set(Localizer.Instance.Localize($"ranks-{rankName.ToLower()}"));
             IsSelected.Set(data.IsSelected);
 
             // A null action keeps the callback from an earlier Set on a reused item.

@@ -93,16 +93,16 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Ratings
         /// </summary>
         public void Set(UserReadGuard user, IRatingItemParameter value)
         {
-            var param1 = value as AllianceItemParams;
-            if (param1 != null)
+            var allianceParams = value as AllianceItemParams;
+            if (allianceParams != null)
             {
-                Set(user, param1);
+                Set(user, allianceParams);
                 return;
             }
-            var param2 = value as RatingItemParameters;
-            if (param2 != null)
+            var ratingParams = value as RatingItemParameters;
+            if (ratingParams != null)
             {
-                Set(user, param2);
+                Set(user, ratingParams);
             }
         }
 

@@ -157,7 +157,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
                 return Localizer.Instance.Localize("forms-allianceMembers-lost");
 
             var time = user.Normalization.Time - member.LastVisitDate.Value;
-            string temp;
+            string timeText;
             int value;
 
             // Color 0 under a day, 1 from one to three days, 2 from three days on.
@@ -168,20 +168,20 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
             {
                 ColorIndex.Set(time.TotalMinutes < (double)TimesRank.AgoMoreThreeDays ? 1 : 2);
                 value = (int)time.TotalDays <= 1 ? 1 : (int)time.TotalDays;
-                temp = $"{value}{Localizer.Instance.Localize("command_timeString_days")}";
+                timeText = $"{value}{Localizer.Instance.Localize("command_timeString_days")}";
             }
             else if (time.TotalMinutes >= (double)TimesRank.AgoMoreOneHour)
             {
                 // Hours is the hours part, not the total: 150 minutes shows 2, and the clamp keeps
                 // the shown value at least 1.
                 value = time.Hours <= 1 ? 1 : time.Hours;
-                temp = $"{value}{Localizer.Instance.Localize("command_timeString_hours")}";
+                timeText = $"{value}{Localizer.Instance.Localize("command_timeString_hours")}";
             }
             else if (time.TotalMinutes >= (double)TimesRank.AgoMoreOneMinute)
             {
                 // Minutes is the minutes part. For example, 30.5 minutes shows 30.
                 value = time.Minutes <= 1 ? 1 : time.Minutes;
-                temp = $"{value}{Localizer.Instance.Localize("command_timeString_minutes")}";
+                timeText = $"{value}{Localizer.Instance.Localize("command_timeString_minutes")}";
             }
             else
             {
@@ -190,9 +190,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
                 return Localizer.Instance.Localize("forms-allianceMembers-online");
             }
 
-            // temp is the number joined to the localized unit, for example "5" plus the days
+            // timeText is the number joined to the localized unit, for example "5" plus the days
             // suffix.
-            return Localizer.Instance.Localize("forms-allianceMembers-wereConnected", temp);
+            return Localizer.Instance.Localize("forms-allianceMembers-wereConnected", timeText);
         }
 
         public bool CheckIfCanBeShownByWizard()
