@@ -255,11 +255,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Boost
 						ConstructionInfo.Set(UnitsRef);
 						break;
 					case BoostActionType.FortificationUpgrading:
-						var location1 = LocationRef.Get(user);
-						var towerData1 = location1.GameData.TowerData;
+						var fortificationLocation = LocationRef.Get(user);
+						var fortificationTowerData = fortificationLocation.GameData.TowerData;
 						// If no fortification of this type exists, ConstructionInfo is left
 						// unchanged.
-						var towerFortification = towerData1.FortificationData.Fortifications.FirstOrDefault(fortification => fortification.TypeId == TowerForiFortificationTypeId);
+						var towerFortification = fortificationTowerData.FortificationData.Fortifications.FirstOrDefault(fortification => fortification.TypeId == TowerForiFortificationTypeId);
 						if (towerFortification != null)
 							ConstructionInfo.Set(towerFortification.StartUpgradeTime, towerFortification.FinishUpgradeTime);
 						break;

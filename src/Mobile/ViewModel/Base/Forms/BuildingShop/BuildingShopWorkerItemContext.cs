@@ -113,7 +113,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 			}
 			
 			WorkerInfo worker = user.Workers.Workers[_workerIndex];
-			var object1 = worker.SceneObject;
+			var workerObject = worker.SceneObject;
 			// Only a worker with an expiry time counts as an extra worker.
 			IsAdditionalWorker.Set(worker.Until != null);
 
@@ -140,7 +140,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 
 			// A Busy worker without a scene object matches no branch and keeps the previous
 			// values.
-			if(worker.State == WorkerInfo.WorkerState.Busy && object1 != null)
+			if(worker.State == WorkerInfo.WorkerState.Busy && workerObject != null)
 			{
 				IsWorkerBought.Set(true);
 				IsReadyForWork.Set(false);
@@ -148,10 +148,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingShop
 				WorkerPrice.Set(0);
 
 				// Names the level being built, one above the current construction level.
-				ObjectName.SetLocalizedValue("forms-buildingShop-workers_objectName", object1.Type.Name, object1.ConstructionInfo.Level + 1);
-				BuildingTypeId.Set(object1.Type.Id);
-				BuildingLevel.Set(BuildingFormatHelper.GetBuildingPreviewLevel(object1));
-				UpgradeObject.SetSceneObjectForUpgrade(new UserRef<SceneObject>(user, object1));
+				ObjectName.SetLocalizedValue("forms-buildingShop-workers_objectName", workerObject.Type.Name, workerObject.ConstructionInfo.Level + 1);
+				BuildingTypeId.Set(workerObject.Type.Id);
+				BuildingLevel.Set(BuildingFormatHelper.GetBuildingPreviewLevel(workerObject));
+				UpgradeObject.SetSceneObjectForUpgrade(new UserRef<SceneObject>(user, workerObject));
 			}
 			else if(worker.State == WorkerInfo.WorkerState.Ready)
 			{

@@ -88,8 +88,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
           // 0; a match at array index 2 becomes level 3.
           int id = Array.FindIndex(objectType.BuildingInfo.LevelInfos, l =>
           {
-            var f = l.TroopsTypeId;
-            return f == currentTroopType.Id && f.HasValue;
+            var troopsTypeId = l.TroopsTypeId;
+            return troopsTypeId == currentTroopType.Id && troopsTypeId.HasValue;
           }) + 1;
           buildingLevelInfo = objectType.BuildingInfo.GetLevelInfo(id);
         }

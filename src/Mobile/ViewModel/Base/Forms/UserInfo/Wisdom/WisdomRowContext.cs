@@ -49,10 +49,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo.Wisdom
         protected override void Refresh(UserReadGuard user)
         {
             IsDeveloped.Set(user.Wisdom.Level >= _wisdomLevel);
-            var tmp1 = StaticData.Current.WisdomSkillsData.WisdomSkillTree.Keys.Where(i => i > _wisdomLevel);
+            var higherLevels = StaticData.Current.WisdomSkillsData.WisdomSkillTree.Keys.Where(i => i > _wisdomLevel);
             // The check short-circuits on the last row, where Min over no higher keys would throw.
             // This relies on Set having run before Refresh.
-            IsNextDeveloped.Set(!IsLastIndex && user.Wisdom.Level >= tmp1.Min());
+            IsNextDeveloped.Set(!IsLastIndex && user.Wisdom.Level >= higherLevels.Min());
         }
     }
 }
