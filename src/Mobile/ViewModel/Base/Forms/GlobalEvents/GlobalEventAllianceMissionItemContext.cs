@@ -60,8 +60,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.GlobalEvents
 		protected override string GetDurationTitle(UserReadGuard users)
 		{
 			// The deadline title appears only when a duration string has been set.
-			string a = (string)this.Duration ?? string.Empty;
-			return (!string.IsNullOrEmpty(a)) ? TournamentHelper.GetTimeDeadlineText(false) : string.Empty;
+			string duration = (string)this.Duration ?? string.Empty;
+			return (!string.IsNullOrEmpty(duration)) ? TournamentHelper.GetTimeDeadlineText(false) : string.Empty;
 		}
 
 		private void SetInfo(UserReadGuard user, long missionId)

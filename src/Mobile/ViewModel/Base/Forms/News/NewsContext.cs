@@ -416,10 +416,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.News
                     break;
 
                 case ClientActionType.MobileOpenTournament:
-                    int cnt;
+                    int tournamentsCount;
                     using (var user = AppModel.ReadUserOrUseCurrent())
-                        cnt = user.GlobalEvents.Tournaments.Count;
-                    if (cnt > 1)
+                        tournamentsCount = user.GlobalEvents.Tournaments.Count;
+                    if (tournamentsCount > 1)
                         AppViewModel.Forms.Open(FormType.TournamentSelectorForm);
                     else
                         AppViewModel.Forms.Open(FormType.TournamentForm, new TournamentContext.State() { TournamentUserRef = _tournamentRef});

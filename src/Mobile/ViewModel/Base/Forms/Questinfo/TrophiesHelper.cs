@@ -271,8 +271,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
         /// </summary>
         public static int GetResourceWeight(Dictionary<int, int> weightList, ResourceTypeId type)
         {
-            var t = (int) type;
-            return weightList.ContainsKey(t) ? weightList[t] : DefaultTrophyWeight;
+            var typeId = (int) type;
+            return weightList.ContainsKey(typeId) ? weightList[typeId] : DefaultTrophyWeight;
         }
 
         public static int GetResourceBoostWeight(int typeId)
