@@ -128,8 +128,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo {
 			if (quest == null) {
 				return string.Empty;
 			}
-			string questSteps = GetQuestSteps(quest, addNewLine: true);
-			return questSteps;
+			return GetQuestSteps(quest, addNewLine: true);
 		}
 
 		/// <summary>

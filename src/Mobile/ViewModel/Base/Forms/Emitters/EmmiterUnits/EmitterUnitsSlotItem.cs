@@ -49,8 +49,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters.EmmiterUnits
                 return Localizer.Instance.Localize("forms-emitterInfo-unitstab-slotWithUnit-lowAllianceRank");
             }
 
-            var text = slot.IsFree() ? Localizer.Instance.Localize("forms-emitterInfo-unitstab-availableUnitSlot-info") : Localizer.Instance.Localize("forms-emitterInfo-unitstab-paidUnitSlot-info");
-            return text;
+            return slot.IsFree() ? Localizer.Instance.Localize("forms-emitterInfo-unitstab-availableUnitSlot-info") : Localizer.Instance.Localize("forms-emitterInfo-unitstab-paidUnitSlot-info");
         }
         public readonly StringProperty WarrningMessage = new StringProperty();
         public readonly StringProperty UnitSlotsAmount = new StringProperty();
