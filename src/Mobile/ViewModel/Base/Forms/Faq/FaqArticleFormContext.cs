@@ -48,18 +48,18 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
       ArticleText.Set(null);
       
       AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked);
-      AppViewModel.KayakoSupport.GetArticleContent(CurrentState.Article, s =>
+      AppViewModel.KayakoSupport.GetArticleContent(CurrentState.Article, content =>
       {
         AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
-        ArticleText.Set(s);
+        ArticleText.Set(content);
         ArticleTitle.Set(CurrentState.Article.Subject);
       });
     }
 
-    private void RefreshArticle(string s)
+    private void RefreshArticle(string content)
     {
       AppViewModel.WaitingView.SetWaitingView(UserEditState.Unblocked);
-      ArticleText.Set(s);
+      ArticleText.Set(content);
       ArticleTitle.Set(CurrentState.Article.Subject);
     }
 
