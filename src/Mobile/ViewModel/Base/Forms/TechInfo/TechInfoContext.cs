@@ -281,8 +281,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
 
             // Types 1098 and 1099 show limit tables and 1101 shows a mining speed table. All three
             // suppress the regular upgrade bonus block.
-            var isDriveLimits = so.TypeId == 1098 || so.TypeId == 1099;
-            var isMovingAssetSaving = so.TypeId == 1101;
+            var isDriveLimits = so.TypeId == (int)TechnologyTypeId.NumberOfArmies || so.TypeId == (int)TechnologyTypeId.ArmySize;
+            var isMovingAssetSaving = so.TypeId == (int)TechnologyTypeId.TechIdDynamicMinesMiningSpeed;
             _forceDisableDependedBlock = isDriveLimits || isMovingAssetSaving;
             IsSpecific.Set(isDriveLimits);
             ShowDynamicMineInfo.Set(isMovingAssetSaving);
@@ -294,7 +294,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
 
             switch(so.TypeId)
             {
-                case 1098:
+                case (int)TechnologyTypeId.NumberOfArmies:
                     SpecificDescription.SetLocalizedValue("forms-techInfo-specific-count-description");
                     SpecificPropertyName.SetLocalizedValue("forms-techInfo-specific-count");
                     SpecificTableItems.Set(new List<TechInfoSpecificTableItemContext.State>
@@ -320,7 +320,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                     });
                     break;
 
-                case 1099:
+                case (int)TechnologyTypeId.ArmySize:
                     SpecificDescription.SetLocalizedValue("forms-techInfo-specific-orderSize-description");
                     SpecificPropertyName.SetLocalizedValue("forms-techInfo-specific-orderSize");
                     var tableItems = new List<TechInfoSpecificTableItemContext.State>
@@ -380,7 +380,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                     SpecificTableItems.Set(tableItems);
                     break;
 
-                case 1101:
+                case (int)TechnologyTypeId.TechIdDynamicMinesMiningSpeed:
                     SpecificPropertyName.SetLocalizedValue("forms-techInfo-specific-dynamicMine-resources");
                     SpecificDescription.SetLocalizedValue("forms-techInfo-specific-dynamicMine-description");
                     SpecificTableItems.Set(new List<TechInfoSpecificTableItemContext.State>
@@ -429,9 +429,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
 
                     switch(so.TypeId)
                     {
-                        case 1102:
-                        case 1103:
-                        case 1104:
+                        case (int)TechnologyTypeId.CreditsProduction:
+                        case (int)TechnologyTypeId.UraniumProduction:
+                        case (int)TechnologyTypeId.TitaniumProduction:
                         {
                             // The per-hour bonus shows a single resource taken through GetAny,
                             // formatted with the PerHour key.
@@ -443,7 +443,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                             break;
                         }
 
-                        case 1105:
+                        case (int)TechnologyTypeId.DailyQuestsResources:
                         {
                             // A stored fraction becomes a percentage: 0.15 gives 15, which
                             // displays as "15%".
@@ -453,7 +453,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                             break;
                         }
 
-                        case 1106:
+                        case (int)TechnologyTypeId.DailyQuestsGemDropRate:
                         {
                             current = levelInfo.DailyQuestsGemDropRate * 100;
                             next = ShowNextBonus && nextLevelInfo != null ? nextLevelInfo.DailyQuestsGemDropRate * 100 : (double?) null;
@@ -461,10 +461,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                             break;
                         }
 
-                        case 1108:
-                        case 1109:
-                        case 1110:
-                        case 1111:
+                        case (int)TechnologyTypeId.HeroItemsBreakingTimeInfantry:
+                        case (int)TechnologyTypeId.HeroItemsBreakingTimeArmored:
+                        case (int)TechnologyTypeId.HeroItemsBreakingTimeArtillery:
+                        case (int)TechnologyTypeId.HeroItemsBreakingTimeAir:
                         {
                             if(levelInfo.InventoryPowderSpeedBonus != null)
                             {
@@ -493,10 +493,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                             break;
                         }
 
-                        case 1112:
-                        case 1113:
-                        case 1114:
-                        case 1115:
+                        case (int)TechnologyTypeId.HeroItemsDustBonusInfantry:
+                        case (int)TechnologyTypeId.HeroItemsDustBonusArmored:
+                        case (int)TechnologyTypeId.HeroItemsDustBonusArtillery:
+                        case (int)TechnologyTypeId.HeroItemsDustBonusAir:
                         {
                             if(levelInfo.InventoryDustBonus != null)
                             {
@@ -520,7 +520,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                             break;
                         }
 
-                        case 1052:
+                        case (int)TechnologyTypeId.TradeGate:
                         {
                             // Shown as base capacity plus the level's percent, with no format:
                             // base 100 and bonus 20 display "120".
@@ -532,7 +532,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                             break;
                         }
 
-                        case 1054:
+                        case (int)TechnologyTypeId.ChamberOfCommerce:
                         {
                             // Speed is shown relative to 100: a bonus of 25 displays "125%".
                             current = levelInfo.CaravanSpeed.HasValue ? (object) (levelInfo.CaravanSpeed.Value + 100) : null;
@@ -775,7 +775,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
             }
 
             // For this type only the first dependant is listed.
-            if(so.TypeId == 1050)
+            if(so.TypeId == (int)TechnologyTypeId.CommandCenter)
             {
                 list = new List<RequiredObject> {list[0]};
             }

@@ -49,9 +49,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
             ShowNextBonus.Set(so.MaxLevel > so.Level);
             switch (so.TypeId)
             {
-                case 1102:
-                case 1103:
-                case 1104:
+                case (int)TechnologyTypeId.CreditsProduction:
+                case (int)TechnologyTypeId.UraniumProduction:
+                case (int)TechnologyTypeId.TitaniumProduction:
                 {
                     Resources resource = current.ResourceProductionBonusPerHour;
                     currentBonus = resource == null ? null : Localizer.Instance.Localize(PerHour, resource.GetAny());
@@ -62,21 +62,21 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                     }
                     break;
                 }
-                case 1105:
+                case (int)TechnologyTypeId.DailyQuestsResources:
                     // Stored as a fraction, so 0.15 is shown as "15%".
                     currentBonus = current.DailyQuestsResourceBonuses * 100d;
                     nextBonus = !ShowNextBonus || next == null ? null : (object) (next.DailyQuestsResourceBonuses * 100d);
                     format = "{0}%";
                     break;
-                case 1106:
+                case (int)TechnologyTypeId.DailyQuestsGemDropRate:
                     currentBonus = current.DailyQuestsGemDropRate * 100d;
                     nextBonus = !ShowNextBonus || next == null ? null : (object) (next.DailyQuestsGemDropRate * 100d);
                     format = "{0}%";
                     break;
-                case 1108:
-                case 1109:
-                case 1110:
-                case 1111:
+                case (int)TechnologyTypeId.HeroItemsBreakingTimeInfantry:
+                case (int)TechnologyTypeId.HeroItemsBreakingTimeArmored:
+                case (int)TechnologyTypeId.HeroItemsBreakingTimeArtillery:
+                case (int)TechnologyTypeId.HeroItemsBreakingTimeAir:
                 {
                     // The first non-zero entry is taken; when every entry is zero, currentBonus
                     // stays null and CurrentBonus is left unchanged.
@@ -100,10 +100,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                     format = "- {0}%";
                     break;
                 }
-                case 1112:
-                case 1113:
-                case 1114:
-                case 1115:
+                case (int)TechnologyTypeId.HeroItemsDustBonusInfantry:
+                case (int)TechnologyTypeId.HeroItemsDustBonusArmored:
+                case (int)TechnologyTypeId.HeroItemsDustBonusArtillery:
+                case (int)TechnologyTypeId.HeroItemsDustBonusAir:
                 {
                     var currentKvp = current.InventoryDustBonus?.FirstOrDefault(kv => Math.Abs(kv.Value) > 0.0);
                     if (currentKvp != null && Math.Abs(currentKvp.Value.Value) > 0.0)
@@ -145,7 +145,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                     }
                     break;
                 }
-                case 1052:
+                case (int)TechnologyTypeId.TradeGate:
                 {
                     int? value = current.CaravanCapacityPercent;
                     // Adds the level percent to the base capacity, for example a base of 100 plus
@@ -158,7 +158,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TechInfo
                     }
                     break;
                 }
-                case 1054:
+                case (int)TechnologyTypeId.ChamberOfCommerce:
                 {
                     int? value = current.CaravanSpeed;
                     // Speed is shown relative to a 100% base, so a value of 25 becomes "125%".
