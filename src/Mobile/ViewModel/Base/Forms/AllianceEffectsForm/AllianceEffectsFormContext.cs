@@ -179,21 +179,20 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
       Dictionary<AllianceEffectsStaticData.AllianceTacticsEffectType, int> allEffectsWithCount = AllianceTacticsHelper.GetAllEffectsWithCount(user, CurrentState.AllianceId);
       if (allEffectsWithCount == null)
         return null;
-      List<EffectItemBaseContext.State> effectItemBaseContextStateList = new List<EffectItemBaseContext.State>();
-      foreach (KeyValuePair<AllianceEffectsStaticData.AllianceTacticsEffectType, int> keyValuePair in allEffectsWithCount)
+      List<EffectItemBaseContext.State> states = new List<EffectItemBaseContext.State>();
+      foreach (KeyValuePair<AllianceEffectsStaticData.AllianceTacticsEffectType, int> effectWithCount in allEffectsWithCount)
       {
-        if (IsAvailable(keyValuePair.Key))
+        if (IsAvailable(effectWithCount.Key))
         {
-          List<EffectItemBaseContext.State> targetList = effectItemBaseContextStateList;
           EffectItemBaseContext.State state = new EffectItemBaseContext.State();
-          state.EffectType = keyValuePair.Key;
-          state.Count = keyValuePair.Value;
+          state.EffectType = effectWithCount.Key;
+          state.Count = effectWithCount.Value;
           // True only for the first row that passes IsAvailable.
-          state.ShowLine = effectItemBaseContextStateList.Count == 0;
-          targetList.Add(state);
+          state.ShowLine = states.Count == 0;
+          states.Add(state);
         }
       }
-      return effectItemBaseContextStateList;
+      return states;
     }
 
     /// <summary>
@@ -218,8 +217,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
     private int GetUsedEffectsCount()
     {
       int usedCount = 0;
-      foreach (KeyValuePair<long, int> keyValuePair in _effectsReadyToApply)
-        usedCount += keyValuePair.Value;
+      foreach (KeyValuePair<long, int> pendingEffect in _effectsReadyToApply)
+        usedCount += pendingEffect.Value;
       return usedCount;
     }
 
@@ -229,20 +228,20 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
     /// </summary>
     private List<long> GetReadyToApplyEffectsIds()
     {
-      List<long> list = new List<long>();
-      foreach (KeyValuePair<long, int> keyValuePair in _effectsReadyToApply)
+      List<long> effectIds = new List<long>();
+      foreach (KeyValuePair<long, int> pendingEffect in _effectsReadyToApply)
       {
-        for (int index = 0; index < keyValuePair.Value; ++index)
-          list.Add(keyValuePair.Key);
+        for (int index = 0; index < pendingEffect.Value; ++index)
+          effectIds.Add(pendingEffect.Key);
       }
-      return list;
+      return effectIds;
     }
 
     public void OnApplyClick()
     {
       if (CurrentState == null)
         return;
-      List<long> list = GetReadyToApplyEffectsIds();
+      List<long> effectIds = GetReadyToApplyEffectsIds();
       using (UserReadGuard userReadGuard = AppModel.ReadUserOrUseCurrent())
       {
         // For a rival alliance, the pending effects are added right away to its cached note. Each
@@ -255,7 +254,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
           {
             if (allianceNote.ActiveTacticsEffects == null)
               allianceNote.ActiveTacticsEffects = new List<AllianceTacticsEffect>();
-            foreach (long id in list)
+            foreach (long id in effectIds)
             {
               List<AllianceTacticsEffect> activeEffects = allianceNote.ActiveTacticsEffects;
               AllianceTacticsEffect tacticsEffect = new AllianceTacticsEffect();
@@ -269,7 +268,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.AllianceEffectsForm
           }
         }
       }
-      ApplyEffectsCmd applyEffectsCmd = new ApplyEffectsCmd(CurrentState.AllianceId, _prototypeId, list);
+      ApplyEffectsCmd applyEffectsCmd = new ApplyEffectsCmd(CurrentState.AllianceId, _prototypeId, effectIds);
       applyEffectsCmd.IfStarting((notesCmd => AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked)))
                      .IfFinished((notesCmd =>
                                       {
