@@ -76,12 +76,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
       EmitteRef = emitterRef;
       UnitTrainingTime = unitTrainingTime;
 
-      List<int> list;
+      List<int> buildingTypeIds;
       // The level is looked up here only when the caller passed none, and only the first building
       // type listed for this troop is checked.
-      if (StaticData.Current.TroopsTypeIdToBuildingTypeIds.TryGetValue(currentTroopType.Id, out list) && buildingLevelInfo == null)
+      if (StaticData.Current.TroopsTypeIdToBuildingTypeIds.TryGetValue(currentTroopType.Id, out buildingTypeIds) && buildingLevelInfo == null)
       {
-        SceneObjectType objectType = StaticData.GetObjectType(list[0]);
+        SceneObjectType objectType = StaticData.GetObjectType(buildingTypeIds[0]);
         if (objectType != null)
         {
           // FindIndex gives -1 when no level trains this troop type, so adding 1 turns that into
