@@ -108,8 +108,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
 		{
 			// Tickets without a last post are never listed. Open sorts before closed, unread
 			// before read (false sorts first), then newest post first.
-			var list = AppViewModel.KayakoSupport.Tickets.Where(t => IsNeedToDisplay(t) && t.LastPost != null).OrderBy(t => t.IsClosed).ThenBy(t => t.IsRead).ThenByDescending(t => t.LastPost.DateTime);
-			Items.Set(list);
+			var tickets = AppViewModel.KayakoSupport.Tickets.Where(t => IsNeedToDisplay(t) && t.LastPost != null).OrderBy(t => t.IsClosed).ThenBy(t => t.IsRead).ThenByDescending(t => t.LastPost.DateTime);
+			Items.Set(tickets);
 			// Counts all tickets, not just the filtered ones.
 			HaveTickets.Set(AppViewModel.KayakoSupport.Tickets.Count > 0);
 		}

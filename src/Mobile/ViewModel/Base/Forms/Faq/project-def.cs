@@ -212,8 +212,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Faq
 
         void SetSubCategoriesList()
         {
-            var list = CurrentState.TicketCategory.SubCategories.Select(s => s.Title).ToList();
-            SubCategoriesList.Set(list, 0, false);
+            var subCategoryTitles = CurrentState.TicketCategory.SubCategories.Select(s => s.Title).ToList();
+            SubCategoriesList.Set(subCategoryTitles, 0, false);
         }
 
         void GetServerList()
