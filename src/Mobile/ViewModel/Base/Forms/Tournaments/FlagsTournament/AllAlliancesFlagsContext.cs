@@ -152,7 +152,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 			{
 				return null;
 			}
-			List<AllianceFlagsItemContext.Params> list = new List<AllianceFlagsItemContext.Params>();
+			List<AllianceFlagsItemContext.Params> flagsItems = new List<AllianceFlagsItemContext.Params>();
 			foreach (RatingItemEntity ratingItem in ratingItems)
 			{
 				LocationNote note = null;
@@ -164,9 +164,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 					// passed on.
 					note = AppModel.LocationNotes[System.Math.Abs(allianceNote.AllianceCityId.Value)];
 				}
-				list.Add(TournamentHelper.GetAllianceFlagsItemParams(allianceNote, note, prototypeId, ratingItem.LeagueId));
+				flagsItems.Add(TournamentHelper.GetAllianceFlagsItemParams(allianceNote, note, prototypeId, ratingItem.LeagueId));
 			}
-			return list;
+			return flagsItems;
 		}
 
 		/// <summary>

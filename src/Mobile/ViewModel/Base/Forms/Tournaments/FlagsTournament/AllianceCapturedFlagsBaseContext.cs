@@ -95,18 +95,18 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
                 flags = (GetFlagsList(user, prototypeId) ?? Enumerable.Empty<Core.Model.Gameplay.Alliances.Cities.Data.Tournaments.AllianceCityFlag>()).ToList();
                 flagsLocationList = user.Alliance.City.TournamentFlagsLocations;
             }
-            var list = GetLocationNotesIdList(flags, flagsLocationList, prototypeId).ToList();
+            var noteIds = GetLocationNotesIdList(flags, flagsLocationList, prototypeId).ToList();
 
             // With no city ids there is nothing to fetch, so the context counts as loaded and
             // refreshes at once.
-            if (EnumerableUtility.IsNullOrEmpty(list))
+            if (EnumerableUtility.IsNullOrEmpty(noteIds))
             {
                 _isLoaded = true;
                 MarkAsDirty();
                 return;
             }
 
-            var cmd = new GetLocationNotesCmd(list);
+            var cmd = new GetLocationNotesCmd(noteIds);
             cmd.IfStarting(delegate() {
                                AppViewModel.WaitingView.SetWaitingView(UserEditState.Blocked);
                                _isLoading = true;

@@ -105,8 +105,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Tournaments.FlagsTournament
 
             foreach (var effect in allianceEffectTypes)
             {
-                var list = (effect.ApplyingType == AllianceEffectApplyingType.Buff ? buffs : debuffs);
-                list.Add(effect);
+                var effectsOfType = (effect.ApplyingType == AllianceEffectApplyingType.Buff ? buffs : debuffs);
+                effectsOfType.Add(effect);
             }
         }
 
