@@ -77,8 +77,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.DailyLoyalty
 				return;
 
 			// The claim request carries only this day's number.
-			var list = new List<int> { _day.Day };
-			var cmd = new GiveLoyaltyProgramPrizeCmd(list);
+			var days = new List<int> { _day.Day };
+			var cmd = new GiveLoyaltyProgramPrizeCmd(days);
 			cmd.IfStarting(_ => 
 					{
 						_isCommandInProgress = true;

@@ -142,17 +142,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
             using (var user = AppModel.ReadUserOrUseCurrent())
             {
                 _userLevel = user.Experience.Level;
-                var list = new List<AllianceListItemContext>();
+                var items = new List<AllianceListItemContext>();
                 for (int i = 0; i < user.Alliance.UserAllianceInvitations.Count; i++)
                 {
                     var inv = user.Alliance.UserAllianceInvitations.ElementAt(i);
                     var citem = new AllianceListItemContext();
                     citem.SetIvitation(user, inv, i, true);
                     citem.OnRemoveInvitationClick += RemoveInvitation;
-                    list.Add(citem);
+                    items.Add(citem);
                 }
 
-                Alliances.AddRange(list);
+                Alliances.AddRange(items);
                 if (Alliances.Count != 0)
                     Alliances.First<AllianceListItemContext>().SetHeader(Localizer.Instance.Localize("forms-embassyForm-invitationsGroupHeader"));
             }

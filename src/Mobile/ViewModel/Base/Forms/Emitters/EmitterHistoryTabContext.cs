@@ -96,22 +96,22 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Emitters
 		/// </summary>
 		private static IEnumerable<EmitterHistoryItemContext.StateResources> GetResourceTransfer(LocationTowerData towerData)
 		{
-			List<EmitterHistoryItemContext.StateResources> list = new List<EmitterHistoryItemContext.StateResources>();
-			list.AddRange(GetResourcesItems(towerData.ResourceTransferHistory, -1));
+			List<EmitterHistoryItemContext.StateResources> historyItems = new List<EmitterHistoryItemContext.StateResources>();
+			historyItems.AddRange(GetResourcesItems(towerData.ResourceTransferHistory, -1));
 			if (towerData.FortificationData == null || towerData.FortificationData.Fortifications == null)
 			{
-				return list;
+				return historyItems;
 			}
 			foreach (TowerFortification item in towerData.FortificationData.Fortifications)
 			{
 				int typeId = (int)item.TypeId;
-				list.AddRange(GetResourcesItems(item.ResourceTransferHistory, typeId));
+				historyItems.AddRange(GetResourcesItems(item.ResourceTransferHistory, typeId));
 			}
 			// Sorted by date, newest first.
-			list.Sort(
+			historyItems.Sort(
 				(EmitterHistoryItemContext.StateResources left, EmitterHistoryItemContext.StateResources right) =>
 					right.ResourcesTransfer.Date.CompareTo(left.ResourcesTransfer.Date));
-			return list;
+			return historyItems;
 		}
 
 		private static IEnumerable<EmitterHistoryItemContext.State> GetAntigenItems(IEnumerable<AntigenTransfer> list,

@@ -131,12 +131,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.Members
             // The filter is a case-insensitive part of the sector name; members without a note
             // drop out while it is set.
             var filter = (FilterString.Value ?? string.Empty).Trim();
-            var list = members
+            var filteredMembers = members
                 .Where(m => filter.Length == 0 || (AppModel.UserNotes[m.UserId] != null && AppModel.UserNotes[m.UserId].SectorName.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0))
                 .ToList();
-            list.Sort(GetComparison(user, (SortingType) DropDown.Index));
+            filteredMembers.Sort(GetComparison(user, (SortingType) DropDown.Index));
 
-            return list.Select(m => new AllianceMembersListItemContext.Params { Member = m, AllianceId = CurrentState.AllianceId });
+            return filteredMembers.Select(m => new AllianceMembersListItemContext.Params { Member = m, AllianceId = CurrentState.AllianceId });
         }
 
         /// <summary>
