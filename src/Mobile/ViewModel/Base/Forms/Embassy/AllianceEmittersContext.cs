@@ -99,17 +99,17 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 			{
 				towers.Sort(delegate(Location left, Location right)
 							{
-								int d = right.GameData.TowerData.Level.CompareTo(left.GameData.TowerData.Level);
-								if (d != 0)
+								int levelOrder = right.GameData.TowerData.Level.CompareTo(left.GameData.TowerData.Level);
+								if (levelOrder != 0)
 								{
-									return d;
+									return levelOrder;
 								}
 								long leftSum = AllianceEmittersContext.GetAllTroops(left);
 								long rightSum = AllianceEmittersContext.GetAllTroops(right);
-								int e = rightSum.CompareTo(leftSum);
-								if (e != 0)
+								int troopsOrder = rightSum.CompareTo(leftSum);
+								if (troopsOrder != 0)
 								{
-									return e;
+									return troopsOrder;
 								}
 								// List.Sort is not stable, so towers equal on all three keys may
 								// swap order between refreshes.
@@ -139,10 +139,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy
 			{
 				towers.Sort(delegate(LocationNote l1, LocationNote l2)
 							{
-								int d = l2.TowerInfo.Level.CompareTo(l1.TowerInfo.Level);
+								int levelOrder = l2.TowerInfo.Level.CompareTo(l1.TowerInfo.Level);
 								// The id breaks level ties in ascending order, so the order stays
 								// the same from one refresh to the next.
-								return d == 0 ? l1.Id.CompareTo(l2.Id) : d;
+								return levelOrder == 0 ? l1.Id.CompareTo(l2.Id) : levelOrder;
 							});
 				SetLocationNotes(towers);
 			}

@@ -83,11 +83,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Embassy.EmbassyItems
             double result = 0;
             foreach (var ach in achievements)
             {
-                var a = StaticData.Current.AllianceData.AchievementTypes.FirstOrDefault(t => t.TypeId == ach.TypeId);
-                if (a == null)
+                var achievementType = StaticData.Current.AllianceData.AchievementTypes.FirstOrDefault(t => t.TypeId == ach.TypeId);
+                if (achievementType == null)
                     continue;
 
-                var info = a.GetLevelInfo(ach.Level);
+                var info = achievementType.GetLevelInfo(ach.Level);
                 if (info == null)
                     continue;
 
