@@ -63,7 +63,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Gems
         {
             // While a quest targets the gem building, the Info tab is forced instead of the saved
             // tab.
-            var tab = !QuestsUtils.CheckTargetBuilding(151) ? CurrentState.TabToOpen : Tab.Info;
+            var tab = !QuestsUtils.CheckTargetBuilding(SceneObjectTypeId.GemActivator) ? CurrentState.TabToOpen : Tab.Info;
             // If Set returns false, the tab is applied here directly; otherwise TabIndexOnChange
             // applies it through OnChange.
             if (!TabIndex.Set((int) tab))

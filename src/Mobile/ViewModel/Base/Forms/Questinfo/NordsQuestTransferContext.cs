@@ -145,7 +145,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
 
         protected override void DoBunkerUpgradeAction()
         {
-            MoveToTargetBuilding(150);
+            MoveToTargetBuilding(BuildingTypeId.BuildingIdBunker);
         }
 
         /// <summary>

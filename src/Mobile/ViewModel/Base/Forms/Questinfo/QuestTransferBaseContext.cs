@@ -277,10 +277,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
 					DoTroopsQuestAction(questState, _requiredSot);
 					break;
 				case QuestsUtils.QuestTargetType.BunkerSendTroops:
-					MoveToTargetBuilding(150);
+					MoveToTargetBuilding(BuildingTypeId.BuildingIdBunker);
 					break;
 				case QuestsUtils.QuestTargetType.UpgradeKeep:
-					MoveToTargetBuilding(110);
+					MoveToTargetBuilding(BuildingTypeId.BuildingIdCommandCenter);
 					break;
 				case QuestsUtils.QuestTargetType.BunkerUpgrade:
 					DoBunkerUpgradeAction();
@@ -292,7 +292,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
 					RadarRaidLocationsAction(questState);
 					break;
 				case QuestsUtils.QuestTargetType.Hospital:
-					MoveToTargetBuilding(152);
+					MoveToTargetBuilding(BuildingTypeId.BuildingIdHospital);
 					break;
 				case QuestsUtils.QuestTargetType.Ratings:
 					AppViewModel.Forms.Open(FormType.RatingsForm, null);

@@ -216,7 +216,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Questinfo
 
             if (state.PrototypeId == 6003 || state.PrototypeId == 6003)
             {
-                MoveToTargetBuilding(1000);
+                MoveToTargetBuilding(SceneObjectTypeId.Dragon);
             }
             else
             {

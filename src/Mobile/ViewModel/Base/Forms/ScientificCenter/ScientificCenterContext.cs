@@ -84,7 +84,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.ScientificCenter
             CheckEmptyState();
 
             // When a quest points at building 127, the Info tab opens instead of the saved tab.
-            var openTab = (QuestsUtils.CheckTargetBuilding(127)) ? Tab.Info : CurrentState.TabToOpen;
+            var openTab = (QuestsUtils.CheckTargetBuilding(SceneObjectTypeId.ResearchCenter)) ? Tab.Info : CurrentState.TabToOpen;
             Tabs.Index = (int)openTab;
         }
 

@@ -139,7 +139,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsSending
 
 			// FirstOrDefault gives null when the sector has no building of this type, and the ref
 			// is built from that value.
-			var city = user.Sector.GetBuildingsByType(110).FirstOrDefault();
+			var city = user.Sector.GetBuildingsByType(SceneObjectTypeId.CommandCenter).FirstOrDefault();
 			_commandCenterRef = new UserRef<SceneObject>(user, city);
 		}
 

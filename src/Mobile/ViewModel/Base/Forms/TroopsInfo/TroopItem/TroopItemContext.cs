@@ -246,7 +246,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.TroopsInfo.TroopItem
                 UserRef<SceneObject> foundArsenal;
                 // The read guard is released before the form is opened.
                 using (UserReadGuard user = AppModel.ReadUser())
-                    foundArsenal = UserRef.Make<SceneObject>(user, user.Sector.GetBuildingWithMaxLevel(800, 0, null));
+                    foundArsenal = UserRef.Make<SceneObject>(user, user.Sector.GetBuildingWithMaxLevel(BuildingTypeId.BuildingIdExtractorRig, 0, null));
 
                 // If no such building exists, no form opens.
                 if (!foundArsenal.IsNull)
