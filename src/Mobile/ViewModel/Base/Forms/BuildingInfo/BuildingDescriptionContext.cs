@@ -72,7 +72,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BuildingInfo
             {
                 // The extended description is a format string; the discount goes into its
                 // placeholder.
-                case 152:
+                case SceneObjectTypeId.Hospital:
                     var resurrectionDiscount = user.GlobalEvents.StaticDiscounts.Get(StaticDiscountTypeId.Resurrection);
                     // The event discount is used only when it exists and the player's level is at
                     // least GlobalEventsRangeLevel; level 10 against a threshold of 15 falls back

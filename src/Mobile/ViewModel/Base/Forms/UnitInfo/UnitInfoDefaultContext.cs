@@ -245,16 +245,16 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UnitInfo
             switch (this.CurrentUnitType.TroopsInfo.GroupId)
             {
                 case TroopsGroupId.Infantry:
-                    return 112;
+                    return BuildingTypeId.BuildingIdBarracks;
                 case TroopsGroupId.Armoured:
-                    return 114;
+                    return BuildingTypeId.BuildingIdMotorizedInfantryFactory;
                 case TroopsGroupId.Artillery:
-                    return 116;
+                    return BuildingTypeId.BuildingIdArtillerySystemsCenter;
                 case TroopsGroupId.Aerospace:
-                    return 118;
+                    return BuildingTypeId.BuildingIdAirbase;
             }
 
-            return 112;
+            return BuildingTypeId.BuildingIdBarracks;
         }
 
         private void ProcessQueueSizeOverhead(int quantity)
