@@ -77,22 +77,22 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
         StaticBlackMarketData blackMarketData = StaticData.Current.BlackMarketData;
         // The black-market data must hold exactly one entry for this troop type, because Single
         // throws on zero or several.
-        BlackMarketTroopsType blackMarketTroopsType = blackMarketData.TroopTypes.Single<BlackMarketTroopsType>((Func<BlackMarketTroopsType, bool>) (type => (int) type.TroopsTypeId == this.Type.Value.Id));
-        resources = (Assets.Core.Model.Gameplay.Common.Resources) blackMarketTroopsType.Price;
+        BlackMarketTroopsType blackMarketTroopsType = blackMarketData.TroopTypes.Single<BlackMarketTroopsType>(type => (int) type.TroopsTypeId == this.Type.Value.Id);
+        resources = blackMarketTroopsType.Price;
       }
       else
         resources = user.Shop.GetInstantPrice(this.Type.Value, 1);
       if (resources == null)
-        MilitaryUnitShopItemContext.Log.Error((object) "Price is null");
+        MilitaryUnitShopItemContext.Log.Error("Price is null");
       else
         this.SalePercent.Set(!MathHelper.IsGreaterThanZero(resources.GoldMoney - 1.0) ? 0 : (int) user.GlobalEvents.StaticDiscounts.BlackMarket);
     }
 
     protected override void RefreshUnitKindInfo(UserReadGuard user)
     {
-      this.Speed.Set(TroopsHelper.GetSpeedString(user, (SceneObjectType) this.Type, TroopsOwnerType.Own));
-      this.Capacity.Set(TroopsHelper.GetCapacityString(user, (SceneObjectType) this.Type, TroopsOwnerType.Own));
-      this.Consumption.Set(TroopsHelper.GetConsumptionString(user, (SceneObjectType) this.Type, TroopsOwnerType.Own));
+      this.Speed.Set(TroopsHelper.GetSpeedString(user, this.Type, TroopsOwnerType.Own));
+      this.Capacity.Set(TroopsHelper.GetCapacityString(user, this.Type, TroopsOwnerType.Own));
+      this.Consumption.Set(TroopsHelper.GetConsumptionString(user, this.Type, TroopsOwnerType.Own));
       SupportParameters supportParameters = this.Type.Value.TroopsInfo.SupportParameters;
       this.IsStrategic.Set(supportParameters != null);
       this.GroupSize.Set(supportParameters != null ? supportParameters.Capacity : 0);
@@ -105,11 +105,10 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
       this.IsAttackingUnit.Set(this.Type.Value.TroopsInfo.KindId != TroopsKindId.Recon && levelInfo.BattleParameters.Attack > 0.0);
       this.IsDefensiveUnit.Set(levelInfo.BattleParameters.GetAverageDefence() > 0.0);
       // A unit is marked as recon only when its kind is Recon and its pure recon power is above 0.
-      int num = this.Type.Value.TroopsInfo.KindId == TroopsKindId.Recon && pureReconPower > 0.0 ? 1 : 0;
-      this.IsReconUnit.Set(num != 0);
-      this.Attack.Set(!this.IsAttackingUnit.Value ? string.Empty : TroopsHelper.GetAttackString(user, (SceneObjectType) this.Type, TroopsOwnerType.Own, false));
-      this.Defense.Set(!this.IsDefensiveUnit.Value ? string.Empty : TroopsHelper.GetDefenderString(user, (SceneObjectType) this.Type, TroopsOwnerType.Own, false));
-      this.ReconDefense.Set(!this.IsReconUnit.Value ? string.Empty : TroopsHelper.GetReconString(user, (SceneObjectType) this.Type, TroopsOwnerType.Own, false));
+      this.IsReconUnit.Set(this.Type.Value.TroopsInfo.KindId == TroopsKindId.Recon && pureReconPower > 0.0);
+      this.Attack.Set(!this.IsAttackingUnit.Value ? string.Empty : TroopsHelper.GetAttackString(user, this.Type, TroopsOwnerType.Own, false));
+      this.Defense.Set(!this.IsDefensiveUnit.Value ? string.Empty : TroopsHelper.GetDefenderString(user, this.Type, TroopsOwnerType.Own, false));
+      this.ReconDefense.Set(!this.IsReconUnit.Value ? string.Empty : TroopsHelper.GetReconString(user, this.Type, TroopsOwnerType.Own, false));
       double attackPower = user.Troops.GetAttackPower(this.Type.Value);
       double reconPower = user.Troops.GetReconPower(this.Type.Value);
       double defenderPower1 = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Infantry);
@@ -136,7 +135,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
         return;
       // Tapping the selected card, or a card with unmet requirements, sends -1 and so clears the
       // selection instead of selecting this unit.
-      if (((ReadProperty<bool>) this.IsSelected).Value || ((ReadProperty<bool>) this.RequiredObjectsContext.ShowRequired).Value)
+      if (this.IsSelected.Value || this.RequiredObjectsContext.ShowRequired.Value)
       {
         this.OnSelect(-1);
       }
