@@ -111,16 +111,16 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
       this.ReconDefense.Set(!this.IsReconUnit.Value ? string.Empty : TroopsHelper.GetReconString(user, this.Type, TroopsOwnerType.Own, false));
       double attackPower = user.Troops.GetAttackPower(this.Type.Value);
       double reconPower = user.Troops.GetReconPower(this.Type.Value);
-      double defenderPower1 = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Infantry);
-      double defenderPower2 = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Armoured);
-      double defenderPower3 = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Artillery);
-      double defenderPower4 = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Aerospace);
+      double infantryDefence = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Infantry);
+      double armouredDefence = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Armoured);
+      double artilleryDefence = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Artillery);
+      double aerospaceDefence = user.Troops.GetDefenderPower(this.Type.Value, TroopsGroupId.Aerospace);
       // Defence is averaged evenly over the four target groups. For example, 100, 200, 300 and 400
       // give 250.
-      double d = (defenderPower1 + defenderPower2 + defenderPower3 + defenderPower4) / 4.0;
+      double averageDefence = (infantryDefence + armouredDefence + artilleryDefence + aerospaceDefence) / 4.0;
       // Attack and recon bars use 2000 as the reference value, while defence uses 1000.
       this.AttackProgress.Set(TroopsHelper.GetProgressValue(attackPower, 2000.0));
-      this.DefenseProgress.Set(TroopsHelper.GetProgressValue(d, 1000.0));
+      this.DefenseProgress.Set(TroopsHelper.GetProgressValue(averageDefence, 1000.0));
       this.ReconProgress.Set(TroopsHelper.GetProgressValue(reconPower, 2000.0));
     }
 
