@@ -119,8 +119,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
       // give 250.
       double averageDefence = (infantryDefence + armouredDefence + artilleryDefence + aerospaceDefence) / 4.0;
       // Attack and recon bars use 2000 as the reference value, while defence uses 1000.
-      this.AttackProgress.Set(TroopsHelper.GetProgressValue(attackPower, 2000.0));
-      this.DefenseProgress.Set(TroopsHelper.GetProgressValue(averageDefence, 1000.0));
+      this.AttackProgress.Set(TroopsHelper.GetProgressValue(attackPower, TroopsHelper.MaxAttackProgress));
+      this.DefenseProgress.Set(TroopsHelper.GetProgressValue(averageDefence, TroopsHelper.MaxDefenceProgress));
       this.ReconProgress.Set(TroopsHelper.GetProgressValue(reconPower, 2000.0));
     }
 
