@@ -2,6 +2,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 {
   using Assets.Mobile.ViewModel.Base.Forms.Radar;
   using Assets.Core.Model.Gameplay;
+  using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
   using Assets.Core.ViewModel;
   using Assets.Mobile.ViewModel.Base.Helpers;
   using Assets.Core.ViewModel.Common.Contextes;
@@ -30,7 +31,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
     protected override bool GetVisibility(UserReadGuard user)
     {
       // Needs both a building of this type in the sector and global map access.
-      return user.Sector.GetBuildingByType(138, 0) != null && GlobalMapSectorsHelper.IsMapAllowed();
+      return user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdIndustrialRadar, 0) != null && GlobalMapSectorsHelper.IsMapAllowed();
     }
 
     public override void OnClick()

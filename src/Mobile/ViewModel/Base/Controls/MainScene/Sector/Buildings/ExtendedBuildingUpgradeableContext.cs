@@ -18,7 +18,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings {
                     AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(mainObjectType, _slot.Id));
                 } break;
                 case Core.Model.Gameplay.Common.SceneObjectTypes.Info.SlotKindId.UraniumPreparationFactory: {
-                    var mainObjectType = StaticData.GetObjectType(103);
+                    var mainObjectType = StaticData.GetObjectType(Core.Model.Gameplay.Common.SceneObjectTypes.BuildingTypeId.BuildingIdUraniumPreparationFactory);
                     AppViewModel.Forms.Open(FormType.BuildingInfoForm, new BuildingInfoContext.State(mainObjectType, _slot.Id));
                 }
                 break;

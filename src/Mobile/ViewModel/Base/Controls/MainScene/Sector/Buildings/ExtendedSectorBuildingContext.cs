@@ -1,4 +1,5 @@
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Static;
@@ -25,14 +26,14 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings {
                 case SlotKindId.Decor:                
                 case SlotKindId.Standard:           
                     // Empty standard or decor slots fall through to the base. Type ids 506 to 512
-                    // inclusive get the clicker panel; 150 and 152 get the special clicker.
+                    // inclusive get the clicker panel; the bunker and the hospital get the special clicker.
                     if (sceneObject != null) {
                         if (sceneObject.TypeId >= 506 && sceneObject.TypeId <= 512) {
                             return SectorBuildingContextType.WithClicker;
                         }
                         switch (sceneObject.TypeId) {
-                            case 150:
-                            case 152:
+                            case BuildingTypeId.BuildingIdBunker:
+                            case BuildingTypeId.BuildingIdHospital:
                                 return SectorBuildingContextType.WithSpecialClicker;
                         }
                     }

@@ -4,6 +4,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 	using Core.Model;
 	using Core.Model.Common.Collections;
 	using Core.Model.Gameplay;
+	using Core.Model.Gameplay.Common.SceneObjectTypes;
 	using Core.Model.Gameplay.Common.SceneObjects;
 	using Core.Model.Gameplay.Raids;
 	using Core.Model.Gameplay.Shop.BlackMarket.Commands;
@@ -127,9 +128,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
 			int availableMinesCount = Helpers.LocationsHelper.GetMineCount(user);
 
-			// Raid locations are counted only for type id 138. Other radars count mines alone, and
+			// Raid locations are counted only for the industrial radar. Other radars count mines alone, and
 			// their badge stays hidden. It also stays hidden until the building is built.
-			bool hasRaidLocations = so.TypeId == 138 && (user.Raids.Locations != null || availableMinesCount != 0);
+			bool hasRaidLocations = so.TypeId == BuildingTypeId.BuildingIdIndustrialRadar && (user.Raids.Locations != null || availableMinesCount != 0);
 
 			if (hasRaidLocations)
 			{

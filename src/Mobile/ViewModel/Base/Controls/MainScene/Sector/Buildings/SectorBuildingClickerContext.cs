@@ -4,6 +4,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 	using Core.Model;
 	using Core.Model.Gameplay;
 	using Core.Model.Gameplay.Common;
+	using Core.Model.Gameplay.Common.SceneObjectTypes;
 	using Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 	using Core.Model.Gameplay.Common.SceneObjects;
 	using Core.Model.Gameplay.Shop.Commands;
@@ -135,13 +136,13 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 			// the rest get no clicker.
 			switch (so.TypeId)
 			{
-				case 102:
+				case BuildingTypeId.BuildingIdUraniumMine:
 					return ClickerType.ResourceUranium;
-				case 104:
+				case BuildingTypeId.BuildingIdTitaniumShaft:
 					return ClickerType.ResourceTitanimum;
 
-				case 122:
-				case 123:
+				case BuildingTypeId.BuildingIdGunTurrets:
+				case BuildingTypeId.BuildingIdMissileTurrets:
 				case 800:
 					return ClickerType.RepairTurrel;
 				default:

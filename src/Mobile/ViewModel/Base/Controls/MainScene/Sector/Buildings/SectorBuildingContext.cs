@@ -1,6 +1,7 @@
 namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 {
 	using Core.Model.Gameplay;
+	using Core.Model.Gameplay.Common.SceneObjectTypes;
 	using Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 	using Core.Model.Gameplay.Common.SceneObjects.Info;
 	using Core.Model.Gameplay.Static.Data;
@@ -141,11 +142,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 					{
 						case 800:
 							return SectorBuildingContextType.WithClicker;
-						case 127:
-						case 138:
-						case 144:
+						case BuildingTypeId.BuildingIdResearchCenter:
+						case BuildingTypeId.BuildingIdIndustrialRadar:
+						case BuildingTypeId.BuildingIdSkillPointCenter:
 						case 149:
-						case 850:
+						case BuildingTypeId.BuildingIdLogisticsCenter:
 							return SectorBuildingContextType.WithSpecialClicker;
 						default:
 							return SectorBuildingContextType.Upgradeable;

@@ -1,5 +1,6 @@
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Users;
 using Assets.Core.ViewModel.Common.Contextes.Core;
@@ -76,8 +77,8 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
         {
             bool isChanged;
             // && binds tighter than ||, so level 0 hides the label for any type. Otherwise it is
-            // hidden only for single-level types 101, 152 and 144.
-            if (so.Type.SaleableInfo.LevelsCount == 1 && (so.TypeId == 101 || so.TypeId == 152 || so.TypeId == 144) || so.Level == 0)
+            // hidden only for the single-level consulate, hospital and skill point center.
+            if (so.Type.SaleableInfo.LevelsCount == 1 && (so.TypeId == BuildingTypeId.BuildingIdConsulate || so.TypeId == BuildingTypeId.BuildingIdHospital || so.TypeId == BuildingTypeId.BuildingIdSkillPointCenter) || so.Level == 0)
             {
                 isChanged = Level.Set(null);
             }

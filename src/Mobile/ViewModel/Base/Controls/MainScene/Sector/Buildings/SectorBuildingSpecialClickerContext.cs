@@ -54,16 +54,16 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
             // Subscribes only to the sources that the badge for this type reads.
             switch (so.TypeId)
             {
-                case 127:
+                case BuildingTypeId.BuildingIdResearchCenter:
                     Subscriber.Enable(user.Technologies.OnChanged);
                     break;
-                case 138:
+                case BuildingTypeId.BuildingIdIndustrialRadar:
                     Subscriber.Enable(user.Raids.LocationsChanged);
                     break;
-                case 144:
+                case BuildingTypeId.BuildingIdSkillPointCenter:
                     Subscriber.Enable(user.Skills.OnChanged);
                     break;
-                case 850:
+                case BuildingTypeId.BuildingIdLogisticsCenter:
                     Subscriber.Enable(user.Stats.OnFreeGiftsChanged);
                     Subscriber.Enable(AppModel.Social.Facebook.OnLogInOut);
                     break;
@@ -110,25 +110,25 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
                 case 149:
                     type = SpecialClickerType.Altar;
                     break;
-                case 150:
+                case BuildingTypeId.BuildingIdBunker:
                     type = SpecialClickerType.Bunker;
                     break;
-                case 152:
+                case BuildingTypeId.BuildingIdHospital:
                     type = SpecialClickerType.Hospital;
                     break;
-                case 138:
+                case BuildingTypeId.BuildingIdIndustrialRadar:
                     type = SpecialClickerType.Radar;
                     break;
-                case 144:
+                case BuildingTypeId.BuildingIdSkillPointCenter:
                     type = SpecialClickerType.SkillPointCenter;
                     break;
-                case 850:
+                case BuildingTypeId.BuildingIdLogisticsCenter:
                     type = SpecialClickerType.LogisticCenter;
                     break;
-                case 127:
+                case BuildingTypeId.BuildingIdResearchCenter:
                     type = SpecialClickerType.ResearchCenter;
                     break;
-                case 110:
+                case BuildingTypeId.BuildingIdCommandCenter:
                     type = SpecialClickerType.CommandCenter;
                     break;
             }
@@ -169,7 +169,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings
 
         private void SetSkillsClicker(UserReadGuard user)
         {
-            SceneObject skillsBuilding = user.Sector.GetBuildingByType(144);
+            SceneObject skillsBuilding = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdSkillPointCenter);
             // Needs spare points, no research running, skills left to research and an idle
             // building.
             SkillPointVisible.Set(!user.Skills.IsSkillResearching() &&
