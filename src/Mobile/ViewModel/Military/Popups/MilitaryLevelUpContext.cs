@@ -2,6 +2,7 @@ using System.Linq;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Core.ViewModel;
@@ -53,9 +54,9 @@ namespace Assets.Mobile.ViewModel.Military.Popups
             if (_openedFeatures.Length == 0 || !_openedFeatures.Any(f => f.ShowInOpenedFeaturePopup))
                 return;
 
-            // A listed feature with SceneObjectTypId 101 opens the clan introduction instead of
+            // A listed feature for the consulate opens the clan introduction instead of
             // the opened-feature popup.
-            if (OpenedFeatures.List.Any(f => f.SceneObjectTypId == 101))
+            if (OpenedFeatures.List.Any(f => f.SceneObjectTypId == BuildingTypeId.BuildingIdConsulate))
             {
                 AppViewModel.Popups.Open(
                     PopupType.IntroductionClanPopup,

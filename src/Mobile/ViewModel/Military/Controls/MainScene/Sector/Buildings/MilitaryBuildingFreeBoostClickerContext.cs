@@ -95,8 +95,8 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings
         {
             switch (so.TypeId)
             {
-                case 122:
-                case 123:
+                case BuildingTypeId.BuildingIdGunTurrets:
+                case BuildingTypeId.BuildingIdMissileTurrets:
                 case 800:
                     return false;
                 default:

@@ -94,10 +94,10 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings
             }
             switch (so.TypeId)
             {
-                case 105:
+                case BuildingTypeId.BuildingIdMetallurgicalComplex:
                     return ClickerType.ResourceTitanimum;
                     
-                case 103:
+                case BuildingTypeId.BuildingIdUraniumPreparationFactory:
                     return ClickerType.ResourceUranium;
 
                 default:
@@ -110,9 +110,9 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings
             switch (BuildingClickerType)
             {
                 case ClickerType.ResourceTitanimum:
-                    return 104;
+                    return BuildingTypeId.BuildingIdTitaniumShaft;
                 case ClickerType.ResourceUranium:
-                    return 102;
+                    return BuildingTypeId.BuildingIdUraniumMine;
                 default:
                     return 0;
             }

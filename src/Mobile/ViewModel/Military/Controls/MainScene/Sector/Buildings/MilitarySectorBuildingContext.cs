@@ -1,4 +1,5 @@
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Static.Data;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings;
@@ -62,14 +63,14 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Sector.Buildings
                     switch (building.TypeId)
                     {
                         // These match the types that the clicker context maps to resource icons.
-                        case 103:
-                        case 105:
+                        case BuildingTypeId.BuildingIdUraniumPreparationFactory:
+                        case BuildingTypeId.BuildingIdMetallurgicalComplex:
                             return SectorBuildingContextType.WithClicker;
-                        case 112:
-                        case 114:
-                        case 116:
-                        case 118:
-                        case 156:
+                        case BuildingTypeId.BuildingIdBarracks:
+                        case BuildingTypeId.BuildingIdMotorizedInfantryFactory:
+                        case BuildingTypeId.BuildingIdArtillerySystemsCenter:
+                        case BuildingTypeId.BuildingIdAirbase:
+                        case BuildingTypeId.BuildingIdMainHospital:
                             return SectorBuildingContextType.WithSpecialClicker;
                     }
                     return base.GetCurrentNeededContextType(user, slot);
