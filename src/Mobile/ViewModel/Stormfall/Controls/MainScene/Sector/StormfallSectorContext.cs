@@ -10,6 +10,7 @@ using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Sector.Buildings;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Mobile.ViewModel.Base.Forms.Dragon;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
@@ -53,12 +54,12 @@ namespace Assets.Mobile.ViewModel.Stormfall.Controls.MainScene.Sector
             // slot of Buildings.
             _presetBuildingsTypeIds = new Dictionary<int, StormfallSectorBuildingContext>
                                      {
-                                         {110, CommandCenter},
-                                         {202, Gate},
-                                         {152, Hospital},
-                                         {150, Bunker},
-                                         {101, Embassy},
-                                         {127, ResearchCenter}
+                                         {BuildingTypeId.BuildingIdCommandCenter, CommandCenter},
+                                         {BuildingTypeId.BuildingIdWallLevel1Gate, Gate},
+                                         {BuildingTypeId.BuildingIdHospital, Hospital},
+                                         {BuildingTypeId.BuildingIdBunker, Bunker},
+                                         {BuildingTypeId.BuildingIdConsulate, Embassy},
+                                         {BuildingTypeId.BuildingIdResearchCenter, ResearchCenter}
                                      };
         }
 
@@ -100,7 +101,7 @@ namespace Assets.Mobile.ViewModel.Stormfall.Controls.MainScene.Sector
         {
             foreach (var so in user.Sector.Buildings)
             {
-                if (so != null && so.TypeId == 1000)
+                if (so != null && so.TypeId == BuildingTypeId.BuildingIdDragon)
                 {
                     return true;
                 }

@@ -1,4 +1,5 @@
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Gameplay.Static.Data;
@@ -66,7 +67,7 @@ namespace Assets.Mobile.ViewModel.Stormfall.Controls.MainScene.Sector.Buildings
 			{
 				switch (building.TypeId)
 				{
-					case 1000:
+					case BuildingTypeId.BuildingIdDragon:
 						return SectorBuildingContextType.Custom;
 				}
 			}
