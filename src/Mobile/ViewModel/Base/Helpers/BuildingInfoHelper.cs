@@ -66,17 +66,17 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 
         private static readonly int[] NonLockedBuildings =
         {
-            110,
-            127
+            BuildingTypeId.BuildingIdCommandCenter,
+            BuildingTypeId.BuildingIdResearchCenter
         };
 
 
         private static readonly int[] BuildingsWithoutBonusDependences =
         {
-            151,
-            103,
-            105,
-            150
+            BuildingTypeId.BuildingIdGemsLab,
+            BuildingTypeId.BuildingIdUraniumPreparationFactory,
+            BuildingTypeId.BuildingIdMetallurgicalComplex,
+            BuildingTypeId.BuildingIdBunker
         };
 
 
@@ -334,16 +334,16 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             // levels are scanned.
             switch (sot.Id)
             {
-                case 112:
+                case BuildingTypeId.BuildingIdBarracks:
                     nameKey = "forms-buildingInfo-autoBunker-infantry";
                     break;
-                case 114:
+                case BuildingTypeId.BuildingIdMotorizedInfantryFactory:
                     nameKey = "forms-buildingInfo-autoBunker-armoured";
                     break;
-                case 116:
+                case BuildingTypeId.BuildingIdArtillerySystemsCenter:
                     nameKey = "forms-buildingInfo-autoBunker-artillery";
                     break;
-                case 118:
+                case BuildingTypeId.BuildingIdAirbase:
                     nameKey = "forms-buildingInfo-autoBunker-air";
                     break;
                 default: return string.Empty;

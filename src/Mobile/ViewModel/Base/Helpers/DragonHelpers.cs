@@ -6,6 +6,7 @@ using Assets.Core.Model;
 using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Dragon.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
@@ -244,7 +245,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                             lostResource.Res.Money = user.Resources.Raw.Money + resCount - user.Resources.ResourcesLimit.Money;
                             overflowRes = (int)lostResource.Res.Money;
                             if (lostResource.Res.Money <= 0) continue;
-                            lostResource.BuildingName = StaticData.GetObjectType(109).Name;
+                            lostResource.BuildingName = StaticData.GetObjectType(BuildingTypeId.BuildingIdBank).Name;
                             if (formatString) lostResource.BuildingName = string.Format(lz.Localize("controls-textColorCode-moneyColor_2"), lostResource.BuildingName);
                             // With formatString set, the resource's colour key is applied to both
                             // the building name and the message format.
@@ -255,7 +256,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                             lostResource.Res.Titanite = user.Resources.Raw.Titanite + resCount - user.Resources.ResourcesLimit.Titanite;
                             overflowRes = (int)lostResource.Res.Titanite;
                             if (lostResource.Res.Titanite <= 0) continue;
-                            lostResource.BuildingName = StaticData.GetObjectType(108).Name;
+                            lostResource.BuildingName = StaticData.GetObjectType(BuildingTypeId.BuildingIdWarehouse).Name;
                             if (formatString) lostResource.BuildingName = string.Format(lz.Localize("controls-textColorCode-titaniteColor_2"), lostResource.BuildingName);
                             if (formatString) format = Localizer.Instance.Localize("controls-textColorCode-titaniteColor_2", format);
                             resource = Localizer.Instance.Localize("forms-blackMarket-resourceKit-steel");
@@ -264,7 +265,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
                             lostResource.Res.Uranium = user.Resources.Raw.Uranium + resCount - user.Resources.ResourcesLimit.Uranium;
                             overflowRes = (int)lostResource.Res.Uranium;
                             if (lostResource.Res.Uranium <= 0) continue;
-                            lostResource.BuildingName = StaticData.GetObjectType(108).Name;
+                            lostResource.BuildingName = StaticData.GetObjectType(BuildingTypeId.BuildingIdWarehouse).Name;
                             if (formatString) lostResource.BuildingName = string.Format(lz.Localize("controls-textColorCode-uraniumColor_2"), lostResource.BuildingName);
                             if (formatString) format = Localizer.Instance.Localize("controls-textColorCode-uraniumColor_2", format);
                             resource = Localizer.Instance.Localize("forms-blackMarket-resourceKit-gold");

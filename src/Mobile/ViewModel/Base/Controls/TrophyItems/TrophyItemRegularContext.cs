@@ -1111,7 +1111,7 @@ namespace  Assets.Mobile.ViewModel.Base.Controls.TrophyItems
                         // the user. A missing observatory returns silently.
                         using (var user = AppModel.ReadUser())
                         {
-                            var observatory = user.Sector.GetBuildingByType(151);
+                            var observatory = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
 
                             if (observatory == null)
                             {

@@ -301,7 +301,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.Gems
         public static int GetGemsCraftPairCount(UserReadGuard user, List<SceneObject> gems)
         {
             var count = 0;
-            var craftCenter = user.Sector.GetBuildingByType(151);
+            var craftCenter = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
 
             var maxCraftLevel = craftCenter.Type.BuildingInfo.GetLevelInfo(craftCenter.Level).GemCraftLevelLimit;
             var currentLevel = 1;
@@ -347,7 +347,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.Gems
         /// </summary>
         private static bool CheckActivationAvailability(int gemLabLevel, int level)
         {
-            var gemLabType = StaticData.GetObjectType(151);
+            var gemLabType = StaticData.GetObjectType(BuildingTypeId.BuildingIdGemsLab);
             var gemLimit = gemLabType.BuildingInfo.GetLevelInfo(gemLabLevel).GemCraftLevelLimit;
 
             return gemLimit != null && level <= gemLimit;
@@ -359,7 +359,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.Gems
         /// </summary>
         public static int GetRequiredGemLabLevel(int gemLabLevel, int gemLevel)
         {
-            var gemLabType = StaticData.GetObjectType(151);
+            var gemLabType = StaticData.GetObjectType(BuildingTypeId.BuildingIdGemsLab);
             for (var i = gemLabLevel; i <= gemLabType.BuildingInfo.LevelInfos.Length; ++i)
             {
                 var nextLevel = gemLabType.BuildingInfo.GetLevelInfo(i);
