@@ -6,6 +6,7 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
+using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel;
@@ -211,9 +212,9 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Quests
             // Stored before branching, so both the building move and the ability info form see the
             // same ability id.
             QuestsUtils.QuestTechTypeId = completion.AbilityId;
-            // Prototype 6003 moves to building 1000 instead of opening the ability info form.
-            if (state.PrototypeId == 6003 || state.PrototypeId == 6003)
-                MoveToTargetBuilding(1000);
+            // Dragon ability quests go to the dragon building, not to the ability info form.
+            if (state.PrototypeId == FluentQuestId.ImproveDragonAbility || state.PrototypeId == FluentQuestId.ImproveDragonAbility2)
+                MoveToTargetBuilding(BuildingTypeId.BuildingIdDragon);
             else
             {
                 AppViewModel.Forms.Open(FormType.DragonAbilityInfoForm, new DragonAbilityInfoContext.State
