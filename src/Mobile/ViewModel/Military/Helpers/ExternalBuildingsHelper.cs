@@ -85,7 +85,8 @@ namespace Assets.Mobile.ViewModel.Military.Helpers
 
 		/// <summary>
 		/// Checks run in order and the first match wins, so a broken building that is deploying
-		/// reports 4 or 8, never 3. IsNeedSubscribe is true only for statuses 3, 5, 6 and 8.
+		/// reports Broken or Repairing, never Deploying. IsNeedSubscribe is true only for Deploying,
+		/// Upgrading, Building and Repairing.
 		/// </summary>
 		public static StatusData UpdateStatus(ExternalBuilding building)
 		{
@@ -93,40 +94,40 @@ namespace Assets.Mobile.ViewModel.Military.Helpers
 			if (building.ConstructionInfo.Level == 0 &&
 				building.ConstructionInfo.ConstructionFinishTime == null &&
 				building.ConstructionLeftTime == null)
-				return new StatusData() { Status = 0, IsNeedSubscribe = false };
+				return new StatusData() { Status = (int)BuildingStatus.None, IsNeedSubscribe = false };
 
 			// Стройка нового здания.
 			if (building.ConstructionInfo.Level == 0 &&
 				building.ConstructionInfo.ConstructionFinishTime != null)
-				return new StatusData() { Status = 6, IsNeedSubscribe = true };
+				return new StatusData() { Status = (int)BuildingStatus.Building, IsNeedSubscribe = true };
 
 			// Слот не выбран.
 			if (building.SlotId == null)
-				return new StatusData() { Status = 1, IsNeedSubscribe = false };
+				return new StatusData() { Status = (int)BuildingStatus.InStorage, IsNeedSubscribe = false };
 
 			// Сломанные ворота без ремонта.
 			if (building.IsBroken &&
 				building.ConstructionInfo.ConstructionFinishTime == null)
-				return new StatusData() { Status = 4, IsNeedSubscribe = false };
+				return new StatusData() { Status = (int)BuildingStatus.Broken, IsNeedSubscribe = false };
 
 			// Сломанные ворота с ремонтом.
 			if (building.IsBroken)
-				return new StatusData() { Status = 8, IsNeedSubscribe = true };
+				return new StatusData() { Status = (int)BuildingStatus.Repairing, IsNeedSubscribe = true };
 
 			// Здание выдвигается.
 			if (building.IsDeploying)
-				return new StatusData() { Status = 3, IsNeedSubscribe = true };
+				return new StatusData() { Status = (int)BuildingStatus.Deploying, IsNeedSubscribe = true };
 
 			// Ремонтируемое здание, завод не работает
 			if (building.ConstructionLeftTime != null)
-				return new StatusData() { Status = 7, IsNeedSubscribe = false };
+				return new StatusData() { Status = (int)BuildingStatus.Pending, IsNeedSubscribe = false };
 
 			// Обновление внешнего устройства.
 			if (building.ConstructionInfo.ConstructionFinishTime != null)
-				return new StatusData() { Status = 5, IsNeedSubscribe = true };
+				return new StatusData() { Status = (int)BuildingStatus.Upgrading, IsNeedSubscribe = true };
 
 			// Установленное внешнее устройство.
-			return new StatusData() { Status = 2, IsNeedSubscribe = false };
+			return new StatusData() { Status = (int)BuildingStatus.Deployed, IsNeedSubscribe = false };
 		}
 
 		public static bool IsFactoryInProgress(ExternalBuilding building)

@@ -81,7 +81,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 				Level.Set(_building.ConstructionInfo.Level);
 
 				// Reads the status just stored, so this must stay after Status.Set.
-				if ((int)Status == 7)
+				if ((int)Status == (int)BuildingStatus.Pending)
 				{
 					SetPendingProgressInfo();
 				}
@@ -89,7 +89,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 			else
 			{
 				// With no building, progress and level fields keep whatever they held before.
-				Status.Set(0);
+				Status.Set((int)BuildingStatus.None);
 			}
 
 			if (!(bool)IsLocked)
