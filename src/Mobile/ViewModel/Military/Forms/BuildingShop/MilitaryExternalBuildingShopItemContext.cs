@@ -68,8 +68,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 			_building = value.Building;
 			if (_building != null)
 			{
-				var s = ExternalBuildingsHelper.UpdateStatus(_building);
-				if (s.IsNeedSubscribe)
+				var statusData = ExternalBuildingsHelper.UpdateStatus(_building);
+				if (statusData.IsNeedSubscribe)
 				{
 					// Runs before Status is stored. It enables per-tick refreshes only when both
 					// start and finish times exist; otherwise it logs and leaves progress
@@ -77,7 +77,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 					SetActiveProgressInfo(user);
 				}
 
-				Status.Set(s.Status);
+				Status.Set(statusData.Status);
 				Level.Set(_building.ConstructionInfo.Level);
 
 				// Reads the status just stored, so this must stay after Status.Set.
@@ -109,8 +109,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.BuildingShop
 			// building.
 			if (_building.ConstructionInfo.ConstructionFinishTime != null)
 			{
-				var l = (_building.ConstructionInfo.ConstructionFinishTime.Value - user.Normalization.Time).TotalSeconds;
-				ProgressText.Set(FormatHelper.GetDateTimeString(TimeSpan.FromSeconds(l), DateFormatModes.Short));
+				var leftSeconds = (_building.ConstructionInfo.ConstructionFinishTime.Value - user.Normalization.Time).TotalSeconds;
+				ProgressText.Set(FormatHelper.GetDateTimeString(TimeSpan.FromSeconds(leftSeconds), DateFormatModes.Short));
 			}
 			else
 			{
