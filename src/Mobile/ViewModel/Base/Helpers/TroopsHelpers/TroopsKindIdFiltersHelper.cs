@@ -413,10 +413,10 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers
                 var sot = StaticData.GetObjectType(firstSotId);
                 var sot2 = StaticData.GetObjectType(secondSotId);
 
-                double c = GetBattleParameter(_user, _orderId, sot, _troops);
-                double d = GetBattleParameter(_user, _orderId, sot2, _troops);
+                double firstBattleParameter = GetBattleParameter(_user, _orderId, sot, _troops);
+                double secondBattleParameter = GetBattleParameter(_user, _orderId, sot2, _troops);
 
-                var battleResult = d.CompareTo(c);
+                var battleResult = secondBattleParameter.CompareTo(firstBattleParameter);
                 if (battleResult != 0)
                     return battleResult;
 
