@@ -531,11 +531,11 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             }
 
             var resultPrize = new UserPrize();
-            foreach (var item1 in bonuses)
+            foreach (var bonusScale in bonuses)
             {
-                foreach (var item2 in item1.Items)
+                foreach (var scaleItem in bonusScale.Items)
                 {
-                    foreach (var bonusVariant in item2.Value.Where(optionalBonus => selectedIds.Contains(optionalBonus.BonusesId)))
+                    foreach (var bonusVariant in scaleItem.Value.Where(optionalBonus => selectedIds.Contains(optionalBonus.BonusesId)))
                     {
                         resultPrize = resultPrize.Merge(bonusVariant);
                     }
