@@ -197,12 +197,12 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 				cmd.IfOk(cmdd =>
 				{
 					_allianceNotesGot = true;
-					var c = (AllianceGetNotesCmd) cmdd;
+					var getNotesCmd = (AllianceGetNotesCmd) cmdd;
 					// A missing response keeps the previous alliance text.
-					if (c.Response.Dto == null)
+					if (getNotesCmd.Response.Dto == null)
 						return;
 				
-					var allianceNote = c.Response.Dto.FirstOrDefault(a => a.Id == note.AllianceId.Value);
+					var allianceNote = getNotesCmd.Response.Dto.FirstOrDefault(a => a.Id == note.AllianceId.Value);
 					SetAllianceInfo(allianceNote);
 					AvatarContext.Set(note, allianceNote);
 				}).IfFinished(cmdd => { _allianceNotesCmdStarted = false; }).Execute();
