@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Gems.Commands;
 using Assets.Core.ViewModel;
@@ -42,7 +43,7 @@ namespace Assets.Mobile.ViewModel.Base.Popups{
 			using (var user = AppModel.ReadUser())
 			{
 				var gem = user.Gem.Gems.FirstOrDefault(IsRequestedGem);
-				var gemLab = user.Sector.GetBuildingByType(151, 0);
+				var gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab, 0);
 				if (gem == null || gemLab == null)
 					return;
 				_gemId = gem.Id;

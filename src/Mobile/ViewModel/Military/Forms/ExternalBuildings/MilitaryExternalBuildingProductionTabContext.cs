@@ -7,6 +7,7 @@ using Assets.Core.Model.Common;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.ExternalSlots.Commands;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings;
 using Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings.BonusFactories;
@@ -249,7 +250,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 
 				using (var user = AppModel.ReadUser())
 				{
-					var commandCenter = user.Sector.GetBuildingByType(110, 0);
+					var commandCenter = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdCommandCenter, 0);
 					var commandCenterLevel = commandCenter.ConstructionInfo.Level;
 
 					var maxScrews = maxScrewsByCommandCenterLevel[commandCenterLevel - 1];

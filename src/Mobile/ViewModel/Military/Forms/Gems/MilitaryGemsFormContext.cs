@@ -35,7 +35,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Gems
 		/// </summary>
 		protected override void SetLockedInfo(SceneObject so)
 		{
-			SceneObjectType sceneObject = StaticData.GetObjectType(151);
+			SceneObjectType sceneObject = StaticData.GetObjectType(BuildingTypeId.BuildingIdGemsLab);
 			bool isLocked = so.Buyable.IsLocked;
 			// At LevelsCount there is no further level to unlock.
 			bool isMaxLevel = so.Level == sceneObject.SaleableInfo.LevelsCount;
