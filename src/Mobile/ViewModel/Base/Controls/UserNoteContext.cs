@@ -230,7 +230,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls
 		{
 			// Coordinates are shown only for map states numbered 1 or lower. Otherwise both axes
 			// show "??".
-			var hasCoordinates = note != null && note.MapPos != null && note.MapStateId <= (MapStateId)1;
+			var hasCoordinates = note != null && note.MapPos != null && note.MapStateId <= MapStateId.ActiveMoving;
 			MapPos.Set(LocationsHelper.GetMapPosString(hasCoordinates ? note.MapPos : null));
 			MapPosX.Set(hasCoordinates ? note.MapPos.X.ToString() : "??");
 			MapPosY.Set(hasCoordinates ? note.MapPos.Y.ToString() : "??");
