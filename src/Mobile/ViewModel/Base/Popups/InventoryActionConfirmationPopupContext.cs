@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Inventory.Commands;
+using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Misc;
@@ -99,9 +100,9 @@ namespace Assets.Mobile.ViewModel.Base.Popups
                 // The dust yield is rounded down, so 12.7 shows as 12.
                 FragmentsQuantity.Set(Math.Floor(user.Inventory.GetPowderDustAmount(artifact)));
 
-                // While the quest with prototype 215004 exists and is not completed, a fixed 10
+                // While the artifact powdering quest exists and is not completed, a fixed 10
                 // seconds is shown instead of the real dusting time.
-                var quest = user.Quests.GetStateByPrototype(215004);
+                var quest = user.Quests.GetStateByPrototype(FluentQuestId.PowderArtifact);
                 bool show = quest != null &&
                             !(quest.StateId == QuestStateId.Completed);
                 // The result is in TimeSpan ticks of 100 ns, as FromTicks below expects.

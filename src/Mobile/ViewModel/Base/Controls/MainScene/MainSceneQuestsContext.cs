@@ -3,6 +3,7 @@ using Assets.Core.ViewModel.Common.Contextes;
 using Assets.Core.ViewModel.Common.Contextes.Core;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Quests;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons;
 using Assets.Mobile.ViewModel.Base.Forms.Questinfo;
@@ -146,7 +147,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
 
             using (var user = AppModel.ReadUser())
             {
-                state = UserRef.Make(user, user.Quests.GetStateByPrototype(215002));
+                state = UserRef.Make(user, user.Quests.GetStateByPrototype(FluentQuestId.JoinAlliance));
             }
 
             AppViewModel.Forms.Open(FormType.QuestInfoForm, new QuestInfoContext.State(state));
