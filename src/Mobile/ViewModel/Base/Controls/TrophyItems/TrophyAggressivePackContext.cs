@@ -2,6 +2,7 @@ using System;
 using Assets.Core.Model.Common.Localization;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel.Common.Misc;
 using static Assets.Mobile.ViewModel.Base.Forms.Questinfo.Trophies;
@@ -78,7 +79,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.TrophyItems
 					Info.SetLocalizedValue("controls-trophyItem-constructionBlocks");
 					break;
 				case Types.TemporalWorker:
-					var type = StaticData.Current.BlackMarketData.GetType(7000);
+					var type = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.AdditionalConstructionWorker);
 					// When the lookup finds nothing, Info keeps its previous text.
 					if (type != null)
 					{

@@ -509,7 +509,7 @@ namespace  Assets.Mobile.ViewModel.Base.Controls.TrophyItems
             TitleVisibility.Set(true);
             ItemsQuantity.Set(Params.Count);
             Value.Set(Params.Count);
-            var item = StaticData.Current.BlackMarketData.GetType(10020);
+            var item = StaticData.Current.BlackMarketData.GetType(BlackMarketItemId.AdditionalRaidLocation5A5D);
             if (item != null)
                 Info.Set(item.Name);
         }
