@@ -111,16 +111,16 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
             {
                 for (int j = 0; j < Size; j++)
                 {
-                    MapPosStruct c = new MapPosStruct(cityMapPos.X + i, cityMapPos.Y + j);
+                    MapPosStruct pos = new MapPosStruct(cityMapPos.X + i, cityMapPos.Y + j);
                     // The point is wrapped onto the map width before the check, but result keeps
                     // the unwrapped position so it lines up with the local grid.
-                    MapPosStruct p = GlobalMapHelper.RestrictOnMap(c.X, c.Y,
+                    MapPosStruct wrappedPos = GlobalMapHelper.RestrictOnMap(pos.X, pos.Y,
                             ProjectConfigurationObject<TilesMapDescriptor>.Instance.Width);
-                    bool r = ProjectConfigurationObject<TilesMapDescriptor>.Instance.ValiadatePoint(p.X, p.Y);
-                    if (r)
+                    bool valid = ProjectConfigurationObject<TilesMapDescriptor>.Instance.ValiadatePoint(wrappedPos.X, wrappedPos.Y);
+                    if (valid)
                         isValid = true;
                     else
-                        result.Add(c);
+                        result.Add(pos);
                 }
             }
 
@@ -212,11 +212,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
             UpdateInsideTiles(true);
             CurrentPosition.Set(curPos);
             bool isValid = false;
-            // A true result here means no clash with another city, despite the name.
-            bool isIntersectCity = ValidateOnCities(curPos, OccupiedCoordinate);
-            bool isMissingOnMap = ValidateOnMissingMap(curPos, OccupiedCoordinate);
-            IsIntersectCity.Set(isIntersectCity);
-            if (!isIntersectCity || !isMissingOnMap)
+            // A true result here means no clash with another city.
+            bool isClearOfCities = ValidateOnCities(curPos, OccupiedCoordinate);
+            bool isClearOfMissingMap = ValidateOnMissingMap(curPos, OccupiedCoordinate);
+            IsIntersectCity.Set(isClearOfCities);
+            if (!isClearOfCities || !isClearOfMissingMap)
             {
                 UpdateInsideTiles(false);
             }
@@ -232,7 +232,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
                     GetInsideTile(OccupiedCoordinate[i] - cityPos).Set(false);
             }
 
-            CanBuild.Set(isIntersectCity && isMissingOnMap && isValid && OccupiedCoordinate.Count == 0);
+            CanBuild.Set(isClearOfCities && isClearOfMissingMap && isValid && OccupiedCoordinate.Count == 0);
         }
 
         protected override MapPosStruct GetMinPos(MapPosStruct curPos)

@@ -96,7 +96,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
     /// </summary>
     protected bool ValidateOnPossibilityMap(MapPosStruct curPos, List<MapPosStruct> result)
     {
-      bool isIntersect = false;
+      bool anyTileValid = false;
       var minPos = GetMinPos(curPos);
 
 
@@ -111,7 +111,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
           bool valid = AppViewModel.AppView.MapHelper.ValiadatePoint(newPos.X, newPos.Y);
           if (valid)
           {
-            isIntersect = true;
+            anyTileValid = true;
           }
           else
           {
@@ -119,7 +119,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
           }
         }
       }
-      return isIntersect;
+      return anyTileValid;
     }
 
     protected void UpdateInsideTiles(bool value)

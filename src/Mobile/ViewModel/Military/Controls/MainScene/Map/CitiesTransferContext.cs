@@ -38,22 +38,22 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
 
       CurrentPosition.Set(curPos);
 
-      bool isIntersect = false;
-      bool isIntersectCity = ValidateOnCities(curPos, OccupiedCoordinate);
-      bool isMissing = ValidateOnMissingMap(curPos, OccupiedCoordinate);
+      bool anyTileValid = false;
+      bool isClearOfCities = ValidateOnCities(curPos, OccupiedCoordinate);
+      bool isClearOfMissingMap = ValidateOnMissingMap(curPos, OccupiedCoordinate);
 
       bool isInsideMap = IsInsideMap(curPos);
-      IsIntersectCity.Set(isIntersectCity);
+      IsIntersectCity.Set(isClearOfCities);
 
       // If any whole-footprint check fails, every tile is blocked and the per-tile checks are
-      // skipped, leaving isIntersect false.
-      if (!isInsideMap || !isIntersectCity || !isMissing)
+      // skipped, leaving anyTileValid false.
+      if (!isInsideMap || !isClearOfCities || !isClearOfMissingMap)
       {
         UpdateInsideTiles(false);
       }
       else
       {
-        isIntersect = ValidateOnPossibilityMap(curPos, OccupiedCoordinate);
+        anyTileValid = ValidateOnPossibilityMap(curPos, OccupiedCoordinate);
         ValidateOnUsers(curPos, OccupiedCoordinate);
 
         // Recorded positions are absolute; subtracting the corner the square was built from
@@ -66,7 +66,7 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
       }
 
       // Building needs every check passed and no tile recorded in OccupiedCoordinate.
-      CanBuild.Set(isInsideMap && isIntersectCity && isMissing && isIntersect && OccupiedCoordinate.Count == 0);
+      CanBuild.Set(isInsideMap && isClearOfCities && isClearOfMissingMap && anyTileValid && OccupiedCoordinate.Count == 0);
     }
 
     protected override MapPosStruct GetMinPos(MapPosStruct curPos)
