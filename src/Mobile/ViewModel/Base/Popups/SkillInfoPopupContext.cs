@@ -124,9 +124,9 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
             Level.Set(Localizer.Instance.Localize("forms-techInfo-level", level, maxLevelIndex));
             IsMaxLevel.Set(userSkill != null && userSkill.IsMaxLevel);
-            // Despite the name, this means the skill has at least one level. It selects the
+            // True when the skill has at least one level. It selects the
             // upgrade wording over the research wording.
-            var inConstruction = level > 0;
+            var hasLevel = level > 0;
 
             IsEchelon.Set(CurrentState.Echelon != null);
             CurrentBonusLabelText.Set(SkillsHelper.GetCurrentBonusText(skillType, level, IsEchelon));
@@ -136,12 +136,12 @@ namespace Assets.Mobile.ViewModel.Base.Popups
             NextLevelBonusLabelText.Set(SkillsHelper.GetNextLevelBonusText(skillType, level, IsEchelon));
             NextLevelBonus.Set(SkillsHelper.GetNextLevelBonusValue(skillType, level));
 
-            TimeLabelText.SetLocalizedValue(inConstruction ? "popup-skillInfo-upgradeTime" : "popup-skillInfo-researchTime");
+            TimeLabelText.SetLocalizedValue(hasLevel ? "popup-skillInfo-upgradeTime" : "popup-skillInfo-researchTime");
             Time.Set(SkillsHelper.GetUpgradeTime(userSkill, skillType, level));
 
             SetRequirmentsData(user, skillType);
 
-            ButtonText.SetLocalizedValue(inConstruction ? "popup-skillInfo-upgrade" : "popup-skillInfo-research");
+            ButtonText.SetLocalizedValue(hasLevel ? "popup-skillInfo-upgrade" : "popup-skillInfo-research");
 
             // The button is hidden while any skill is under construction, not only this one. A
             // null skill list counts as none in progress.
