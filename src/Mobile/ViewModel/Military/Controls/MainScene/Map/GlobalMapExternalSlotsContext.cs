@@ -126,12 +126,12 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
                 // Only the ValiadatePoint check uses this adjusted position. The missing-area and
                 // building checks use the raw pos.
                 MapPosStruct portPos = AppViewModel.AppView.MapHelper.RestrictOnMap(pos.X, pos.Y, AppViewModel.AppView.MapHelper.Width);
-                // Despite the name, this is true when there is no missing rect or when pos lies
+                // True when there is no missing rect or when pos lies
                 // outside it.
-                bool inMissingPart = missingMap == null || !missingMap.IsInside(pos.X, pos.Y);
+                bool outsideMissingPart = missingMap == null || !missingMap.IsInside(pos.X, pos.Y);
 
                 // A free cell is buildable only when all three checks pass.
-                if (inMissingPart && AppViewModel.AppView.MapHelper.ValiadatePoint(portPos.X, portPos.Y) && AppModel.Map.ValidateExternalBuilding(pos))
+                if (outsideMissingPart && AppViewModel.AppView.MapHelper.ValiadatePoint(portPos.X, portPos.Y) && AppModel.Map.ValidateExternalBuilding(pos))
                 {
                     slot.CanBuild.Set(true);
                 }
