@@ -90,15 +90,15 @@ namespace Assets.Mobile.ViewModel.Military.Controls.MainScene.Map
 
     public void OnApplyClick()
     {
-      bool hasCity;
+      bool hasNoCity;
       using (var user = AppModel.ReadUser())
       {
         // True when the alliance has no city yet: the city is created at the position; otherwise
         // the existing city is teleported.
-        hasCity = !user.Alliance.City.HasAllianceCity;
+        hasNoCity = !user.Alliance.City.HasAllianceCity;
       }
 
-      if (hasCity)
+      if (hasNoCity)
       {
         AllianceCityHelper.CreateCity(CurrentPosition.GetPos());
       }
