@@ -15,8 +15,7 @@ namespace Assets.Mobile.ViewModel.Base.Misc
 
 		private static string GetScreenName(FormType type, object state = null)
 		{
-			var result = type.ToString();
-			return result;
+			return type.ToString();
 		}
 
 		public static void LogScreen(this Analytics.AnalyticsManager manager, FormType type, object state = null)
