@@ -113,7 +113,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 			switch ((Tab)Tabs.Index)
 			{
 				case Tab.Info:
-					var infoContext = Tabs[0] as ISettableContext<Data>;
+					var infoContext = Tabs[(int)Tab.Info] as ISettableContext<Data>;
 					if (infoContext != null)
 					{
 						// Only the Info tab receives the type, which may be all it has when the
@@ -123,7 +123,7 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 					break;
 
 				case Tab.Garrison:
-					var garrisonsContext = Tabs[1] as ISettableContext<Data>;
+					var garrisonsContext = Tabs[(int)Tab.Garrison] as ISettableContext<Data>;
 					if (garrisonsContext != null)
 					{
 						garrisonsContext.Set(new Data { Building = _building });
@@ -132,9 +132,9 @@ namespace Assets.Mobile.ViewModel.Military.Forms.ExternalBuildings
 
 				case Tab.Production:
 					// Only screw or prize factories pass their data to the Production tab.
-					if (Tabs.Index == 2 && IsBuildingProducible)
+					if (Tabs.Index == (int)Tab.Production && IsBuildingProducible)
 					{
-						var settableContext = Tabs[2] as ISettableContext<Data>;
+						var settableContext = Tabs[(int)Tab.Production] as ISettableContext<Data>;
 						if (settableContext != null)
 						{
 							settableContext.Set(new Data { Building = _building });
