@@ -78,8 +78,8 @@ namespace Assets.Mobile.ViewModel.Military.Popups
         /// </summary>
         public void OnArrowRightClick()
         {
-            if (TabIndex.Value == 5)
-                TabIndex.Set(0);
+            if (TabIndex.Value == (int) ClanFunctional.Support)
+                TabIndex.Set((int) ClanFunctional.Overview);
             else
                 TabIndex.Set(TabIndex + 1);
         }
@@ -89,8 +89,8 @@ namespace Assets.Mobile.ViewModel.Military.Popups
         /// </summary>
         public void OnArrowLeftClick()
         {
-            if (TabIndex.Value == 0)
-                TabIndex.Set(5);
+            if (TabIndex.Value == (int) ClanFunctional.Overview)
+                TabIndex.Set((int) ClanFunctional.Support);
             else
                 TabIndex.Set(TabIndex - 1);
         }
