@@ -173,9 +173,9 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers {
 
         [CanBeNull]
         public static SceneObject GetTroopTech(UserReadGuard user, SceneObjectType unitType) {
-            SceneObjectType tmpType = GetRegularTroopIfCurrentMuntant(unitType) ?? unitType;
+            SceneObjectType regularType = GetRegularTroopIfCurrentMuntant(unitType) ?? unitType;
             int technologyId;
-            return !StaticData.Current.TroopsUpgradeTechnologiesIds.TryGetValue(tmpType.Id, out technologyId) ? null : user.Technologies[technologyId];
+            return !StaticData.Current.TroopsUpgradeTechnologiesIds.TryGetValue(regularType.Id, out technologyId) ? null : user.Technologies[technologyId];
         }
 
         /// <summary>
@@ -195,8 +195,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers {
         }
 
         public static SceneObjectType GetTroopTechType(SceneObjectType unitType) {
-            SceneObjectType tmpType = GetRegularTroopIfCurrentMuntant(unitType);
-            int typeId = tmpType != null ? tmpType.Id : unitType.Id;
+            SceneObjectType regularType = GetRegularTroopIfCurrentMuntant(unitType);
+            int typeId = regularType != null ? regularType.Id : unitType.Id;
             int technologyId;
             return !StaticData.Current.TroopsUpgradeTechnologiesIds.TryGetValue(typeId, out technologyId) ? null
                                                                                                            : StaticData.GetObjectType(technologyId);
@@ -350,12 +350,12 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.TroopsHelpers {
         /// DefaultTextBonus.
         /// </summary>
         public static string GetReconString(UserReadGuard user, SceneObjectType troopType, TroopsOwnerType troopsOwnerType = TroopsOwnerType.Own, bool round = false) {
-            double tmpReconPower = user.Troops.GetPureReconPower(troopType);
+            double pureReconPower = user.Troops.GetPureReconPower(troopType);
             double reconPower = user.Troops.GetReconPower(troopType);
-            if (tmpReconPower <= 0) { return string.Empty; }
+            if (pureReconPower <= 0) { return string.Empty; }
             return troopsOwnerType != TroopsOwnerType.Own
-                       ? string.Format("{0} + {1}", Math.Round(tmpReconPower, round ? 0 : 2), FormatHelper.DefaultTextBonus)
-                       : GetString(tmpReconPower, reconPower, round);
+                       ? string.Format("{0} + {1}", Math.Round(pureReconPower, round ? 0 : 2), FormatHelper.DefaultTextBonus)
+                       : GetString(pureReconPower, reconPower, round);
         }
 
         /// <summary>
