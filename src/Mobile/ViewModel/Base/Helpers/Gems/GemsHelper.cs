@@ -549,8 +549,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers.Gems
         public static string GetAffectedFunctionString(GemBonus bonus)
         {
             // Only a positive attack bonus maps to Attacking.
-            var tmpFunction = bonus.AttackBonus > 0 ? TroopsKindId.Attacking : TroopsKindId.Defensive;
-            return TroopsTypeInfoHelper.GetUnitKind(tmpFunction);
+            var kindId = bonus.AttackBonus > 0 ? TroopsKindId.Attacking : TroopsKindId.Defensive;
+            return TroopsTypeInfoHelper.GetUnitKind(kindId);
         }
 
         /// <summary>
