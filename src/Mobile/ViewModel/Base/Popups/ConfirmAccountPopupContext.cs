@@ -63,17 +63,17 @@ namespace Assets.Mobile.ViewModel.Base.Popups
         var getUserNote = new UserGetNotesCmd(userIds, true);
         getUserNote.IfOk(cmd =>
         {
-          UserGetNotesCmd getArmyInfoCmd = (UserGetNotesCmd) cmd;
-          UserGetNotesCmd.Output dto = getArmyInfoCmd.Response.Dto;
-          UserNote armyInfoDto = null;
+          UserGetNotesCmd notesCmd = (UserGetNotesCmd) cmd;
+          UserGetNotesCmd.Output dto = notesCmd.Response.Dto;
+          UserNote foundNote = null;
 
           if (dto != null && dto.Notes != null)
           {
-            armyInfoDto = dto.Notes.Find(n => n.SocialId == CurrentState.SocialUserId);
+            foundNote = dto.Notes.Find(n => n.SocialId == CurrentState.SocialUserId);
           }
 
           // SetStatic may receive null when the response holds no note for this social id.
-          UserNote.SetStatic(armyInfoDto, clusterId ?? 0);
+          UserNote.SetStatic(foundNote, clusterId ?? 0);
         }).Execute();
       }
     }
