@@ -149,9 +149,8 @@ namespace Assets.Mobile.ViewModel.Military.Forms.Emitters
                 return null;
             }
 
-            TowerFortification fortification = towerData.FortificationData.Fortifications.FirstOrDefault(
-                fortification1 => fortification1.TypeId == _fortificationTypeId);
-            return fortification;
+            return towerData.FortificationData.Fortifications.FirstOrDefault(
+                fortification => fortification.TypeId == _fortificationTypeId);
         }
 
         protected bool IsInProgress(UserReadGuard user)
