@@ -54,14 +54,12 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Buttons
 		protected override bool GetVisibility (UserReadGuard user)
 		{
 			// True when the black market sells any item with a matching effect type.
-			var activeItem = BlackMarketItemsProvider.ItemsByType(BlackMarketItemTypeId.EffectItems)
+			var itemOnSale = BlackMarketItemsProvider.ItemsByType(BlackMarketItemTypeId.EffectItems)
 			                                   .Any(bmi => bmi.EffectData != null && _effectType.Contains(bmi.EffectData.TypeId));
 			
 			// Shown when such an item is for sale or no protection is active. This relies on
 			// SetInfo having set _effectItemRef first.
-			var result = activeItem || _effectItemRef.IsNull;
-
-			return result;
+			return itemOnSale || _effectItemRef.IsNull;
 		}
 
 		protected override string GetTimerText (UserReadGuard user)
