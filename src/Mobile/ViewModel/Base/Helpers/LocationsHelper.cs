@@ -468,8 +468,7 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 			// count.
 			var isMaxLevelEarly = maxWonLevel < 4;
 
-			var validate = locationCount < maxLocationCount && !isMaxLevelEarly;
-			return validate;
+			return locationCount < maxLocationCount && !isMaxLevelEarly;
 		}
 	}
 }
