@@ -162,9 +162,9 @@ namespace Assets.Mobile.ViewModel.Nords.Forms.ScientificCenter
             for (var i = 0; i < route.Length; i++)
             {
                 if (route[i] == Direction.None) continue;
-                var temp = route[i];
+                var part = route[i];
                 route[i] = Direction.None;
-                return temp;
+                return part;
             }
             return Direction.None;
         }
