@@ -160,9 +160,9 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene.Map
             {
                 for (int j = 0; j < Size; j++)
                 {
-                    MapPosStruct c = new MapPosStruct(cityMapPos.X + i, cityMapPos.Y + j);
-                    if (MissingRect.Contains(c))
-                        result.Add(c);
+                    MapPosStruct pos = new MapPosStruct(cityMapPos.X + i, cityMapPos.Y + j);
+                    if (MissingRect.Contains(pos))
+                        result.Add(pos);
                 }
             }
             return true;
