@@ -315,10 +315,10 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
 
             using (var user = AppModel.ReadUser())
             {
-                var m = reportRef.Get(user);
-                if (m != null)
+                var report = reportRef.Get(user);
+                if (report != null)
                 {
-                    reportId = m.Header.Id;
+                    reportId = report.Header.Id;
                 }
             }
 
@@ -538,8 +538,8 @@ namespace Assets.Mobile.ViewModel.Base.Helpers
             // A QuestCompleted notification without a quest state payload gets no icon.
             if (state.IsNull) return null;
 
-            var s = state.Get(user);
-            var completions = s.Completions;
+            var questState = state.Get(user);
+            var completions = questState.Completions;
             
             if (QuestItemHelper.CheckIfIsAchievement(completions))
             {
