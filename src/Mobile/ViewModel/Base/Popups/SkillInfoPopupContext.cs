@@ -190,15 +190,15 @@ namespace Assets.Mobile.ViewModel.Base.Popups
 
         public void OnClick()
         {
-            var p = 0;
+            var skillPoints = 0;
             // The point count is read inside a short guard scope, so the guard is disposed before
             // any dialog opens.
             using (var user = AppModel.ReadUserOrUseCurrent())
-                p = user.Skills.Points;
+                skillPoints = user.Skills.Points;
             AppViewModel.Popups.Close(PopupType.SkillInfoPopup);
             // With zero or negative points no command is sent. Answering Yes opens the black
             // market on the ProtoCrystals category.
-            if (p <= 0)
+            if (skillPoints <= 0)
             {
                 string colorButton = Localizer.Instance.Localize("forms-blackMarket-header");
                 AppViewModel.Dialogs.OpenMessageBox(Localizer.Instance
