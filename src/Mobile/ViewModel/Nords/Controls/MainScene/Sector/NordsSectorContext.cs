@@ -114,12 +114,12 @@ namespace Assets.Mobile.ViewModel.Nords.Controls.MainScene.Sector
 
         public override void MoveToBuilding(long soId)
         {
-            var b = GetTargetBuildingBySceneObject(soId);
-            if (b != null)
+            var target = GetTargetBuildingBySceneObject(soId);
+            if (target != null)
             {
                 // Records the slot and marks the context dirty, so the move itself is raised in
                 // Refresh.
-                _moveToSlotId = b.Context.Value.Slot.Value.SlotId;
+                _moveToSlotId = target.Context.Value.Slot.Value.SlotId;
                 MarkAsDirty();
             }
         }
