@@ -189,12 +189,12 @@ namespace Assets.Core.Model.Gameplay.Quests
 		private bool IsCompletionsCompleted(QuestState state)
 		{
 			Quest quest = this[state.QuestId];
-			bool flag = state.Completions?.Exists((QuestCompletion c) => c.ByBuilding != null) ?? false;
+			bool hasBuildingCompletion = state.Completions?.Exists((QuestCompletion c) => c.ByBuilding != null) ?? false;
 			if (quest.CategoryId == QuestCategoryId.PvP || quest.CategoryId == QuestCategoryId.DynamicMine)
 			{
 				return true;
 			}
-			if (flag && quest.CategoryId == QuestCategoryId.Features)
+			if (hasBuildingCompletion && quest.CategoryId == QuestCategoryId.Features)
 			{
 				foreach (QuestCompletion completion in state.Completions)
 				{
@@ -325,11 +325,11 @@ namespace Assets.Core.Model.Gameplay.Quests
 				{
 					return false;
 				}
-				if (!Quests.TryGetValue(state.QuestId, out var value))
+				if (!Quests.TryGetValue(state.QuestId, out var quest))
 				{
 					return false;
 				}
-				if (!IsQuestCompatibleWithPlatform(value))
+				if (!IsQuestCompatibleWithPlatform(quest))
 				{
 					return false;
 				}
@@ -350,14 +350,14 @@ namespace Assets.Core.Model.Gameplay.Quests
 			foreach (QuestState openedState in OpenedStates)
 			{
 				int questId = openedState.QuestId;
-				if (!Quests.TryGetValue(questId, out var value))
+				if (!Quests.TryGetValue(questId, out var quest))
 				{
 					continue;
 				}
-				TimeSpan? timeSpan = LeftTimeToDeadLine(openedState);
+				TimeSpan? timeLeft = LeftTimeToDeadLine(openedState);
 				// Only global event gifts with time left above zero are listed. A gift with no
 				// deadline is never listed.
-				if (value.CategoryId == QuestCategoryId.GlobalEventGift && timeSpan.HasValue && timeSpan.Value.TotalSeconds > 0.0)
+				if (quest.CategoryId == QuestCategoryId.GlobalEventGift && timeLeft.HasValue && timeLeft.Value.TotalSeconds > 0.0)
 				{
 					list.Add(openedState);
 				}
@@ -369,9 +369,9 @@ namespace Assets.Core.Model.Gameplay.Quests
 		{
 			return OpenedStates.Where(delegate(QuestState state)
 			{
-				Quest value;
+				Quest quest;
 				// Unknown quest ids and ignored categories are left out.
-				return state.StateId == QuestStateId.Completed && Quests.TryGetValue(state.QuestId, out value) && !IgnoredCategories.Contains(value.CategoryId);
+				return state.StateId == QuestStateId.Completed && Quests.TryGetValue(state.QuestId, out quest) && !IgnoredCategories.Contains(quest.CategoryId);
 			});
 		}
 
@@ -391,7 +391,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 				{
 					return false;
 				}
-				if (!Quests.TryGetValue(state.QuestId, out var value))
+				if (!Quests.TryGetValue(state.QuestId, out var quest))
 				{
 					return false;
 				}
@@ -399,7 +399,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 				{
 					return false;
 				}
-				return (!IgnoredCategories.Contains(value.CategoryId) && IsQuestCompatibleWithPlatform(value)) ? true : false;
+				return (!IgnoredCategories.Contains(quest.CategoryId) && IsQuestCompatibleWithPlatform(quest)) ? true : false;
 			});
 		}
 
@@ -407,7 +407,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 		{
 			return OpenedStates.Where(delegate(QuestState state)
 			{
-				if (!Quests.TryGetValue(state.QuestId, out var value))
+				if (!Quests.TryGetValue(state.QuestId, out var quest))
 				{
 					return false;
 				}
@@ -421,7 +421,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 						return false;
 					}
 				}
-				return (state.StateId != QuestStateId.Completed && IsVariaCategory(state) && IsQuestCompatibleWithPlatform(value)) ? true : false;
+				return (state.StateId != QuestStateId.Completed && IsVariaCategory(state) && IsQuestCompatibleWithPlatform(quest)) ? true : false;
 			});
 		}
 
@@ -469,25 +469,24 @@ namespace Assets.Core.Model.Gameplay.Quests
 			List<QuestState> quests = (from q in GetQuests(QuestCategoryId.Military)
 				where q.Completions != null
 				select q).ToList();
-			IEnumerable<QuestState> enumerable = ((!AppModel.Settings.Features.StoryRaidsEnabled) ? null : GetOpenedStoryQuests());
-			QuestState questState = GetQuests(QuestCategoryId.Raid).FirstOrDefault();
-			List<QuestState> knigthQuests = quests;
-			QuestState unitMainQuest = (from q in knigthQuests.Where((QuestState q) => !(q.Completions[0].ByTroops == null)).OrderBy((QuestState q) => this[q.QuestId].Weight)
+			IEnumerable<QuestState> storyQuests = ((!AppModel.Settings.Features.StoryRaidsEnabled) ? null : GetOpenedStoryQuests());
+			QuestState raidQuest = GetQuests(QuestCategoryId.Raid).FirstOrDefault();
+			QuestState unitMainQuest = (from q in quests.Where((QuestState q) => !(q.Completions[0].ByTroops == null)).OrderBy((QuestState q) => this[q.QuestId].Weight)
 				select q).FirstOrDefault();
 			int count = ((unitMainQuest == null) ? 1 : 2);
 			// GetQuests already orders by weight, so Take keeps the lightest. Only weight above 2
 			// qualifies, and the troop type must differ from unitMainQuest, so the extras show
 			// other troop types.
-			IEnumerable<QuestState> enumerable2 = (from q in quests.Where((QuestState q) => q.Completions[0].ByTroops != null && this[q.QuestId].Weight > 2 && (unitMainQuest == null || q.Completions[0].ByTroops.TroopsTypeId != unitMainQuest.Completions[0].ByTroops.TroopsTypeId))
+			IEnumerable<QuestState> extraTroopQuests = (from q in quests.Where((QuestState q) => q.Completions[0].ByTroops != null && this[q.QuestId].Weight > 2 && (unitMainQuest == null || q.Completions[0].ByTroops.TroopsTypeId != unitMainQuest.Completions[0].ByTroops.TroopsTypeId))
 				select q).Take(count);
 			List<QuestState> list = new List<QuestState>();
-			if (enumerable != null)
+			if (storyQuests != null)
 			{
-				list.AddRange(enumerable);
+				list.AddRange(storyQuests);
 			}
-			Add(list, questState);
+			Add(list, raidQuest);
 			Add(list, unitMainQuest);
-			list.AddRange(enumerable2);
+			list.AddRange(extraTroopQuests);
 			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.SuccessfulAttack)));
 			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.SuccessfulIntelligence)));
 			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.ReinforcementsSent)));
@@ -514,7 +513,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 			// stable OrderBy keeps ties in dictionary order. The query is lazy, so it reflects
 			// OpenedStateById at enumeration time.
 			return from state in OpenedStates
-				where Quests.TryGetValue(state.QuestId, out var value) ? (value.CategoryId == category && (needCompletedState || state.StateId != QuestStateId.Completed) && !state.TimeDeadline.HasValue && IsQuestCompatibleWithPlatform(value)) : false
+				where Quests.TryGetValue(state.QuestId, out var quest) ? (quest.CategoryId == category && (needCompletedState || state.StateId != QuestStateId.Completed) && !state.TimeDeadline.HasValue && IsQuestCompatibleWithPlatform(quest)) : false
 				orderby this[state.QuestId].Weight
 				select state;
 		}
@@ -542,10 +541,10 @@ namespace Assets.Core.Model.Gameplay.Quests
 			{
 				return completion.ByBuilding;
 			}
-			QuestCompletion completion2 = GetCompletion(questState, (QuestCompletion c) => c.ByBuilding != null);
-			if (completion2 != null)
+			QuestCompletion anyBuildingCompletion = GetCompletion(questState, (QuestCompletion c) => c.ByBuilding != null);
+			if (anyBuildingCompletion != null)
 			{
-				return completion2.ByBuilding;
+				return anyBuildingCompletion.ByBuilding;
 			}
 			return null;
 		}
@@ -673,9 +672,9 @@ namespace Assets.Core.Model.Gameplay.Quests
 			// then the quest's. Example: two slots and ids [7] give a count mismatch, so the
 			// fallback applies. The check reads the quest's slots, but the prize is built from the
 			// state's slots.
-			bool flag = selectableBonusesIds != null && selectableBonuses != null && selectableBonusesIds.Count == quest.SelectableBonuses.Count && selectableBonuses.All((SelectableBonusSlot slot) => slot.Bonuses.Any((UserPrize item) => selectableBonusesIds.Contains(item.BonusesId)));
+			bool useSelection = selectableBonusesIds != null && selectableBonuses != null && selectableBonusesIds.Count == quest.SelectableBonuses.Count && selectableBonuses.All((SelectableBonusSlot slot) => slot.Bonuses.Any((UserPrize item) => selectableBonusesIds.Contains(item.BonusesId)));
 			UserPrize result;
-			if (flag)
+			if (useSelection)
 			{
 				result = GetSelectedBonuses(state, selectableBonusesIds);
 			}
@@ -692,9 +691,9 @@ namespace Assets.Core.Model.Gameplay.Quests
 			List<SelectableBonusSlot> selectableBonuses = state.SelectableBonuses;
 			// Looser than GetBonuses: any non-null id list with state slots uses the selection,
 			// even a partial one. An empty id list yields an empty prize.
-			bool flag = selectableBonusesIds != null && selectableBonuses != null;
+			bool useSelection = selectableBonusesIds != null && selectableBonuses != null;
 			UserPrize result;
-			if (flag)
+			if (useSelection)
 			{
 				result = GetSelectedBonuses(state, selectableBonusesIds);
 			}
@@ -773,8 +772,8 @@ namespace Assets.Core.Model.Gameplay.Quests
 		{
 			List<QuestState> list = OpenedStates.Where(delegate(QuestState state)
 			{
-				Quest value;
-				return Quests.TryGetValue(state.QuestId, out value) ? (value.CategoryId == QuestCategoryId.Daily && IsQuestCompatibleWithPlatform(value)) : false;
+				Quest quest;
+				return Quests.TryGetValue(state.QuestId, out quest) ? (quest.CategoryId == QuestCategoryId.Daily && IsQuestCompatibleWithPlatform(quest)) : false;
 			}).ToList();
 			// List.Sort is not stable. Both first completions must carry Daily data whenever both
 			// lists and first entries are present.
@@ -814,12 +813,12 @@ namespace Assets.Core.Model.Gameplay.Quests
 			}
 			StaticDailyQuestData dailyQuestData = StaticData.Current.DailyQuestData;
 			DateTime time = User.Normalization.Time;
-			DateTime dateTime = DailyQuestData.LastRefreshTime.AddHours(dailyQuestData.RefreshDelayHours);
+			DateTime nextRefreshTime = DailyQuestData.LastRefreshTime.AddHours(dailyQuestData.RefreshDelayHours);
 			// The refresh falls LastRefreshTime + RefreshDelayHours after the last one, unless the
 			// day's refreshes are used up or that moment has passed. In either case it moves to
 			// the next midnight of normalization time. Example: last refresh 10:00, delay 4h,
 			// refreshes left. At 12:00 this gives 14:00; at 15:00 it gives 00:00 the next day.
-			return (DailyQuestData.RefreshesNumber >= dailyQuestData.RefreshesNumberPerDay || time > dateTime) ? time.Date.AddDays(1.0) : dateTime;
+			return (DailyQuestData.RefreshesNumber >= dailyQuestData.RefreshesNumberPerDay || time > nextRefreshTime) ? time.Date.AddDays(1.0) : nextRefreshTime;
 		}
 
 		public List<QuestState> GetFirstDepositStates()
@@ -851,11 +850,11 @@ namespace Assets.Core.Model.Gameplay.Quests
 			// weight 0.
 			list.Sort(delegate(QuestState a, QuestState b)
 			{
-				QuestCompletion completion = GetCompletion(a, (QuestCompletion c) => c.ByFirstDeposit != null);
-				QuestCompletion completion2 = GetCompletion(b, (QuestCompletion c) => c.ByFirstDeposit != null);
-				int num = ((completion != null) ? completion.ByFirstDeposit.Weight : 0);
-				int num2 = ((completion2 != null) ? completion2.ByFirstDeposit.Weight : 0);
-				return num.CompareTo(num2);
+				QuestCompletion completionA = GetCompletion(a, (QuestCompletion c) => c.ByFirstDeposit != null);
+				QuestCompletion completionB = GetCompletion(b, (QuestCompletion c) => c.ByFirstDeposit != null);
+				int weightA = ((completionA != null) ? completionA.ByFirstDeposit.Weight : 0);
+				int weightB = ((completionB != null) ? completionB.ByFirstDeposit.Weight : 0);
+				return weightA.CompareTo(weightB);
 			});
 			return list;
 		}
@@ -895,9 +894,9 @@ namespace Assets.Core.Model.Gameplay.Quests
 				return null;
 			}
 			// Offers are checked in weight order and items in list order. The first match wins.
-			foreach (QuestState item in firstDepositStates)
+			foreach (QuestState state in firstDepositStates)
 			{
-				UserPrize bonuses = GetBonuses(item);
+				UserPrize bonuses = GetBonuses(state);
 				if (bonuses == null)
 				{
 					return null;
@@ -920,9 +919,9 @@ namespace Assets.Core.Model.Gameplay.Quests
 			{
 				return null;
 			}
-			foreach (QuestState item in firstDepositStates)
+			foreach (QuestState state in firstDepositStates)
 			{
-				UserPrize bonuses = GetBonuses(item);
+				UserPrize bonuses = GetBonuses(state);
 				if (bonuses == null)
 				{
 					return null;
@@ -947,8 +946,8 @@ namespace Assets.Core.Model.Gameplay.Quests
 				return false;
 			}
 			// Ids are offset before lookup. Example: typeId 200012 is looked up as 12.
-			int item = typeId - 200000;
-			return completedQuestIds.Contains(item);
+			int questId = typeId - 200000;
+			return completedQuestIds.Contains(questId);
 		}
 
 		public List<QuestState> GetSortedAchievementQuests()
@@ -971,13 +970,13 @@ namespace Assets.Core.Model.Gameplay.Quests
 			result.AddRange(from q in states
 				where !result.Exists(delegate(QuestState rq)
 				{
-					StatsTypeId? achievementType = GetAchievementType(rq);
-					StatsTypeId? achievementType2 = GetAchievementType(q);
-					if (!achievementType.HasValue || !achievementType2.HasValue)
+					StatsTypeId? pickedType = GetAchievementType(rq);
+					StatsTypeId? stateType = GetAchievementType(q);
+					if (!pickedType.HasValue || !stateType.HasValue)
 					{
 						return false;
 					}
-					return (achievementType != achievementType2) ? false : true;
+					return (pickedType != stateType) ? false : true;
 				})
 				select q);
 			return result;
@@ -1013,20 +1012,20 @@ namespace Assets.Core.Model.Gameplay.Quests
 		/// </summary>
 		private QuestState GetMinLevelAchievement(IEnumerable<QuestState> states, StatsTypeId typeId)
 		{
-			IEnumerable<QuestState> enumerable = states.Where((QuestState q) => CheckAchievementType(q, typeId));
+			IEnumerable<QuestState> matchingStates = states.Where((QuestState q) => CheckAchievementType(q, typeId));
 			QuestState questState = null;
-			foreach (QuestState item in enumerable)
+			foreach (QuestState candidate in matchingStates)
 			{
 				if (questState == null)
 				{
-					questState = item;
+					questState = candidate;
 					continue;
 				}
 				Quest quest = this[questState.QuestId];
-				Quest quest2 = this[item.QuestId];
-				if (quest2.Weight < quest.Weight)
+				Quest candidateQuest = this[candidate.QuestId];
+				if (candidateQuest.Weight < quest.Weight)
 				{
-					questState = item;
+					questState = candidate;
 				}
 			}
 			return questState;
@@ -1040,14 +1039,14 @@ namespace Assets.Core.Model.Gameplay.Quests
 		{
 			Quest quest = null;
 			QuestState questState = null;
-			foreach (QuestState value in QuestData.OpenedStateById.Values)
+			foreach (QuestState state in QuestData.OpenedStateById.Values)
 			{
-				Quest quest2 = this[value.QuestId];
-				if (quest2 == null || !IsRecommneded(value, quest2))
+				Quest candidateQuest = this[state.QuestId];
+				if (candidateQuest == null || !IsRecommended(state, candidateQuest))
 				{
 					continue;
 				}
-				QuestCompletion completion = GetCompletion(value, (QuestCompletion c) => c.ByBuilding != null);
+				QuestCompletion completion = GetCompletion(state, (QuestCompletion c) => c.ByBuilding != null);
 				// Building quests for SotId 138 at level 3 or higher are never recommended.
 				if (completion != null && completion.ByBuilding.SotId == 138 && completion.ByBuilding.Level >= 3)
 				{
@@ -1055,19 +1054,19 @@ namespace Assets.Core.Model.Gameplay.Quests
 				}
 				if (quest == null)
 				{
-					quest = quest2;
-					questState = value;
+					quest = candidateQuest;
+					questState = state;
 				}
-				else if (quest2.Weight <= quest.Weight)
+				else if (candidateQuest.Weight <= quest.Weight)
 				{
-					quest = quest2;
-					questState = value;
+					quest = candidateQuest;
+					questState = state;
 				}
 			}
 			return questState;
 		}
 
-		private bool IsRecommneded(QuestState questState, Quest quest)
+		private bool IsRecommended(QuestState questState, Quest quest)
 		{
 			if (questState == null || quest == null)
 			{
@@ -1092,10 +1091,11 @@ namespace Assets.Core.Model.Gameplay.Quests
 			if (QuestData.DailyData != null)
 			{
 				DateTime lastRefreshTime = QuestData.DailyData.LastRefreshTime;
-				bool flag = AppModel.ServerTime.UtcNow.Date == lastRefreshTime.Date;
+				bool refreshedToday = AppModel.ServerTime.UtcNow.Date == lastRefreshTime.Date;
 				double refreshDelayHours = StaticData.Current.DailyQuestData.RefreshDelayHours;
 				int refreshesNumberPerDay = StaticData.Current.DailyQuestData.RefreshesNumberPerDay;
-				if (flag && QuestData.DailyData.RefreshesNumber < refreshesNumberPerDay)
+				if (refreshedToday && QuestData.DailyData.RefreshesNumber < refreshesNumberPerDay)
+
 				{
 					AppModel.LocalNotifications.ScheduleDailyQuestsRefresh(lastRefreshTime + TimeSpan.FromHours(refreshDelayHours));
 				}
