@@ -680,8 +680,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 			}
 			else
 			{
-				UserPrize bonuses = state.Bonuses;
-				result = bonuses ?? quest.Bonuses;
+				result = state.Bonuses ?? quest.Bonuses;
 			}
 			return result;
 		}
@@ -699,8 +698,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 			}
 			else
 			{
-				UserPrize bonuses = state.Bonuses;
-				result = bonuses ?? quest.Bonuses;
+				result = state.Bonuses ?? quest.Bonuses;
 			}
 			return result;
 		}
