@@ -232,9 +232,9 @@ namespace Assets.Core.Model.Gameplay.Quests
 		/// </summary>
 		public bool IsDynamicGift(QuestState state)
 		{
-			if (state.PrototypeId >= 190000)
+			if (state.PrototypeId >= GiftDynamicMinPrototypeId)
 			{
-				return state.PrototypeId <= 199999;
+				return state.PrototypeId <= GiftDynamicMaxPrototypeId;
 			}
 			return false;
 		}
