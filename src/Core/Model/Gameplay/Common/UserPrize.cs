@@ -289,21 +289,21 @@ namespace Assets.Core.Model.Gameplay.Common
 				// Each item count is reduced and clamped at zero, and keys that end at zero are
 				// dropped. Keys that appear only in the argument are ignored. For example, {7: 3,
 				// 9: 1} minus {7: 1, 9: 4} gives {7: 2}.
-				Dictionary<int, int> dictionary = new Dictionary<int, int>();
-				foreach (KeyValuePair<int, int> current in userPrize.BlackMarketItems)
+				Dictionary<int, int> remainingItems = new Dictionary<int, int>();
+				foreach (KeyValuePair<int, int> item in userPrize.BlackMarketItems)
 				{
-					int num = current.Value;
-					if (prize.BlackMarketItems.ContainsKey(current.Key))
+					int count = item.Value;
+					if (prize.BlackMarketItems.ContainsKey(item.Key))
 					{
-						int num2 = prize.BlackMarketItems[current.Key];
-						num = ((num2 <= current.Value) ? (current.Value - num2) : 0);
+						int subtractedCount = prize.BlackMarketItems[item.Key];
+						count = ((subtractedCount <= item.Value) ? (item.Value - subtractedCount) : 0);
 					}
-					if (num > 0)
+					if (count > 0)
 					{
-						dictionary.Add(current.Key, num);
+						remainingItems.Add(item.Key, count);
 					}
 				}
-				userPrize.BlackMarketItems = dictionary;
+				userPrize.BlackMarketItems = remainingItems;
 			}
             userPrize.ConstructionBlocks = ((prize.ConstructionBlocks <= userPrize.ConstructionBlocks) ? (userPrize.ConstructionBlocks - prize.ConstructionBlocks) : 0);
             userPrize.ConstructionWorkers = ((prize.ConstructionWorkers <= userPrize.ConstructionWorkers) ? (userPrize.ConstructionWorkers - prize.ConstructionWorkers) : 0);
@@ -466,18 +466,19 @@ namespace Assets.Core.Model.Gameplay.Common
 			}
 			if (!EnumerableUtility.IsNullOrEmpty<KeyValuePair<int, int>>(userPrize.BlackMarketItems))
 			{
-				Dictionary<int, int> dictionary = new Dictionary<int, int>();
-				foreach (KeyValuePair<int, int> current in userPrize.BlackMarketItems)
+				Dictionary<int, int> scaledItems = new Dictionary<int, int>();
+				foreach (KeyValuePair<int, int> item in userPrize.BlackMarketItems)
 				{
 					// Entries whose scaled count truncates to zero are dropped. For example, a
 					// count of 1 at 0.5 removes the item.
-					int num = (int)((double)current.Value * coef);
-					if (num > 0)
+					int count = (int)((double)item.Value * coef);
+					if (count > 0)
 					{
-						dictionary.Add(current.Key, num);
+						scaledItems.Add(item.Key, count);
 					}
 				}
-				userPrize.BlackMarketItems = dictionary;
+				userPrize.BlackMarketItems = scaledItems;
+
 			}
 			if (!EnumerableUtility.IsNullOrEmpty<InventoryItemQuestBonus>(userPrize.InventoryItems))
 			{
