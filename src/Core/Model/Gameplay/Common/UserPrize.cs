@@ -403,11 +403,11 @@ namespace Assets.Core.Model.Gameplay.Common
 		public UserPrize Scale(double coef)
 		{
 			UserPrize userPrize = this.Clone();
-			userPrize.Experience = (long)((double)userPrize.Experience * coef);
-			userPrize.SkillPoints = (int)((double)userPrize.SkillPoints * coef);
-			userPrize.VipPoints = (int)((double)userPrize.VipPoints * coef);
-			userPrize.ConstructionBlocks = (int)((double)userPrize.ConstructionBlocks * coef);
-			userPrize.ConstructionWorkers = (int)((double)userPrize.ConstructionWorkers * coef);
+			userPrize.Experience = (long)(userPrize.Experience * coef);
+			userPrize.SkillPoints = (int)(userPrize.SkillPoints * coef);
+			userPrize.VipPoints = (int)(userPrize.VipPoints * coef);
+			userPrize.ConstructionBlocks = (int)(userPrize.ConstructionBlocks * coef);
+			userPrize.ConstructionWorkers = (int)(userPrize.ConstructionWorkers * coef);
 			if (userPrize.Mobilizers.HasValue)
 			{
 				UserPrize target = userPrize;
@@ -418,7 +418,7 @@ namespace Assets.Core.Model.Gameplay.Common
 				}
 				else
 				{
-					scaledMobilizers = new double?((double)target.Mobilizers.Value * coef);
+					scaledMobilizers = new double?(target.Mobilizers.Value * coef);
 				}
 				// The cast truncates. For example, 5 mobilizers at 0.5 become 2.
 				target.Mobilizers = new int?((int)scaledMobilizers.Value);
@@ -433,7 +433,7 @@ namespace Assets.Core.Model.Gameplay.Common
 				}
 				else
 				{
-					scaledDragonPoints = new double?((double)target.DragonPoints.Value * coef);
+					scaledDragonPoints = new double?(target.DragonPoints.Value * coef);
 				}
 				target.DragonPoints = new int?((int)scaledDragonPoints.Value);
 			}
@@ -450,7 +450,7 @@ namespace Assets.Core.Model.Gameplay.Common
 			{
 				// The kept count is rounded half away from zero. For example, 3 parts at 0.5 keep
 				// the first 2. A result of 0 or less keeps none.
-				userPrize.DrawingParts = userPrize.DrawingParts.Take((int)Math.Round((double)userPrize.DrawingParts.Count * coef, MidpointRounding.AwayFromZero)).ToList<DrawingPart>();
+				userPrize.DrawingParts = userPrize.DrawingParts.Take((int)Math.Round(userPrize.DrawingParts.Count * coef, MidpointRounding.AwayFromZero)).ToList<DrawingPart>();
 			}
 			if (userPrize.Troops != null)
 			{
@@ -458,11 +458,11 @@ namespace Assets.Core.Model.Gameplay.Common
 			}
 			if (!EnumerableUtility.IsNullOrEmpty<int>(userPrize.ArtifactTypes))
 			{
-				userPrize.ArtifactTypes = userPrize.ArtifactTypes.Take((int)Math.Round((double)userPrize.ArtifactTypes.Count * coef, MidpointRounding.AwayFromZero)).ToList<int>();
+				userPrize.ArtifactTypes = userPrize.ArtifactTypes.Take((int)Math.Round(userPrize.ArtifactTypes.Count * coef, MidpointRounding.AwayFromZero)).ToList<int>();
 			}
 			if (!EnumerableUtility.IsNullOrEmpty<int>(userPrize.SectorSkinTypes))
 			{
-				userPrize.SectorSkinTypes = userPrize.SectorSkinTypes.Take((int)Math.Round((double)userPrize.SectorSkinTypes.Count * coef, MidpointRounding.AwayFromZero)).ToList<int>();
+				userPrize.SectorSkinTypes = userPrize.SectorSkinTypes.Take((int)Math.Round(userPrize.SectorSkinTypes.Count * coef, MidpointRounding.AwayFromZero)).ToList<int>();
 			}
 			if (!EnumerableUtility.IsNullOrEmpty<KeyValuePair<int, int>>(userPrize.BlackMarketItems))
 			{
@@ -471,7 +471,7 @@ namespace Assets.Core.Model.Gameplay.Common
 				{
 					// Entries whose scaled count truncates to zero are dropped. For example, a
 					// count of 1 at 0.5 removes the item.
-					int count = (int)((double)item.Value * coef);
+					int count = (int)(item.Value * coef);
 					if (count > 0)
 					{
 						scaledItems.Add(item.Key, count);
@@ -482,7 +482,7 @@ namespace Assets.Core.Model.Gameplay.Common
 			}
 			if (!EnumerableUtility.IsNullOrEmpty<InventoryItemQuestBonus>(userPrize.InventoryItems))
 			{
-				userPrize.InventoryItems = userPrize.InventoryItems.Take((int)Math.Round((double)userPrize.InventoryItems.Count * coef, MidpointRounding.AwayFromZero)).ToList<InventoryItemQuestBonus>();
+				userPrize.InventoryItems = userPrize.InventoryItems.Take((int)Math.Round(userPrize.InventoryItems.Count * coef, MidpointRounding.AwayFromZero)).ToList<InventoryItemQuestBonus>();
 			}
 			if (userPrize.DragonResources != null && !userPrize.DragonResources.IsNegative())
 			{
