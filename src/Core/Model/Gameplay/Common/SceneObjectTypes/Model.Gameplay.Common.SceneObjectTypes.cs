@@ -939,7 +939,7 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 		/// Lookup by exact level first. When there is no entry for that level, the entry with the
 		/// largest key not above the level is used. If every key is above the level, the smallest
 		/// key is used. Example: with keys {1, 5, 10}, level 7 gives 5, level 12 gives 10, and
-		/// level 0 gives 1. A null dictionary gives null. An empty dictionary throws at list[0].
+		/// level 0 gives 1. A null dictionary gives null. An empty dictionary throws at levels[0].
 		/// </summary>
 		public static GraphicsLevelInfo GetLevelInfo(this GraphicsTypeInfo info, int level)
 		{
@@ -954,19 +954,20 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 			}
 			// Dictionary key order is not guaranteed, so the keys are sorted. The loop below
 			// depends on ascending order to finish on the largest key that is not above the level.
-			List<int> list = System.Linq.Enumerable.ToList(info.LevelDictionary.Keys);
-			list.Sort();
+			List<int> levels = System.Linq.Enumerable.ToList(info.LevelDictionary.Keys);
+			levels.Sort();
 			// Start from the smallest key so a level below every key still resolves to the first
 			// frame set.
-			int num = list[0];
-			for (int i = 1; i < list.Count; i++)
+			int foundLevel = levels[0];
+			for (int i = 1; i < levels.Count; i++)
 			{
-				if (level >= list[i])
+				if (level >= levels[i])
 				{
-					num = list[i];
+					foundLevel = levels[i];
 				}
 			}
-			return info.LevelDictionary[num];
+			return info.LevelDictionary[foundLevel];
+
 		}
 	}
 
