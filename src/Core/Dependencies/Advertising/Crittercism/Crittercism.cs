@@ -61,11 +61,11 @@ namespace Assets.Core.Dependencies.Advertising.Crittercism
 			{
 				return true;
 			}
-			bool flag = Array.Exists<string>(DevicesWithoutCrittercism, delegate(string badModel)
+			bool isExcluded = Array.Exists<string>(DevicesWithoutCrittercism, delegate(string badModel)
 			{
 				return badModel.ToLower() == model.ToLower();
 			});
-			return !flag;
+			return !isExcluded;
 		}
 	}
 }
