@@ -13,11 +13,11 @@ namespace Assets.Core.Dependencies.CommonIntervalTimer
         {
             var go = new GameObject("CorutineIntervalTimer");
             UnityEngine.Object.DontDestroyOnLoad(go);
-            var component = go.AddComponent<CorutineIntervalTimer>();
-            component.Callback = callback;
-            component.Interval = intervalInMs;
+            var timer = go.AddComponent<CorutineIntervalTimer>();
+            timer.Callback = callback;
+            timer.Interval = intervalInMs;
 
-            return component;
+            return timer;
         }
     }
 }
