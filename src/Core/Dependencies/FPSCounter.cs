@@ -108,13 +108,13 @@ namespace Assets.Core.Dependencies
 			else
 			{
 				// Six equal rows. The default height of 20 gives rows of about 3.3 pixels.
-				float num = startRect.height / 6;
-				GUI.Label( new Rect( 0, 0, startRect.width, num ), sFPS , style );
-				GUI.Label( new Rect( 0, num, startRect.width, num ), sTotalMemory, style );
-				GUI.Label( new Rect( 0, 2*num, startRect.width, num ), sUnityMemory, style );
-				GUI.Label( new Rect( 0, 3*num, startRect.width, num ), sMonoMemory, style );
-				GUI.Label( new Rect( 0, 4*num, startRect.width, num ), sObjectCount, style );
-				GUI.Label( new Rect( 0, 5*num, startRect.width, num ), sNet, style );
+				float rowHeight = startRect.height / 6;
+				GUI.Label( new Rect( 0, 0, startRect.width, rowHeight ), sFPS , style );
+				GUI.Label( new Rect( 0, rowHeight, startRect.width, rowHeight ), sTotalMemory, style );
+				GUI.Label( new Rect( 0, 2*rowHeight, startRect.width, rowHeight ), sUnityMemory, style );
+				GUI.Label( new Rect( 0, 3*rowHeight, startRect.width, rowHeight ), sMonoMemory, style );
+				GUI.Label( new Rect( 0, 4*rowHeight, startRect.width, rowHeight ), sObjectCount, style );
+				GUI.Label( new Rect( 0, 5*rowHeight, startRect.width, rowHeight ), sNet, style );
 			}
 			
 			
