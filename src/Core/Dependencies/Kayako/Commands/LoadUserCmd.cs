@@ -115,7 +115,7 @@ namespace Assets.Core.Dependencies.Kayako.Commands
             }
             // load known info, compare to list
             Dictionary<int, int> known = AppModel.Settings.KnownPostsIds;
-            var temp = new Dictionary<int, int>();
+            var knownPostIds = new Dictionary<int, int>();
             int unreadCount = 0;
             foreach (Ticket t in tickets)
             {
@@ -131,16 +131,16 @@ namespace Assets.Core.Dependencies.Kayako.Commands
                     }
                     // The old known id is kept even when unread, so the ticket stays unread until
                     // the map is updated elsewhere.
-                    temp.Add(t.Id, known[t.Id]);
+                    knownPostIds.Add(t.Id, known[t.Id]);
                 }
                 else
                 {
                     if (t.LastPost == null)
                         continue;
-                    temp.Add(t.Id, t.LastPost.Id);
+                    knownPostIds.Add(t.Id, t.LastPost.Id);
                 }
             }
-            AppModel.Settings.KnownPostsIds = temp;
+            AppModel.Settings.KnownPostsIds = knownPostIds;
             _support.UpdateUnreadCount(unreadCount);
         }
     }
