@@ -58,10 +58,10 @@ namespace Assets.Core.Model.Common.Errors.Handlers {
 		}
 
 		protected static string GetSteps(StepsTypeId typeId) {
-			string str0 = Localizer.Instance.Localize("model-logic-errorManager-stepsTitle");
+			string title = Localizer.Instance.Localize("model-logic-errorManager-stepsTitle");
 			// For example, StepsC looks up "model-logic-errorManager-StepsC".
-			string str1 = Localizer.Instance.Localize("model-logic-errorManager-" + typeId);
-			return str0 + System.Environment.NewLine + str1;
+			string steps = Localizer.Instance.Localize("model-logic-errorManager-" + typeId);
+			return title + System.Environment.NewLine + steps;
 		}
 		
 		protected static string GetExceptionMessage(FaultDto faultDto) {
