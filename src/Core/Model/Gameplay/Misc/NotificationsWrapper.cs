@@ -672,10 +672,10 @@ public class NotificationsWrapper : NotificationsWrapperReadOnly {
 		if (!CanShow(notification)) {
 			return;
 		}
-		var str = Localizer.Instance.Localize(localizationKey);
+		var message = Localizer.Instance.Localize(localizationKey);
 		// Formatting runs only when arguments are passed. With arguments, string.Format throws
 		// FormatException if the localized text has a placeholder index beyond them.
-		notification.Message = objects == null || objects.Length == 0 ? str : string.Format(str, objects);
+		notification.Message = objects == null || objects.Length == 0 ? message : string.Format(message, objects);
 		// The counter is raised atomically before the enqueue, and NotificationAdded is signalled
 		// once per immediate notification.
 		Interlocked.Increment(ref NotificationCounter);
@@ -703,8 +703,8 @@ public class NotificationsWrapper : NotificationsWrapperReadOnly {
 		if (!CanShow(notification)) {
 			return;
 		}
-		var str = Localizer.Instance.Localize(localizationKey);
-		notification.Message = objects == null || objects.Length == 0 ? str : string.Format(str, objects);
+		var message = Localizer.Instance.Localize(localizationKey);
+		notification.Message = objects == null || objects.Length == 0 ? message : string.Format(message, objects);
 		SideNotifications.Add(notification);
 	}
 
