@@ -109,10 +109,10 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots.ExternalBuildings {
 		/// Resources.
 		/// </summary>
 		public ExternalBuildingPrice Clone() {
-			var obj = new ExternalBuildingPrice();
-			obj.Resources = this.Resources.Clone();
-			obj.Screws = this.Screws;
-			return obj;
+			var clone = new ExternalBuildingPrice();
+			clone.Resources = this.Resources.Clone();
+			clone.Screws = this.Screws;
+			return clone;
 		}
 	}
 
