@@ -40,11 +40,11 @@ namespace Assets.Core.Model.Network.GameServer
             }
             catch (Exception e)
             {
-                string text = null;
+                string cutJson = null;
                 if (Json != null)
-                    text = (Json.Length < 64) ? Json : Json.Substring(0, 64) + "...";
+                    cutJson = (Json.Length < 64) ? Json : Json.Substring(0, 64) + "...";
 
-                string logText = String.Format("Failed to parse Response JSON to {0}: {1}", typeof(T).FullName, text);
+                string logText = String.Format("Failed to parse Response JSON to {0}: {1}", typeof(T).FullName, cutJson);
                 Log.Warn(logText, e);
 
                 string exText = String.Format("Failed to parse Response JSON to {0}", typeof(T).FullName);
@@ -81,12 +81,12 @@ namespace Assets.Core.Model.Network.GameServer
 
             ResponseReader responseReader = new ResponseReader(data, HttpCharset);
 
-            string text = responseReader.Json;
+            string responseJson = responseReader.Json;
             // Fault replies start with "e" and the rest is FaultDto JSON; their signature is not
             // checked.
-            if (text.StartsWith("e"))
+            if (responseJson.StartsWith("e"))
             {
-                Json = text.Substring(1);
+                Json = responseJson.Substring(1);
                 FaultDto = JsonMain.FromJsonStr<FaultDto>(Json);
                 // NoResponseInCache is raised as a ClientLogicException, a type that BaseGameCmd
                 // does not count toward the relogin threshold.
@@ -105,7 +105,7 @@ namespace Assets.Core.Model.Network.GameServer
                 throw new ClientLogicException("Invalid response signature");
             
             // Json is set only after the signature check passes.
-            Json = text;
+            Json = responseJson;
 
             OnJsonOk();
             return true;

@@ -25,9 +25,9 @@ namespace Assets.Core.Model.Network.PromoServer
             T result;
             try
             {
-                var obj = JsonMain.FromJsonStr<T>(Json, false);
-                Dto = obj;
-                result = obj;
+                var dto = JsonMain.FromJsonStr<T>(Json, false);
+                Dto = dto;
+                result = dto;
             }
             catch (System.Exception e)
             {
