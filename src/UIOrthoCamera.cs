@@ -16,10 +16,10 @@ public class UIOrthoCamera : MonoBehaviour
     private void Update()
     {
         float y = this.mCam.rect.yMin * Screen.height;
-        float num2 = this.mCam.rect.yMax * Screen.height;
+        float yMax = this.mCam.rect.yMax * Screen.height;
         // Half the viewport height in pixels times world scale, e.g. full-screen at 1080 pixels
         // and scale 1 gives 540.
-        float orthographicSize = ((num2 - y) * 0.5f) * this.mTrans.lossyScale.y;
+        float orthographicSize = ((yMax - y) * 0.5f) * this.mTrans.lossyScale.y;
         // Writing only on a real change avoids reassigning the size every frame.
         if (!Mathf.Approximately(this.mCam.orthographicSize, orthographicSize))
         {
