@@ -86,8 +86,8 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
         {
             Notifier.OnStarting();
             Notifier.OnRequestStart();
-            var params1 = new RealGetFacebookUsersCmd(_fbUsers);
-            params1.SwitchNotifierToSyncMode().
+            var realCmd = new RealGetFacebookUsersCmd(_fbUsers);
+            realCmd.SwitchNotifierToSyncMode().
                 IfOk(cmd =>
                      {
                          var getSocialIdCmd = (RealGetFacebookUsersCmd)cmd;
