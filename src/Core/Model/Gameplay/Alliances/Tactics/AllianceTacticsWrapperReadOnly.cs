@@ -123,8 +123,8 @@ namespace Assets.Core.Model.Gameplay.Alliances.Tactics
                     break;
                 }
 
-                var lastHistoryItem1 = EffectiveBonusesHistory.LastOrDefault();
-                var newHistoryItem = delta.GetAppliedItem(lastHistoryItem1);
+                var previousItem = EffectiveBonusesHistory.LastOrDefault();
+                var newHistoryItem = delta.GetAppliedItem(previousItem);
                 EffectiveBonusesHistory.Add(newHistoryItem);
 
                 if (deltasToRemove == null)
