@@ -71,15 +71,15 @@ namespace Assets.Core.Model.Gameplay.Gems.Commands
 				    throw new ClientLogicException(ErrorCode.Gem_IncorrectGemsCountForUpgrade,
 				        "Gems count to upgrade is incorrect");
 
-				SceneObject gem2 = user.Gem.Get(input.GemIds[i]);
-				if (gem2 == null)
+				SceneObject otherGem = user.Gem.Get(input.GemIds[i]);
+				if (otherGem == null)
                     throw new ClientLogicException(ErrorCode.Gem_GemNotFound, "Can't find gem");
 
 			    // Every other gem must match the first in both type and level.
-			    if (gem2.TypeId != gem.TypeId || gem2.ConstructionInfo.Level != gem.ConstructionInfo.Level)
+			    if (otherGem.TypeId != gem.TypeId || otherGem.ConstructionInfo.Level != gem.ConstructionInfo.Level)
                     throw new ClientLogicException(ErrorCode.Gem_IncostintentGemsTypeOrLevel, "Gems to upgrade are of different types or levels");
 
-                _oldGems[i] = gem2;
+                _oldGems[i] = otherGem;
 			}
 
 		    SceneObject gemLab = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdGemsLab);
