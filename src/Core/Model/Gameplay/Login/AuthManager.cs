@@ -423,19 +423,19 @@ namespace Assets.Core.Model.Gameplay.Login
 
             Log.Info("Ask question");
 
-            var object1 = new GlobalEventAskQuestion
+            var askQuestion = new GlobalEventAskQuestion
             {
                 Params = ask,
-                ResultCallback = anwser =>
+                ResultCallback = answer =>
                                  {
-                                     ProcessAskQuestionAnswer(action, chain, anwser);
+                                     ProcessAskQuestionAnswer(action, chain, answer);
                                  },
                 ErrorCallback = () =>
                                 {
                                     chain.Break(true);
                                 },
             };
-            StaticEvent.DispatchEnqueue(object1);
+            StaticEvent.DispatchEnqueue(askQuestion);
             
             return true;
         }
