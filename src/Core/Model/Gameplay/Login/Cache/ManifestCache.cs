@@ -54,11 +54,11 @@ namespace Assets.Core.Model.Gameplay.Login.Cache
                 while (info.Items.Count > 0)
                 {
                     int index = info.Items.Count - 1;
-                    CacheInfo item1 = info.Items[index];
+                    CacheInfo removedItem = info.Items[index];
                     info.Items.RemoveAt(index);
                     Log.InfoFormat("Removed item: {0} (\"{1}\", created at {2}, last time accessed at {3})",
-                        item1.FileName, item1.Hash, item1.CreationTime, item1.LastAccessTime);
-                    DeleteFile(_path + item1.FileName);
+                        removedItem.FileName, removedItem.Hash, removedItem.CreationTime, removedItem.LastAccessTime);
+                    DeleteFile(_path + removedItem.FileName);
                 }
 
                 info.Items.Add(item);
