@@ -27,8 +27,8 @@ namespace Assets.Core.Model.Gameplay.SectorScene
             var cmd = new CheckUserNameNotTakenCmd(_requestedName);
             cmd.IfOk(c =>
             {
-                var c1 = (CheckUserNameNotTakenCmd)c;
-                ResultDto = c1.Response.Dto;
+                var checkCmd = (CheckUserNameNotTakenCmd)c;
+                ResultDto = checkCmd.Response.Dto;
 
                 // The rename is not attempted here. OnOk is paired with OnFinished, because no
                 // inner command will report finishing.
@@ -39,8 +39,8 @@ namespace Assets.Core.Model.Gameplay.SectorScene
                     return;
                 }
 
-                var cmd2 = new SetSectorNameCmd(_requestedName, _buyItem);
-                cmd2.IfOk(cc =>
+                var setNameCmd = new SetSectorNameCmd(_requestedName, _buyItem);
+                setNameCmd.IfOk(cc =>
                 {
                     Notifier.OnOk();
                 })
