@@ -870,12 +870,12 @@ namespace Assets.Core.Model.Gameplay.Users.Data
 		{
 			if (!StaticData.Current.BonusReducesTime)
 			{
-				var val = ((acceleration/100) + 1);
-				return (long) (time.Ticks/val);
+				var speedFactor = ((acceleration/100) + 1);
+				return (long) (time.Ticks/speedFactor);
 			}
 
-			var val2 = ((100 - acceleration)/100);
-			return (long)(time.Ticks * val2);
+			var remainingFactor = ((100 - acceleration)/100);
+			return (long)(time.Ticks * remainingFactor);
 		}
 
 		/// <summary>
