@@ -180,9 +180,7 @@ namespace Assets.Core.Model.Gameplay.Quests
                 if (quest == null)
                     continue;
 
-                var statsType1 = statsType;
-
-                var weight = quest.StatisticsWeights.Find(w => w.StatsType == statsType1);
+                var weight = quest.StatisticsWeights.Find(w => w.StatsType == statsType);
                 if (weight == null)
                     continue;
 
@@ -192,14 +190,14 @@ namespace Assets.Core.Model.Gameplay.Quests
 
                 var addValue = points*weight.Value;
 
-                var tournamentItem = questCompletion.Tournament.GatheredUserPoints.Find(i => i.StatsType == statsType1);
+                var tournamentItem = questCompletion.Tournament.GatheredUserPoints.Find(i => i.StatsType == statsType);
                 if (tournamentItem != null)
                 {
                     tournamentItem.Value += addValue;
                 }
                 else
                 {
-                    tournamentItem = new TournamentStatisticsItem(statsType1, addValue);
+                    tournamentItem = new TournamentStatisticsItem(statsType, addValue);
                     questCompletion.Tournament.GatheredUserPoints.Add(tournamentItem);
                 }
 
