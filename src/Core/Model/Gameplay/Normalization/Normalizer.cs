@@ -175,7 +175,7 @@ namespace Assets.Core.Model.Gameplay.Normalization
             // 13,000 and 12,000 stays.
             long remainTicks = time.Ticks % 1000;
             if (remainTicks != 0)
-				time = new DateTime(time.Ticks + (1000 - (long) remainTicks));
+				time = new DateTime(time.Ticks + (1000 - remainTicks));
 
             return time;
 		}
