@@ -29,8 +29,8 @@ public class UILocalize : MonoBehaviour
     {
         if (string.IsNullOrEmpty(this.key))
         {
-            UIWidget component = base.GetComponent<UIWidget>();
-            UIText text = component as UIText;
+            UIWidget widget = base.GetComponent<UIWidget>();
+            UIText text = widget as UIText;
             if (text != null)
             {
                 this.key = text.text;
@@ -59,21 +59,21 @@ public class UILocalize : MonoBehaviour
         {
             if (value != null)
             {
-                UIWidget component = base.GetComponent<UIWidget>();
-                UISprite labelToUpdate = component as UISprite;
-                UIText text = component as UIText;
-                if (labelToUpdate != null)
+                UIWidget widget = base.GetComponent<UIWidget>();
+                UISprite sprite = widget as UISprite;
+                UIText text = widget as UIText;
+                if (sprite != null)
                 {
-                    UIButton button = NGUITools.FindInParents<UIButton>(labelToUpdate.gameObject);
+                    UIButton button = NGUITools.FindInParents<UIButton>(sprite.gameObject);
                     // Only a button whose tween target is this sprite gets its normal sprite
                     // swapped, so hover and release restore the localized name.
-                    if ((button != null) && (button.tweenTarget == labelToUpdate.gameObject))
+                    if ((button != null) && (button.tweenTarget == sprite.gameObject))
                     {
                         button.normalSprite = value;
                     }
-                    labelToUpdate.spriteName = value;
+                    sprite.spriteName = value;
                     // Resizes the sprite to the new sprite's native pixel size.
-                    labelToUpdate.MakePixelPerfect();
+                    sprite.MakePixelPerfect();
                 }
                 else if (text != null)
                 {
