@@ -60,7 +60,7 @@ namespace Assets.Core.Model.Gameplay.Common
 
             // Shown when the consumption percent is non-zero, or always for type 107 even if its
             // value is zero. The value is rounded to a whole percent, so 12.6 shows as "- 13%".
-            if (Math.Abs(levelInfo.ConsumptionBonusPercent) > double.Epsilon || type.Id == 107)
+            if (Math.Abs(levelInfo.ConsumptionBonusPercent) > double.Epsilon || type.Id == BuildingTypeId.BuildingIdFinancialCorporation)
             {
                 return new BuildingBonus
                 {
@@ -76,7 +76,7 @@ namespace Assets.Core.Model.Gameplay.Common
             // Type 100 always takes this branch; if BuildingAcceleration is null for it, the value
             // formats as just the sign and "%". The sign depends on the language: English shows
             // "-" (time reduced), others "+".
-            if (levelInfo.BuildingAcceleration.HasValue || type.Id == 100)
+            if (levelInfo.BuildingAcceleration.HasValue || type.Id == BuildingTypeId.BuildingIdSenate)
             {
                 return new BuildingBonus
                 {
@@ -186,7 +186,7 @@ namespace Assets.Core.Model.Gameplay.Common
 
             // Type 138 always takes this branch; a null radius then formats as just the unit
             // label.
-            if (levelInfo.MineRadarRadius.HasValue || type.Id == 138)
+            if (levelInfo.MineRadarRadius.HasValue || type.Id == BuildingTypeId.BuildingIdIndustrialRadar)
             {
                 var buildingBonus = new BuildingBonus
                 {
@@ -438,7 +438,7 @@ namespace Assets.Core.Model.Gameplay.Common
             var miningAccelerationBonus = levelInfo.MiningAcceleration;
             string troopsSpeedValue;
 
-            if (Math.Abs(levelInfo.ConsumptionBonusPercent) > double.Epsilon || type.Id == 107)
+            if (Math.Abs(levelInfo.ConsumptionBonusPercent) > double.Epsilon || type.Id == BuildingTypeId.BuildingIdFinancialCorporation)
             {
                 bonuses.Add(new BuildingBonus
                 {
@@ -451,7 +451,7 @@ namespace Assets.Core.Model.Gameplay.Common
                 });
             }
 
-            if (levelInfo.BuildingAcceleration.HasValue || type.Id == 100)
+            if (levelInfo.BuildingAcceleration.HasValue || type.Id == BuildingTypeId.BuildingIdSenate)
             {
                 bonuses.Add(new BuildingBonus
                 {
@@ -551,7 +551,7 @@ namespace Assets.Core.Model.Gameplay.Common
                 });
             }
 
-            if (levelInfo.MineRadarRadius.HasValue || type.Id == 138)
+            if (levelInfo.MineRadarRadius.HasValue || type.Id == BuildingTypeId.BuildingIdIndustrialRadar)
             {
                 bonuses.Add(new BuildingBonus
                 {
