@@ -83,15 +83,15 @@ namespace Assets.Core.Model.Gameplay.Quests
                     ClientStates.Add(state);
                 if (state.TimeDeadline != null)
                     StatesWithDeadline.Add(state);
-                if (state.PrototypeId == 215000)
+                if (state.PrototypeId == FluentQuestId.CreateBraredexId)
                     BraredexIdState = state;
                 // The Facebook quest is cached only when Facebook can be used, so
                 // TryCompleteFacebookIdQuest stays idle otherwise.
-                if (state.PrototypeId == 215001 && AppModel.Social.Facebook.CanUse)
+                if (state.PrototypeId == FluentQuestId.CreateFacebookId && AppModel.Social.Facebook.CanUse)
                     FacebookIdState = state;
-                if (state.PrototypeId == 80394)
+                if (state.PrototypeId == FeatureQuestId.EnterWebVersionPrototypeId)
                     EnterWebVersionState = state;
-                if(state.PrototypeId == 70759)
+                if(state.PrototypeId == FeatureQuestId.BindAccount)
                     BindAccountState = state;
                 // Only raid story states with a completion naming both a story and a step are
                 // kept. If several match, the last one wins.
@@ -158,10 +158,10 @@ namespace Assets.Core.Model.Gameplay.Quests
             // These prototypes are removed only when Facebook cannot be used.
             if (!AppModel.Social.Facebook.CanUse)
             {
-                if (state.PrototypeId == 215001 ||
-                    state.PrototypeId == 70756 ||
-                    state.PrototypeId == 70759 ||
-                    state.PrototypeId == 70502)
+                if (state.PrototypeId == FluentQuestId.CreateFacebookId ||
+                    state.PrototypeId == FeatureQuestId.ViralityAchievement ||
+                    state.PrototypeId == FeatureQuestId.BindAccount ||
+                    state.PrototypeId == FeatureQuestId.FbInviteFriendPrototypeId)
                     return true;
             }
             return false;
