@@ -7,6 +7,7 @@ using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Quests.Completions;
 using Assets.Core.Model.Gameplay.Quests.Data;
 using Assets.Core.Model.Gameplay.Static;
@@ -1046,7 +1047,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 				}
 				QuestCompletion completion = GetCompletion(state, (QuestCompletion c) => c.ByBuilding != null);
 				// Building quests for SotId 138 at level 3 or higher are never recommended.
-				if (completion != null && completion.ByBuilding.SotId == 138 && completion.ByBuilding.Level >= 3)
+				if (completion != null && completion.ByBuilding.SotId == BuildingTypeId.BuildingIdIndustrialRadar && completion.ByBuilding.Level >= 3)
 				{
 					continue;
 				}
