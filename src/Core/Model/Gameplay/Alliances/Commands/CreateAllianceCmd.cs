@@ -4,6 +4,7 @@ using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Alliances.Notes;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.Model.Network.GameServer;
 using Json;
@@ -44,7 +45,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Commands
 			if (user.Experience.Level < StaticData.Current.AllianceData.MinimumOwnerLevel)
 				throw new ClientLogicException(ErrorCode.Generic_InsufficientUserLevel, "Insufficient user level to create alliance");
 
-			if (!user.Sector.HasActiveBuilding(101, 1, 1))
+			if (!user.Sector.HasActiveBuilding(BuildingTypeId.BuildingIdConsulate, 1, 1))
 				throw new ClientLogicException(ErrorCode.Generic_ObjectNotFound, "User should have consulate to create alliance");
 
 			if (user.Alliance.UserAllianceId != null)

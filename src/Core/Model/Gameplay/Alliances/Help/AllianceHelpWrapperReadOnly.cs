@@ -9,6 +9,7 @@ using Assets.Core.Model.Gameplay.Alliances.Help;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Normalization;
 using Assets.Core.Model.Gameplay.Static;
@@ -316,7 +317,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help
         {
             // This assumes the building exists. LevelInfos is zero-based, so level 1 reads index
             // 0.
-            var consulate = User.Sector.GetBuildingByType(101, 0);
+            var consulate = User.Sector.GetBuildingByType(BuildingTypeId.BuildingIdConsulate, 0);
             var levelInfo = consulate.Type.BuildingInfo.LevelInfos[consulate.Level - 1];
 
             // The comparison is strict. Example: with an activation level of 10, a player at level

@@ -3,6 +3,7 @@ using Assets.Core.Model.Common.Collections;
 using Assets.Core.Model.Common.Errors;
 using Assets.Core.Model.Gameplay.Alliances.Help.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Static;
 
 namespace Assets.Core.Model.Gameplay.Alliances.Help.Commands
@@ -85,7 +86,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Help.Commands
 				throw new ClientLogicException(ErrorCode.AllianceHelp_BuildingIsNotUnderConstruction, "Building is not under construction");
 
 			// проверка что у игрока есть консулат
-			_consulate = user.Sector.GetBuildingByType(101);
+			_consulate = user.Sector.GetBuildingByType(BuildingTypeId.BuildingIdConsulate);
 			if (_consulate == null || _consulate.Level == 0)
 				throw new ClientLogicException(ErrorCode.AllianceHelp_ConsulateIsRequiredToCreateRequest, "It's impossible to add request without a consulate");
 
