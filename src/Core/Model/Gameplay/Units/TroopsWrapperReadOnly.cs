@@ -870,7 +870,7 @@ namespace Assets.Core.Model.Gameplay.Units
         private BuildingLevelInfo GetHospitalLevelInfo()
         {
           // Only the highest-level building of type 152 is read.
-          var hospital = this.User.Sector.GetBuildingWithMaxLevel(152);
+          var hospital = this.User.Sector.GetBuildingWithMaxLevel(BuildingTypeId.BuildingIdHospital);
           if (hospital == null)
           {
               return null;
