@@ -228,10 +228,10 @@ namespace Assets.Core.Model.Gameplay.Technologies
                 return 0;
             if (note.MineInfo.ResourceTypeId == null)
                 return 0;
-            var dynamicMineMiningType = StaticData.GetObjectType(1101);
+            var dynamicMineMiningType = StaticData.GetObjectType((int)TechnologyTypeId.TechIdDynamicMinesMiningSpeed);
             // Reads the researched list directly, so unlike the indexer a purchase in progress is
             // not counted.
-            var technology = Data.ReasearchedTechnologies.FirstOrDefault(t => t.TypeId == 1101);
+            var technology = Data.ReasearchedTechnologies.FirstOrDefault(t => t.TypeId == (int)TechnologyTypeId.TechIdDynamicMinesMiningSpeed);
             if (technology == null || technology.Level == 0)
                 return 0;
             var technologyLevelInfo = dynamicMineMiningType.TechnologyInfo.GetLevelInfo(technology.Level);
@@ -244,7 +244,7 @@ namespace Assets.Core.Model.Gameplay.Technologies
         /// </summary>
         public TimeSpan GetHospitalHealingQueueLimit()
         {
-            var hospitalTechnology = Data.ReasearchedTechnologies.FirstOrDefault(t => t.TypeId == 1216);
+            var hospitalTechnology = Data.ReasearchedTechnologies.FirstOrDefault(t => t.TypeId == (int)TechnologyTypeId.TechIdHospitalHealingLimitQueue);
             if (hospitalTechnology == null)
                 return TimeSpan.FromHours(StaticData.Current.ResurrectionData.HospitalHealingQueueHours);
             var technologyType = hospitalTechnology.Type.TechnologyInfo;
