@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Core.Model.Common.Localization;
+using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Common.SceneObjects;
 using Assets.Core.Model.Gameplay.Static;
@@ -143,8 +144,8 @@ namespace Assets.Core.Model.Common.Errors.Handlers
 		    using (var userObj = AppModel.ReadUser())
 		    {
 			    count = limitSelector(userObj.Technologies.GetMovingUnitCountLimit());
-				var sceneObject = userObj.Technologies[1098];
-				var scType = StaticData.GetObjectType(1098);
+				var sceneObject = userObj.Technologies[(int)TechnologyTypeId.NumberOfArmies];
+				var scType = StaticData.GetObjectType((int)TechnologyTypeId.NumberOfArmies);
 				if (sceneObject.Level >= scType.SaleableInfo.LevelsCount) // if max level then display different message
 				{
 					message.MainMessage = Localizer.Instance.Localize(ifMaxLevelKey);
