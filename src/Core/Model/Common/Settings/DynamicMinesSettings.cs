@@ -39,8 +39,7 @@ namespace Assets.Core.Model.Common.Settings
 			}
 
 			// Returns the result of Clone, not the held field itself.
-			var result = _dynamicMinesResourcesCoeffs.Clone();
-			return result;
+			return _dynamicMinesResourcesCoeffs.Clone();
 		}
 
 		public int GetOccupiedMinesLimit()

@@ -35,8 +35,7 @@ namespace Assets.Core.Model.Gameplay.Map
 
         public bool Equals(MapPosStructFloat other)
         {
-            bool result = Math.Abs(X - other.X) < 0.000001 && Math.Abs(Y - other.Y) < 0.000001;
-            return result;
+            return Math.Abs(X - other.X) < 0.000001 && Math.Abs(Y - other.Y) < 0.000001;
         }
 
         public override string ToString()

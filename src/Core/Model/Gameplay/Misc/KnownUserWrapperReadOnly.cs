@@ -134,9 +134,7 @@ namespace Assets.Core.Model.Gameplay.Misc
 
 			// Only types listed in _enabledTypes survive. Removed is not listed, so removed
 			// favourites never show.
-			var result = ordered.Where(u => IsTypeEnabled(u.TypeId)).ToList();
-
-			return result;
+			return ordered.Where(u => IsTypeEnabled(u.TypeId)).ToList();
 		}
 
 		/// <summary>

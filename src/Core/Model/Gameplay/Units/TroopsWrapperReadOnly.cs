@@ -997,14 +997,12 @@ namespace Assets.Core.Model.Gameplay.Units
         public double GetTroopsPower(Troops troops, TroopsKindId kindId, bool withBonuses)
         {
             // Null troops give 0 power.
-            var result = troops == null ? 0 : this.GetTroopsPower(troops.CountByType, kindId, withBonuses);
-            return result;
+            return troops == null ? 0 : this.GetTroopsPower(troops.CountByType, kindId, withBonuses);
         }
 
         public double GetTroopsPower(Troops troops, bool withBonuses)
         {
-            var result = troops == null ? 0 : this.GetTroopsPower(troops.CountByType, withBonuses);
-            return result;
+            return troops == null ? 0 : this.GetTroopsPower(troops.CountByType, withBonuses);
         }
 
         public double GetTroopsPower(Dictionary<int, long> troops, bool withBonuses)
