@@ -62,24 +62,24 @@ namespace Assets.Core.Dependencies.Utility
             
             float distance = Vector3.Dot(a_b, t_d);
             float d = Vector3.Distance(a, b);
-            Vector3 retur;
+            Vector3 result;
 
             if (distance <= 0)
             {
-                retur = a;
+                result = a;
             }
             else if (distance >= d)
             {
-                retur = b;
+                result = b;
             }
             else
             {
                 Vector3 a_b_d = a_b*distance;
                 Vector3 newVector = a + a_b_d;
-                retur = newVector;
+                result = newVector;
             }
 
-            return retur;
+            return result;
         }
 
         /// <summary>
