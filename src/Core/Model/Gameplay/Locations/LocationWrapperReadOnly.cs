@@ -654,9 +654,9 @@ namespace Assets.Core.Model.Gameplay.Locations
                : (TimeSpan?)null).Value;
             // Fraction elapsed, for example start 10:00, finish 12:00 and time 11:30 give 0.75.
             // Before the start the value is clamped to 0.
-            var taknProgress = resolved.TotalSeconds / taken.TotalSeconds;
+            var progress = resolved.TotalSeconds / taken.TotalSeconds;
 
-            return taknProgress > 0 ? taknProgress : 0;
+            return progress > 0 ? progress : 0;
         }
 
         public TimeSpan GetTowerUpgradeLeftTime(Location tower)
@@ -716,10 +716,10 @@ namespace Assets.Core.Model.Gameplay.Locations
             var resolved = (fort.StartUpgradeTime != null
                ? (GameData.NormalizationTime - fort.StartUpgradeTime.Value)
                : (TimeSpan?)null).Value;
-            var taknProgress = resolved.TotalSeconds / taken.TotalSeconds;
+            var progress = resolved.TotalSeconds / taken.TotalSeconds;
 
             // Any result outside (0, 1] comes back as 0.
-            return taknProgress > 0 && taknProgress <= MaxProgress ? taknProgress : 0;
+            return progress > 0 && progress <= MaxProgress ? progress : 0;
         }
 
         public TimeSpan GetFortificationUpgradeLeftTime(Location loc, TowerFortificationTypeId fortificationTypeId)

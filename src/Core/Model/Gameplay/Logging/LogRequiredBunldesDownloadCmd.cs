@@ -32,13 +32,13 @@ namespace Assets.Core.Model.Gameplay.Logging
 		/// </summary>
 		private string GetAdvertiserId()
 			{
-				string settedId = null;
-				settedId = DeviceManager.RequestGoogleAdvertisingId();
-				if (settedId != null)
+				string advertisingId = null;
+				advertisingId = DeviceManager.RequestGoogleAdvertisingId();
+				if (advertisingId != null)
 				{
-					settedId = settedId.ToUpper();
+					advertisingId = advertisingId.ToUpper();
 				}
-				return settedId;
+				return advertisingId;
 			}
 
 		public class Input
