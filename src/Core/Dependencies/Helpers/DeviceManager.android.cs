@@ -322,7 +322,7 @@ namespace Assets.Core.Dependencies.Helpers
             }
         }
 
-        private static Dictionary<string, int> _devsToNames;
+        private static Dictionary<string, int> _deviceModelIndexes;
 
         private static string GetFriendlyIosName(string name)
         {
@@ -393,9 +393,9 @@ namespace Assets.Core.Dependencies.Helpers
                 case "iPod7,1":
                 case "Watch1,1":
                 case "Watch1,2":
-                    if (_devsToNames == null)
+                    if (_deviceModelIndexes == null)
                     {
-                        _devsToNames = new Dictionary<string, int>()
+                        _deviceModelIndexes = new Dictionary<string, int>()
                         {
                             {"AppleTV2,1", 0},
                             {"AppleTV3,1", 1},
@@ -460,10 +460,10 @@ namespace Assets.Core.Dependencies.Helpers
                         };
                     }
 
-                    int val;
-                    if (_devsToNames.TryGetValue(name, out val))
+                    int modelIndex;
+                    if (_deviceModelIndexes.TryGetValue(name, out modelIndex))
                     {
-                        switch (val)
+                        switch (modelIndex)
                         {
                             case 0:
                                 return "Apple TV 2G";
