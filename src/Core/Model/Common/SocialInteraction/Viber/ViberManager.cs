@@ -189,7 +189,7 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber
 
                 var cmd = new GetViberProfileCmd(token);
                 cmd
-                    .IfOk(delegate(BaseViberCmd<ViberRequest<GetViberProfileCmd.Input>, ViberResponse<GetViberProfileCmd.Output>> cmd2)
+                    .IfOk(delegate(BaseViberCmd<ViberRequest<GetViberProfileCmd.Input>, ViberResponse<GetViberProfileCmd.Output>> profileCmd)
                     {
                         // The token is persisted only after the profile request succeeds.
                         SaveUser();
@@ -200,8 +200,8 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber
                             return;
                         }
 
-                        var c = new GetViberUsersCmd();
-                        c
+                        var usersCmd = new GetViberUsersCmd();
+                        usersCmd
                             .IfOk(() =>
                             {
                                 LoginCallback(true);
@@ -214,7 +214,7 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber
                             })
                             .Execute();
                     })
-                    .IfError(delegate(BaseViberCmd<ViberRequest<GetViberProfileCmd.Input>, ViberResponse<GetViberProfileCmd.Output>> cmd2)
+                    .IfError(delegate(BaseViberCmd<ViberRequest<GetViberProfileCmd.Input>, ViberResponse<GetViberProfileCmd.Output>> profileCmd)
                     {
                         LoginCallback(false, Localizer.Instance.Localize("viber-error-loginError"));
                     })
@@ -259,7 +259,7 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber
 
             var cmd = new GetViberUsersCmd();
             cmd
-                .IfOk(cmd2 =>
+                .IfOk(usersCmd =>
                 {
                     ProcessInvites();
                 })
@@ -344,15 +344,15 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber
 
             var cmd = new GetViberProfileCmd(tocken);
             cmd
-                .IfOk(delegate(BaseViberCmd<ViberRequest<GetViberProfileCmd.Input>, ViberResponse<GetViberProfileCmd.Output>> cmd2)
+                .IfOk(delegate(BaseViberCmd<ViberRequest<GetViberProfileCmd.Input>, ViberResponse<GetViberProfileCmd.Output>> profileCmd)
                 {
                     // The token is taken from the request that just succeeded, which is the stored
                     // token.
-                    AcessToken = cmd2.Request.Dto.Token;
+                    AcessToken = profileCmd.Request.Dto.Token;
 
                     OnInitCallback(callback, true);
                 })
-                .IfError(delegate(BaseViberCmd<ViberRequest<GetViberProfileCmd.Input>, ViberResponse<GetViberProfileCmd.Output>> cmd2)
+                .IfError(delegate(BaseViberCmd<ViberRequest<GetViberProfileCmd.Input>, ViberResponse<GetViberProfileCmd.Output>> profileCmd)
                 {
                     OnInitCallback(callback, false);
                 })
