@@ -753,7 +753,7 @@ namespace Assets.Core.Model.Gameplay.Locations
                 throw new ArgumentNullException("loc");
             }
 
-            var fortification = towerData.FortificationData.Fortifications.FirstOrDefault(fortification1 => fortification1.TypeId == fortificationTypeId);
+            var fortification = towerData.FortificationData.Fortifications.FirstOrDefault(f => f.TypeId == fortificationTypeId);
             var staticData = StaticData.Current.TowerData;
             var sendingsCount = AppModel.Settings.Features.Towers.FortificationUpdateSendingsCount;
             var currentFortLevel = fortification == null ? 0 : fortification.Level;

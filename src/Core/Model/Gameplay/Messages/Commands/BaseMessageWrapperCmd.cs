@@ -35,7 +35,7 @@ namespace Assets.Core.Model.Gameplay.Messages.Commands
             var cmd = CreateCommand();
 
             cmd.SwitchNotifierToSyncMode()
-               .IfOk(cmd1 =>
+               .IfOk(innerCmd =>
                      {
                          // When a notes load starts, finishing waits for OnFinished.
                          if (TryGetNotes())
@@ -43,7 +43,7 @@ namespace Assets.Core.Model.Gameplay.Messages.Commands
 
                          OnOk();
                      })
-               .IfError(cmd1 => OnError(cmd1.Response.FaultDto))
+               .IfError(innerCmd => OnError(innerCmd.Response.FaultDto))
                .Execute();
         }
 

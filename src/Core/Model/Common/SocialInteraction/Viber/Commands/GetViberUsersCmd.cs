@@ -31,9 +31,9 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber.Commands
 			Notifier.OnRequestStart();
 
 			var cmd = new RealViberUsersCmd();
-			cmd.IfOk((cmd1) =>
+			cmd.IfOk((contactsCmd) =>
 			{
-				var resultDictionary = cmd1.Response.Dto.Contacts;
+				var resultDictionary = contactsCmd.Response.Dto.Contacts;
 				foreach (var item in resultDictionary)
 				{
 					_notes.Add(new ViberNote(item.Key, item.Value));
@@ -51,10 +51,10 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber.Commands
 					LoadMapping(ids);
 				}
 
-			}).IfError((cmd2) =>
+			}).IfError((contactsCmd) =>
 			{
 				// Viber errors carry no FaultDto, so one is built from the status.
-				var faultDto = new FaultDto { Message = string.Format("Viber Error: {0}", cmd2.Response.Dto.Status) };
+				var faultDto = new FaultDto { Message = string.Format("Viber Error: {0}", contactsCmd.Response.Dto.Status) };
 				OnError(faultDto);
 			}
 			);
@@ -65,9 +65,9 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber.Commands
 		private void LoadMapping(string[] viberIds)
 		{
 			var cmd = new RealMappingCmd(viberIds);
-			cmd.IfOk((cmd1) =>
+			cmd.IfOk((mappingCmd) =>
 			{
-				var resp = (RealMappingCmd)cmd1;
+				var resp = (RealMappingCmd)mappingCmd;
 				Dictionary<string, List<ClusterUserId>> result = resp.Response.Dto.ViberIdToSocialIds;
 				// A null mapping counts as no matches, and the contacts are still saved.
 				if (result == null)
@@ -97,9 +97,9 @@ namespace Assets.Core.Model.Common.SocialInteraction.Viber.Commands
 				}
 
 				OnOk();
-			}).IfError(cmd1 =>
+			}).IfError(mappingCmd =>
 			{
-				OnError(cmd1.Response.FaultDto);
+				OnError(mappingCmd.Response.FaultDto);
 			});
 			cmd.Execute();
 		}
