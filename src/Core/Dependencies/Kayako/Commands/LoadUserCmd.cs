@@ -40,7 +40,7 @@ namespace Assets.Core.Dependencies.Kayako.Commands
                 Guid = guid,
                 UserId = userId,
                 Token = (device == null) ? null : device.PushNotificationsToken,
-                DeviceType = (deviceOsType == DeviceOSId.None) ? (int?)null : (int?)deviceOsType,
+                DeviceType = (deviceOsType == DeviceOSId.None) ? null : (int?)deviceOsType,
                 Nickname = nickName,
                 AppId = appId,
                 Language = lang

@@ -52,7 +52,7 @@ namespace Assets.Core.Model.Gameplay.Map
         /// </summary>
         public DateTime? LastTeleportationTime
         {
-            get { return GameData.MapData == null ? (DateTime?)null : GameData.MapData.LastTeleportationTime; }
+            get { return GameData.MapData == null ? null : GameData.MapData.LastTeleportationTime; }
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Assets.Core.Model.Gameplay.Map
         /// </summary>
         public DateTime? LastRandomTeleportationTime
         {
-            get { return GameData.MapData == null ? (DateTime?)null : GameData.MapData.LastRandomTeleportationTime; }
+            get { return GameData.MapData == null ? null : GameData.MapData.LastRandomTeleportationTime; }
         }
 
         public TimeSpan? TimeToNextDirectTeleportation

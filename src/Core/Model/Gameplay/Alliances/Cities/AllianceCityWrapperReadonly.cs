@@ -81,7 +81,7 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities {
     public DateTime? TimeCreated => HasAllianceCity ? AllianceCity.GameData.AllianceCityData.TimeCreated : (DateTime?)null;
     public DateTime? LastTeleportationTime => HasAllianceCity
         ? AllianceCity.GameData.AllianceCityData.LastTeleportationTime
-        : (DateTime?)null;
+        : null;
 
     public List<Unit> GetUnits() {
       return !HasAllianceCity
@@ -151,16 +151,16 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities {
 
     public DateTime? UpgradeStartTime => HasAllianceCity
         ? AllianceCity.GameData.AllianceCityData.UpgradeStartTime
-        : (DateTime?)null;
+        : null;
 
     public DateTime? UpgradeFinishTime =>
         HasAllianceCity
             ? AllianceCity.GameData.AllianceCityData.UpgradeFinishTime
-            : (DateTime?)null;
+            : null;
 
     public DateTime? LastDowngradeTime => HasAllianceCity
         ? AllianceCity.GameData.AllianceCityData.LastDowngradeTime
-        : (DateTime?)null;
+        : null;
 
     /// <summary>
     /// A copy is returned so callers cannot alter the stored downgrade counts.

@@ -75,7 +75,7 @@ namespace Assets.Core.Model.Gameplay.Quests.Data
             {
                 return TimeDeadline.HasValue
                     ? TimeDeadline - TimeSpan.FromMinutes(AppModel.Settings.Features.AggressivePacks.AdditionalPaymentMinutes)
-                    : (DateTime?)null;
+                    : null;
             }
         }
 

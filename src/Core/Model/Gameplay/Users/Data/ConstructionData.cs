@@ -798,7 +798,7 @@ namespace Assets.Core.Model.Gameplay.Users.Data
 				c.ConstructionInfo = new ConstructionObjInfo();
 			c.ConstructionInfo.ConstructionStartTime = startTime;
 			c.ConstructionInfo.ConstructionFinishTime = !instantly 
-				? (DateTime?)GetConstructionFinishedTime(c, buildingsCount) 
+				? GetConstructionFinishedTime(c, buildingsCount) 
 				: startTime;
 		}
 
