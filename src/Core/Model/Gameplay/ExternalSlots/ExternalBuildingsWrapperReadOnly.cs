@@ -344,7 +344,7 @@ namespace Assets.Core.Model.Gameplay.ExternalSlots
             if (!settings.BuildingsEnabled || !this.HasData) {
                 return 0d;
             }
-            var commandCenter = this.Sector.GetBuildingByType((int)SceneObjectTypeId.CommandCenter);
+            var commandCenter = this.Sector.GetBuildingByType(SceneObjectTypeId.CommandCenter);
             // The cap table is indexed from zero by command-center level, so level 3 reads entry
             // 2. A level of zero, or one above the table length, throws here.
             return settings.BuildingsSettings.MaxScrewsByCommandCenterLevel[commandCenter.Level - 1];

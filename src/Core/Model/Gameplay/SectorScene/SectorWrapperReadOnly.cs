@@ -133,7 +133,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene {
 
 		public int GetRadarLevel()
 		{
-			var radar = GetBuildingsByType((int) SceneObjectTypeId.RADAR).FirstOrDefault();
+			var radar = GetBuildingsByType(SceneObjectTypeId.RADAR).FirstOrDefault();
 			return radar == null ? 0 : radar.Level;
 		}
 
@@ -227,7 +227,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene {
 				return false;
 			}
 
-			SceneObject bunker = GetBuildingByType((int) SceneObjectTypeId.BUNKER);
+			SceneObject bunker = GetBuildingByType(SceneObjectTypeId.BUNKER);
 			if (bunker == null) {
 				return false;
 			}
@@ -242,7 +242,7 @@ namespace Assets.Core.Model.Gameplay.SectorScene {
 				return false;
 			}
 
-			SceneObject bunker = GetBuildingByType((int) SceneObjectTypeId.BUNKER);
+			SceneObject bunker = GetBuildingByType(SceneObjectTypeId.BUNKER);
 			// Returns false when there is no bunker or it is already at MaxLevel.
 			return bunker == null ? false : bunker.Level < bunker.MaxLevel;
 		}
