@@ -87,11 +87,11 @@ namespace Assets.Core.Model.Gameplay.Login
         private static DeviceAuthState Migrate()
         {
             int? clusterId = null;
-            if ((int) BuildSettings.ApplicationId == 36)
+            if (BuildSettings.ApplicationId == 36)
             {
                 clusterId = 2000;
             }
-            if ((int) BuildSettings.ApplicationId == 24)
+            if (BuildSettings.ApplicationId == 24)
             {
                 clusterId = 2100;
             }
