@@ -259,7 +259,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 			// a value holding both platforms hides the quest everywhere.
 			QuestPlatformId questPlatformId = ((AppModel.Settings.Device.DeviceType != DeviceOSId.iOs) ? QuestPlatformId.Android : QuestPlatformId.IOS);
 			QuestPlatformId? hideOnClient = quest.HideOnClient;
-			if ((hideOnClient & questPlatformId).GetValueOrDefault() > (QuestPlatformId)0)
+			if ((hideOnClient & questPlatformId).GetValueOrDefault() > 0)
 			{
 				return false;
 			}

@@ -190,7 +190,7 @@ namespace Assets.Core.Model.Gameplay.Troops
         /// any member of the family. A red variant has its own entries only when redType is above
         /// 0.
         /// </summary>
-        private static void Add(TroopsTypeId regularType, TroopsTypeId goldType, TroopsTypeId mutantType, TroopsTypeId redType = (TroopsTypeId)0)
+        private static void Add(TroopsTypeId regularType, TroopsTypeId goldType, TroopsTypeId mutantType, TroopsTypeId redType = 0)
         {
             bool hasMutant = mutantType > 0;
             bool hasRed = redType > 0;
