@@ -143,7 +143,7 @@ namespace Assets.Core.Model.Common.Collections {
         }
 
         public IEnumerator<TValue> GetEnumerator() {
-            return (IEnumerator<TValue>) _values.GetEnumerator();
+            return _values.GetEnumerator();
         }
 
         public ReadOnlyCollection<TValue> AsReadOnly() {

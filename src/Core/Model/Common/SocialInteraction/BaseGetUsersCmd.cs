@@ -38,7 +38,7 @@ namespace Assets.Core.Model.Common.SocialInteraction
                 IfOk(cmd =>
                      {
                          UserGetNotesCmd userGetNotesCmd = (UserGetNotesCmd)cmd;
-                         UserGetNotesCmd.Output dto = (UserGetNotesCmd.Output)userGetNotesCmd.Response.Dto;
+                         UserGetNotesCmd.Output dto = userGetNotesCmd.Response.Dto;
                          // A null response skips the alliance step. When alliance notes are
                          // requested, that request owns the completion, so OnOk must not run here
                          // too.

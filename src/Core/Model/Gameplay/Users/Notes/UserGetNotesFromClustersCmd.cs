@@ -88,7 +88,7 @@ namespace Assets.Core.Model.Gameplay.Users.Notes
 					{
 						// The last command to finish completes the whole wrapper. FinishCommand
 						// runs outside the lock.
-						_commands.Remove((IHttpCmd)cmd);
+						_commands.Remove(cmd);
 						if (_commands.Count > 0)
 						{
 							return;
