@@ -80,7 +80,7 @@ namespace Assets.Core.Model.Common.Advertising {
 		/// again. Every other Once flag survives logout.
 		/// </summary>
 		public void Logout() {
-			var localSettings = AppModel.Settings.Local as LocalSettings;
+			var localSettings = AppModel.Settings.Local;
 
 			var key = string.Format("{0}{1}", EventKeyPrefix, _eventDescriptions[(int)EAdvertisingEvent.FirstLoginFromAccount].Name);
 			if(localSettings.IsExist(key)) {
