@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Gameplay.Static;
+using Assets.Core.Model.Gameplay.Troops;
 
 namespace Assets.Core.Model.Gameplay.Normalization
 {
@@ -129,7 +130,7 @@ namespace Assets.Core.Model.Gameplay.Normalization
         {
             // Type id 33 never starves. Types with a lower DiePriority are removed first.
             var types = user.Troops.Get().CountByType.Keys
-                            .Where(sotId => sotId != 33)
+                            .Where(sotId => sotId != (int)TroopsTypeId.CyborgUnit1)
                             .Select(StaticData.GetObjectType)
                             .OrderBy(sot => sot.TroopsInfo.DiePriority)
                             .ToList();
