@@ -132,18 +132,18 @@ namespace Assets.Core.Model.Gameplay.Quests
 
 		public QuestState GetStateByQuestId(int id)
 		{
-			QuestState value;
-			QuestData.OpenedStateById.TryGetValue(id, out value);
-			return value;
+			QuestState state;
+			QuestData.OpenedStateById.TryGetValue(id, out state);
+			return state;
 		}
 
 		public Quest GetByPrototype(int prototypeId)
 		{
-			foreach (Quest value in Quests.Values)
+			foreach (Quest quest in Quests.Values)
 			{
-				if (value.PrototypeId == prototypeId)
+				if (quest.PrototypeId == prototypeId)
 				{
-					return value;
+					return quest;
 				}
 			}
 			return null;
@@ -177,8 +177,9 @@ namespace Assets.Core.Model.Gameplay.Quests
 
 		private Quest GetQuestById(int questId)
 		{
-			Quests.TryGetValue(questId, out var value);
-			return value;
+			Quests.TryGetValue(questId, out var quest);
+			return quest;
+
 		}
 
 		/// <summary>
