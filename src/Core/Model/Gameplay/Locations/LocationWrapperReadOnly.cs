@@ -582,9 +582,9 @@ namespace Assets.Core.Model.Gameplay.Locations
                 }
 
                 var levelInfo = StaticData.Current.TowerData.GetFortificationLevelInfo(towerFortification.TypeId, towerFortification.Level);
-                // A troop group missing from the table leaves value at 0, so it adds nothing.
-                levelInfo.DefenceTroopsBonusByGroupId.TryGetValue(troopsGroupId, out var value);
-                bonus += value;
+                // A troop group missing from the table leaves groupBonus at 0, so it adds nothing.
+                levelInfo.DefenceTroopsBonusByGroupId.TryGetValue(troopsGroupId, out var groupBonus);
+                bonus += groupBonus;
             }
             return bonus;
         }
