@@ -348,7 +348,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 
 		public List<QuestState> GetGiftStates()
 		{
-			List<QuestState> list = new List<QuestState>();
+			List<QuestState> giftStates = new List<QuestState>();
 			foreach (QuestState openedState in OpenedStates)
 			{
 				int questId = openedState.QuestId;
@@ -361,10 +361,10 @@ namespace Assets.Core.Model.Gameplay.Quests
 				// deadline is never listed.
 				if (quest.CategoryId == QuestCategoryId.GlobalEventGift && timeLeft.HasValue && timeLeft.Value.TotalSeconds > 0.0)
 				{
-					list.Add(openedState);
+					giftStates.Add(openedState);
 				}
 			}
-			return list;
+			return giftStates;
 		}
 
 		public IEnumerable<QuestState> GetCompletedQuests()
@@ -481,23 +481,23 @@ namespace Assets.Core.Model.Gameplay.Quests
 			// other troop types.
 			IEnumerable<QuestState> extraTroopQuests = (from q in quests.Where((QuestState q) => q.Completions[0].ByTroops != null && this[q.QuestId].Weight > 2 && (unitMainQuest == null || q.Completions[0].ByTroops.TroopsTypeId != unitMainQuest.Completions[0].ByTroops.TroopsTypeId))
 				select q).Take(count);
-			List<QuestState> list = new List<QuestState>();
+			List<QuestState> sortedQuests = new List<QuestState>();
 			if (storyQuests != null)
 			{
-				list.AddRange(storyQuests);
+				sortedQuests.AddRange(storyQuests);
 			}
-			Add(list, raidQuest);
-			Add(list, unitMainQuest);
-			list.AddRange(extraTroopQuests);
-			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.SuccessfulAttack)));
-			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.SuccessfulIntelligence)));
-			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.ReinforcementsSent)));
-			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.ArtilleryTroopsTraining)));
-			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.ArmouredTroopsTraining)));
-			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.AerospaceTroopsTraining)));
-			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.InfantryTroopsTraining)));
-			Add(list, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.DefensiveBuildings)));
-			return list;
+			Add(sortedQuests, raidQuest);
+			Add(sortedQuests, unitMainQuest);
+			sortedQuests.AddRange(extraTroopQuests);
+			Add(sortedQuests, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.SuccessfulAttack)));
+			Add(sortedQuests, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.SuccessfulIntelligence)));
+			Add(sortedQuests, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.ReinforcementsSent)));
+			Add(sortedQuests, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.ArtilleryTroopsTraining)));
+			Add(sortedQuests, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.ArmouredTroopsTraining)));
+			Add(sortedQuests, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.AerospaceTroopsTraining)));
+			Add(sortedQuests, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.InfantryTroopsTraining)));
+			Add(sortedQuests, quests.Find((QuestState q) => CheckAchievementType(q, StatsTypeId.DefensiveBuildings)));
+			return sortedQuests;
 		}
 
 		private static void Add(List<QuestState> list, QuestState state)
@@ -770,14 +770,14 @@ namespace Assets.Core.Model.Gameplay.Quests
 
 		public IEnumerable<QuestState> GetDailyQuests()
 		{
-			List<QuestState> list = OpenedStates.Where(delegate(QuestState state)
+			List<QuestState> dailyStates = OpenedStates.Where(delegate(QuestState state)
 			{
 				Quest quest;
 				return Quests.TryGetValue(state.QuestId, out quest) ? (quest.CategoryId == QuestCategoryId.Daily && IsQuestCompatibleWithPlatform(quest)) : false;
 			}).ToList();
 			// List.Sort is not stable. Both first completions must carry Daily data whenever both
 			// lists and first entries are present.
-			list.Sort(delegate(QuestState a, QuestState b)
+			dailyStates.Sort(delegate(QuestState a, QuestState b)
 			{
 				if (a.Completions != null && b.Completions != null && a.Completions[0] != null && b.Completions[0] != null)
 				{
@@ -787,7 +787,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 			});
 			// OrderBy is stable, so the duration order from the sort above survives inside each
 			// group. InProgress comes first, then Completed, then state value zero, then the rest.
-			return from state in list
+			return from state in dailyStates
 				orderby (state.StateId == QuestStateId.InProgress) ? 0 : ((state.StateId == QuestStateId.Completed) ? 1 : ((state.StateId != 0) ? 3 : 2))
 				select state;
 		}
@@ -823,12 +823,12 @@ namespace Assets.Core.Model.Gameplay.Quests
 
 		public List<QuestState> GetFirstDepositStates()
 		{
-			List<QuestState> list = new List<QuestState>();
+			List<QuestState> firstDepositStates = new List<QuestState>();
 			// With HideAggressivePacks on, no first-deposit offers are returned while a Treasure
 			// or GiftDiscount global event exists.
 			if (AppModel.Settings.Features.HideAggressivePacks && (User.GlobalEvents.Treasure != null || User.GlobalEvents.GiftDiscount != null))
 			{
-				return list;
+				return firstDepositStates;
 			}
 			foreach (QuestState openedState in OpenedStates)
 			{
@@ -843,12 +843,12 @@ namespace Assets.Core.Model.Gameplay.Quests
 				Quest quest = this[openedState.QuestId];
 				if (quest != null && quest.CategoryId == QuestCategoryId.FirstDeposit)
 				{
-					list.Add(openedState);
+					firstDepositStates.Add(openedState);
 				}
 			}
 			// Ascending by first-deposit weight. States without a first-deposit completion sort as
 			// weight 0.
-			list.Sort(delegate(QuestState a, QuestState b)
+			firstDepositStates.Sort(delegate(QuestState a, QuestState b)
 			{
 				QuestCompletion completionA = GetCompletion(a, (QuestCompletion c) => c.ByFirstDeposit != null);
 				QuestCompletion completionB = GetCompletion(b, (QuestCompletion c) => c.ByFirstDeposit != null);
@@ -856,7 +856,7 @@ namespace Assets.Core.Model.Gameplay.Quests
 				int weightB = ((completionB != null) ? completionB.ByFirstDeposit.Weight : 0);
 				return weightA.CompareTo(weightB);
 			});
-			return list;
+			return firstDepositStates;
 		}
 
 		/// <summary>
