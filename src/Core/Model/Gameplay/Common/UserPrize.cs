@@ -478,7 +478,6 @@ namespace Assets.Core.Model.Gameplay.Common
 					}
 				}
 				userPrize.BlackMarketItems = scaledItems;
-
 			}
 			if (!EnumerableUtility.IsNullOrEmpty<InventoryItemQuestBonus>(userPrize.InventoryItems))
 			{

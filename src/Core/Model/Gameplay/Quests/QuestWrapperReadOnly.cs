@@ -179,7 +179,6 @@ namespace Assets.Core.Model.Gameplay.Quests
 		{
 			Quests.TryGetValue(questId, out var quest);
 			return quest;
-
 		}
 
 		/// <summary>
@@ -1095,7 +1094,6 @@ namespace Assets.Core.Model.Gameplay.Quests
 				double refreshDelayHours = StaticData.Current.DailyQuestData.RefreshDelayHours;
 				int refreshesNumberPerDay = StaticData.Current.DailyQuestData.RefreshesNumberPerDay;
 				if (refreshedToday && QuestData.DailyData.RefreshesNumber < refreshesNumberPerDay)
-
 				{
 					AppModel.LocalNotifications.ScheduleDailyQuestsRefresh(lastRefreshTime + TimeSpan.FromHours(refreshDelayHours));
 				}

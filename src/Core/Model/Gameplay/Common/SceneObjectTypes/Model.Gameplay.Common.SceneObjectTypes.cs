@@ -967,7 +967,6 @@ namespace Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info
 				}
 			}
 			return info.LevelDictionary[foundLevel];
-
 		}
 	}
 
