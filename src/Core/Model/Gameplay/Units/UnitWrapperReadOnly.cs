@@ -21,6 +21,7 @@ using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.Model.Gameplay.Common.SceneObjectTypes.Info;
 using Assets.Core.Model.Common.Settings;
 using Assets.Core.Model.Gameplay.Alliances;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Data;
 
 namespace Assets.Core.Model.Gameplay.Units
 {
@@ -569,7 +570,7 @@ namespace Assets.Core.Model.Gameplay.Units
 			    return false;
 		    
 		    var serverTime = AppModel.ServerTime.UtcNow;
-			var isCancelingForBugUnitItemOn = AppModel.Settings.Features.CancelUnitEnabled && StaticData.Current.BlackMarketData.GetType(10000) != null;
+			var isCancelingForBugUnitItemOn = AppModel.Settings.Features.CancelUnitEnabled && StaticData.Current.BlackMarketData.GetType((int)BlackMarketItemId.CancelUnit) != null;
 		    var cancelationPeriod = AppModel.Settings.Features.Unit.CancelationPeriod;
 		    // Once the cancellation period has passed, only the cancel-item feature keeps a unit
 		    // cancelable.
