@@ -25,8 +25,8 @@ namespace Assets.Core.Dependencies.Kayako.Commands
         {
             // A negative known date sends null, asking for the content without a date. A null
             // reply is taken as already loaded and leaves the cache and the article untouched.
-            KnowledgebaseArticle tiket = _support.Client.Knoweledgebase.GetArticleContent(_article.Id, _knonwDateTime >= 0 ? _knonwDateTime : (long?) null);
-            if (tiket == null)
+            KnowledgebaseArticle loadedArticle = _support.Client.Knoweledgebase.GetArticleContent(_article.Id, _knonwDateTime >= 0 ? _knonwDateTime : (long?) null);
+            if (loadedArticle == null)
             {
                 Log.Info("Article already loaded");
                 return;
@@ -34,9 +34,9 @@ namespace Assets.Core.Dependencies.Kayako.Commands
 
             // The cache is written first. The passed-in article then takes the new edit time and
             // subject, so its edit time can be sent as the known date next time.
-            AppViewModel.KayakoSupport.Notes.UpdateAndSave(new ArticleNote(tiket));
-            _article.LastEditTime = tiket.LastEditTime;
-            _article.Subject = tiket.Subject;
+            AppViewModel.KayakoSupport.Notes.UpdateAndSave(new ArticleNote(loadedArticle));
+            _article.LastEditTime = loadedArticle.LastEditTime;
+            _article.Subject = loadedArticle.Subject;
         }
     }
 }
