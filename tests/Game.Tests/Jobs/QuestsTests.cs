@@ -132,6 +132,26 @@ namespace Game.Tests.Jobs
         }));
 
         /// <summary>
+        /// A completed quest's reward, claimed from its row and refused by the server, is taken
+        /// back with the troops it gave.
+        /// </summary>
+        [Fact]
+        public void RefusedRewardTakesItsTroopsBack() => Isolated.Run(() => LoggedIn.Run(WithTroopsReward, session =>
+        {
+            var button = LoggedIn.Opened<MilitaryQuestButtonView>(v => true).Context;
+            session.Frames(2);
+            button.OnClick();
+            session.Frames(3);
+            var quests = LoggedIn.Opened<MilitaryQuestsForm>(f => f.IsOpened).Context;
+            session.Server.Rewrite = (method, reply) => method == "CloseQuests" ? GameServer.Reply.Fault("Refused") : reply;
+            quests.QuestsCollection.List.Single(q => q.QuestPrototypeId.Value == 1002).OnClaimReward();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "CloseQuests"));
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Quests.GetStateByQuestId(2) != null; });
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(20, user.Troops.Get().CountByType[1]);
+        }));
+
+        /// <summary>
         /// The story raids are on and the user has the story's first step open.
         /// </summary>
         private static void WithStoryQuest(Network.StandInServer server)
@@ -139,6 +159,14 @@ namespace Game.Tests.Jobs
             server.State.GameData["qd"]["q"].AsArray().Add(JsonNode.Parse(
                 "{\"l\": 30, \"i\": 100001, \"s\": 0, \"a\": \"2026-01-01T00:00:00.000Z\", \"c\": [{\"s\": 0, \"o\": {\"y\": 1, \"p\": 1, \"l\": 1, \"s\": 2}}]}"));
             ShopTests.SignInWith(server, signIn => signIn["z"].AsArray().Add("story_raid_locations_enabled"));
+        }
+
+        /// <summary>
+        /// The completed quest's reward also gives 3 troops of type 1 (the user has 20).
+        /// </summary>
+        private static void WithTroopsReward(Network.StandInServer server)
+        {
+            ShopTests.SignInWith(server, signIn => signIn["q"].AsArray().Single(q => (int)q["l"] == 2)["b"]["t"] = JsonNode.Parse("{\"t\": {\"1\": 3}}"));
         }
     }
 }

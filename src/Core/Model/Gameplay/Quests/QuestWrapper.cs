@@ -436,7 +436,7 @@ namespace Assets.Core.Model.Gameplay.Quests
                 User.Resources.Substract(prize.Resources);
 
             if (prize.Troops != null)
-                User.Troops.AddTroops(prize.Troops, AppModel.Settings.Features.HideTroopsToBunker);
+                User.Troops.RemoveTroops(prize.Troops, AppModel.Settings.Features.HideTroopsToBunker);
 
             if (prize.Experience > 0)
                 User.Experience.RemovePoints(rewardState.LevelUpState, prize.Experience);
