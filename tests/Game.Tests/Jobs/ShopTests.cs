@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Core.Views.Base.Common;
@@ -93,6 +94,25 @@ namespace Game.Tests.Jobs
                 Assert.Equal(50 - popup.ResourceCount.Value, user.Resources.Raw.GoldMoney);
             }
             Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// Experience bought without the gold for it is refused: the gold and the level stay, and
+        /// nothing goes to the server.
+        /// </summary>
+        [Fact]
+        public void ExperienceWithoutTheGoldIsRefused() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            using (var user = AppModel.EditUser())
+                user.Resources.Raw.GoldMoney = 0;
+            new BuyExperienceCmd().Execute();
+            session.Frames(10);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(0, user.Resources.Raw.GoldMoney);
+                Assert.Equal(1, user.Experience.Level);
+            }
+            Assert.DoesNotContain(session.Server.Requests, r => r.Method == "BlackMarket.BuyExperience");
         }));
 
         /// <summary>

@@ -30,6 +30,8 @@ namespace Assets.Core.Model.Gameplay.Shop.BlackMarket.Commands
 			if (isSaleable)
 				_experience = data.SaleableExperienceMaxCount;
 			_price = user.Shop.GetExperiencePrice();
+			if (!user.Resources.IsEnough(_price))
+				throw new ClientLogicException(ErrorCode.Generic_NotEnoughResources, "Not enough resources to buy experience");
 			// A SaleableExperienceMaxLevel of zero or less disables the level cap.
 			if (data.SaleableExperienceMaxLevel > 0 && data.SaleableExperienceMaxLevel <= user.Experience.Level)
 				throw new ClientLogicException(ErrorCode.BlackMarket_SaleableExperienceMaxLevelReached, "Saleable experience max level reached");
