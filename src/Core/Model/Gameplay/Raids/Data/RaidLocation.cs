@@ -80,7 +80,7 @@ namespace Assets.Core.Model.Gameplay.Raids.Data
 
         /// <summary>
         /// unchecked lets the multiply wrap on overflow. Null references contribute 0. StoryInfo
-        /// has no GetHashCode override, so a new object with equal values gives a different hash.
+        /// is hashed by its story and step, so a new object with equal values gives the same hash.
         /// </summary>
         public int CalcHash()
         {
@@ -95,7 +95,7 @@ namespace Assets.Core.Model.Gameplay.Raids.Data
                 result = (result * 397) ^ Closed.GetHashCode();
                 result = (result * 397) ^ TimeAdded.GetHashCode();
                 result = (result * 397) ^ (MapPos != null ? MapPos.GetHashCode() : 0);
-                result = (result * 397) ^ (StoryInfo != null ? StoryInfo.GetHashCode() : 0);
+                result = (result * 397) ^ (StoryInfo != null ? StoryInfo.StoryId * 397 ^ StoryInfo.StepId : 0);
                 return result;
             }
         }

@@ -21,7 +21,7 @@ namespace Assets.Core.Model.Gameplay.Raids.Data
             unchecked
             {
 // ReSharper disable RedundantNameQualifier
-                return UpdatableUtils.CalcHash(StoryInfoById.Keys) * 397 ^ UpdatableUtils.CalcHash(StoryInfoById.Values);
+                return UpdatableUtils.CalcHash(StoryInfoById.Keys) * 397 ^ UpdatableUtils.CalcHash(StoryInfoById.Values, s => s == null ? 0 : s.CompletedStep);
 // ReSharper restore RedundantNameQualifier
             }
         }
