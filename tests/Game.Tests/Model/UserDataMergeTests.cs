@@ -1,4 +1,7 @@
+using Assets.Core.Model;
+using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Raids.Data;
+using Assets.Core.Model.Gameplay.SectorScene.Treasure;
 using Json;
 using Xunit;
 
@@ -6,7 +9,7 @@ namespace Game.Tests.Model
 {
     /// <summary>
     /// A server copy of user data merged into the local one (IUpdatable): CalcHash tells whether
-    /// the merge changed the data.
+    /// the merge changed the data, and Update rebuilds what hangs on the changed fields.
     /// </summary>
     public class UserDataMergeTests
     {
@@ -22,6 +25,25 @@ namespace Game.Tests.Model
 
             Assert.Equal(location.FromJsonStr<RaidLocation>().CalcHash(), location.FromJsonStr<RaidLocation>().CalcHash());
             Assert.Equal(story.FromJsonStr<UserRaidStoryData>().CalcHash(), story.FromJsonStr<UserRaidStoryData>().CalcHash());
+        }
+
+        /// <summary>
+        /// Treasure data from the server with a box for the user puts that box in the user's pool.
+        /// </summary>
+        [Fact]
+        public void TreasureUpdate_WithANewUserBox_RefillsTheUsersBoxes()
+        {
+            ServerUser.Started(() =>
+            {
+                using (var user = AppModel.EditUser())
+                {
+                    Assert.Null(user.Treasure.UserBoxesQuantity);
+
+                    user.RawGameData.TreasureData.Update(user, new UserTreasureData { UserBoxesQuantity = new Resources { Money = 1 } });
+
+                    Assert.Equal(1, user.Treasure.GetBoxesForSlotId(user.Id, 1).Money);
+                }
+            });
         }
     }
 }

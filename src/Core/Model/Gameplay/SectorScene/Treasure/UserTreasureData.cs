@@ -22,20 +22,19 @@ namespace Assets.Core.Model.Gameplay.SectorScene.Treasure
         [JsonAttribute("p")]public Dictionary<long, int> BoxesByUsers;
 
         /// <summary>
-        /// The fields are assigned first, so the UpdatableUtils.Update calls below compare against
-        /// values that were already replaced; whether that still reports a change depends on
-        /// UpdatableUtils.
+        /// The box quantities are compared with the held ones before any field is replaced, so a
+        /// changed quantity rebuilds its boxes and raises the change event.
         /// </summary>
         public void Update(UserEditGuard user, UserTreasureData other)
         {
+            bool isUserBoxesUpdated = UpdatableUtils.Update(ref UserBoxesQuantity, other.UserBoxesQuantity);
+            bool isFriendsBoxesUpdated = UpdatableUtils.Update(ref FriendsBoxesQuantity, other.FriendsBoxesQuantity);
+
             LastBoxId = other.LastBoxId;
             UserBoxesQuantity = other.UserBoxesQuantity;
             FriendsBoxesQuantity = other.FriendsBoxesQuantity;
             BoxesValues = other.BoxesValues;
             BoxesByUsers = other.BoxesByUsers;
-
-            bool isUserBoxesUpdated = UpdatableUtils.Update(ref UserBoxesQuantity, other.UserBoxesQuantity);
-            bool isFriendsBoxesUpdated = UpdatableUtils.Update(ref FriendsBoxesQuantity, other.FriendsBoxesQuantity);
 
             if (isUserBoxesUpdated)
             {
