@@ -48,5 +48,29 @@ namespace Game.Tests.ViewModel
                 MainLoop.Run(() => { header.Disable(); AppModel.Stop(); });
             }
         }
+
+        /// <summary>
+        /// The game service's controls show it as available once the level-up manager has marked
+        /// it so, and only then does their login reach the service.
+        /// </summary>
+        [Fact]
+        public void GameCenterControls_ShowTheServiceAvailable()
+        {
+            Model.ServerUser.Started(() =>
+            {
+                var control = new GameCenterControl();
+                var service = new GameCenterServiceContext();
+                try
+                {
+                    MainLoop.Run(() => { AppModel.Social.GameCenter.IsAvaliable = true; control.Enable(); service.Enable(); });
+                    Assert.Equal("True", RefreshUntil("True", () => control.IsAvailable.Value.ToString()));
+                    Assert.True(service.IsAvailable.Value);
+                }
+                finally
+                {
+                    MainLoop.Run(() => { control.Disable(); service.Disable(); AppModel.Social.GameCenter.IsAvaliable = false; });
+                }
+            });
+        }
     }
 }

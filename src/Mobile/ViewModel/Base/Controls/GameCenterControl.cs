@@ -11,10 +11,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls
         public readonly BoolProperty IsAuthenticated = new BoolProperty();
 
         /// <summary>
-        /// Only IsAuthenticated is refreshed here.
+        /// IsAvailable follows the service's flag, which the level-up manager sets from level 3 on.
         /// </summary>
         protected override void Refresh(UserReadGuard user)
         {
+            IsAvailable.Set(AppModel.Social.GameCenter.IsAvaliable);
             IsAuthenticated.Set(AppModel.Social.GameCenter.IsAuthenticated);
         }
 

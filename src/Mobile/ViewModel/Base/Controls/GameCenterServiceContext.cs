@@ -10,10 +10,11 @@ namespace Assets.Mobile.ViewModel.Base.Controls
         public readonly BoolProperty IsAuthenticated = new BoolProperty();
 
         /// <summary>
-        /// Empty override, so enabling does not run the base implementation.
+        /// IsAvailable follows the service's flag, which the level-up manager sets from level 3 on.
         /// </summary>
         protected override void OnEnabled()
         {
+            IsAvailable.Set(AppModel.Social.GameCenter.IsAvaliable);
         }
 
         public void Login()
