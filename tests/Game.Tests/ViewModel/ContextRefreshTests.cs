@@ -2,8 +2,11 @@ using System;
 using System.Threading;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls;
+using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
+using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.TroopItems;
 using Xunit;
 
 namespace Game.Tests.ViewModel
@@ -69,6 +72,37 @@ namespace Game.Tests.ViewModel
                 finally
                 {
                     MainLoop.Run(() => { control.Disable(); service.Disable(); AppModel.Social.GameCenter.IsAvaliable = false; });
+                }
+            });
+        }
+
+        /// <summary>
+        /// A black market troop that needs level 2 turns available as the player reaches it, while
+        /// the gold stays as it was.
+        /// </summary>
+        [Fact]
+        public void BlackMarketTroop_TurnsAvailableAtItsLevel()
+        {
+            Model.ServerUser.Started(() =>
+            {
+                var troop = new BlackMarketTroopsItemContext();
+                try
+                {
+                    MainLoop.Run(() =>
+                    {
+                        StaticData.Current.BlackMarketData.TroopsMinimalUserLevel = 2;
+                        troop.Set(new BlackMarketItemBaseContext.Parameters(1) { Type = StaticData.GetObjectType(1) });
+                        troop.Enable();
+                        Assert.True(AppViewModel.RefreshQueue.TryRefresh());
+                        Assert.False(troop.IsAvailable.Value);
+                    });
+                    using (var user = AppModel.EditUser())
+                        user.Experience.AddPoints(100, true);
+                    Assert.Equal("True", RefreshUntil("True", () => troop.IsAvailable.Value.ToString()));
+                }
+                finally
+                {
+                    MainLoop.Run(() => troop.Disable());
                 }
             });
         }

@@ -46,6 +46,7 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.TroopItems
 		/// and runs the level check.
 		/// </summary>
 		private double _tempGoldMoney = double.NegativeInfinity;
+		private int _tempLevel;
 		
 		public readonly IntProperty TypeId = new IntProperty();
 		public readonly Property<SceneObjectType> Type = new Property<SceneObjectType>();
@@ -76,11 +77,12 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.TroopItems
 			SetCommonUnitInfo(user, price);
 
 			var currentGold = user.Resources.Raw.GoldMoney;
-			// The requirement status is recomputed only when gold has moved by more than 0.01
-			// since the last recompute.
-			if (Math.Abs(_tempGoldMoney - currentGold) > 0.01)
+			// The requirement status is recomputed only when gold has moved by more than 0.01 or
+			// the level has changed since the last recompute.
+			if (Math.Abs(_tempGoldMoney - currentGold) > 0.01 || _tempLevel != user.Experience.Level)
 			{
 				_tempGoldMoney = user.Resources.Raw.GoldMoney;
+				_tempLevel = user.Experience.Level;
 				RefreshRequirmentsStatus(user);
 			}
 		}
