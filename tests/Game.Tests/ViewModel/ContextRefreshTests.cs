@@ -5,6 +5,7 @@ using Assets.Core.Model.Gameplay.Common;
 using Assets.Core.Model.Gameplay.Static;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls;
+using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.TroopItems;
 using Xunit;
@@ -72,6 +73,36 @@ namespace Game.Tests.ViewModel
                 finally
                 {
                     MainLoop.Run(() => { control.Disable(); service.Disable(); AppModel.Social.GameCenter.IsAvaliable = false; });
+                }
+            });
+        }
+
+        /// <summary>
+        /// The main scene's join-alliance shortcut appears as the player reaches the alliance's
+        /// member level, with no other change.
+        /// </summary>
+        [Fact]
+        public void MainSceneQuests_FollowTheLevel()
+        {
+            Model.ServerUser.Started(() =>
+            {
+                var quests = new MainSceneQuestsContext();
+                try
+                {
+                    MainLoop.Run(() =>
+                    {
+                        StaticData.Current.AllianceData.MinimumMemberLevel = 2;
+                        quests.Enable();
+                        Assert.True(AppViewModel.RefreshQueue.TryRefresh());
+                        Assert.False(quests.ShowJoinAllianceButton.Value);
+                    });
+                    using (var user = AppModel.EditUser())
+                        user.Experience.AddPoints(100, true);
+                    Assert.Equal("True", RefreshUntil("True", () => quests.ShowJoinAllianceButton.Value.ToString()));
+                }
+                finally
+                {
+                    MainLoop.Run(() => quests.Disable());
                 }
             });
         }

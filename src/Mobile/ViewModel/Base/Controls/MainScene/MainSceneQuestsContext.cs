@@ -55,6 +55,7 @@ namespace Assets.Mobile.ViewModel.Base.Controls.MainScene
             Subscriber.Enable(user.Effect.OnEffectsChanged);
             Subscriber.Enable<Core.Model.Gameplay.Bluelight.Data.BluelightState>(user.Bluelight.OnChanged);
             Subscriber.Enable(user.Alliance.Tactics.OnChanged);
+            Subscriber.Enable(user.Experience.OnLevelChanged);
         }
 
         protected override void Refresh(UserReadGuard user)
