@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Common;
@@ -7,6 +8,7 @@ using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket;
+using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital;
 using Assets.Mobile.ViewModel.Base.Forms.BlackMarket.TroopItems;
 using Xunit;
 
@@ -136,6 +138,29 @@ namespace Game.Tests.ViewModel
                     MainLoop.Run(() => troop.Disable());
                 }
             });
+        }
+
+        /// <summary>
+        /// A count chosen for a wounded troop type reaches the hospital with that count's price: 3
+        /// infantry at the 2 gold each that the sign-in gives, no discount.
+        /// </summary>
+        [Fact]
+        public void HospitalItem_ReportsThePriceOfTheChosenCount()
+        {
+            Model.ServerUser.Started(() => MainLoop.Run(() =>
+            {
+                HospitalTroopParams reported = null;
+                var item = new HospitalListItemContext();
+                using (var user = AppModel.EditUser())
+                    user.Shop.SetRessurectionPrices(new Dictionary<int, double> { { 1, 2 } });
+                using (var user = AppModel.ReadUser())
+                    item.Set(user, new HospitalListItemContext.Params { Kvp = new KeyValuePair<int, long>(1, 8), SelectedQuantityChanged = (id, troops) => reported = troops });
+                item.Enable();
+                item.SelectTroops(3);
+                Assert.Equal(3, reported.Count);
+                Assert.Equal(3 * 2, reported.Price);
+                item.Disable();
+            }));
         }
     }
 }

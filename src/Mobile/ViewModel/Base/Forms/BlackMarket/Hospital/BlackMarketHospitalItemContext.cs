@@ -198,6 +198,9 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
             var roundValue = (int) Math.Round(SliderSelectorValue.Value);
             InputSelectorValue.Set(roundValue);
 
+            // The price is computed first, so the callback receives the price of this count.
+            SetPriceValues(roundValue);
+
             if (_selectedQuantityChanged != null && UnitType.Value != null)
                 _selectedQuantityChanged(UnitType.Value.Id, new HospitalTroopParams
                 {
@@ -206,10 +209,6 @@ namespace Assets.Mobile.ViewModel.Base.Forms.BlackMarket.Hospital
                     Free = IsFree.Value,
                     InitialPrice = _unitInitialCost,
                 });
-
-            // The callback above runs before this call, so it receives the price that was computed
-            // before this change.
-            SetPriceValues(roundValue);
         }
 
         private string GetFirstBlockTitleText(bool isFree, double attackPercent = 0, double defPercent = 0)
