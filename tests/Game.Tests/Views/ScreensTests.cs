@@ -4,6 +4,7 @@ using System.Linq;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Game.Tests.Start;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Views
@@ -85,6 +86,64 @@ namespace Game.Tests.Views
             }
             Assert.True(failed.Count == 0, string.Join(Environment.NewLine, failed));
         }));
+
+        /// <summary>
+        /// With form animation on, closing the chain keeps the form alive while its close
+        /// animation runs, and the animation's end closes it and gives the clicks back.
+        /// </summary>
+        [Fact]
+        public void ClosingTheChain_LeavesTheFormToItsCloseAnimation() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            FormsController.EnableFormAnimation = true;
+            var holder = new GameObject("FormAnimation");
+            holder.transform.SetParent(AppViewModel.Layers.GetLayerRoot(LayerId.Forms).transform);
+            var animations = holder.AddComponent<HeldAnimations>();
+            session.OpenForm<object>(FormType.SettingsForm);
+            animations.Finish();
+            var form = LoggedIn.Opened<IFormState>(f => f.Type == FormType.SettingsForm && f.IsOpened);
+            session.Errors.Clear();
+
+            AppViewModel.Forms.CloseSync();
+            session.Frames(1);
+            Assert.True((MonoBehaviour)form, "destroyed while its close animation runs");
+
+            animations.Finish();
+            Assert.False(form.IsOpened);
+            Assert.True(animations.ClickActive);
+            Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// A form animation controller whose animations run until Finish ends them.
+        /// </summary>
+        private sealed class HeldAnimations : MonoBehaviour, IAnimationFormController
+        {
+            private readonly List<Action> _running = new List<Action>();
+
+            public bool ClickActive = true;
+
+            public void AnimateOpenForm(IAnimatedForm form, FormOpenMethod method, Action onOpened)
+            {
+                _running.Add(onOpened);
+            }
+
+            public void AnimateCloseForm(IAnimatedForm form, FormOpenMethod method, Action onClosed)
+            {
+                _running.Add(onClosed);
+            }
+
+            public void SetClickActive(bool active)
+            {
+                ClickActive = active;
+            }
+
+            public void Finish()
+            {
+                var running = _running.ToList();
+                _running.Clear();
+                running.ForEach(a => a());
+            }
+        }
 
         /// <summary>
         /// Closes what the screen opened, the popups it opened in turn too, as the user would.

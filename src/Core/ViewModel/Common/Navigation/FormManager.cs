@@ -439,8 +439,13 @@ namespace Assets.Core.ViewModel.Common.Navigation
             }
 
             // Every cached instance, primary and secondary, is destroyed, and the chain is
-            // emptied.
-            ClearCache();
+            // emptied. While a close animation still runs on them they are kept in the cache,
+            // until a later close or the next scene load.
+            if (!_formController.Animating)
+            {
+                ClearCache();
+            }
+
             ResetFormsChain();
         }
 

@@ -28,8 +28,8 @@ namespace Assets.Core.Views.Base.Common.Navigation
         protected static readonly ILog Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// While true, memory warnings never destroy cached forms; ClearCache on close or scene
-        /// load still does.
+        /// While true, memory warnings never destroy cached forms; ClearCache on close (when no
+        /// close animation runs) or scene load still does.
         /// </summary>
         public static bool DisableCache = true;
 
@@ -254,9 +254,12 @@ namespace Assets.Core.Views.Base.Common.Navigation
                 // loop's last one.
                 _formController.CloseForm(_openedForms[i].Form, FormOpenMethod.Clean, () => RaiseFormStateChanged(form));
             }
-            // Instances are destroyed right after CloseForm; with animation on, the close
-            // animation may still be running on them.
-            ClearCache();
+            // Instances still running their close animation are kept in the cache, until a later
+            // close or the next scene load.
+            if (!_formController.Animating)
+            {
+                ClearCache();
+            }
             ResetFormsChain();
         }
 
