@@ -65,6 +65,37 @@ namespace Game.Tests.Views
         }
 
         /// <summary>
+        /// A label that picks its format by an index: with no index property at its path, it shows
+        /// the value as a plain label does.
+        /// </summary>
+        [Fact]
+        public void MultiFormatTextBinding_WithoutAnIndex_ShowsTheValue()
+        {
+            MainLoop.Run(() =>
+            {
+                InitLocalizer();
+                var screen = new GameObject("LoadingState");
+                screen.AddComponent<LoadingStateView>();
+                var label = new GameObject("Status");
+                label.transform.SetParent(screen.transform);
+                var text = label.AddComponent<Text>();
+                var binding = label.AddComponent<UUITextBindingWithMultiFormat>();
+                binding.Path = new BindingPath("ProgressStatus");
+                binding.FormatIndex = new BindingPath("StatusFormat");
+                binding.Formats.Add("{0}...");
+                try
+                {
+                    EngineLoop.Tick(0.02f);
+                    Assert.Equal("Starting", text.text);
+                }
+                finally
+                {
+                    Object.DestroyImmediate(screen);
+                }
+            });
+        }
+
+        /// <summary>
         /// A row of a list: its bindings resolve against the row's data context, under the
         /// master path met on the way, and get the row's context when it is set later; "#1" skips
         /// the row and reaches the screen's context.

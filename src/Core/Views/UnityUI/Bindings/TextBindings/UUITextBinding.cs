@@ -134,6 +134,13 @@ namespace Assets.Core.Views.UnityUI.Bindings.TextBindings
 
         protected override void ApplyNewValue(string newValue)
         {
+            // Without an index property no format is chosen, and the value is shown as the plain
+            // text binding shows it.
+            if (_index == null)
+            {
+                base.ApplyNewValue(newValue);
+                return;
+            }
             // An index outside Formats leaves every receiver unchanged.
             if (_index.Value < 0 || _index.Value >= Formats.Count)
             {
