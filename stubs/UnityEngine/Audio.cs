@@ -21,5 +21,6 @@ public class AudioSource : Behaviour
 
     public void Play() => isPlaying = clip != null;
     public void PlayOneShot(AudioClip clip) { }
+    public void PlayOneShot(AudioClip clip, float volumeScale) { }
     public void Stop() => isPlaying = false;
 }

@@ -113,8 +113,9 @@ namespace Assets.Core.Views.Base.Sound
                 return;
             }
 
-            // One-shot playback layers repeated triggers instead of restarting the clip.
-            this.SoundAsset.PlayOneShot();
+            // One-shot playback layers repeated triggers instead of restarting the clip; an
+            // overridden volume scales the source's own.
+            this.SoundAsset.PlayOneShot(OverrideVolume ? volume : 1f);
         }
 
         [ContextMenu("Stop")]

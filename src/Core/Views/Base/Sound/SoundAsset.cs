@@ -88,6 +88,19 @@ namespace Assets.Core.Views.Base.Sound
             Instance.Source.PlayOneShot(Clip);
         }
 
+        /// <summary>
+        /// As PlayOneShot, at volumeScale times the source's volume.
+        /// </summary>
+        public void PlayOneShot(float volumeScale)
+        {
+            if (!Instance)
+            {
+                return;
+            }
+
+            Instance.Source.PlayOneShot(Clip, volumeScale);
+        }
+
         public void Stop()
         {
             // Reads _instance directly so stopping never creates a clone.

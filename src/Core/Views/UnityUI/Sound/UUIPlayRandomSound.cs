@@ -33,7 +33,7 @@ namespace Assets.Core.Views.UnityUI.Sound
 			var index = Random.Range(0, SoundAssets.Count);
 
 			_currentSound = SoundAssets[index];
-			_currentSound.PlayOneShot();
+			_currentSound.PlayOneShot(OverrideVolume ? volume : 1f);
 		}
 
 		[ContextMenu("Stop")]
