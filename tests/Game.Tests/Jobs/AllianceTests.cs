@@ -543,6 +543,30 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void LoadsTheAllianceCityThatTwoUnitsOfOneMemberHold() => Isolated.Run(() => LoggedIn.Run(server => server.Rewrite = (method, reply) =>
+        {
+            // Two of the user's units, of 30 and 20 infantry, stand in the city.
+            if (method != "GetAllianceCity")
+                return reply;
+            var result = JsonNode.Parse(reply.Substring(reply.IndexOf('\n') + 1));
+            result["g"]["wd"]["u"] = JsonNode.Parse("[{\"i\": 21, \"o\": 1001, \"t\": -1, \"u\": 0, \"ss\": {}, \"pt\": {\"t\": {\"t\": {\"1\": 30}}}},"
+                + " {\"i\": 22, \"o\": 1001, \"t\": -1, \"u\": 0, \"ss\": {}, \"pt\": {\"t\": {\"t\": {\"1\": 20}}}}]");
+            return global::GameServer.Reply.Sign(result.ToJsonString(), method + server.State.SocialId + server.State.GameAuthKey);
+        }, session =>
+        {
+            var faults = Faults();
+            var cityInfo = AllianceInfo(OpenEmbassy(session)).AllianceCityInfo;
+            session.Until(() => cityInfo.IsOwnCity);
+            cityInfo.OnClick();
+            session.Frames(3);
+            session.Until(() => { using (var user = AppModel.ReadUser()) return user.Alliance.City.UserTroopsStats.ContainsKey(1001); });
+            using (var user = AppModel.ReadUser())
+                Assert.Equal(50, user.Alliance.City.UserTroopsStats[1001].AttackPowerByGroup.Values.Sum(s => s.Count));
+            Assert.Empty(session.Errors);
+            Assert.Empty(faults);
+        }));
+
+        [Fact]
         public void MovesTheAllianceCityOnTheMap() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             var faults = Faults();

@@ -339,8 +339,8 @@ namespace Assets.Core.Model.Gameplay.Alliances.Cities
 				return;
 
 			// Stats were reset above, so a city without occupying units reports none.
-			// Each owner must appear once, because ToDictionary throws on a duplicate OwnerUserId.
-			var usersTroops = occupyingUnits.ToDictionary(u => u.OwnerUserId, u => u.TroopsPayload.Troops);
+			// The troops of one owner's several units are summed into one entry.
+			var usersTroops = occupyingUnits.GroupBy(u => u.OwnerUserId).ToDictionary(g => g.Key, g => Troops.Troops.SumTroops(g.Select(u => u.TroopsPayload.Troops)));
 			foreach (var userTroops in usersTroops)
 				CityUserTroopsStats[userTroops.Key] = TroopsPowerBuilder.CalcTroopsPowerByGroup(userTroops.Value);
 		}
