@@ -346,6 +346,23 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void DragonKeepsTheSavedAbilitiesAtTheirLevels() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            var select = session.OpenForm<DragonAbilitiesSelectContext>(FormType.DragonAbilitiesSelectForm, new DragonAbilitiesSelectContext.State());
+            foreach (var ability in select.SimpleAbilities.List)
+                ability.OnSelectCallback();
+            select.OnSaveChanges();
+            session.Until(() => session.Server.Requests.Any(r => r.Method == "Dragon.SaveAbilities"));
+            session.Frames(5);
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.Equal(1, user.Dragon.SelectedAbilitiesLevelById[801]);
+                Assert.Equal(2, user.Dragon.SelectedAbilitiesLevelById[802]);
+            }
+            Assert.Empty(session.Errors);
+        }, state => state.GameData["dr"]["a"][1]["c"]["l"] = 2)); // the second ability at level 2
+
+        [Fact]
         public void DragonAbilityDetailsResearchTheNextLevelAndCancelIt() => Isolated.Run(() => LoggedIn.Run(session =>
         {
             // The abilities tree's cell opens the ability's details (DragonAbilityInfoForm).

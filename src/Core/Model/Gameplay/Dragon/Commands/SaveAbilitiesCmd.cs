@@ -42,7 +42,7 @@ namespace Assets.Core.Model.Gameplay.Dragon.Commands
             // The previous dictionary object is kept and put back by Undo. This works because a
             // new dictionary is assigned here instead of modifying the old one.
             _oldAbilities = user.Dragon.SelectedAbilitiesLevelById;
-            user.Dragon.SelectedAbilitiesLevelById = input.AbilitiesIds.ToDictionary(x => x, x => x);
+            user.Dragon.SelectedAbilitiesLevelById = input.AbilitiesIds.ToDictionary(x => x, x => user.Dragon.GetAbility(x).ConstructionInfo.Level);
         }
 
         protected override bool Undo(UserEditGuard user, Input input)
