@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Assets.Core.ViewModel;
 using Assets.Core.ViewModel.Common.Navigation;
 using Assets.Mobile.ViewModel.Base.Forms.Faq;
@@ -85,6 +86,9 @@ namespace Game.Tests.Jobs
             Assert.True(dialog.IsCanWrtiteNewMessage.Value);
             dialog.Message.Set(" It arrived now, thanks. ");
             dialog.OnSend();
+            // The reply joins the ticket's posts, which the dialog reads, on the main thread alone:
+            // the desk's answer on its pool thread leaves them as they are until the next frame.
+            Assert.False(SpinWait.SpinUntil(() => AppViewModel.KayakoSupport.GetPostsByTicketId(dialog.CurrentState.Id).Count == 2, 1000));
             session.Until(() => dialog.Items.Count == 2);
             Assert.Equal(2, AppViewModel.KayakoSupport.GetPostsByTicketId(dialog.CurrentState.Id).Count);
             Assert.Empty(session.Errors);

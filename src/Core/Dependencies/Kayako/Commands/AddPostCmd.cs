@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model;
 using Assets.Core.Model.Common.Kayako;
 using Assets.Core.Model.Network.GameServer;
 using Assets.Core.Model.Network.GameServer.Dto;
@@ -51,7 +52,8 @@ namespace Assets.Core.Dependencies.Kayako.Commands
                 }
             }
 
-            _support.UpdateTicketPosts(_ticketId, post);
+            // The ticket's posts are changed on the main thread, since Action runs on a pool thread.
+            AppModel.MainThread.DispatchOrEnqueue("Kayako.AddPost", () => _support.UpdateTicketPosts(_ticketId, post));
         }
 
         /// <summary>

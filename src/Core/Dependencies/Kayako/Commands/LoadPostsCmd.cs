@@ -1,4 +1,5 @@
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model;
 using Assets.Core.Model.Common.Kayako;
 using KayakoRestApi.Core.Tickets;
 
@@ -21,12 +22,12 @@ namespace Assets.Core.Dependencies.Kayako.Commands
 
         /// <summary>
         /// knownPostId is sent as given, null included. The list is handed to UpdateTicketPosts
-        /// from the pool thread, not dispatched.
+        /// on the main thread.
         /// </summary>
         protected override void Action()
         {
             System.Collections.Generic.List<TicketPost> tickets = _support.Client.Ticket.GetTicketPosts(_ticketId, _userId, _knownPostId);
-            _support.UpdateTicketPosts(_ticketId, tickets);
+            AppModel.MainThread.DispatchOrEnqueue("Kayako.LoadPosts", () => _support.UpdateTicketPosts(_ticketId, tickets));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Reflection;
 using Assets.Core.Dependencies.Logging;
+using Assets.Core.Model;
 using Assets.Core.Model.Common.Kayako;
 using Assets.Core.Model.Network.GameServer.Dto;
 using KayakoRestApi.Core.Tickets;
@@ -29,11 +30,14 @@ namespace Assets.Core.Dependencies.Kayako.Commands
         {
             TicketPost res = _support.Client.Ticket.RateTicket(_ticketId, _userId, _rating, _comment);
             // A null reply changes nothing locally. Otherwise the ticket is refreshed and the
-            // returned post goes to UpdateTicketPosts.
+            // returned post goes to UpdateTicketPosts, both on the main thread.
             if (res != null)
             {
-                _support.UpdateTicket(_ticketId);
-                _support.UpdateTicketPosts(_ticketId, res);
+                AppModel.MainThread.DispatchOrEnqueue("Kayako.RateTicket", () =>
+                {
+                    _support.UpdateTicket(_ticketId);
+                    _support.UpdateTicketPosts(_ticketId, res);
+                });
             }
         }
 

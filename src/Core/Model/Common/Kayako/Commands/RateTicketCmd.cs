@@ -39,12 +39,15 @@ namespace Assets.Core.Model.Common.Kayako.Commands
         protected override void Action()
         {
             TicketPost post = _support.Client.Ticket.RateTicket(_ticketId, _userId, _rating, _comment);
-            // The local ticket and its posts are refreshed only when the rating call returns a
-            // post; a null result leaves cached state untouched.
+            // The local ticket and its posts are refreshed, on the main thread, only when the rating
+            // call returns a post; a null result leaves cached state untouched.
             if (post != null)
             {
-                _support.UpdateTicket(_ticketId);
-                _support.UpdateTicketPosts(_ticketId, post);
+                AppModel.MainThread.DispatchOrEnqueue("Kayako.RateTicket", () =>
+                {
+                    _support.UpdateTicket(_ticketId);
+                    _support.UpdateTicketPosts(_ticketId, post);
+                });
             }
         }
 
