@@ -395,6 +395,14 @@ namespace Game.Tests.Jobs
         }));
 
         [Fact]
+        public void Hospital_ReadsTheGeneralHealingTimeAfterTheInfantrys() => Isolated.Run(() => Run(session =>
+        {
+            Assert.Equal(50, AppModel.Settings.Features.Hospital.HealingTimePercents);
+            Assert.Equal(100, AppModel.Settings.Features.Hospital.HealingTimePercentsInfantry);
+            Assert.Empty(session.Errors);
+        }, state => state.SignIn["z"].AsArray().Insert(0, "hospital_HealingTimePercentsInfantry:100"))); // sent before the general entry
+
+        [Fact]
         public void Bioreactor_ConvertsResources() => Isolated.Run(() => Run(session =>
         {
             var bioreactor = Tap<BioreactorContext>(session, 9);

@@ -18,7 +18,7 @@ namespace Assets.Core.Model.Common.Settings
 
             // A flag like the two above, even though it sits among the valued settings.
             MoveFreeToPaidOnLossesExpire = dto.SignInParameters.Contains("hospital_moveFreeToPaidOnLossesExpire");
-            HealingTimePercents = FeatureSettings.GetValue(dto, "hospital_HealingTimePercents", (string input, out double output) => { return double.TryParse(input, out output); });
+            HealingTimePercents = FeatureSettings.GetValue(dto, "hospital_HealingTimePercents:", (string input, out double output) => { return double.TryParse(input, out output); });
             HealingTimePercentsInfantry = FeatureSettings.GetValue(dto, "hospital_HealingTimePercentsInfantry", (string input, out double output) => { return double.TryParse(input, out output); });
             HealingPricePercents = FeatureSettings.GetValue(dto, "hospital_HealingPricePercents", (string input, out double output) => { return double.TryParse(input, out output); });
             HealingInstantPricePercents = FeatureSettings.GetValue(dto, "hospital_HealingInstantPricePercents", (string input, out double output) => { return double.TryParse(input, out output); });
