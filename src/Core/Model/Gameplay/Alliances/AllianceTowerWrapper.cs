@@ -20,12 +20,12 @@ namespace Assets.Core.Model.Gameplay.Alliances
 		#region Properties
 
 		/// <summary>
-		/// Unlike the base version, the getter expects TowerData to exist. Setters create TowerData
-		/// on demand.
+		/// Like the base version, the getter gives null while there is no TowerData. Setters create
+		/// TowerData on demand.
 		/// </summary>
 		public new List <long> MembersPermittedToReturnTowerTroops
 		{
-			get { return this.GameData.TowerData.MembersPermittedToReturnTowerTroops; }
+			get { return this.GameData.TowerData == null ? null : this.GameData.TowerData.MembersPermittedToReturnTowerTroops; }
 			set
 			{
 				if (this.GameData.TowerData == null)
@@ -36,7 +36,7 @@ namespace Assets.Core.Model.Gameplay.Alliances
 
 		public new List <long> MembersPermittedToReturnTowerTroopsFromSlots
 		{
-			get { return this.GameData.TowerData.MemberPermittedToReturnTroopsFromSlots; }
+			get { return this.GameData.TowerData == null ? null : this.GameData.TowerData.MemberPermittedToReturnTroopsFromSlots; }
 			set
 			{
 				if (this.GameData.TowerData == null)
