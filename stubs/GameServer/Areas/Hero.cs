@@ -87,7 +87,7 @@ namespace GameServer
                 case "Dragon.SaveAbilities":
                     var selected = new JsonObject();
                     foreach (var id in input["i"].AsArray())
-                        selected[((int)id).ToString()] = (int)id;
+                        selected[((int)id).ToString()] = (int)dragon["a"].AsArray().First(a => (int)a["t"] == (int)id)["c"]["l"];
                     dragon["q"] = selected;
                     return null;
                 case "Dragon.ActivateAbilities":
