@@ -1,5 +1,6 @@
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay.Common;
+using Assets.Core.Model.Gameplay.Invitation;
 using Assets.Core.Model.Gameplay.Raids.Data;
 using Assets.Core.Model.Gameplay.SectorScene.Treasure;
 using Json;
@@ -25,6 +26,17 @@ namespace Game.Tests.Model
 
             Assert.Equal(location.FromJsonStr<RaidLocation>().CalcHash(), location.FromJsonStr<RaidLocation>().CalcHash());
             Assert.Equal(story.FromJsonStr<UserRaidStoryData>().CalcHash(), story.FromJsonStr<UserRaidStoryData>().CalcHash());
+        }
+
+        /// <summary>
+        /// The invited friends, read twice from the same answer, hash alike.
+        /// </summary>
+        [Fact]
+        public void InvitationData_ReadTwice_HashesAlike()
+        {
+            const string invitations = "{\"a\": [{\"i\": \"10\", \"u\": 2001, \"n\": \"Ironclad\", \"c\": 1}], \"r\": [{\"i\": \"11\", \"n\": \"Falcon\"}], \"i\": 2}";
+
+            Assert.Equal(invitations.FromJsonStr<UserInvitationData>().CalcHash(), invitations.FromJsonStr<UserInvitationData>().CalcHash());
         }
 
         /// <summary>

@@ -19,5 +19,23 @@ namespace Assets.Core.Model.Gameplay.Invitation
         public string AvatarUrl;
         [Json.Json("c")]
         public SocialInvitationNetworkId SocialInvitationNetworkId;
+
+        /// <summary>
+        /// Hashes the invitation's values, so an equal invitation read anew hashes alike and
+        /// UserInvitationData.CalcHash changes only when an invitation does.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                var hash = UserSocialId != null ? UserSocialId.GetHashCode() : 0;
+                hash = hash * 397 ^ UserId.GetHashCode();
+                hash = hash * 397 ^ (Name != null ? Name.GetHashCode() : 0);
+                hash = hash * 397 ^ Date.GetHashCode();
+                hash = hash * 397 ^ (AvatarUrl != null ? AvatarUrl.GetHashCode() : 0);
+                hash = hash * 397 ^ (int) SocialInvitationNetworkId;
+                return hash;
+            }
+        }
     }
 }
