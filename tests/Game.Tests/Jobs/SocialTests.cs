@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.Core.Model;
+using Assets.Core.Model.Common.SocialInteraction.Facebook.Commands;
 using Assets.Core.ViewModel;
 using Assets.Mobile.ViewModel.Base.Controls.MainScene;
 using Assets.Mobile.ViewModel.Base.Forms.Settings;
@@ -122,5 +123,17 @@ namespace Game.Tests.Jobs
             Assert.Equal(2001, LoggedIn.Opened<MailDialogForm>(f => f.IsOpened).Context.CurrentState.UserId);
             Assert.Empty(session.Errors);
         }));
+
+        /// <summary>
+        /// A friends refresh whose friends request Facebook refuses (the sign-in service is not
+        /// logged in) ends in an error.
+        /// </summary>
+        [Fact]
+        public void FriendsRefreshThatFacebookRefuses_EndsInAnError()
+        {
+            var error = false;
+            MainLoop.RunUntil(done => new UpdateFacebookFriendsCmd().IfError(() => error = true).IfFinished(() => done.Set()).Execute());
+            Assert.True(error);
+        }
     }
 }

@@ -34,7 +34,13 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
             Notifier.OnRequestStart();
 
             var cmd = new RequestFacebookFriendsCmd();
-            cmd.IfOk(OnFriendsRequestDone).Execute();
+            cmd.IfOk(OnFriendsRequestDone)
+               .IfError(() =>
+                        {
+                            Notifier.OnError();
+                            Notifier.OnFinished();
+                        })
+               .Execute();
         }
 
         private void OnFriendsRequestDone()
