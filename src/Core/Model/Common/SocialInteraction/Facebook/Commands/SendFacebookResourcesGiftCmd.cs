@@ -59,6 +59,11 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
 
         private void OnRequestDone(FacebookRequestResult result)
         {
+            // A failed pack reports null and adds nothing.
+            if (result == null)
+            {
+                return;
+            }
             ResultDto.RequestId = result.RequestId;
             ResultDto.Recipients.AddRange(result.Recipients);
             ResultDto.IsCancelled = ResultDto.IsCancelled && result.IsCancelled;
@@ -158,9 +163,9 @@ namespace Assets.Core.Model.Common.SocialInteraction.Facebook.Commands
                               callback: result =>
                               {
                                   var processRequestsCmd = new ProcessFacebookAppRequestResponseCmd(result, request.ToString());
-                                  // The callback gets a result only when
-                                  // ProcessFacebookAppRequestResponseCmd succeeds.
-                                  processRequestsCmd.IfOk(cmd => callback(cmd.ResultDto)).Execute();
+                                  // When ProcessFacebookAppRequestResponseCmd fails, the callback
+                                  // gets null, which stops the pack chain as a throw does.
+                                  processRequestsCmd.IfOk(cmd => callback(cmd.ResultDto)).IfError(cmd => callback(null)).Execute();
                               });
             }
             catch (Exception ex)
