@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using Assets.Core.Dependencies.Logging;
 using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
+using Assets.Core.Model.Gameplay.Effects;
 using Assets.Core.Model.Gameplay.Map;
 using Assets.Core.Model.Gameplay.Troops;
 using Assets.Core.ViewModel;
@@ -419,6 +420,26 @@ namespace Game.Tests.Jobs
                 Assert.Equal(1000 + 300, user.Resources.Raw.Uranium, 0);
             }
             Assert.Empty(session.Errors);
+        }));
+
+        /// <summary>
+        /// A biochip speed bonus that runs out leaves a running titanite conversion's finish as it
+        /// was: only a biochip job is sped up at its start.
+        /// </summary>
+        [Fact]
+        public void Bioreactor_KeepsATitaniteJobsFinish_WhenTheBiochipBonusEnds() => Isolated.Run(() => Run(session =>
+        {
+            session.Until(() => Read(user => user.Effect.GetPowerEffect(EffectTypeId.DragonBiochipConversionSpeed)) == 0);
+
+            var left = Read(user => user.ResourcesConversion.CurrentJob.ConversionFinishTime.Value - user.Normalization.Time);
+            Assert.InRange(left.TotalMinutes, 110, 120);
+            Assert.Empty(session.Errors);
+        }, state =>
+        {
+            var now = DateTime.UtcNow;
+            state.GameData["bc"] = JsonNode.Parse("{\"i\": 2, \"a\": 50, \"j\": [{\"i\": 1, \"t\": 2, \"s\": \"" + global::GameServer.Reply.Time(now)
+                + "\", \"f\": \"" + global::GameServer.Reply.Time(now.AddHours(2)) + "\", \"c\": {\"m\": 1000}, \"o\": {\"t\": 300}, \"r\": 2}]}");
+            state.GameData["ef"]["s"].AsArray().Add(JsonNode.Parse("{\"t\": 23, \"a\": {\"d\": \"" + global::GameServer.Reply.Time(now.AddSeconds(3)) + "\", \"v\": 50}}"));
         }));
 
         [Fact]

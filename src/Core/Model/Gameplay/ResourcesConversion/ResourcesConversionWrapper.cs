@@ -149,8 +149,9 @@ namespace Assets.Core.Model.Gameplay.ResourcesConversion
 		}
 		
 		/// <summary>
-		/// Rescales the remaining time of every timed job when the biochip speed effect changes.
-		/// Does nothing while the feature is off or the bonus is unchanged.
+		/// Rescales the remaining time of every timed biochip job, the only kind the bonus shortens at
+		/// its start, when the biochip speed effect changes. Does nothing while the feature is off or
+		/// the bonus is unchanged.
 		/// </summary>
 		public void UpdateJobsAcceleration( DateTime time )
 		{
@@ -175,7 +176,7 @@ namespace Assets.Core.Model.Gameplay.ResourcesConversion
 			
 			foreach ( ResourcesConversionJob currentJob in this.GameData.ResourcesConversionData.CurrentJobs ?? new List< ResourcesConversionJob >() )
 			{
-				if ( !currentJob.ConversionFinishTime.HasValue )
+				if ( !currentJob.ConversionFinishTime.HasValue || currentJob.OutResourceTypeId != ResourceTypeId.Biochips )
 				{
 					continue;
 				}
