@@ -1,7 +1,7 @@
 namespace Assets.Core.Model.Gameplay.Achievements
 {
     /// <summary>
-    /// Explicit, contiguous values from 0 to 30. The compiler accepts duplicate enum values, so
+    /// Explicit, contiguous values from 0 to 31. The compiler accepts duplicate enum values, so
     /// check that a number is free before adding one.
     /// </summary>
     public enum AchievementTypeId
