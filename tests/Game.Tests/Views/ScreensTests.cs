@@ -114,6 +114,20 @@ namespace Game.Tests.Views
         }));
 
         /// <summary>
+        /// A detach from the popups' layer while no popup is on it leaves the next popup's layer
+        /// camera on.
+        /// </summary>
+        [Fact]
+        public void DetachFromAnEmptyLayer_LeavesTheNextPopupShown() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            AppViewModel.Layers.DetachElementFromLayer(LayerId.Popups);
+
+            session.OpenPopup<object>(PopupType.ChangeNamePopup);
+
+            Assert.True(AppViewModel.Layers.GetLayerCamera(LayerId.Popups).enabled);
+        }));
+
+        /// <summary>
         /// A form animation controller whose animations run until Finish ends them.
         /// </summary>
         private sealed class HeldAnimations : MonoBehaviour, IAnimationFormController

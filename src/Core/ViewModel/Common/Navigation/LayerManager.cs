@@ -401,8 +401,7 @@ namespace Assets.Core.ViewModel.Common.Navigation
 
             LayerState state = _layerRoots[(int) layerId];
             bool oldState = state.IsActive;
-            // The count can go below zero when detaches outnumber attaches. IsActive stays false
-            // until enough attaches bring it back above zero.
+            // A detach from an empty layer leaves the count at zero.
             state.DecrementActiveElements();
 
             // Only crossings of zero notify. For example, 1→0 hides and 0→1 shows, while 2→1 does
@@ -499,7 +498,10 @@ namespace Assets.Core.ViewModel.Common.Navigation
 
             public void DecrementActiveElements()
             {
-                _activeElementsCount--;
+                if (_activeElementsCount > 0)
+                {
+                    _activeElementsCount--;
+                }
             }
 
             public void DeactivateLayer()

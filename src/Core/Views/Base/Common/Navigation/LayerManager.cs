@@ -368,8 +368,7 @@ namespace Assets.Core.Views.Base.Common.Navigation
             var layer = m_LayerRoots[(int) layerId];
             var oldState = layer.IsActive;
 
-            // No lower bound is kept, so extra detaches push the count negative and later attaches
-            // are needed to bring the layer back.
+            // A detach from an empty layer leaves the count at zero.
             layer.DecrementActiveElements();
             if (layer.IsActive != oldState)
                 UpdateLayerState(layerId);
@@ -442,7 +441,8 @@ namespace Assets.Core.Views.Base.Common.Navigation
 
             public void DecrementActiveElements()
             {
-                --_activeElementsCount;
+                if (_activeElementsCount > 0)
+                    --_activeElementsCount;
             }
 
             public void DeactivateLayer()
