@@ -38,6 +38,7 @@ using Assets.Mobile.ViewModel.Base.Controls.ActionPanel;
 using Assets.Mobile.ViewModel.Base.Popups.BuyAndUseItemPopup;
 using Assets.Mobile.ViewModel.Military.Controls.ActionPanel;
 using Assets.Mobile.Views.Military.Controls;
+using Assets.Mobile.Views.Base.Controls.MainScene.Sector;
 using Assets.Mobile.Views.Base.Popups;
 using Game.Tests.Start;
 using Xunit;
@@ -516,6 +517,33 @@ namespace Game.Tests.Jobs
             }
             Assert.Empty(session.Errors);
         }));
+
+        /// <summary>
+        /// A named route target destroyed and made again, as a reloaded scene makes it, is the one
+        /// that the followers find.
+        /// </summary>
+        [Fact]
+        public void ARouteTargetMadeAgain_IsTheOneFollowersFind() => Isolated.Run(() => Run(session =>
+        {
+            UnityEngine.Object.Destroy(RouteTarget("Gate"));
+            session.Frames(1);
+
+            var again = RouteTarget("Gate");
+
+            Assert.Same(again, ExternalRouteFollower.GetTarget("Gate"));
+        }));
+
+        /// <summary>
+        /// A scene object holding a route target of that name, woken as the scene wakes it.
+        /// </summary>
+        private static UnityEngine.GameObject RouteTarget(string name)
+        {
+            var target = new UnityEngine.GameObject(name);
+            target.SetActive(false);
+            target.AddComponent<ExternalFollowerTarget>().Name = name;
+            target.SetActive(true);
+            return target;
+        }
 
         /// <summary>
         /// The uranium works' form, opened from the building shop's outside tab, which lists the

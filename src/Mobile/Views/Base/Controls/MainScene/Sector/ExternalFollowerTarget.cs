@@ -25,5 +25,14 @@ namespace Assets.Mobile.Views.Base.Controls.MainScene.Sector
                 ExternalRouteFollower.TryAddTarget(Name, gameObject);
             }
         }
+
+        protected void OnDestroy()
+        {
+            // Frees the name for a target that replaces this one, as a reloaded scene's does.
+            if (!string.IsNullOrEmpty(Name) && ExternalRouteFollower.GetTarget(Name) == gameObject)
+            {
+                ExternalRouteFollower.TryRemoveTarget(Name);
+            }
+        }
     }
 }
