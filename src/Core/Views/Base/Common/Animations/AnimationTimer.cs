@@ -69,6 +69,7 @@ namespace Assets.Core.Views.Base.Common.Animations
                             // The integer draw excludes MaxIntPropertyValue: with 4 it yields 1, 2
                             // or 3, never 0.
                             var intValue = !_setDefaultIntValue ? UnityEngine.Random.Range(1, MaxIntPropertyValue) : DefaultIntValue;
+                            _setDefaultIntValue = false;
                             yield return new WaitForSeconds(UnityEngine.Random.Range(MinRandomValue, MaxRandomValue));
                             _animator.SetInteger(IntPropertyName, intValue);
                             break;
@@ -83,12 +84,10 @@ namespace Assets.Core.Views.Base.Common.Animations
             if (_animator == null)
                 return;
 
-            // StartCoroutine runs the body up to its first yield at once. Resetting the flag right
-            // after therefore only affects an Int value drawn before the first wait.
+            // The restarted timer's next Int draw takes the default and clears the flag.
             _setDefaultIntValue = true;
             StopAllCoroutines();
             StartCoroutine(AnimTimer());
-            _setDefaultIntValue = false;
         }
 
         public bool EnabledAnimationControl
