@@ -123,6 +123,12 @@ namespace Game.Tests.Jobs
             Assert.Equal(5, deputy.Permissions.Count);
             deputy.Permissions.Cast<PermissionContext>().First(p => p.Type == AlliancePermissionType.Statistics).OnClick();
             session.Until(() => { using (var user = AppModel.ReadUser()) return !user.Alliance.Permissions.HasPermission(AllianceMemberRankId.Deputy, AlliancePermissionType.Statistics); });
+            // The flags with no switch keep what the ranks held.
+            using (var user = AppModel.ReadUser())
+            {
+                Assert.True(user.Alliance.Permissions.HasPermission(AllianceMemberRankId.Diplomat, AlliancePermissionType.Diplomatic));
+                Assert.True(user.Alliance.Permissions.HasPermission(AllianceMemberRankId.Deputy, AlliancePermissionType.AllianceBoard));
+            }
             Assert.Empty(session.Errors);
             Assert.Empty(faults);
         }));

@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.Core.Model;
 using Assets.Core.Model.Gameplay;
 using Assets.Core.Model.Gameplay.Alliances.Data;
 using Assets.Core.ViewModel.Common.Contextes;
@@ -73,12 +74,15 @@ namespace Assets.Mobile.ViewModel.Base.Forms.RanksPermissions
 
         /// <summary>
         /// Returns the toggled value shown on screen, which may not be saved yet. A type not in the
-        /// list gives false.
+        /// list gives the rank's saved value, so saving keeps it.
         /// </summary>
         public bool GetPermission(AlliancePermissionType type)
         {
             var permission = Permissions.List.FirstOrDefault(p => p.Type == type);
-            return permission != null && permission.HasPermission;
+            if (permission != null)
+                return permission.HasPermission;
+            using (var user = AppModel.ReadUserOrUseCurrent())
+                return user.Alliance.Permissions.HasPermission((AllianceMemberRankId)RankId.Value, type);
         }
 
         /// <summary>

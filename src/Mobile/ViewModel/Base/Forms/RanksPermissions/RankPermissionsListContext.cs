@@ -145,8 +145,8 @@ namespace Assets.Mobile.ViewModel.Base.Forms.RanksPermissions
                 // Starts from None, so any flag the item reports as off is cleared in the saved
                 // mask.
                 var permissions = AlliancePermissionType.None;
-                // Diplomatic and AllianceBoard have no row here but are still read back from each
-                // item and go into the mask.
+                // Diplomatic and AllianceBoard have no row here; each item gives their saved value,
+                // so the mask keeps them.
                 if (rank.GetPermission(AlliancePermissionType.Diplomatic))
                 {
                     permissions |= AlliancePermissionType.Diplomatic;
