@@ -1,4 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
+using Assets.Core.Model.Common.Localization;
+using Assets.Core.Views.Base.Common;
 using Assets.Core.Model;
 using Assets.Core.Model.Common.Events;
 using Assets.Core.Model.Network.GameServer.Utils;
@@ -90,6 +94,17 @@ namespace Game.Tests.Jobs
             session.Frames(5);
             Assert.Contains(inventory.MainStore.Slots.List, s => s.InventoryItemId == 103);
         }));
+        [Fact]
+        public void ChestInfoNamesTheTroopGroupsItActsOn() => Isolated.Run(() => LoggedIn.Run(session =>
+        {
+            ((LocalizerWrapper)Localizer.Instance).AppendStrings(new Dictionary<string, string>
+                { { "forms-common-troopsOrderIdArmoured", "Armoured" }, { "forms-common-troopsOrderIdArtillery", "Artillery" } });
+            var inventory = session.OpenForm<MilitaryUserInfoContext>(FormType.CurrentUserInfoForm).CharacterInventory;
+            inventory.MainStore.Slots.List.First(s => s.ContainsChest).OnSelect();
+            session.Frames(3);
+            Assert.EndsWith("Armoured", inventory.ChestInfoContext.ContainedItems.Value);
+        }, state => state.GameData["vn"]["sd"]["103"]["g"] = new JsonArray(4))); // the chest acts on armoured troops
+
         [Fact]
         public void InventoryUpgradesAnItemUnlocksASlotAndBuysAKey() => Isolated.Run(() => LoggedIn.Run(session =>
         {

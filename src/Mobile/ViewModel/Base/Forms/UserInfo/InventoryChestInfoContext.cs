@@ -131,11 +131,11 @@ namespace Assets.Mobile.ViewModel.Base.Forms.UserInfo
                         break;
                     case TroopsGroupId.Armoured:
                     case TroopsGroupId.Armoured2:
-                        sb.Append(Localizer.Instance.Localize("forms-common-troopsOrderIdArtillery"));
+                        sb.Append(Localizer.Instance.Localize("forms-common-troopsOrderIdArmoured"));
                         break;
                     case TroopsGroupId.Artillery:
                     case TroopsGroupId.Artillery2:
-                        sb.Append(Localizer.Instance.Localize("forms-common-troopsOrderIdArmoured"));
+                        sb.Append(Localizer.Instance.Localize("forms-common-troopsOrderIdArtillery"));
                         break;
                     case TroopsGroupId.Aerospace:
                     case TroopsGroupId.Aerospace2:
