@@ -95,9 +95,10 @@ namespace Assets.Mobile.ViewModel.Base.Forms.Virality
             using (var user = AppModel.ReadUser())
             {
                 // Senders already sent to today are left out. Their gifts are still claimed but
-                // get nothing back.
+                // get nothing back. With no list of today's recipients, every sender is sent one.
+                var sentToday = user.Stats.FreeGifts.SentToSocialIdsToday;
                 recieversFaceBookIds = Items.List.Where(g => g.Selected && !string.IsNullOrEmpty(g.FacebookIdStr) &&
-                                                            !user.Stats.FreeGifts.SentToSocialIdsToday.Contains(g.FromSocialId))
+                                                            (sentToday == null || !sentToday.Contains(g.FromSocialId)))
                 .Select(g => g.FacebookIdStr).ToArray();
             }
             return recieversFaceBookIds;
