@@ -369,6 +369,7 @@ namespace Game.Tests.Jobs
             using (var user = AppModel.ReadUser())
                 Assert.Equal(45, user.Resources.Raw.GoldMoney); // the stand-in's price, 5 gold for the hour begun
             Assert.Equal(2, ((ActionPanelResearchContext)panel.Research).Items.Count); // the user's researcher, and one for hire
+            Assert.Equal(3, ((ActionPanelBuildContext)panel.Build).Items.Count); // the two builders the user can have, and one for hire
             Assert.Empty(session.Errors);
         }, state =>
         {

@@ -285,9 +285,9 @@ namespace Assets.Mobile.ViewModel.Military.Controls.ActionPanel
 
 		protected override void Initialize(global::Assets.Core.Model.Gameplay.UserReadGuard user)
 		{
-			// Creates one item per entry of user.Researchers.Workers, and each item's state is its
+			// Creates one item per entry of user.Workers.Workers, and each item's state is its
 			// index (0, 1, …).
-			global::Assets.Core.ViewModel.Common.Contextes.Core.ContextListSetterExtensions.@GetSetter(this.Items, global::System.Linq.Enumerable.@Select(user.Researchers.Workers, (item, index) => index))
+			global::Assets.Core.ViewModel.Common.Contextes.Core.ContextListSetterExtensions.@GetSetter(this.Items, global::System.Linq.Enumerable.@Select(user.Workers.Workers, (item, index) => index))
 				.@Set<MilitaryActionPanelBuildItemContext>();
 		}
 	}
