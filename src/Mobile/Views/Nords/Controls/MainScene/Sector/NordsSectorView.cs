@@ -81,9 +81,9 @@ namespace Assets.Mobile.Views.Nords.Controls.MainScene.Sector
 		#region IGentlyDisable
 
 		/// <summary>
-		/// True while the camera is active, which is when the sector is shown.
+		/// True while the camera is inactive, which is when the sector is hidden.
 		/// </summary>
-		public bool GentlyDisabled { get{return DragCamera.draggableCamera.gameObject.activeSelf;} }
+		public bool GentlyDisabled { get{return !DragCamera.draggableCamera.gameObject.activeSelf;} }
 		
 		public void EnableGently()
 		{
