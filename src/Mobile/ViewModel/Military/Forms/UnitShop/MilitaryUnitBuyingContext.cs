@@ -149,7 +149,6 @@ namespace Assets.Mobile.ViewModel.Military.Forms.UnitShop
       else
       {
         // Queue space already used is the sum of TotalCount over every order in the unit's group.
-        // Null orders count as 0.
         num = orders.Sum<TroopsOrder>((Func<TroopsOrder, long>) (order => order.TotalCount));
       }
       long num1 = num;
