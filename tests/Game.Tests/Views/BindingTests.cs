@@ -9,6 +9,7 @@ using Assets.Core.Views.Base.Common.Bindings.Core;
 using Assets.Core.Views.UnityUI.Bindings;
 using Assets.Core.Views.UnityUI.Bindings.TextBindings;
 using Assets.Core.Views.UnityUI.Common;
+using Assets.Core.Views.UnityUI.Common.Cameras;
 using Assets.Mobile.ViewModel.Base.Controls;
 using Assets.Mobile.ViewModel.Base.Controls.DropDown;
 using Assets.Mobile.Views.Base.Controls.LoadingScene;
@@ -201,6 +202,58 @@ namespace Game.Tests.Views
                     Object.DestroyImmediate(template);
                 }
             });
+        }
+
+        /// <summary>
+        /// A lazy list (both copies, the shared one and the UnityUI one) makes a row a frame; the
+        /// list cleared while rows still wait leaves none of them.
+        /// </summary>
+        [Fact]
+        public void LazyListBinding_ClearedWhileRowsWait_ShowsNoRow()
+        {
+            foreach (var type in new[] { typeof(LazyContextListBinding), typeof(Assets.Mobile.Views.UnityUI.Bindings.LazyContextListBinding) })
+                MainLoop.Run(() =>
+                {
+                    var screen = new GameObject("Filter");
+                    var template = new GameObject("Row", typeof(RectTransform));
+                    Label(template, "TextValue");
+                    var list = LazyList(screen, template, type);
+                    var filter = new DropDownContext();
+                    try
+                    {
+                        screen.AddComponent<VariableDataContext>().SetContext(filter);
+                        EngineLoop.Tick(0.02f);
+                        filter.Set(new[] { "All", "Friends", "Enemies" }, 0, false);
+                        Assert.Equal(new[] { "All" }, Shown(list)); // the others wait for the next frames
+
+                        filter.DropDownList.Clear();
+                        for (var frame = 0; frame < 4; frame++)
+                            EngineLoop.Tick(0.02f);
+                        Assert.Empty(Shown(list));
+                    }
+                    finally
+                    {
+                        Object.DestroyImmediate(screen);
+                        Object.DestroyImmediate(template);
+                    }
+                });
+        }
+
+        /// <summary>
+        /// A lazy list under the screen, near its camera's edge whatever the rows' places, so that
+        /// it makes a row every other frame.
+        /// </summary>
+        private static GameObject LazyList(GameObject screen, GameObject template, System.Type type)
+        {
+            var list = new GameObject("List", typeof(RectTransform), typeof(Camera), typeof(UUIDragCamera));
+            list.transform.SetParent(screen.transform);
+            list.GetComponent<UUIDragCamera>().Camera = list.GetComponent<Camera>();
+            var rows = (ContextListBinding)list.AddComponent(type);
+            rows.Template = template;
+            rows.Path = new BindingPath("DropDownList");
+            type.GetField("ContainerTarget").SetValue(rows, list);
+            type.GetField("MinDistance").SetValue(rows, float.PositiveInfinity);
+            return list;
         }
 
         private static string[] Shown(GameObject list)

@@ -166,8 +166,8 @@ namespace Assets.Mobile.Views.UnityUI.Bindings
 
         protected override void ListOnRemoved(SmartIEnumerable<IContext> removed)
         {
-            // While items are still queued, removals are taken out of the queue; removed items
-            // that already have views are not passed to the base class in that case.
+            // While items are still queued, removals are taken out of the queue first; the base
+            // class then drops the views of removed items that already had them.
             if (ObjectsToLoad.Count > 0)
             {
                 foreach (var contextItem in removed)
@@ -175,7 +175,7 @@ namespace Assets.Mobile.Views.UnityUI.Bindings
                     ObjectsToLoad.Remove(contextItem);
                 }
 
-                RaiseUpdated();
+                base.ListOnRemoved(removed);
             }
             else
             {

@@ -162,6 +162,20 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
             RaiseUpdated();
         }
 
+        /// <summary>
+        /// Removed contexts leave the queue too, so none gets a view after it; the base class
+        /// drops the views of those that already had them.
+        /// </summary>
+        protected override void ListOnRemoved(SmartIEnumerable<IContext> removed)
+        {
+            foreach (var context in removed)
+            {
+                ObjectsToLoad.Remove(context);
+            }
+
+            base.ListOnRemoved(removed);
+        }
+
         protected override void RaiseUpdated()
         {
             base.RaiseUpdated();
