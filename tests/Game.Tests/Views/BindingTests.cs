@@ -240,6 +240,43 @@ namespace Game.Tests.Views
         }
 
         /// <summary>
+        /// A lazy list whose screen takes another context while rows still wait shows that
+        /// context's rows alone.
+        /// </summary>
+        [Fact]
+        public void LazyListBinding_GivenAnotherContextWhileRowsWait_ShowsItsRowsAlone()
+        {
+            foreach (var type in new[] { typeof(LazyContextListBinding), typeof(Assets.Mobile.Views.UnityUI.Bindings.LazyContextListBinding) })
+                MainLoop.Run(() =>
+                {
+                    var screen = new GameObject("Filter");
+                    var template = new GameObject("Row", typeof(RectTransform));
+                    Label(template, "TextValue");
+                    var list = LazyList(screen, template, type);
+                    var filter = new DropDownContext();
+                    var other = new DropDownContext();
+                    other.Set(new[] { "Mine" }, 0, false);
+                    try
+                    {
+                        var data = screen.AddComponent<VariableDataContext>();
+                        data.SetContext(filter);
+                        EngineLoop.Tick(0.02f);
+                        filter.Set(new[] { "All", "Friends", "Enemies" }, 0, false);
+
+                        data.SetContext(other);
+                        for (var frame = 0; frame < 6; frame++)
+                            EngineLoop.Tick(0.02f);
+                        Assert.Equal(new[] { "Mine" }, Shown(list));
+                    }
+                    finally
+                    {
+                        Object.DestroyImmediate(screen);
+                        Object.DestroyImmediate(template);
+                    }
+                });
+        }
+
+        /// <summary>
         /// A lazy list under the screen, near its camera's edge whatever the rows' places, so that
         /// it makes a row every other frame.
         /// </summary>

@@ -183,6 +183,15 @@ namespace Assets.Mobile.Views.UnityUI.Bindings
             }
         }
 
+        /// <summary>
+        /// Contexts still queued belong to the list being unbound, so they go with its views.
+        /// </summary>
+        protected override void Unbind()
+        {
+            ObjectsToLoad.Clear();
+            base.Unbind();
+        }
+
         protected override void RaiseUpdated()
         {
             base.RaiseUpdated();

@@ -176,6 +176,15 @@ namespace Assets.Core.Views.Base.Common.Bindings.Collections
             base.ListOnRemoved(removed);
         }
 
+        /// <summary>
+        /// Contexts still queued belong to the list being unbound, so they go with its views.
+        /// </summary>
+        protected override void Unbind()
+        {
+            ObjectsToLoad.Clear();
+            base.Unbind();
+        }
+
         protected override void RaiseUpdated()
         {
             base.RaiseUpdated();
