@@ -429,8 +429,10 @@ namespace Assets.Mobile.Views.Nords.Controls.Battleground
                 rightCharInfo = StaticData.Current.CharacterData.Characters.FirstOrDefault(c => c.Id == note.UserNote.CharacterTypeId);
             } else if (note.LocationNote != null)
             {
-                // For a location, the character is looked up by the occupant's user id.
-                rightCharInfo = StaticData.Current.CharacterData.Characters.FirstOrDefault(c => c.Id == note.LocationNote.OccupantUserId);
+                // For a location, the character is the occupant's, from the occupant's user note
+                // when it is known.
+                var occupant = note.LocationNote.OccupantUserId == null ? null : AppModel.UserNotes[note.LocationNote.OccupantUserId.Value];
+                rightCharInfo = occupant == null ? null : StaticData.Current.CharacterData.Characters.FirstOrDefault(c => c.Id == occupant.CharacterTypeId);
             } else if (note.RaidLocation != null)
             {
                 locationTypeId = note.RaidLocation.TypeId;
